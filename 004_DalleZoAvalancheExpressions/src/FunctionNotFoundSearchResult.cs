@@ -1,0 +1,9 @@
+namespace DalleZo.Avalanche.Expressions
+{
+	public sealed class FunctionNotFoundSearchResult : FunctionSearchResult
+	{
+		public FunctionNotFoundSearchResult()
+		{
+		}
+	}
+}

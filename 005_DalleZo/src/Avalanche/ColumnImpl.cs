@@ -1,0 +1,52 @@
+using System;
+
+namespace DalleZo.Avalanche
+{
+	public abstract class ColumnImpl : IColumn
+	{
+		/// <summary>
+		/// Two columns are equal when their field names match, even if their display names differ.
+		/// </summary>
+		public override bool Equals(object obj)
+		{
+			bool result = obj != null && (obj is IColumn) && (obj as IColumn).FieldName == (this as IColumn).FieldName;
+			return result;
+		}
+		public override string ToString()
+		{
+			return (this as IColumn).ColumnName;
+		}
+		public override int GetHashCode()
+		{
+			// The hash uses the column name, not the field name used by Equals, so a subclass
+			// whose two names differ can hash equal columns differently.
+			return (this as IColumn).ColumnName.GetHashCode();
+		}
+
+		public virtual string FieldName
+		{
+			get
+			{
+				throw new System.NotImplementedException();
+			}
+			set
+			{
+				throw new System.NotImplementedException();
+			}
+		}
+
+		public virtual string ColumnName
+		{
+			get
+			{
+				throw new System.NotImplementedException();
+			}
+			set
+			{
+				throw new System.NotImplementedException();
+			}
+		}
+	}
+
+	
+}

@@ -1,0 +1,111 @@
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+
+namespace AvalancheResources
+{
+	internal class EmbeddedResourceLoader
+	{
+		private static Assembly thisAssembly;
+		
+		/// <summary>
+		/// Resource names are prefixed with this namespace, so fileName must be the name relative
+		/// to it. Returns null when no such resource exists.
+		/// </summary>
+		internal static Stream GetEmbeddedResourceStream(string fileName)
+		{
+			if (thisAssembly == null)
+			{
+				thisAssembly = Assembly.GetAssembly(typeof(EmbeddedResourceLoader));
+			}
+			Stream s = thisAssembly.GetManifestResourceStream("AvalancheResources." + fileName);
+			return s;
+		}
+		
+		internal static Image LoadImage(string fileName)
+		{
+			Stream s = GetEmbeddedResourceStream(fileName);
+			if (s == null)
+			{
+				return null;
+			}
+			else
+			{
+				// The stream is closed after the image is created from it.
+				Image image = Image.FromStream(s);
+				s.Close();
+				return image;
+			}
+		}
+		
+		/// <summary>
+		/// Looks next to the executable; any failure, including a missing or unreadable file, gives
+		/// null instead of an exception.
+		/// </summary>
+		internal static Image LoadImageFromDisk(string fileName)
+		{
+			try
+			{
+				string path = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+				string filePath = Path.Combine(path, fileName);
+				if (File.Exists(filePath))
+				{
+					Image image = Image.FromFile(filePath);
+					return image;
+				}
+			}
+			catch
+			{
+			}
+			return null;
+		}
+		
+		/// <summary>
+		/// With tryDisk, a file on disk takes precedence and the embedded resource is only the
+		/// fallback.
+		/// </summary>
+		internal static Image LoadImage(bool tryDisk, string fileName)
+		{
+			Image image;
+			if (tryDisk)
+			{
+				image = LoadImageFromDisk(fileName);
+				if (image != null)
+				{
+					return image;
+				}
+			}
+			return LoadImage(fileName);
+		}
+		
+		internal static Bitmap LoadBitmap(string fileName)
+		{
+			Stream s = GetEmbeddedResourceStream(fileName);
+			if (s == null)
+			{
+				return null;
+			}
+			else
+			{
+				Bitmap bitmap = new Bitmap(s);
+				s.Close();
+				return bitmap;
+			}
+		}
+
+		internal static System.Windows.Forms.Cursor LoadCursor(string fileName)
+		{
+			Stream s = GetEmbeddedResourceStream(fileName);
+			if (s == null)
+			{
+				return null;
+			}
+			else
+			{
+				System.Windows.Forms.Cursor cursor = new System.Windows.Forms.Cursor(s);
+				s.Close();
+				return cursor;
+			}
+		}
+	}
+}

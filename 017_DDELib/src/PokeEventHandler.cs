@@ -1,0 +1,7 @@
+namespace DDELib
+{
+	/// <summary>
+	/// Handlers receive PokeEventArgs carrying the poke event data.
+	/// </summary>
+	public delegate void PokeEventHandler(object sender, PokeEventArgs e);
+}

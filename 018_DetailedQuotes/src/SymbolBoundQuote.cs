@@ -1,0 +1,5 @@
+namespace DetailedQuotes
+{
+	using Avalanche = DalleZo.Avalanche;
+	using ExpressionFunctions = DalleZo.Avalanche;
+}

@@ -1,0 +1,2067 @@
+#pragma warning disable 1591
+#define DEBUG
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.CCS;
+using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.MarketDepth;
+using DalleZo.Avalanche.News;
+using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Avalanche.SnapshotSupport;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.VWAPCalc;
+using DalleZo.Avalanche.WeatherMapSuite;
+using DalleZo.Utility;
+using DalleZo.Utility.NetworkProxies;
+using DalleZo.Windows.Forms.Utility;
+
+namespace DalleZo.Avalanche.ESignalKitSuite
+{
+  public partial class ESignalKit : Kit, IConnectionStatus, RecordFacet, SymbolInfoFacet, TimeSeriesFacet, SymbolSearchFacet, FuturesSearchFacet, OptionChainSearchFacet, SymbolValidityCheckerFactory, NewsFacet, IFuturesChainFacet, IOptionChainFacet, InstrumentSearchFacet, IDebugChainFacet, RandomAccessTimeSeriesFacet, TimeSeriesSnapshotFacet, EnablementInfoSearchFacet, KitParametersFacet, IWeatherMapFacet, IWorkdayCheckerFacet, MarketDepthFacet, VWAPCalcFacet
+  {
+    protected bool myInsideAltLoginDialog;
+
+    private bool myNotEntitled;
+    private bool myNotEntitledMessageShown;
+
+    public ESignalKit(KitParameters par, NetworkProxyHandler proxy)
+    {
+      this.CommonInit(par as ESignalKitParameters, proxy, (EnterpriseServerParameters) null);
+    }
+
+    public ESignalKit(ESignalKitParameters par, NetworkProxyHandler proxy)
+    {
+      this.CommonInit(par, proxy, (EnterpriseServerParameters) null);
+    }
+
+    public ESignalKit(string username, string password, NetworkProxyHandler proxy)
+    {
+      this.CommonInit(new ESignalKitParameters(username, password), proxy, (EnterpriseServerParameters) null);
+    }
+
+    public ESignalKit(ESignalKitParameters par, NetworkProxyHandler proxy, EnterpriseServerParameters esparams)
+    {
+      this.CommonInit(par, proxy, esparams);
+    }
+
+    public ESignalKit(string username, string password, NetworkProxyHandler proxy, EnterpriseServerParameters esparams)
+    {
+      this.CommonInit(new ESignalKitParameters(username, password), proxy, esparams);
+    }
+
+    /// <summary>Gets the prefix used to identify this Kit.</summary>
+    /// <value>A string representing the prefix used to identify this Kit</value>
+    public virtual string KitPrefix
+    {
+      get
+      {
+        return "ES";
+      }
+    }
+
+    /// <summary>
+    /// This disconnects for shutdown first, then stops and releases the clear-down and time-zone
+    /// timers.
+    /// </summary>
+    public virtual void Dispose()
+    {
+      this.Disconnect(true);
+      if (this.myClearDownTimer != null)
+      {
+        this.myClearDownTimer.Stop();
+        this.myClearDownTimer.Dispose();
+        this.myClearDownTimer = (CommonTimer) null;
+      }
+      if (this.myTimeZoneCheckTimer != null)
+      {
+        this.myTimeZoneCheckTimer.Stop();
+        this.myTimeZoneCheckTimer.Dispose();
+        this.myTimeZoneCheckTimer = (CommonTimer) null;
+      }
+    }
+
+    /// <summary>Gets the current values of all configurable properties of this Kit.</summary>
+    /// <value>A <see cref="T:DalleZo.Avalanche.KitSupport.KitParameters" /> instance representing the current values of all configurable properties of this Kit.</value>
+    public virtual KitParameters KitParameters
+    {
+      get
+      {
+        return (KitParameters) this.myKitParameters;
+      }
+    }
+
+    /// <summary>Gets the username used by this Kit.</summary>
+    /// <value>A <see cref="T:System.String" /> instance representing the username current being used by this Kit.</value>
+    public virtual string Username
+    {
+      get
+      {
+        return this.myKitParameters.Username;
+      }
+    }
+
+    /// <summary>Gets the password used by this Kit.</summary>
+    /// <value>A <see cref="T:System.String" /> instance representing the password current being used by this Kit.</value>
+    public virtual string Password
+    {
+      get
+      {
+        return this.myKitParameters.Password;
+      }
+    }
+
+    /// <summary>
+    /// Gets an instance of <see cref="T:DalleZo.Avalanche.KitSupport.KitParametersEditor" /> that provides the Kit's standard user interface for editing the configuration properties of this Kit.
+    /// </summary>
+    /// <returns>The <see cref="T:DalleZo.Avalanche.KitSupport.KitParametersEditor" /> instance</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.KitSupport.KitParametersEditor" />
+    /// <param name="kitParameters">The <see cref="T:DalleZo.Avalanche.KitSupport.KitParameters" /> instance containing the initial values of the editable parameters.</param>
+    public virtual KitParametersEditor GetEditor(KitParameters kitParameters)
+    {
+      Param.Check(kitParameters is SimpleKitParameters);
+      SimpleKitPropertiesEditor editor = new SimpleKitPropertiesEditor(kitParameters as SimpleKitParameters);
+      return new KitParametersEditor(kitParameters, (Control) editor, (ControlContentsChanged) editor, new BoolFunction(editor.IsContentValid), new VoidFunction(editor.ApplyChanges));
+    }
+
+    public virtual KitParametersTester GetParametersTester()
+    {
+      return (KitParametersTester) null;
+    }
+
+    /// <summary>Gets the <see cref="T:DalleZo.Avalanche.KitSupport.IConnectionStatus" /> object to which this Kit forwards requests to get its <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatus">ConnectionStatus</see>, <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusString">ConnectionStatusString</see>, and <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusDescription">ConnectionStatusDescription</see> properties.</summary>
+    /// <value>The <see cref="T:DalleZo.Avalanche.KitSupport.IConnectionStatus" /> object.</value>
+    /// <remarks>This is provided primarily for the purpose of allowing Facets that 
+    /// extend Avalanche's that are meant to be used with this Kit to monitor the 
+    /// Kit's connections thus allowing them to reestablish their connections when 
+    /// this Kit's connections are reestablished after a connection loss.</remarks>
+    public @DalleZo.Avalanche.KitSupport.IConnectionStatus ConnectionStatusProvider
+    {
+      get
+      {
+        return (@DalleZo.Avalanche.KitSupport.IConnectionStatus) this.myStatusConverter;
+      }
+    }
+
+    /// <summary>Gets an <see cref="T:DalleZo.Avalanche.KitSupport.EConnectionStatus" /> representing the Kit's current connection status.</summary>
+    /// <value>The <see cref="T:DalleZo.Avalanche.KitSupport.EConnectionStatus" /> value.</value>
+    /// <remarks>This can be used in conjunction with the 
+    /// <see cref="E:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusChanged">ConnectionStatusChanged</see> event to keep track of the Kit's 
+    /// connection status.</remarks>
+    /// <seealso cref="T:DalleZo.Avalanche.KitSupport.ConnectionStatusChangedEvent">ConnectionStatusChangedEvent</seealso>
+    public virtual EConnectionStatus ConnectionStatus
+    {
+      get
+      {
+        return this.myStatusConverter.ConnectionStatus;
+      }
+    }
+
+    /// <summary>Gets a <see cref="T:System.String" /> representing the Kit's current connection status.</summary>
+    /// <value>The <see cref="T:System.String" />.</value>
+    /// <remarks>This can be used in conjunction with the 
+    /// <see cref="E:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusChanged">ConnectionStatusChanged</see> event to keep track of the Kit's 
+    /// connection status.</remarks>
+    /// <seealso cref="T:DalleZo.Avalanche.KitSupport.ConnectionStatusChangedEvent">ConnectionStatusChangedEvent</seealso>
+    public virtual string ConnectionStatusString
+    {
+      get
+      {
+        return this.myStatusConverter.ConnectionStatusString;
+      }
+    }
+
+    /// <summary>Gets a <see cref="T:System.String" /> containing a brief description of the Kit's current connection status.</summary>
+    /// <value>The <see cref="T:System.String" />.</value>
+    /// <remarks>This can be used in conjunction with the 
+    /// <see cref="E:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusChanged">ConnectionStatusChanged</see> event to keep track of the Kit's 
+    /// connection status.</remarks>
+    /// <seealso cref="T:DalleZo.Avalanche.KitSupport.ConnectionStatusChangedEvent">ConnectionStatusChangedEvent</seealso>
+    public virtual string ConnectionStatusDescription
+    {
+      get
+      {
+        return this.myStatusConverter.ConnectionStatusDescription;
+      }
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.LiveEnablementInfoSearch" /> instance which can be used to get a list
+    /// of the enablements (or enhancements) to Avalanche that the user is not currently entitled to.</summary>
+    /// <returns>The <see cref="T:DalleZo.Avalanche.LiveEnablementInfoSearch" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.LiveEnablementInfoSearch" />
+    /// <param name="query">The query string to be used in the enablement search.</param>
+    public virtual LiveEnablementInfoSearch GetEnablementInfoSearchFor(string query)
+    {
+      // When enablements for the query have already arrived, the search is built with them and
+      // nothing is queued. Otherwise the search gets an extra reference and waits in a per-query
+      // list until OnEnablementsChanged supplies the data and releases that reference.
+      EnablementInfo[] enablementInfoArray = this.myEnablements[(object) query] as EnablementInfo[];
+      LiveEnablementInfoSearch infoSearchForQuery = (LiveEnablementInfoSearch) new ESignalLiveEnablementInfoSearch(enablementInfoArray);
+      if (enablementInfoArray == null)
+      {
+        ArrayList arrayList = this.myEnablementInfoSearches[(object) query] as ArrayList;
+        if (arrayList == null)
+        {
+          arrayList = new ArrayList();
+          this.myEnablementInfoSearches[(object) query] = (object) arrayList;
+        }
+        infoSearchForQuery.IncrementRefCount();
+        arrayList.Add((object) infoSearchForQuery);
+      }
+      return infoSearchForQuery;
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.RecordSuite.Record" /> instance that can be used to monitor the latest quote information for a given symbol.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Avalanche.RecordSuite.Record" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.RecordSuite.Record" />
+    /// <param name="s">The <see cref="T:DalleZo.Avalanche.SymbolName" /> instance representing the symbol whose quote data we are interested in.</param>
+    /// <remarks>When the <see cref="T:DalleZo.Avalanche.RecordSuite.Record" /> instance is no longer needed by the caller it should be disposed by calling the inherited <see cref="M:DalleZo.Avalanche.RecordSuite.Record.Dispose" /> method.</remarks>
+    public virtual Record GetRecordFor(SymbolName s)
+    {
+      return this.GetRecordFor(s, false);
+    }
+
+    public virtual bool ThrottleRecordUpdates
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myThrottleRecordUpdates;
+      }
+      [param: MarshalAs(UnmanagedType.U1)] set
+      {
+        this.myThrottleRecordUpdates = value;
+      }
+    }
+
+    public virtual bool ThrottleTimeSeriesUpdates
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myThrottleTimeSeriesUpdates;
+      }
+      [param: MarshalAs(UnmanagedType.U1)] set
+      {
+        this.myThrottleTimeSeriesUpdates = value;
+      }
+    }
+
+    public virtual int TimeSeriesUpdatesPerSecond
+    {
+      get
+      {
+        return ESignalTimeSeries.GetGlobalUpdatesPerSecond();
+      }
+    }
+
+    /// <summary>
+    /// The record is removed from whichever table matches its kind: snapshot, throttled or plain.
+    /// The key must equal the one used when it was inserted.
+    /// </summary>
+    public void OnRecordDisposed(object obj, EventArgs e)
+    {
+      ESignalRecord esignalRecord = obj as ESignalRecord;
+      esignalRecord.Disposing -= new EventHandler(this.OnRecordDisposed);
+      if (esignalRecord.IsSnapshot)
+      {
+        esignalRecord.FieldsChangedEvent -= new FieldsChangedDelegate(this.OnFieldsChanged);
+        SymbolName symbolName = esignalRecord.SymbolName;
+        this.RemoveActiveSnapshotFor(symbolName);
+      }
+      else if (esignalRecord.IsThrottled)
+      {
+        SymbolName key = esignalRecord.SymbolName;
+        this.myThrottledRecords.Remove((object) key);
+      }
+      else
+      {
+        SymbolName key = esignalRecord.SymbolName;
+        this.myRecords.Remove((object) key);
+      }
+    }
+
+    public void OnMarketDepthDisposed(object obj, EventArgs e)
+    {
+      ESignalMarketDepth esignalMarketDepth = obj as ESignalMarketDepth;
+      esignalMarketDepth.Disposing -= new EventHandler(this.OnMarketDepthDisposed);
+      SymbolName symbol = esignalMarketDepth.Symbol;
+      this.myMDInfos.Remove((object) symbol);
+    }
+
+    /// <summary>
+    /// A snapshot is one-shot. Its first field update unsubscribes it and drops it from
+    /// mySnapshots. Non-snapshot records ignore this handler.
+    /// </summary>
+    public void OnFieldsChanged(Record record, RecordField[] changedFields)
+    {
+      ESignalRecord esignalRecord = record as ESignalRecord;
+      if (!esignalRecord.IsSnapshot)
+        return;
+      esignalRecord.Disposing -= new EventHandler(this.OnRecordDisposed);
+      esignalRecord.FieldsChangedEvent -= new FieldsChangedDelegate(this.OnFieldsChanged);
+      SymbolName symbolName = esignalRecord.SymbolName;
+      this.RemoveActiveSnapshotFor(symbolName);
+    }
+
+    public virtual RecordField[] GetFields()
+    {
+      return ESignalRecordFields.AsArray();
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    public virtual bool IsQuotesOnlySymbol(SymbolName s)
+    {
+      // The exchange list is read from misc.tab once and cached. Edits to the file after the first
+      // call are not seen.
+      if (this.myQuotesOnlyExchanges == null)
+        this.myQuotesOnlyExchanges = this.BuildQuotesOnlyExchangesList().Split(',');
+      string lower = s.Decoded.Trim().ToUpperInvariant();
+      // The text after the last '-' is the exchange suffix. A trailing '-' or no '-' at all means
+      // the symbol is not quotes-only. For example, "XYZ-ABC" checks "ABC".
+      int num = lower.LastIndexOf('-');
+      if (num >= 0 && num != lower.Length - 1)
+      {
+        string str = lower.Substring(num + 1);
+        return Array.IndexOf<string>(this.myQuotesOnlyExchanges, str) >= 0;
+      }
+      return false;
+    }
+
+    public virtual LiveFormatDef GetFormatDefFor(SymbolName s)
+    {
+      return this.GetFormatDefFor(s, false);
+    }
+
+    public virtual ErgonomicName GetErgonomicNameFor(SymbolName s)
+    {
+      return this.GetErgonomicNameFor(s, false);
+    }
+
+    public virtual TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s)
+    {
+      return this.GetTimeZoneOffsetFor(s, false);
+    }
+
+    public void RemoveExchangeTimeZoneOffset(string exchangeName)
+    {
+      if (!this.myExchangeTZOs.ContainsKey((object) exchangeName))
+        return;
+      this.myExchangeTZOs.Remove((object) exchangeName);
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" /> instance which can be used to monitor a symbol's timed intraday highs, lows, opens, closes, volume, and open interest.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" />
+    /// <param name="symbol">A <see cref="T:DalleZo.Avalanche.SymbolName" /> instance indicating which symbol we do our queries for.</param>
+    /// <param name="timeSeriesProperties">A <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties" /> instance describing the exact nature of the TimeSeries we want.</param>
+    /// <remarks>When the <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" /> object is no longer needed by the caller it
+    /// should be disposed by invoking the inherited <see cref="M:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries.Dispose" /> method.</remarks>
+    public virtual TimeSeries GetTimeSeriesFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties)
+    {
+      // This call must run on the message-queue posting thread. The symbol is upper-cased and
+      // trimmed before the proxy is created.
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      SymbolName sn;
+      sn = new SymbolName(symbol.Decoded.ToUpper(CultureInfo.InvariantCulture).Trim());
+      symbol = sn;
+      TimeSeries instanceProxy = (TimeSeries) new TimeSeriesPropertiesAwareTimeSeriesProxy(symbol, new AggregationSpecificDataSource(this.GetTimeSeriesFor), timeSeriesProperties);
+      return instanceProxy;
+    }
+
+    /// <summary>Gets a list of the fields that are available on a <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" /> object retrieved by invoking the <see cref="M:DalleZo.Avalanche.KitSupport.ESignalKit.GetTimeSeriesFor(DalleZo.Avalanche.SymbolName,DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties)">GetTimeSeriesFor</see> method of this <see cref="T:DalleZo.Avalanche.KitSupport.ESignalKit" /> object with TimeSeriesProperties whose Aggregation property is equal to the value passed in for this parameter specification..</summary>
+    /// <value>An array of <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesField" /> instances.</value>
+    /// <param name="symbol">A <see cref="T:DalleZo.Avalanche.SymbolName" /> instance representing the symbol being queried.</param>
+    /// <param name="timeSeriesProperties">A <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties" /> instance describing the TimeSeries we're interested in.</param>
+    public virtual TimeSeriesField[] GetFieldsFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties)
+    {
+      return ESignalTimeSeries.GetFieldsFor(timeSeriesProperties.Aggregation);
+    }
+
+    public virtual TimeSeriesField GetDefaultFieldFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties)
+    {
+      return ESignalTimeSeries.GetDefaultFieldFor(timeSeriesProperties.Aggregation);
+    }
+
+    public virtual bool GaplessIntraday
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myGaplessIntraday;
+      }
+      // Changing the setting propagates only to periodic (intraday) series. Setting the same value
+      // again is a no-op.
+      [param: MarshalAs(UnmanagedType.U1)] set
+      {
+        if (this.myGaplessIntraday == value)
+          return;
+        this.myGaplessIntraday = value;
+        IEnumerator enumerator = this.myTimeSeries.Values.GetEnumerator();
+        if (!enumerator.MoveNext())
+          return;
+        do
+        {
+          ESignalTimeSeries current = enumerator.Current as ESignalTimeSeries;
+          if (current.GetAggregation().AggregationType == AggregationType.Periodic)
+            current.SetGapless(this.myGaplessIntraday);
+        }
+        while (enumerator.MoveNext());
+      }
+    }
+
+    /// <summary>Gets or sets a toggle to determine if time series daily bars are to include only close time series updates</summary>
+    /// <returns>true - daily bars contain only close time series updates, false otherwise</returns>
+    public virtual bool UseCloseOnlyForDailyBars
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myUseCloseOnlyForDailyBars;
+      }
+      // Only daily series and all historic records receive the close-only setting.
+      [param: MarshalAs(UnmanagedType.U1)] set
+      {
+        if (this.myUseCloseOnlyForDailyBars == value)
+          return;
+        this.myUseCloseOnlyForDailyBars = value;
+        IEnumerator enumerator1 = this.myTimeSeries.Values.GetEnumerator();
+        if (enumerator1.MoveNext())
+        {
+          do
+          {
+            ESignalTimeSeries current = enumerator1.Current as ESignalTimeSeries;
+            if (current.GetAggregation().AggregationType == AggregationType.Daily)
+              current.SetUseCloseOnly(this.myUseCloseOnlyForDailyBars);
+          }
+          while (enumerator1.MoveNext());
+        }
+        IEnumerator enumerator2 = this.myHistoricRecords.Values.GetEnumerator();
+        if (!enumerator2.MoveNext())
+          return;
+        do
+        {
+          (enumerator2.Current as ESignalHistoricRecord).SetUseCloseOnly(this.myUseCloseOnlyForDailyBars);
+        }
+        while (enumerator2.MoveNext());
+      }
+    }
+
+    /// <summary>Gets or sets whether to fix the date to the trading day for NYSE Liffe and CME CBOT Bonds settlement data.</summary>
+    /// <value>true - fix the date to trading day, false - do not fix the date to trading day (leave as is)</value>
+    public virtual bool FixSettleRange
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myFixSettleRange;
+      }
+      [param: MarshalAs(UnmanagedType.U1)] set
+      {
+        if (this.myFixSettleRange == value)
+          return;
+        this.myFixSettleRange = value;
+        IEnumerator enumerator = this.myTimeSeries.Values.GetEnumerator();
+        if (!enumerator.MoveNext())
+          return;
+        do
+        {
+          (enumerator.Current as ESignalTimeSeries).SetFixSettleRange(this.myFixSettleRange);
+        }
+        while (enumerator.MoveNext());
+      }
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.LiveSymbolSearch" /> instance with whose <see cref="P:DalleZo.Avalanche.LiveSymbolSearch.ResultProxies" /> property one can retrieve the results of a symbol search.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Avalanche.LiveSymbolSearch" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.LiveSymbolSearch" />
+    /// <seealso cref="T:DalleZo.Avalanche.ISymbolSearchProxyForUI" />
+    /// <param name="searchType">A character (the value of one of the standard <see cref="T:DalleZo.Avalanche.SymbolSearchTypes" /> or one of the additional search character values in <see cref="!:O:DalleZo.Avalanche.IKit.GetAdditionalSearchDesignators" />) representing the type of search to be done.</param>
+    /// <param name="qry">A <see cref="T:System.String" /> instance representing the search string.</param>
+    /// <param name="hideSessions">A <see cref="T:System.Boolean" /> instance representing whether session records should be excluded from the search results.</param>
+    public virtual LiveSymbolSearch GetSymbolSearchFor([MarshalAs(UnmanagedType.U2)] char searchType, string qry, [MarshalAs(UnmanagedType.U1)] bool hideSessions)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return ESignalSymbolSearchFacet.Instance.GetSymbolSearchFor(searchType, qry, hideSessions);
+    }
+
+    public virtual string[] GetAdditionalSearchDesignators()
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return ESignalSymbolSearchFacet.Instance.GetAdditionalSearchDesignators();
+    }
+
+    public virtual LiveInstrumentSearch GetInstrumentSearchFor(string query)
+    {
+      unsafe
+      {
+        return ESignalLiveInstrumentSearch.Create(this.myEManager, query);
+      }
+    }
+
+    public virtual AdditionalSearch GetAdditionalSearch(string designator)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return ESignalSymbolSearchFacet.Instance.GetAdditionalSearch(designator);
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.LiveFuturesSearch" /> instance with whose <see cref="P:DalleZo.Avalanche.LiveFuturesSearch.ResultProxies" /> property one can retrieve the results of a futures search on a given root.
+    /// </summary>
+    /// <returns>The <see cref="T:DalleZo.Avalanche.LiveFuturesSearch" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.LiveFuturesSearch" />
+    /// <param name="root">A string representing the futures root we are interested in.</param>
+    public virtual LiveFuturesSearch GetFuturesSearchFor(string root)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return ESignalSymbolSearchFacet.Instance.GetFuturesSearchFor(root);
+    }
+
+    /// <summary>
+    /// Gets a <see cref="T:DalleZo.Avalanche.LiveOptionChainSearch" /> instance with whose <see cref="P:DalleZo.Avalanche.LiveOptionChainSearch.ResultProxies" /> property one can retrieve the results of an option chain search on a given symbol.
+    /// </summary>
+    /// <returns>The <see cref="T:DalleZo.Avalanche.LiveOptionChainSearch" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.LiveOptionChainSearch" />
+    /// <param name="symbol">A string representing the symbol we need an option chain search for.</param>
+    public virtual unsafe LiveOptionChainSearch GetOptionChainSearchFor(string symbol)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return (LiveOptionChainSearch) new ESignalOptionChainSearch(this.myEManager, ESignalSymbolNameSegmenter.ExtractRoot(symbol), symbol);
+    }
+
+    /// <summary>
+    /// Gets an <see cref="T:DalleZo.Avalanche.IFuturesChain" /> instance with whose <see cref="P:DalleZo.Avalanche.IFuturesChain.Categories" /> and <see cref="P:DalleZo.Avalanche.IFuturesChain.Roots" /> properties one can access the names of futures categories and roots available.
+    /// </summary>
+    /// <returns>An <see cref="T:DalleZo.Avalanche.IFuturesChain" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.IFuturesChain" />
+    /// <param name="root">A <see cref="T:System.String" /> instance representing the futures root whose expiration chain is being retrieved.</param>
+    public virtual unsafe IFuturesChain GetFuturesChainFor(string root)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return (IFuturesChain) new ESignalFuturesChain(this.myEManager, root);
+    }
+
+    /// <summary>
+    /// Gets an <see cref="T:DalleZo.Avalanche.IOptionChain" /> instance with whose <see cref="P:DalleZo.Avalanche.IOptionChain.Categories" /> and <see cref="P:DalleZo.Avalanche.IOptionChain.Roots" /> properties one can access the names of options categories and roots available.
+    /// </summary>
+    /// <returns>An <see cref="T:DalleZo.Avalanche.IOptionChain" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Avalanche.IOptionChain" />
+    /// <param name="root">A <see cref="T:System.String" /> instance representing the futures root whose expiration chain is being retrieved.</param>
+    public virtual IOptionChain GetOptionChainFor(string root)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      return (IOptionChain) new ESignalOptionChain(root);
+    }
+
+    /// <summary>Gets a <see cref="T:DalleZo.Utility.SymbolValidityChecker" /> instance that can be used to check the validity of symbol string supplied to a symbol search method.</summary>
+    /// <returns>A <see cref="T:DalleZo.Utility.SymbolValidityChecker" /> instance.</returns>
+    /// <seealso cref="T:DalleZo.Utility.SymbolValidityChecker" />
+    public virtual SymbolValidityChecker GetSymbolValidityChecker()
+    {
+      return (SymbolValidityChecker) new SymbolValidityChecker_Encoding((SymbolValidityChecker) new ESignalSymbolValidityChecker());
+    }
+
+    public virtual NewsCollection GetNewsCollectionFor(NewsFilter filter)
+    {
+      ESignalNewsCollection esignalNewsCollection = new ESignalNewsCollection(this, filter);
+      this.myNewsCollections.Add((object) esignalNewsCollection);
+      return (NewsCollection) esignalNewsCollection;
+    }
+
+    public virtual NewsBody GetNewsBodyFor(NewsStory story)
+    {
+      ESignalNewsStory esignalNewsStory = story as ESignalNewsStory;
+      if (esignalNewsStory == null)
+        return (NewsBody) null;
+      esignalNewsStory.SetKit(this);
+      NewsBody body = esignalNewsStory.Body;
+      this.myNewsBodies.Add((object) body);
+      return body;
+    }
+
+    public virtual NewsServerInfo GetNewsServerInfo()
+    {
+      if (this.myNewsServerInfo == null)
+        this.myNewsServerInfo = new ESignalNewsServerInfo(this);
+      return (NewsServerInfo) this.myNewsServerInfo;
+    }
+
+    public virtual NewsFilter CreateDefaultFilter()
+    {
+      return (NewsFilter) new MDSNewsFilter();
+    }
+
+    public virtual NewsField[] GetVisibleFields()
+    {
+      return new NewsField[4]
+      {
+        StandardNewsFields.HEADLINE,
+        StandardNewsFields.SERVICE,
+        StandardNewsFields.SYMBOL,
+        StandardNewsFields.TIME
+      };
+    }
+
+    public static string NewsBodyServerURL
+    {
+      get
+      {
+        return ESignalKit.ourNewsBodyServerUrl;
+      }
+    }
+
+    /// <exclude />
+    public static void GenerateTestException()
+    {
+      Module1.GenerateTestMiniDumpException();
+    }
+
+    /// <summary>
+    /// Gets a snapshot of trading history for the last N bars in the past for the specified symbol.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesSnapshot" /> instance containing the requested trading history.</returns>
+    /// <param name="symbol">The <see cref="T:DalleZo.Avalanche.SymbolName" /> instance representing the symbol whose trading history is being requested.</param>
+    /// <param name="aggregation">The <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.Aggregation" /> instance representing the type of bars being requested.</param>
+    /// <param name="count">The number of bars of the specified aggregation type that should be included in the snapshot starting with the most recent.</param>
+    public virtual TimeSeriesSnapshot GetTail(SymbolName symbol, Aggregation aggregation, int count)
+    {
+      ESignalKit esignalKit = this;
+      SymbolName symbol1 = symbol;
+      Aggregation aggregation1 = aggregation;
+      int count1 = count;
+      // A default DateTime for both ends marks a tail request by count. GetRange passes -1 as the
+      // count instead.
+      DateTime from = new DateTime();
+      DateTime to = from;
+      return (TimeSeriesSnapshot) new ESignalTimeSeriesSnapshot(esignalKit, symbol1, aggregation1, count1, from, to);
+    }
+
+    /// <summary>
+    /// Gets a snapshot of trading history for the specified symbol for the specified range of bars.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesSnapshot" /> instance containing the requested trading history.</returns>
+    /// <param name="symbol">The <see cref="T:DalleZo.Avalanche.SymbolName" /> instance representing the symbol whose trading history is being requested.</param>
+    /// <param name="aggregation">The <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.Aggregation" /> instance representing the type of bars being requested.</param>
+    /// <param name="from">The first <see cref="T:System.DateTime" /> in the range of historical data.</param>
+    /// <param name="to">The last <see cref="T:System.DateTime" /> in the range of historical data.</param>
+    public virtual TimeSeriesSnapshot GetRange(SymbolName symbol, Aggregation aggregation, DateTime from, DateTime to)
+    {
+      return (TimeSeriesSnapshot) new ESignalTimeSeriesSnapshot(this, symbol, aggregation, -1, from, to);
+    }
+
+    /// <summary>
+    /// Gets an <see cref="T:DalleZo.Utility.IDebugTextItem" /> instance that can be used to log debugging information.
+    /// </summary>
+    /// <returns>A <see cref="T:DalleZo.Utility.IDebugTextItem" /> instance.</returns>
+    /// <param name="root">A <see cref="T:System.String" /> instance.</param>
+    public virtual IDebugTextItem GetDebugChainItemFor(string root)
+    {
+      return (IDebugTextItem) new ESignalDebugChain(root);
+    }
+
+    /// <summary>
+    /// Gets <see cref="T:DalleZo.Avalanche.WeatherMapSuite.IWeatherMap" /> instance representing the weather map with a specified name.
+    /// </summary>
+    /// <returns>The <see cref="T:DalleZo.Avalanche.WeatherMapSuite.IWeatherMap" /> instance representing the specified weather map.</returns>
+    /// <param name="mapName">The name of the IWeatherMap being requested.</param>
+    public virtual IWeatherMap GetWeatherMapFor(string mapName)
+    {
+      Param.NotNull((object) mapName);
+      return this.myWeatherMapFacet.GetWeatherMapFor(mapName);
+    }
+
+    /// <summary>
+    /// Gets the available <see cref="P:DalleZo.Avalanche.WeatherMapSuite.WeatherMapInfo.CategoryName" /> values.
+    /// </summary>
+    /// <returns>An array of strings representing the available <see cref="P:DalleZo.Avalanche.WeatherMapSuite.WeatherMapInfo.CategoryName" /> values.</returns>
+    /// <param name="enabledOnly">A boolean value indicating whether to include only enabled weather maps in the results of the query.</param>
+    public virtual string[] GetWeatherMapCategories([MarshalAs(UnmanagedType.U1)] bool enabledOnly)
+    {
+      return this.myWeatherMapFacet.GetWeatherMapCategories(enabledOnly);
+    }
+
+    /// <summary>
+    /// Gets an array of string representing the available MapName values.
+    /// </summary>
+    /// <returns>The array of strings representing the available MapName values.</returns>
+    /// <param name="enabledOnly">A boolean value indicating whether to include only enabled weather maps in the results of the query.</param>
+    public virtual string[] GetWeatherMapNames([MarshalAs(UnmanagedType.U1)] bool enabledOnly)
+    {
+      return this.myWeatherMapFacet.GetWeatherMapNames(enabledOnly);
+    }
+
+    /// <summary>
+    /// Gets the results of a query for the list of <see cref="T:DalleZo.Avalanche.WeatherMapSuite.WeatherMapInfo" /> objects
+    /// whose CategoryName property exactly matches the specified category name.
+    /// </summary>
+    /// <returns>An array of strings representing the available MapName values.</returns>
+    /// <param name="categoryName">A string specifying the exact value that we're looking for as the CategoryName property of the objects we are interested in.</param>
+    /// <param name="enabledOnly">A boolean value indicating whether to include only enabled weather maps in the results of the query.</param>
+    public virtual string[] GetWeatherMapNamesFor(string categoryName, [MarshalAs(UnmanagedType.U1)] bool enabledOnly)
+    {
+      Param.NotNull((object) categoryName);
+      return this.myWeatherMapFacet.GetWeatherMapNamesFor(categoryName, enabledOnly);
+    }
+
+    /// <summary>
+    /// Gets a boolean value indicating whether this Kit has downloaded a weather map list yet since being opened.
+    /// </summary>
+    /// <returns>The boolean value.</returns>
+    public virtual bool IsMapListDownloaded
+    {
+      [return: MarshalAs(UnmanagedType.U1)] get
+      {
+        return this.myWeatherMapFacet.IsMapListDownloaded;
+      }
+    }
+
+    /// <summary>
+    /// Gets or sets the URL of the Weather Map info file.
+    /// </summary>
+    /// <returns>The URL.</returns>
+    public string WeatherMapInfoUrl
+    {
+      get
+      {
+        return this.myWeatherMapInfoUrl;
+      }
+      set
+      {
+        // The comparison ignores case, so a change of case alone does not rebuild the weather map
+        // facet.
+        if (string.Compare(this.myWeatherMapInfoUrl, value, true) == 0)
+          return;
+        this.myWeatherMapInfoUrl = value;
+        this.initWeatherMaps();
+      }
+    }
+
+    /// <summary>Gets an instance of <see cref="T:DalleZo.Avalanche.IWorkdayChecker" /> that is used by `Kit`
+    /// object of the facet to get access to workday data.</summary>
+    /// <returns>Instance of <see cref="T:DalleZo.Avalanche.IWorkdayChecker" />.</returns>
+    public virtual IWorkdayChecker GetWorkdayCheckerFor(SymbolName symbolName)
+    {
+      // An existing proxy for the symbol is reused before a new one is built.
+      IWorkdayChecker instanceOfProxy = WorkdayCheckerImplProxy.Reuse(symbolName);
+      if (instanceOfProxy == null)
+        instanceOfProxy = WorkdayCheckerImplProxy.Create(symbolName, this.GetWorkdayCheckerFor_Inner(symbolName));
+      return instanceOfProxy;
+    }
+
+    public virtual IVWAPCalc GetVWAPCalcFor(SymbolName s, DateTime from, DateTime to, double minPrice, double maxPrice, int minSize, int maxSize)
+    {
+      if (this.IsQuotesOnlySymbol(s))
+        return (IVWAPCalc) null;
+      unsafe
+      {
+        // The symbol is upper-cased here but not trimmed, unlike GetTimeSeriesFor.
+        SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+        return (IVWAPCalc) new ESignalVWAPCalc(this.myEManager, snRequest, from, to, minPrice, maxPrice, minSize, maxSize);
+      }
+    }
+
+    internal unsafe EManager* GetEManager()
+    {
+      return this.myEManager;
+    }
+
+    internal void NewsCollectionRemoved(ESignalNewsCollection collection)
+    {
+      this.myNewsCollections.Remove((object) collection);
+    }
+
+    internal void NewsBodyRemoved(ESignalNewsBody body)
+    {
+      this.myNewsBodies.Remove((object) body);
+    }
+
+    /// <exclude />
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal bool IsRecordClearedDown(ESignalRecord record, DateTime lastTime)
+    {
+      SymbolName symbolName = record.SymbolName;
+      ESignalSymbolNameSegmenter nameSegmenter = new ESignalSymbolNameSegmenter(symbolName.Decoded.Replace("#F", ""));
+      int typeId = ((InstrumentType) record.ReadField(StandardRecordFields.TYPE)).TypeID;
+      string key = nameSegmenter.Root + nameSegmenter.Remaining + ":" + (object) typeId;
+      if (!this.myClearDownMap.Contains((object) key))
+        return false;
+      ClearDownInfo clearDownInfo = (ClearDownInfo) this.myClearDownMap[(object) key];
+      // The exchange offset is computed lazily, the first time it is needed, from the UTC offset
+      // at that moment. The time-zone object is released right after.
+      if (clearDownInfo.TimeZoneOffsetValid == 0)
+      {
+        TimeZoneOffset timeZoneOffsetFor = this.GetTimeZoneOffsetFor(symbolName);
+        DateTime utcNow = DateTime.UtcNow;
+        TimeSpan offsetFromUtc = timeZoneOffsetFor.GetOffsetFromUTC(utcNow);
+        clearDownInfo.TimeZoneOffset = (int) offsetFromUtc.TotalMinutes;
+        timeZoneOffsetFor.DecrementRefCount();
+      }
+      DateTime utcNow1 = DateTime.UtcNow;
+      return clearDownInfo.ShouldClearDown(utcNow1, lastTime);
+    }
+
+    /// <summary>
+    /// This handler detects a rising edge per channel (news, quotes, market depth), going from not
+    /// connected to connected. Only on that transition does it start the delayed reconnect.
+    /// Repeated connected notifications only refresh the stored flag, so the timers are not
+    /// restarted.
+    /// </summary>
+    protected void OnConnectionStatusChanged(@DalleZo.Avalanche.KitSupport.IConnectionStatus statusSource, EConnectionStatus status)
+    {
+      if (this.ConnectionStatusChanged != null)
+        this.ConnectionStatusChanged(((@DalleZo.Avalanche.KitSupport.IConnectionStatus) this), status);
+      if (!this.myIsNewsConnected && this.myStatusConverter.IsNewsConnected())
+      {
+        this.myIsNewsConnected = true;
+        this.StartNewsConnectedDelayTimer();
+      }
+      else
+        this.myIsNewsConnected = this.myStatusConverter.IsNewsConnected();
+      if (!this.myIsQuotesConnected && this.myStatusConverter.IsQuotesConnected())
+      {
+        // Records are reconnected straight away. Time series follow about a second later through
+        // the quotes delay timer, so the two always happen in that order.
+        this.myIsQuotesConnected = true;
+        this.ReconnectRecords();
+        this.StartQuotesConnectedDelayTimer();
+      }
+      else
+        this.myIsQuotesConnected = this.myStatusConverter.IsQuotesConnected();
+      if (!this.myIsMDConnected && this.myStatusConverter.IsMDConnected())
+      {
+        this.myIsMDConnected = true;
+        this.StartMarketDepthConnectedDelayTimer();
+      }
+      else
+        this.myIsMDConnected = this.myStatusConverter.IsMDConnected();
+      // An alternate login is handled by posting to the message queue, so the dialog opens outside
+      // this status callback.
+      if (status != EConnectionStatus.SUCCESSFUL_ALTERNATE_LOGIN)
+        return;
+      MessageQueuePoster.Post((Delegate) new VoidFunction(this.OnAlternateLogin));
+    }
+
+    /// <summary>
+    /// The dialog only appears in the host executable whose name ends with "avalancheui.exe". Any
+    /// other host ignores alternate logins.
+    /// </summary>
+    protected void OnAlternateLogin()
+    {
+      if (!Application.ExecutablePath.ToLower().EndsWith("avalancheui.exe"))
+        return;
+      // myInsideAltLoginDialog stops a second posted call from opening another dialog while one is
+      // showing. The loop shows the dialog again only if the user chose neither Retry nor a
+      // successful exit.
+      while (!this.myInsideAltLoginDialog)
+      {
+        this.myInsideAltLoginDialog = true;
+        this.Disconnect(false);
+        AlternateLoginDialog alternateLoginDialog = new AlternateLoginDialog();
+        DialogResult dialogResult = alternateLoginDialog.ShowDialog((IWin32Window) Form.ActiveForm);
+        alternateLoginDialog.Dispose();
+        this.myInsideAltLoginDialog = false;
+        if (dialogResult == DialogResult.Retry)
+        {
+          // Assigning the parameters to themselves goes through the setter, which reapplies them
+          // and so starts a fresh login.
+          this.KitParameters = this.KitParameters;
+          return;
+        }
+        if (this.ExitMainApp())
+          return;
+      }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    protected bool ExitMainApp()
+    {
+      // The exit command is found by reflection on the host executable. It throws if that type or
+      // static method is missing, and the cast assumes the method returns a bool.
+      return (bool) Assembly.LoadFile(Application.ExecutablePath).GetType("AvalancheUI.ApplicationMain").GetMethod("OnExitApplicationCommandIssued", BindingFlags.Static | BindingFlags.Public).Invoke((object) null, new object[0]);
+    }
+
+    private int WriteWinrosPrivateProfileString(string keyName, string val, int localini)
+    {
+      if (localini == 0)
+      {
+        // Calling WritePrivateProfileStringA with all-null arguments flushes the cached INI file
+        // before the real write. A localini value of 0 writes to "winros.ini" by bare name; any
+        // other value writes to the copy beside this assembly.
+        Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, "winros.ini");
+        return Module1.WritePrivateProfileStringA("winros", keyName, val, "winros.ini");
+      }
+      string executingAssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\winros.ini";
+      Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, executingAssemblyPath);
+      return Module1.WritePrivateProfileStringA("winros", keyName, val, executingAssemblyPath);
+    }
+
+    private int WriteWinsigPrivateProfileString(string keyName, string val, int localini)
+    {
+      if (localini == 0)
+      {
+        // Same flush-then-write pattern as the winros variant, using section "WsApp" of
+        // winsig.ini.
+        Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, "winsig.ini");
+        return Module1.WritePrivateProfileStringA("WsApp", keyName, val, "winsig.ini");
+      }
+      string executingAssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\winsig.ini";
+      Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, executingAssemblyPath);
+      return Module1.WritePrivateProfileStringA("WsApp", keyName, val, executingAssemblyPath);
+    }
+
+    protected void OnNewsConnectedDelayed(object source, EventArgs e)
+    {
+      if (this.myNewsConnectedDelayTimer != null)
+      {
+        this.myNewsConnectedDelayTimer.Stop();
+        this.myNewsConnectedDelayTimer.Dispose();
+        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+      }
+      int index1 = 0;
+      if (0 < this.myNewsCollections.Count)
+      {
+        do
+        {
+          (this.myNewsCollections[index1] as ESignalNewsCollection).ConnectedToTheServer();
+          checked { ++index1; }
+        }
+        while (index1 < this.myNewsCollections.Count);
+      }
+      int index2 = 0;
+      if (0 >= this.myNewsBodies.Count)
+        return;
+      do
+      {
+        (this.myNewsBodies[index2] as ESignalNewsBody).ConnectedToTheServer();
+        checked { ++index2; }
+      }
+      while (index2 < this.myNewsBodies.Count);
+    }
+
+    private void StartNewsConnectedDelayTimer()
+    {
+      if (this.myNewsConnectedDelayTimer != null)
+      {
+        this.myNewsConnectedDelayTimer.Stop();
+        this.myNewsConnectedDelayTimer.Dispose();
+        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+      }
+      // This is a one-shot timer of 1000 ms. It is restarted from scratch on each reconnect edge,
+      // so a burst of status changes produces a single callback a second after the last one.
+      CommonTimer commonTimer = new CommonTimer(1000, new EventHandler(this.OnNewsConnectedDelayed));
+      this.myNewsConnectedDelayTimer = commonTimer;
+      commonTimer.Circular = false;
+      this.myNewsConnectedDelayTimer.Start();
+    }
+
+    private void StopNewsConnectedDelayTimer()
+    {
+      if (this.myNewsConnectedDelayTimer == null)
+        return;
+      this.myNewsConnectedDelayTimer.Stop();
+      this.myNewsConnectedDelayTimer.Dispose();
+      this.myNewsConnectedDelayTimer = (CommonTimer) null;
+    }
+
+    protected void OnQuotesConnectedDelayed(object source, EventArgs e)
+    {
+      if (this.myQuotesConnectedDelayTimer != null)
+      {
+        this.myQuotesConnectedDelayTimer.Stop();
+        this.myQuotesConnectedDelayTimer.Dispose();
+        this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+      }
+      this.myIsQuotesConnectedDelayed = true;
+      this.ReconnectTimeSeries();
+    }
+
+    private void StartQuotesConnectedDelayTimer()
+    {
+      if (this.myQuotesConnectedDelayTimer != null)
+      {
+        this.myQuotesConnectedDelayTimer.Stop();
+        this.myQuotesConnectedDelayTimer.Dispose();
+        this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+      }
+      CommonTimer commonTimer = new CommonTimer(1000, new EventHandler(this.OnQuotesConnectedDelayed));
+      this.myQuotesConnectedDelayTimer = commonTimer;
+      commonTimer.Circular = false;
+      this.myQuotesConnectedDelayTimer.Start();
+    }
+
+    private void StopQuotesConnectedDelayTimer()
+    {
+      if (this.myQuotesConnectedDelayTimer == null)
+        return;
+      this.myQuotesConnectedDelayTimer.Stop();
+      this.myQuotesConnectedDelayTimer.Dispose();
+      this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+    }
+
+    protected void OnMarketDepthConnectedDelayed(object source, EventArgs e)
+    {
+      if (this.myMarketDepthConnectedDelayTimer != null)
+      {
+        this.myMarketDepthConnectedDelayTimer.Stop();
+        this.myMarketDepthConnectedDelayTimer.Dispose();
+        this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+      }
+      this.myIsMDConnectedDelayed = true;
+      this.ReconnectMarketDepth();
+    }
+
+    private void StartMarketDepthConnectedDelayTimer()
+    {
+      if (this.myMarketDepthConnectedDelayTimer != null)
+      {
+        this.myMarketDepthConnectedDelayTimer.Stop();
+        this.myMarketDepthConnectedDelayTimer.Dispose();
+        this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+      }
+      CommonTimer commonTimer = new CommonTimer(1000, new EventHandler(this.OnMarketDepthConnectedDelayed));
+      this.myMarketDepthConnectedDelayTimer = commonTimer;
+      commonTimer.Circular = false;
+      this.myMarketDepthConnectedDelayTimer.Start();
+    }
+
+    private void StopMarketDepthConnectedDelayTimer()
+    {
+      if (this.myMarketDepthConnectedDelayTimer == null)
+        return;
+      this.myMarketDepthConnectedDelayTimer.Stop();
+      this.myMarketDepthConnectedDelayTimer.Dispose();
+      this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+    }
+
+    private bool myIsNewsConnected;
+    private CommonTimer myNewsConnectedDelayTimer;
+    private bool myIsQuotesConnected;
+    private bool myIsQuotesConnectedDelayed;
+    private CommonTimer myQuotesConnectedDelayTimer;
+    private bool myIsMDConnected;
+    private bool myIsMDConnectedDelayed;
+    private CommonTimer myMarketDepthConnectedDelayTimer;
+
+    protected void OnEnablementsChanged(string category, EnablementInfo[] enablements)
+    {
+      this.myEnablements[(object) category] = (object) enablements;
+      ArrayList arrayList = this.myEnablementInfoSearches[(object) category] as ArrayList;
+      if (arrayList != null && arrayList.Count > 0)
+      {
+        // Each waiting search gets the data and then drops the reference it took in
+        // GetEnablementInfoSearchFor. The list is cleared afterwards, so a later update for the
+        // same category does not notify or release the same searches twice.
+        int index = 0;
+        if (0 < arrayList.Count)
+        {
+          do
+          {
+            ESignalLiveEnablementInfoSearch enablementInfoSearch = arrayList[index] as ESignalLiveEnablementInfoSearch;
+            enablementInfoSearch.EnablementInfoArrived(enablements);
+            enablementInfoSearch.DecrementRefCount();
+            checked { ++index; }
+          }
+          while (index < arrayList.Count);
+        }
+        arrayList.Clear();
+      }
+      // Only the "enhancements" category triggers the product entitlement check. Other categories
+      // just store their data and notify any waiting searches.
+      if (string.Compare(category, "enhancements") != 0)
+        return;
+      string myDnHash = this.myDNHash;
+      if (myDnHash == null)
+        return;
+      // Some credential-hash pairs, or one hash on its own, pass when either Entitlement2 or
+      // Entitlement3 is set. Every other case falls through and needs Entitlement1. A missing
+      // myDNHash returns early above, so no entitlement check runs until that hash is known.
+      if (string.Compare(myDnHash, "4114cff6bb321ed242f0664d640dbe9f") == 0 && string.Compare(this.myENHash, "2579eab68f080dcb743311396471db39") == 0 || string.Compare(this.myDNHash, "65fb01f1fa9a87b05d927549da03f791") == 0 && string.Compare(this.myENHash, "8fbcd3d34ba8b72154f1b5abebefe593") == 0 || string.Compare(this.myDNHash, "056e9eebd4e36f55480d43b206bd205f") == 0)
+      {
+        ConnectionStatusConverter statusConverter = this.myStatusConverter;
+        if (statusConverter.Entitlement2 || statusConverter.Entitlement3)
+          return;
+      }
+      if (this.myStatusConverter.Entitlement1)
+        return;
+      // The flag is set before posting, so the message box and disconnect run later on the
+      // message-queue thread rather than inside this status callback.
+      this.myNotEntitled = true;
+      MessageQueuePoster.Post((Delegate) new VoidFunction(this.AppNotEntitled));
+    }
+
+    private void AppNotEntitled()
+    {
+      ConnectionStatusConverter connectionStatusConverter = this.myStatusConverter;
+      if (connectionStatusConverter != null)
+        connectionStatusConverter.SetDisconnectedBadCredentials();
+      // The message box is shown at most once per kit instance. Later not-entitled events still
+      // mark the status as bad credentials, but they do not disconnect again.
+      if (this.myNotEntitledMessageShown)
+        return;
+      this.myNotEntitledMessageShown = true;
+      int num = (int) MessageBox.Show((IWin32Window) null, "Not Entitled for Product", "Avalanche Framework");
+      this.Disconnect(false);
+    }
+
+    private RecordSnapshotProxy GetRecordForInternal(SymbolName s, [MarshalAs(UnmanagedType.U1)] bool isSnapshot)
+    {
+      return new RecordSnapshotProxy(new GetRecordForDelegate(this.GetRecordForInternal_Inner), s, isSnapshot);
+    }
+
+    private void OnRandomAccessTimeSeriesDisposed(EsigRandomAccessTimeSeries ts)
+    {
+      DebugHelpers.Assert(this.myRandomAccessTimeSeries.Contains((object) ts));
+      this.myRandomAccessTimeSeries.Remove((object) ts);
+    }
+
+    private void Reconnect()
+    {
+      this.ReconnectTimeSeries();
+      this.ReconnectRecords();
+      this.ReconnectMarketDepth();
+      CCSManager.Instance.ResumeUpdates();
+    }
+
+    /// <summary>
+    /// Lookup keys are upper-cased, so callers may pass a symbol in any case.
+    /// </summary>
+    private ESignalRecord FindExistingRecordFor(SymbolName s, [MarshalAs(UnmanagedType.U1)] bool isThrottled)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+      if (isThrottled)
+      {
+        if (this.myThrottledRecords.ContainsKey((object) snRequest))
+          return this.myThrottledRecords[(object) snRequest] as ESignalRecord;
+      }
+      else if (this.myRecords.ContainsKey((object) snRequest))
+        return this.myRecords[(object) snRequest] as ESignalRecord;
+      return (ESignalRecord) null;
+    }
+
+    private ESignalRecord FindActiveSnapshotFor(SymbolName s)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+      if (this.mySnapshots.ContainsKey((object) snRequest))
+        return this.mySnapshots[(object) snRequest] as ESignalRecord;
+      return (ESignalRecord) null;
+    }
+
+    private void RemoveActiveSnapshotFor(SymbolName s)
+    {
+      Param.Check(MessageQueuePoster.IsPostingThread);
+      SymbolName key = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+      if (!this.mySnapshots.ContainsKey((object) key))
+        return;
+      this.mySnapshots.Remove((object) key);
+    }
+
+    private unsafe void DisconnectRecords([MarshalAs(UnmanagedType.U1)] bool shutDown, [MarshalAs(UnmanagedType.U1)] bool disconnectEManager)
+    {
+      // The enumerator of a Hashtable throws InvalidOperationException when the table changes
+      // during the walk, for example when a record is disposed and removes itself. In that case
+      // the walk restarts from the beginning, so already visited entries may be handled again.
+      IEnumerator enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator1.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          // After a restart the result of MoveNext is ignored. If the table has become empty,
+          // Current is read from an enumerator that has no element.
+          enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+          enumerator1.MoveNext();
+        }
+        ESignalRecord current1 = enumerator1.Current as ESignalRecord;
+        // On shutdown nothing is disconnected. Instead, any record whose reference count is still
+        // above 1 is reported as a leak in the debug output.
+        if (!shutDown)
+        {
+          current1.Disconnect();
+          if (disconnectEManager)
+            current1.SetEManager(null);
+        }
+        else if (current1.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) current1.SymbolName).ToString()));
+      }
+      IEnumerator enumerator2 = this.myRecords.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator2.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator2 = this.myRecords.Values.GetEnumerator();
+          enumerator2.MoveNext();
+        }
+        ESignalRecord current2 = enumerator2.Current as ESignalRecord;
+        if (!shutDown)
+        {
+          current2.Disconnect();
+          if (disconnectEManager)
+            current2.SetEManager(null);
+        }
+        else if (current2.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) current2.SymbolName).ToString()));
+      }
+      IEnumerator enumerator3 = this.mySnapshots.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator3.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator3 = this.mySnapshots.Values.GetEnumerator();
+          enumerator3.MoveNext();
+        }
+        ESignalRecord current3 = enumerator3.Current as ESignalRecord;
+        if (!shutDown)
+        {
+          current3.Disconnect();
+          if (disconnectEManager)
+            current3.SetEManager(null);
+        }
+        else if (current3.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord Snapshot leak: {0}", (object) ((object) current3.SymbolName).ToString()));
+      }
+      IEnumerator enumerator4 = this.myHistoricRecords.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator4.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator4 = this.myHistoricRecords.Values.GetEnumerator();
+          enumerator4.MoveNext();
+        }
+        ESignalHistoricRecord current4 = enumerator4.Current as ESignalHistoricRecord;
+        if (!shutDown)
+        {
+          current4.Disconnect();
+          if (disconnectEManager)
+            current4.SetEManager(null);
+        }
+        else if (current4.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalHistoricRecord leak: {0}", (object) ((object) current4.SymbolName).ToString()));
+      }
+    }
+
+    /// <summary>
+    /// Throttled and plain records are reattached and then nudged by reading LAST. Snapshots are
+    /// instead fully reconnected through Connect.
+    /// </summary>
+    private unsafe void ReconnectRecords()
+    {
+      IEnumerator enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator1.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+          enumerator1.MoveNext();
+        }
+        ESignalRecord esignalRecord1 = enumerator1.Current as ESignalRecord;
+        esignalRecord1.SetEManager(this.myEManager);
+        esignalRecord1.ReadField(StandardRecordFields.LAST);
+      }
+      IEnumerator enumerator2 = this.myRecords.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator2.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator2 = this.myRecords.Values.GetEnumerator();
+          enumerator2.MoveNext();
+        }
+        ESignalRecord current = enumerator2.Current as ESignalRecord;
+        current.SetEManager(this.myEManager);
+        current.ReadField(StandardRecordFields.LAST);
+      }
+      IEnumerator enumerator3 = this.mySnapshots.Values.GetEnumerator();
+      while (true)
+      {
+        try
+        {
+          if (!enumerator3.MoveNext())
+            break;
+        }
+        catch (InvalidOperationException)
+        {
+          enumerator3 = this.mySnapshots.Values.GetEnumerator();
+          enumerator3.MoveNext();
+        }
+        ESignalRecord esignalRecord = enumerator3.Current as ESignalRecord;
+        esignalRecord.SetEManager(this.myEManager);
+        esignalRecord.Connect();
+      }
+    }
+
+    /// <summary>
+    /// At shutdown each news collection loses its reference. Otherwise it is only disconnected.
+    /// </summary>
+    private void DisconnectNews([MarshalAs(UnmanagedType.U1)] bool shutDown, [MarshalAs(UnmanagedType.U1)] bool disconnectEManager)
+    {
+      if (this.myNewsConnectedDelayTimer != null)
+      {
+        this.myNewsConnectedDelayTimer.Stop();
+        this.myNewsConnectedDelayTimer.Dispose();
+        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+      }
+      int index = 0;
+      if (0 >= this.myNewsCollections.Count)
+        return;
+      do
+      {
+        ESignalNewsCollection esignalNewsCollection1 = this.myNewsCollections[index] as ESignalNewsCollection;
+        if (shutDown)
+          esignalNewsCollection1.DecrementRefCount();
+        else
+          esignalNewsCollection1.Disconnect();
+        checked { ++index; }
+      }
+      while (index < this.myNewsCollections.Count);
+    }
+
+    private void ReconnectNews()
+    {
+    }
+
+    private void DisconnectTimeSeries([MarshalAs(UnmanagedType.U1)] bool shutDown, [MarshalAs(UnmanagedType.U1)] bool disconnectEManager)
+    {
+      // At shutdown the time series are left alone, and the same holds for market depth.
+      if (shutDown)
+        return;
+      IEnumerator enumerator = this.myTimeSeries.Values.GetEnumerator();
+      if (enumerator.MoveNext())
+      {
+        do
+        {
+          ESignalTimeSeries current = enumerator.Current as ESignalTimeSeries;
+          current.Disconnect();
+          if (disconnectEManager)
+            unsafe { current.SetEManager((EManager*) 0); }
+        }
+        while (enumerator.MoveNext());
+      }
+      IEnumerator enumeratorOfTimeSeries = this.myRandomAccessTimeSeries.GetEnumerator();
+      if (!enumeratorOfTimeSeries.MoveNext())
+        return;
+      do
+      {
+        EsigRandomAccessTimeSeries current = enumeratorOfTimeSeries.Current as EsigRandomAccessTimeSeries;
+        current.Disconnect();
+        if (disconnectEManager)
+          unsafe { current.SetEManager((EManager*) 0); }
+      }
+      while (enumeratorOfTimeSeries.MoveNext());
+    }
+
+    private void ReconnectTimeSeries()
+    {
+      IEnumerator enumerator1 = this.myTimeSeries.Values.GetEnumerator();
+      if (enumerator1.MoveNext())
+      {
+        do
+        {
+          ESignalTimeSeries current = enumerator1.Current as ESignalTimeSeries;
+          unsafe { current.SetEManager(this.myEManager); }
+          current.Reconnect();
+        }
+        while (enumerator1.MoveNext());
+      }
+      IEnumerator enumeratorOfTimeSeries = this.myRandomAccessTimeSeries.GetEnumerator();
+      if (enumeratorOfTimeSeries.MoveNext())
+      {
+        do
+        {
+          EsigRandomAccessTimeSeries current = enumeratorOfTimeSeries.Current as EsigRandomAccessTimeSeries;
+          unsafe { current.SetEManager(this.myEManager); }
+          current.Reconnect();
+        }
+        while (enumeratorOfTimeSeries.MoveNext());
+      }
+      // Historic records only get the manager pointer back. No reconnect call is made on them
+      // here.
+      IEnumerator enumeratorOfHRs = this.myHistoricRecords.Values.GetEnumerator();
+      if (!enumeratorOfHRs.MoveNext())
+        return;
+      do
+      {
+        ESignalHistoricRecord current = enumeratorOfHRs.Current as ESignalHistoricRecord;
+        unsafe { current.SetEManager(this.myEManager); }
+      }
+      while (enumeratorOfHRs.MoveNext());
+    }
+
+    private void DisconnectMarketDepth([MarshalAs(UnmanagedType.U1)] bool shutDown, [MarshalAs(UnmanagedType.U1)] bool disconnectEManager)
+    {
+      if (shutDown)
+        return;
+      IEnumerator enumerator = this.myMDInfos.Values.GetEnumerator();
+      if (!enumerator.MoveNext())
+        return;
+      do
+      {
+        ESignalMarketDepth current = enumerator.Current as ESignalMarketDepth;
+        current.Disconnect();
+        if (disconnectEManager)
+          unsafe { current.SetEManager((EManager*) 0); }
+      }
+      while (enumerator.MoveNext());
+    }
+
+    private void ReconnectMarketDepth()
+    {
+      IEnumerator enumerator = this.myMDInfos.Values.GetEnumerator();
+      if (!enumerator.MoveNext())
+        return;
+      do
+      {
+        ESignalMarketDepth current = enumerator.Current as ESignalMarketDepth;
+        unsafe { current.SetEManager(this.myEManager); }
+        current.Connect();
+      }
+      while (enumerator.MoveNext());
+    }
+
+    /// <summary>
+    /// This walks a copy of the table's values, so the removal pass below never changes the
+    /// collection being enumerated. The removal uses newly built keys, so it depends on
+    /// SymbolAggregationTemplateFilterThrottle equality matching the keys stored in myTimeSeries.
+    /// </summary>
+    private void OnTimeTemplateChanged(string templateName)
+    {
+      ArrayList arrayList1 = new ArrayList(this.myTimeSeries.Values);
+      ArrayList arrayList2 = new ArrayList();
+      int index1 = 0;
+      if (0 < arrayList1.Count)
+      {
+        do
+        {
+          ESignalTimeSeries esignalTimeSeries = arrayList1[index1] as ESignalTimeSeries;
+          if (string.Compare(esignalTimeSeries.TimeTemplate, templateName) == 0)
+          {
+            Aggregation aggregation = esignalTimeSeries.GetAggregation();
+            SymbolName symbol = esignalTimeSeries.Symbol;
+            arrayList2.Add((object) new ESignalKit.SymbolAggregationTemplateFilterThrottle(symbol, aggregation, ((TimeSeries)  esignalTimeSeries).TimeTemplate, ((TimeSeries)  esignalTimeSeries).FilterData, esignalTimeSeries.ExtendSessions, ((TimeSeries)  esignalTimeSeries).IsThrottled));
+          }
+          checked { ++index1; }
+        }
+        while (index1 < arrayList1.Count);
+      }
+      int index2 = 0;
+      if (0 >= arrayList2.Count)
+        return;
+      do
+      {
+        this.myTimeSeries.Remove(arrayList2[index2]);
+        checked { ++index2; }
+      }
+      while (index2 < arrayList2.Count);
+    }
+
+    /// <summary>
+    /// Line 1 of cleartimes.tab is a header and must not be blank. Line 2 must have exactly 11
+    /// tab-separated columns or the whole file is ignored. Parsing stops at the first blank line.
+    /// </summary>
+    private void BuildClearDownInfo()
+    {
+      string filePath = WinrosIniReader.FilePath;
+      this.myClearDownMap = new Hashtable();
+      FileInfo fileInfo = new FileInfo(filePath + "cleartimes.tab");
+      if (!fileInfo.Exists)
+        return;
+      string str1 = (string) null;
+      StreamReader streamReader = (StreamReader) null;
+      try
+      {
+        streamReader = new StreamReader(fileInfo.FullName);
+        str1 = streamReader.ReadToEnd();
+      }
+      catch (Exception)
+      {
+      }
+      finally
+      {
+        if (streamReader != null)
+          streamReader.Close();
+      }
+      if (str1 == null)
+        return;
+      StringReader stringReader = new StringReader(str1);
+      string str2 = stringReader.ReadLine();
+      char[] chArray = new char[1]{ '\t' };
+      if (str2 == null || str2.Trim().Length <= 0)
+      {
+        stringReader.Close();
+        return;
+      }
+      str2 = stringReader.ReadLine();
+      if (str2 == null || str2.Split(chArray).Length != 11)
+      {
+        stringReader.Close();
+        return;
+      }
+      int columnCount = 11;
+      while (str2 != null && str2.Trim().Length > 0)
+      {
+        string[] strArray = str2.Split(chArray);
+        if (strArray.Length == columnCount)
+        {
+          string str3 = strArray[0].Trim();
+          string key1 = strArray[1].Trim();
+          if (key1.CompareTo("NULL") == 0)
+            key1 = (string) null;
+          int num;
+          try
+          {
+            num = int.Parse(strArray[3]);
+          }
+          catch (Exception)
+          {
+            // A row with a non-integer type id is skipped rather than aborting the load. Only the
+            // first row for each key is kept.
+            str2 = stringReader.ReadLine();
+            continue;
+          }
+          string str4 = strArray[2];
+          string[] arrayofStrings = new string[7];
+          int index1 = 0;
+          do
+          {
+            // The last 7 columns, indexes 4 to 10, hold the clear-down times. A blank cell or
+            // "NULL" becomes null.
+            arrayofStrings[index1] = strArray[columnCount - 7 + index1].Trim();
+            if (arrayofStrings[index1].Length == 0 || arrayofStrings[index1].CompareTo("NULL") == 0)
+              arrayofStrings[index1] = (string) null;
+            ++index1;
+          }
+          while (index1 < 7);
+          // The key is root + "-" + exchange (if any) + column 2 + ":" + type id, for example
+          // "ES-CME:5". IsRecordClearedDown builds its key from the segmented symbol and the
+          // record TYPE, and must produce this same shape.
+          string key2 = str3 + (key1 != null ? "-" + key1 : "") + (str4 != null ? str4 : "") + ":" + num.ToString();
+          if (!this.myClearDownMap.ContainsKey((object) key2))
+            this.myClearDownMap.Add((object) key2, (object) new ClearDownInfo(key1, arrayofStrings));
+        }
+        str2 = stringReader.ReadLine();
+      }
+      stringReader.Close();
+    }
+
+    private void OnTimeZoneCheckTimerTick(object source, EventArgs e)
+    {
+      DateTime now = DateTime.UtcNow;
+      // This handler only acts at exactly the top of the hour (UTC minute 0, second 0). That
+      // assumes the timer ticks at least once per second.
+      if (now.Second != 0 || now.Minute != 0)
+        return;
+      bool isDSTChange = false;
+      DateTime utcNow = DateTime.UtcNow;
+      // A change in the local UTC offset is taken to mean a daylight-saving switch. That flag is
+      // passed to every exchange offset object.
+      TimeSpan timeSpan = utcNow.ToLocalTime() - utcNow;
+      if (timeSpan != this.myLocalTZO)
+      {
+        this.myLocalTZO = timeSpan;
+        isDSTChange = true;
+      }
+      IEnumerator enumerator = this.myExchangeTZOs.Values.GetEnumerator();
+      if (!enumerator.MoveNext())
+        return;
+      do
+      {
+        (enumerator.Current as ESignalExchangeTimeZoneOffset).CheckForUpdate(isDSTChange);
+      }
+      while (enumerator.MoveNext());
+    }
+
+    private void BuildVOIShiftInfo()
+    {
+      string filePath = WinrosIniReader.FilePath;
+      this.myVOIShiftMap = new Hashtable();
+      FileInfo fileInfo = new FileInfo(filePath + "voishift.tab");
+      if (!fileInfo.Exists)
+        return;
+      string str1 = (string) null;
+      StreamReader streamReader = (StreamReader) null;
+      try
+      {
+        streamReader = new StreamReader(fileInfo.FullName);
+        str1 = streamReader.ReadToEnd();
+      }
+      catch (Exception)
+      {
+      }
+      finally
+      {
+        if (streamReader != null)
+          streamReader.Close();
+      }
+      if (str1 == null)
+        return;
+      StringReader stringReader = new StringReader(str1);
+      string str2 = stringReader.ReadLine();
+      char[] chArray = new char[1]{ '\t' };
+      // Unlike cleartimes.tab, voishift.tab has no header skip. The first line itself must have 7
+      // columns, and it is then parsed as data.
+      if (str2 == null || str2.Trim().Length <= 0 || str2.Split(chArray).Length != 7)
+      {
+        stringReader.Close();
+        return;
+      }
+      int num1 = 7;
+      while (str2 != null && str2.Trim().Length > 0)
+      {
+        string[] strArray = str2.Split(chArray);
+        if (strArray.Length == num1)
+        {
+          string str3 = strArray[4].Trim();
+          if (str3.CompareTo("NULL") == 0)
+            str3 = (string) null;
+          string str4 = strArray[2].Trim();
+          try
+          {
+            int.Parse(strArray[1]);
+          }
+          catch (Exception)
+          {
+            str2 = stringReader.ReadLine();
+            continue;
+          }
+          string str5 = strArray[3];
+          string str6 = str5 == null ? "" : str5;
+          string str7 = str3 != null ? "-" + str3 : "";
+          // The key is column 2 + "-" + column 4 (exchange, unless "NULL") + column 3, matching
+          // the Root+Remaining key used by GetVOIShiftFor. For example, root "ES", exchange "CME"
+          // and an empty column 3 give "ES-CME".
+          string str8 = str4 + str7 + str6;
+          // A blank cell, or one starting with Y or y, counts as true. Rows where neither flag is
+          // set are not stored, so a lookup miss means no shift.
+          bool flag1 = strArray[5].Length != 0 && !strArray[5].StartsWith("Y") && !strArray[5].StartsWith("y") ? false : true;
+          bool flag2 = strArray[6].Length != 0 && !strArray[6].StartsWith("Y") && !strArray[6].StartsWith("y") ? false : true;
+          if (!this.myVOIShiftMap.ContainsKey((object) str8) && (flag1 || flag2))
+            this.myVOIShiftMap.Add((object) str8, (object) new VOIShiftInfo(flag1, flag2));
+        }
+        str2 = stringReader.ReadLine();
+      }
+      stringReader.Close();
+    }
+
+    private unsafe void GetVOIShiftFor(SymbolName sn, bool* shiftVolume, bool* shiftOpenInterest)
+    {
+      string decoded = sn.Decoded;
+      // Digits just before "!" are cut out together with the "!" itself. So "AB12!XY" becomes
+      // "ABXY" before the #F, #V and #OI suffixes are removed for the lookup.
+      int num1 = decoded.IndexOf("!");
+      if (num1 > 0)
+      {
+        int index = num1;
+        while (Char.IsDigit(decoded, checked (index - 1)))
+        {
+          checked { --index; }
+          // This stops at index 0 so IsDigit never reads before the start of the string.
+          if (index <= 0)
+            break;
+        }
+        if (index < num1)
+          decoded = decoded.Remove(index, checked (num1 - index + 1));
+      }
+      string str1 = "";
+      ESignalSymbolNameSegmenter symbolNameSegmenter = new ESignalSymbolNameSegmenter(decoded.Replace("#F", str1).Replace("#V", str1).Replace("#OI", str1));
+      string key = symbolNameSegmenter.Root + symbolNameSegmenter.Remaining;
+      VOIShiftInfo voiShiftInfo = this.myVOIShiftMap[(object) key] as VOIShiftInfo;
+      if (voiShiftInfo == null)
+      {
+        *shiftVolume = false;
+        *shiftOpenInterest = false;
+      }
+      else
+      {
+        *shiftVolume = voiShiftInfo.ShiftVolume;
+        *shiftOpenInterest = voiShiftInfo.ShiftOpenInterest;
+      }
+    }
+
+    /// <returns>A comma separated list of the quotes only exchange suffixes.</returns>
+    private string BuildQuotesOnlyExchangesList()
+    {
+      FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
+      if (!fileInfo.Exists)
+        return "";
+      string str1 = (string) null;
+      StreamReader streamReader = (StreamReader) null;
+      try
+      {
+        streamReader = new StreamReader(fileInfo.FullName);
+        str1 = streamReader.ReadToEnd();
+      }
+      catch (Exception)
+      {
+      }
+      finally
+      {
+        if (streamReader != null)
+          streamReader.Close();
+      }
+      if (str1 == null)
+        return "";
+      StringReader stringReader = new StringReader(str1);
+      string s = stringReader.ReadLine();
+      StringBuilder stringBuilder = new StringBuilder();
+      bool flag = false;
+      if (s != null)
+      {
+        do
+        {
+          if (!flag)
+          {
+            // Only the lines from the opening tag through the matching closing tag are collected.
+            // Each one must sit on its own line after trimming. The result is then parsed as a
+            // small XML fragment.
+            if (string.Compare(s.Trim(), "<QuoteOnlySuffixes>") == 0)
+            {
+              stringBuilder.Append(s);
+              flag = true;
+            }
+          }
+          else
+          {
+            stringBuilder.Append(s);
+            if (string.Compare(s.Trim(), "</QuoteOnlySuffixes>") == 0)
+              break;
+          }
+          s = stringReader.ReadLine();
+        }
+        while (s != null);
+      }
+      stringReader.Close();
+      if (stringBuilder.Length == 0)
+        return "";
+      XmlDocument xmlDocument = new XmlDocument();
+      // Setting a null resolver prevents any external entities or DTDs from being fetched while
+      // parsing.
+      xmlDocument.XmlResolver = (XmlResolver) null;
+      try
+      {
+        xmlDocument.LoadXml(stringBuilder.ToString());
+      }
+      catch (Exception)
+      {
+        return "";
+      }
+      string str2 = "";
+      // Each child's inner text becomes one suffix, and the suffixes are joined with commas. An
+      // empty result gives an empty array entry after Split in IsQuotesOnlySymbol.
+      XmlNodeList childNodes1 = xmlDocument.FirstChild.ChildNodes;
+      int index = 0;
+      if (0 < childNodes1.Count)
+      {
+        do
+        {
+          if (string.Compare(str2, "") == 0)
+            str2 = childNodes1.Item(index).InnerText;
+          else
+            str2 = str2 + "," + childNodes1.Item(index).InnerText;
+          ++index;
+        }
+        while (index < childNodes1.Count);
+      }
+      return str2;
+    }
+
+    /// <returns>A comma separated list of the virtual:actual exchange pairs.</returns>
+    private string BuildVirtualExchangesList()
+    {
+      FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
+      if (!fileInfo.Exists)
+        return "";
+      string str1 = (string) null;
+      StreamReader streamReader = (StreamReader) null;
+      try
+      {
+        streamReader = new StreamReader(fileInfo.FullName);
+        str1 = streamReader.ReadToEnd();
+      }
+      catch (Exception)
+      {
+      }
+      finally
+      {
+        if (streamReader != null)
+          streamReader.Close();
+      }
+      if (str1 == null)
+        return "";
+      StringReader stringReader = new StringReader(str1);
+      string s = stringReader.ReadLine();
+      StringBuilder stringBuilder = new StringBuilder();
+      bool flag = false;
+      if (s != null)
+      {
+        do
+        {
+          if (!flag)
+          {
+            if (string.Compare(s.Trim(), "<MontageVirtualExchanges>") == 0)
+            {
+              stringBuilder.Append(s);
+              flag = true;
+            }
+          }
+          else
+          {
+            stringBuilder.Append(s);
+            if (string.Compare(s.Trim(), "</MontageVirtualExchanges>") == 0)
+              break;
+          }
+          s = stringReader.ReadLine();
+        }
+        while (s != null);
+      }
+      stringReader.Close();
+      if (stringBuilder.Length == 0)
+        return "";
+      XmlDocument xmlDocument = new XmlDocument();
+      xmlDocument.XmlResolver = (XmlResolver) null;
+      try
+      {
+        xmlDocument.LoadXml(stringBuilder.ToString());
+      }
+      catch (Exception)
+      {
+        return "";
+      }
+      string str2 = "";
+      XmlNodeList childNodes1 = xmlDocument.FirstChild.ChildNodes;
+      int index1 = 0;
+      if (0 < childNodes1.Count)
+      {
+        do
+        {
+          XmlNodeList childNodes2 = childNodes1.Item(index1).ChildNodes;
+          string str3 = (string) null;
+          string str4 = (string) null;
+          int index2 = 0;
+          if (0 < childNodes2.Count)
+          {
+            do
+            {
+              if (string.Compare(childNodes2.Item(index2).Name.ToLower(), "virtualexchange") == 0)
+                str3 = childNodes2.Item(index2).InnerText;
+              else if (string.Compare(childNodes2.Item(index2).Name.ToLower(), "actualexchange") == 0)
+                str4 = childNodes2.Item(index2).InnerText;
+              ++index2;
+            }
+            while (index2 < childNodes2.Count);
+          }
+          // Pairs missing either child are dropped. The output takes the form
+          // "virtual:actual,virtual:actual".
+          if (str3 != null && str4 != null)
+          {
+            if (string.Compare(str2, "") == 0)
+              str2 = str3 + ":" + str4;
+            else
+              str2 = str2 + "," + str3 + ":" + str4;
+          }
+          ++index1;
+        }
+        while (index1 < childNodes1.Count);
+      }
+      return str2;
+    }
+
+    private void initWeatherMaps()
+    {
+      // The old facet is torn down first, so only one facet ever holds the OnMapListChanged
+      // subscription. Listeners are then told the list was replaced.
+      this.deinitWeatherMaps();
+      this.myWeatherMapFacet = new WeatherMapFacet(this.myWeatherMapInfoUrl, (RouteMap) new SimpleRouteMap());
+      this.myWeatherMapFacet.MapListChangedEvent += new WeatherMapFacetEventHandler(this.OnMapListChanged);
+      if (this.MapListChangedEvent == null)
+        return;
+      this.MapListChangedEvent((IWeatherMapFacet) this);
+    }
+
+    private void initWeatherMaps(string wmInfoUrl)
+    {
+      this.myWeatherMapInfoUrl = wmInfoUrl;
+      this.initWeatherMaps();
+    }
+
+    private void deinitWeatherMaps()
+    {
+      if (this.myWeatherMapFacet == null)
+        return;
+      this.myWeatherMapFacet.MapListChangedEvent -= new WeatherMapFacetEventHandler(this.OnMapListChanged);
+      this.myWeatherMapFacet.Dispose();
+      this.myWeatherMapFacet = (WeatherMapFacet) null;
+    }
+
+    private void OnMapListChanged(IWeatherMapFacet source)
+    {
+      if (this.MapListChangedEvent == null)
+        return;
+      this.MapListChangedEvent((IWeatherMapFacet) this);
+    }
+
+    public virtual event ConnectionStatusChangedEvent ConnectionStatusChanged;
+
+    public virtual event WeatherMapFacetEventHandler MapListChangedEvent;
+
+    private Hashtable myEnablements;
+    private Hashtable myEnablementInfoSearches;
+
+    public void OnTimeSeriesDisposed(object ts, EventArgs e)
+    {
+      ESignalTimeSeries esignalTimeSeries1 = ts as ESignalTimeSeries;
+      esignalTimeSeries1.Disposing -= new EventHandler(this.OnTimeSeriesDisposed);
+      ArrayList arrayList = new ArrayList();
+      // Only the first key mapped to this instance is removed. The loop breaks before removing, so
+      // the table is not changed while it is being enumerated.
+      foreach (DictionaryEntry dictionaryEntry in this.myTimeSeries)
+      {
+        ESignalTimeSeries esignalTimeSeries2 = dictionaryEntry.Value as ESignalTimeSeries;
+        if (((object)esignalTimeSeries1) == esignalTimeSeries2)
+        {
+          arrayList.Add(dictionaryEntry.Key);
+          break;
+        }
+      }
+      if (arrayList.Count <= 0)
+        return;
+      this.myTimeSeries.Remove(arrayList[0]);
+    }
+
+    private Hashtable myThrottledRecords;
+    private Hashtable myRecords;
+    private Hashtable mySnapshots;
+    private Hashtable myHistoricRecords;
+    private Hashtable myExchangeTZOs;
+    private bool myThrottleRecordUpdates;
+    private bool myThrottleTimeSeriesUpdates;
+    private ESignalKitParameters myKitParameters;
+    private unsafe EManager* myEManager;
+    private unsafe IMarketInfo* myMarketInfo;
+    private ConnectionStatusConverter myStatusConverter;
+    private unsafe ESignalConnectionStatusListener* myStatusListener;
+    private CommonTimer myTimeZoneCheckTimer;
+    private TimeSpan myLocalTZO;
+    private bool myGaplessIntraday;
+    private bool myUseCloseOnlyForDailyBars;
+    private bool myFixSettleRange;
+    private Hashtable myClearDownMap;
+    private CommonTimer myClearDownTimer;
+    private Hashtable myVOIShiftMap;
+    private Hashtable myMDInfos;
+    private Hashtable myErgonomicNames;
+    private Hashtable myTimeSeries;
+    private ArrayList myRandomAccessTimeSeries;
+    private ArrayList myNewsCollections;
+    private ArrayList myNewsBodies;
+    private ESignalNewsServerInfo myNewsServerInfo;
+    private WeatherMapFacet myWeatherMapFacet;
+    private string myWeatherMapInfoUrl;
+    private static string ourNewsBodyServerUrl = "http://News.eSignal.com/cgi-bin/StoryRequest.dll?CMD=SearchXMLStory&SID";
+    private EnterpriseServerParameters myEnterpriseServerParameters;
+    private string myDNHash;
+    private string myENHash;
+    private string[] myQuotesOnlyExchanges;
+
+    /// <summary>
+    /// This is the identity key for a shared time series. Two requests reuse one series only if
+    /// symbol, aggregation, equivalent time template, filter, extended sessions and effective
+    /// throttling all match.
+    /// </summary>
+    private class SymbolAggregationTemplateFilterThrottle
+    {
+      public SymbolAggregationTemplateFilterThrottle(SymbolName symbol, Aggregation ag, string timeTemplate, TimeSeriesFilter filter, [MarshalAs(UnmanagedType.U1)] bool extendSessions, [MarshalAs(UnmanagedType.U1)] bool throttleUpdates)
+      {
+        this.mySymbol = symbol;
+        this.myAggregation = ag;
+        this.myTimeTemplate = timeTemplate;
+        this.myFilter = filter;
+        this.myExtendSessions = extendSessions;
+        // Tick aggregations are never throttled, so a request with throttling on and one with it
+        // off share the same key.
+        this.myThrottleUpdates = throttleUpdates && ag.AggregationType != AggregationType.Ticks;
+      }
+
+      [return: MarshalAs(UnmanagedType.U1)]
+      public override bool Equals(object other)
+      {
+        ESignalKit.SymbolAggregationTemplateFilterThrottle aggregationTemplateFilterThrottle = other as ESignalKit.SymbolAggregationTemplateFilterThrottle;
+        if (aggregationTemplateFilterThrottle == null)
+          return false;
+        else
+          return this.mySymbol == aggregationTemplateFilterThrottle.mySymbol && this.myAggregation == aggregationTemplateFilterThrottle.myAggregation && TimeTemplatesManager.Instance.AreTemplatesEqual(this.myTimeTemplate, aggregationTemplateFilterThrottle.myTimeTemplate, this.myAggregation) && this.myFilter == aggregationTemplateFilterThrottle.myFilter && (this.myExtendSessions == aggregationTemplateFilterThrottle.myExtendSessions && this.myThrottleUpdates == aggregationTemplateFilterThrottle.myThrottleUpdates);
+      }
+
+      public override int GetHashCode()
+      {
+        int num1 = this.mySymbol.GetHashCode();
+        int hashCode = this.myAggregation.GetHashCode();
+        int num2 = TimeTemplatesManager.Instance.GetTemplateHashCode(this.myTimeTemplate, this.myAggregation);
+        TimeSeriesFilter myFilter = this.myFilter;
+        int num3;
+        if (myFilter == null)
+        {
+          num3 = 0;
+        }
+        else
+        {
+          // Filters only contribute their TradesOnly and QuotesOnly flags to the hash. Equals,
+          // however, compares filters by reference.
+          int num4 = myFilter.TradesOnly ? 983760896 : 0;
+          int num5 = this.myFilter.QuotesOnly ? 1163132928 : 0;
+          num3 = num5 + num4;
+        }
+        int num6 = this.myExtendSessions ? 6817 : 0;
+        int num7 = this.myThrottleUpdates ? 9554 : 0;
+        // This XORs the field hashes. Template hashing goes through TimeTemplatesManager so that
+        // templates considered equal in Equals also hash alike.
+        return num1 ^ hashCode ^ num2 ^ num3 ^ num6 ^ num7;
+      }
+
+      private SymbolName mySymbol;
+      private Aggregation myAggregation;
+      private string myTimeTemplate;
+      private TimeSeriesFilter myFilter;
+      private bool myExtendSessions;
+      private bool myThrottleUpdates;
+    }
+  }
+}

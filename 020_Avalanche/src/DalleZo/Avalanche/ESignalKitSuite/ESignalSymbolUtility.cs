@@ -1,0 +1,30 @@
+using DalleZo.Avalanche;
+
+namespace DalleZo.Avalanche.ESignalKitSuite {
+	public class ESignalSymbolUtility
+	{
+		// Extract year from symbol
+		public static int GetYearFromSymbolName(string symbolName)
+		{
+			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+
+			return ss.ExpYear;
+		}
+
+		// Extract Month from symbol
+		public static int GetMonthFromSymbolName(string symbolName)
+		{
+			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+
+			return ss.ExpMonth;
+		}
+
+
+		public static bool IsExpired(string symbolName)
+		{
+			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+
+			return ss.IsExpired;
+		}
+	}
+}

@@ -1,0 +1,29 @@
+namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
+    /// <remarks/>
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="forwardanalysis.dataseries.series.datarequest.datadirect.ze.com")]
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.18060")]
+    public enum contractType {
+
+        /// <remarks/>
+        Hourly,
+
+        /// <remarks/>
+        Daily,
+
+        /// <remarks/>
+        Weekly,
+
+        /// <remarks/>
+        Monthly,
+
+        /// <remarks/>
+        Quarterly,
+
+        /// <remarks/>
+        Seasonal,
+
+        /// <remarks/>
+        Annual,
+    }
+}

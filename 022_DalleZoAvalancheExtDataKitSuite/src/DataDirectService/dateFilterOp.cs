@@ -1,0 +1,17 @@
+namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
+    /// <remarks/>
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="filter.dataseries.series.datarequest.datadirect.ze.com")]
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.18060")]
+    public enum dateFilterOp {
+
+        /// <remarks/>
+        OFFSET,
+
+        /// <remarks/>
+        GREATER_EQUAL,
+
+        /// <remarks/>
+        LESS_EQUAL,
+    }
+}

@@ -1,0 +1,17 @@
+namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
+    /// <remarks/>
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="subanalytic.series.datarequest.datadirect.ze.com")]
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.18060")]
+    public enum fibonacciRatio {
+
+        /// <remarks/>
+        Ratio382,
+
+        /// <remarks/>
+        Ratio500,
+
+        /// <remarks/>
+        Ratio618,
+    }
+}

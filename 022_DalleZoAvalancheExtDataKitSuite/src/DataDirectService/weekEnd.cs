@@ -1,0 +1,20 @@
+namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
+    /// <remarks/>
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="dateoption.options.datarequest.datadirect.ze.com")]
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.0.30319.18060")]
+    public enum weekEnd {
+
+        /// <remarks/>
+        None,
+
+        /// <remarks/>
+        Saturday,
+
+        /// <remarks/>
+        Sunday,
+
+        /// <remarks/>
+        Both,
+    }
+}

@@ -1,0 +1,28 @@
+using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Utility;
+using DalleZo.Utility.XmlPacker;
+using System.Xml.Serialization;
+using DalleZo.Windows.Forms.Utility;
+
+namespace DalleZo.Avalanche.ExtDataKitSuite
+{
+    public interface IExtDataReader
+    {
+        bool SourceExists { get; } 
+        void Load();
+
+        string FilePath { get; }
+        string Name { get; }
+
+        /// <summary>
+        /// The bounds are ushort, so rows and columns are limited to 0..65535, matching cell
+        /// indices.
+        /// </summary>
+        ushort MinRowIndex { get; }
+        ushort MaxRowIndex { get; }
+        ushort MinColIndex { get; }
+        ushort MaxColIndex { get; }
+
+        ExtDataRow[] Rows { get; }
+    }
+}

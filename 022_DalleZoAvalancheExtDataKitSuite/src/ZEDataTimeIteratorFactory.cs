@@ -1,0 +1,41 @@
+using System;
+
+using DalleZo.Utility;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.Data;
+using DalleZo.Avalanche.Data.ReferenceData;
+
+namespace DalleZo.Avalanche.ExtDataKitSuite
+{
+	/// <summary>
+	/// Picks a time stepper for a bar size. Fixed-size bars advance by a constant interval, while
+	/// calendar bars advance by whole months.
+	/// </summary>
+	public class ZEDataTimeIteratorFactory
+	{
+		public static TimeIterator Create(Aggregation agg, DateTime startTime, ZEDataTimeSeries timeSeries)
+		{
+			switch (agg.AggregationType)
+			{
+				case AggregationType.Tick:
+				case AggregationType.Volume:
+				case AggregationType.Minutes:
+				case AggregationType.Hours:
+				case AggregationType.Days:
+					return new ExtDataTimeIteratorFactory.IntervalTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.IntervalForAggregation(agg), startTime);
+
+				case AggregationType.Weeks:
+				case AggregationType.Months:
+				case AggregationType.Quarters:
+				case AggregationType.Years:
+					// Keeps the start date's day as the anchor day for each monthly step.
+					return new ExtDataTimeIteratorFactory.DayOfMonthTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.NumberOfMonthsForAggregation(agg), startTime.Day, startTime);
+
+				// Unknown aggregation types return null, so callers must check the result.
+				default:
+					return null;
+			}
+		}
+
+	}
+}

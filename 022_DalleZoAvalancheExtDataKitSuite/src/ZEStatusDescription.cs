@@ -1,0 +1,22 @@
+using DalleZo.Avalanche.Utility;
+
+namespace DalleZo.Avalanche.ExtDataKitSuite
+{
+	/// <summary>
+	/// Status text shown exactly as passed in.
+	/// </summary>
+	public class ZEStatusDescription : StatusDescription
+	{
+		string myStatusDesrciption;
+
+		public ZEStatusDescription(string statusDesrciption)
+		{
+			myStatusDesrciption = statusDesrciption;
+		}
+
+		public override string ToString()
+		{
+			return myStatusDesrciption;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+namespace DradaLix {
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    
+    
+    /// <summary>
+    /// Dispatch interface: calls are bound by DispId, so the ids, not the member order, must match
+    /// the control.
+    /// </summary>
+    [ComImport()]
+    [Guid("EE53F4C9-6E5B-4635-A8EC-506790884C1B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeLibType(((short)4096))]
+    public interface _DCQGTraderXCommon {
+        
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        [DispId(1)]
+        void Logon([In(), MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string userName, [In(), MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string password);
+        
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        [DispId(2)]
+        void Logoff();
+        
+        /// <summary>
+        /// DispId 3 is not used by this interface.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+        [DispId(4)]
+        void ProposeSymbol([MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string symbol);
+    }
+}

@@ -1,0 +1,37 @@
+using DalleZo.Avalanche.AvalancheDataIO;
+using DalleZo.Avalanche.Configuration;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Utility;
+using DalleZo.Utility.Undo;
+using DalleZo.Avalanche.Utility;
+using DalleZo.Avalanche.Charts;
+
+using ETSF = DalleZo.Avalanche.Charts.Expressions.ExtendedFunction;
+
+namespace DalleZo.Avalanche.Charts.Expressions {
+    public class TestSymbolWithAnalyticsValidityChecker : SymbolValidityChecker {
+        /// <summary>
+        /// The empty alternative before % and @ makes the prefix optional, and with no ^ anchor
+        /// only the end of the string must match.
+        /// </summary>
+        private const string regex = @"(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\])?$";
+        /// <summary>
+        /// Like regex, but a "[" without its closing "]" is accepted, for symbols still being
+        /// typed.
+        /// </summary>
+        private const string regexIncomplete = @"(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\]?)?$";
+
+        public bool IsValidSymbol(string s) {
+            bool ret = System.Text.RegularExpressions.Regex.IsMatch(s, regex);
+            return ret;
+        }
+
+
+        public bool IsValidSymbolBeginning(string s) {
+            // A bare prefix is a valid start, though the pattern needs at least one letter.
+            if (s == "%" || s == "@") return true;
+            bool ret = System.Text.RegularExpressions.Regex.IsMatch(s, regexIncomplete);
+            return ret;
+        }
+    }
+}

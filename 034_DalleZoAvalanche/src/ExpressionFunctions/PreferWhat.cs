@@ -1,0 +1,11 @@
+namespace DalleZo.Avalanche.ExpressionFunctions
+{
+	/// <summary>
+	/// Chooses record or chart form when both expressions exist.
+	/// </summary>
+	public enum PreferWhat
+	{
+		PreferRecordExpression,
+		PreferChartExpression
+	}
+}

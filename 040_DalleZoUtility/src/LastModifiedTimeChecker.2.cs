@@ -1,0 +1,7 @@
+namespace DalleZo.Utility
+{
+    /// <summary>
+    /// LMTCheckerEventHandler
+    /// </summary>
+    public delegate void LMTCheckerEventHandler(LastModifiedTimeChecker source);
+}

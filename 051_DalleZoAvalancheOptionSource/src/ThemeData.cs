@@ -1,0 +1,7 @@
+using ValueLinks;
+
+namespace DalleZo.Avalanche.OptionSource
+{
+  //=======================================================================
+  public delegate ThemeRecord ThemeRecordFunction();
+}

@@ -1,0 +1,12 @@
+using FS.UtilityLibrary;
+using DalleZo.Avalanche.Compatibility;
+using DalleZo.Avalanche.Expressions;
+using DalleZo.Avalanche.ExpressionTypes;
+using DalleZo.Avalanche.MagicCore;
+using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Utility.Undo;
+using DalleZo.Avalanche.UniversalGDI;
+using DalleZo.Avalanche.Utility;
+
+namespace DalleZo.Avalanche.QuotesPlugIn {
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+
+namespace DalleZo.Avalanche.Charts
+{
+	public class WinrosIniReader
+	{
+      [DllImport("kernel32.dll", CharSet=CharSet.Ansi)]
+      static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, byte[] returnedString, int nSize, string lpFileName);
+
+      public static string FilePath
+      {
+         get { return Read("FilePath"); }
+      }
+
+      public static string Read(string key)
+      {
+         // Values longer than the 256-byte buffer are truncated.
+         byte[] buffer = new byte[256];        
+         GetPrivateProfileString("winros", key, "", buffer, buffer.Length, "winros.ini");
+         // The buffer is decoded whole; the trailing NUL bytes are removed and the text is
+         // trimmed.
+         string entry = System.Text.Encoding.UTF8.GetString(buffer);
+         return entry.Replace("\0", "").Trim();
+      }
+   }
+}
