@@ -5,8 +5,6 @@ using System.Xml;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Studies;
-using DalleZo.Avalanche.ExpressionEngine;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Utility;

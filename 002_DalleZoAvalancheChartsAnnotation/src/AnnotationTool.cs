@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using DalleZo.Utility;
-using DalleZo.Avalanche.Studies;
-using DalleZo.Avalanche.ExpressionEngine;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

@@ -14,8 +14,6 @@ using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Etc;
-using DalleZo.Avalanche.ToolBox;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

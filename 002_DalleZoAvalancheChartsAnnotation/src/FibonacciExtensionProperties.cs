@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using ActionItem		= DalleZo.Avalanche.Charts.ChartActions.Item;
 using WinColors = System.Drawing.Color;
 
 namespace DalleZo.Avalanche.Charts.Annotations

@@ -3,9 +3,7 @@ using System.Drawing;
 
 using System.Windows.Forms;
 using DalleZo.Utility;
-using DalleZo.Utility.Filters.Interfaces;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Filters;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

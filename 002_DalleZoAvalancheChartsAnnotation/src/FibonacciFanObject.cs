@@ -8,7 +8,6 @@ using System.Windows.Forms.Design;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.SettingsSupport;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;

@@ -5,7 +5,6 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	using System.ComponentModel;
 	using System.Windows.Forms;
 	using DalleZo.Avalanche.Charts;
-	using DalleZo.Avalanche.Charts.Actions;
 	using DalleZo.Avalanche.Utility;
 	using DalleZo.Utility.Undo;
 	using DalleZo.Avalanche.Resources;

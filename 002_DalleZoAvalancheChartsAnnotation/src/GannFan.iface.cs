@@ -9,10 +9,8 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Globalization;
 
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Output;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

@@ -9,7 +9,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Globalization;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using UtilityLibrary.Old;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Configurable;
-using DalleZo.Avalanche.Charts.Utility;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

@@ -1,6 +1,5 @@
 using System;
 using DalleZo;
-using DalleZo.Utility.Algebra; 
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

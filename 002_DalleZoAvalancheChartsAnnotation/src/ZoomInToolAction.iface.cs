@@ -11,12 +11,10 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Globalization;
 using DalleZo.Avalanche.Utility;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Settings;
 
 
 namespace DalleZo.Avalanche.Charts.Annotations 

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using DataInspection;
-using DalleZo.Avalanche.Studies.DataSources;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.Aggregations;
-using DalleZo.Avalanche.TimeSeriesSuite.Avalanche;
-using DalleZo.Avalanche.TimeSeriesSuite.Calculators;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility;
 

@@ -6,8 +6,6 @@ using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.Expressions
 {
-	public delegate void MacroCollectionEvent(MacroCollection source);
-
 	public class MacroCollection
 	{
 		private ListDictionary myMacros = new ListDictionary();

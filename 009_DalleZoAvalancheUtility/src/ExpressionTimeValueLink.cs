@@ -1,8 +1,6 @@
 using System;
 
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ValueLinks;
-using DalleZo.Avalanche.ExpressionSuite;
 using DalleZo.Avalanche.KitSupport;
 
 namespace DalleZo.Avalanche.Utility

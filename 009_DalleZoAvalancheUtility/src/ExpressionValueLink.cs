@@ -1,6 +1,5 @@
 using System;
 using DalleZo.Utility;
-using DalleZo.Utility.Tokenization;
 using DalleZo.Avalanche;
 
 namespace DalleZo.Avalanche.Utility {

@@ -1,7 +1,6 @@
 using System;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ExpressionSupport;
 using DalleZo.Utility;
 
 

@@ -5,7 +5,6 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ExpressionSupport;
 
 namespace DalleZo.Avalanche.Utility
 {

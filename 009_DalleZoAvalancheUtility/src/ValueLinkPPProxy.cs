@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.AVHelperFunctions;
-using DalleZo.Utility.Text;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
 

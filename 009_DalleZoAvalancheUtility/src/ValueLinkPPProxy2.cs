@@ -3,7 +3,6 @@ using System.Diagnostics;
 
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.ValueLinks;
 using DalleZo.Avalanche.RecordSuite;
 
 namespace DalleZo.Avalanche.Utility

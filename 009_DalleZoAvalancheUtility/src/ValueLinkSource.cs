@@ -243,7 +243,7 @@ namespace DalleZo.Avalanche.Utility {
             if (p.SkipChar('F', true, false)) {
                 fillOpt = EFillOption.Forward;
             } else if (p.SkipChar('B', true, false)) {
-                fillOpt = EFillOption.Backward;
+                fillOpt = EFillOption.Backwards;
             } else if (p.SkipChar('I', true, false)) {
                 fillOpt = EFillOption.Interpolate;
             } else {
@@ -980,7 +980,7 @@ namespace DalleZo.Avalanche.Utility {
                 case AggregationType.Tick:
                     strAgg = "T";
                     break;
-                case AggregationType.None:
+                case AggregationType.BidsAsksAndTrades:
                     strAgg = "B";
                     break;
                 case AggregationType.Intraday:
@@ -1000,10 +1000,10 @@ namespace DalleZo.Avalanche.Utility {
                 case AggregationType.Quarterly:
                     strAgg = "Q";
                     break;
-                case AggregationType.Semiannual:
+                case AggregationType.Semiannually:
                     strAgg = "S";
                     break;
-                case AggregationType.Annual:
+                case AggregationType.Annually:
                     strAgg = "A";
                     break;
                 default:

@@ -1,6 +1,5 @@
 using System;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Shared;
 
 namespace DalleZo.Avalanche.Charts
 {

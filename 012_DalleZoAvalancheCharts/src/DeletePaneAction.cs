@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using DalleZo.Avalanche.Shared;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

@@ -2,7 +2,6 @@ using System;
 using DalleZo.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
-using DalleZo.Avalanche.Controls;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Utility;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;  
 using DalleZo.Utility.CrashReporting;
 using LorleZo; 
-using DalleZo.Utility.Collections;
 using DalleZo.Utility.Undo;
 
 using DalleZo.Avalanche;
@@ -16,8 +15,6 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Printing; 
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.SLDataSuite;
-using DalleZo.Avalanche.ForwardCurveSuite;
 using DalleZo.Avalanche.PlugIn;
 
 

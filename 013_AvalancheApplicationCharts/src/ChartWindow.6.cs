@@ -2,25 +2,18 @@
 
 using System;
 
-using Avalanche.Application.TimeSeriesSuite;
 using Crownwood.Magic.Controls;
-using DalleZo.Utility.Printing;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.DataExchange;
-using DalleZo.Avalanche.ExceptionDialog;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.AvalancheResources;
 using DalleZo.Serialization.CleanXml;
-using DalleZo.UI.Common;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Win32;
-using DalleZo.Windows.Forms.Utility.Controls;
-using DalleZo.Utility.Special;
 using UtilityLibrary.Menus;
 using System.Windows.Forms;
 

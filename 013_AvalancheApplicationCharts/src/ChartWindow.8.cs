@@ -9,21 +9,16 @@ using System.Text;
 
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Application;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.Charts;
-using DalleZo.Avalanche.Charts.BuiltIn;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.TimeSeriesSuite.Seasonals;
-using DalleZo.Avalanche.TimeSeriesSuite.ForwardCurves;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.WorkspaceSupport;
 using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

@@ -17,25 +17,14 @@ using System.Windows.Forms;
 using System.Xml;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.ACRadarIssues;
-using DalleZo.Avalanche.Associator;
 using DalleZo.Avalanche.Charts;
-using DalleZo.Avalanche.ChartsGUIUtils;
-using DalleZo.Avalanche.ConfigurationServer;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Avalanche.KeyboardMapper;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Avalanche.Analytics;
-using DalleZo.Avalanche.ReportLinks;
-using DalleZo.Avalanche.TimeSeriesExpressions;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.UserSettingsPersistence;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.ValueEditing;
-using DalleZo.Avalanche.Workspaces;
-using DalleZo.Avalanche.Workspaces.Printing;
 
 using LorleZo;
 

@@ -6,8 +6,6 @@ using DalleZo.Avalanche.Charts;
 using System.Resources;
 using DalleZo.Utility;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Chart;
-using ElraRix.DotnetExtensions;
 
 namespace Avalanche.Application.Charts
 {

@@ -8,11 +8,8 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Annotations;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.ExpressionFunctions;
-using DalleZo.Avalanche.ExpressionFunctions.Annotation;
-using DalleZo.Avalanche.Exporting;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
@@ -25,7 +22,6 @@ using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
 using LorleZo;
-using Action=DalleZo.Avalanche.PlugIn.Action;
 
 namespace Avalanche.Application.Charts
 {

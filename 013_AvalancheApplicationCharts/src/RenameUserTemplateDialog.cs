@@ -4,7 +4,6 @@ using System.Collections;
 using DalleZo.Utility;
 using DalleZo.Avalanche.Charts;
 using System.Windows.Forms;
-using DalleZo.Avalanche.Widgets;
 
 namespace Avalanche.Application.Charts
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
-using DalleZo.Avalanche.Widgets;
 
 namespace Avalanche.Application.Charts
 {

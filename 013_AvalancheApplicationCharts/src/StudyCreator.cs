@@ -1,7 +1,6 @@
 using System.Collections;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.TimeSeriesPropertiesCommon;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
-using DalleZo.Avalanche.Widgets;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

@@ -8,7 +8,6 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Avalanche.Charts.Annotations;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Serialization;
 
 namespace Avalanche.Application.Charts
 {

@@ -4,10 +4,7 @@ using DalleZo.Utility;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Annotations;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.InstantQuote;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Widgets;
-using DalleZo.Digital;
 
 namespace Avalanche.Application.Charts
 {

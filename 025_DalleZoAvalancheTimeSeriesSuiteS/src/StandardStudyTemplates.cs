@@ -1,5 +1,3 @@
-using DalleZo.Avalanche.TimeSeriesSuite.Plotter;
-using BasicPrimitives;
 using System;
 using System.IO;
 using System.Xml.Serialization;

@@ -11,36 +11,16 @@ namespace Avalanche.Application.Charts
     using System.Drawing.Printing;
     using System.Windows.Forms;
     using DalleZo.Avalanche;
-    using DalleZo.Avalanche.AnalyticsConnect;
-    using DalleZo.Avalanche.Application;
     using DalleZo.Avalanche.Charts;
-    using DalleZo.Avalanche.Configuration;
     using DalleZo.Avalanche.DataExchange;
-    using DalleZo.Avalanche.DataIOControls;
-    using DalleZo.Avalanche.DataProvider;
-    using DalleZo.Avalanche.Expressions.Method.ChartIndicators;
     using DalleZo.Avalanche.PlugIn;
     using DalleZo.Avalanche.Printing;
-    using DalleZo.Avalanche.SelectionGridAccess;
     using DalleZo.Avalanche.TimeSeriesSuite;
-    using DalleZo.Avalanche.Toolbox;
-    using DalleZo.Avalanche.TradingControl;
-    using DalleZo.Avalanche.TrendPlot;
     using DalleZo.Avalanche.Utility;
-    using DalleZo.Comparison;
-    using DalleZo.Expressions.Method.Spreadsheet;
     using DalleZo.Utility;
     using DalleZo.Utility.CrashReporting;
-    using DalleZo.Utility.Globalization;
-    using DalleZo.Utility.Persistence;
     using DalleZo.Utility.Undo;
-    using DalleZo.Utility.Validation;
-    using DalleZo.Utility.Xml.Interfaces;
-    using DalleZo.Windows.Forms.ImageButtonPanel;
-    using DalleZo.Windows.Forms.Progress;
     using DalleZo.Windows.Forms.Utility;
-    using DalleZo.Windows.Forms.Winforms;
-    using UtilityLibrary.VistaSecurity;
 
     #endregion
 

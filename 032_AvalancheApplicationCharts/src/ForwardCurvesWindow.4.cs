@@ -15,9 +15,7 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.Printing;
-using FS.Avalanche.AvalancheApplication;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Windows;
 
 namespace Avalanche.Application.Charts
 {

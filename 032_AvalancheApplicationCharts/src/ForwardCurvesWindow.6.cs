@@ -7,21 +7,13 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.IO;
-using DalleZo.Avalanche.TimeSeriesSuite.Seasonals;
 using DalleZo.Avalanche.Utility;
 using UtilityLibrary.Menus;
-using DalleZo.Avalanche.Symbols;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Utility.CrashReporting;
-using DalleZo.Avalanche.Serialization;
 using DalleZo.Utility;
 using AvalancheResources;
-using TimeSeriesGUIUtils;
-using DalleZo.Avalanche.TimeSeriesSuite.Seasonals.GUI;
-using DalleZo.Avalanche.TimeSeriesSuite.ForwardCurves.GUI;
-using DalleZo.Avalanche.TimeSeriesSuite.FuturesChains.GUI;
 using DalleZo.Utility.Undo;
 
 namespace Avalanche.Application.Charts {

@@ -5,31 +5,21 @@ using System.Text;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
-using DalleZo.Avalanche.Charts.Magic;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.ExpressionFunctions;
-using DalleZo.Avalanche.GenericSchedule;
-using DalleZo.Avalanche.IDataLayer;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Resources;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.UserDataSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using UtilityLibrary;
 using UtilityLibrary.Menus;
-using DalleZo.Avalanche.Charts.Spreader;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
-using DalleZo.Avalanche.Charts.AddIns.Chart;
-using DalleZo.Avalanche.Charts.AddIns.Chart.SeasonalAnalysis;
 using AvalancheResources = DalleZo.Avalanche.Resources.AvalancheResources;
-using DalleZo.Avalanche.PluginPrerequisite;
-using DalleZo.Avalanche.Charts.Spreader.SpreaderUI;
-using Charting.AddIns.Chart.ForwardCurve.ForwardCurveGUI;
 
 namespace Avalanche.Application.Charts
 {

@@ -9,7 +9,20 @@ namespace LorleZo {
 		Default=0,
 		TextOnly,
 		ImageOnly,
-		TextAndImage
+		TextAndImage,
+
+		// Other names the templates give the same styles.
+		Text = TextOnly,
+		TextImagePreferablyText = TextOnly,
+		Image = ImageOnly,
+		Icon = ImageOnly,
+		ImageOnlyEnabled = ImageOnly,
+		ImageInOverflow = ImageOnly,
+		ImagePreferably = ImageOnly,
+		TextIfNoImage = ImageOnly,
+		ImageAndText = TextAndImage,
+		ImageAndTextEnabled = TextAndImage,
+		TextAndIcon = TextAndImage
 	}
 
 	//Trang thai (hay Action State) tren 1 Toolbar Item.

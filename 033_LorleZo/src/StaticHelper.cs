@@ -7,5 +7,4 @@ namespace LorleZo {
 	/// </summary>
 	public delegate void ColorChangedHandler(object sender, Color newColor);
 	public delegate void ToolbarDelegate(Toolbar toolbar);
-	public delegate void StringHistoryChangedEventHandler(StringHistory source, bool mruChanged, bool histChanged);
 }

@@ -9,22 +9,8 @@ namespace LorleZo
 	/// <summary>
 	/// Proxy class for ToolbarDatePicker
 	/// </summary>
-	public class ToolbarDatePickerProxy : ToolbarControlProxy
+	public partial class ToolbarDatePickerProxy : ToolbarControlProxy
 	{
-		/// <summary>
-		/// State
-		/// </summary>
-		private Date				myValue;
-
-
-		/// <summary>
-		/// Construct using unique name
-		/// </summary>
-		public ToolbarDatePickerProxy( string name ) : base( name )
-		{
-		}
-
-
 		private ToolbarDatePickerController TypedController
 		{
 			get
@@ -38,50 +24,6 @@ namespace LorleZo
 			get
 			{
 				return CurrentItem as ToolbarDatePicker;
-			}
-		}
-
-		/// <summary>
-		/// Value
-		/// </summary>
-		public Date Value
-		{
-			get
-			{
-				// With a live item the item is the truth; the cached value is only read while no
-				// item is current.
-				if ( HasCurrentItem )
-				{
-					return TypedCurrentItem.Value;
-				}
-				return myValue;
-			}
-			set
-			{
-				// The cache is written first so an item attached later still receives the value
-				// through PropagateState.
-				myValue = value;
-				if ( IsAttached )
-				{
-					TypedController.SetValue( value );
-				}
-			}
-		}
-
-		/// <summary>
-		/// Fire an event when Value property is changed
-		/// </summary>
-		public event EventHandler ValueChanged;
-
-		/// <summary>
-		/// Propagate the change event from ToolbarDatePicker to the event handlers
-		/// of the proxy's ValueChanged
-		/// </summary>
-		internal void OnValueChanged( object sender , EventArgs ea )
-		{
-			if ( ValueChanged != null )
-			{
-				ValueChanged( sender , ea );
 			}
 		}
 
@@ -102,17 +44,6 @@ namespace LorleZo
 				dp.Value = myValue;
 				dp.FitOptimalSize();
 			}
-		}
-
-		/// <summary>
-		/// Pull in state
-		/// </summary>
-		protected internal override void PickState( Control control )
-		{
-			base.PickState( control );
-			// The cast is unchecked here, unlike PropagateState: a control that is not a
-			// ToolbarDatePicker throws NullReferenceException.
-			myValue = ( control as ToolbarDatePicker ).Value;
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 using DalleZo.Utility;
 
 namespace LorleZo {
-	public class ToolbarDatePickerProxy : ToolbarControlProxy {
+	public partial class ToolbarDatePickerProxy : ToolbarControlProxy {
 		public ToolbarDatePickerProxy(string name) : base(name) {
 		}
 
@@ -47,19 +47,6 @@ namespace LorleZo {
 		}
 
 		#endregion
-
-		/// <summary>
-		/// Also pushes the stored date onto the picker.
-		/// </summary>
-		protected internal override void PropagateState(System.Windows.Forms.Control control) {
-			base.PropagateState(control);
-
-			ToolbarDatePicker datePicker = control as ToolbarDatePicker;
-
-			if (datePicker != null) {
-				datePicker.Value = myValue;
-			}
-		}
 
 		protected internal override void PickState(System.Windows.Forms.Control control) {
 			base.PickState(control);

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 
-using Debug=Utility.Debug;
+using Debug=System.Diagnostics.Debug;
 
 #endregion // Using directives
 

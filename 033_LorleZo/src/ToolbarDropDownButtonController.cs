@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using LorleZo;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Utility;
-using HourGlass = DalleZo.Windows.Forms.Utility.HourGlass;
 
 namespace LorleZo
 {

@@ -21,7 +21,7 @@ namespace DalleZo.Utility
 			myUrl = url;
 
 			Uri uri = new Uri(myUrl);
-			myRoutes = new RoutesTraverser(uri.Scheme + @"://", uri.PathAndQuery, routeMap, uri.Host);
+			myRoutes = new RoutesTraverser(uri.Scheme + @"://", uri.PathAndQuery, routeMap, uri.Authority);
 		}
 
 		public virtual void Dispose()
@@ -415,7 +415,7 @@ namespace DalleZo.Utility
 			if (routeMap != null)
 			{
 				Uri uri = new Uri(url);
-				routes = new RoutesTraverser(uri.Scheme + @"://", uri.PathAndQuery, routeMap, uri.Host);
+				routes = new RoutesTraverser(uri.Scheme + @"://", uri.PathAndQuery, routeMap, uri.Authority);
 			}
 
 			Image image;

@@ -9,7 +9,6 @@ using AvalancheResources;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Utility.Serialization;
-using MSHTML;
 using SHDocVw;
 using LorleZo;
 
@@ -19,7 +18,6 @@ using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Toolbars;
 using System.Security;
-using WebBrowserDlls;
 
 namespace Avalanche.Application.News
 {

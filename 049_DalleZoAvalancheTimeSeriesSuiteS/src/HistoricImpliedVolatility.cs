@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Avalanche.Charts.Interfaces;
 using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Utility;
@@ -9,23 +8,16 @@ using DataInspection;
 using System.Collections.Generic;
 using DalleZo.Avalanche.Utility;
 
-using DalleZo.Avalanche.ToolkitSupport.Import;
 
-using DalleZo.Avalanche.PlugIn.Controls;
 
-using DalleZo.Avalanche.Core.Serialization.Study;
-using DalleZo.Avalanche.Core.IO;
-using DalleZo.Avalanche.Core.Upgrade;
 
 
 using DalleZo.Utility.Serialization;
 
 
 using System.Xml;
-using DalleZo.Utility.Math;
 using System.Xml.Serialization;
 using System.IO;
-using DalleZo.Avalanche.Studies;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
@@ -35,10 +27,7 @@ using System.Runtime.Serialization;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Windows.Forms.Utility;
 using System.Linq;
-using DalleZo.Avalanche.Misc;
 using DalleZo.Avalanche.OptionSourceAnalytics;
-using DalleZo.Avalanche.TemplateClasses;
-using DalleZo.Avalanche.Commands.Interfaces;
 using DalleZo.Avalanche.PlugIn;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.Studies

@@ -8,7 +8,6 @@ namespace DalleZo.Avalanche.OptionBoard {
 	using DalleZo.Utility.Serialization;
 	using DalleZo.Avalanche.Header;
 	using DalleZo.Avalanche.PlugIn;
-	using Crownwood.Magic.Common;
 	using Crownwood.Magic.Controls;
 	using TabPage = Crownwood.Magic.Controls.TabPage;
 	

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using WinFormsUI;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;

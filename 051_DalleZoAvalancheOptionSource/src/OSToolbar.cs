@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Utility;
 using LorleZo;
-using IMS.GUI.Windows.Forms;
 using DalleZo.Avalanche.Common.RefreshLogic;
 
 using DalleZo.Avalanche.Interfaces;

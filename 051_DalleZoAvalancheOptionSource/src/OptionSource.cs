@@ -5,7 +5,6 @@ using System.Drawing;
 using UtilityLibrary;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
-using Crownwood.Magic.Docking;
 using Crownwood.Magic.Controls;
 using OptionSourceAnalytics;
 using DalleZo.Avalanche.Binding;

@@ -1,4 +1,3 @@
-using FS.UtilityLibrary;
 using DalleZo.Avalanche.Compatibility;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.ExpressionTypes;

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using FS.UtilityLibrary;
 using DalleZo.Avalanche.Compatibility;
 using DalleZo.Avalanche.CriticalRecordKits;
 using DalleZo.Avalanche.Expressions;
@@ -12,7 +11,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.ValueLinks;
 using DalleZo.Avalanche.Visual.VisualComponents;
 using DalleZo.Windows.Forms.Utility.Resources;
-using MIO.MagicLibrary;
 using SpreadMatrixUtil = DalleZo.Windows.Forms.Utility.SpreadMatrix.SpreadMatrixUtil;
 
 namespace DalleZo.Avalanche.QuotesPlugIn {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
-using FS.UtilityLibrary;
 using DalleZo.Avalanche.CellKits;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Expressions;

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using FS.UtilityLibrary;
 using DalleZo.Avalanche.Compatibility;
 using DalleZo.Avalanche.CriticalRecordKits;
 using DalleZo.Avalanche.Expressions;

@@ -4,8 +4,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.DataManager;
-using DalleZo.Avalanche.AvalancheService;
 
 namespace DalleZo.Avalanche.Charts {
     /// <summary>

@@ -10,7 +10,6 @@ using DalleZo.Avalanche.Utility;
 
 using DalleZo.Utility;
 
-using com.pellero.SpreadMatrixUtil;
 
 namespace DalleZo.Avalanche.SpreadMatrix {
     //  delegates

@@ -6,11 +6,9 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using DalleZo.Utility;
-using DalleZo.Avalanche.Filters;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Header;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Exceptions;
 using System.Collections;
 
 #endregion References

@@ -5,15 +5,12 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.Header;
-using DalleZo.Avalanche.Media;
-using DalleZo.Avalanche.MediaTransitorFunctions;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.SafeARGBColor;
 
 
 namespace     DalleZo.Avalanche.TimeSeriesGUIUtils

@@ -1,5 +1,6 @@
 using System;
 using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;

@@ -7,10 +7,7 @@ using DalleZo.Avalanche.KitSupport;
 using System.IO;
 using DalleZo.Utility.NetworkProxies;
 using DalleZo.Utility.XMLRPC;
-using DalleZo.Utility.CleanXml;
 using DalleZo.Avalanche.Startup.Logic;
-using DalleZo.Framework;
-using DalleZo.Avalanche.Startup.ProxyOptions;
 
 
 namespace DalleZo.Avalanche
@@ -212,7 +209,7 @@ namespace DalleZo.Avalanche
             {
                 // When saving is off, any old file is deleted instead, so stale credentials are
                 // not loaded at the next start.
-                FileInfo fi = ApplicationPaths.GetApplicationDataFile("UserParameters.xml");
+                FileInfo fi = AvalancheUI.AvalancheApp.GetApplicationDataFile("UserParameters.xml");
                 CurrentUserParameters.SaveToFile(fi.FullName);
             }
             else
@@ -223,7 +220,7 @@ namespace DalleZo.Avalanche
 
         private void DeleteUserParametersFile()
         {
-            FileInfo fi = ApplicationPaths.GetApplicationDataFile("UserParameters.xml");
+            FileInfo fi = AvalancheUI.AvalancheApp.GetApplicationDataFile("UserParameters.xml");
             if (fi.Exists) 
             {
                 try
@@ -244,7 +241,7 @@ namespace DalleZo.Avalanche
 		/// </summary>
 		private bool LoadUserParameters()
 		{
-			FileInfo fi = ApplicationPaths.GetApplicationDataFile("UserParameters.xml");
+			FileInfo fi = AvalancheUI.AvalancheApp.GetApplicationDataFile("UserParameters.xml");
 			if ( fi.Exists )
 			{
 			    try

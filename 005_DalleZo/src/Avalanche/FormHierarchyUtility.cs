@@ -1,7 +1,5 @@
 using System;
-using StudyLanguage;
 using DalleZo.Utility;
-using IExec = StudyLanguage.IExecutableFormulaStudy;
 using DalleZo.Avalanche.PlugIn;
 using System.Collections;
 

@@ -58,7 +58,7 @@ namespace DalleZo.Avalanche
 
         public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d)
         {
-            return Utilities.EmptyTimeSeriesIterator.Instance;
+            return TimeSeriesSuite.Utilities.EmptyTimeSeriesIterator.Instance;
         }
 
         public TimeSeriesDataInfo GetDataInfo()

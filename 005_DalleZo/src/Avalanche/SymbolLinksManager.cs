@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using DalleZo.Utility;
 using DalleZo.Windows.Forms;
-using DalleZo.Utility.Settings;
 using DalleZo.Serialization.CleanXml;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.PlugIn;

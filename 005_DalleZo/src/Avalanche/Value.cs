@@ -1,7 +1,6 @@
 using System;
 
 using DalleZo.Unmanaged;
-using DalleZo.Utility.Configuration;
 
 using DalleZo.Utility;
 

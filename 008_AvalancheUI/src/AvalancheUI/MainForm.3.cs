@@ -17,7 +17,6 @@ namespace AvalancheUI {
 	using System.Diagnostics;
 	using System.IO;
 	using Microsoft.Win32;
-	using MagicLibrary;
 	using DalleZo.Utility.Serialization;
 	using LorleZo;
 

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 
 using LorleZo;
 
-using ESignal;
-using ESignal.Daex;
 
 using DalleZo.Palette;
 using DalleZo.Avalanche;
@@ -32,7 +30,6 @@ using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.W32;
 using DalleZo.GraphicsSupport;
-using ESignalKit;
 using DalleZo.ThirdParty;
 using DalleZo.Avalanche.Debug;
 using DalleZo.Avalanche.Workspace.Exceptions;

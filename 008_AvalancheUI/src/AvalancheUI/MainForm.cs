@@ -10,9 +10,7 @@ using System.Management;
 using System.Threading;
 
 using Crownwood.Magic.Controls;
-using Crownwood.Magic.Docking;
 
-using MagicLibrary;
 using DataExport;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.PlugIn;

@@ -14,7 +14,6 @@ using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.KitSupport;
 using LorleZo;
 using AvalancheUI.Properties;
-using ESignalKit.SymbolSearch;
 
 using DalleZo.Avalanche.CashGrain;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using QUAREVIA.Trader.Core.ComponentFramework;
-using QUAREVIA.Trader.UI.Controls.Core;
 using Syncfusion.Windows.Forms.Tools;
 using ProgressBar = QUAREVIA.Framework.UI.Controls.ProgressBar.ProgressBar;
 

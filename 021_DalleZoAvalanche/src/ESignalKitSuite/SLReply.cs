@@ -1,4 +1,3 @@
-using ESignalKit;
 
 namespace DalleZo.Avalanche.ESignalKitSuite
 {

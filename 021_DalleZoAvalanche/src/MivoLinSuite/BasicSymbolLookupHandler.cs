@@ -5,7 +5,6 @@ using DalleZo.Utility;
 using System.Collections.Generic;
 using DalleZo.Avalanche;
 using System.Linq;
-using FastJSON;
 using DalleZo.Avalanche.ExtDataKitSuite;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Expressions;

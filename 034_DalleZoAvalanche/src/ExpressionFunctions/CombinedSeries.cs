@@ -1,6 +1,5 @@
 using System;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.SymbolInfoSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;

@@ -1,7 +1,6 @@
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.SymbolInfoSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Utility;

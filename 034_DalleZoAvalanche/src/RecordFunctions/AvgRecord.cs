@@ -1,12 +1,9 @@
 using System;
 
 using DalleZo.Utility;
-using DalleZo.Utility.Reflection;
 using DalleZo.Utility.Serialization;
 
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Windows.Forms.Actions;
-using DalleZo.Windows.Forms.Utility.Expressions;
 
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.RecordSuite;

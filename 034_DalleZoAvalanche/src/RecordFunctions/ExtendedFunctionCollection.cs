@@ -1,6 +1,4 @@
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Formatting;
-using DalleZo.Avalanche.LayerCurveLib;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;

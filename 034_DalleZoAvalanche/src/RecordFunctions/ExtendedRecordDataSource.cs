@@ -1,23 +1,13 @@
 using System;
 using System.Runtime.CompilerServices;
-using DalleZo.Avalanche.AvalancheDataIO;
-using DalleZo.Avalanche.AvalancheDataIO.RealTime;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Formatting;
-using DalleZo.Avalanche.FormattingFactory;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.Resources;
-using DalleZo.Avalanche.RTD;
-using DalleZo.Avalanche.RTD.StandardPublishers;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.ExtendedFunctionsCommon;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using NonStandardStudies;
-using DalleZo.Avalanche.LayerCurveLib;
-using DalleZo.Avalanche.ForwardCurvesLib;
 
 namespace DalleZo.Avalanche.RecordFunctions {
     /// <summary>

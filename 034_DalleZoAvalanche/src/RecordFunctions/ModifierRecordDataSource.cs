@@ -2,8 +2,6 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.BooleanExpressions;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Utility.InterfaceServices;
-using DalleZo.Utility.Lifetime;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility;
 

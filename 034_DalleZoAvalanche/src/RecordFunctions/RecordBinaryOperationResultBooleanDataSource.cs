@@ -6,7 +6,6 @@ namespace DalleZo.Avalanche.RecordFunctions
 	using DalleZo.Avalanche.RecordSuite;
 	using DalleZo.Avalanche.Utility;
 	using DalleZo.Utility;
-	using DalleZo.Utility.Lifetime;
 	using DalleZo.Utility.Undo;
 
 	/// <summary>

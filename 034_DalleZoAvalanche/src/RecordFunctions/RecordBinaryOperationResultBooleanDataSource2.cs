@@ -8,7 +8,6 @@ namespace DalleZo.Avalanche.RecordFunctions
 	using DalleZo.Avalanche.RecordSuite;
 	using DalleZo.Avalanche.Utility;
 	using DalleZo.Utility;
-	using DalleZo.Utility.Lifetime;
 	using DalleZo.Utility.Undo;
 
 	/// <summary>
@@ -100,7 +99,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
 			// The display order follows the constant position, e.g. constant 5 first with "<"
 			// gives "5 < X", otherwise "X < 5".
-			if( ParameterPosition.First == myParameterPosition )
+			if( ParameterPosition.Left == myParameterPosition )
 			{
 				// Invariant culture keeps the decimal point fixed regardless of locale, e.g. "1.5"
 				// rather than "1,5".
@@ -185,7 +184,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
 			// With the constant first, the live price goes in slot 1; otherwise it goes in slot 0
 			// and the constant in slot 1.
-			int dynamic_parameter = ( myParameterPosition == ParameterPosition.First ? 1 : 0 );
+			int dynamic_parameter = ( myParameterPosition == ParameterPosition.Left ? 1 : 0 );
 			if( o is Price )
 			{
 				parameters[ dynamic_parameter ] = ( double )( Price )o;

@@ -323,7 +323,7 @@ namespace DalleZo.Avalanche.RecordFunctions
             CompoundErgonomicName result = new CompoundErgonomicName();
             // The invariant culture keeps names identical across locales; for example, 2.5 with
             // '*' on the LEFT gives "2.5 * " followed by the input name.
-            if (myParameterPosition == ExpressionFunctions.ParameterPosition.LEFT)
+            if (myParameterPosition == ExpressionFunctions.ParameterPosition.Left)
                 result.Append(myConstant.ToString(CultureInfo.InvariantCulture) + ' ' + myOperator + ' ')
                 .Append(inputName);
             else

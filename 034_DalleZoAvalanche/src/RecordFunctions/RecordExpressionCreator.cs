@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Collections;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.SymbolInfoSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;

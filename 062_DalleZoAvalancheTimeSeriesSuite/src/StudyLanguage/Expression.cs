@@ -38,7 +38,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage
 		: base (location)
     {
       // A null name is rejected at construction, so Name is never null afterwards.
-      Utility.Param.NotNull (name, location);
+      DalleZo.Utility.Param.NotNull (name, location);
       Name = name;
     }
 

@@ -2,7 +2,6 @@ using System;
 
 using DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
-using DalleZo.Avalanche.TimeSeriesSuite.Studies.ReferenceableValues;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using DalleZo.Avalanche.Charts.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;

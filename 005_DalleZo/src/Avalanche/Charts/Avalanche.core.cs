@@ -466,7 +466,7 @@ namespace DalleZo.Avalanche.Charts {
     }
 
     public enum VisualObjectHeight { AboveGrid, BelowGrid }
-    public enum VisualObjectPaintMode { Normal, Selected }
+    public enum VisualObjectPaintMode { Normal, Selected, Cached, NonSelectableObjectMode, PaintForPrinting }
 
     /// <summary>
     /// Generic interface of value scale ornaments which are extensions of the ValueScale painting enabling to paint at absolute positions inside a ValueScale. Limit Value and Arrow ornaments are prominent examples of such rendering extensions, see specific documentation of these ornaments.
@@ -474,7 +474,7 @@ namespace DalleZo.Avalanche.Charts {
     public interface ValueScaleOrnament {
         void Render(ValueScale scale, Graphics g, RenderingContext context, ValueScaleRenderingContext context2);
     }
-    public enum OrnamentType { None, Value, Arrow }
+    public enum OrnamentType { None, Value, Arrow, NonNull = None }
     /// <summary>
     /// Provider delegates compute ornament data for each render from the current scale and context.
     /// </summary>

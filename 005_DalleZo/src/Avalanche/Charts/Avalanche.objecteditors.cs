@@ -56,7 +56,7 @@ namespace DalleZo.Avalanche.Charts {
     public interface DataPointValueProvider {
         double GetValue(DateTime t);
     }
-    public enum DataInfoMode { JustInfo, Vertical, Cross }
+    public enum DataInfoMode { JustInfo, Vertical, Cross, Horizontal }
     public enum DefaultAddOption { addNewPane, addOverlay, addExistingLayer }
     /// <summary>
     /// Indicator whether an object can be dragged via mouse
@@ -119,7 +119,7 @@ namespace DalleZo.Avalanche.Charts {
     }
     public delegate void ValueScaleGenerationModificationRequestedHandler(ValueScale valueScale);
     public enum ValueScalePos { LeftOfLayerGroup, RightOfLayerGroup }
-    public enum ValueScaleType { Linear, Logarithmic }
+    public enum ValueScaleType { Linear, Logarithmic, Log = Logarithmic }
     /// <summary>
     /// Formats a time using the given offset from UTC.
     /// </summary>

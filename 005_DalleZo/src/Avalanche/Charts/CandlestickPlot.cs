@@ -7,7 +7,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.Resources;
-using DalleZo.Avalanche.Charts.XmlConstants;
 
 namespace DalleZo.Avalanche.Charts
 {

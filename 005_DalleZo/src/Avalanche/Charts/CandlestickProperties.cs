@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
-using DalleZo.Avalanche.FilterSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.DateTimeOperations;
 
 namespace DalleZo.Avalanche.Charts
 {

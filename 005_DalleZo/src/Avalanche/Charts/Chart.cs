@@ -10,12 +10,8 @@ using System.Drawing.Imaging;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.StudyLanguageSuite;
-using DalleZo.Avalanche.StudyLanguageSuite.Value;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.QuickCode;
-using DalleZo.Avalanche.StudySuite.Calculators;
 using DalleZo.Avalanche.Utility;
 
 

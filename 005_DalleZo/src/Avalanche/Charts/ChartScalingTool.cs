@@ -3,11 +3,9 @@ using System.Drawing;
 using System;
 
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.IntervalMath;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Charts.LayerMisc;
 
 namespace DalleZo.Avalanche.Charts
 {

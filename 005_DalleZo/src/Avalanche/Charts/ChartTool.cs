@@ -4,34 +4,12 @@ using System.Windows.Forms;
 
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Utility;
-using DalleZo.Utility.Collections;
 using DalleZo.Utility.Serialization;
 
 //--------------------------------------------------
 
 namespace DalleZo.Avalanche.Charts
 {
-    /// <summary>
-    /// Specifies whether the chart visual object can begin one of the drag operations specified in the <see cref="EDrag"/> enumerated type.
-    /// </summary>
-    public enum ECanDrag
-    {
-        /// <summary>
-        /// This is the default answer of InactiveChartTool for every visual object, so a tool that
-        /// does not override CanDrag never starts a drag.
-        /// </summary>
-        No              =   0,
-
-        /// <summary>
-        /// The object may start a drag, but it is not required to.
-        /// </summary>
-        CanDrag         =   1,
-        /// <summary>
-        /// The object is required to start a drag.
-        /// </summary>
-        MustDrag        =   2,
-    }
-
     /// <summary>
     /// Keyboard routing contract. The host asks whether a key or character belongs to the tool
     /// before dispatching it, once for each kind of visual object.
@@ -497,35 +475,6 @@ namespace DalleZo.Avalanche.Charts
     }
 
     /// <summary>
-    /// Context menu requests, one overload for each kind of object. The two header cell kinds get
-    /// separate overloads and separate events.
-    /// </summary>
-    public interface ContextMenu
-    {
-        /// <summary>
-        /// Context menu request from a layer group.
-        /// </summary>
-        void OnContextMenu(LayerGroup layerGroup, MouseEventArgs args);
-        /// <summary>
-        /// Context menu request from a header cell with an associated visual object.
-        /// </summary>
-        void OnContextMenu(HeaderCellWithAssociatedVisualObject cell, MouseEventArgs args);
-        /// <summary>
-        /// Context menu request from a header cell with associated generation settings. It is
-        /// routed apart from the visual object variant.
-        /// </summary>
-        void OnContextMenu(HeaderCellWithAssociatedGenerationSettings cell, MouseEventArgs args);
-        /// <summary>
-        /// Context menu request from a time scale.
-        /// </summary>
-        void OnContextMenu(TimeScale timeScale, MouseEventArgs args);
-        /// <summary>
-        /// Context menu request from a value scale.
-        /// </summary>
-        void OnContextMenu(ValueScale valueScale, MouseEventArgs args);
-    }
-
-    /// <summary>
     /// The snapper exposes Snap and SnapChanged as instance members. InactiveChartTool implements
     /// them as static members and does not list Snapper among its interfaces.
     /// </summary>
@@ -555,73 +504,8 @@ namespace DalleZo.Avalanche.Charts
 
     //--------------------------------------------------
 
-    public interface ChartTool : 
-
-        InputInterpreter,
-
-        VisualObjectManipulator,
-        ManipulatorOfTimeScale,
-        ManipulatorOfValueScale,
-        ManipulatorOfLayerGroup,
-
-        UserInterfaceAwareness,
-
-        VisualObjectObservatorOfHeaderCell,
-
-        DragDrop,
-
-        ContextMenu,
-
-        GenerationModificationRequestMaker
-    {
-    }
-
-    //--------------------------------------------------
-
     public class InactiveChartTool : ChartTool
     {
-        /// <summary>
-        /// Handles key pressing having occurred on settings a generation mode.
-        /// </summary>
-        /// <param name="valueScale">Value scale the mode of which will be changed</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyPressValueScaleHandler(ValueScale valueScale, KeyPressEventArgs e);
-
-        /// <summary>
-        /// Handles key uping or key downing having occurred on settings a generation mode.
-        /// </summary>
-        /// <param name="valueScale">Value scale the mode of which will be changed</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyValueScaleHandler(ValueScale valueScale, KeyEventArgs e);
-
-        /// <summary>
-        /// Handles key pressing having occurred on settings batch mode for all bound value scales.
-        /// </summary>
-        /// <param name="timeScale">Time scale</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyPressTimeScaleHandler(TimeScale timeScale, KeyPressEventArgs e);
-
-        /// <summary>
-        /// Handles key uping or key downing having occurred on settings a mode for all bound value scales.
-        /// </summary>
-        /// <param name="timeScale">Time scale</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyTimeScaleHandler(TimeScale timeScale, KeyEventArgs e);
-
-        /// <summary>
-        /// Handles key pressing having occurred on layer group.
-        /// </summary>
-        /// <param name="layerGroup">Layer group</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyPressLayerGroupHandler(LayerGroup layerGroup, KeyPressEventArgs e);
-
-        /// <summary>
-        /// Handles key uping or key downing having occurred on layer group.
-        /// </summary>
-        /// <param name="layerGroup">Layer group</param>
-        /// <param name="e">Event data</param>
-        public delegate void KeyLayerGroupHandler(LayerGroup layerGroup, KeyEventArgs e);
-
         //--------------------------------------------------
 
         public virtual void Dispose()
@@ -1290,39 +1174,11 @@ namespace DalleZo.Avalanche.Charts
         }
 
         /// <summary>
-        /// Handles requests for setting generation modification for value scales.
-        /// </summary>
-        /// <param name="valueScale">Value scale on which to operate to change the modification mode</param>
-        public delegate void ValueScaleGenerationModificationRequestedHandler(ValueScale valueScale);
-
-        /// <summary>
         /// Occurs when the chart tool requested generation modification for the value scale.
         /// </summary>
         public event ValueScaleGenerationModificationRequestedHandler ValueScaleGenerationModificationRequested;
 
         //--------------------------------------------------
-
-        /// <summary>
-        /// Handles requests to check whether a certain key is the input key for a layer group.
-        /// </summary>
-        /// <param name="layerGroup">Check whether the key is the input key for this parameter</param>
-        /// <param name="k">The input key</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsLayerGroupInputKeyHandler(LayerGroup layerGroup, Keys k, ref IsInputKeyData data);
-        /// <summary>
-        /// Handles requests to check whether a certain key is the input key for a value scale.
-        /// </summary>
-        /// <param name="valueScale">Check whether the key is the input key for this parameter</param>
-        /// <param name="k">The input key</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsValueScaleInputKeyHandler(ValueScale valueScale, Keys k, ref IsInputKeyData data);
-        /// <summary>
-        /// Handles requests to check whether a certain key is the input key for a time scale.
-        /// </summary>
-        /// <param name="timeScale">Check whether the key is the input key for this parameter</param>
-        /// <param name="k">The input key</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsTimeScaleInputKeyHandler(TimeScale timeScale, Keys k, ref IsInputKeyData data);
 
         /// <summary>
         /// Occurs when the chart tool needs to check whether a certain key is the input key for a layer group.
@@ -1336,28 +1192,6 @@ namespace DalleZo.Avalanche.Charts
         /// Occurs when the chart tool needs to check whether a certain key is the input key for a time scale.
         /// </summary>
         public event IsTimeScaleInputKeyHandler IsTimeScaleInputKeyEvent;
-
-        /// <summary>
-        /// Handles requests to check whether a certain character is the input character for a layer group.
-        /// </summary>
-        /// <param name="layerGroup">Check whether the character is the input character for this parameter</param>
-        /// <param name="c">The input character</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsLayerGroupInputCharHandler(LayerGroup layerGroup, char c, ref IsInputKeyData data);
-        /// <summary>
-        /// Handles requests to check whether a certain character is the input character for a value scale.
-        /// </summary>
-        /// <param name="valueScale">Check whether the character is the input character for this parameter</param>
-        /// <param name="c">The input character</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsValueScaleInputCharHandler(ValueScale valueScale, char c, ref IsInputKeyData data);
-        /// <summary>
-        /// Handles requests to check whether a certain character is the input character for a time scale.
-        /// </summary>
-        /// <param name="timeScale">Check whether the character is the input character for this parameter</param>
-        /// <param name="c">The input character</param>
-        /// <param name="data">Processing result data</param>
-        public delegate void IsTimeScaleInputCharHandler(TimeScale timeScale, char c, ref IsInputKeyData data);
 
         /// <summary>
         /// Occurs when the chart tool needs to check whether a certain character is the input character for a layer group.
@@ -1836,24 +1670,24 @@ namespace DalleZo.Avalanche.Charts
         // ---------------------------------------------------------------------------------
         // ContextMenu
 
-        private ContextMenuOpeningByLayerGroupHandler contextMenuOpeningByLayerGroup;
+        private ContextMenuOpeningByLayerGroup contextMenuOpeningByLayerGroup;
         /// <summary>
         /// Unlike the drag events, the context menu events carry no NonSerializedEvent attribute.
         /// </summary>
-        private ContextMenuOpeningByHeaderCellHandler contextMenuOpeningByHeaderCell;
+        private ContextMenuOpeningByHeaderCell contextMenuOpeningByHeaderCell;
         /// <summary>
         /// Kept apart from the visual object header cell delegate, so each cell kind has its own
         /// subscribers.
         /// </summary>
-        private ContextMenuOpeningByGenerationSettingsHeaderCellHandler contextMenuOpeningByGenerationSettingsHeaderCell;
+        private ContextMenuOpeningByGenerationSettingsHeaderCell contextMenuOpeningByGenerationSettingsHeaderCell;
         /// <summary>
         /// Backing delegate for context menus from a time scale.
         /// </summary>
-        private ContextMenuOpeningByTimeScaleHandler contextMenuOpeningByTimeScale;
+        private ContextMenuOpeningByTimeScale contextMenuOpeningByTimeScale;
         /// <summary>
         /// Backing delegate for context menus from a value scale.
         /// </summary>
-        private ContextMenuOpeningByValueScaleHandler contextMenuOpeningByValueScale;
+        private ContextMenuOpeningByValueScale contextMenuOpeningByValueScale;
 
         /// <summary>
         /// The layer group menu request is forwarded only to subscribers. The base tool builds no
@@ -1907,40 +1741,9 @@ namespace DalleZo.Avalanche.Charts
         }
 
         /// <summary>
-        /// Handles context menu opening having occurred by a layer group.
-        /// </summary>
-        /// <param name="layerGroup">Layer group</param>
-        /// <param name="e">Event data</param>
-        public delegate void ContextMenuOpeningByLayerGroupHandler(LayerGroup layerGroup, MouseEventArgs e);
-        /// <summary>
-        /// Handles context menu opening having occurred by a header cell.
-        /// </summary>
-        /// <param name="cell">Header cell</param>
-        /// <param name="e">Event data</param>
-        public delegate void ContextMenuOpeningByHeaderCellHandler(HeaderCellWithAssociatedVisualObject cell, MouseEventArgs e);
-        /// <summary>
-        /// Handles context menu opening having occurred by a header cell with associated generation settings.
-        /// </summary>
-        /// <param name="cell">Header cell</param>
-        /// <param name="e">Event data</param>
-        public delegate void ContextMenuOpeningByGenerationSettingsHeaderCellHandler(HeaderCellWithAssociatedGenerationSettings cell, MouseEventArgs e);
-        /// <summary>
-        /// Handles context menu opening having occurred by a time scale.
-        /// </summary>
-        /// <param name="timeScale">Time scale</param>
-        /// <param name="e">Event data</param>
-        public delegate void ContextMenuOpeningByTimeScaleHandler(TimeScale timeScale, MouseEventArgs e);
-        /// <summary>
-        /// Handles context menu opening having occurred by a value scale.
-        /// </summary>
-        /// <param name="valueScale">Value scale</param>
-        /// <param name="e">Event data</param>
-        public delegate void ContextMenuOpeningByValueScaleHandler(ValueScale valueScale, MouseEventArgs e);
-
-        /// <summary>
         /// Occurs when a context menu is opened by a layer group.
         /// </summary>
-        public event ContextMenuOpeningByLayerGroupHandler ContextMenuOpeningByLayerGroup
+        public event ContextMenuOpeningByLayerGroup ContextMenuOpeningByLayerGroup
         {
             // Subscription is serialized by locking on this instance. The OnContextMenu methods
             // read the field without that lock, so the lock only orders concurrent add and remove
@@ -1953,7 +1756,7 @@ namespace DalleZo.Avalanche.Charts
         /// <summary>
         /// Occurs when a context menu is opened by a header cell.
         /// </summary>
-        public event ContextMenuOpeningByHeaderCellHandler ContextMenuOpeningByHeaderCell
+        public event ContextMenuOpeningByHeaderCell ContextMenuOpeningByHeaderCell
         {
             // The add is locked on the instance.
             add { lock (this) { contextMenuOpeningByHeaderCell += value; } }
@@ -1964,7 +1767,7 @@ namespace DalleZo.Avalanche.Charts
         /// <summary>
         /// Occurs when a context menu is opened by a header cell with associated generation settings.
         /// </summary>
-        public event ContextMenuOpeningByGenerationSettingsHeaderCellHandler ContextMenuOpeningByGenerationSettingsHeaderCell
+        public event ContextMenuOpeningByGenerationSettingsHeaderCell ContextMenuOpeningByGenerationSettingsHeaderCell
         {
             // The add is locked on the instance.
             add { lock (this) { contextMenuOpeningByGenerationSettingsHeaderCell += value; } }
@@ -1975,7 +1778,7 @@ namespace DalleZo.Avalanche.Charts
         /// <summary>
         /// Occurs when a context menu is opened by a time scale.
         /// </summary>
-        public event ContextMenuOpeningByTimeScaleHandler ContextMenuOpeningByTimeScale
+        public event ContextMenuOpeningByTimeScale ContextMenuOpeningByTimeScale
         {
             // The add is locked on the instance.
             add { lock (this) { contextMenuOpeningByTimeScale += value; } }
@@ -1986,7 +1789,7 @@ namespace DalleZo.Avalanche.Charts
         /// <summary>
         /// Occurs when a context menu is opened by a value scale.
         /// </summary>
-        public event ContextMenuOpeningByValueScaleHandler ContextMenuOpeningByValueScale
+        public event ContextMenuOpeningByValueScale ContextMenuOpeningByValueScale
         {
             // The add is locked on the instance.
             add { lock (this) { contextMenuOpeningByValueScale += value; } }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RecordSuite.Properties;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.Resources;

@@ -3,7 +3,6 @@ using System;
 
 namespace DalleZo.Avalanche.Charts
 {
-    public delegate void DataInfoToolDataChanged(bool aLayerGroupChanged, bool aChangedDate, bool aChangedPrice);
 
 /// <summary>
 /// This class stores information about the current data.  It is used to synchronzie multiple data displays.

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Charts.Utility;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

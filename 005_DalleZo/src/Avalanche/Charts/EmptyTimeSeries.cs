@@ -5,7 +5,6 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Utilities;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
-using FatCollections=DalleZo.Utility.Immutable.FatCollections;
 
 namespace DalleZo.Avalanche.Charts
 {

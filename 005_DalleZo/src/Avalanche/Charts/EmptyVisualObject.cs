@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using DalleZo.Avalanche.GUIInterface;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.Undo;
 

@@ -10,6 +10,7 @@ namespace DalleZo.Avalanche.Charts {
 	public class HeaderCellWithAssociatedGenerationSettings : HeaderCell {
 		private const float myXMargin=1;
 		private const float myYMargin=0.5f;
+		private readonly Layer myLayer;
 
 		public HeaderCellWithAssociatedGenerationSettings(ComponentHost host, Layer layer)
 			: base(host) {

@@ -6,28 +6,9 @@ using System.Windows.Forms;
 using System.Runtime.Serialization;
 
 using DalleZo.Utility;
-using DalleZo.Utility.Drawing;
-using DalleZo.UtilityLibrary;
-using DalleZo.Avalanche.Study.Expression;
-using DalleZo.Avalanche.Study.Expression.Language;
-using DalleZo.Avalanche.Study.Expression.Runtime;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Analysis;
-using DalleZo.Avalanche.Analysis.Inputs;
-using DalleZo.Avalanche.Analysis.Parameterization;
-using DalleZo.Avalanche.Analysis.Results;
-using DalleZo.Avalanche.Analysis.Visualization;
-using DalleZo.Avalanche.Xml;
-using DalleZo.Avalanche.Utility.History;
-using DalleZo.Avalanche.Utility.Logging;
 using DalleZo.Avalanche.Resources;
-using DalleZo.Avalanche.HistoryFile;
-using DalleZo.Avalanche.TimeSeriesSuite.Serialization.XmlCodec;
-using DalleZo.Avalanche.Utility.Drawing;
-using DalleZo.Avalanche.Utility.Utils;
-using DalleZo.Avalanche.UtilityClasses;
-using DalleZo.Avalanche.Transforms;
 
 namespace DalleZo.Avalanche.Charts
 {

@@ -1517,7 +1517,4 @@ namespace DalleZo.Avalanche.Charts {
 
         #endregion
     }
-    #region Delegates
-    public delegate void LayerGroupChanged(LayerGroup lg);
-    #endregion
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using DalleZo.Avalanche.Charting.Commands.Properties;
 using DalleZo.Avalanche.Utility;
 using System.Drawing.Drawing2D;
 using DalleZo.Utility.Undo;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RecordSuite.Properties;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Utilities;
 using DalleZo.Avalanche.Utility;

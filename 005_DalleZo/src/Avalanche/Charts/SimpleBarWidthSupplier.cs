@@ -10,7 +10,7 @@ namespace DalleZo.Avalanche.Charts
     /// </summary>
     public class SimpleBarWidthSupplier: BarWidthSupplier
     {
-        public int GetBarWidth(System.DateTime t, int averageBarWidth, System.Drawing.Graphics g, DalleZo.Avalanche.Renderer.RenderingContext context)
+        public int GetBarWidth(System.DateTime t, int averageBarWidth, System.Drawing.Graphics g, RenderingContext context)
         {
             // Ignores the time, graphics and context.
             return averageBarWidth;

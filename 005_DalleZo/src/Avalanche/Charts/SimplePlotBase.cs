@@ -5,7 +5,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using System.Drawing;
 using System.Runtime.Serialization;
-using DalleZo.WindowsAPIFacade;
 using DalleZo.Utility.Undo;
 
 namespace DalleZo.Avalanche.Charts {

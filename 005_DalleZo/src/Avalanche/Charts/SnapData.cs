@@ -1,6 +1,5 @@
 using System;
 using DalleZo.Utility;
-using DalleZo.WindowsAPIFacade;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.TimeSeriesSuite;

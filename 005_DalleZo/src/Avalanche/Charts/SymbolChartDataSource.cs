@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Utility.Test;
 using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
 

@@ -3,7 +3,6 @@ using System.Collections;
 
 
 using System.Drawing;
-using DalleZo.Avalanche.Study;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 

@@ -8,7 +8,6 @@ using System.Xml;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Indicators;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Expressions;
 

@@ -1194,11 +1194,6 @@ namespace DalleZo.Avalanche.SharedSymbolsLists
     }
 
     public delegate void SSListChanged(string listId, object initiator);
-
-    public interface SharedSymbolsListResponse
-    {
-        ESSLRType Type { get; }
-    }
 }
 
 namespace DalleZo.Avalanche.SnapshotSupport
@@ -1240,8 +1235,6 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
         Semiannually,
         Annually
     }
-
-    public delegate void BarsInRangeChanged(TimeSeries source, DateTime from, DateTime to, TimeSeriesField changedField);
 
     /// <summary>
     /// Explicit values with Settle after Trade. Stored or exchanged numbers stay valid only if

@@ -11,6 +11,12 @@ namespace DalleZo.Avalanche.GDI
     public class GdiAPI
     {
 		/// <summary>
+		/// Raster operation for BitBlt and StretchBlt that copies the source straight to the
+		/// destination.
+		/// </summary>
+		public const uint SRCCOPY = 0x00CC0020;
+
+		/// <summary>
 		/// A DC obtained here has to be returned with ReleaseDC on the same window handle rather
 		/// than with DeleteDC.
 		/// </summary>

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Security.Permissions;
 
-using DalleZo.Avalanche.AvalancheWrapper;
-using DalleZo.Avalanche.AvalancheWrapper.CookComputingHandlers;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Utility.Serialization;

@@ -6,7 +6,6 @@ using System.ComponentModel;
 
 namespace DalleZo.Avalanche.Grid
 {
-  using Drawing;
   using UniversalGDI;
   using Utility;
   using Windows.Forms.Utility;
@@ -1239,7 +1238,6 @@ namespace DalleZo.Avalanche.Grid
         IsColumnValid(posInfo.colIndexToResize);
     }
     #region Events
-    public delegate void GenericGridPositionInfoEventHandler(Object sender, GenericGridPositionInfoEventArgs e);
     public event GenericGridPositionInfoEventHandler RowHeaderClickEvent;
     protected virtual void OnRowHeaderClickEvent(GenericGridPositionInfoEventArgs e)
     {

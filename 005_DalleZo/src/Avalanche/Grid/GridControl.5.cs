@@ -19,7 +19,7 @@ namespace DalleZo.Avalanche.Grid
 		/// </summary>
 		protected override void OnMouseClick(MouseEventArgs e)
 		{
-			if (nn != null)
+			if (RowHeaderClickEvent != null)
 			{
 				SPositionInfo info = GetPositionInfo(e.X, e.Y);
 				if (info.isOverRowHeader)

@@ -8,12 +8,10 @@ using System.Windows.Forms;
 using System.IO;
 
 using DalleZo.Utility.Serialization;
-using DalleZo.Avalanche.CleanXml;
 using DalleZo.Avalanche.Grid.Utilities;      // IInPlaceEditor interface
 using DalleZo.Avalanche.EasyBookmark;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Xml;
 using DalleZo.Utility;
 
 #endregion
@@ -986,7 +984,7 @@ public partial class GridControl : Control
 
   #region GenericGridPositionInfoEventArgs class
 
-  public class GenericGridPositionInfoEventArgs: EventArgs {
+  public partial class GenericGridPositionInfoEventArgs: EventArgs {
           public SPositionInfo PosInfo;
           public bool IsHandled;
           }

@@ -5,11 +5,8 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using DalleZo.Avalanche.Authentication;
-using DalleZo.Avalanche.Definitions;
-using DalleZo.UnmanagedUtility;
 using DalleZo.Utility.Controls;
 using DalleZo.Utility;
-using DalleZo.WindowsAPI;
 using DalleZo.Windows.Forms;
 
 #endregion

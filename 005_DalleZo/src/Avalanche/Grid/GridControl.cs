@@ -2,20 +2,15 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Avalanche.DataExchange;
-using DalleZo.Avalanche.DataModel;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.EasyBookmark;
-using DalleZo.Avalanche.ExpressionsParser.SyntaxHighlighting;
 using DalleZo.Avalanche.Grid.Utilities;
-using DalleZo.Avalanche.InPlaceEditor.TextInPlaceEditor;
 using DalleZo.Avalanche.KeyboardMapper;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Utility;
 using DalleZo.Utility.Collections;
 using DalleZo.Windows.Forms.Utility;
 
-using AvalancheResources = DalleZo.Avalanche.Resources.AvalancheResources;
-using SystemInformation = DalleZo.WindowsAPI.SystemInformation;
 
 namespace DalleZo.Avalanche.Grid
 {
@@ -219,7 +214,7 @@ namespace DalleZo.Avalanche.Grid
 
          SuspendLayout();
 
-         CloseInPlaceEditor(ifNeedBeForceValidateTextIPE: true);
+         CloseInPlaceEditor(false);
 
          if (disposing)
          {

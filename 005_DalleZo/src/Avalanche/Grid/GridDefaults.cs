@@ -2,10 +2,6 @@
 
 using System.Drawing.Drawing2D;
 
-using DalleZo.Avalanche.Definitions;
-using DalleZo.Avalanche.StudyLanguage;
-using DalleZo.Avalanche.Translators;
-using StudyLanguageRuntime;
 
 #endregion
 

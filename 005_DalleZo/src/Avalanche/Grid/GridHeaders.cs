@@ -142,7 +142,7 @@ namespace DalleZo.Avalanche.Grid
         public void ModifyCellKit(ref DrawingResourceKit.CellKitPair aKit)
         {
             // None means inherit the kit's own alignment.
-            if (myHAlign != EHorAlign.None)
+            if (myHAlign != EHorAlign.NotSet)
                 aKit.HorizontalAlignment = myHAlign;
         }
 

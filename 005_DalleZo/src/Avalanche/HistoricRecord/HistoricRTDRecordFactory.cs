@@ -49,7 +49,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
         public Record GetHistoricRecordFor(SymbolName symbol, Aggregation ag, EFillOption fillOpt, DayOfWeekMask dowMask, TimeOfDayRange tr, DateTime forWhen, int index) {
             // Daily data with a fill option and no mask falls back to the shared Monday..Friday
             // mask, so the key and the record both see the workday set instead of null.
-            if (ag.AggregationType == AggregationType.Daily && dowMask == null && fillOpt != EFillOption.NONE)
+            if (ag.AggregationType == AggregationType.Daily && dowMask == null && fillOpt != EFillOption.None)
                 dowMask = DayOfWeekMask.WORKDAYS;
             // building the key.
             // NOTE: make sure it is constructed in a way that will insure that every new request will yield a different key.

@@ -1,6 +1,4 @@
 using System;
-using RemoteObject = DalleZo.Utility.RemoteObject;
-using Serializable = DalleZo.Utility.Serialization.Serializable;
 
 using DalleZo.Avalanche;
 using DalleZo.Utility;

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace DalleZo.Avalanche.KeyboardMapper {
     public class KeyboardInputAPI {
         // short VkKeyScanEx(TCHAR ch,HKL dwhkl)
-        [DllImport("user32.dll", CharSet = CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         static extern short VkKeyScanEx(char chr, int dwHkl);
 
         /// <summary>

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using DalleZo.Avalanche.Toolbars;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.PlugIn.SimpleCode;
 using DalleZo.Utility;
-using DalleZo.Avalanche.Actions;
-using DalleZo.Actions;
-using DalleZo.Avalanche.Resources;
 
 namespace DalleZo.Avalanche.PlugIn {
 	/// <summary>

@@ -3,7 +3,6 @@ namespace DalleZo.Avalanche.PlugIn
     using System.Collections.Generic;
 
     using DalleZo.Avalanche.Toolbars;
-    using DalleZo.Avalanche.Base;
     using LorleZo;
 
     using AvalancheResources;

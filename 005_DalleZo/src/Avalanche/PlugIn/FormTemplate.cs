@@ -4,7 +4,6 @@ using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.WorkSpaces;
 using DalleZo.Utility.Undo;
 using DalleZo.Serialization.CleanXml;
 using DalleZo.Avalanche.KitSupport;

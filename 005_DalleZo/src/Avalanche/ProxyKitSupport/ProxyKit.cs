@@ -115,7 +115,7 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 		public ProxySymbolInfoFacet SymbolInfoFacet {
 			get {
 				if (mySymbolInfoFacet == null) {
-					DalleZo.Avalanche.KitSupport.SymbolInfoFacet f = myBaseKit as DalleZo.Avalanche.KitSupport.SymbolInfoFacet;  //Base Kit may not support this facet!
+					DalleZo.Avalanche.SymbolInfoFacet f = myBaseKit as DalleZo.Avalanche.SymbolInfoFacet;  //Base Kit may not support this facet!
 					if (f != null) {
 						mySymbolInfoFacet = new ProxySymbolInfoFacet(f);
 					}
@@ -173,14 +173,14 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 		}
 
 		// *** RecordFacet implementation ***
-		public Record GetRecordFor(DalleZo.Avalanche.KitSupport.SymbolName symbol) {
+		public Record GetRecordFor(DalleZo.Avalanche.SymbolName symbol) {
 			return RecordFacet.GetRecordFor(symbol);
 		}
-		public Record GetRecordFor(DalleZo.Avalanche.KitSupport.SymbolName symbol, bool isSnapshot)
+		public Record GetRecordFor(DalleZo.Avalanche.SymbolName symbol, bool isSnapshot)
 		{
 			return RecordFacet.GetRecordFor(symbol, isSnapshot);
 		}
-		public Record GetHistoricRecordFor(DalleZo.Avalanche.KitSupport.SymbolName symbol, System.DateTime forWhen, Aggregation ag, bool exactTime) {
+		public Record GetHistoricRecordFor(DalleZo.Avalanche.SymbolName symbol, System.DateTime forWhen, Aggregation ag, bool exactTime) {
 			return RecordFacet.GetHistoricRecordFor(symbol, forWhen, ag, exactTime);
 		}
 		public RecordField[] GetFields() {
@@ -193,40 +193,40 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 
 
 		// *** SymbolInfoFacet Implementation ***
-		public bool IsQuotesOnlySymbol(DalleZo.Avalanche.KitSupport.SymbolName s) {
+		public bool IsQuotesOnlySymbol(DalleZo.Avalanche.SymbolName s) {
 			return SymbolInfoFacet.IsQuotesOnlySymbol(s);
 		}
-		public LiveFormatDef GetFormatDefFor(DalleZo.Avalanche.KitSupport.SymbolName s) {
+		public LiveFormatDef GetFormatDefFor(DalleZo.Avalanche.SymbolName s) {
 			return SymbolInfoFacet.GetFormatDefFor(s);
 		}
-		public LiveFormatDef GetFormatDefFor(DalleZo.Avalanche.KitSupport.SymbolName s, bool isSnapshot)
+		public LiveFormatDef GetFormatDefFor(DalleZo.Avalanche.SymbolName s, bool isSnapshot)
 		{
 			return SymbolInfoFacet.GetFormatDefFor(s, isSnapshot);
 		}
-		public ErgonomicName GetErgonomicNameFor(DalleZo.Avalanche.KitSupport.SymbolName s) {
+		public ErgonomicName GetErgonomicNameFor(DalleZo.Avalanche.SymbolName s) {
 			return SymbolInfoFacet.GetErgonomicNameFor(s);
 		}
-		public ErgonomicName GetErgonomicNameFor(DalleZo.Avalanche.KitSupport.SymbolName s, bool isSnapshot)
+		public ErgonomicName GetErgonomicNameFor(DalleZo.Avalanche.SymbolName s, bool isSnapshot)
 		{
 			return SymbolInfoFacet.GetErgonomicNameFor(s,isSnapshot);
 		}
-		public TimeZoneOffset GetTimeZoneOffsetFor(DalleZo.Avalanche.KitSupport.SymbolName s) {
+		public TimeZoneOffset GetTimeZoneOffsetFor(DalleZo.Avalanche.SymbolName s) {
 			return SymbolInfoFacet.GetTimeZoneOffsetFor(s);
 		}
-		public TimeZoneOffset GetTimeZoneOffsetFor(DalleZo.Avalanche.KitSupport.SymbolName s, bool isSnapshot)
+		public TimeZoneOffset GetTimeZoneOffsetFor(DalleZo.Avalanche.SymbolName s, bool isSnapshot)
 		{
 			return SymbolInfoFacet.GetTimeZoneOffsetFor(s,isSnapshot);
 		}
 
 
 		// *** TimeSeriesFacet Implementation ***
-		public TimeSeries GetTimeSeriesFor(DalleZo.Avalanche.KitSupport.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
+		public TimeSeries GetTimeSeriesFor(DalleZo.Avalanche.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
 			return TimeSeriesFacet.GetTimeSeriesFor(symbol, timeSeriesProperties);
 		}
-		public TimeSeriesField[] GetFieldsFor(DalleZo.Avalanche.KitSupport.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
+		public TimeSeriesField[] GetFieldsFor(DalleZo.Avalanche.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
 			return TimeSeriesFacet.GetFieldsFor(symbol, timeSeriesProperties);
 		}
-		public TimeSeriesField GetDefaultFieldFor(DalleZo.Avalanche.KitSupport.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
+		public TimeSeriesField GetDefaultFieldFor(DalleZo.Avalanche.SymbolName symbol, TimeSeriesProperties timeSeriesProperties) {
 			return TimeSeriesFacet.GetDefaultFieldFor(symbol, timeSeriesProperties);
 		}
 		public bool GaplessIntraday {
@@ -241,7 +241,7 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 			get { return TimeSeriesFacet.FixSettleRange; }
 			set { TimeSeriesFacet.FixSettleRange = value; }
 		}
-		public SessionTimes GetSessionTimes(DalleZo.Avalanche.KitSupport.SymbolName symbol, int nSession) {
+		public SessionTimes GetSessionTimes(DalleZo.Avalanche.SymbolName symbol, int nSession) {
 			return TimeSeriesFacet.GetSessionTimes(symbol, nSession);
 		}
 		public bool ThrottleTimeSeriesUpdates {

@@ -1,11 +1,9 @@
 namespace DalleZo.Avalanche.RecordSuite
 {
 	using System;
-	using StudyLanguage;
 	using DalleZo.Utility;
 	using DalleZo.Avalanche.RecordSuite;
 	using System.Globalization;
-	using DalleZo.Avalanche.StudyLanguage;
 
 	public sealed class RecordField
 	{

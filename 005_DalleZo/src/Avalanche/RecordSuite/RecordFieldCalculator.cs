@@ -1,6 +1,5 @@
 using System;
 
-using DalleZo.Avalanche.Messaging ;
 
 namespace DalleZo.Avalanche.RecordSuite {
 	/// <summary>

@@ -7,7 +7,6 @@ using System.Collections;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ExpressionSuite.Watchlist;
 using DalleZo.Avalanche.TimeSeriesSuite;
 
 #endregion

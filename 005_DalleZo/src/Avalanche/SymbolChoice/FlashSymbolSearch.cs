@@ -193,7 +193,7 @@ namespace DalleZo.Avalanche.SymbolChoice
 		private EDownloadState		myState;
 		private RootInfoDownloader.StatusChangedHandler		myStatusChangedHandler;
 
-		private DalleZo.Avalanche.KitSupport.InstrumentSearchFacet	myInstrumentSearchFacet;
+		private DalleZo.Avalanche.InstrumentSearchFacet	myInstrumentSearchFacet;
 		private LiveInstrumentSearch							myInstrumentSearch= null;
 		private string											myRoot= null;
 

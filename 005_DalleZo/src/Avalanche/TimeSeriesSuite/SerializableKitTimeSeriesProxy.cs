@@ -5,8 +5,6 @@ using System.Collections;
 
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Utility;
-using DalleZo.Avalanche.StudyContext;
-using DalleZo.Avalanche.AnalystUtility;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite {
 	/// <summary>

@@ -152,7 +152,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 				return;
 			
 			// source is ok and we have all the data available
- 			if(source.StatusCode == StatusSource.StatusType.Ok && this.source.GetDataInfo().IsExhausted)
+ 			if(source.StatusCode == StatusCode.Ok && this.source.GetDataInfo().IsExhausted)
 			{
 				// Once the source reports Ok and exhausted, no further load is requested.
 				DataReady = true;

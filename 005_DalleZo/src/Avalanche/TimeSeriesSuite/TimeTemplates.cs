@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 
-using DalleZo.Avalanche.FeedSupport;
 using DalleZo.Utility.Serialization;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite

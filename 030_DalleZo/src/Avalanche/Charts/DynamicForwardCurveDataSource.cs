@@ -3,13 +3,11 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.SymbolMonitor;
 using DalleZo.Avalanche.RecordSuite;
 using System.Text;
 using DalleZo.Utility;
 using System.Collections;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Markup;
 
 namespace DalleZo.Avalanche.Charts
 {

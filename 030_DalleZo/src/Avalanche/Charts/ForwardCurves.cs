@@ -6,32 +6,18 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Text;
 
-using DalleZo.Avalanche.Database;
-using DalleZo.Avalanche.Analysis;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Log;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Design;
-using DalleZo.Avalanche.Databrowser;
-using DalleZo.Avalanche.Interface;
 using DalleZo.Avalanche.Resources;
 
 using DalleZo.Windows.Forms;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Windows.Forms.Printing;
-using DalleZo.Avalanche.ReadResults;
-using DalleZo.Avalanche.FrontEnd;
-using DalleZo.Avalanche.Options;
-using DalleZo.Avalanche.Attributes;
 
 using System.ComponentModel;
-using DalleZo.Avalanche.Sessions;
-using DalleZo.Avalanche.Calc;
 using Type = DalleZo.Avalanche.Calc.Type;
 
-using DalleZo.Avalanche.Seasonals;
 #endregion
 
 namespace DalleZo.Avalanche.Charts 

@@ -4,8 +4,6 @@ using DalleZo.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.ExtendedTimeSeriesInfoSuite;
-using DalleZo.Avalanche.ForwardCurves.AtDateSelector;
 
 using ExtInfo =
     DalleZo.Avalanche.ExtendedTimeSeriesInfoSuite.ExtendedTimeSeriesInfoAtTime;

@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Welmenia.TimeSeriesSuite;
 
 
 namespace DalleZo.Welmenia.Charts

@@ -1,6 +1,5 @@
 using System;
 
-using DalleZo.Welmenia.TimeSeriesSuite;
 
 namespace DalleZo.Welmenia.Charts
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Windows.Forms;
 
-using DalleZo.Welmenia.TimeSeriesSuite;
 
 namespace DalleZo.Welmenia.Charts
 {

@@ -3,12 +3,8 @@ using System.Globalization;
 using System.Reflection;
 using System.Runtime.Serialization;
 
-using DalleZo.Avalanche.IDs;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.Charts;
-using DalleZo.Avalanche.Charts.Specifiers;
-using DalleZo.Avalanche.Commentators;
-using DalleZo.Avalanche.ExpressionAST;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;
@@ -21,7 +17,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 	// --------------------------------------------------------------
 
 	[Serializable]
-	internal class BinaryOperationResultChartDataSource2 : Charts.ArithmeticResultChartDataSource,
+	internal class BinaryOperationResultChartDataSource2 : ArithmeticResultChartDataSource,
 		QuestionablyLinear, IDeserializationCallback
 	{
 		private ChartDataSourceAndField		myOperand;
@@ -126,7 +122,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			// time".
 			ExtendedTimeSeriesInfoAtTime eitsiat = myOperand.GetExtendedTimeSeriesInfoAtTime(d);
 			if (eitsiat != null) {
-				if (myParameterPosition == ParameterPosition.First) {
+				if (myParameterPosition == ParameterPosition.Left) {
 					// Invariant culture keeps the decimal point fixed, so the text is the same on
 					// any locale; for example 1.5 with '*' in first position gives the prefix "1.5
 					// * ".
@@ -142,7 +138,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			ExtendedTimeSeriesInfoAtTime eitsiat = myOperand.GetExtendedTimeSeriesInfoAtTime(d1, d, d2);
 			if (eitsiat != null) {
-				if (myParameterPosition == ParameterPosition.First) {
+				if (myParameterPosition == ParameterPosition.Left) {
 					return eitsiat.AddPrefix(myConstant.ToString(CultureInfo.InvariantCulture) + " " + myOperator + " ");
 				} else {
 					return eitsiat.AddSufix(" " + myOperator + " " + myConstant.ToString(CultureInfo.InvariantCulture));
@@ -160,7 +156,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			// With the constant first the name is "constant op operand", e.g. "2 - X"; otherwise
 			// "X - 2". GetCommonName and GetErgonomicName use the same order.
-			if (myParameterPosition == ParameterPosition.First) {
+			if (myParameterPosition == ParameterPosition.Left) {
 				return myConstant.ToString(CultureInfo.InvariantCulture) + ' ' + myOperator + ' '
 					+ myOperand.GetNameAsEntered();
 			} else {
@@ -172,7 +168,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		// --------------------------------------
 		public override string GetCommonName()
 		{
-			if (myParameterPosition == ParameterPosition.First) {
+			if (myParameterPosition == ParameterPosition.Left) {
 				return myConstant.ToString(CultureInfo.InvariantCulture) + ' ' + myOperator + ' '
 					+ myOperand.GetCommonName();
 			} else {
@@ -190,7 +186,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			ErgonomicName nodeName = myOperand.GetErgonomicName();
 			CompoundErgonomicName result = new CompoundErgonomicName();
-			if (myParameterPosition == ParameterPosition.First) {	// position => pattern -- [constant] op node
+			if (myParameterPosition == ParameterPosition.Left) {	// position => pattern -- [constant] op node
 				result.Append(myConstant.ToString(CultureInfo.InvariantCulture) + ' ' + myOperator + ' ')
 						.Append(nodeName);
 			} else { // ------ [node] op constant
@@ -274,7 +270,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 	// --------------------------------------------------------------
 
 	[Serializable]
-	internal class BinaryOperationResultChartDataSource3 : Charts.ArithmeticResultChartDataSource,
+	internal class BinaryOperationResultChartDataSource3 : ArithmeticResultChartDataSource,
 		QuestionablyLinear, IDeserializationCallback
 	{
 		private	ChartDataSourceAndField		myOperand;
@@ -338,7 +334,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		// --------------------------------------------------------------------------- cp
 		public override string GetNameAsEntered()
 		{
-			if (myRDSPosition == ParameterPosition.First) {
+			if (myRDSPosition == ParameterPosition.Left) {
 				// The record's ToString stands in for its name in the text names, while the
 				// ergonomic name uses the record's own ergonomic name.
 				return myRDSOperand.ToString() + ' ' + myOperator + ' ' + myOperand.GetNameAsEntered();
@@ -350,7 +346,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		// --------------------------------------
 		public override string GetCommonName()
 		{
-			if (myRDSPosition == ParameterPosition.First) {
+			if (myRDSPosition == ParameterPosition.Left) {
 				return myRDSOperand.ToString() + ' ' + myOperator + ' ' + myOperand.GetCommonName();
 			} else {
 				return myOperand.GetCommonName() + ' ' + myOperator + ' ' + myRDSOperand.ToString();
@@ -367,7 +363,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			ErgonomicName nodeName = myOperand.GetErgonomicName();
 			ErgonomicName recordName = myRDSOperand.GetErgonomicName();
 			CompoundErgonomicName result = new CompoundErgonomicName();
-			if (myRDSPosition == ParameterPosition.First) {	// position => pattern -- [record] op node
+			if (myRDSPosition == ParameterPosition.Left) {	// position => pattern -- [record] op node
 				result.Append(recordName)
 						.Append(" " + myOperator + " ")
 						.Append(nodeName) ;
@@ -444,7 +440,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 	// --------------------------------------------------------------
 
 	[Serializable]
-	internal class UnaryMinusResultChartDataSource : Charts.ArithmeticResultChartDataSource,
+	internal class UnaryMinusResultChartDataSource : ArithmeticResultChartDataSource,
 		QuestionablyLinear, IDeserializationCallback
 	{
 		private ChartDataSourceAndField		myOperand;

@@ -39,15 +39,15 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			switch (kind)
 			{
-				case KindOfName.ConstructorName:
-				case KindOfName.QualifiedName:
-				case KindOfName.RemoteConstructorName:
+				case KindOfName.ShortAsEntered:
+				case KindOfName.ShortAsDisplayed:
+				case KindOfName.LongAsDisplayed:
 					return GetNameAsEntered();
-				case KindOfName.ConstructorNameWithEquals:
+				case KindOfName.LongAsEntered:
 					return "=" + GetNameAsEntered();
-				case KindOfName.SimpleExpandedName:
+				case KindOfName.Common:
 					return GetCommonName();
-				case KindOfName.RichExpandedName:
+				case KindOfName.Individual:
 					return GetIndividualName();
 				default:
 					return "";

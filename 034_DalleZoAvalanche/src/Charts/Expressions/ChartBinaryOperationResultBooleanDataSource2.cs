@@ -158,7 +158,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			CompoundErgonomicName name = new CompoundErgonomicName();
 			if (myErgonomicNameAsFunction)
 			{
-				if (myParameterPosition == ParameterPosition.BEFORE_PARAMETER)
+				if (myParameterPosition == ParameterPosition.Left)
 				{
 					// The constant is formatted with the invariant culture, so the label is the
 					// same on every locale, for example "0.5" instead of "0,5".
@@ -175,7 +175,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			}
 			else
 			{
-				if (myParameterPosition == ParameterPosition.BEFORE_PARAMETER)
+				if (myParameterPosition == ParameterPosition.Left)
 				{
 					name.Append(myConstant.ToString(CultureInfo.InvariantCulture)
 						+ " " + myOperator + " ")
@@ -356,7 +356,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				double[] parms;
 				// The parameters are laid out as pairs, latest bar first and then the previous
 				// bar. The constant keeps the same side of the operand in both pairs.
-				if (myParameterPosition == ParameterPosition.BEFORE_PARAMETER)
+				if (myParameterPosition == ParameterPosition.Left)
 				{
 					parms = new double[] {
 						myConstant, myLastValues[0], myConstant, myLastValues[1]

@@ -54,23 +54,23 @@ public class ChartDataSourceAndField : RefCountedImpl, IDeserializationCallback
 	{
 		if(myField == StandardFields.DefaultDoubleField)
 		{
-			return myDataSource.GetName(KindOfName.asEntered);
+			return myDataSource.GetName(KindOfName.ShortAsEntered);
 		}
 		else
 		{
 			// A named field is appended with a dot, for example "abc" and field WR give "abc.WR".
-			return myDataSource.GetName(KindOfName.asEntered) + "." + myField.Name;
+			return myDataSource.GetName(KindOfName.ShortAsEntered) + "." + myField.Name;
 		}
 	}
 
 	public string GetCommonName()
 	{
-		return myDataSource.GetName(KindOfName.efficientKeyForTimeSeriesContainer);
+		return myDataSource.GetName(KindOfName.Common);
 	}
 
 	public string GetIndividualName()
 	{
-		return myDataSource.GetName(KindOfName.efficientKeyForItem);
+		return myDataSource.GetName(KindOfName.Individual);
 	}
 
 

@@ -83,7 +83,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			return myDataSource.GetFormatDef();
 		}
 		public override string ToString() {
-			string ret=myDataSource.GetName(KindOfName.FormulaLanguage);
+			string ret=myDataSource.GetName(KindOfName.ShortAsEntered);
 			if (myTimeSeriesOffset!=-1)
 				ret=ret+"("+myTimeSeriesOffset+")";
 			return ret;

@@ -6,7 +6,6 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.BooleanExpressions;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Studies;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility;

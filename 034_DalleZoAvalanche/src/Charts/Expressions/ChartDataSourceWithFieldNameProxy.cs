@@ -94,11 +94,11 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 	{
 		switch(kind)
 		{
-		case KindOfName.asEntered:
-		case KindOfName.legendName:
-		case KindOfName.efficientKeyForCalendarsAndHolidays:
+		case KindOfName.ShortAsEntered:
+		case KindOfName.ShortAsDisplayed:
+		case KindOfName.LongAsDisplayed:
 			return GetNameAsEntered();
-		case KindOfName.statusLineName:
+		case KindOfName.LongAsEntered:
 			// The status line shows the name prefixed with "=", for example "=abc.WR".
 			return "=" + GetNameAsEntered();
 		default:
@@ -111,11 +111,11 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 	{
 		if(myField == StandardFields.DefaultDoubleField)
 		{
-			return myDataSource.GetName(KindOfName.asEntered);
+			return myDataSource.GetName(KindOfName.ShortAsEntered);
 		}
 		else
 		{
-			return myDataSource.GetName(KindOfName.asEntered) + "." + myField.Name;
+			return myDataSource.GetName(KindOfName.ShortAsEntered) + "." + myField.Name;
 		}
 	}
 

@@ -41,17 +41,17 @@ namespace DalleZo.Avalanche.Charts.Expressions
         // ──────────────────────────────────────────────────────────────────
         public override string GetName(KindOfName kind)
         {
-            // ChartLookups and any kind not listed give an empty string. Every other listed kind
+            // Individual and any kind not listed give an empty string. Every other listed kind
             // shows the constant as text.
             switch (kind)
             {
-                case KindOfName.Display:
-                case KindOfName.Ergonomic:
-                case KindOfName.StudyBarData:
-                case KindOfName.TriggerFormula:
-                case KindOfName.TriggerLine:
+                case KindOfName.ShortAsDisplayed:
+                case KindOfName.LongAsDisplayed:
+                case KindOfName.ShortAsEntered:
+                case KindOfName.LongAsEntered:
+                case KindOfName.Common:
                     return myValue.ToString();
-                case KindOfName.ChartLookups:
+                case KindOfName.Individual:
                     return "";
             }
             return "";

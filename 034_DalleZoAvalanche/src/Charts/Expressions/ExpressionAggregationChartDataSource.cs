@@ -112,7 +112,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		/// <returns>name as a string</returns>
 		public override string GetNameAsEntered()
 		{
-            return myDataSource.GetName(KindOfName.PossiblyWithWrappingExpressionFunction);
+            return myDataSource.GetName(KindOfName.ShortAsEntered);
 		}
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         /// <returns>name as a string</returns>
         public override string GetCommonName()
         {
-            return myDataSource.GetName(KindOfName.Long);
+            return myDataSource.GetName(KindOfName.Common);
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         /// <returns>name as a string</returns>
         public override string GetIndividualName()
         {
-            return myDataSource.GetName(KindOfName.Short);
+            return myDataSource.GetName(KindOfName.Individual);
         }
 
         /// <summary>

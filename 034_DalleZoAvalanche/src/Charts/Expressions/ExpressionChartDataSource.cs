@@ -138,15 +138,15 @@ namespace DalleZo.Avalanche.Charts.Expressions {
         /// </summary>
         public override string GetName(KindOfName kind) {
             switch (kind) {
-                case KindOfName.Nickname: {
+                case KindOfName.ShortAsEntered: {
                     return GetNameAsEntered();
                 }
-                case KindOfName.ShortName: {
+                case KindOfName.LongAsEntered: {
                     // The leading "=" makes the short name valid as a chart expression.
                     return "=" + GetNameAsEntered();
                 }
-                case KindOfName.MediumName:
-                case KindOfName.LongName: {
+                case KindOfName.ShortAsDisplayed:
+                case KindOfName.LongAsDisplayed: {
                     ErgonomicName ergoName = base.GetErgonomicName();
 					// The template entry is appended after a space, for example "ABC Q1" when an
 					// entry is set.

@@ -1,26 +1,15 @@
 using System;
 using System.Runtime.CompilerServices;
-using DalleZo.Avalanche.AvalancheDataIO;
-using DalleZo.Avalanche.AvalancheDataIO.RealTime;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Formatting;
-using DalleZo.Avalanche.FormattingFactory;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Resources;
-using DalleZo.Avalanche.RTD;
-using DalleZo.Avalanche.RTD.StandardPublishers;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.ExtendedFunctionsCommon;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using NonStandardStudies;
-using DalleZo.Avalanche.LayerCurveLib;
-using DalleZo.Avalanche.ForwardCurvesLib;
 
-using STF = DalleZo.Avalanche.Expressions.SymbolTransformerFactory;
 
 namespace DalleZo.Avalanche.Charts.Expressions {
     /// <summary>

@@ -4,11 +4,9 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Studies;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility;
-using DalleZo.Avalanche.Studies.Seasonals;
 
 namespace DalleZo.Avalanche.Charts.Expressions
 {

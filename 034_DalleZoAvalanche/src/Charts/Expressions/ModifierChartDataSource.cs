@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.BooleanExpressions;
-using DalleZo.Avalanche.DataSourceFunctions;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;
 using DalleZo.Avalanche.Utility;

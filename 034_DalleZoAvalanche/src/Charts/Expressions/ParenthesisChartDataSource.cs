@@ -2,10 +2,8 @@ using System;
 using System.Reflection;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.DataBuilders;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.ChartDefinitions;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.Undo;
 

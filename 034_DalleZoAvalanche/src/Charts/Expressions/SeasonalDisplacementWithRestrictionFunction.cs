@@ -1,7 +1,6 @@
 using System;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Forwards;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.Charts.Expressions {

@@ -5,9 +5,6 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;
 using DalleZo.Utility;
-using DalleZo.Avalanche.SymbolInfoSuite;
-using DalleZo.Avalanche.Charts.Common;
-using DalleZo.Avalanche.DataDispatch;
 
 namespace DalleZo.Avalanche.Charts.Expressions
 {

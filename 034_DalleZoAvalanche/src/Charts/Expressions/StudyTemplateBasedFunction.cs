@@ -111,7 +111,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 						// An arithmetic result is wrapped in an expression data source; the
 						// wrapper is expected to hold its own reference, so the caller's reference
 						// is released right away.
-						ExpressionChartDataSource expressionChartDataSource = new ExpressionChartDataSource(dataSource, dataSource.GetName(KindOfName.UnderlyingAndStudies), myTimeSeriesProperties);
+						ExpressionChartDataSource expressionChartDataSource = new ExpressionChartDataSource(dataSource, dataSource.GetName(KindOfName.ShortAsEntered), myTimeSeriesProperties);
 						valueDictionary[property.Name] = expressionChartDataSource;
 						dataSource.DecrementRefCount();
 					}

@@ -1,5 +1,3 @@
-using DalleZo.Avalanche.AvalancheDataIO;
-using DalleZo.Avalanche.Configuration;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;

@@ -1,7 +1,6 @@
 using System;
 
 using DalleZo.Utility.Marshaling;
-using DalleZo.Avalanche.TimeSeriesSuite.Attributes;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
-using DalleZo.Utility.XML;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.Studies

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
-using DalleZo.Utility.XML;
 using DalleZo.Utility;
 using System.Drawing.Drawing2D;
 

@@ -215,7 +215,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 
 			StudyLanguageParser.TransformThis0 (studyTree);
 			DynamicTypeIdentifier studyClass = StudyLanguageCompiler.CompileToType (studyTree,
-				myStudyCodeDomain, new DynamicTypeIdentifier (typeof (StandardStudyFunctions)));
+				myStudyCodeDomain, new DynamicTypeIdentifier[] { new DynamicTypeIdentifier (typeof (StandardStudyFunctions)) });
 
 			StudyLanguage.ParameterCollection args = new StudyLanguage.ParameterCollection ();
 			StudyLanguage.ParameterCollection displacementArgs = new StudyLanguage.ParameterCollection ();
@@ -283,7 +283,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 			// The second compile is given studyClass as well, so the plot expressions can call
 			// into the user's study class.
 			DynamicTypeIdentifier expressionsType = StudyLanguageCompiler.CompileToType (tree1,
-				myStudyCodeDomain, studyClass, new DynamicTypeIdentifier (typeof (StandardStudyFunctions)));
+				myStudyCodeDomain, new DynamicTypeIdentifier[] { studyClass, new DynamicTypeIdentifier (typeof (StandardStudyFunctions)) });
 
 			myPlotExpressions = new ObjectHandle2 [myTemplate.Plots.Count];			
 			for (int i = 0; i < myPlotExpressions.Length; i++) {

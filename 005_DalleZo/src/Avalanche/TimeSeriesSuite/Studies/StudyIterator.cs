@@ -4,7 +4,6 @@ using System.Collections;
 using DalleZo.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility.Marshaling;
-using DalleZo.Avalanche.TimeSeriesSuite.Attributes;
 using DalleZo.Avalanche.TimeSeriesSuite;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.Studies

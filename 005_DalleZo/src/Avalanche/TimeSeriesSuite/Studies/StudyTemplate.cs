@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Soap;
-using DalleZo.Utility.XML;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite.Studies

@@ -960,7 +960,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
 			// Leaving the loop on a non-identifier token is an error unless that token is the end
 			// of input.
-			if(lexer.TokenType != TokenType.Eof)
+			if(lexer.TokenType != TokenType.EOF)
 			{
 				throw new ParseException("Unexpected token found; expected an integer, double, enum or data source property.", lexer.SourceLocation);
 			}
@@ -981,7 +981,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 				string enumName = prop.DefaultValue.Name;
 				string enumDefaultValue = prop.DefaultValue.Value;
 				DalleZo.Utility.Marshaling.ObjectHandle2 shim2 = new DalleZo.Utility.Marshaling.ObjectHandle2();
-				StudyTemplateEditor.MyDescribeEnumShim shim = new StudyTemplateEditor.MyDescribeEnumShim(enumName, shim2);
+				MyDescribeEnumShim shim = new MyDescribeEnumShim(enumName, shim2);
 				// The member names are gathered inside appDomain through a shim, and the result
 				// comes back in a marshaled handle that has to be unwrapped twice.
 				appDomain.DoCallBack(new CrossAppDomainDelegate(shim.Execute));
@@ -1183,7 +1183,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 		/// </summary>
 		private static bool IsNextIdentifier(StudyLanguageLexer lexer, char c)
 		{
-			return lexer.TokenType == TokenType.Punct && (char)lexer.TokenValue == c;
+			return lexer.TokenType == TokenType.Char && (char)lexer.TokenValue == c;
 		}
 		#endregion
 
@@ -1274,7 +1274,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 					AbstractSyntaxTree astEmptyClass = StudyLanguageParser.ParseKnownClass(ss, new Identifier("MyStudyClass1", new DummySourceLocation()),
 						new SourceLocationExtractor(ImprovedStringReader.ExtractLocation));
 					testedClass = StudyLanguageCompiler.CompileToType(astEmptyClass, tempAD, 
-						new DynamicTypeIdentifier(typeof(StandardStudyFunctions)));
+						new DynamicTypeIdentifier[] { new DynamicTypeIdentifier(typeof(StandardStudyFunctions)) });
 				}
 				catch(DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage.StudyLanguageException ex)
 				{
@@ -1405,8 +1405,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 					// The plot class is compiled with a reference to the user's class, so
 					// expressions can call functions defined in the study code.
 					StudyLanguageCompiler.CompileToType(userClassAst, tempAD, 
-						testedClass, 
-						new DynamicTypeIdentifier(typeof(StandardStudyFunctions)));
+						new DynamicTypeIdentifier[] { testedClass, 
+						new DynamicTypeIdentifier(typeof(StandardStudyFunctions)) });
 				}
 				catch(DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage.StudyLanguageException ex)
 				{
@@ -1433,10 +1433,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 				}
 
 				// Plots are converted only after every expression compiles.
-				template.Plots = Utility.ConvertPlotDefinitions(myPlots);
+				template.Plots = new PlotDefinitionCollection(myPlots);
 
 				// Fifth, apply other settings
-				template.StudyPlacement = myStudyPlacement.SelectedIndex == 0 ? StudyPlacement.Overlay : StudyPlacement.NewPane;
+				template.StudyPlacement = myStudyPlacement.SelectedIndex == 0 ? StudyPlacement.Overlay : StudyPlacement.SeparatePane;
 				// The chosen data source name must match a data_source property declared in the
 				// properties text; the comparison is case-sensitive.
 				if(myFormatSameAsDataSourceButton.Checked)

@@ -429,7 +429,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
             TimeSeriesIterator it = myInner.GetSmallerOrEqualIterator(myInner.LastTime);
 
             AggregationType type = GetAggregation().AggregationType;
-            if (type == AggregationType.Time || type == AggregationType.Tick)
+            if (type == AggregationType.Intraday || type == AggregationType.Tick)
             {
                 if (it.IsAtHead()) return DateTime.MinValue;
                 it.Decrement();

@@ -116,7 +116,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Utilities
 
             public DisplacedIterator(TimeSeriesIterator input, Timeline timeline, int displacement)
             {
-                Utility.Param.NotNull(input, timeline);
+                DalleZo.Utility.Param.NotNull(input, timeline);
                 myInput = input;
                 myInputTimeline = timeline;
                 myDisplacement = displacement;

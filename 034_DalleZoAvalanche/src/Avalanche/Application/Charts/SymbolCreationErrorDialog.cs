@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.WindowsForms;
-using DalleZo.Avalanche.Application;
 
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;

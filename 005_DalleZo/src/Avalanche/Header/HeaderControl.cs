@@ -1,0 +1,6 @@
+namespace DalleZo.Avalanche.Header
+{
+	public class HeaderControl : System.Windows.Forms.Control
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace DalleZo.Avalanche.Langugage
+{
+	/// <summary>
+	/// Marks a type that an expression given to the ExpressionInterpreter may not create with
+	/// "new".
+	/// </summary>
+	public interface NoInterpreterInstantiation
+	{
+	}
+}

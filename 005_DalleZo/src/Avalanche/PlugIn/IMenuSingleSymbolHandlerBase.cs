@@ -1,0 +1,10 @@
+namespace DalleZo.Avalanche.PlugIn
+{
+	/// <summary>
+	/// Marks a form template that contributes items to the pop-up menus PopUpMenuManager builds
+	/// for queries about one symbol.
+	/// </summary>
+	public interface IMenuSingleSymbolHandlerBase
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace DalleZo.Avalanche
+{
+	/// <summary>
+	/// Raised after a global time display setting of TimeDisplay changed.
+	/// </summary>
+	public delegate void TimeDisplayChanged();
+}

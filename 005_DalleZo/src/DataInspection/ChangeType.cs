@@ -1,0 +1,14 @@
+namespace DataInspection
+{
+	/// <summary>
+	/// What happened to an entry of an IDataInspection.
+	/// </summary>
+	public enum ChangeType
+	{
+		Added,
+		Removed,
+		Clear,
+		Obsoleted,
+		ObjectDisposed
+	}
+}

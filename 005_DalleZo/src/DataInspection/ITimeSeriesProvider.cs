@@ -1,0 +1,14 @@
+namespace DataInspection
+{
+	/// <summary>
+	/// Inspects the time series it is given.
+	/// </summary>
+	public interface ITimeSeriesProvider
+	{
+		DalleZo.Avalanche.TimeSeriesSuite.TimeSeries TimeSeries
+		{
+			get;
+			set;
+		}
+	}
+}
