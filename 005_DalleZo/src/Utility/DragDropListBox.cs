@@ -15,8 +15,8 @@ namespace DalleZo.Utility
 		/// control itself.
 		/// </summary>
 		public class DragDropListBox : ListBox {
-			ObjectCollection myFixedItems=new ObjectCollection();
-			ObjectCollection myDisabledItems=new ObjectCollection();
+			CommonCollections.ObjectCollection myFixedItems=new CommonCollections.ObjectCollection();
+			CommonCollections.ObjectCollection myDisabledItems=new CommonCollections.ObjectCollection();
 			int myDragOverIndex = -1;
 			bool myDragPossible;
 			bool myDragStarted;

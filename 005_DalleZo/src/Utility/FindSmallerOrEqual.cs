@@ -22,7 +22,7 @@ namespace DalleZo.Utility
 				// Midpoint rounds toward zero; e.g. bottom 0, top 5 gives 2.
 				index = ( top + bottom ) / 2;
 				x = CompareElementAt( index );
-				if( x == ComparisonResult.Equal )
+				if( x == ComparisonResult.EqualToTarget )
 				{
 					return index;
 				}

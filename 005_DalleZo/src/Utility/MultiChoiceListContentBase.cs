@@ -68,6 +68,11 @@ namespace DalleZo.Utility
 			return (string[])myRows[row];
 		}
 
+		public object OriginalData
+		{
+			get { return myOriginalData; }
+		}
+
 		public int SortingColumn
 		{
 			get { return mySortingColumn; }

@@ -156,13 +156,13 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
         
         for (int i=0; i< myRecords.Length; i++)
         {
-            open += (Price) myRecords[i].ReadField (StandardRecordFields.OPEN);
-            high += (Price) myRecords[i].ReadField (StandardRecordFields.HIGH);
-            low += (Price) myRecords[i].ReadField (StandardRecordFields.LOW);
+            open += (double)(Price)myRecords[i].ReadField(StandardRecordFields.OPEN);
+            high += (double)(Price)myRecords[i].ReadField(StandardRecordFields.HIGH);
+            low += (double)(Price)myRecords[i].ReadField(StandardRecordFields.LOW);
             // The averaged LAST is built from each contract's RECENT field, not its LAST field,
             // and the same mean is cached for both LAST and RECENT.
-            last += (Price) myRecords[i].ReadField (StandardRecordFields.RECENT);
-            change += (Price) myRecords[i].ReadField (StandardRecordFields.NET_CHANGE);
+            last += (double)(Price)myRecords[i].ReadField(StandardRecordFields.RECENT);
+            change += (double)(Price)myRecords[i].ReadField(StandardRecordFields.NET_CHANGE);
             // LAST_TIME is not averaged: it keeps the latest defined time among all contracts, so
             // a single record with an undefined time does not clear it.
             lastTime = maxDateTime (lastTime, (DateTime) myRecords[i].ReadField (StandardRecordFields.LAST_TIME));

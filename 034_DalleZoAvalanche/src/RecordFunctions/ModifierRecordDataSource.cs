@@ -85,7 +85,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 			Record r = new CompositeRecord( new Record[]
 		    {
 		        operandRecord
-		    }, PlusFunction.Instance );
+		    }, RecordFunctions.PlusFunction.Instance );
 			// The composite has taken what it needs from the operand record, so the local
 			// reference is released and the caller owns the returned record.
 			operandRecord.DecrementRefCount();

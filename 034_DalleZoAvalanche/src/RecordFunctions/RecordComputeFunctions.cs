@@ -114,7 +114,7 @@ namespace DalleZo.Avalanche.RecordFunctions
             // A single-input composite with PlusFunction passes the input value through unchanged;
             // the new record holds the reference, so the local one is dropped.
             Record convertedRecord = new CompositeRecord(
-                new Record[] { inputRec }, PlusFunction.Instance);
+                new Record[] { inputRec }, RecordFunctions.PlusFunction.Instance);
             inputRec.DecrementRefCount();
             return convertedRecord;
         }
@@ -426,7 +426,7 @@ namespace DalleZo.Avalanche.RecordFunctions
         {
             Record inputRec = myOperand.GetRecord();
             Record convertedRecord = new CompositeRecord(
-                new Record[] { inputRec }, MinusFunction.Instance);
+                new Record[] { inputRec }, RecordFunctions.MinusFunction.Instance);
             inputRec.DecrementRefCount();
             return convertedRecord;
         }
@@ -498,7 +498,7 @@ namespace DalleZo.Avalanche.RecordFunctions
         {
             Record inputRec = myOperand.GetRecord();
             Record convertedRecord = new CompositeRecord(
-                new Record[] { inputRec }, PlusFunction.Instance);
+                new Record[] { inputRec }, RecordFunctions.PlusFunction.Instance);
             inputRec.DecrementRefCount();
             return convertedRecord;
         }

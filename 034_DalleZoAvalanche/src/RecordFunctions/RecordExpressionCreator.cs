@@ -11,6 +11,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
+using ExpressionParser = DalleZo.Avalanche.Expressions.ExpressionParser;
 
 
 namespace DalleZo.Avalanche.RecordFunctions
@@ -155,7 +156,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                     }
 
                     // Create a new string.
-                    if (ag.AggregationType == AggregationType.INTRADAY)
+                    if (ag.AggregationType == AggregationType.Intraday)
                     {
                         // Special case
                         expression = "INTRADAY(" + ag.IntradayMinutes.ToString() + ", " + expression + ")" + options;
@@ -325,7 +326,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                 if (isAggregation)
                 {
                     // Create a new string.
-                    if (ag.AggregationType == AggregationType.INTRADAY)
+                    if (ag.AggregationType == AggregationType.Intraday)
                     {
                         // Special case
                         expression = "INTRADAY(" + ag.IntradayMinutes.ToString() + ", " + expression.Substring(expressionStartPos + 1) + ")";

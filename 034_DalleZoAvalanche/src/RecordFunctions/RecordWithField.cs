@@ -109,12 +109,12 @@ namespace DalleZo.Avalanche.RecordFunctions
             // run only once.
             if (!(myRecord == null))
             {
-                DalleZo.Utility.EventBinder.Unbind((object)this, typeof(RecordFunctions.RecordWithField));
+                DalleZo.Utility.EventBinder.Unbind((object)this, typeof(RecordWithField));
                 ((DalleZo.Utility.RefCounted)myRecord).DecrementRefCount();
                 myRecord = null;
             }
         }
-        protected virtual void SubscribeToEventsOnDeserialization() { DalleZo.Utility.EventBinder.Bind((object)this, typeof(RecordFunctions.RecordWithField)); }
+        protected virtual void SubscribeToEventsOnDeserialization() { DalleZo.Utility.EventBinder.Bind((object)this, typeof(RecordWithField)); }
         /// <summary>
         /// Deserialization restores myRecord without a reference being taken, so the increment here
         /// matches the decrement in dispose().

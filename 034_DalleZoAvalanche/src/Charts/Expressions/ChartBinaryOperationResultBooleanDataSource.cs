@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
                         }
                         // The first calculation runs only once status is OK; otherwise
                         // OnStatusChanged triggers it when status turns OK.
-                        if (myStatus.StatusCode == StatusCodes.OK)
+                        if (myStatus.StatusCode == StatusCode.OK)
                             MessageQueuePoster.Post(new VoidFunction(Recalculate));
                     }
                 }
@@ -219,7 +219,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
             }
             // Every status change is forwarded. Returning to OK invalidates both caches because
             // data may have been replaced meanwhile.
-            if (source.StatusCode == StatusCodes.OK)
+            if (source.StatusCode == StatusCode.OK)
             {
                 mySeries1Valid = mySeries2Valid = false;
                 MessageQueuePoster.Post(new VoidFunction(Recalculate));
@@ -263,7 +263,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
                 Param.Check(false, "Invalid TimeSeries in InvalidateSource");
             // Recalculation is posted rather than run inline, so several changes arriving together
             // all leave their flags cleared before the work is done.
-            if (myStatus.StatusCode == StatusCodes.OK && !myDisposed)
+            if (myStatus.StatusCode == StatusCode.OK && !myDisposed)
                 MessageQueuePoster.Post(new VoidFunction(Recalculate));
         }
 

@@ -379,8 +379,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				{
 					if (count == 4)
 					{
-						myLastValue = ((BooleanComputeFunctionDoubleAndTimeParams)
-								(myComputeFunction)).Compute(parms);
+						myLastValue = myComputeFunction.Compute(parms);
 						myIsValueValid = true;
 						if (myBooleanValueUpdated != null)
 						{

@@ -10,6 +10,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
+using ExpressionParser = DalleZo.Avalanche.Expressions.ExpressionParser;
 
 namespace DalleZo.Avalanche.Charts.Expressions
 {
@@ -158,9 +159,8 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				if (d.Value==collection)
 				{
 					KitAndTimeSeriesPropertiesPair p = d.Key as KitAndTimeSeriesPropertiesPair;
-					// The same aggregation reuses the collection, but a Partial aggregation always
-					// gets a fresh proxy set of properties.
-					if (ag==p.TimeSeriesProperties.Aggregation && ag.AggregationType != AggregationType.Partial)
+					// The same aggregation reuses the collection.
+					if (ag==p.TimeSeriesProperties.Aggregation)
 						return collection;
 					TimeSeriesProperties props = new ExpressionTimeSeriesPropertiesProxy(new SimpleTimeSeriesProperties( ag ));
 					// Goes through the cache; as the proxy is a new object each time, every call

@@ -39,15 +39,15 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 			string name = myField.Name.ToUpper(CultureInfo.InvariantCulture);
 			for(int i = 0; i < myDataSource.Fields.Length; ++ i)
 			{
-				TimeSeriesField field = myDataSource.Fields[i];
-				if(field.Name.ToUpper(CultureInfo.InvariantCulture) == name)
+				TimeSeriesField @field = myDataSource.Fields[i];
+				if(@field.Name.ToUpper(CultureInfo.InvariantCulture) == name)
 				{
 					// An int field is reported as myField itself rather than the source's field;
 					// the exposed field is expected to be a double.
-					if(field.FieldType == typeof(int))
+					if(@field.FieldType == typeof(int))
 						return new TimeSeriesField[] { myField };
 					else
-						return new TimeSeriesField[] { field };
+						return new TimeSeriesField[] { @field };
 				}
 			}
 			// An empty array means the source has no field with this name.
@@ -83,7 +83,7 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 				// format.
 				return
 					new Avalanche.Utility.SimpleLiveFormatDef(
-					FormatDefinition.Create(0, 1, 1));
+					FormatDefinition.Create(0, 1, 1), StatusCode.Ok);
 			}
 		}
 		return myDataSource.GetFormatDef();

@@ -141,10 +141,10 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			mySource.IncrementRefCount();
 			myTimeSeriesProperties = tsp;
 			myTimeSeriesProperties.TimeSeriesPropertiesChangedEvent += OnTimeSeriesPropertiesChanged;
-			// Regrouping is done only for special intraday handling of IntradayNonInSecondAverage
+			// Regrouping is done only for special intraday handling of Intraday
 			// with more than 1 minute per bar; otherwise myInterval stays 0 and the series passes
 			// through.
-			myActive = tsp.SpecialIntradayHandling && tsp.ParentAggregation.AggregationType == TimeSeriesSuite.AggregationType.IntradayNonInSecondAverage && tsp.ParentAggregation.IntradayMinutes > 1;
+			myActive = tsp.SpecialIntradayHandling && tsp.ParentAggregation.AggregationType == TimeSeriesSuite.AggregationType.Intraday && tsp.ParentAggregation.IntradayMinutes > 1;
 			if ( myActive )
 			{
 				myInterval = tsp.ParentAggregation.IntradayMinutes;
@@ -307,7 +307,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			bool oldActive = myActive;
 			// Activity is recomputed from the new properties; when it turns off, myInterval keeps
 			// its old value but is not used in pass-through mode.
-			myActive = myTimeSeriesProperties.SpecialIntradayHandling && myTimeSeriesProperties.ParentAggregation.AggregationType == TimeSeriesSuite.AggregationType.IntradayNonInSecondAverage && myTimeSeriesProperties.ParentAggregation.IntradayMinutes > 1;
+			myActive = myTimeSeriesProperties.SpecialIntradayHandling && myTimeSeriesProperties.ParentAggregation.AggregationType == TimeSeriesSuite.AggregationType.Intraday && myTimeSeriesProperties.ParentAggregation.IntradayMinutes > 1;
 			if ( myActive )
 			{
 				myInterval = myTimeSeriesProperties.ParentAggregation.IntradayMinutes;
@@ -741,7 +741,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				lastSession = mySessions.Length - 1;
 				// Carried into the previous week so the offset from the session start stays
 				// positive.
-				minuteOfWeek += Time.MINUTES_PER_WEEK;
+				minuteOfWeek += 7 * 24 * 60;
 				dowStart -= new TimeSpan( 7, 0, 0, 0 ); // in case of week rollover
 			}
 

@@ -30,7 +30,7 @@ internal class FormatDefOverrideChartDataSource : ArithmeticResultChartDataSourc
 		myDecimalPlaces = decimalPlaces;
 
 		myLiveFormatDef =
-			new SimpleLiveFormatDef(FormatDefinition.Create(myDecimalPlaces, 1, 1));
+			new SimpleLiveFormatDef(FormatDefinition.Create(myDecimalPlaces, 1, 1), StatusCode.Ok);
 		myOperandFields = new TimeSeriesField[] { myInput.GetField() };
 		// Only the default field is replaced by OHLC, and only when the container has all four of
 		// Open, High, Low and Close, so bars keep their shape.
@@ -76,7 +76,7 @@ internal class FormatDefOverrideChartDataSource : ArithmeticResultChartDataSourc
 		myInput = (ChartDataSourceAndField) info.GetValue("myInput", typeof(object));
 		myDecimalPlaces = (int) info.GetValue("myDecimalPlaces", typeof(int));
 		myLiveFormatDef =
-			new SimpleLiveFormatDef(FormatDefinition.Create(myDecimalPlaces, 1, 1));
+			new SimpleLiveFormatDef(FormatDefinition.Create(myDecimalPlaces, 1, 1), StatusCode.Ok);
 	}
 
 	public virtual void GetObjectData(SerializationInfo info, StreamingContext context)

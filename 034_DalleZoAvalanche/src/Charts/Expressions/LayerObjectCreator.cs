@@ -7,6 +7,7 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Utility;
+using ExpressionParser = DalleZo.Avalanche.Expressions.ExpressionParser;
 
 namespace DalleZo.Avalanche.Charts.Expressions
 {

@@ -121,7 +121,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
             ChartDataSource cds = myOperand.GetDataSource();
             TimeSeries ts = cds.GetTimeSeries();
             TimeSeries res = new FunctionSeries(new TimeSeries[] { ts },
-                    new TimeSeriesField[][] { Fields}, PlusFunction.Instance);
+                    new TimeSeriesField[][] { Fields}, DataSourceFunctions.PlusFunction.Instance);
             DecrementRefCounts(ts, cds);
             return res;
         }

@@ -145,11 +145,11 @@ namespace DalleZo.Avalanche.Charts.Expressions {
             double last = 0;
 
 			for (int i=0;i<myRecords.Length;i++) {
-                open += (Price)myRecords[i].ReadField(StandardRecordFields.OPEN);
-                high += (Price)myRecords[i].ReadField(StandardRecordFields.HIGH);
-                low += (Price)myRecords[i].ReadField(StandardRecordFields.LOW);
+                open += (double)(Price)myRecords[i].ReadField(StandardRecordFields.OPEN);
+                high += (double)(Price)myRecords[i].ReadField(StandardRecordFields.HIGH);
+                low += (double)(Price)myRecords[i].ReadField(StandardRecordFields.LOW);
                 // LAST is built from each child's RECENT field, not its LAST field.
-                last += (Price)myRecords[i].ReadField(StandardRecordFields.RECENT);
+                last += (double)(Price)myRecords[i].ReadField(StandardRecordFields.RECENT);
 			}
 			
             myOpen = open;
