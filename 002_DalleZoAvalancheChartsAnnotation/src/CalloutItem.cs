@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D ;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 
-using Resources;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

@@ -1,7 +1,6 @@
 using System ;
 
 using DalleZo.Utility;
-using Resources;
 
 namespace DalleZo.Avalanche.Charts.Annotations
 {

@@ -12,6 +12,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// </summary>
 	public interface GannFannCommon :
 		LayerObject,
+		ControlPoints,
 		System.IDisposable,
 		DomObject,
 		Saveable,
@@ -30,6 +31,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// </summary>
 	public interface LayerObjectWithOneControlPoint : 
 		LayerObject,
+		ControlPoints,
 		System.IDisposable,
 		DomObject,
 		Saveable,
@@ -72,6 +74,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// </summary>
 	public interface LayerObjectWithTwoControlPoints : 
 		LayerObject,
+		ControlPoints,
 		System.IDisposable,
 		DomObject,
 		Saveable,

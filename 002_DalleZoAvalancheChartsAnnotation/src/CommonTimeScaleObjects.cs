@@ -10,6 +10,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// </summary>
 	public interface TimeScaleObjectWithOneControlPoint :
 		TimeScaleObject,
+		ControlPoints,
 		System.IDisposable,
 		DomObject,
 		Saveable,

@@ -7,7 +7,6 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	using DalleZo.Avalanche.Charts;
 	using DalleZo.Avalanche.Utility;
 	using DalleZo.Utility.Undo;
-	using DalleZo.Avalanche.Resources;
 	
 	public class FibonacciFanPropDlg : FibonacciArcPropertyDlg
 	{

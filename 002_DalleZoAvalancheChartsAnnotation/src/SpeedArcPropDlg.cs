@@ -210,7 +210,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				{
 					applyGlobal = myOwner.GetApplyGlobalAction(
 						chkControlLine.Checked,
-						LineColor.Color
+						LineColor.Color,
+						null
 					);
 				}
 			}

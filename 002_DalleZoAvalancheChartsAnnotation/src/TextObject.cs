@@ -9,7 +9,6 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Resources;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
@@ -40,19 +39,19 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 writer.WriteAttributeString("Version", "2");
 
                 myControlPoint.Save(writer, sharedObjects);
-                writer.WriteColorElement("Color", myTextItem.Color);
-                writer.WriteFloatElement("FontSize", myTextItem.FontSize);
-                writer.WriteIntElement("Width", myWidth);
-                writer.WriteIntElement("Height", myHeight);
+                XmlUtils.WriteColorElement(writer, "Color", myTextItem.Color);
+                XmlUtils.WriteFloatElement(writer, "FontSize", myTextItem.FontSize);
+                XmlUtils.WriteIntElement(writer, "Width", myWidth);
+                XmlUtils.WriteIntElement(writer, "Height", myHeight);
 
                 using (new XmlWriteBlock(writer, "Text"))
                 {
                     string[] lines = Split(myTextItem.Text, "\r\n");
 
-                    writer.WriteIntElement("Length", lines.Length);
+                    XmlUtils.WriteIntElement(writer, "Length", lines.Length);
 
                     foreach (string line in lines)
-                        writer.WriteAttributeOnlyElement("Line", line);
+                        XmlUtils.WriteAttributeOnlyElement(writer, "Line", line);
                 }
             }
         }
@@ -95,18 +94,18 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
                 myControlPoint.Read(reader);
 
-                Color color = reader.ReadColorElement("Color");
+                Color color = XmlUtils.ReadColorElement(reader, "Color");
 
                 float fontSize;
                 if (version >= 2)
-                    fontSize = reader.ReadFloatElement("FontSize");
+                    fontSize = XmlUtils.ReadFloatElement(reader, "FontSize");
                 else
                     fontSize = -1;
 
                 // The stored width and height are read only to move past them; the size keeps its
                 // field defaults and is set again when the item adjusts its size.
-                reader.ReadIntElement("Width");
-                reader.ReadIntElement("Height");
+                XmlUtils.ReadIntElement(reader, "Width");
+                XmlUtils.ReadIntElement(reader, "Height");
 
                 myTextItem = new TextItem(this, color, fontSize, this);
                 myBoundingRectangle = new RectangleItem(this, Color.Black, this);
@@ -115,12 +114,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
                 using (new XmlReadBlock(reader, "Text"))
                 {
-                    int length = reader.ReadIntElement("Length");
+                    int length = XmlUtils.ReadIntElement(reader, "Length");
 
                     string[] lines = new string[length];
 
                     for (int i = 0; i < length; i++)
-                        lines[i] = reader.ReadAttributeOnlyElement("Line");
+                        lines[i] = XmlUtils.ReadAttributeOnlyElement(reader, "Line");
 
                     StringBuilder text = new StringBuilder();
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Resources;
 
 
 namespace DalleZo.Avalanche.Charts.Annotations

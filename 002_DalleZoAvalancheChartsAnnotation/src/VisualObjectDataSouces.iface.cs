@@ -6,20 +6,6 @@ using DalleZo.Avalanche;
 namespace DalleZo.Avalanche.Charts.Annotations
 {
 	/// <summary>
-	/// Represents opaque line data.
-	/// NOTE: you must call VisualObject.OnVisualObjectDataChanged if you change data in implementation of this class.
-	/// As an alternative, you can instantiate a struct LineVisualObjectData, and use interface proxy.
-	/// This case is handled automatically.
-	/// </summary>
-	public interface LineVisualObjectDataSource
-	{
-		/// <summary>
-		/// Retrieves line data from the backing store (it can be a Market Object, or just a fixed structure)
-		/// </summary>
-		LineVisualObjectData GetData(VisualObject vobj, LayerRenderingContext context);
-	}
-
-	/// <summary>
 	///  Represents line extended data.
 	/// </summary>
 	public class LineVisualObjectExtendedData
@@ -256,37 +242,6 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			{
 				myIsInvisible = !value;
 			}
-		}
-	}
-
-	/// <summary>
-	/// Represents opaque Arc data.
-	/// NOTE: you must call VisualObject.OnVisualObjectDataChanged if you change data in implementation of this class.
-	/// As an alternative, you can instantiate a struct ArcVisualObjectData, and use interface proxy.
-	/// This case is handled automatically.
-	/// </summary>
-	public interface ArcVisualObjectDataSource
-	{
-		/// <summary>
-		/// Retrieves arc data from the backing store (it can be a Market Object, or just a fixed structure)
-		/// </summary>
-		ArcVisualObjectData GetData(VisualObject vobj, LayerRenderingContext context);
-		bool CanMove
-		{
-			get;
-		}
-
-		/// <summary>
-		/// pointNo selects which control point is moved to the given coordinates.
-		/// </summary>
-		void AdjustPoint(int pointNo,float x, float y,VisualObject vobj);
-		void AdjustLine(float x, float y);
-
-		void SetEndDrag(VisualObject vobj);
-
-		bool IsMoving
-		{ 
-			get;
 		}
 	}
 

@@ -87,7 +87,7 @@ namespace DalleZo.Avalanche.Charts
 				myChart.SetPaneProportions(myPaneProportions);
 
 				SaveableSerializer.FinishDeserializationOf(package);
-				UndoAction undoAction = new DeletePaneAction(myChart, pane);
+				UserAction undoAction = new DeletePaneAction(myChart, pane);
 				return undoAction;
 			}
 		}

@@ -1,6 +1,7 @@
 using System;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
+using DalleZo.Avalanche.Utility;
 using System.Collections;
 namespace DalleZo.Avalanche.Charts
 {

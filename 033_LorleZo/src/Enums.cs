@@ -52,6 +52,10 @@ namespace LorleZo {
 		Left,
 		Right,
 		Floating,
+
+		// Other names the main window gives the same locations.
+		TOP = Top,
+		LEFT = Left,
 	}
 
 }

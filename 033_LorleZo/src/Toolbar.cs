@@ -25,6 +25,11 @@ namespace LorleZo
 		private const int END_SPACING = 2;
 		private const int DEFAULT_BREADTH = 24;
 		private const int EMPTY_ITEMS_LENGTH = 24;
+		/// <summary>
+		/// The chevron's cell at the end of an overflowing toolbar; the button is made only when a
+		/// toolbar first overflows.
+		/// </summary>
+		private const int CHEVRON_LENGTH = 14;
 
 		private static readonly string[] ourDisplayStyleTexts =
 			{ "Default Style", "Text Only", "Image Only", "Text and Image" };
@@ -422,7 +427,7 @@ namespace LorleZo
 		{
 			get
 			{
-				int itemsMinimal = (myItems.Count == 0) ? 0 : Math.Min(myAligner.MinimalLength, ChevronLength);
+				int itemsMinimal = (myItems.Count == 0) ? 0 : Math.Min(myAligner.MinimalLength, CHEVRON_LENGTH);
 				return HeaderLength + itemsMinimal + END_SPACING;
 			}
 		}
@@ -482,14 +487,6 @@ namespace LorleZo
 			get { return myShowHeader ? HEADER_LENGTH : 0; }
 		}
 
-		private int ChevronLength
-		{
-			get
-			{
-				Size size = Chevron.OptimalSize;
-				return myIsVertical ? size.Height : size.Width;
-			}
-		}
 
 		private ChevronToolbarButton Chevron
 		{
@@ -638,7 +635,7 @@ namespace LorleZo
 			Rectangle area = ItemsArea;
 			int available = Math.Max(0, myIsVertical ? area.Height : area.Width);
 			bool overflow = myItems.Count > 0 && myAligner.MinimalLength > available;
-			int itemsLength = overflow ? Math.Max(0, available - ChevronLength) : available;
+			int itemsLength = overflow ? Math.Max(0, available - CHEVRON_LENGTH) : available;
 
 			myAligner.Length = itemsLength;
 			myAligner.FitToLength();
@@ -673,10 +670,9 @@ namespace LorleZo
 				Chevron.Visible = overflow;
 				if (overflow)
 				{
-					Size size = Chevron.OptimalSize;
 					Chevron.Bounds = myIsVertical
-						? new Rectangle(area.X + (area.Width - size.Width) / 2, area.Bottom - size.Height, size.Width, size.Height)
-						: new Rectangle(area.Right - size.Width, area.Y + (area.Height - size.Height) / 2, size.Width, size.Height);
+						? new Rectangle(area.X, area.Bottom - CHEVRON_LENGTH, area.Width, CHEVRON_LENGTH)
+						: new Rectangle(area.Right - CHEVRON_LENGTH, area.Y, CHEVRON_LENGTH, area.Height);
 				}
 			}
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using UtilityLibrary.WinControls;
-using UtilityLibrary.WinControls.Utility;
 
 namespace LorleZo
 {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections;
 using DalleZo.Utility;
-using UtilityLibrary.WinControls.Utility;
 
 namespace LorleZo
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DalleZo.Utility;
-using UtilityLibrary.WinControls.Utility;
 
 
 namespace LorleZo

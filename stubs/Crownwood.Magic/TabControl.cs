@@ -37,6 +37,7 @@ namespace Crownwood.Magic.Controls
 		private bool myPageDragEnabled;
 		private bool myHideTabsAlways;
 		private int myDragFrom = -1;
+		private bool myMoving;
 		private TextBox myEditBox;
 		private TabPage myEditPage;
 
@@ -60,7 +61,8 @@ namespace Crownwood.Magic.Controls
 		}
 
 		/// <summary>
-		/// Moves the page at index from to index to; the selected page stays selected.
+		/// Moves the page at index from to index to; the selected page stays selected, and no
+		/// SelectionChanged is raised for the move.
 		/// </summary>
 		public void MoveTab(int from, int to)
 		{
@@ -68,12 +70,20 @@ namespace Crownwood.Magic.Controls
 				return;
 			TabPage selected = SelectedTab;
 			TabPage page = myPages[from];
-			SuspendLayout();
-			base.TabPages.RemoveAt(from);
-			base.TabPages.Insert(to, page);
-			if (selected != null)
-				base.SelectedTab = selected;
-			ResumeLayout();
+			myMoving = true;
+			try
+			{
+				SuspendLayout();
+				base.TabPages.RemoveAt(from);
+				base.TabPages.Insert(to, page);
+				if (selected != null)
+					base.SelectedTab = selected;
+				ResumeLayout();
+			}
+			finally
+			{
+				myMoving = false;
+			}
 		}
 
 		/// <summary>
@@ -94,7 +104,7 @@ namespace Crownwood.Magic.Controls
 		protected override void OnSelectedIndexChanged(EventArgs e)
 		{
 			base.OnSelectedIndexChanged(e);
-			if (SelectionChanged != null)
+			if (SelectionChanged != null && !myMoving)
 				SelectionChanged(this, e);
 			Invalidate();
 		}
@@ -212,7 +222,6 @@ namespace Crownwood.Magic.Controls
 				else if (myPageDragEnabled && to >= 0 && to != from)
 				{
 					MoveTab(from, to);
-					SelectedIndex = to;
 					if (PageDragEnd != null)
 						PageDragEnd(this, from, to);
 				}

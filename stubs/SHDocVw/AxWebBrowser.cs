@@ -98,7 +98,7 @@ namespace AxSHDocVw
 				if (doc == null)
 					return null;
 				if (myDocument == null || myDocument.Document != doc)
-					myDocument = new HtmlDocumentAdapter(this, doc);
+					myDocument = new HtmlDocumentAdapter(doc);
 				return myDocument;
 			}
 		}

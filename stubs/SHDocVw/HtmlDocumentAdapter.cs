@@ -11,19 +11,13 @@ namespace AxSHDocVw
 	/// A loaded page as mshtml document. Style sheets are not reachable through the WinForms
 	/// document, so styleSheets is empty.
 	/// </summary>
-	internal class HtmlDocumentAdapter: mshtml.IHTMLDocument2, mshtml.IHTMLDocument3, mshtml.IHTMLDocument4, mshtml.IHTMLDocument5, mshtml.HTMLDocumentEvents, ICustomDoc, IOleCommandTarget
+	internal class HtmlDocumentAdapter: mshtml.IHTMLDocument2, mshtml.IHTMLDocument3, ICustomDoc
 	{
-		private const uint IDM_PRINT = 27;
-		private const uint IDM_PRINTPREVIEW = 2003;
-		private const int OLECMDERR_E_NOTSUPPORTED = unchecked((int)0x80040100);
-
-		private readonly AxWebBrowser myBrowser;
 		private readonly HtmlDocument myDocument;
 		private IDocHostUIHandler myUIHandler;
 
-		public HtmlDocumentAdapter(AxWebBrowser browser, HtmlDocument document)
+		public HtmlDocumentAdapter(HtmlDocument document)
 		{
-			myBrowser = browser;
 			myDocument = document;
 		}
 
@@ -56,19 +50,6 @@ namespace AxSHDocVw
 		public void SetUIHandler(IDocHostUIHandler pUIHandler)
 		{
 			myUIHandler = pUIHandler;
-		}
-
-		/// <summary>
-		/// Print and print preview of the HTML command group; other commands are not supported.
-		/// </summary>
-		public void Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, ref object pvaIn, ref object pvaOut)
-		{
-			if (nCmdID == IDM_PRINT)
-				myBrowser.Print();
-			else if (nCmdID == IDM_PRINTPREVIEW)
-				myBrowser.ShowPrintPreviewDialog();
-			else
-				throw new System.Runtime.InteropServices.COMException("Command not supported", OLECMDERR_E_NOTSUPPORTED);
 		}
 
 		private class NoStyleSheets: mshtml.HTMLStyleSheetsCollection

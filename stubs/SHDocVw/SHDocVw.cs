@@ -1,6 +1,6 @@
 // Stand-in for the Internet Explorer browser interop library (namespace SHDocVw): the command
-// identifiers of the browser control and the host interfaces that the news and RSS views implement
-// or call (IDocHostUIHandler, ICustomDoc, IOleCommandTarget).
+// identifiers of the browser control and the host interfaces that the news view implements or calls
+// (IDocHostUIHandler, ICustomDoc).
 using System;
 
 namespace SHDocVw
@@ -30,14 +30,6 @@ namespace SHDocVw
 	{
 		OLECMDEXECOPT_DODEFAULT = 0,
 		OLECMDEXECOPT_DONTPROMPTUSER = 2
-	}
-
-	/// <summary>
-	/// Host flags reported through GetHostInfo.
-	/// </summary>
-	[Flags]
-	public enum DOCHOSTUIFLAG
-	{
 	}
 
 	public struct DOCHOSTUIINFO
@@ -84,13 +76,5 @@ namespace SHDocVw
 	public interface ICustomDoc
 	{
 		void SetUIHandler(IDocHostUIHandler pUIHandler);
-	}
-
-	/// <summary>
-	/// Runs a command of a command group on a document.
-	/// </summary>
-	public interface IOleCommandTarget
-	{
-		void Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, ref object pvaIn, ref object pvaOut);
 	}
 }

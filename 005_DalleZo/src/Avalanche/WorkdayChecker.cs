@@ -199,7 +199,9 @@ public class WorkdayCheckerImplProxy : IWorkdayChecker {
         
         private Hashtable myElems = new Hashtable();
 
-        public void Define(SymbolName symbolName, WorkdayCheckerImpl workdayChecker) {}
+        public void Define(SymbolName symbolName, WorkdayCheckerImpl workdayChecker) {
+            myElems[symbolName] = new Elem(workdayChecker);
+        }
 
         public WorkdayCheckerImpl Reuse(SymbolName symbolName) {
             // A new Elem starts with RefCount 1, counting the first holder. Each Reuse adds one

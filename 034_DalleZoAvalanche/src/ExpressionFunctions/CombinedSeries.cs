@@ -4,6 +4,7 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Functions;
 using DalleZo.Avalanche.TimeSeriesSuite.Utilities;
+using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.ExpressionFunctions
 {

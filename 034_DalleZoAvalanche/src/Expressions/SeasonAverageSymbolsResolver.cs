@@ -136,10 +136,10 @@ namespace DalleZo.Avalanche.Expressions
 			}
 
 			myOneBangSymbolName = new SymbolName(oneBangSymbolName);
-			myFuturesChain = myKit.GetFuturesChainFor(rootTrimmed);
+			myFuturesChain = ((IFuturesChainFacet)myKit).GetFuturesChainFor(rootTrimmed);
 			myFuturesChain.StatusChanged += OnFuturesChainStatusChanged;
 
-			myOneBangRecord = kit.GetRecordFor(myOneBangSymbolName, false);
+			myOneBangRecord = ((RecordSuite.RecordFacet)kit).GetRecordFor(myOneBangSymbolName, false);
 			myOneBangRecord.StatusChangedEvent += OnOneBangRecordStatusChanged;
 			myOneBangRecord.FieldsChangedEvent += OnOneBangRecordFieldsChanged;
 			myOneBangRecord.ReadField(RecordSuite.StandardRecordFields.LAST);
@@ -173,12 +173,12 @@ namespace DalleZo.Avalanche.Expressions
 
 		public LiveFormatDef GetFormatDef()
 		{
-			return myKit.GetFormatDefFor(myOneBangSymbolName);
+			return ((SymbolInfoFacet)myKit).GetFormatDefFor(myOneBangSymbolName);
 		}
 
 		public TimeZoneOffset GetTimeZoneOffset()
 		{
-			return myKit.GetTimeZoneOffsetFor(myOneBangSymbolName);
+			return ((SymbolInfoFacet)myKit).GetTimeZoneOffsetFor(myOneBangSymbolName);
 		}
 
 		protected override void dispose()
@@ -220,7 +220,7 @@ namespace DalleZo.Avalanche.Expressions
 				return; // no roll ye
 			}
 
-			ErgonomicName ergoName = myKit.GetErgonomicNameFor(myOneBangSymbolName, false);
+			ErgonomicName ergoName = ((SymbolInfoFacet)myKit).GetErgonomicNameFor(myOneBangSymbolName, false);
 			string realSymbol = ergoName.ShortName;
 			ergoName.DecrementRefCount();
 

@@ -37,14 +37,14 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
         {
             // Expired contracts have no live quote, so their values come from the daily historic
             // series of the same symbol.
-            myRecords[i] = myKit.GetHistoricRecordFor (new SymbolName(myExpiredSymbols[i]), Value.UndefinedDateTime, Aggregation.Daily , false);
+            myRecords[i] = ((RecordFacet)myKit).GetHistoricRecordFor (new SymbolName(myExpiredSymbols[i]), Value.UndefinedDateTime, Aggregation.Daily , false);
             myStatus.Add (myRecords[i]);
             myRecords[i].FieldsChangedEvent += new FieldsChangedDelegate (OnRecordFieldsChangedEvent);
         }
         
         for (int i=0; i< myActiveSymbols.Length; i++)
         {
-            myRecords[myExpiredSymbols.Length + i] = myKit.GetRecordFor (new SymbolName (myActiveSymbols[i]));
+            myRecords[myExpiredSymbols.Length + i] = ((RecordFacet)myKit).GetRecordFor (new SymbolName (myActiveSymbols[i]));
             myStatus.Add (myRecords[myExpiredSymbols.Length + i]);
             myRecords[myExpiredSymbols.Length + i].FieldsChangedEvent += new FieldsChangedDelegate (OnRecordFieldsChangedEvent);
         }

@@ -20,7 +20,7 @@ namespace DalleZo.Avalanche.RecordFunctions
         public RecordFunctions(Kit kit)
         {
             // A Kit is needed because every symbol conversion binds its source to this kit.
-            Utility.Param.NotNull(kit);
+            DalleZo.Utility.Param.NotNull(kit);
 
             myKit = kit;
         }

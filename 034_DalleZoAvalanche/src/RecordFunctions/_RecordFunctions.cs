@@ -42,7 +42,7 @@ namespace DalleZo.Avalanche.RecordFunctions
       return name;
     }
 
-    public DalleZo.Avalanche.RecordSuite.TimeZoneOffset GetTimeZoneOffset()
+    public DalleZo.Avalanche.TimeZoneOffset GetTimeZoneOffset()
     {
       return new SimpleTimeZoneOffset(TimeSpan.Zero);
     }
@@ -202,7 +202,7 @@ namespace DalleZo.Avalanche.RecordFunctions
       return name2;
     }
 
-    public DalleZo.Avalanche.RecordSuite.TimeZoneOffset GetTimeZoneOffset()
+    public DalleZo.Avalanche.TimeZoneOffset GetTimeZoneOffset()
     {
       return myDataSource.GetTimeZoneOffset();
     }

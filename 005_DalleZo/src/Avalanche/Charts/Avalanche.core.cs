@@ -466,7 +466,7 @@ namespace DalleZo.Avalanche.Charts {
     }
 
     public enum VisualObjectHeight { AboveGrid, BelowGrid }
-    public enum VisualObjectPaintMode { Normal, Selected, Cached, NonSelectableObjectMode, PaintForPrinting }
+    public enum VisualObjectPaintMode { Normal, Selected, Cached, NonSelectableObjectMode, PaintForPrinting, DynamicDefault = Normal, SelectedOrLocked = Selected, SelectedTools = Selected }
 
     /// <summary>
     /// Generic interface of value scale ornaments which are extensions of the ValueScale painting enabling to paint at absolute positions inside a ValueScale. Limit Value and Arrow ornaments are prominent examples of such rendering extensions, see specific documentation of these ornaments.

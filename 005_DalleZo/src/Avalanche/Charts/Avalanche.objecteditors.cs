@@ -61,7 +61,7 @@ namespace DalleZo.Avalanche.Charts {
     /// <summary>
     /// Indicator whether an object can be dragged via mouse
     /// </summary>
-    public enum ECanDrag { No, Internal, System }
+    public enum ECanDrag { No, Internal, System, None = No }
     public interface ExtendedTimeSeriesInfoAtTime {
         DataPointInfo[] ToDataPointInfoArray(string val, Color color);
         DataPointInfo[] ToDataPointInfoArray(TimeSeriesField fld, string val, Color color, bool withHeader);

@@ -6,7 +6,6 @@ using DalleZo.Utility;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Resources;
 
 namespace DalleZo.Avalanche.Charts
 {

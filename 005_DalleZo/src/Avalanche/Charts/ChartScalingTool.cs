@@ -349,9 +349,9 @@ namespace DalleZo.Avalanche.Charts
 			}
 			catch( Exception ex )
 			{
-				using( ExceptionDialog dlg = new ExceptionDialog( valueScale.Host, ex ) )
+				using( ExceptionDialog dlg = new ExceptionDialog( (Control)valueScale.Host, ex ) )
 				{
-					dlg.ShowDialog( valueScale.Host );
+					dlg.ShowDialog( (Control)valueScale.Host );
 				}
 			}
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Utility.Resources;
 
 namespace DalleZo.Avalanche.Charts
 {

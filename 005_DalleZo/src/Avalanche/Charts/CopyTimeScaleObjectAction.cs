@@ -12,7 +12,7 @@ namespace DalleZo.Avalanche.Charts
         /// <summary>
         /// Serialized object
         /// </summary>
-        private SerializedSaveable myObject = null;
+        private SerializedSaveable myObject;
 
         /// <summary>
         /// Layer

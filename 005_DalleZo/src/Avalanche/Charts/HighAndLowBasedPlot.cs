@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using DalleZo.Utility;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Resources;
 
 namespace DalleZo.Avalanche.Charts
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts; 
-using DalleZo.Avalanche.Resources ;
 using DalleZo.Serialization ;
 using DalleZo.Serialization.CleanXml ;
 using DalleZo.Utility ;

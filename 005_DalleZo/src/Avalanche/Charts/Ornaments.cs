@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.GDI;
+using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.UniversalGDI;
 
 namespace DalleZo.Avalanche.Charts

@@ -7,7 +7,6 @@ using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Utilities;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Utility.Resources;
 
 namespace DalleZo.Avalanche.Charts
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Charts ;
-using DalleZo.Avalanche.Resources ;
 using DalleZo.Serialization ;
 using DalleZo.Serialization.CleanXml ;
 using DalleZo.Utility ;

@@ -792,6 +792,10 @@ namespace DalleZo.Avalanche.PlugIn
 
         System.Windows.Forms.UserControl SideToolbar { get; }
 
+        // Every form is a Form; these are the Form members callers reach through the interface.
+        System.Drawing.Icon Icon { get; set; }
+        System.Windows.Forms.FormWindowState WindowState { get; set; }
+
         FormTemplate Template { get; set; }
 
         System.Windows.Forms.MenuItem[] TopLevelMenuItems { get; }

@@ -10,7 +10,7 @@ namespace DalleZo.Avalanche.Grid
   using Utility;
   using Windows.Forms.Utility;
   using System.Drawing.Text;
-  using DalleZo.Utility.Logging;
+  using DalleZo.Utility;
 
   public partial class GridControl : Control
   {

@@ -8,7 +8,6 @@ using DalleZo.Avalanche.Grid.Utilities;
 using DalleZo.Avalanche.KeyboardMapper;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Utility;
-using DalleZo.Utility.Collections;
 using DalleZo.Windows.Forms.Utility;
 
 

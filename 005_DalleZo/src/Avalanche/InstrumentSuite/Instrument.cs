@@ -7,7 +7,6 @@ namespace DalleZo.Avalanche.InstrumentSuite
 
 	using DalleZo.Utility;
 	using DalleZo.Utility.Serialization;
-	using DalleZo.Utility.Status;
 	using System.Windows.Forms;
 
 	using DalleZo.Avalanche.RecordSuite;

@@ -2,8 +2,6 @@ using System;
 using System.Reflection;
 using System.Collections;
 using DalleZo.Utility;
-using DalleZo.Utility.IPC;
-using DalleZo.Utility.Serialization.CleanXml;
 
 namespace DalleZo.Avalanche.KitSupport
 {

@@ -3,11 +3,8 @@ using System.Runtime.Serialization;
 using DalleZo.Utility;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Executables;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.FieldDefinitions;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.DataInspection;
 using DalleZo.Avalanche.KitSupport;
 
 namespace DalleZo.Avalanche.ProxyKitSupport

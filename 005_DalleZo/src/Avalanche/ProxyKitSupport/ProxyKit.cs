@@ -4,10 +4,7 @@ using System.Reflection;
 using System.IO;
 
 using DalleZo.Utility;
-using DalleZo.Utility.Comparison;
-using DalleZo.Avalanche.Serialization;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.StatusSuite;
 
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;

@@ -4,22 +4,13 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 	using System.Runtime.Serialization;
 	using System.Windows.Forms;
 
-	using DalleZo.Avalanche.ApplicationServices;
-	using DalleZo.Avalanche.DataInspection;
-	using DalleZo.Avalanche.Executables;
 	using DalleZo.Avalanche.Expressions;
-	using DalleZo.Avalanche.FieldDefinitions;
-	using DalleZo.Avalanche.GraphicsSuite;
-	using DalleZo.Avalanche.GraphicsSuite.Fonts;
 	using DalleZo.Avalanche.KitSupport;
 	using DalleZo.Avalanche.PlugIn;
 	using DalleZo.Avalanche.RecordSuite;
-	using DalleZo.Avalanche.SXSupport;
 	using DalleZo.Avalanche.TimeSeriesSuite;
 	using DalleZo.Avalanche.TimeSeriesSuite.Studies;
-	using DalleZo.Avalanche.TimeSeriesSuite.TickTranslations;
 	using DalleZo.Utility;
-	using DalleZo.Utility.Xml;
 
 	#region ProxyRecord
 

@@ -9,8 +9,6 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.UtilityForms;
-using DalleZo.Avalanche.StandardInstrumentNames;
 using DalleZo.Utility.Serialization;
 using System.Threading;
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.AvalancheResources;
 using DalleZo.Avalanche.SymbolChoice;
 
 

@@ -5,7 +5,6 @@ using System.Drawing;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.AvalancheResources;
 
 namespace DalleZo.Avalanche.SymbolChoice { 
 	/// <summary>

@@ -231,8 +231,12 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
             Array.Copy(innerSessions[i], 0, rres, ct, k);
             ct += k;
           }
+          // Each timeline's sessions are sorted, but one after the other they are not.
+          int[] starts = new int[rres.Length];
+          for(int i = 0; i < rres.Length; i++) starts[i] = rres[i].StartingMinuteOfWeek;
+          Array.Sort(starts, rres);
           // Overlapping or touching sessions are cut to end where the next one starts. Example:
-          // 540+400 >= 900 gives length 360. The order is assumed to be sorted by start minute.
+          // 540+400 >= 900 gives length 360.
           for(int i = 0; i < rres.Length - 1; i++) {
             if(rres[i].StartingMinuteOfWeek + rres[i].Length >= rres[i+1].StartingMinuteOfWeek) {
               rres[i] = new CanonicalSession(rres[i].StartingMinuteOfWeek, rres[i+1].StartingMinuteOfWeek - rres[i].StartingMinuteOfWeek, rres[i].SessionNumber);

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DalleZo.Utility;
-using StudyLanguage;
 using System.Drawing;
 
 namespace DalleZo.Avalanche.WeatherMapSuite

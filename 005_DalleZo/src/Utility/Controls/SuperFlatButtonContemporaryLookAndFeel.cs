@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Security.Permissions;
 using System.Drawing;
 
-using DalleZo.Utility.Images ;
 
 namespace DalleZo.Utility.Controls {	
 				public class SuperFlatButtonContemporaryLookAndFeel : SuperFlatButtonLookAndFeel {

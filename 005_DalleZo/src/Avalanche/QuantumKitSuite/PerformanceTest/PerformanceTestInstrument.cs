@@ -4,9 +4,7 @@ using System.Windows.Forms;
 
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.Serialization;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.StatusSuite;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.QuantumKitSuite.PerformanceTest

@@ -1,0 +1,85 @@
+using System;
+using System.Drawing;
+using DalleZo.Utility;
+using DalleZo.Utility.Undo;
+using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.PlugIn;
+
+namespace AvalancheUI
+{
+	/// <summary>
+	/// Undoable creation of a new window from a form template: the template makes the form, the
+	/// window goes on the workspace within the MDI client area and is activated. The template is
+	/// kept by moniker, so the action can be stored with the undo history.
+	/// </summary>
+	[Serializable()]
+	public class NewWindowFromTemplateUserAction : UserAction
+	{
+		[SerializeReferenceOnly()]
+		Workspace myWorkspace;
+		string myTemplateMoniker;
+		[AppDomainLifetime()]
+		Kit myKit;
+		string myActionName;
+		Rectangle myMdiClientBounds;
+		Rectangle myWindowBounds;
+
+		public NewWindowFromTemplateUserAction(Workspace workspace, FormTemplate template, Kit kit, string actionName, Rectangle mdiClientBounds, Rectangle windowBounds)
+		{
+			Param.NotNull(workspace, template);
+			myWorkspace = workspace;
+			myTemplateMoniker = template.Moniker;
+			myKit = kit;
+			myActionName = actionName;
+			myMdiClientBounds = mdiClientBounds;
+			myWindowBounds = windowBounds;
+		}
+
+		public string GetActionName()
+		{
+			return myActionName;
+		}
+
+		/// <summary>
+		/// A template that is gone or refuses the kit creates nothing, and nothing is recorded.
+		/// </summary>
+		public UndoAction PerformUserAction()
+		{
+			FormTemplate template = PlugInManager.Instance.FindFormTemplate(myTemplateMoniker);
+			if (template == null || !template.CanCreateForm(myKit))
+				return null;
+			AvalancheForm form = template.NewForm(myKit);
+			if (form.Template == null)
+				form.Template = template;
+			Window window = new Window(form, myKit, FitInto(myWindowBounds, myMdiClientBounds));
+			myWorkspace.Windows.Add(window);
+			InitializeForm(form);
+			if (window.Form != null)
+				window.Form.Activate();
+			return new UndoNewWindowAction(window, this, template.DeserializeOnRedo);
+		}
+
+		/// <summary>
+		/// Every new form gets its default initialisation.
+		/// </summary>
+		protected virtual void InitializeForm(AvalancheForm form)
+		{
+			form.DoDefaultInit();
+		}
+
+		/// <summary>
+		/// Moves the bounds inside the client area, shrinking them if they do not fit; empty
+		/// client bounds leave them as they are.
+		/// </summary>
+		internal static Rectangle FitInto(Rectangle bounds, Rectangle client)
+		{
+			if (client.IsEmpty || bounds.IsEmpty)
+				return bounds;
+			int width = System.Math.Min(bounds.Width, client.Width);
+			int height = System.Math.Min(bounds.Height, client.Height);
+			int x = System.Math.Max(client.Left, System.Math.Min(bounds.Left, client.Right - width));
+			int y = System.Math.Max(client.Top, System.Math.Min(bounds.Top, client.Bottom - height));
+			return new Rectangle(x, y, width, height);
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Drawing;
+using DalleZo.Utility.Serialization;
+using Xunit;
+
+namespace Avalanche.Tests
+{
+	public class HierarchicalXmlFormatterTests
+	{
+		private enum Side { Buy, Sell }
+
+		[Serializable]
+		private class Leg
+		{
+			public string Symbol;
+			public double Price;
+			public int[] Sizes;
+			public Side Side;
+			public Leg Parent;
+			public Leg Child;
+			[NonSerialized] public int Transient;
+		}
+
+		[Fact]
+		public void ObjectGraphIsWrittenAndReadBackInOrder()
+		{
+			Leg root = new Leg { Symbol = "ES H5 <&>", Price = 1234.25, Sizes = new int[] { 1, -2, 3 }, Side = Side.Sell, Transient = 7 };
+			root.Child = new Leg { Symbol = "ES M5", Price = -0.5, Parent = root };
+
+			HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+			writer.BeginWrite();
+			writer.Serialize(root, "Spread");
+			writer.Serialize(Color.FromArgb(10, 20, 30), "Color");
+			writer.Serialize(true, "Visible");
+			writer.Serialize(null, "Nothing");
+			writer.EndWrite();
+			string xml = writer.ContentAsXml;
+
+			HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+			reader.BeginRead(xml);
+			Leg back = (Leg)reader.Deserialize();
+			Color color = (Color)reader.Deserialize();
+			bool visible = (bool)reader.Deserialize();
+			object nothing = reader.Deserialize();
+			reader.EndRead();
+
+			Assert.Equal("ES H5 <&>", back.Symbol);
+			Assert.Equal(1234.25, back.Price);
+			Assert.Equal(new int[] { 1, -2, 3 }, back.Sizes);
+			Assert.Equal(Side.Sell, back.Side);
+			Assert.Equal(0, back.Transient);
+			Assert.Null(back.Parent);
+			Assert.Equal("ES M5", back.Child.Symbol);
+			Assert.Equal(-0.5, back.Child.Price);
+			// The back reference to an enclosing object comes back as the same instance.
+			Assert.Same(back, back.Child.Parent);
+			Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), color.ToArgb());
+			Assert.True(visible);
+			Assert.Null(nothing);
+		}
+	}
+}

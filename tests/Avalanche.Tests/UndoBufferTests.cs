@@ -1,0 +1,96 @@
+using System;
+using DalleZo.Utility.Undo;
+using Xunit;
+
+namespace Avalanche.Tests
+{
+	public class UndoBufferTests
+	{
+		private class Counter : DomObject
+		{
+			public int Value;
+		}
+
+		private class Board : DomObjectContainer
+		{
+			public readonly Counter First = new Counter();
+			public readonly Counter Second = new Counter();
+
+			public void GetDomSubObjects(DomObjectCollection collection)
+			{
+				collection.Add("first", First);
+				collection.Add("second", Second);
+			}
+		}
+
+		[Serializable]
+		private class AddAction : UserAction, UndoAction
+		{
+			[SerializeReferenceOnly] private Counter myTarget;
+			private int myDelta;
+
+			public AddAction(Counter target, int delta)
+			{
+				myTarget = target;
+				myDelta = delta;
+			}
+
+			public string GetActionName()
+			{
+				return "Add " + myDelta;
+			}
+
+			public UndoAction PerformUserAction()
+			{
+				myTarget.Value += myDelta;
+				return new AddAction(myTarget, -myDelta);
+			}
+
+			public UserAction PerformUndoAction()
+			{
+				return (UserAction)PerformUserAction();
+			}
+		}
+
+		[Fact]
+		public void ExecuteUndoRedoAndClearWorkOnTheLiveObjects()
+		{
+			UndoBuffer buffer = new UndoBuffer();
+			Board board = new Board();
+			buffer.AddTopObject(board);
+			int cleared = 0;
+			buffer.UndoBufferCleared += delegate { ++cleared; };
+
+			buffer.Execute(new AddAction(board.Second, 5));
+			buffer.Execute(new AddAction(board.Second, 3));
+			Assert.Equal(8, board.Second.Value);
+			Assert.True(buffer.CanUndo());
+			Assert.False(buffer.CanRedo());
+			Assert.Equal("Add -3", buffer.GetTopUndoActionName());
+
+			// The stored undo steps reach the counter again through its path from the board.
+			buffer.Undo();
+			Assert.Equal(5, board.Second.Value);
+			Assert.Equal("Add 3", buffer.GetTopRedoActionName());
+			buffer.Undo();
+			Assert.Equal(0, board.Second.Value);
+			Assert.False(buffer.CanUndo());
+			Assert.Equal(0, board.First.Value);
+
+			buffer.Redo();
+			Assert.Equal(5, board.Second.Value);
+			Assert.True(buffer.CanRedo());
+
+			// A new action drops what could still be redone.
+			buffer.Execute(new AddAction(board.First, 10));
+			Assert.False(buffer.CanRedo());
+			Assert.Equal(10, board.First.Value);
+			Assert.Throws<ArgumentException>(() => buffer.Redo());
+
+			buffer.ClearAllActions();
+			Assert.False(buffer.CanUndo());
+			Assert.False(buffer.CanRedo());
+			Assert.Equal(1, cleared);
+		}
+	}
+}
