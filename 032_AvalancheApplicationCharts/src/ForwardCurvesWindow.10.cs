@@ -881,9 +881,6 @@ namespace Avalanche.Application.Charts
 
         private partial class CopyLayerObjectActionHandler
         {
-            private readonly LayerObject myLayerObject;
-            private readonly VisualObject myVisualObject;
-            private readonly ForwardCurvesWindow myForwardCurvesWindow;
         }
 
         #endregion

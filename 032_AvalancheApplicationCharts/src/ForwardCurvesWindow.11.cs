@@ -34,7 +34,7 @@ namespace Avalanche.Application.Charts
 		internal delegate void VoidFunctionLayerObject(LayerObject layerObject);
 		private delegate void LayerGroupFunction(LayerGroup layerGroup);
 		#region Context menu helper classes
-		private class CopyLayerObjectActionHandler
+		private partial class CopyLayerObjectActionHandler
 		{
 			private readonly LayerObject myLayerObject;
 			private readonly VisualObject myVisualObject;

@@ -19,16 +19,8 @@ using DalleZo.Utility.Undo;
 namespace Avalanche.Application.Charts {
 	public partial class ForwardCurvesWindow : AvalancheFormBase {
 
-		public Aggregation Aggregation {
-			get { return myTemplate.Aggregation; }
-		}
-
 		private ChartControl myChartControl {
 			get { return (ChartControl)myControl; }
-		}
-
-		public ChartControl Chart {
-			get { return myChartControl; }
 		}
 
 		// For those menu items open LayerObject:

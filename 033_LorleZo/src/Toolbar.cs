@@ -171,8 +171,7 @@ namespace LorleZo
 
 			itemLength.Length = itemLength.OptimalLength;
 			myAligner.Add(itemLength);
-			LayoutItems();
-			OnAlignDefinitionChanged();
+			OnItemsChanged();
 		}
 
 		public void AddRange(IToolbarItem[] items)
@@ -238,6 +237,19 @@ namespace LorleZo
 
 		private void Item_OptimalSizeChanged(object sender, EventArgs e)
 		{
+			OnItemsChanged();
+		}
+
+		/// <summary>
+		/// A toolbar that no rebar or floating window holds takes the size its items need; then
+		/// the items are laid out again and the container is told of the new lengths.
+		/// </summary>
+		private void OnItemsChanged()
+		{
+			if (Parent == null)
+			{
+				Size = OptimalSize;
+			}
 			LayoutItems();
 			OnAlignDefinitionChanged();
 		}
@@ -279,8 +291,7 @@ namespace LorleZo
 				}
 				Size = new Size(Height, Width);
 				UnfreezeAlignment();
-				LayoutItems();
-				OnAlignDefinitionChanged();
+				OnItemsChanged();
 			}
 		}
 
@@ -298,9 +309,8 @@ namespace LorleZo
 				{
 					ApplyItemSettings(item);
 				}
-				LayoutItems();
+				OnItemsChanged();
 				OnDisplayStyleChanged();
-				OnAlignDefinitionChanged();
 			}
 		}
 
@@ -319,9 +329,8 @@ namespace LorleZo
 					return;
 				}
 				myShowHeader = value;
-				LayoutItems();
 				Invalidate();
-				OnAlignDefinitionChanged();
+				OnItemsChanged();
 			}
 		}
 
@@ -343,9 +352,8 @@ namespace LorleZo
 					myCloseButton = new CloseToolbarButton("Close", CloseButton_Click);
 					myCloseButton.Parent = this;
 				}
-				LayoutItems();
 				Invalidate();
-				OnAlignDefinitionChanged();
+				OnItemsChanged();
 			}
 		}
 
@@ -371,11 +379,19 @@ namespace LorleZo
 			}
 		}
 
+		/// <summary>
+		/// A toolbar whose items cannot grow is never made longer than its optimal length, so the
+		/// rest of its line stays free for other toolbars.
+		/// </summary>
 		public int Length
 		{
 			get { return myIsVertical ? Height : Width; }
 			set
 			{
+				if (IsLimited && value > OptimalLength)
+				{
+					value = OptimalLength;
+				}
 				if (myIsVertical)
 				{
 					Height = value;

@@ -58,35 +58,35 @@ namespace DalleZo.MultiKitHandlers
                 foreach (Kit kit in myKits)
                 {
                     IConnectionStatus k = (IConnectionStatus)kit;
-                    if (k.ConnectionStatus == EConnectionStatus.CONNECTED)
+                    if (k.ConnectionStatus == EConnectionStatus.Connected)
                         hasConnected = true;
-                    if (k.ConnectionStatus == EConnectionStatus.ERROR)
+                    if (k.ConnectionStatus == EConnectionStatus.Error)
                         hasError = true;
                 }
 
                 s.Append("Connection Status: ");
                 switch (es)
                 {
-                    case EConnectionStatus.CONNECTED:
+                    case EConnectionStatus.Connected:
                         s.Append("Connected\n\nEstablished connection with the server(s)\n");
                         break;
 
-                    case EConnectionStatus.CONNECTING:
+                    case EConnectionStatus.Connecting:
                         if (!hasConnected)
                             s.Append("Connecting\n\nAttempting to establish connection\nwith the server(s)\n");
                         else
                             s.Append("Partially Connected\n");
                         break;
 
-                    case EConnectionStatus.CONNECTION_ERROR:
+                    case EConnectionStatus.NotConnectedBadCredentials:
                         if (!hasConnected)
                             s.Append("Error connecting to the server(s)\n");
                         else
                             s.Append("Partially Connected\n");
                         break;
 
-                    case EConnectionStatus.DISCONNECTED:
-                    case EConnectionStatus.NOT_CONNECTED:
+                    case EConnectionStatus.NotConnectedAltLogin:
+                    case EConnectionStatus.NotConnected:
                     default:
                         if (!hasConnected || hasError)
                             s.Append("Not connected\n\nDisconnected from\nthe server(s)\n");
@@ -121,38 +121,38 @@ namespace DalleZo.MultiKitHandlers
                 foreach (Kit kit in myKits)
                 {
                     IConnectionStatus k = (IConnectionStatus)kit;
-                    if (k.ConnectionStatus == EConnectionStatus.CONNECTED)
+                    if (k.ConnectionStatus == EConnectionStatus.Connected)
                         hasConnected = true;
-                    if (k.ConnectionStatus == EConnectionStatus.ERROR)
+                    if (k.ConnectionStatus == EConnectionStatus.Error)
                         hasError = true;
                 }
 
-                EConnectionStatus res = EConnectionStatus.CONNECTED;
+                EConnectionStatus res = EConnectionStatus.Connected;
                 foreach (Kit kit in myKits)
                 {
                     IConnectionStatus k = (IConnectionStatus)kit;
-                    if (k.ConnectionStatus == EConnectionStatus.CONNECTING)
+                    if (k.ConnectionStatus == EConnectionStatus.Connecting)
                     {
-                        return hasConnected ? EConnectionStatus.PART_CONNECTED : EConnectionStatus.CONNECTING;
+                        return hasConnected ? EConnectionStatus.PartiallyConnected : EConnectionStatus.Connecting;
                     }
-                    if (k.ConnectionStatus == EConnectionStatus.NOT_CONNECTED ||
-                        k.ConnectionStatus == EConnectionStatus.DISCONNECTED ||
-                        k.ConnectionStatus == EConnectionStatus.ERROR)
+                    if (k.ConnectionStatus == EConnectionStatus.NotConnected ||
+                        k.ConnectionStatus == EConnectionStatus.NotConnectedAltLogin ||
+                        k.ConnectionStatus == EConnectionStatus.Error)
                     {
-                        res = EConnectionStatus.NOT_CONNECTED;
+                        res = EConnectionStatus.NotConnected;
                     }
                 }
                 // With no feed connecting, one ERROR feed makes the whole ERROR, even if other
                 // feeds are connected.
                 if (hasError)
-                    return EConnectionStatus.ERROR;
+                    return EConnectionStatus.Error;
 
                 // With no kits the loop leaves res at CONNECTED. Otherwise all connected gives
                 // CONNECTED, none connected gives NOT_CONNECTED, and a mix gives PART_CONNECTED.
-                if (!hasConnected || (res == EConnectionStatus.CONNECTED))
+                if (!hasConnected || (res == EConnectionStatus.Connected))
                     return res;
                 else
-                    return EConnectionStatus.PART_CONNECTED;
+                    return EConnectionStatus.PartiallyConnected;
             }
         }
 

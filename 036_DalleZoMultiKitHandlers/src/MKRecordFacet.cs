@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Collections;
 
-using RM = DalleZo.Avalanche.AvalancheResourceManager;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Utility;

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 
-using RM = DalleZo.Avalanche.AvalancheResourceManager;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 

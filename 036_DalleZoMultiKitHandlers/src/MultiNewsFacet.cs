@@ -124,17 +124,17 @@ namespace DalleZo.MultiKitHandlers
 				// A single feed still connecting makes the whole news connection CONNECTING.
 				// Otherwise any disconnected feed makes it DISCONNECTED. CONNECTED is reported
 				// only when every news feed is connected, or when there are no news feeds at all.
-				EConnectionStatus status = EConnectionStatus.CONNECTED;
+				EConnectionStatus status = EConnectionStatus.Connected;
 
 				foreach (Kit kit in kits)
 				{
 					NewsFacet nh = kit as NewsFacet;
 					if (nh != null)
 					{
-						if (nh.NewsConnectionStatus == EConnectionStatus.CONNECTING)
-							return EConnectionStatus.CONNECTING;
-						else if (nh.NewsConnectionStatus == EConnectionStatus.DISCONNECTED)
-							status = EConnectionStatus.DISCONNECTED;
+						if (nh.NewsConnectionStatus == EConnectionStatus.Connecting)
+							return EConnectionStatus.Connecting;
+						else if (nh.NewsConnectionStatus == EConnectionStatus.NotConnected)
+							status = EConnectionStatus.NotConnected;
 					}
 				}
 				return status;
@@ -531,23 +531,23 @@ namespace DalleZo.MultiKitHandlers
 		{
 			// This is the reverse of the facet-wide status: one connected feed is enough for this
 			// collection to leave DOWNLOADING and report OK.
-			EConnectionStatus status = EConnectionStatus.DISCONNECTED;
+			EConnectionStatus status = EConnectionStatus.NotConnected;
 			foreach (Kit kit in myKits)
 			{
 				NewsFacet nh = kit as NewsFacet;
 				if (nh != null)
 				{
-					if (nh.NewsConnectionStatus == EConnectionStatus.CONNECTED)
+					if (nh.NewsConnectionStatus == EConnectionStatus.Connected)
 					{
-						status = EConnectionStatus.CONNECTED;
+						status = EConnectionStatus.Connected;
 						break;
 					}
-					else if (nh.NewsConnectionStatus == EConnectionStatus.CONNECTING)
-						status = EConnectionStatus.CONNECTING;
+					else if (nh.NewsConnectionStatus == EConnectionStatus.Connecting)
+						status = EConnectionStatus.Connecting;
 				}
 			}
 
-			if (status != EConnectionStatus.CONNECTED)
+			if (status != EConnectionStatus.Connected)
 				return;
 
 			// The timer is stopped once OK is reached, so this check never lowers the status
@@ -568,7 +568,7 @@ namespace DalleZo.MultiKitHandlers
 
         private void MultiNewsCollection_NewsCollectionEvent(NewsCollection source, ENewsCollectionEventType eventType, NewsStoryID id)
 		{
-			if (eventType == ENewsCollectionEventType.ADDED)
+			if (eventType == ENewsCollectionEventType.AFTER_ADD)
 			{
 				NewsStory story = source[id];
 				if (story == null)
@@ -579,15 +579,15 @@ namespace DalleZo.MultiKitHandlers
 				if (myStories.Add(story) == false)
 					return;
 			}
-			else if (eventType == ENewsCollectionEventType.REMOVED)
+			else if (eventType == ENewsCollectionEventType.AFTER_REMOVE)
 			{
 				myStories.Remove(id);
 			}
-			else if (eventType == ENewsCollectionEventType.CLEARED)
+			else if (eventType == ENewsCollectionEventType.AFTER_CLEAR)
 			{
 				myStories.Clear();
 			}
-			else if (eventType == ENewsCollectionEventType.BURST_START)
+			else if (eventType == ENewsCollectionEventType.BEGIN_BURST_CHANGE)
 			{
 				// Bursts from several feeds can overlap. Only the first BURST_START and the last
 				// BURST_END are passed on, so listeners see one burst. For example, feeds A and B
@@ -596,7 +596,7 @@ namespace DalleZo.MultiKitHandlers
 				if (myBurstCount > 1)
 					return;
 			}
-			else if (eventType == ENewsCollectionEventType.BURST_END)
+			else if (eventType == ENewsCollectionEventType.END_BURST_CHANGE)
 			{
 				myBurstCount--;
 				if (myBurstCount > 0)

@@ -79,8 +79,8 @@ internal class MultiNewsServerInfo : NewsServerInfo
 				if (newsServerInfo == null) continue;
 				// Each field is added only once, in first-seen order across kits, so a field
 				// shared by two kits appears once.
-				foreach (NewsField field in newsServerInfo.Fields)
-					if (!arrayList.Contains(field)) arrayList.Add(field);
+				foreach (NewsField @field in newsServerInfo.Fields)
+					if (!arrayList.Contains(@field)) arrayList.Add(@field);
 			}
 			return (NewsField[])arrayList.ToArray(typeof(NewsField));
 		}

@@ -96,8 +96,7 @@ namespace DalleZo.MultiKitHandlers
 		/// <summary>
 		/// Default definition exposed until an inner object supplies its own.
 		/// </summary>
-		private FormatDefinition myFormatDef = FormatDefinition.Create(DateTimeFieldName.Rhs,
-			StringFieldName.Rhs, IntegerFieldName.Rhs);
+		private FormatDefinition myFormatDef = FormatDefinition.Create(2, 1, 1);
 
 		public MultiFormatDefSymbolContainmentProxy(Kit[] kits, SymbolName symbolName,
 			object objIsSnapshot)

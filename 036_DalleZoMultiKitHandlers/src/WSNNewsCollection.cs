@@ -6,10 +6,8 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.News;
-using DalleZo.Avalanche.Preferences;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.Utility.News;
-using DalleZo.Avalanche.Utility.Preferences;
 
 namespace DalleZo.MultiKitHandlers
 {
@@ -131,12 +129,12 @@ namespace DalleZo.MultiKitHandlers
 			{
 				// The list is cleared, filled with the single story, then checkpointed, in that
 				// order, only on the first result.
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.CLEAR,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.AFTER_CLEAR,
 					null);
 				myStory = new MKNewsStory(myServiceAndNumber, myLMTime);
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.ADD,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.AFTER_ADD,
 					myStory.ID);
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.CHECKPOINT,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.END_BURST_CHANGE,
 					null);
 			}
 			// MinValue means no last-modified time was obtained, which is reported as no stories.

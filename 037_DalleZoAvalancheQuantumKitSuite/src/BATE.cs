@@ -1,7 +1,6 @@
 namespace DalleZo.Avalanche.QuantumKitSuite
 {
     using System;
-    using DalleZo.Avalanche.Client;
     using DalleZo.Avalanche.TimeSeriesSuite;
 
     /// <summary>
@@ -31,11 +30,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			BidAskSettleOrTradeFlags result = 0 ;
 
-			if ( ( myFlags & TICKOPEN ) != 0 ) { result |= BidAskSettleOrTradeFlags.OPEN ; }
-			if ( ( myFlags & TICKINSERTED ) != 0 ) { result |= BidAskSettleOrTradeFlags.INSERTED ; }
-			if ( ( myFlags & TICKDELETED ) != 0 ) { result |= BidAskSettleOrTradeFlags.DELETED ; }
-			if ( ( myFlags & TICKBYVENDOR ) != 0 ) { result |= BidAskSettleOrTradeFlags.BY_VENDOR ; }
-			if ( ( myFlags & TICKFASTMARKET ) != 0 ) { result |= BidAskSettleOrTradeFlags.FAST_MARKET ; }
+			if ( ( myFlags & TICKOPEN ) != 0 ) { result |= BidAskSettleOrTradeFlags.IsOpen ; }
+			if ( ( myFlags & TICKINSERTED ) != 0 ) { result |= BidAskSettleOrTradeFlags.IsInserted ; }
+			if ( ( myFlags & TICKDELETED ) != 0 ) { result |= BidAskSettleOrTradeFlags.IsDeleted ; }
+			if ( ( myFlags & TICKBYVENDOR ) != 0 ) { result |= BidAskSettleOrTradeFlags.ByVendor ; }
+			if ( ( myFlags & TICKFASTMARKET ) != 0 ) { result |= BidAskSettleOrTradeFlags.IsFastMarket ; }
 
 			return result ;
 		}
@@ -46,11 +45,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// </summary>
         public BidAskSettleOrTrade GetBidAskOrTrade()
         {
-			if ( ( myFlags & TICKBID ) != 0 ) { return BidAskSettleOrTrade.BID ; }
-			if ( ( myFlags & TICKASK ) != 0 ) { return BidAskSettleOrTrade.ASK ; }
-			if ( ( myFlags & TICKSETTLE ) != 0 ) { return BidAskSettleOrTrade.SETTLE ; }
+			if ( ( myFlags & TICKBID ) != 0 ) { return BidAskSettleOrTrade.Bid ; }
+			if ( ( myFlags & TICKASK ) != 0 ) { return BidAskSettleOrTrade.Ask ; }
+			if ( ( myFlags & TICKSETTLE ) != 0 ) { return BidAskSettleOrTrade.Settle ; }
 
-			return BidAskSettleOrTrade.TRADE ;
+			return BidAskSettleOrTrade.Trade ;
         }
 
         /// <summary>

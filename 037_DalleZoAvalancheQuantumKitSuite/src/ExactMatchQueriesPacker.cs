@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Avalanche.PriceFlow;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {

@@ -1,7 +1,6 @@
 namespace DalleZo.Avalanche.QuantumKitSuite
 {
     using System;
-    using DalleZo.Avalanche.Client;
 
     /// <summary>
     /// Bar record with open, high, low, close, volume and open interest. An undefined bar is marked

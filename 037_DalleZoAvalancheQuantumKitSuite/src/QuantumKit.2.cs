@@ -8,10 +8,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite{
 
     /*--------------------------------------------------------------*/
 
-    public enum UpdateType { UPDATETYPE_NONE=-1,UPDATETYPE_CLEAR=0,UPDATETYPE_NEW=1,UPDATETYPE_REFRESH=2 };
+    public enum UpdateType { UPDATETYPE_NONE=-1,UPDATETYPE_CLEAR=0,UPDATETYPE_NEW=1,UPDATETYPE_REFRESH=2,UPDATETYPE_DELETE=3 };
     /// <summary>
-    /// Internal codes for the update kinds the server sends; the explicit values run 0 through 10
-    /// and are written out so that renaming or reordering members cannot shift them.
+    /// Internal codes for the message kinds the server sends; updates run 0 through 10, answers
+    /// to requests are 0xFF (the header byte the sign-in's enablements answer has too); the values
+    /// are written out so that renaming or reordering members cannot shift them.
     /// </summary>
     internal enum UpdateCode
     {
@@ -26,6 +27,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite{
         GLOBAL_SYNC = 8,
         ALTERNATE_LOGIN_DISCONNECT = 9,
         NEWS_SERVER_UP_DOWN = 10,
+        SUBSCRIPTION_RESULTS = 0xFF,
     }
 
     /*--------------------------------------------------------------*/

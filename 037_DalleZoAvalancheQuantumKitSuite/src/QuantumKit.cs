@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 
-using DalleZo.Avalanche.Currencies;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.News;
 using DalleZo.Avalanche.RecordSuite;
@@ -15,7 +14,6 @@ using DalleZo.Avalanche.QuantumKitSuite.PerformanceTest;
 using AvalancheResources;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Utility.Downloads;
 
 using RegisteredNamespace = DalleZo.Avalanche.QuantumKitSuite;
 
@@ -240,7 +238,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			if(myUsername != "")
 			{
 				myServerConnection =  new ServerConnection(this, myAddress, myPort, myUsername, myPassword, myServerConnectionListener, myRouteMap, myNetworkProxy);
-                SetConnectionStatus(EConnectionStatus.connecting, "Connecting");
+                SetConnectionStatus(EConnectionStatus.Connecting, "Connecting");
 			}
 		}
 		#endregion
@@ -1736,7 +1734,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 		#region IConnectionStatus members.
 
-		private EConnectionStatus myConnectionStatus = EConnectionStatus.connecting;
+		private EConnectionStatus myConnectionStatus = EConnectionStatus.Connecting;
 		private string myConnectionStatusDescription = "";
 
 		/// <summary>
@@ -1859,7 +1857,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				}
 				// The inactivity count restarts when the connection is established.
 				myKit.myLastServerResponseTime = DateTime.UtcNow;
-                myKit.SetConnectionStatus(EConnectionStatus.connected, "Connected");
+                myKit.SetConnectionStatus(EConnectionStatus.Connected, "Connected");
 				// Cleared before the trackers and collections are notified, so handlers they add
 				// in response are not combined with those of the previous connection.
 				myKit.myUpdateHandlerMap.Clear();
@@ -1917,17 +1915,17 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 if (whichConnection.IsDisconnectedOnPurpose)
 				{
 					myKit.myServerConnection = null;
-					myKit.SetConnectionStatus(EConnectionStatus.notConnected, "Not Connected");
+					myKit.SetConnectionStatus(EConnectionStatus.NotConnected, "Not Connected");
 				}
                 else if (whichConnection.IsDisconnectedBecauseOfBadCredentials)
 				{
 					myKit.myServerConnection = null;
-					myKit.SetConnectionStatus(EConnectionStatus.notConnectedBadCredentials, "Not Connected\n\nThe supplied credentials are bad");
+					myKit.SetConnectionStatus(EConnectionStatus.NotConnectedBadCredentials, "Not Connected\n\nThe supplied credentials are bad");
 				}
                 else if (whichConnection.IsDisconnectedBecauseOfAlternateLogin)
                 {
                     myKit.myServerConnection = null;
-                    myKit.SetConnectionStatus(EConnectionStatus.notConnectedAlternateLogin, "Not Connected\n\nYou logged in\nfrom another location");
+                    myKit.SetConnectionStatus(EConnectionStatus.NotConnectedAltLogin, "Not Connected\n\nYou logged in\nfrom another location");
                 } 
 				else
 				{
@@ -1939,7 +1937,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					{
 						desc += "\n\nLast Connection Status:\n" + ServerConnection.LastDisconnectMessage;
 					}
-                    myKit.SetConnectionStatus(EConnectionStatus.connecting, desc);
+                    myKit.SetConnectionStatus(EConnectionStatus.Connecting, desc);
 				}
 			}
 
@@ -1962,7 +1960,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			// Replacing myServerConnection makes the listener ignore any later callbacks from the
 			// previous connection.
 			myServerConnection = new ServerConnection(this, myAddress, myPort, myUsername, myPassword, myServerConnectionListener, myRouteMap, myNetworkProxy);
-            SetConnectionStatus(EConnectionStatus.connecting, "Connection Status: Connecting\n\nAttempting to re-establish connection\nwith the server");
+            SetConnectionStatus(EConnectionStatus.Connecting, "Connection Status: Connecting\n\nAttempting to re-establish connection\nwith the server");
 		}
 
 		#endregion

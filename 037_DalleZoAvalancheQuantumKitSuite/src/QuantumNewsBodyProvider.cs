@@ -6,7 +6,6 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 	using DalleZo.Avalanche.KitSupport ;
 	using DalleZo.Avalanche.News ;
 	using DalleZo.Avalanche.Utility.News ;
-	using DalleZo.Avalanche.Client ;
 
 	/// <summary>
 	/// Serves story bodies from the story itself or the kit cache, and otherwise asks the server.

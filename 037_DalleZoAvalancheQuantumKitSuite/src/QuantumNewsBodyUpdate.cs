@@ -5,7 +5,6 @@ namespace DalleZo.Avalanche.QuantumKitSuite
     using DalleZo.Avalanche.KitSupport;
     using DalleZo.Avalanche.Utility.News ;
 	using DalleZo.Utility ;
-    using DalleZo.Avalanche.Client ;
 
     /// <summary>
     /// Decodes a story body reply and hands it to the kit for dispatch.

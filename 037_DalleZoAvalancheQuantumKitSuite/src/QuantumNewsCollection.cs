@@ -8,7 +8,6 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 	using DalleZo.Avalanche.Utility.News ;
 	using DalleZo.Avalanche.KitSupport ;
 	using DalleZo.Avalanche.News ;
-	using DalleZo.Avalanche.Client ;
 	using DalleZo.Utility ;
 
     /// <summary>

@@ -10,7 +10,6 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 	using DalleZo.Avalanche.Utility ;
 	using DalleZo.Avalanche.Utility.News;
 
-	using DalleZo.Avalanche.Client ;
 	using DalleZo.Utility ;
 
 	/// <summary>
@@ -52,7 +51,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 updateType = NewsUpdateType.ADD;
                 break;
               case 3:
-                updateType = NewsUpdateType.REMOVE;
+                updateType = NewsUpdateType.DELETE;
                 break;
               default:
                 throw new ServerProblemException( "QuantumNewsUpdate: Wrong update type " + typeInt + ". " ) ;
@@ -121,11 +120,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						}
 					}
                     break;
-				case NewsUpdateType.REMOVE:
+				case NewsUpdateType.DELETE:
 					string id2ToRemove = QuantumReader.ReadString( inStream ) ;
 					UInt64 id2 = System.Convert.ToUInt64( id2ToRemove ) ;
 
-					AddItem( null, NewsUpdateType.REMOVE, new UniqueNewsStoryID( id2 ) ) ;
+					AddItem( null, NewsUpdateType.DELETE, new UniqueNewsStoryID( id2 ) ) ;
                     break ;
 			}
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.PriceFlow;
 using DalleZo.Avalanche.KitSupport;
 
 using DalleZo.Utility;

@@ -54,11 +54,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 				DateTime d = mySeries.myStrategy.GetDateTimeFor(pos, myAdditionalBars);
 				if (d < myTarget)
-					return ComparisonResult.Left;
+					return ComparisonResult.SmallerThanTarget;
 				if (d > myTarget)
-					return ComparisonResult.Right;
+					return ComparisonResult.GreaterThanTarget;
 
-				return ComparisonResult.Exact;
+				return ComparisonResult.EqualToTarget;
 			}
 
 			public void SetTarget(DateTime target, SeriesElement[] additionalBars)
@@ -1463,11 +1463,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.Ticks[pos].GetDateTime();
 					if (d < myTarget)
-						return ComparisonResult.Left;
+						return ComparisonResult.SmallerThanTarget;
 					if (d > myTarget)
-						return ComparisonResult.Right;
+						return ComparisonResult.GreaterThanTarget;
 
-					return ComparisonResult.Exact;
+					return ComparisonResult.EqualToTarget;
 				}
 
 				public void SetTarget(DateTime target)
@@ -1850,11 +1850,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.Bates[pos].GetDateTime();
 					if (d < myTarget)
-						return ComparisonResult.Left;
+						return ComparisonResult.SmallerThanTarget;
 					if (d > myTarget)
-						return ComparisonResult.Right;
+						return ComparisonResult.GreaterThanTarget;
 
-					return ComparisonResult.Exact;
+					return ComparisonResult.EqualToTarget;
 				}
 
 				public void SetTarget(DateTime target)
@@ -2326,11 +2326,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.GetDateTimeFor(pos);
 					if (d < myTarget)
-						return ComparisonResult.Left;
+						return ComparisonResult.SmallerThanTarget;
 					if (d > myTarget)
-						return ComparisonResult.Right;
+						return ComparisonResult.GreaterThanTarget;
 
-					return ComparisonResult.Exact;
+					return ComparisonResult.EqualToTarget;
 				}
 
 				public void SetTarget(DateTime target)
@@ -2633,7 +2633,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			//The order of bars in this array is of the greatest importance - we will be using it all over the
 			//code without changing the order.
-			private void AddDayToCollection(System.Collections.ArrayList ret, DalleZo.Avalanche.TimeSeriesSuite.OHLCVOi day)
+			private void AddDayToCollection(System.Collections.ArrayList ret, OHLCVOi day)
 			{
 				if(day.IsDefined())
 				{
@@ -2875,7 +2875,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					return ReadDoubleField(field);
 				}
 				else
-				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if(field == StandardFields.BidAskSettleOrTrade)
@@ -2903,7 +2903,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				Param.Check(!IsAtHead());
 
 				AggregationType atype = myQuantumSeries.myAggregation.AggregationType;
-				if (atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK)
+				if (atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				{
 					QuantumSeries.TickAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.TickAggregationStrategy;
 					if(field == StandardFields.Size)
@@ -2911,7 +2911,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return parxy.GetVolumeFor(myPos, myAdditionalElements);
 					}
 				}
-				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if(field == StandardFields.BidAskSettleOrTrade)
@@ -2929,7 +2929,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return parxy.GetVolumeFor(myPos, myAdditionalElements);
 					}
 				}
-				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 				{
 					QuantumSeries.IntradayAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.IntradayAggregationStrategy;
 					if(field == StandardFields.Volume)
@@ -2975,13 +2975,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				Param.Check(!IsAtHead());
 
 				AggregationType atype = myQuantumSeries.myAggregation.AggregationType;
-				if (atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+				if (atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 				{
 					QuantumSeries.IntradayAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.IntradayAggregationStrategy;
 
 					// The atype check can never pass inside this intraday branch, so this PLATTS
 					// fallback never runs for intraday bars.
-					if (myQuantumSeries.IsPlatts && field == StandardFields.Close && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+					if (myQuantumSeries.IsPlatts && field == StandardFields.Close && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 					{
 						if (Value.IsUndefined(parxy.GetCloseFor(myPos, myAdditionalElements)))
 							return (parxy.GetHighFor(myPos, myAdditionalElements) + parxy.GetLowFor(myPos, myAdditionalElements)) / 2;
@@ -3012,13 +3012,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return  parxy.GetHLCAvgFor(myPos, myAdditionalElements);
 					}
 				}
-				else if(atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+				else if(atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				{
 					QuantumSeries.DailyWeeklyMonthlyAggregationStrategyBase parxy = myQuantumSeries.myStrategy as QuantumSeries.DailyWeeklyMonthlyAggregationStrategyBase;
 					
 					// PLATTS bars without a close show the high-low midpoint, for example high 10
 					// and low 8 give 9.
-					if (myQuantumSeries.IsPlatts && field == StandardFields.Close && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+					if (myQuantumSeries.IsPlatts && field == StandardFields.Close && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 					{
 						if (Value.IsUndefined(parxy.GetCloseFor(myPos, myAdditionalElements)))
 							return (parxy.GetHighFor(myPos, myAdditionalElements) + parxy.GetLowFor(myPos, myAdditionalElements)) / 2;
@@ -3050,7 +3050,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					}
 				}
 				else
-				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK)
+				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				{
 					QuantumSeries.TickAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.TickAggregationStrategy;
 					if(field == StandardFields.Price)
@@ -3059,7 +3059,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					}
 				}
 				else
-				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if((field == StandardFields.Price))
@@ -3123,11 +3123,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.GetDateTimeFor(pos);
 					if (d < myTarget)
-						return ComparisonResult.Left;
+						return ComparisonResult.SmallerThanTarget;
 					if (d > myTarget)
-						return ComparisonResult.Right;
+						return ComparisonResult.GreaterThanTarget;
 
-					return ComparisonResult.Exact;
+					return ComparisonResult.EqualToTarget;
 				}
 
 				public void SetTarget(DateTime target)

@@ -92,11 +92,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 		public static TimeSeriesField[] GetFieldsFor(Aggregation ag)
 		{
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 			 	return TICK_FIELD_STORAGE;
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				return BATE_FIELD_STORAGE;
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 				return INTRADAY_FIELD_STORAGE;
 			else //Daily like
 				return DAILY_WEEKLY_MONTHLY_FIELD_STORAGE;
@@ -133,9 +133,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 		public static TimeSeriesField GetDefaultFieldFor(Aggregation ag)
 		{
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				return StandardFields.Price;
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				return StandardFields.None;
 			else
 				return StandardFields.Close;
@@ -348,7 +348,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			}
 		}
 
-		public global::DalleZo.Avalanche.TimeSeriesSuite.SymbolName SymbolName
+		public global::DalleZo.Avalanche.SymbolName SymbolName
 		{
 			get
 			{
@@ -411,17 +411,17 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			myLongName = tracker.GetSymbolName().ToString();
 			myFinder = new Finder(this);
 
-			if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
+			if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
 				myStrategy = new BateAggregationStrategy(this);
-			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.TICK)
+			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				myStrategy = new TickAggregationStrategy(this);
-			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY)
+			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 				myStrategy = new IntradayAggregationStrategy(this, aggregation.IntradayMinutes, myGaplessIntraday);
-			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.DAILY)
+			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Daily)
 				myStrategy = new DailyAggregationStrategy(this);
-			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.WEEKLY)
+			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Weekly)
 				myStrategy = new WeeklyAggregationStrategy(this);
-			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.MONTHLY)
+			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Monthly)
 				myStrategy = new MonthlyAggregationStrategy(this);
 			
 			// Windows Forms timer: Tick runs on the UI thread, so cleanup is not concurrent with

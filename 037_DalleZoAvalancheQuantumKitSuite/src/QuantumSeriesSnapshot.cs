@@ -7,7 +7,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Avalanche;
-using Resources = DalleZo.Avalanche.Resources.Resources;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {
@@ -467,15 +466,15 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			switch (myAggregation.AggregationType)
 			{
-				case AggregationType.TICKS:
+				case AggregationType.Tick:
 					return false;
-				case AggregationType.INTRADAY_MINUTE:
+				case AggregationType.Intraday:
 					return true;
-				case AggregationType.DAILY:
-				case AggregationType.WEEKLY:
-				case AggregationType.MONTHLY:
+				case AggregationType.Daily:
+				case AggregationType.Weekly:
+				case AggregationType.Monthly:
 					return true;
-				case AggregationType.NONE:
+				case AggregationType.BidsAsksAndTrades:
 					return false;
 				default:
 					return false;
@@ -506,18 +505,18 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			switch (myAggregation.AggregationType)
 			{
-				case AggregationType.TICKS:
+				case AggregationType.Tick:
 					return ParseSeriesElement_Tick(protocolVersion,
 						inStream, multiplyer, dt);
-				case AggregationType.INTRADAY_MINUTE:
+				case AggregationType.Intraday:
 					return ParseSeriesElement_Intraday(protocolVersion,
 						inStream, multiplyer, dt);
-				case AggregationType.DAILY:
-				case AggregationType.WEEKLY:
-				case AggregationType.MONTHLY:
+				case AggregationType.Daily:
+				case AggregationType.Weekly:
+				case AggregationType.Monthly:
 					return ParseSeriesElement_DMW(protocolVersion,
 						inStream, multiplyer, dt, needsVOi);
-				case AggregationType.NONE:
+				case AggregationType.BidsAsksAndTrades:
 					return ParseSeriesElement_BATE(protocolVersion,
 						inStream, multiplyer, dt);
 				default:
@@ -601,10 +600,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			switch (myAggregation.AggregationType)
 			{
-				case AggregationType.TICKS:
-				case AggregationType.INTRADAY_MINUTE:
+				case AggregationType.Tick:
+				case AggregationType.Intraday:
 					return false;
-				case AggregationType.INTRADAY_TICK:
+				case AggregationType.TickBar:
 				default:
 					return true;
 			}
@@ -619,23 +618,23 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			bool isIntraday = false;
 			switch (myAggregation.AggregationType)
 			{
-				case AggregationType.TICKS:
+				case AggregationType.Tick:
 					altrantype = "t";
 					isIntraday = true;
 					break;
-				case AggregationType.INTRADAY_MINUTE:
+				case AggregationType.Intraday:
 					altrantype = "i" + myAggregation.IntradayMinutes.ToString();
 					isIntraday = true;
 					break;
-				case AggregationType.DAILY:
+				case AggregationType.Daily:
 					altrantype = "d";
 					isIntraday = false;
 					break;
-				case AggregationType.WEEKLY:
+				case AggregationType.Weekly:
 					altrantype = "w";
 					isIntraday = false;
 					break;
-				case AggregationType.MONTHLY:
+				case AggregationType.Monthly:
 					altrantype = "m";
 					isIntraday = false;
 					break;

@@ -7,7 +7,6 @@ using System;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche;
-using Resources = DalleZo.Avalanche.Resources.Resources;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Specialized;
-using DalleZo.Avalanche.Connections;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Utility;

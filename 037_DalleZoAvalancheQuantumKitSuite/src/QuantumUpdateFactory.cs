@@ -1,11 +1,7 @@
-using DalleZo.Avalanche.Connections;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
-using DalleZo.Avalanche.NewsSuite;
-using DalleZo.Avalanche.MetadataSuite;
-using DalleZo.Avalanche.SessionSuite;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {

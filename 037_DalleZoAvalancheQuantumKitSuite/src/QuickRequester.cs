@@ -1,5 +1,4 @@
 using System.IO;
-using Resources = DalleZo.Avalanche.Resources.Resources;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Resources = DalleZo.Avalanche.Resources.Resources;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {

@@ -2,7 +2,6 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.PriceFlow;
 
 using DalleZo.Utility;
 using DalleZo.Utility.XMLRPC;

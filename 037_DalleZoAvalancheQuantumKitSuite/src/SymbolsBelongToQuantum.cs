@@ -4,7 +4,6 @@ using System.Web.Services.Protocols;
 using System.Collections;
 
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.PriceFlow;
 using DalleZo.Avalanche.KitSupport;
 
 using DalleZo.Utility;

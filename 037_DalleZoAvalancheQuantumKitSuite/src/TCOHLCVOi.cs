@@ -1,7 +1,6 @@
 namespace DalleZo.Avalanche.QuantumKitSuite
 {
     using System;
-    using DalleZo.Avalanche.Client;
 
     /// <summary>
     /// Same as OHLCVOi with a tick count added. An undefined bar again has DateTime.MaxValue as its

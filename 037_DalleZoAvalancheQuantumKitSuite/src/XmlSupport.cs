@@ -19,42 +19,42 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			switch (type.ToLower())
 			{
 				case "index": 
-					return SymbolType.Index;
+					return SymbolType.FromTypeCode(SymbolType.INDEX);
 				case "index_option": 
-					return SymbolType.IndexOption;
+					return SymbolType.FromTypeCode(SymbolType.INDEX_OPTION);
 				case "future": 
-					return SymbolType.Future;
+					return SymbolType.FromTypeCode(SymbolType.FUTURE);
 				case "future_option": 
-					return SymbolType.FutureOption;
+					return SymbolType.FromTypeCode(SymbolType.FUTURE_OPTION);
 				case "equity": 
-					return SymbolType.Equity;
+					return SymbolType.FromTypeCode(SymbolType.EQUITY);
 				case "ssf":
-					return SymbolType.SingleStockFuture;
+					return SymbolType.FromTypeCode(SymbolType.EQUITY_FUTURE);
 				case "equity_option": 
-					return SymbolType.EquityOption;
+					return SymbolType.FromTypeCode(SymbolType.EQUITY_OPTION);
 				case "spread": 
-					return SymbolType.SymbolSpreadInstrument;
+					return SymbolType.FromTypeCode(SymbolType.SPREAD);
 				// Both "platts" and "platts_category" map to PlattsCategory, but the reverse
 				// mapping always writes "platts_category".
 				case "platts": 
 				case "platts_category": 
-					return SymbolType.PlattsCategory;
+					return SymbolType.FromTypeCode(SymbolType.PLATTS);
 				case "termed_supplier":
-					return SymbolType.TermedSupplier;
+					return SymbolType.FromTypeCode(SymbolType.TERMED_SUPPLIER);
 				case "cashprice":
-					return SymbolType.CashPrice;
+					return SymbolType.FromTypeCode(SymbolType.CASH_PRICE);
 				case "cashbond":
-					return SymbolType.CashBond;
+					return SymbolType.FromTypeCode(SymbolType.CASH_BOND);
 				case "forex": 
-					return SymbolType.Forex;
+					return SymbolType.FromTypeCode(SymbolType.FOREX);
 				case "lme_spread":
-					return SymbolType.LmeOptionSpread;
+					return SymbolType.FromTypeCode(SymbolType.LME_SPREAD);
 				case "lme_warehouse":
-					return SymbolType.LmeWarehouse;
+					return SymbolType.FromTypeCode(SymbolType.LME_WAREHOUSE);
 				// An empty type means unclassified, matching UNDEF, which is written as an empty
 				// string.
 				case "":
-					return SymbolType.Unclassified;
+					return new SymbolType(SymbolType.NONE);
 				default: 
 					throw new IOException("cannot convert xml type to SymbolType:" + type);				
 			}
@@ -69,37 +69,37 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			// request.
 			switch (symbolType.TypeCode)
 			{
-				case SymbolType.UNDEF:
+				case SymbolType.NONE:
 					return "";
-				case SymbolType.INDEX_TYPE:
+				case SymbolType.INDEX:
 					return "index";
-				case SymbolType.INDEXOPTIONS_TYPE:   
+				case SymbolType.INDEX_OPTION:   
 					return "index_option";
-				case SymbolType.FUTURE_TYPE:
+				case SymbolType.FUTURE:
 					return "future";
-				case SymbolType.FUTUREOPTIONS_TYPE:	
+				case SymbolType.FUTURE_OPTION:	
 					return "future_option";
-				case SymbolType.EQUITY_TYPE:
+				case SymbolType.EQUITY:
 					return "equity";
-				case SymbolType.SINGLESTOCKFUTURE_TYPE:
+				case SymbolType.EQUITY_FUTURE:
 					return "ssf";
-				case SymbolType.EQUITYOPTIONS_TYPE:		  
+				case SymbolType.EQUITY_OPTION:		  
 					return "equity_option";
-				case SymbolType.SYMBOLPLATTSINSTRUMENT_TYPE: 
+				case SymbolType.PLATTS: 
 					return "platts_category";
-				case SymbolType.SPREAD_TYPE:
+				case SymbolType.SPREAD:
 					return "spread";
-				case SymbolType.TERMED_SUPPLIER_TYPE:
+				case SymbolType.TERMED_SUPPLIER:
 					return "termed_supplier";
-				case SymbolType.CASHPRICE_TYPE:
+				case SymbolType.CASH_PRICE:
 					return "cashprice";
-				case SymbolType.CASHBOND_TYPE:
+				case SymbolType.CASH_BOND:
 					return "cashbond";
-				case SymbolType.FOREXPRICE_TYPE:
+				case SymbolType.FOREX:
 					return "forex";
-				case SymbolType.LMEOPTSPREAD_TYPE:
+				case SymbolType.LME_SPREAD:
 					return "lme_spread";
-				case SymbolType.LMEWARE_TYPE:
+				case SymbolType.LME_WAREHOUSE:
 					return "lme_warehouse";
 				default:
 					throw new IOException("cannot convert SymbolType to xml type: " + symbolType.LongName);	

@@ -1,9 +1,8 @@
 using System;
 
-using DalleZo.Avalanche.TimeZones;
-using DalleZo.Avalanche.FormattingSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
+using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.SymbolSubstitutionSuite {
 

@@ -8,7 +8,6 @@ using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using System.Collections;
-using DalleZo.Avalanche.ConcreteObjectSuite;
 
 namespace DalleZo.Avalanche.SymbolSubstitutionSuite
 {

@@ -70,7 +70,7 @@ namespace DalleZo.Avalanche.SymbolSubstitutionSuite
         /// produces times.
         /// </summary>
         public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d) {
-			return Utilities.EmptyTimeSeriesIterator.Instance;
+			return TimeSeriesSuite.Utilities.EmptyTimeSeriesIterator.Instance;
 		}
 
 		public TimeSeriesDataInfo GetDataInfo() {

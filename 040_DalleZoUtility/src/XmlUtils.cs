@@ -6,9 +6,9 @@ using System.Drawing;
 
 namespace DalleZo.Utility {
 	/// <summary>Utility methods for working with .NET's xml library</summary>
-	public class XmlUtils {
+	public static class XmlUtils {
 		/// <summary>write a string to an attribute-only element</summary>
-		public static void WriteAttributeOnlyElement (XmlWriter writer, string localName, string val) {
+		public static void WriteAttributeOnlyElement (this XmlWriter writer, string localName, string val) {
 			Param.NotNull (writer, val);
 			Param.NotEmpty (localName);
 			using (new XmlWriteBlock (writer, localName)) {
@@ -17,7 +17,7 @@ namespace DalleZo.Utility {
 		}
 		
 		/// <summary>assumes that reader is on a start-element node with no other nodes inside it</summary>
-		public static string ReadAttributeOnlyElement (XmlReader reader, string localName) {
+		public static string ReadAttributeOnlyElement (this XmlReader reader, string localName) {
 			Param.NotNull (reader);
 			Param.NotEmpty (localName);
 			Param.Check (reader.IsEmptyElement);
@@ -62,7 +62,7 @@ namespace DalleZo.Utility {
 		}
 		
 		/// <summary>write a color to an attribute-only element</summary>
-		public static void WriteColorElement (XmlWriter writer, string localName, Color c) {
+		public static void WriteColorElement (this XmlWriter writer, string localName, Color c) {
 			Param.NotNull (writer);
 			Param.NotEmpty (localName);
 			using (new XmlWriteBlock (writer, localName)) {
@@ -74,7 +74,7 @@ namespace DalleZo.Utility {
 		
 		/// <summary>read a color from an attribute-only element</summary>
 		/// <remarks>assumes that reader is on the start node of a node with no other nodes inside it</remarks>
-		public static Color ReadColorElement (XmlReader reader, string localName) {
+		public static Color ReadColorElement (this XmlReader reader, string localName) {
 			Param.NotNull (reader, localName);
 			Param.Check (reader.IsEmptyElement);
 			Param.Check (reader.Name == localName);
@@ -99,7 +99,7 @@ namespace DalleZo.Utility {
 		}
 		
 		/// <summary>write an int to an attribute-only element</summary>
-		public static void WriteIntElement (XmlWriter writer, string name, int val) {
+		public static void WriteIntElement (this XmlWriter writer, string name, int val) {
 			Param.NotNull (writer);
 			Param.NotEmpty (name);
 			using (new XmlWriteBlock (writer, name)) {
@@ -108,7 +108,7 @@ namespace DalleZo.Utility {
 		}
 		
 		/// <summary>read an int from an attribute-only element</summary>
-		public static int ReadIntElement (XmlReader reader, string name) {
+		public static int ReadIntElement (this XmlReader reader, string name) {
 			Param.NotNull (reader, name);
 			Param.Check (reader.IsEmptyElement);
 			string s = reader.GetAttribute ("Value");

@@ -17,13 +17,11 @@ namespace DalleZo.Avalanche.HistoricData
 	using LorleZo;
 	using DalleZo.Utility;
 	using DalleZo.Utility.Undo;
-	using DalleZo.Utility.Cast;
 	using DalleZo.Avalanche.Utility;
 	using DalleZo.Avalanche.TimeSeriesSuite;
 	using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 	using DalleZo.Avalanche.DataExchange;
 	using DalleZo.Avalanche.PlugIn;
-	using DalleZo.Avalanche.Forms;
 	using DalleZo.Avalanche.Printing;
 	using DalleZo.Avalanche.KitSupport;
 	using DalleZo.Avalanche.Charts;
@@ -164,7 +162,7 @@ namespace DalleZo.Avalanche.HistoricData
 			
 			this.Controls.Add(myTimeSeriesDisplayControl);
 
-			this.SymbolLinkLevel = ESymbolLinkLevel.Column;
+			this.SymbolLinkLevel = ESymbolLinkLevel.ESLLAll;
 
 			BuildToolbarEx();
 			// Every live form is registered so that template changes can be pushed to it. Dispose
@@ -221,7 +219,7 @@ namespace DalleZo.Avalanche.HistoricData
 			if (objectsInStream.Contains("SymbolLinkLevel"))
 				this.SymbolLinkLevel = (ESymbolLinkLevel) info.GetValue("SymbolLinkLevel", typeof(ESymbolLinkLevel));
 			else
-				this.SymbolLinkLevel = ESymbolLinkLevel.Column;
+				this.SymbolLinkLevel = ESymbolLinkLevel.ESLLAll;
  
 			// Only the control is created here; handlers, data and the toolbar are attached in
 			// OnDeserialization once the whole graph is rebuilt.
@@ -365,8 +363,8 @@ namespace DalleZo.Avalanche.HistoricData
 				case AggregationType.Weekly:
 				case AggregationType.Monthly:
 				case AggregationType.Quarterly:
-				case AggregationType.SemiAnnual:
-				case AggregationType.Yearly:
+				case AggregationType.Semiannually:
+				case AggregationType.Annually:
 					return new TimeSeriesField[] {new TimeSeriesField("Date", typeof(DateTime)), 
 															 StandardFields.Open, 
 															 StandardFields.High, 
@@ -669,7 +667,7 @@ namespace DalleZo.Avalanche.HistoricData
 			// rewritten text even when validation fails, so the hint refers to what the user sees.
 			bool invalid = !InputValidator.UpdateValidateAndShowHint(LocalKit, 
 														ref expression, 
-														PreferWhat.TimeSeries, 
+														PreferWhat.PreferChartExpression, 
 														this.mySymbolEntryTextBox.CurrentTextBox);
 			if (mySymbolEntryTextBox.Text != expression)
 				mySymbolEntryTextBox.Text = expression;
@@ -694,7 +692,7 @@ namespace DalleZo.Avalanche.HistoricData
 				InputValidationResult ivr;
 				if (!InputValidator.ValidateAndShowHint(LocalKit,
 					expression,
-					PreferWhat.TimeSeries,
+					PreferWhat.PreferChartExpression,
 					tatb.Parent,
 					tatb.Left,
 					tatb.Bottom - 1,
@@ -954,7 +952,7 @@ namespace DalleZo.Avalanche.HistoricData
 					dlg		= new TimeSeriesDownloadProgress("Data Table", series, 
 															 ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value,
 															 (int)form.udRecordsUntil.Value, cstat);
-				else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
+				else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.FromTo)
 					dlg		= new TimeSeriesDownloadProgress("Data Table", series,
 															 ShowTime? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value,
 															 ShowTime ? Time.ToUTC(form.dtpFrom.Value, tzo.GetOffsetFromUTC(form.dtpFrom.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpFrom.Value,
@@ -972,7 +970,7 @@ namespace DalleZo.Avalanche.HistoricData
 					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.RecordsTo)
 						it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), 
 																						TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value);
-					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
+					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.FromTo)
 						it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value),
 																						TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value);
 					else
@@ -1356,7 +1354,7 @@ namespace DalleZo.Avalanche.HistoricData
 						progress	= new TimeSeriesDownloadProgress("Data Table", series, 
 																 ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value,
 																 (int)form.udRecordsUntil.Value, cstat);
-					else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
+					else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.FromTo)
 						progress	= new TimeSeriesDownloadProgress("Data Table", series,
 																 ShowTime? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value,
 																 ShowTime ? Time.ToUTC(form.dtpFrom.Value, tzo.GetOffsetFromUTC(form.dtpFrom.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpFrom.Value,
@@ -1373,7 +1371,7 @@ namespace DalleZo.Avalanche.HistoricData
 						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.RecordsTo)
 							it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), 
 																							TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value);
-						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
+						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.FromTo)
 							it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value),
 																							TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value);
 						else
@@ -1654,11 +1652,11 @@ namespace DalleZo.Avalanche.HistoricData
 		#region IPrintableHeader implementation
 		public string PrintHeaderText(PrintHeaderTextPosition p)
 		{
-			if (p == PrintHeaderTextPosition.LeftOfMiddle)
+			if (p == PrintHeaderTextPosition.Left)
 			{
 				return this.Caption;
 			}
-			else if (p == PrintHeaderTextPosition.RightOfMiddle)
+			else if (p == PrintHeaderTextPosition.Right)
 			{
 				// The page number post-increments every time the right-of-middle header text is
 				// asked for. The count is therefore right only if the header is requested exactly

@@ -8,7 +8,6 @@ using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.PlugIn.FormTemplates;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.ExpressionFunctions;
@@ -73,7 +72,7 @@ namespace DalleZo.Avalanche.HistoricData
 
 		public MenuSymbolHandlerPosition MenuPosition
 		{
-			get { return MenuSymbolHandlerPosition.MenuItemEmbeddedPopup; }
+			get { return MenuSymbolHandlerPosition.PositionMiddle; }
 		}
 
 		public MenuItem[] QueryMenuSingle(object QueryingTemplate, string Symbol, Aggregation preferredIntradayAggregation)

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using DalleZo.Utility;
 using LorleZo;
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.DataSeries;
 
 namespace DalleZo.Avalanche.HistoricData
 {

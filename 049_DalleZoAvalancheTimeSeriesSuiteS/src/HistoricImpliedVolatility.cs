@@ -460,21 +460,21 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                     // irregular aggregation types (are those used in charts):
                     case AggregationType.Tick:
                         return 1;
-                    case AggregationType.Points:
+                    case AggregationType.TickBar:
                         return 1;
                     case AggregationType.Intraday:
                         return ComputeIntradayTP(ag.IntradayMinutes, sessions);
-                    case AggregationType.Day:
+                    case AggregationType.Daily:
                         return 262;
-                    case AggregationType.Week:
+                    case AggregationType.Weekly:
                         return 52;
-                    case AggregationType.Month:
+                    case AggregationType.Monthly:
                         return 12;
-                    case AggregationType.Quarter:
+                    case AggregationType.Quarterly:
                         return 4;
-                    case AggregationType.Semiyear:
+                    case AggregationType.Semiannually:
                         return 2;
-                    case AggregationType.Year:
+                    case AggregationType.Annually:
                         return 1;
 
                     // all other aggregation types are irregular and are meaningless in the context

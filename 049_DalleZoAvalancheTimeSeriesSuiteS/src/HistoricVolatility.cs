@@ -79,7 +79,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 				{
 					case AggregationType.Tick:
 						return 1;
-					case AggregationType.Volume:
+					case AggregationType.TickBar:
 						return 1;
 					case AggregationType.Intraday:
 						return ComputeIntradayTP(ag.IntradayMinutes, sessions);

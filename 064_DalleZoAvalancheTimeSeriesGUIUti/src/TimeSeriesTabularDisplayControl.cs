@@ -479,8 +479,8 @@ namespace     DalleZo.Avalanche.TimeSeriesGUIUtils
 				text = DalleZo.Avalanche.Header.EHorAlign.LEFT;
 			else if(myGrid.UnknownTypeDelegate != null)
 				{
-				StringAlignment align1;
-				itemName = myGrid.UnknownTypeDelegate(null, field, out align1);
+				StringAlignment align1 = StringAlignment.Near;
+				itemName = myGrid.UnknownTypeDelegate(null, field, ref align1);
 				switch(align1)
 					{
 					case StringAlignment.Near:

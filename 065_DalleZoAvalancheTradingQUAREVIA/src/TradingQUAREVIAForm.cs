@@ -6,10 +6,7 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Controls;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.ControllerSupport;
-using DalleZo.Avalanche.DataModel;
 
 namespace DalleZo.Avalanche.TradingQUAREVIA
 {

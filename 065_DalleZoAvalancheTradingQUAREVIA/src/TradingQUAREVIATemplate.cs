@@ -3,13 +3,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
 using System.Runtime.Serialization;
-using DalleZo.Avalanche.ControllerSupport;
-using DalleZo.Avalanche.SerializationSupport;
 
 using DalleZo.Utility;
-using DalleZo.Avalanche.Preferences;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.PlugIn.Serialization;
 
 using DalleZo.Avalanche.KitSupport;
 

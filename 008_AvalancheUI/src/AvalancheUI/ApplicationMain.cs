@@ -22,7 +22,6 @@ using UtilityLibrary.General;
 using LorleZo;
 
 using DalleZo.Utility;
-using DalleZo.Utility.CollectionSupport;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility.NetworkProxies;
@@ -42,7 +41,6 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Alerts;
 using DalleZo.Avalanche.CCS;
 using DalleZo.Avalanche.SharedSymbolsLists;
-using DalleZo.Avalanche.SymbolLinks;
 using DalleZo.Avalanche.SymbolSubstitutionSuite;
 
 using DalleZo.Utility.UnitTests;
@@ -60,7 +58,6 @@ using DalleZo.Avalanche.Toolbars;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.DDE;
 using DalleZo.Avalanche.ExpressionFunctions;
-using UtilityLibrary.Application;
 
 namespace AvalancheUI {
     ////////////////////////////////////////////////////////////////////////////////

@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Globalization;
 
 using DalleZo.Utility;
-using DalleZo.Utility.Audit;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.SingleInstance;

@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility.Serialization;
-using DalleZo.Utility.Diagnostics;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Templating;
 
 namespace AvalancheUI
 {

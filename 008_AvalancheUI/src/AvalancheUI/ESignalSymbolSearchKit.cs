@@ -1,5 +1,4 @@
 using System;
-using DalleZo.MultiKitHandlers.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Utility;
 using DalleZo.Avalanche.ESignalKitSuite;

@@ -3,13 +3,11 @@ namespace AvalancheUI {
 	using System.Windows.Forms;
 	using DalleZo.Avalanche.PlugIn;
 	using DalleZo.Avalanche.TimeSeriesSuite;
-	using DalleZo.Avalanche.Firebird;
 	using System.Collections;
 	using Crownwood.Magic.Controls;
 	using DalleZo.Utility;
 	using DalleZo.Windows.Forms.Utility;
 	using DalleZo.Utility.Undo;
-	using DalleZo.Graphics;
 	using System.Drawing;
 	using System.Drawing.Imaging;
 	using System.Text;

@@ -7,35 +7,16 @@ using System.Windows.Forms;
 using LorleZo;
 
 
-using DalleZo.Palette;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Preferences;
-using DalleZo.Avalanche.Preferences.ToolPreferences;
 using DalleZo.Avalanche.Toolbars;
-using DalleZo.Avalanche.GDIP;
-using DalleZo.Avalanche.ToolWindows.Options;
-using DalleZo.Avalanche.ToolWindows.DataViewer;
-using DalleZo.Avalanche.ToolWindows.SpreadMatrixView;
 
 using DalleZo.Avalanche.ExpressionFunctions;
-using DalleZo.Avalanche.ExpressionFunctions.FunctionHelpers;
-using DalleZo.Avalanche.ExpressionFunctions.FunctionTips;
 
-using DalleZo.Avalanche.Workspace.ImportExport;
-using DalleZo.Avalanche.Workspace.EMail;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.W32;
-using DalleZo.GraphicsSupport;
-using DalleZo.ThirdParty;
-using DalleZo.Avalanche.Debug;
-using DalleZo.Avalanche.Workspace.Exceptions;
-using DalleZo.Quantum.Extensions;
-using DalleZo.Quantum.ESignal;
-using LorleZo.Core;
 using Timer = System.Threading.Timer;
 
 namespace AvalancheUI

@@ -19,9 +19,7 @@ using DalleZo.Windows.UsefulFunctions;
 
 using DalleZo.Avalanche.Printing;
 
-using DalleZo.Avalanche.Layout;
 
-using DalleZo.Avalanche.Layout.FigureTypes;
 
 
 namespace AvalancheUI

@@ -867,56 +867,12 @@ namespace AvalancheUI
             {
                 for (int i = 0; i < futuresChain.Count; i++)
                 {
-                    string contract = futuresChain[i];
+                    string contract = futuresChain[i].Symbol;
                 }
                 futuresChain.StatusChanged -= new System.EventHandler(futuresChain_StatusChanged);
                 futuresChain.Dispose();
             }
         }
 
-        #region MainForm.MoveActivePage class
-        /// <summary>
-        /// Undoable action that changes the active workspace page
-        /// after a page has been dragged to a new position
-        /// </summary>
-        private class MoveActivePage : UserAction
-        {
-            public MoveActivePage(Configuration configuration, int fromIndex, int toIndex)
-                : base("Move Current Page")
-            {
-                this.myConfiguration = configuration;
-                this.myFromIndex = fromIndex;
-                this.myToIndex = toIndex;
-
-            }
-
-            public override bool Execute()
-            {
-                return DoMove(this.myFromIndex, this.myToIndex);
-            }
-
-            public override bool Unexecute()
-            {
-                return DoMove(this.myToIndex, this.myFromIndex);
-            }
-
-            /// <summary>
-            /// Make the page at the target index the active one
-            /// </summary>
-            private bool DoMove(int fromIndex, int toIndex)
-            {
-                // Only the active index is set here, and fromIndex is not read. Unexecute swaps
-                // the two arguments, so undo selects the source index again.
-                this.myConfiguration.ActiveWorkspaceIndex = toIndex;
-
-                return true;
-            }
-
-            private Configuration myConfiguration;
-            private int myFromIndex;
-            private int myToIndex;
-
-        }
-        #endregion MainForm.MoveActivePage class
     }
 }

@@ -3,33 +3,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using Avalanche.Application.Charts;
-using Avalanche.Application.Watchlist;
-using Avalanche.Application.Dialogs;
-using Avalanche.Application.Indicators;
-using Avalanche.Application.ProjectManagement;
-using Avalanche.Application.Sheets;
-using Avalanche.Application.Spreadsheets;
 using AvalancheResources;
 using LorleZo;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Loader;
-using DalleZo.Avalanche.NetReportObjects;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Series.TSSeriesImpl.DataImpl;
-using DalleZo.Avalanche.SessionSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Toolbars;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Avalanche.SymbolLinkingSuite;
 using System.Windows.Forms;
 using DalleZo.Avalanche.ExtDataKitSuite;
-using DalleZo.Avalanche.PerformanceSuite;
-using DalleZo.Utility.Processes;
-using Avalanche.Application.Markets;
-using Avalanche.Application.SignalBook;
 
 namespace AvalancheUI
 {

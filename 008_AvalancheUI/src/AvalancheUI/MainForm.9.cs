@@ -15,7 +15,6 @@ using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using DalleZo.Utility.SynchronizedMessaging;
 using System.ComponentModel.Design.Serialization;
 using System.ComponentModel.Design;
 

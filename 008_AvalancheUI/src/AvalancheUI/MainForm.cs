@@ -16,16 +16,11 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Series;
 using DalleZo.Avalanche.Toolbars;
-using DalleZo.Avalanche.LicenceManagement;
 using DalleZo.Avalanche.DataExchange;
-using DalleZo.Avalanche.Utility.FormMapping;
 using LorleZo;
-using DalleZo.Avalanche.Forms;
-using DalleZo.Avalanche.SystemStatistics;
 using DalleZo.Utility;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Utility.Undo;
-using DalleZo.WindowsAPI;
 using DalleZo.Windows.Forms.Utility;
 
 namespace AvalancheUI {

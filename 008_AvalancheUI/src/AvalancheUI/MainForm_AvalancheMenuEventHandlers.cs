@@ -8,14 +8,11 @@ using DalleZo.Avalanche.CCS;
 using DalleZo.Avalanche.DDE;
 using DalleZo.Avalanche.Alerts;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Avalanche.ToolBars;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.KitSupport;
 using LorleZo;
-using AvalancheUI.Properties;
 
-using DalleZo.Avalanche.CashGrain;
 
 namespace AvalancheUI
 {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility.Serialization;
-using DalleZo.Utility.Diagnostics;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.DataExchange;
 

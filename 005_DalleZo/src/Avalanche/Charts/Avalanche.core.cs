@@ -444,7 +444,7 @@ namespace DalleZo.Avalanche.Charts {
     /// <summary>
     /// Order runs from lowest to highest priority.
     /// </summary>
-    public enum VisualObjectPriority { Lowest, Study, Symbol }
+    public enum VisualObjectPriority { Lowest, Study, Symbol, Plot = Symbol, Overlay = Study }
     /// <summary>
     /// A drawable part of a layer object. Hit tests and drawing use layer coordinates from the
     /// rendering context.
@@ -474,7 +474,7 @@ namespace DalleZo.Avalanche.Charts {
     public interface ValueScaleOrnament {
         void Render(ValueScale scale, Graphics g, RenderingContext context, ValueScaleRenderingContext context2);
     }
-    public enum OrnamentType { None, Value, Arrow, NonNull = None }
+    public enum OrnamentType { None, Value, Arrow, NonNull = None, Full = Value }
     /// <summary>
     /// Provider delegates compute ornament data for each render from the current scale and context.
     /// </summary>

@@ -8,7 +8,9 @@ namespace DalleZo.Avalanche.Charts {
     /// Selects which form of a name is requested; the shown members don't say how each form is
     /// built.
     /// </summary>
-    public enum KindOfName { ShortAsEntered, LongAsEntered, ShortAsDisplayed, Common, Individual, LongAsDisplayed };
+    public enum KindOfName { ShortAsEntered, LongAsEntered, ShortAsDisplayed, Common, Individual, LongAsDisplayed,
+        // The forms the data sources of the expressions, studies and forward curves ask for.
+        Abbreviated, Chart, ChartLong, ChartShort, CommonName, Cooked, DIRECT, Ergonomic, FieldHeader, FieldLong, FieldShort, Full, LegendLabel, Letter, LongName, PriceScale, Raw, SL, Share, Short, ShortName, SingleLineAbsolute, SingleLineRelative, Technical, Unabbreviated, Unit };
     /// <summary>
     /// Abstraction over the native control that hosts a component, so components don't depend on
     /// one Control type.
@@ -56,6 +58,10 @@ namespace DalleZo.Avalanche.Charts {
         bool Visible { get; set; }
         Point PointToClient(Point p);
         bool IsPartOfActiveForm();
+        /// <summary>
+        /// The form the host is shown in, or null.
+        /// </summary>
+        Form FindForm();
         string ToolTipText { get; set; }
     }
     /// <summary>

@@ -57,7 +57,14 @@ namespace DalleZo.Avalanche.Charts {
         double GetValue(DateTime t);
     }
     public enum DataInfoMode { JustInfo, Vertical, Cross, Horizontal }
-    public enum DefaultAddOption { addNewPane, addOverlay, addExistingLayer }
+    /// <summary>
+    /// Where a new object goes: into a new pane, as an overlay with its own value scale, or into
+    /// an existing layer. The windows name these three choices in their own words.
+    /// </summary>
+    public enum DefaultAddOption { addNewPane, addOverlay, addExistingLayer,
+        NewPane = addNewPane, ToNewPane = addNewPane, DropDown = addNewPane, AddLayerToExistingPane = addNewPane, Ask = addNewPane,
+        AsOverlay = addOverlay, Superpose = addOverlay, NewOverlayObject = addOverlay, NewLayer = addOverlay,
+        ToExistingLayer = addExistingLayer, ExistingPane = addExistingLayer, NewTargetObject = addExistingLayer, LayerInPane = addExistingLayer }
     /// <summary>
     /// Indicator whether an object can be dragged via mouse
     /// </summary>

@@ -19,8 +19,8 @@ namespace DalleZo.Avalanche.Charts
 		LayerGroup[] LayerGroups { get; }
 		SelectionManager SelectionManager { get; }
 		ChartColors ChartColors { get; }
-		bool AbbreviateHeaderText { get; }
-		bool ShowSymbolDescriptions { get; }
+		bool AbbreviateHeaderText { get; set; }
+		bool ShowSymbolDescriptions { get; set; }
 		/// <summary>
 		/// The tool that currently receives the chart's input.
 		/// </summary>

@@ -13,7 +13,7 @@ namespace DalleZo.Avalanche.Charts
     /// <summary>
     /// Hosts a chart and repaints it once resizing settles rather than on every resize step.
     /// </summary>
-    public class ChartControl : ScreenHost, ISerializable
+    public class ChartControl : ScreenHost, ISerializable, Saveable
     {
         private CommonTimer myTimer;
         private Chart       myChart;
@@ -39,6 +39,14 @@ namespace DalleZo.Avalanche.Charts
             return control.myChart;
         }
         public Chart Chart => myChart;
+
+        /// <summary>
+        /// Writes the chart, which the reading constructor reads back.
+        /// </summary>
+        public void Save(XmlWriter writer, ObjectToIdMap sharedObjects, DalleZo.Utility.Undo.ObjectPathManager pathManager)
+        {
+            myChart.Save(writer, sharedObjects, pathManager);
+        }
 
         public ChartColors ChartColors => myChart.ChartColors;
 

@@ -11,7 +11,7 @@ namespace DalleZo.Avalanche.Toolbars
         internal IToolbarDefiner Definer;
         private string[] CurrentItemNames;
 
-        public ToolbarInfo(String name, bool isContextSensitive, string[] defaultItemNames)
+        public ToolbarInfo(String name, bool isContextSensitive, params string[] defaultItemNames)
         {
             Name = name;
             IsContextSensitive = isContextSensitive;

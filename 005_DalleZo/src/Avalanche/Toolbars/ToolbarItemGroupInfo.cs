@@ -12,7 +12,7 @@ namespace DalleZo.Avalanche.Toolbars
         public readonly bool IsContextSensitive;
         internal IToolbarDefiner Definer;
 
-        public ToolbarItemGroupInfo(string name, string description, bool isContextSensitive, ToolbarItemInfo[] itemInfos)
+        public ToolbarItemGroupInfo(string name, string description, bool isContextSensitive, params ToolbarItemInfo[] itemInfos)
         {
             Name = name;
             Description = description;

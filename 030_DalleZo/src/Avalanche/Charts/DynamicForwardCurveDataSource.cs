@@ -8,6 +8,7 @@ using System.Text;
 using DalleZo.Utility;
 using System.Collections;
 using DalleZo.Utility.Undo;
+using DalleZo.Welmenia.Charts;
 
 namespace DalleZo.Avalanche.Charts
 {

@@ -4,6 +4,7 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using DalleZo.Avalanche;
+using DalleZo.Welmenia.Charts;
 
 
 namespace DalleZo.Avalanche.Charts

@@ -21,7 +21,7 @@ namespace DalleZo.Avalanche.Charts {
 	/// </summary>
 	[Serializable]
 	public class ForwardCurveLayerObject : LayerObjectWithHeader, Saveable, WithHeaderCellLifecycleManagement,
-	    UserEnterableObject, WithPlotStyleAdditionalSettings, DataPointInfoProvider, IDeserializationCallback, ChartDataSourceProvider {
+	    UserEnterableObject, PlotOwner, WithPlotStyleAdditionalSettings, DataPointInfoProvider, IDeserializationCallback, ChartDataSourceProvider {
 
 	    public ForwardCurveLayerObject(RenderingContext renderingContext, ChartDataSource dataSource, TimeSeriesField field,
             Color[] colorWithAlternate, string name, PlotStyleAdditionalSettings additionalCreationSettings) {

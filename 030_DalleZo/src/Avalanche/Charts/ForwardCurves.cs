@@ -10,13 +10,11 @@ using System.Text;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Resources;
 
 using DalleZo.Windows.Forms;
 using DalleZo.Windows.Forms.Utility;
 
 using System.ComponentModel;
-using Type = DalleZo.Avalanche.Calc.Type;
 
 #endregion
 

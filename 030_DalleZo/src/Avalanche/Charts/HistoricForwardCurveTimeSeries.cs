@@ -4,9 +4,8 @@ using DalleZo.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Welmenia.Charts;
 
-using ExtInfo =
-    DalleZo.Avalanche.ExtendedTimeSeriesInfoSuite.ExtendedTimeSeriesInfoAtTime;
 using SP = DalleZo.Avalanche.TimeSeriesSuite.StandardFields;
 
 namespace DalleZo.Avalanche.Charts

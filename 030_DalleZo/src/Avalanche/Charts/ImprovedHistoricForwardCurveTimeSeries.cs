@@ -4,6 +4,7 @@ using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
+using DalleZo.Welmenia.Charts;
 using RecordField = DalleZo.Avalanche.RecordSuite.RecordField;
 
 

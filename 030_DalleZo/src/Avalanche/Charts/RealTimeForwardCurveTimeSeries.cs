@@ -7,6 +7,7 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Welmenia.Charts;
 
 namespace DalleZo.Avalanche.Charts
 {

@@ -9,6 +9,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
+using DalleZo.Welmenia.Charts;
 
 #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using DalleZo.Avalanche.TimeSeriesSuite;
 
 
 namespace DalleZo.Welmenia.Charts

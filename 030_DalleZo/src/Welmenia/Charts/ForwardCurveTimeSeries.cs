@@ -1,4 +1,5 @@
 using System;
+using DalleZo.Avalanche.Charts;
 
 
 namespace DalleZo.Welmenia.Charts

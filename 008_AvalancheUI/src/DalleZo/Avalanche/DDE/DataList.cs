@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using DalleZo.Avalanche.DataProvider;
 using DalleZo.Windows.UsefulFunctions;
 
 namespace DalleZo.Avalanche.DDE
