@@ -467,11 +467,11 @@ namespace Avalanche.Application.Charts
             myChartControl.Chart.ChartTool.OnClick(timeScale, args);
             if (args.Button == MouseButtons.Right)
             {
-                if (l != null)
+                if (myTimeScaleContextMenuOpened != null)
                 {
                     ContextMenuOpenedEventArgs menuArgs =
                         new ContextMenuOpenedEventArgs(timeScale);
-                    l(menuArgs);
+                    myTimeScaleContextMenuOpened(menuArgs);
                     menuArgs.ContextMenu.Show(
                         timeScale.Host as System.Windows.Forms.Control, new Point(args.X, args.Y));
                 }
@@ -483,11 +483,11 @@ namespace Avalanche.Application.Charts
             myChartControl.Chart.ChartTool.OnClick(valueScale, args);
             if (args.Button == MouseButtons.Right)
             {
-                if (k != null)
+                if (myValueScaleContextMenuOpened != null)
                 {
                     ContextMenuOpenedEventArgs menuArgs =
                         new ContextMenuOpenedEventArgs(valueScale);
-                    k(menuArgs);
+                    myValueScaleContextMenuOpened(menuArgs);
                     menuArgs.ContextMenu.Show(
                         valueScale.Host as System.Windows.Forms.Control, new Point(args.X, args.Y));
                 }
@@ -502,11 +502,11 @@ namespace Avalanche.Application.Charts
                 myChartControl.Chart.ChartTool.OnClick(layerGroup, args);
             if (args.Button == MouseButtons.Right)
             {
-                if (j != null)
+                if (myLayerGroupContextMenuOpened != null)
                 {
                     ContextMenuOpenedEventArgs menuArgs =
                         new ContextMenuOpenedEventArgs(layerGroup.SelectionManager.SelectedObject);
-                    j(menuArgs);
+                    myLayerGroupContextMenuOpened(menuArgs);
                     menuArgs.ContextMenu.Show(
                         layerGroup.Host as System.Windows.Forms.Control, new Point(args.X, args.Y));
                 }
@@ -518,7 +518,7 @@ namespace Avalanche.Application.Charts
             cell.OnClick(args);
             if (args.Button == MouseButtons.Right)
             {
-                if (j != null)
+                if (myLayerGroupContextMenuOpened != null)
                 {
                     // A cell whose owner has more than one visual object targets the owner as a
                     // whole. When the owner has exactly one visual object, that object is
@@ -526,7 +526,7 @@ namespace Avalanche.Application.Charts
                     ContextMenuOpenedEventArgs menuArgs =
                         new ContextMenuOpenedEventArgs(cell.VisualObject.Owner.GetVisualObjects().Length != 1 ?
                             (object) cell.VisualObject.Owner : cell.VisualObject);
-                    j(menuArgs);
+                    myLayerGroupContextMenuOpened(menuArgs);
                     menuArgs.ContextMenu.Show(
                         cell.VisualObject.Owner.Layer.LayerGroup.Host as System.Windows.Forms.Control, new Point(args.X, args.Y));
                 }

@@ -513,64 +513,64 @@ namespace Avalanche.Application.Charts {
         public event ContextMenuOpened ContextMenuOpenedByLayerGroup {
             add {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = j;
+                ContextMenuOpened handler2 = myLayerGroupContextMenuOpened;
                 do {
                     handler = handler2;
                     // Delegates are immutable, so Combine builds a new list. The swap succeeds
                     // only if the field still holds the list this attempt read.
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Combine(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref j, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myLayerGroupContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
             remove {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = j;
+                ContextMenuOpened handler2 = myLayerGroupContextMenuOpened;
                 do {
                     handler = handler2;
                     // Remove likewise builds a new list, and the swap retries until no concurrent
                     // change has slipped in.
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Remove(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref j, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myLayerGroupContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
         }
         public event ContextMenuOpened ContextMenuOpenedByValueScale {
             add {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = k;
+                ContextMenuOpened handler2 = myValueScaleContextMenuOpened;
                 do {
                     handler = handler2;
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Combine(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref k, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myValueScaleContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
             remove {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = k;
+                ContextMenuOpened handler2 = myValueScaleContextMenuOpened;
                 do {
                     handler = handler2;
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Remove(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref k, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myValueScaleContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
         }
         public event ContextMenuOpened ContextMenuOpenedByTimeScale {
             add {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = l;
+                ContextMenuOpened handler2 = myTimeScaleContextMenuOpened;
                 do {
                     handler = handler2;
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Combine(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref l, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myTimeScaleContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
             remove {
                 ContextMenuOpened handler;
-                ContextMenuOpened handler2 = l;
+                ContextMenuOpened handler2 = myTimeScaleContextMenuOpened;
                 do {
                     handler = handler2;
                     ContextMenuOpened handler3 = ((ContextMenuOpened)(System.Delegate.Remove(handler, value)));
-                    handler2 = System.Threading.Interlocked.CompareExchange(ref l, handler3, handler);
+                    handler2 = System.Threading.Interlocked.CompareExchange(ref myTimeScaleContextMenuOpened, handler3, handler);
                 } while ((handler2 != handler));
             }
         }

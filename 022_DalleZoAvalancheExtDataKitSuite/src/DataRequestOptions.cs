@@ -4,14 +4,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	using System.Windows.Forms;
 
 	using DalleZo.Utility;
-	using DalleZo.Utility.Logging;
 	using DalleZo.Windows.Forms.Utility;
 	using DalleZo.Avalanche.RecordSuite;
-	using DalleZo.Avalanche.ServerSuite;
-	using DalleZo.Avalanche.WindowsSuite;
-	using DalleZo.Avalanche.HistoryWindowSuite2;
 	using DalleZo.Avalanche.TimeSeriesSuite;
-	using DalleZo.Avalanche.FunctionSuite;
 
 
     /// <summary>

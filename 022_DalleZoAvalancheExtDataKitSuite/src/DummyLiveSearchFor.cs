@@ -1,6 +1,4 @@
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.FacetsInterface;
-using DalleZo.Avalanche.QuickSearchSuite;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {

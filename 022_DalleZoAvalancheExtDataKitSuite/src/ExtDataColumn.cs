@@ -8,7 +8,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     using System.Globalization;
 
     using DalleZo.Utility;
-    using DalleZo.Avalanche.FunctionSuite;
 
     using DalleZo.Avalanche.TimeSeriesSuite;
     /// <summary>

@@ -5,7 +5,6 @@ using System.Threading;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.Util;
 using DalleZo.Avalanche.RecordSuite;
 using System.Windows.Forms;
 using DalleZo.Windows.Forms.Utility;

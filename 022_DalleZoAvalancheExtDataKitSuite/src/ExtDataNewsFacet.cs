@@ -1,9 +1,5 @@
-using DalleZo.Avalanche.IDSuite;
-using DalleZo.Avalanche.Traits;
-using DalleZo.SecurityMaster.ReferenceDataSuite;
 using DalleZo.Avalanche.News;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.ExtDataKitSuite.ULSInterface;
 using System.ServiceModel;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite

@@ -3,10 +3,6 @@ using System.ServiceModel;
 
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.IDSuite;
-using DalleZo.Avalanche.Traits;
-using DalleZo.SecurityMaster.ReferenceDataSuite;
-using DalleZo.Avalanche.ExtDataKitSuite.ULSInterface;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {

@@ -1,6 +1,5 @@
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
-using DalleZo.Utility.XmlPacker;
 using System.Xml.Serialization;
 using DalleZo.Windows.Forms.Utility;
 

@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using DalleZo.Avalanche.ExtDataKit;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.SuiteSupport.Src;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 namespace DalleZo.Avalanche.ExtDataKitSuite

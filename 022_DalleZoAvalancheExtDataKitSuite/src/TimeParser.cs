@@ -5,7 +5,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	using System.Globalization;
 
     using DalleZo.Utility;
-    using DalleZo.Avalanche.FunctionSuite;
 
 	public class TimeParser
 	{

@@ -6,7 +6,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     using System.Windows.Forms;
 
     using DalleZo.Utility;
-    using DalleZo.Avalanche.FunctionSuite;
 
     public class ZEDataObservationInfo
     {

@@ -7,7 +7,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     using System.Windows.Forms;
 
     using DalleZo.Utility;
-    using DalleZo.Avalanche.FunctionSuite;
 
     /// <summary>
     /// Symbol for the external economic data service, stored as XML nodes whose multi-line values

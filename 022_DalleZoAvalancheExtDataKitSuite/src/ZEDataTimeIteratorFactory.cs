@@ -2,8 +2,6 @@ using System;
 
 using DalleZo.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.Data;
-using DalleZo.Avalanche.Data.ReferenceData;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {

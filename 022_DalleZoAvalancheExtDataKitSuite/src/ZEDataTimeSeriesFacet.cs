@@ -1,4 +1,3 @@
-using DalleZo.Avalanche.DataServices;
 using DalleZo.Avalanche.TimeSeriesSuite;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite

@@ -96,6 +96,12 @@ namespace LorleZo
 		/// <param name="m">Messages from windows to process</param>
 		protected override void WndProc(ref System.Windows.Forms.Message m)
 		{
+			// Without Win32 (Mono on Linux) there is no window DC to draw the flat frame on.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				base.WndProc(ref m);
+				return;
+			}
 			IntPtr hDC = IntPtr.Zero;
 			Graphics g = null;
 			switch (m.Msg)

@@ -705,6 +705,9 @@ public class ToolbarDockingManager : IRebarContainer, IDisposable
 	// Used to change the color of the form's active titlebar-caption.
 	private void Send_WM_NCACTIVATE( Form form, bool isActive )
 	{
+		// Without Win32 (Mono on Linux) there is no user32 to send the message through.
+		if( Environment.OSVersion.Platform != PlatformID.Win32NT )
+			return;
 		IntPtr formHandle = form.Handle;
 		int msg = WM_NCACTIVATE;
 		// A wParam of 1 tells the window to draw its caption as active; lParam is not used here.

@@ -20,6 +20,13 @@ namespace DalleZo.Windows.Forms.Utility
       Bitmap winBitmap = new Bitmap(c.Width, c.Height, graph);
       graph.Dispose();
 
+      // Without Win32 (Mono on Linux) there is no WM_PRINT: the control draws itself instead.
+      if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+      {
+        c.DrawToBitmap(winBitmap, new Rectangle(0, 0, c.Width, c.Height));
+        return winBitmap;
+      }
+
       Graphics graph2;
       graph2 = Graphics.FromImage(winBitmap);
       IntPtr hdc;

@@ -289,7 +289,7 @@ namespace AvalancheUI {
                 RtdDataProvider.InitInstance(ourKit);
 
                 ddeForm = DDEform.Instance;
-                ddeForm.DdeEnabled = EnablementsHandler.Instance.AllowDDE ? DdeEnablements.All : DdeEnablements.None;  // In case DDE was not allowed from the login dialog
+                ddeForm.DdeEnabled = EnablementsHandler.Instance.AllowDDE ? DdeEnablements.Enabled : DdeEnablements.Disabled;  // In case DDE was not allowed from the login dialog
                 if (parsedArgs.switchedDDE)
                 {
                     ddeForm.AutoStop = true;
@@ -1252,7 +1252,7 @@ namespace AvalancheUI {
                 SymbolLinksManager.Instance.LinksScope = (ESymbolLinksScope)
                     localFormData.SafeGet("SymbolLinkingScope", ESymbolLinksScope.CURRENT_WORKSPACE);
                 SymbolLinksManager.Instance.DefaultTrigger = (ESymbolLinkTrigger)
-                    localFormData.SafeGet("SymbolLinkingDefaultTrigger", ESymbolLinkTrigger.ROW_SELECTION);
+                    localFormData.SafeGet("SymbolLinkingDefaultTrigger", ESymbolLinkTrigger.ESLTAltClick);
                 if (ApplicationMain.Kit is TimeSeriesFacet)
                 {
                     ((TimeSeriesFacet)ApplicationMain.Kit).GaplessIntraday = localFormData.SafeGetBoolean("GaplessIntradayCharts", false);
@@ -1780,11 +1780,11 @@ namespace AvalancheUI {
             {
                 EnablementsHandler.EnablementsResult result =
                     EnablementsHandler.Instance.GetEnablements(null, false, true, MainForm.GetRouteMap());
-                if (result == EnablementsHandler.EnablementsResult.Failure || result == EnablementsHandler.EnablementsResult.Cancelled)
+                if (result == EnablementsHandler.EnablementsResult.CancelledAltLogin || result == EnablementsHandler.EnablementsResult.Cancelled)
                 {
                     return false;
                 }
-                if (result == EnablementsHandler.EnablementsResult.InvalidCredentials)
+                if (result == EnablementsHandler.EnablementsResult.ReviseCredentials)
                 {
                     if (EnablementsHandler.Instance.InvokeLoginDialog())
                     {
@@ -2224,7 +2224,7 @@ namespace AvalancheUI {
             {
                 try
                 {
-                    MessageQueuePoster.Post(new VoidFunction(ActivateApplicationOnMainThread));
+                    MessageQueuePoster.Post(new DalleZo.Utility.VoidFunction(ActivateApplicationOnMainThread));
                 }
                 catch (Exception)
                 {

@@ -13,6 +13,10 @@ using DalleZo.Avalanche.PlugIn;
 
 namespace AvalancheUI
 {
+public delegate StreamingContext GetStreamingContext();
+public delegate void WorkspaceAdded(Workspace workspace, int index);
+public delegate void WorkspaceRemoved(Workspace workspace, int index);
+
   /// <summary>
   /// Saved layout of workspace pages plus legacy main-window placement. Serialized through
   /// ISerializable, so the field names written in GetObjectData must match the names read in the

@@ -445,15 +445,15 @@ namespace AvalancheUI {
                 return null;
             }
             switch (template.SingletonType) {
-                case FormTemplate.ESingletonType.WORKSPACE:
+                case FormTemplate.ESingletonType.Application:
                     return ApplicationMain.Configuration.FindWindowFromTemplate(template.Moniker);
-                case FormTemplate.ESingletonType.FORM:
+                case FormTemplate.ESingletonType.Workspace:
                     if (ActiveWorkspace != null) {
                         return ActiveWorkspace.FindWindowFromTemplate(template.Moniker);
                     } else {
                         return null;
                     }
-                case FormTemplate.ESingletonType.NONE:
+                case FormTemplate.ESingletonType.None:
                     return null;
                 default:
                     return null;

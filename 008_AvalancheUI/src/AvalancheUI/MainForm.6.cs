@@ -76,7 +76,7 @@ namespace AvalancheUI
 			foreach (MenuGenerator mg in PlugInManager.Instance.MenuGenerators)
 			{
 				//hook up window menu generators
-				if (mg.ActionType == MenuGenActionType.NewWindow && mg is FormTemplate)
+				if (mg.ActionType == MenuGenActionType.NewFormAction && mg is FormTemplate)
 				{
 					mg.MainWindowActionHandler = GetFormCreationEventHandler(mg as FormTemplate);
 				}
@@ -226,7 +226,7 @@ namespace AvalancheUI
 		{
 			// A shallow copy is serialized with the undo context, so the clipboard gets a snapshot
 			// rather than the live window.
-			Window w = ActiveWorkspace.FindWindow(myActiveChildForm).CreateShallowCopy();
+			Window w = ActiveWorkspace.FindWindow((Form)myActiveChildForm).CreateShallowCopy();
 			PackagedObjects pckgs = ObjectPackager.Serialize(w, null, UndoBuffer.Get.GetImbuedContext());
 			SerializedWindowData serializedWindow = new SerializedWindowData();
 			serializedWindow.Data = pckgs;

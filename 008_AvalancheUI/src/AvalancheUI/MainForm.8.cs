@@ -133,28 +133,28 @@ namespace AvalancheUI
 		private void myDefaultTrackingMenuItem_Popup(object sender, EventArgs e) 
 		{
             DefaultTracking dt = DefaultTracking;
-            myNoTrackingMenuItem.Checked = dt == DefaultTracking.NoTracking;
-            myDataTrackingMenuItem.Checked = dt == DefaultTracking.DataTracking;
-            myBarTrackingMenuItem.Checked = dt == DefaultTracking.BarTracking;
-            myCrossTrackingMenuItem.Checked = dt == DefaultTracking.CrossTracking;
-            myStickyTrackingMenuItem.Checked = dt == DefaultTracking.StickyTracking;
-            myGlobalTrackingMenuItem.Checked = dt == DefaultTracking.GlobalTracking;
+            myNoTrackingMenuItem.Checked = dt == DefaultTracking.None;
+            myDataTrackingMenuItem.Checked = dt == DefaultTracking.DataOnly;
+            myBarTrackingMenuItem.Checked = dt == DefaultTracking.Bar;
+            myCrossTrackingMenuItem.Checked = dt == DefaultTracking.Cross;
+            myStickyTrackingMenuItem.Checked = dt == DefaultTracking.Sticky;
+            myGlobalTrackingMenuItem.Checked = dt == DefaultTracking.Global;
 		}
 		private void OnDefaultTrackingChanged(object sender, EventArgs e) 
 		{
 			// Any sender not matched below falls back to NoTracking, including the no-tracking
 			// item itself.
-			DefaultTracking dt = DefaultTracking.NoTracking;
+			DefaultTracking dt = DefaultTracking.None;
 			if (sender == myDataTrackingMenuItem)
-				dt = DefaultTracking.DataTracking;
+				dt = DefaultTracking.DataOnly;
 			if (sender == myBarTrackingMenuItem)
-				dt = DefaultTracking.BarTracking;
+				dt = DefaultTracking.Bar;
 			if (sender == myCrossTrackingMenuItem)
-				dt = DefaultTracking.CrossTracking;
+				dt = DefaultTracking.Cross;
 			if (sender == myStickyTrackingMenuItem)
-				dt = DefaultTracking.StickyTracking;
+				dt = DefaultTracking.Sticky;
 			if (sender == myGlobalTrackingMenuItem)
-				dt = DefaultTracking.GlobalTracking;
+				dt = DefaultTracking.Global;
 			DefaultTracking = dt;
 		}
 		
@@ -524,7 +524,7 @@ namespace AvalancheUI
             /// <summary>
             /// Programmatic clicks skip the mouse checks and always open a form.
             /// </summary>
-            protected override void FireClick()
+            protected internal override void FireClick()
             {
                 procClick();
                 base.FireClick();

@@ -64,6 +64,10 @@ public delegate void WindowLinkRequested(Window window, string link);
         [NonSerialized] private Kit myKit = null;
         [NonSerialized] private bool myBlockWindowPlacement = false;
         [NonSerialized] private bool myIsDisposing = false;
+        /// <summary>
+        /// The border the form was designed with, which the Normal title bar style keeps.
+        /// </summary>
+        [NonSerialized] private FormBorderStyle myDesignedBorderStyle = FormBorderStyle.Sizable;
 
         #endregion
 
@@ -364,6 +368,7 @@ public delegate void WindowLinkRequested(Window window, string link);
             Form f = Form;
             if (f != null)
             {
+                myDesignedBorderStyle = f.FormBorderStyle;
                 f.Activated += new EventHandler(OnFormActivated);
                 f.FormClosing += new FormClosingEventHandler(OnFormClosing);
                 f.StartPosition = FormStartPosition.Manual;
@@ -595,14 +600,15 @@ public delegate void WindowLinkRequested(Window window, string link);
         #region Title bar
 
         /// <summary>
-        /// Normal: full caption; Small: tool-window caption; Hidden: sizing border without a
-        /// caption.
+        /// Normal: the form's own border and caption; Small: a tool-window caption; Hidden: the
+        /// border without a caption.
         /// </summary>
         public void UpdateFormTitlebarStyle()
         {
             Form f = Form;
             if (f == null)
                 return;
+            bool sizable = myDesignedBorderStyle == FormBorderStyle.Sizable || myDesignedBorderStyle == FormBorderStyle.SizableToolWindow;
             bool block = myBlockWindowPlacement;
             myBlockWindowPlacement = true;
             try
@@ -610,17 +616,17 @@ public delegate void WindowLinkRequested(Window window, string link);
                 switch (myFormTitleBarStyle)
                 {
                     case FormTitleBarStyle.Small:
-                        f.FormBorderStyle = FormBorderStyle.SizableToolWindow;
+                        f.FormBorderStyle = sizable ? FormBorderStyle.SizableToolWindow : FormBorderStyle.FixedToolWindow;
                         f.ControlBox = true;
                         f.Text = Caption;
                         break;
                     case FormTitleBarStyle.Hidden:
-                        f.FormBorderStyle = FormBorderStyle.Sizable;
+                        f.FormBorderStyle = myDesignedBorderStyle;
                         f.ControlBox = false;
                         f.Text = "";
                         break;
                     default:
-                        f.FormBorderStyle = FormBorderStyle.Sizable;
+                        f.FormBorderStyle = myDesignedBorderStyle;
                         f.ControlBox = true;
                         f.Text = Caption;
                         break;

@@ -1,6 +1,5 @@
 using System;
 using DalleZo.Utility;
-using DalleZo.Avalanche.Charts;
 
 namespace DalleZo.Avalanche.TimeSeriesSuite
 {

@@ -87,7 +87,7 @@ namespace DalleZo.Avalanche.DDE
 			}
 			if(myLinkData!=null)
 			{
-				myLinkData.ValueChangedEvent +=new ValueChangedEventHandler(LinkValueChanged);
+				myLinkData.ValueChangedEvent +=new DalleZo.Avalanche.Utility.ValueChangedEventHandler(LinkValueChanged);
 				((StatusSource)myLinkData).StatusChangedEvent +=new StatusChanged(ValueStatusChanged);
 			}
 		
@@ -105,7 +105,7 @@ namespace DalleZo.Avalanche.DDE
 			if(myLinkData!=null)
 			{
 				((StatusSource)myLinkData).StatusChangedEvent-=new StatusChanged(ValueStatusChanged);
-				myLinkData.ValueChangedEvent-=new ValueChangedEventHandler(LinkValueChanged);
+				myLinkData.ValueChangedEvent-=new DalleZo.Avalanche.Utility.ValueChangedEventHandler(LinkValueChanged);
 			}
 			if(myValInfo!=null)
 			{
@@ -239,23 +239,23 @@ namespace DalleZo.Avalanche.DDE
 					return false;
 				Type t=val.GetType();
 				if (t==typeof(int))
-					return ((int)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((int)this.Value);
 				if (t==typeof(long))
-					return ((long)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((long)this.Value);
 				if (t==typeof(string))
 					return true;
 				if (t==typeof(double))
-					return ((double)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((double)this.Value);
 				if (t==typeof(float))
-					return ((float)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((float)this.Value);
 				if (t==typeof(Price))
 					return ((Price)this.Value).IsDefined();
 				if (t==typeof(DalleZo.Utility.Date))
-					return ((DalleZo.Utility.Date)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((DalleZo.Utility.Date)this.Value);
 				if (t==typeof(DateTime))
-					return ((DateTime)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((DateTime)this.Value);
 				if (t==typeof(DalleZo.Utility.DateOrDateTime))
-					return ((DalleZo.Utility.DateOrDateTime)this.Value).IsDefined();
+					return DalleZo.Avalanche.Value.IsDefined((DalleZo.Utility.DateOrDateTime)this.Value);
 				if (t == typeof(TGreek))
 					return ((TGreek) this.Value).IsDefined();
 				if (t == typeof(TCurrency))
