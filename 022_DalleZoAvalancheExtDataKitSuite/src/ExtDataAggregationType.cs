@@ -12,7 +12,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// </summary>
 		public static readonly ExtDataAggregationType Tick = new ExtDataAggregationType("Tick", AggregationType.Tick, ExtDataColumn.AllTick);
 		public static readonly ExtDataAggregationType Intraday = new ExtDataAggregationType("Intraday", AggregationType.Intraday, ExtDataColumn.AllIntraday);
-		public static readonly ExtDataAggregationType DailyOrGreater = new ExtDataAggregationType("Daily or Greater", AggregationType.DailyOrGreater, ExtDataColumn.AllDWM);
+		public static readonly ExtDataAggregationType DailyOrGreater = new ExtDataAggregationType("Daily or Greater", AggregationType.Daily, ExtDataColumn.AllDWM);
 
 		public static readonly ExtDataAggregationType[] All = new ExtDataAggregationType[] {
 			Tick, Intraday, DailyOrGreater

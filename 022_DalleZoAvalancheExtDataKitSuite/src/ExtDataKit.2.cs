@@ -224,7 +224,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// </summary>
 		public EConnectionStatus ConnectionStatus
 		{
-			get { return EConnectionStatus.CONNECTED; }
+			get { return EConnectionStatus.Connected; }
 		}
 
 

@@ -8,7 +8,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// Identifies an external data source: an Excel worksheet when a sheet name is set, otherwise a
 	/// delimited text file read with the separator.
 	/// </summary>
-	public class ExtDataLink
+	public partial class ExtDataLink
 	{
 		public ExtDataLink(string filePath, char separator)
 		{
@@ -124,10 +124,5 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				textReader.Close();
 			}
 		}
-
-		/// <summary>
-		/// Only a non-null sheet name marks a worksheet link; an empty string still counts as one.
-		/// </summary>
-		public bool IsExcelWorksheetLink => mySheetName != null;
 	}
 }

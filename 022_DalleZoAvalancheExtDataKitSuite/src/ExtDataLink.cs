@@ -11,21 +11,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// An ExtDataLink points to a data start in a file (and a worksheet name in case the
 	/// file is for example an Excel file)
 	/// </summary>
-	public class ExtDataLink : IEasyXmlTarget
+	public partial class ExtDataLink : IEasyXmlTarget
 	{
-		/// <summary>
-		/// Physical path to the data file.
-		/// </summary>
-		public string FilePath;
-		/// <summary>
-		/// Name of the sheet in the Excel file.
-		/// </summary>
-		public string SheetName;
-		/// <summary>
-		/// Separator (only for text data links)
-		/// </summary>
-		public char Separator;
-
 		/// <summary>
 		/// Default blank constructor
 		/// </summary>
@@ -34,25 +21,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			FilePath = null;
 			SheetName = null;
 			Separator = '\0';
-		}
-
-		/// <summary>
-		/// Creates a link to a worksheet in a file
-		/// </summary>
-		/// <param name="filePath"></param>
-		/// <param name="sheetName"></param>
-		public ExtDataLink(string filePath, string sheetName)
-		{
-			FilePath = filePath;
-			SheetName = sheetName;
-			Separator = '\0';
-		}
-
-		public ExtDataLink(string filePath, char separator)
-		{
-			FilePath = filePath;
-			SheetName = null;
-			Separator = separator;
 		}
 
 		public ExtDataLink(EasyXmlReader rd)

@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
         public EConnectionStatus NewsConnectionStatus
         {
-            get { return EConnectionStatus.Disconnected; }
+            get { return EConnectionStatus.NotConnected; }
         }
 
         public NewsServerInfo GetNewsServerInfo()

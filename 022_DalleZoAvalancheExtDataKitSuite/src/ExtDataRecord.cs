@@ -7,37 +7,6 @@ using IF713 = DalleZo.Utility;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {
-	public interface IExtDataRecord
-	{
-		void SetValue(ExtDataColumn extDataColumn, object val);
-		object GetValue(ExtDataColumn extDataColumn);
-		double GetDoubleValue(ExtDataColumn extDataColumn);
-		int GetIntValue(ExtDataColumn extDataColumn);
-		long GetLongValue(ExtDataColumn extDataColumn);
-		string GetStrValue(ExtDataColumn extDataColumn);
-
-		object GetValue(TimeSeriesField tsField);
-
-		void InventMissingFields();
-		void CheckDataValidity();
-
-		ExtDataColumnSet AllColumns {get;}
-
-		TimeSpan GetTimeSpan();
-		IF713::Date GetDate();
-		DateTime GetDateTime();
-
-		int SourceIndex { get; set; }
-		DateTime AdjustTickTime(DateTime readRecord);
-
-		void ApplyTimeOffset(TimeSpan timeOffset);
-		bool IsTick { get; }
-		bool IsIntraday { get; }
-		bool IsDWM { get; }
-
-		object ReadField(RecordField fld);
-	}
-
 	/// <summary>
 	/// Undefined values format as an empty string so blank cells stay blank.
 	/// </summary>

@@ -152,8 +152,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
             }
             public static TimeSpan IntervalForAggregation(Aggregation agg) {
                 switch (agg.AggregationType) {
-                case AggregationType.Ticks:
-                case AggregationType.Milliseconds:
+                case AggregationType.Tick:
+                case AggregationType.TickBar:
                     return IntervalInMilliseconds(1);
                 case AggregationType.Intraday:
                     return IntervalInMinutes(agg.IntradayMinutes);
@@ -173,9 +173,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
                     return 1;
                 case AggregationType.Quarterly:
                     return 3;
-                case AggregationType.HalfYear:
+                case AggregationType.Semiannually:
                     return 6;
-                case AggregationType.Yearly:
+                case AggregationType.Annually:
                     return 12;
                 default:
                     return 0;            
@@ -227,16 +227,16 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
 		// Iterators with gaps
 		static TimeIterator CreateWithGaps(Aggregation agg, DateTime startTime) {
 			switch (agg.AggregationType) {
-			case AggregationType.Ticks:
-			case AggregationType.Milliseconds:
+			case AggregationType.Tick:
+			case AggregationType.TickBar:
 			case AggregationType.Intraday:
 			case AggregationType.Daily:
 			case AggregationType.Weekly:
 				return new IntervalTimeIterator(TimeTraverserUtility.IntervalForAggregation(agg), startTime);
 			case AggregationType.Monthly:
 			case AggregationType.Quarterly:
-			case AggregationType.HalfYear:
-			case AggregationType.Yearly:
+			case AggregationType.Semiannually:
+			case AggregationType.Annually:
 				// Any other aggregation type gives null.
 				return new DayOfMonthTimeIterator(TimeTraverserUtility.NumberOfMonthsForAggregation(agg), startTime.Day, startTime);
 			}

@@ -124,7 +124,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         {
             if (agg.AggregationType == AggregationType.Tick)
                 return TICK_FIELD_STORAGE;
-            else if (agg.AggregationType == AggregationType.BidAskTrade)
+            else if (agg.AggregationType == AggregationType.BidsAsksAndTrades)
                 return BATE_FIELD_STORAGE;
             else if (agg.AggregationType == AggregationType.Intraday)
                 return INTRADAY_FIELD_STORAGE;
@@ -140,7 +140,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         {
             if (ag.AggregationType == AggregationType.Tick)
                 return StandardFields.Price;
-            else if (ag.AggregationType == AggregationType.BidAskTrade)
+            else if (ag.AggregationType == AggregationType.BidsAsksAndTrades)
                 return StandardFields.None;
             else
                 return StandardFields.Close;

@@ -90,7 +90,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				return charValue;
 			} else if (type.Equals (typeof (SymbolName))) {
 				return new SymbolName (zeString);
-			} else if (type.Equals (typeof (DalleZo.Utility.InstrumentType))) {
+			} else if (type.Equals (typeof (DalleZo.Avalanche.InstrumentType))) {
 				return Value.GetUndefinedFor (type);
 			} else if (type.Equals (typeof (TGreek))) {
 				return Value.GetUndefinedFor (type);
@@ -134,8 +134,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				return value.ToString ();
 			} else if (type.Equals (typeof (SymbolName))) {
 				return ((SymbolName)value).Value;
-			} else if (type.Equals (typeof (DalleZo.Utility.InstrumentType))) {
-				return ((DalleZo.Utility.InstrumentType)value).ToString ();
+			} else if (type.Equals (typeof (DalleZo.Avalanche.InstrumentType))) {
+				return ((DalleZo.Avalanche.InstrumentType)value).ToString ();
 			} else if (type.Equals (typeof (TGreek))) {
 				TGreek fieldValue = (TGreek)value;
 				return fieldValue.DoubleValue.ToString ();

@@ -16,16 +16,15 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			switch (agg.AggregationType)
 			{
 				case AggregationType.Tick:
-				case AggregationType.Volume:
-				case AggregationType.Minutes:
-				case AggregationType.Hours:
-				case AggregationType.Days:
+				case AggregationType.TickBar:
+				case AggregationType.Intraday:
+				case AggregationType.Daily:
 					return new ExtDataTimeIteratorFactory.IntervalTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.IntervalForAggregation(agg), startTime);
 
-				case AggregationType.Weeks:
-				case AggregationType.Months:
-				case AggregationType.Quarters:
-				case AggregationType.Years:
+				case AggregationType.Weekly:
+				case AggregationType.Monthly:
+				case AggregationType.Quarterly:
+				case AggregationType.Annually:
 					// Keeps the start date's day as the anchor day for each monthly step.
 					return new ExtDataTimeIteratorFactory.DayOfMonthTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.NumberOfMonthsForAggregation(agg), startTime.Day, startTime);
 

@@ -184,11 +184,6 @@ namespace LorleZo
 			UnfreezeAlignment();
 		}
 
-		public IToolbarItem[] Items
-		{
-			get { return myItems.ToArray(); }
-		}
-
 		/// <summary>
 		/// Marks a placeholder toolbar that stands in a slot no source fills; it gets an empty
 		/// item so that it still has a length to be seen and dragged by.

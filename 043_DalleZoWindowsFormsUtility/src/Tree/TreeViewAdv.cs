@@ -97,7 +97,6 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 				_root = new TreeNodeAdv(this, null, null);
 				ReadChildren(_root, new TreePath());
 				FullUpdate();
-				OnSelectionChanged();
 			}
 		}
 
@@ -198,7 +197,6 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 					EnsureVisible(value);
 				}
 				Invalidate();
-				OnSelectionChanged();
 			}
 		}
 
@@ -226,19 +224,11 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 
 		#region Events
 
-		public event EventHandler SelectionChanged;
-
 		public event EventHandler<TreeViewAdvEventArgs> Expanded;
 
 		public event EventHandler<TreeViewAdvEventArgs> Collapsed;
 
 		public event EventHandler<TreeColumnEventArgs> ColumnWidthChanged;
-
-		protected virtual void OnSelectionChanged()
-		{
-			if (SelectionChanged != null)
-				SelectionChanged(this, EventArgs.Empty);
-		}
 
 		#endregion
 
@@ -654,7 +644,6 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 				else
 					_selection.Add(node);
 				Invalidate();
-				OnSelectionChanged();
 			}
 			else if (SelectedNode != node || _selection.Count != 1)
 			{

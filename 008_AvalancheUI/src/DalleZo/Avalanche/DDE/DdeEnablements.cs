@@ -1,0 +1,13 @@
+namespace DalleZo.Avalanche.DDE
+{
+	/// <summary>
+	/// Whether the DDE server may serve values: NotKnown until the enablements have been read,
+	/// then Enabled or Disabled.
+	/// </summary>
+	public enum DdeEnablements
+	{
+		NotKnown,
+		Enabled,
+		Disabled
+	}
+}
