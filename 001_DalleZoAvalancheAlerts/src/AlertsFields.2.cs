@@ -5,8 +5,6 @@ using DalleZo.Avalanche.Header;
 
 using DalleZo.Windows.Forms;
 using DalleZo.Utility;
-using Avalanche.Framework;
-using DalleZo.Avalanche.AvalancheConfig;
 
 namespace DalleZo.Avalanche.Alerts {
     /// <summary>Delegates and Enumerations</summary>
@@ -28,7 +26,8 @@ namespace DalleZo.Avalanche.Alerts {
         PriceAlert,
         ConditionAlert,
         NewsAlert,
-        TimeAlert   
+        TimeAlert,
+        EconomicEventAlert
     }
     /// <summary>
     /// The New* states mirror Selected, Changed and Invalid for a row that has not been saved yet.
@@ -39,7 +38,8 @@ namespace DalleZo.Avalanche.Alerts {
         Invalid,
         New,
         NewChanged,
-        NewInvalid
+        NewInvalid,
+        Done = Selected
     }
 
     /// <summary>

@@ -219,10 +219,10 @@ namespace DalleZo.Avalanche.Alerts
 			myAlertsLogGrid.Header.ColumnMoved += new ColumnMovedType(OnColumnMoved);
 			myAlertsLogGrid.Header.ColumnsChanged += new ColumnsChangedType(OnColumnsChanged);
 			myAlertsLogGrid.Header.SortingChanged += new SortingChangedType(OnLogGridSortingChanged);
-			myPriceAlertsGrid.Header.PopupMenuItemsDelegate	= new PopupMenuItemsDelegateType(OnHeaderPopupMenu);
-			myConditionAlertsGrid.Header.PopupMenuItemsDelegate	= new PopupMenuItemsDelegateType(OnHeaderPopupMenu);
-			myNewsAlertsGrid.Header.PopupMenuItemsDelegate	= new PopupMenuItemsDelegateType(OnHeaderPopupMenu);
-			myTimeAlertsGrid.Header.PopupMenuItemsDelegate	= new PopupMenuItemsDelegateType(OnHeaderPopupMenu);
+			myPriceAlertsGrid.Header.PopupMenuItemsDelegate	= new DalleZo.Avalanche.Header.PopupMenuItemsDelegateType(OnHeaderPopupMenu);
+			myConditionAlertsGrid.Header.PopupMenuItemsDelegate	= new DalleZo.Avalanche.Header.PopupMenuItemsDelegateType(OnHeaderPopupMenu);
+			myNewsAlertsGrid.Header.PopupMenuItemsDelegate	= new DalleZo.Avalanche.Header.PopupMenuItemsDelegateType(OnHeaderPopupMenu);
+			myTimeAlertsGrid.Header.PopupMenuItemsDelegate	= new DalleZo.Avalanche.Header.PopupMenuItemsDelegateType(OnHeaderPopupMenu);
 		}
 		private void OnEntryEnablementChanged(AlertEntry ent, bool val)
 		{

@@ -7,7 +7,6 @@ using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.Header;
-using DalleZo.Avalanche.Main;
 
 namespace DalleZo.Avalanche.Alerts
 {

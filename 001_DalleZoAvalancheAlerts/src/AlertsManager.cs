@@ -10,7 +10,6 @@ using DalleZo.Avalanche.KitSupport;
 using System.Windows.Forms;
 using DalleZo.Windows.Forms.Utility;
 using LorleZo;
-using ResourceLibrary;
 
 namespace DalleZo.Avalanche.Alerts
 {

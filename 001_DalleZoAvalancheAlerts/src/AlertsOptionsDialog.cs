@@ -214,7 +214,7 @@ public class AlertsOptionsDialog : Form
 		chkSoundNotification = new System.Windows.Forms.CheckBox();
 		chkWindowNotification = new System.Windows.Forms.CheckBox();
 		groupBox2 = new System.Windows.Forms.GroupBox();
-		fpFont = new DalleZo.Avalanche.Alerts.FontPickerControl();
+		fpFont = new FontPickerControl();
 		label9 = new System.Windows.Forms.Label();
 		btnPrinterPageSettings = new System.Windows.Forms.Button();
 		cbPrinters = new System.Windows.Forms.ComboBox();

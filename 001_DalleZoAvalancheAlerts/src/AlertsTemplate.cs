@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using DalleZo.Utility;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Framework;
 
 namespace DalleZo.Avalanche.Alerts
 {

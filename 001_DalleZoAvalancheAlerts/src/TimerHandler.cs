@@ -13,7 +13,7 @@ namespace DalleZo.Avalanche.Alerts
 	/// </summary>
 	public class TimerHandler: IDisposable
 	{
-		public Utility.VoidFunction DateChanged;
+		public DalleZo.Utility.VoidFunction DateChanged;
 		protected System.Windows.Forms.Timer myTimer;
 		protected EventsCollection myEvents = new EventsCollection();
 		public delegate void FireTimer(object o);

@@ -9,6 +9,8 @@ namespace DalleZo.Avalanche.Expressions
         Default,
         AddRenamed,
         Overwrite,
-        Discard
+        Discard,
+        Skip = Discard,
+        Rename = AddRenamed
     }
 }

@@ -229,16 +229,16 @@ namespace DalleZo.Avalanche.BlackScholes
 		{
 			get
 			{
-				RecordField field = RecordAnalyticsManager.Instance.GetFieldByName( Instance.myDefaultOptionImpVolPriceFieldName );
-				return field;
+				RecordField @field = RecordAnalyticsManager.Instance.GetFieldByName( Instance.myDefaultOptionImpVolPriceFieldName );
+				return @field;
 			}
 		}
 		public static RecordField DefaultUnderImpVolPriceField
 		{
 			get
 			{
-				RecordField field = RecordAnalyticsManager.Instance.GetFieldByName( Instance.myDefaultUnderImpVolPriceFieldName );
-				return field;
+				RecordField @field = RecordAnalyticsManager.Instance.GetFieldByName( Instance.myDefaultUnderImpVolPriceFieldName );
+				return @field;
 			}
 		}
 

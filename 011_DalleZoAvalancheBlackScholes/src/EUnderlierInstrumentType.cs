@@ -10,6 +10,14 @@ namespace DalleZo.Avalanche.BlackScholes
 		Undefined = 0,
 		Index = 1,
 		Futures = 2,
-		YieldBasedFutures = 3
+		YieldBasedFutures = 3,
+		// Names the option source uses for the same kinds
+		UNKNOWN = Undefined,
+		INDEX = Index,
+		STOCK = Futures,
+		CONTIR = YieldBasedFutures,
+		EquityOrFutureOption = Futures,
+		YieldBasedFutureOption = YieldBasedFutures,
+		IndexOption = Index
 	};
 }

@@ -271,7 +271,7 @@ namespace Avalanche.Application.Charts
             IList mainLayerObjects = LayerObjectFinder.GetMainLayerObjects(myChartControl.Chart, true, false);
             if (mainLayerObjects.Count == 0)
             {
-                Layer firstLayer = (Layer)myChartControl.Chart.Panes[0].LayerGroup.Layers[0];
+                Layer firstLayer = (Layer)((Pane)myChartControl.Chart.Panes[0]).LayerGroup.Layers[0];
 
                 SerializedSaveable packagedObjects;
                 try

@@ -17,7 +17,7 @@ using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Avalanche.Resources;
+using DalleZo.Avalanche;
 using UtilityLibrary;
 
 namespace Avalanche.Application.Charts {

@@ -77,7 +77,7 @@ namespace Avalanche.Application.Charts
 			// check the button that corresponds to the new tool
 			for ( int i = 0; i < PlugInManager.Instance.ChartToolTemplates.Length; i++ ) {
 				// can't use reference equality: see comment in ChartRibbon regarding the DynamicChartTool
-				ChartTool chartToolTemplate = PlugInManager.Instance.ChartToolTemplates[i];
+				ChartToolTemplate chartToolTemplate = PlugInManager.Instance.ChartToolTemplates[i];
 				// Templates are matched by type through CreatorType, not by reference, because the
 				// active tool may be a different instance built from the template. This loop
 				// assumes myDrawingToolbarButtons has at least as many entries as

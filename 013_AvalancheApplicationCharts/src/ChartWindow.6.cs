@@ -10,7 +10,6 @@ using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
-using DalleZo.AvalancheResources;
 using DalleZo.Serialization.CleanXml;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Utility.Undo;
@@ -436,7 +435,7 @@ namespace Avalanche.Application.Charts
             MenuItem layerMenuItem = new MenuItem("View", 
                 PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance,
                               layerSymbol.ChartExpression, 
-                              Aggregation.AggregationType == AggregationType.Transaction ? Aggregation : Aggregation.Intraday10min));
+                              Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
             foreach (MenuItem item in layerMenuItem.MenuItems)
             {
               // The generic "Show Data Table for ..." caption is renamed so that, once merged, it
@@ -503,7 +502,7 @@ namespace Avalanche.Application.Charts
             MenuItem paneMenuItem = new MenuItem("View", 
                 PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance,
                               layerGroupSymbol.ChartExpression, 
-                              Aggregation.AggregationType == AggregationType.Transaction ? Aggregation : Aggregation.Intraday10min));
+                              Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
             foreach (MenuItem item in paneMenuItem.MenuItems)
             {
               if (item.Text.StartsWith("Show Data Table for "))
@@ -548,7 +547,7 @@ namespace Avalanche.Application.Charts
         menuItem = new MenuItem("View",
           PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance,
                         chartSymbol.ChartExpression, 
-                        Aggregation.AggregationType == AggregationType.Transaction ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
         foreach (MenuItem item in menuItem.MenuItems)
         {
           if (item.Text.StartsWith("Show Data Table for "))

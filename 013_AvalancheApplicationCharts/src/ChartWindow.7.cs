@@ -45,7 +45,7 @@ namespace Avalanche.Application.Charts
             {
                 viewMenu = new MenuItem("View",
                     PopUpMenuManager.Instance.GetMenuItemsForSingle((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                    Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                    Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
             }
             else if (layerObject is Study)
             {
@@ -58,13 +58,13 @@ namespace Avalanche.Application.Charts
                 {
                     viewMenu = new MenuItem("View",
                         PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                        Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
                         PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                        Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
             else if (layerObject is ChartDataSourceLayerObject)
@@ -85,20 +85,20 @@ namespace Avalanche.Application.Charts
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
                         PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                        Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
             else if (layerObject is SeasonalLayerObject)
@@ -116,20 +116,20 @@ namespace Avalanche.Application.Charts
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
                         PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                        Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
             else if (layerObject is ForwardCurveLayerObject)
@@ -147,20 +147,20 @@ namespace Avalanche.Application.Charts
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
                             PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                            Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
                         PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
-                        Aggregation.AggregationType == AggregationType.TimeRange ? Aggregation : Aggregation.Intraday10min));
+                        Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
             else

@@ -579,8 +579,8 @@ namespace Avalanche.Application.Charts
             if (objectBeingReplaced != null && objectBeingReplaced is Symbol) // Override any custom time templates on the symbol being edited to match the chart.
             {
                 using (ChartDataSourceProxy cdsp = ((Symbol)objectBeingReplaced).GetImbuedIdentity())
-                using (ChartDataSource cds = cdsp.GetInner())
                 {
+                    ChartDataSource cds = cdsp.GetInner();
                     if (cds != null && cds is SymbolChartDataSource && ((SymbolChartDataSource)cds).TimeTemplate != null)
                     {
                         SimpleTimeSeriesProperties stsp = new SimpleTimeSeriesProperties(tsProps.Aggregation, ((SymbolChartDataSource)cds).TimeTemplate);
@@ -591,6 +591,7 @@ namespace Avalanche.Application.Charts
                         tsProps.TimeSeriesPropertiesChangedEvent += stsp.OnParentTimeSeriesPropertiesChanged;
                         tsProps = stsp;
                     }
+                    cds.DecrementRefCount();
                 }
             }
             // Every path, custom template or not, is wrapped in the expression proxy, so the

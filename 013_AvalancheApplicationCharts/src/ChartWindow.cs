@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Timers;
 
 using System.Drawing;
+using System.Drawing.Drawing2D;
 
 using System.Drawing.Imaging;
 
@@ -763,5 +764,1486 @@ namespace Avalanche.Application.Charts {
 		}
 
 		#endregion
+
+		#region Window parts: tabs, menus, enablements, tracking, templates, printing
+
+		static ChartWindow() {
+			ourRecentStudies = new StringCollection();
+			ourContextName = "Chart";
+		}
+
+		/// <summary>
+		/// A new window from the template: one tab holding an empty chart with one pane, drawn with
+		/// the default display settings.
+		/// </summary>
+		public ChartWindow(DalleZo.Avalanche.KitSupport.Kit kit, ChartsTemplate template)
+			: this(kit, CreateNewChartTabData(kit, ChartsTemplate.DefaultChartsProperties)) {
+			this.Template = template;
+		}
+
+		private static ChartTabData CreateNewChartTabData(DalleZo.Avalanche.KitSupport.Kit kit, ChartsProperties properties) {
+			ChartControl chartControl = new ChartControl();
+			chartControl.Chart.Kit = kit;
+			properties.SetToChartColors(chartControl.ChartColors);
+			chartControl.Chart.ShowSymbolDescriptions = properties.ShowSymbolDescriptions;
+			chartControl.Chart.AbbreviateHeaderText = properties.SimpleStudyHeaders;
+			chartControl.Chart.AppendNewPane();
+			return new ChartTabData(0, new string[] { "Chart-1" }, new ChartControl[] { chartControl });
+		}
+
+		/// <summary>
+		/// The chart control of the selected tab page; null while there is no page.
+		/// </summary>
+		private ChartControl myChartControl {
+			get {
+				ChartTabPage page = (myTabs == null) ? null : myTabs.SelectedTab as ChartTabPage;
+				return (page == null) ? null : page.ChartControl;
+			}
+		}
+
+		/// <summary>
+		/// The chart control of the selected tab page (not a chart of its own).
+		/// </summary>
+		public ChartControl Chart {
+			get { return myChartControl; }
+		}
+
+		/// <summary>
+		/// Whether the strip of tab titles is shown; the pages stay either way.
+		/// </summary>
+		public bool ShowingTabs {
+			get { return !myTabs.HideTabsAlways; }
+			set { myTabs.HideTabsAlways = !value; }
+		}
+
+		#region Tab control
+
+		private void InitTabControl() {
+			myTabs = new Crownwood.Magic.Controls.TabControl();
+			myTabs.Dock = DockStyle.Fill;
+			myTabs.ShowClose = true;
+			myTabs.PageDragEnabled = true;
+			myTabs.ClosePressed += new EventHandler(OnTabsClosePressed);
+			myTabs.DoubleClickTab += new Crownwood.Magic.Controls.TabControl.DoubleClickTabHandler(OnTabsDoubleClickTab);
+			myTabs.TabPageIPERenamed += new Crownwood.Magic.Controls.TabControl.TabPageIPERenamedHandler(OnTabPageRenamed);
+			myTabs.PageDragEnd += new Crownwood.Magic.Controls.TwoPagesEvent(OnTabsPageDragEnd);
+			myTabs.MouseUp += new MouseEventHandler(OnTabsMouseUp);
+			Controls.Add(myTabs);
+		}
+
+		private void CleanupTabControl() {
+			myTabs.ClosePressed -= new EventHandler(OnTabsClosePressed);
+			myTabs.DoubleClickTab -= new Crownwood.Magic.Controls.TabControl.DoubleClickTabHandler(OnTabsDoubleClickTab);
+			myTabs.TabPageIPERenamed -= new Crownwood.Magic.Controls.TabControl.TabPageIPERenamedHandler(OnTabPageRenamed);
+			myTabs.PageDragEnd -= new Crownwood.Magic.Controls.TwoPagesEvent(OnTabsPageDragEnd);
+			myTabs.MouseUp -= new MouseEventHandler(OnTabsMouseUp);
+		}
+
+		/// <summary>
+		/// The close glyph deletes the selected tab; the last tab stays.
+		/// </summary>
+		private void OnTabsClosePressed(object sender, EventArgs e) {
+			OnDeleteTab(sender, e);
+		}
+
+		private void OnTabsDoubleClickTab(Crownwood.Magic.Controls.TabControl sender, Crownwood.Magic.Controls.TabPage page) {
+			myTabs.InPlaceEditTitle(myTabs.TabPages.IndexOf(page));
+		}
+
+		/// <summary>
+		/// The box has already put the new title on the page; the rename goes through the undo
+		/// buffer so that it can be undone.
+		/// </summary>
+		private void OnTabPageRenamed(Crownwood.Magic.Controls.TabControl sender, Crownwood.Magic.Controls.TabPage page, string oldName) {
+			if (page.Title != oldName) {
+				UndoBuffer.Get.Execute(new RenameTabPageAction(this, oldName, page.Title));
+			}
+		}
+
+		/// <summary>
+		/// A dragged tab keeps its selection; the remembered index follows it.
+		/// </summary>
+		private void OnTabsPageDragEnd(Crownwood.Magic.Controls.TabControl ctrl, int from, int to) {
+			myPrevSelectedTabIndex = myTabs.SelectedIndex;
+		}
+
+		private void OnTabsMouseUp(object sender, MouseEventArgs e) {
+			if (e.Button != MouseButtons.Right) {
+				return;
+			}
+			ContextMenu menu = new ContextMenu();
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("New Tab", new EventHandler(OnNewTab)));
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Insert New Tab", new EventHandler(OnInsertNewTab)));
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Rename Tab", new EventHandler(OnRenameTab)));
+			MenuItem delete = new MenuItemWithErrorHandling("Delete Tab", new EventHandler(OnDeleteTab));
+			delete.Enabled = myTabs.TabPages.Count > 1;
+			menu.MenuItems.Add(delete);
+			menu.Show(myTabs, new Point(e.X, e.Y));
+		}
+
+		private void OnNewTab(object sender, EventArgs e) {
+			UndoBuffer.Get.Execute(new CreateNewTabPageAction(this));
+		}
+
+		private void OnInsertNewTab(object sender, EventArgs e) {
+			UndoBuffer.Get.Execute(new CreateNewTabPageAction(this, myTabs.SelectedIndex, GetNextTabTitle()));
+		}
+
+		private void OnRenameTab(object sender, EventArgs e) {
+			myTabs.InPlaceEditTitle(myTabs.SelectedIndex);
+		}
+
+		private void OnDeleteTab(object sender, EventArgs e) {
+			if (myTabs.TabPages.Count > 1) {
+				UndoBuffer.Get.Execute(new DeleteTabPageAction(this, myTabs.SelectedIndex));
+			}
+		}
+
+		/// <summary>
+		/// Puts the control in place of the selected page's chart: the old chart is unhooked and
+		/// destroyed, the new one hooked up as the page's chart and given the selection tool.
+		/// </summary>
+		internal void ReplaceCurrentWithChartControl(ChartControl chartControl) {
+			int index = myTabs.SelectedIndex;
+			ChartTabPage page = (ChartTabPage) myTabs.TabPages[index];
+			ChartControl oldChartControl = page.ChartControl;
+			DalleZo.Avalanche.Charts.Chart oldChart = oldChartControl.Chart;
+
+			oldChart.ChartChanged -= new DalleZo.Avalanche.Charts.ChartChanged(OnChartChanged);
+			oldChart.SelectionManager.SelectionChanged -= new DalleZo.Avalanche.Charts.SelectionChanged(OnSelectionChanged);
+			oldChart.NewPlotStyleDefaultsSetRequested -= new NewPlotStyleDefaultsSetRequested(OnNewPlotStyleDefaultsSetRequested);
+			oldChart.ZoomingManager.ZoomHistoryChanged -= new VoidFunction(OnZoomHistoryChanged);
+			oldChart.ChartToolChanged -= new DalleZo.Avalanche.Charts.ChartToolChanged(ChartToolChange);
+			CleanupCaptionEventsAndData(oldChart);
+			oldChart.IsActive = false;
+
+			page.RemoveAndDestroyChartControl(oldChartControl);
+			chartControl.Dock = DockStyle.Fill;
+			page.ChartControl = chartControl;
+
+			bool suspended = myTabSelectionChangesSuspended;
+			myTabSelectionChangesSuspended = true;
+			SelectTabPage(index, -1);
+			SetSelectionTool(chartControl);
+			myTabSelectionChangesSuspended = suspended;
+		}
+
+		#endregion
+
+		#region Menus
+
+		private void BuildMenus() {
+			myShowChartTabsContextMenuItem = new MenuItemWithErrorHandling("Show Chart Tabs", new EventHandler(OnShowTabs));
+			myShowChartHeadersContextMenuItem = new MenuItemWithErrorHandling("Show Chart Headers", new EventHandler(OnShowChartHeaders));
+			myBringToFrontContextMenuItem = new MenuItemWithErrorHandling("Bring to Front", new EventHandler(OnBringToTop));
+			myAbbreviateHeadersContextMenuItem = new MenuItemWithErrorHandling("Simple Study Headers", new EventHandler(OnToggleAbbreviateHeaders));
+			myShowDescriptionsContextMenuItem = new MenuItemWithErrorHandling("Show Symbol Descriptions", new EventHandler(OnToggleShowDescriptions));
+			myGoToLastTimeContextMenuItem = new MenuItemWithErrorHandling("Go to Last Time", new EventHandler(GoToLastTime));
+			// No display settings dialog goes with this window, so the entry stays disabled.
+			myDisplaySettingsContextMenuItem = new MenuItemWithErrorHandling("Display Settings...");
+			myDisplaySettingsContextMenuItem.Enabled = false;
+			myApplyTemplateContextMenuItem = new MenuItemWithErrorHandling("Apply Template", new MenuItem[] { new MenuItem("None") });
+			myApplyTemplateContextMenuItem.Popup += new EventHandler(OnApplyTemplateMenuPopup);
+			mySaveAsTemplateContextMenuItem = new MenuItemWithErrorHandling("Save as Template...", new EventHandler(OnSaveAsTemplate));
+			myManageTemplatesContextMenuItem = new MenuItemWithErrorHandling("Manage Templates...", new EventHandler(OnManageTemplates));
+			myCreateSeasonalSpreadContextMenuItem = new MenuItemWithErrorHandling("Add Seasonal Spread...", new EventHandler(OnAddSeasonalSpread));
+			myCreateSeasonalContextMenuItem = new MenuItemWithErrorHandling("Add Seasonal...", new EventHandler(OnAddSeasonal));
+
+			myPropertiesMenuItem = new MenuItemWithErrorHandling("Modify Object...", new EventHandler(OnModifySelectedObject));
+			myBringToFrontMenuItem = new MenuItemWithErrorHandling("Bring to Front", new EventHandler(OnBringToTop));
+			myChangeLineWidthMenuItem = new MenuItem("Change Line Width", new MenuItem[] { new MenuItem("None") });
+			myChangeLineWidthMenuItem.Popup += new EventHandler(OnChangeLineWidthMenuPopup);
+			myChangeLineStyleMenuItem = new MenuItem("Change Line Style", new MenuItem[] { new MenuItem("None") });
+			myChangeLineStyleMenuItem.Popup += new EventHandler(OnChangeLineStyleMenuPopup);
+
+			myDeleteObjectMenuItem = new CategorizedMenuItem("Delete", new EventHandler(OnDeleteButtonClicked));
+			myCopyMenuItem = new CategorizedMenuItem("Copy", new EventHandler(OnCopySelectedObject));
+			myCutMenuItem = new CategorizedMenuItem("Cut", new EventHandler(OnCutSelectedObject));
+			myPasteMenuItem = new CategorizedMenuItem("Paste", new EventHandler(OnPasteToSelectedObject));
+
+			myStudyMenu.Popup += new EventHandler(OnStudyMenuPopup);
+			mySeasonalMenu.Popup += new EventHandler(OnSeasonalMenuPopup);
+			myTimeTemplatesMenuItem.Popup += new EventHandler(OnTimeTemplatesMenuPopup);
+
+			myViewMenuItem = new MenuItem("Chart", new MenuItem[] { new MenuItem("None") });
+			myViewMenuItem.Popup += new EventHandler(OnViewMenuPopup);
+		}
+
+		/// <summary>
+		/// The chart menu is rebuilt on each popup, so that its entries follow the selection.
+		/// </summary>
+		private void OnViewMenuPopup(object sender, EventArgs e) {
+			UpdateToolbarAndMenuEnablements();
+			myViewMenuItem.MenuItems.Clear();
+			myViewMenuItem.MenuItems.Add(myPropertiesMenuItem);
+			myViewMenuItem.MenuItems.Add(myBringToFrontMenuItem);
+			myViewMenuItem.MenuItems.Add(myChangeLineWidthMenuItem);
+			myViewMenuItem.MenuItems.Add(myChangeLineStyleMenuItem);
+			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
+			myViewMenuItem.MenuItems.Add(myStudyMenu);
+			myViewMenuItem.MenuItems.Add(new MenuItemWithErrorHandling("Edit Studies...", new EventHandler(OnEditStudies)));
+			myViewMenuItem.MenuItems.Add(mySeasonalMenu);
+			myViewMenuItem.MenuItems.Add(myTimeTemplatesMenuItem);
+			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
+			myViewMenuItem.MenuItems.Add(CreateTrackingOptionsMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowTabsMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowChartHeadersMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
+			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
+			myViewMenuItem.MenuItems.Add(CreateApplyTemplateMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateSaveAsTemplateMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateManageTemplatesMenuItem());
+		}
+
+		public override MenuItem[] TopLevelMenuItems {
+			get { return new MenuItem[] { myViewMenuItem }; }
+		}
+
+		public override MenuItem[] EditMenuItems {
+			get {
+				UpdateEditMenu();
+				return new MenuItem[] { myDeleteObjectMenuItem, myCopyMenuItem, myCutMenuItem, myPasteMenuItem };
+			}
+		}
+
+		/// <summary>
+		/// Names the edit entries after the selected object and enables the ones that apply to it.
+		/// </summary>
+		public void UpdateEditMenu() {
+			if (myChartControl == null || myDeleteObjectMenuItem == null) {
+				return;
+			}
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			string name = GetSelectedObjectName(selected);
+			myDeleteObjectMenuItem.Text = "Delete " + name;
+			myCopyMenuItem.Text = "Copy " + name;
+			myCutMenuItem.Text = "Cut " + name;
+			myDeleteObjectMenuItem.Enabled = CanDelete(selected);
+			myCopyMenuItem.Enabled = selected is VisualObject || selected is LayerObject || selected is ValueScale
+				|| selected is LayerGroup || selected is TimeScaleObject;
+			myCutMenuItem.Enabled = myCopyMenuItem.Enabled && myDeleteObjectMenuItem.Enabled;
+			myPasteMenuItem.Enabled = GetPasteMenuItemForSelection(selected) != null;
+		}
+
+		private string GetSelectedObjectName(object selected) {
+			if (selected is VisualObject) {
+				return ((VisualObject) selected).Owner.GetLongName();
+			}
+			if (selected is LayerObject) {
+				return ((LayerObject) selected).GetLongName();
+			}
+			if (selected is TimeScaleObject) {
+				return ((TimeScaleObject) selected).GetName();
+			}
+			if (selected is ValueScale) {
+				return "Layer";
+			}
+			if (selected is LayerGroup) {
+				return "Pane";
+			}
+			return "Object";
+		}
+
+		/// <summary>
+		/// The same rules as the Delete key: a pane or a scale covering the whole pane goes only
+		/// while another pane remains.
+		/// </summary>
+		private bool CanDelete(object selected) {
+			if (selected is VisualObject || selected is LayerObject || selected is TimeScaleObject) {
+				return true;
+			}
+			if (selected is LayerGroup) {
+				return myChartControl.Chart.Panes.Count > 1;
+			}
+			if (selected is ValueScale) {
+				ValueScale vs = (ValueScale) selected;
+				return vs.Layers.Count != vs.LayerGroup.Layers.Count || myChartControl.Chart.Panes.Count > 1;
+			}
+			return false;
+		}
+
+		private void OnModifySelectedObject(object sender, EventArgs e) {
+			LayerObject layerObject = LayerObjectFinder.GetMainLayerObject(myChartControl.Chart.SelectionManager.SelectedObject, false);
+			MenuItem item = CreatePropertiesMenuItem(layerObject);
+			if (item.Enabled) {
+				OpeningObjectWithAPropertiesDialog(layerObject);
+			}
+		}
+
+		private void OnCopySelectedObject(object sender, EventArgs e) {
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			if (selected is VisualObject) {
+				new CopyLayerObjectActionHandler(this, ((VisualObject) selected).Owner, (VisualObject) selected).CopyLayerObject();
+			} else if (selected is LayerObject) {
+				new CopyLayerObjectActionHandler(this, (LayerObject) selected, null).CopyLayerObject();
+			} else if (selected is ValueScale) {
+				Layer layer = (Layer) ((ValueScale) selected).Layers[0];
+				new CopyLayerActionHandler(layer, ConvertLayerToDESymbol(layer)).CopyLayer();
+			} else if (selected is LayerGroup) {
+				LayerGroup layerGroup = (LayerGroup) selected;
+				new CopyLayerGroupActionHandler(myChartControl.Chart, layerGroup, ConvertLayerGroupToDESymbol(layerGroup)).CopyLayerGroup();
+			} else if (selected is TimeScaleObject) {
+				new CopyTimeScaleObjectActionHandler(this, (TimeScaleObject) selected).CopyTimeScaleObject();
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnCutSelectedObject(object sender, EventArgs e) {
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			if (!CanDelete(selected)) {
+				return;
+			}
+			if (selected is VisualObject) {
+				new CutLayerObjectActionHandler(this, ((VisualObject) selected).Owner, (VisualObject) selected).CutLayerObject();
+			} else if (selected is LayerObject) {
+				new CutLayerObjectActionHandler(this, (LayerObject) selected, null).CutLayerObject();
+			} else if (selected is ValueScale) {
+				Layer layer = (Layer) ((ValueScale) selected).Layers[0];
+				new CutLayerActionHandler(this, layer, ConvertLayerToDESymbol(layer)).CutLayer();
+			} else if (selected is LayerGroup) {
+				LayerGroup layerGroup = (LayerGroup) selected;
+				new CutLayerGroupActionHandler(myChartControl.Chart, layerGroup, ConvertLayerGroupToDESymbol(layerGroup)).CutLayerGroup();
+			} else if (selected is TimeScaleObject) {
+				new CutTimeScaleObjectActionHandler(this, (TimeScaleObject) selected).CutTimeScaleObject();
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnPasteToSelectedObject(object sender, EventArgs e) {
+			MenuItem item = GetPasteMenuItemForSelection(myChartControl.Chart.SelectionManager.SelectedObject);
+			if (item != null) {
+				item.PerformClick();
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		/// <summary>
+		/// The paste the context menu offers first for the selection: over an object, to its layer,
+		/// as an overlay in a pane, else to a new pane or onto the time scale; null when the
+		/// clipboard holds nothing that fits.
+		/// </summary>
+		private MenuItem GetPasteMenuItemForSelection(object selected) {
+			MenuItem item = null;
+			if (selected is VisualObject || selected is LayerObject) {
+				LayerObject layerObject = selected is VisualObject ? ((VisualObject) selected).Owner : (LayerObject) selected;
+				item = CreatePasteOverMenuItem(layerObject);
+				if (item == null || !item.Enabled) {
+					item = CreatePasteToLayerMenuItem(layerObject.Layer);
+				}
+			} else if (selected is ValueScale) {
+				item = CreatePasteToLayerMenuItem((Layer) ((ValueScale) selected).Layers[0]);
+			} else if (selected is LayerGroup) {
+				item = CreatePasteAsOverlayMenuItem((LayerGroup) selected);
+			}
+			if (item == null || !item.Enabled) {
+				item = CreatePasteToNewPaneMenuItem();
+			}
+			if (item == null) {
+				item = CreatePasteTimeScaleObjectMenuItem();
+			}
+			return (item != null && item.Enabled) ? item : null;
+		}
+
+		private void OnChangeLineWidthMenuPopup(object sender, EventArgs e) {
+			PopulateChangeLineWidthMenuItem(myChangeLineWidthMenuItem,
+				myChartControl.Chart.SelectionManager.SelectedObject as LineWidthConfigurablePlot);
+		}
+
+		private void OnChangeLineStyleMenuPopup(object sender, EventArgs e) {
+			PopulateChangeLineStyleMenuItem(myChangeLineStyleMenuItem,
+				myChartControl.Chart.SelectionManager.SelectedObject as LineConfigurablePlot);
+		}
+
+		/// <summary>
+		/// One owner-drawn entry per width, the plot's own one checked; automatic width (0) only
+		/// for plots that support it. A null plot leaves the menu disabled.
+		/// </summary>
+		private void PopulateChangeLineWidthMenuItem(MenuItem menuItem, LineWidthConfigurablePlot plot) {
+			menuItem.MenuItems.Clear();
+			if (plot == null) {
+				menuItem.MenuItems.Add(new MenuItem("None"));
+				menuItem.Enabled = false;
+				return;
+			}
+			menuItem.Enabled = true;
+			float[] widths = plot.SupportsAutomaticWidth() ? new float[] { 0, 1, 2, 3, 4, 5, 6 } : new float[] { 1, 2, 3, 4, 5, 6 };
+			foreach (float width in widths) {
+				MenuItem item = new MyLineWidthMenuItem(plot, width, this.Font, SystemColors.MenuText, SystemColors.Menu);
+				item.Checked = plot.PenWidth == width;
+				menuItem.MenuItems.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// One owner-drawn entry per dash style, the plot's own one checked.
+		/// </summary>
+		private void PopulateChangeLineStyleMenuItem(MenuItem menuItem, LineConfigurablePlot plot) {
+			menuItem.MenuItems.Clear();
+			if (plot == null) {
+				menuItem.MenuItems.Add(new MenuItem("None"));
+				menuItem.Enabled = false;
+				return;
+			}
+			menuItem.Enabled = true;
+			DashStyle[] styles = { DashStyle.Solid, DashStyle.Dash, DashStyle.DashDot, DashStyle.DashDotDot, DashStyle.Dot };
+			foreach (DashStyle style in styles) {
+				MenuItem item = new MyLineStyleMenuItem(plot, style, this.Font, SystemColors.MenuText, SystemColors.Menu);
+				item.Checked = plot.PenDashStyle == style;
+				menuItem.MenuItems.Add(item);
+			}
+		}
+
+		private void OnApplyTemplateMenuPopup(object sender, EventArgs e) {
+			myApplyTemplateContextMenuItem.MenuItems.Clear();
+			ArrayList names = new ArrayList(ChartsTemplate.UserTemplates.Keys);
+			names.Sort();
+			foreach (string name in names) {
+				myApplyTemplateContextMenuItem.MenuItems.Add(new MenuItemWithErrorHandling(name, new EventHandler(OnApplyTemplateChosen)));
+			}
+			if (names.Count == 0) {
+				MenuItem none = new MenuItem("None");
+				none.Enabled = false;
+				myApplyTemplateContextMenuItem.MenuItems.Add(none);
+			}
+		}
+
+		private void OnApplyTemplateChosen(object sender, EventArgs e) {
+			ApplyTemplate(((MenuItem) sender).Text);
+		}
+
+		private void OnSaveAsTemplate(object sender, EventArgs e) {
+			using (SaveAsTemplateDialog dialog = new SaveAsTemplateDialog(ChartsTemplate.UserTemplates, this)) {
+				if (dialog.ShowDialog(this) == DialogResult.OK) {
+					SaveCurrentWindowAsTemplate(dialog.TemplateName, dialog.PlaceholderSymbolName);
+				}
+			}
+		}
+
+		private void OnManageTemplates(object sender, EventArgs e) {
+			using (TemplatesManagerDialog dialog = new TemplatesManagerDialog(ChartsTemplate.UserTemplates, this)) {
+				dialog.ShowDialog(this);
+			}
+		}
+
+		/// <summary>
+		/// The ways the Add button can place the entered expression besides the default one:
+		/// into pane number paneNumber as an overlay.
+		/// </summary>
+		private void OnAddOverlayMenuOption(int paneNumber) {
+			string newSymbolText = mySymbolEntryField.Text;
+			if (!InputValidator.UpdateValidateAndShowHint(myKit, ref newSymbolText, PreferWhat.Symbols, mySymbolEntryField.CurrentTextBox)) {
+				return;
+			}
+			if (mySymbolEntryField.Text != newSymbolText) {
+				mySymbolEntryField.Text = newSymbolText;
+			}
+			try {
+				SerializedSaveable package = CreateAndPackageLayerObjectFromExpression(newSymbolText,
+					myChartControl.Chart.GetPane(paneNumber).LayerGroup.GetGoodObjectColorWithAlternate(), ChartsTemplate.GetPlotStyleDefaults());
+				myChartControl.Chart.ExecuteAction(new AddNewObjectAsOverlayAction(myChartControl.Chart, package,
+					newSymbolText, paneNumber, true, myKit, myChartControl.Chart.TimeSeriesProperties));
+				mySymbolEntryField.SelectAll();
+			} catch (DalleZo.Avalanche.Expressions.ExpressionException ex) {
+				ToolbarAutoCompleteTextBox textBox = mySymbolEntryField.CurrentTextBox;
+				if (textBox != null) {
+					InputValidator.ShowHint(newSymbolText, ex.InputPosition.Column, ex.Message, true, textBox);
+				}
+			}
+		}
+
+		#endregion
+
+		#region Toolbar and menu enablements
+
+		internal void UpdateToolbarAndMenuEnablements() {
+			if (myChartControl != null) {
+				UpdateToolbarAndMenuEnablements(myChartControl.Chart);
+			}
+		}
+
+		/// <summary>
+		/// Brings buttons and menu entries in line with the chart's selection: the text field
+		/// decides Add, a replaceable selected object Change, the Delete key rules Delete, and the
+		/// selected object's colours, plot style and z-order the rest.
+		/// </summary>
+		internal void UpdateToolbarAndMenuEnablements(DalleZo.Avalanche.Charts.Chart chart) {
+			if (myProxies == null) {
+				return;
+			}
+			object selected = chart.SelectionManager.SelectedObject;
+			bool hasText = mySymbolEntryField.Text != null && mySymbolEntryField.Text.Trim().Length > 0;
+			LayerObject changeTarget = GetChangeTarget(chart);
+
+			myAddButton.Enabled = hasText;
+			myChangeButton.Enabled = hasText && changeTarget != null && !IsShownInSymbolTextBox(changeTarget);
+			myDeleteButton.Enabled = CanDelete(selected);
+			myBringToFrontButton.Enabled = CanBringToFront(selected);
+			myCompressButton.Enabled = chart.TimeScale.AverageBarWidth > 1;
+			myExpandButton.Enabled = true;
+			UpdateGoToLastTimeEnablement(chart);
+			myZoomOutButton.Enabled = chart.ZoomingManager.CanZoomOut;
+
+			LayerObject owner = LayerObjectFinder.GetMainLayerObject(selected, false);
+			PlotOwner plotOwner = owner as PlotOwner;
+			myPlotStyleButton.Enabled = plotOwner != null && plotOwner.CompatiblePlotStyles.Length > 1;
+
+			Colored colored = (selected is WithColored) ? ((WithColored) selected).Colored : selected as Colored;
+			myColorPicker.Enabled = colored != null && colored.IsColored;
+			if (myColorPicker.Enabled) {
+				myColorPicker.Color = colored.Color;
+			}
+			AlternateColored alternateColored = selected as AlternateColored;
+			myAlternateColorPicker.Enabled = alternateColored != null && alternateColored.IsAlternateColored;
+			if (myAlternateColorPicker.Enabled) {
+				myAlternateColorPicker.Color = alternateColored.AlternateColor;
+			}
+
+			if (myPropertiesMenuItem != null) {
+				myPropertiesMenuItem.Enabled = CreatePropertiesMenuItem(owner).Enabled;
+				myBringToFrontMenuItem.Enabled = myBringToFrontButton.Enabled;
+				myChangeLineWidthMenuItem.Enabled = selected is LineWidthConfigurablePlot;
+				myChangeLineStyleMenuItem.Enabled = selected is LineConfigurablePlot;
+				UpdateEditMenu();
+			}
+
+			UpdateAddAndChangeButtonFonts();
+		}
+
+		/// <summary>
+		/// Change is bold while enabled, Add only while Change is not.
+		/// </summary>
+		private void UpdateAddAndChangeButtonFonts() {
+			if (this.Font == null || myChangeButton.Font == null || myAddButton.Font == null) {
+				return;
+			}
+			if (myChangeButton.Font.Bold != myChangeButton.Enabled) {
+				myChangeButton.Font = new Font(this.Font, myChangeButton.Enabled ? FontStyle.Bold : FontStyle.Regular);
+			}
+			bool addBold = myAddButton.Enabled && !myChangeButton.Enabled;
+			if (myAddButton.Font.Bold != addBold) {
+				myAddButton.Font = new Font(this.Font, addBold ? FontStyle.Bold : FontStyle.Regular);
+			}
+		}
+
+		/// <summary>
+		/// Already on top: the last object of the top layer, the top layer of a scale's pane, the
+		/// last object of the time scale.
+		/// </summary>
+		private static bool CanBringToFront(object selected) {
+			if (selected is VisualObject) {
+				VisualObject vo = (VisualObject) selected;
+				Layer layer = vo.Owner.Layer;
+				if (layer == null) {
+					return false;
+				}
+				IList objects = layer.VisualObjects.Contains(vo) ? layer.VisualObjects : layer.VisualObjectsBelowGrid;
+				return layer.LayerGroup.TopLayer != layer || layer.GetObjectZOrderHeight(vo) != objects.Count - 1;
+			}
+			if (selected is ValueScale) {
+				ValueScale vs = (ValueScale) selected;
+				return vs.LayerGroup.TopLayer != vs.Layers[0];
+			}
+			if (selected is TimeScaleObject) {
+				TimeScaleObject tso = (TimeScaleObject) selected;
+				IList objects = tso.Owner.TimeScaleObjects;
+				return objects.IndexOf(tso) != objects.Count - 1;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The object the Change button replaces: the selected data source object, or the single
+		/// main one of a selected pane or scale.
+		/// </summary>
+		private static LayerObject GetChangeTarget(DalleZo.Avalanche.Charts.Chart chart) {
+			object selected = chart.SelectionManager.SelectedObject;
+			if (selected == null) {
+				return null;
+			}
+			LayerObject target = LayerObjectFinder.GetMainLayerObject(selected, false);
+			return target is ChartDataSourceProvider ? target : null;
+		}
+
+		private bool IsShownInSymbolTextBox(LayerObject layerObject) {
+			return mySymbolEntryField.Text.Trim() == GetSymbolTextBoxText(layerObject);
+		}
+
+		private static string GetSymbolTextBoxText(LayerObject layerObject) {
+			if (layerObject is Symbol && ((Symbol) layerObject).IsPlaceholder) {
+				return "";
+			}
+			return layerObject.GetLongName();
+		}
+
+		/// <summary>
+		/// Shows the name of the object the Change button would replace, ready to be typed over.
+		/// </summary>
+		internal void UpdateSymbolTextBox() {
+			if (myChartControl == null || mySymbolEntryField == null) {
+				return;
+			}
+			LayerObject target = GetChangeTarget(myChartControl.Chart);
+			if (target == null) {
+				return;
+			}
+			string text = GetSymbolTextBoxText(target);
+			if (mySymbolEntryField.Text != text) {
+				mySymbolEntryField.Text = text;
+			}
+			mySymbolEntryField.SelectAll();
+		}
+
+		private void OnSelectionChanged(object before, object after) {
+			UpdateToolbarAndMenuEnablements();
+			UpdateSymbolTextBox();
+		}
+
+		private void OnZoomHistoryChanged() {
+			if (myChartControl != null) {
+				OnZoomHistoryChanged(myChartControl.Chart);
+			}
+		}
+
+		private void OnZoomHistoryChanged(DalleZo.Avalanche.Charts.Chart chart) {
+			if (myZoomOutButton != null) {
+				myZoomOutButton.Enabled = chart.ZoomingManager.CanZoomOut;
+			}
+		}
+
+		/// <summary>
+		/// A plot asked to make its settings the default of its style; done through the undo
+		/// buffer.
+		/// </summary>
+		private void OnNewPlotStyleDefaultsSetRequested(PlotStyle plotStyle, AdditionalSettings settings) {
+			UndoBuffer.Get.Execute(new ChangePlotStyleDefaults(plotStyle, settings));
+		}
+
+		/// <summary>
+		/// Sources that use one of the changed templates take them up again.
+		/// </summary>
+		private void OnTimeTemplatesChanged(string[] changedTemplatesNames) {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				DalleZo.Avalanche.Charts.Chart chart = ((ChartTabPage) myTabs.TabPages[i]).ChartControl.Chart;
+				foreach (Pane pane in chart.Panes) {
+					foreach (Layer layer in pane.LayerGroup.Layers) {
+						foreach (LayerObject lo in layer.LayerObjects) {
+							ChartDataSourceProvider provider = lo as ChartDataSourceProvider;
+							if (provider == null) {
+								continue;
+							}
+							ChartDataSourceProxy proxy = provider.GetImbuedIdentity();
+							DalleZo.Avalanche.Charts.ChartDataSource inner = proxy.GetInner();
+							TimeTemplateUser user = inner as TimeTemplateUser;
+							if (user != null && user.TimeTemplate != null && Array.IndexOf(changedTemplatesNames, user.TimeTemplate) >= 0) {
+								user.SetTimeTemplate(user.TimeTemplate, myKit, chart.TimeSeriesProperties);
+							}
+							inner.DecrementRefCount();
+							proxy.DecrementRefCount();
+						}
+					}
+				}
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		/// <summary>
+		/// Repaints every pane of every tab, so that the axes follow the window's active state.
+		/// </summary>
+		private void TriggerLayerGroupsInvalidation() {
+			if (myTabs == null) {
+				return;
+			}
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				DalleZo.Avalanche.Charts.Chart chart = ((ChartTabPage) myTabs.TabPages[i]).ChartControl.Chart;
+				foreach (LayerGroup layerGroup in chart.LayerGroups) {
+					layerGroup.Invalidate();
+				}
+			}
+		}
+
+		#endregion
+
+		#region Toolbar handlers
+
+		/// <summary>
+		/// Replaces the object the selection names with the expression typed, keeping its colours.
+		/// </summary>
+		private void OnChangeButtonClicked(object sender, EventArgs e) {
+			LayerObject target = GetChangeTarget(myChartControl.Chart);
+			if (target == null) {
+				return;
+			}
+			string newSymbolText = mySymbolEntryField.Text;
+			bool invalid = !InputValidator.UpdateValidateAndShowHint(myKit, ref newSymbolText, PreferWhat.Symbols, mySymbolEntryField.CurrentTextBox);
+			if (mySymbolEntryField.Text != newSymbolText) {
+				mySymbolEntryField.Text = newSymbolText;
+			}
+			if (invalid) {
+				return;
+			}
+			VisualObject plot = target.GetVisualObjects().Length != 0 ? target.GetVisualObjects()[0] : null;
+			Color[] colors;
+			if (plot is Colored) {
+				colors = (plot is AlternateColored)
+					? new Color[] { ((Colored) plot).Color, ((AlternateColored) plot).AlternateColor }
+					: new Color[] { ((Colored) plot).Color };
+			} else {
+				colors = target.Layer.LayerGroup.GetGoodObjectColorWithAlternate();
+			}
+			try {
+				SerializedSaveable package = CreateAndPackageLayerObjectFromExpression(newSymbolText, colors, target, ChartsTemplate.GetPlotStyleDefaults());
+				myChartControl.Chart.ExecuteAction(new ReplaceObjectAction(target, package, myChartControl.Chart, true), target.Layer.ValueScale);
+				mySymbolEntryField.SelectAll();
+			} catch (DalleZo.Avalanche.Expressions.ExpressionException ex) {
+				ToolbarAutoCompleteTextBox textBox = mySymbolEntryField.CurrentTextBox;
+				if (textBox != null) {
+					InputValidator.ShowHint(newSymbolText, ex.InputPosition.Column, ex.Message, true, textBox);
+				}
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnDeleteButtonClicked(object sender, EventArgs e) {
+			DeleteobjectAction();
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnPlotStyleButtonPressed(object sender, EventArgs e) {
+			LayerObject owner = LayerObjectFinder.GetMainLayerObject(myChartControl.Chart.SelectionManager.SelectedObject, false);
+			MenuItem styles = CreateChangePlotStyleMenuItem(owner as PlotOwner);
+			ContextMenu menu = new ContextMenu();
+			foreach (MenuItem item in styles.MenuItems) {
+				menu.MenuItems.Add(item.CloneMenu());
+			}
+			ShowMenuUnderButton(menu, myPlotStyleButton);
+		}
+
+		private void OnNewColorPickerColor(object sender, Color newColor) {
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			Colored colored = (selected is WithColored) ? ((WithColored) selected).Colored : selected as Colored;
+			if (colored != null && colored.IsColored && colored.Color != newColor) {
+				UndoBuffer.Get.Execute(new ChangeColorAction(colored, newColor, colored.Color));
+			}
+		}
+
+		private void OnNewAlternateColorPickerColor(object sender, Color newColor) {
+			AlternateColored alternateColored = myChartControl.Chart.SelectionManager.SelectedObject as AlternateColored;
+			if (alternateColored != null && alternateColored.IsAlternateColored && alternateColored.AlternateColor != newColor) {
+				UndoBuffer.Get.Execute(new ChangeAlternateColorAction(alternateColored, newColor, alternateColored.AlternateColor));
+			}
+		}
+
+		private void OnCursorTrackButtonPressed(object sender, EventArgs e) {
+			ContextMenu menu = new ContextMenu();
+			FillTrackingMenu(menu.MenuItems);
+			ShowMenuUnderButton(menu, myCursorTrackButton);
+		}
+
+		/// <summary>
+		/// Opens the menu under the button's drop-down, or at the window's corner while the button
+		/// is on no toolbar.
+		/// </summary>
+		private void ShowMenuUnderButton(ContextMenu menu, ToolbarDropDownButtonProxy button) {
+			ToolbarDropDownButton current = button.CurrentDropDownButton;
+			if (current != null && current.Parent != null) {
+				Rectangle onScreen = current.Parent.RectangleToScreen(current.Bounds);
+				Rectangle inWindow = this.RectangleToClient(onScreen);
+				menu.Show(this, new Point(inWindow.Left, inWindow.Bottom));
+			} else {
+				menu.Show(this, new Point(0, 0));
+			}
+		}
+
+		#endregion
+
+		#region Keyboard on the chart
+
+		/// <summary>
+		/// The window's key bindings reach the chart through the tool; a letter or digit typed on
+		/// the chart starts symbol entry in the toolbar field.
+		/// </summary>
+		private void AddEvents(ChartTool tool) {
+			tool.KeyDownLayerGroup += new KeyLayerGroupHandler(OnLayerGroupKeyDown);
+			tool.KeyUpLayerGroup += new KeyLayerGroupHandler(OnLayerGroupKeyUp);
+			tool.KeyPressLayerGroup += new KeyPressLayerGroupHandler(OnLayerGroupKeyPress);
+			tool.IsLayerGroupInputKeyEvent += new IsLayerGroupInputKeyHandler(OnIsLayerGroupInputKey);
+			tool.IsLayerGroupInputCharEvent += new IsLayerGroupInputCharHandler(OnIsLayerGroupInputSymbolChar);
+			tool.KeyDownValueScale += new KeyValueScaleHandler(OnValueScaleKeyDown);
+			tool.KeyUpValueScale += new KeyValueScaleHandler(OnValueScaleKeyUp);
+			tool.KeyPressValueScale += new KeyPressValueScaleHandler(OnValueScaleKeyPress);
+			tool.IsValueScaleInputKeyEvent += new IsValueScaleInputKeyHandler(OnIsValueScaleInputKey);
+			tool.IsValueScaleInputCharEvent += new IsValueScaleInputCharHandler(OnIsValueScaleInputSymbolChar);
+			tool.KeyDownTimeScale += new KeyTimeScaleHandler(OnTimeScaleKeyDown);
+			tool.KeyUpTimeScale += new KeyTimeScaleHandler(OnTimeScaleKeyUp);
+			tool.KeyPressTimeScale += new KeyPressTimeScaleHandler(OnTimeScaleKeyPress);
+			tool.IsTimeScaleInputKeyEvent += new IsTimeScaleInputKeyHandler(OnIsTimeScaleInputKey);
+			tool.IsTimeScaleInputCharEvent += new IsTimeScaleInputCharHandler(OnIsTimeScaleInputSymbolChar);
+		}
+
+		private void RemoveEvents(ChartTool tool) {
+			tool.KeyDownLayerGroup -= new KeyLayerGroupHandler(OnLayerGroupKeyDown);
+			tool.KeyUpLayerGroup -= new KeyLayerGroupHandler(OnLayerGroupKeyUp);
+			tool.KeyPressLayerGroup -= new KeyPressLayerGroupHandler(OnLayerGroupKeyPress);
+			tool.IsLayerGroupInputKeyEvent -= new IsLayerGroupInputKeyHandler(OnIsLayerGroupInputKey);
+			tool.IsLayerGroupInputCharEvent -= new IsLayerGroupInputCharHandler(OnIsLayerGroupInputSymbolChar);
+			tool.KeyDownValueScale -= new KeyValueScaleHandler(OnValueScaleKeyDown);
+			tool.KeyUpValueScale -= new KeyValueScaleHandler(OnValueScaleKeyUp);
+			tool.KeyPressValueScale -= new KeyPressValueScaleHandler(OnValueScaleKeyPress);
+			tool.IsValueScaleInputKeyEvent -= new IsValueScaleInputKeyHandler(OnIsValueScaleInputKey);
+			tool.IsValueScaleInputCharEvent -= new IsValueScaleInputCharHandler(OnIsValueScaleInputSymbolChar);
+			tool.KeyDownTimeScale -= new KeyTimeScaleHandler(OnTimeScaleKeyDown);
+			tool.KeyUpTimeScale -= new KeyTimeScaleHandler(OnTimeScaleKeyUp);
+			tool.KeyPressTimeScale -= new KeyPressTimeScaleHandler(OnTimeScaleKeyPress);
+			tool.IsTimeScaleInputKeyEvent -= new IsTimeScaleInputKeyHandler(OnIsTimeScaleInputKey);
+			tool.IsTimeScaleInputCharEvent -= new IsTimeScaleInputCharHandler(OnIsTimeScaleInputSymbolChar);
+		}
+
+		/// <summary>
+		/// Characters that begin a symbol or an expression.
+		/// </summary>
+		private static bool IsSymbolStartChar(char c) {
+			return char.IsLetterOrDigit(c) || c == '=' || c == '$' || c == '#' || c == '@' || c == '.';
+		}
+
+		private void ProcessKeyDown(KeyEventArgs e) {
+			if (!e.Handled && myKbdMapper != null && myKbdMapper.ProcessKeyDown(e.KeyData)) {
+				e.Handled = true;
+			}
+		}
+
+		private void ProcessKeyUp(KeyEventArgs e) {
+			if (!e.Handled && myKbdMapper != null && myKbdMapper.ProcessKeyUp(e.KeyData)) {
+				e.Handled = true;
+			}
+		}
+
+		/// <summary>
+		/// A bound character runs its action; a symbol character goes to the symbol field, which
+		/// Escape leaves again for the component remembered by the caller.
+		/// </summary>
+		private bool ProcessKeyPress(KeyPressEventArgs e) {
+			if (e.Handled) {
+				return false;
+			}
+			if (myKbdMapper != null && myKbdMapper.ProcessKeyPress(e.KeyChar)) {
+				e.Handled = true;
+				return true;
+			}
+			if (IsSymbolStartChar(e.KeyChar) && mySymbolEntryField != null) {
+				mySymbolEntryField.Focus();
+				mySymbolEntryField.ForceKey(e.KeyChar);
+				e.Handled = true;
+				return true;
+			}
+			return false;
+		}
+
+		private bool IsInputKey(Keys key) {
+			return myKbdMapper != null && myKbdMapper.IsInputKey(key);
+		}
+
+		private bool IsInputSymbolChar(char c) {
+			return (myKbdMapper != null && myKbdMapper.IsInputChar(c)) || IsSymbolStartChar(c);
+		}
+
+		private void OnLayerGroupKeyDown(LayerGroup layerGroup, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnLayerGroupKeyUp(LayerGroup layerGroup, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnLayerGroupKeyPress(LayerGroup layerGroup, KeyPressEventArgs e) {
+			if (ProcessKeyPress(e)) {
+				myLGroup = layerGroup;
+			}
+		}
+		private void OnIsLayerGroupInputKey(LayerGroup layerGroup, Keys key, ref IsInputKeyData isInputKey) {
+			if (IsInputKey(key)) {
+				isInputKey.Set();
+			}
+		}
+		private void OnIsLayerGroupInputSymbolChar(LayerGroup layerGroup, char c, ref IsInputKeyData isInputKey) {
+			if (IsInputSymbolChar(c)) {
+				isInputKey.Set();
+			}
+		}
+
+		private void OnValueScaleKeyDown(ValueScale valueScale, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnValueScaleKeyUp(ValueScale valueScale, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnValueScaleKeyPress(ValueScale valueScale, KeyPressEventArgs e) {
+			if (ProcessKeyPress(e)) {
+				myVScale = valueScale;
+			}
+		}
+		private void OnIsValueScaleInputKey(ValueScale valueScale, Keys key, ref IsInputKeyData isInputKey) {
+			if (IsInputKey(key)) {
+				isInputKey.Set();
+			}
+		}
+		private void OnIsValueScaleInputSymbolChar(ValueScale valueScale, char c, ref IsInputKeyData isInputKey) {
+			if (IsInputSymbolChar(c)) {
+				isInputKey.Set();
+			}
+		}
+
+		private void OnTimeScaleKeyDown(TimeScale timeScale, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnTimeScaleKeyUp(TimeScale timeScale, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnTimeScaleKeyPress(TimeScale timeScale, KeyPressEventArgs e) {
+			if (ProcessKeyPress(e)) {
+				myTScale = timeScale;
+			}
+		}
+		private void OnIsTimeScaleInputKey(TimeScale timeScale, Keys key, ref IsInputKeyData isInputKey) {
+			if (IsInputKey(key)) {
+				isInputKey.Set();
+			}
+		}
+		private void OnIsTimeScaleInputSymbolChar(TimeScale timeScale, char c, ref IsInputKeyData isInputKey) {
+			if (IsInputSymbolChar(c)) {
+				isInputKey.Set();
+			}
+		}
+
+		#endregion
+
+		#region Tracking
+
+		public void InitDefaultTracking(DefaultTracking defaultTracking) {
+			myDefaultTracking = defaultTracking;
+			switch (defaultTracking) {
+				case DefaultTracking.DataOnly:
+					StartDataInfoOnlyTracking();
+					break;
+				case DefaultTracking.Bar:
+					StartBarTracking();
+					break;
+				case DefaultTracking.Cross:
+					StartSimpleTracking();
+					break;
+				case DefaultTracking.Sticky:
+					StartStickyTracking();
+					break;
+				case DefaultTracking.Global:
+					if (ourGlobalData == null) {
+						ourGlobalData = new DataInfoToolData();
+					}
+					StartPageWideTracking(ourGlobalData);
+					break;
+				default:
+					break;
+			}
+		}
+
+		/// <summary>
+		/// The tracking choices, the one in use checked.
+		/// </summary>
+		private void FillTrackingMenu(Menu.MenuItemCollection menuItems) {
+			ChartTool tool = myChartControl.Chart.ChartTool;
+			DataInfoTool infoTool = tool as DataInfoTool;
+			AddTrackingItem(menuItems, "No Tracking", new EventHandler(OnNoTrackingChosen), infoTool == null);
+			AddTrackingItem(menuItems, "Data Only", new EventHandler(OnDataInfoOnlyTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.None);
+			AddTrackingItem(menuItems, "Bar Tracking", new EventHandler(OnBarTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.Bar);
+			AddTrackingItem(menuItems, "Cross Tracking", new EventHandler(OnSimpleTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.All);
+			AddTrackingItem(menuItems, "Sticky Tracking", new EventHandler(OnStickyTracking),
+				infoTool != null && infoTool.IsSticky && !IsGlobalTracking(tool));
+			AddTrackingItem(menuItems, "Page-Wide Tracking", new EventHandler(OnGlobalTracking), IsGlobalTracking(tool));
+		}
+
+		private static void AddTrackingItem(Menu.MenuItemCollection menuItems, string text, EventHandler handler, bool isChecked) {
+			MenuItem item = new MenuItemWithErrorHandling(text, handler);
+			item.RadioCheck = true;
+			item.Checked = isChecked;
+			menuItems.Add(item);
+		}
+
+		private bool IsGlobalTracking(ChartTool tool) {
+			return tool != null && tool.CreatorType == typeof(PageWideTrackingToolTemplate);
+		}
+
+		private void CallForAllPeerCharts(VoidFunction f) {
+			if (this.Parent == null) {
+				f();
+				return;
+			}
+			foreach (Control c in this.Parent.Controls) {
+				ChartWindow peer = c as ChartWindow;
+				if (peer != null && peer.Visible && !peer.IsDisposed) {
+					f.Method.Invoke(peer, null);
+				}
+			}
+		}
+
+		private void StartTracking(DataInfoMode mode) {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+				chartControl.Chart.ChartTool = new DataInfoTool(chartControl.Chart, new DataInfoToolData(), false, false, true,
+					new VoidFunction(OnNoTracking), mode, new SelectionTool(chartControl.Chart), true);
+				chartControl.Chart.ChartTool.OnContainerWindowActivated();
+			}
+		}
+
+		private void StartSimpleTracking() { StartTracking(DataInfoMode.All); }
+		private void StartBarTracking() { StartTracking(DataInfoMode.Bar); }
+		private void StartDataInfoOnlyTracking() { StartTracking(DataInfoMode.None); }
+
+		private void OnSimpleTracking(object sender, EventArgs args) {
+			CallForAllPeerCharts(new VoidFunction(StartSimpleTracking));
+		}
+
+		private void OnBarTracking(object sender, EventArgs args) {
+			CallForAllPeerCharts(new VoidFunction(StartBarTracking));
+		}
+
+		private void OnDataInfoOnlyTracking(object sender, EventArgs args) {
+			CallForAllPeerCharts(new VoidFunction(StartDataInfoOnlyTracking));
+		}
+
+		private void StartStickyTracking() {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+				DataInfoTool tool = new DataInfoTool(chartControl.Chart, new DataInfoToolData(), true, false, false,
+					new VoidFunction(SetSelectionTool), DataInfoMode.All, new ChartScalingTool(chartControl.Chart), false);
+				tool.CreatorType = typeof(StickyTrackingToolTemplate);
+				chartControl.Chart.ChartTool = tool;
+			}
+		}
+
+		private void OnStickyTracking(object sender, EventArgs args) {
+			CallForAllPeerCharts(new VoidFunction(StartStickyTracking));
+		}
+
+		/// <summary>
+		/// Ends the tracking of every tab of every chart window.
+		/// </summary>
+		private void OnNoTracking() {
+			CallForAllPeerCharts(new VoidFunction(StopTracking));
+		}
+
+		private void OnNoTrackingChosen(object sender, EventArgs args) {
+			OnNoTracking();
+		}
+
+		private void SetSelectionTool() {
+			SetSelectionTool(myChartControl);
+		}
+
+		private void SetSelectionTool(ChartControl chartControl) {
+			SelectionTool selectionTool = new SelectionTool(chartControl.Chart);
+			selectionTool.CreatorType = typeof(SelectionToolTemplate);
+			chartControl.Chart.ChartTool = selectionTool;
+		}
+
+		private void SetSelectionToolInAllTabs() {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				SetSelectionTool(((ChartTabPage) myTabs.TabPages[i]).ChartControl);
+			}
+		}
+
+		private void StopTracking() {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+				if (chartControl.Chart.ChartTool is DataInfoTool) {
+					SetSelectionTool(chartControl);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Stops the tracking of the other chart windows, so that this one can take it over
+		/// without the windows calling each other in a loop.
+		/// </summary>
+		private void TurnOffTrackingInAllOtherPeers() {
+			if (this.Parent == null || this.Parent.Controls == null) {
+				return;
+			}
+			foreach (Control c in this.Parent.Controls) {
+				ChartWindow peer = c as ChartWindow;
+				if (peer != null && peer != this && peer.Visible && !peer.IsDisposed) {
+					peer.StopTracking();
+				}
+			}
+		}
+
+		/// <summary>
+		/// One cursor for all visible chart windows: they share one set of tracking data.
+		/// </summary>
+		private void OnGlobalTracking(object sender, EventArgs args) {
+			ourGlobalData = new DataInfoToolData();
+			if (this.Parent == null) {
+				StartPageWideTracking(ourGlobalData);
+				return;
+			}
+			foreach (Control c in this.Parent.Controls) {
+				ChartWindow peer = c as ChartWindow;
+				if (peer != null && peer.Visible && !peer.IsDisposed) {
+					peer.StartPageWideTracking(ourGlobalData);
+				}
+			}
+		}
+
+		public void StartPageWideTracking(DataInfoToolData sharedData) {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+				DataInfoTool tool = new DataInfoTool(chartControl.Chart, sharedData, true, true, false,
+					new VoidFunction(SetSelectionToolInAllTabs), DataInfoMode.All, new ChartScalingTool(chartControl.Chart), false);
+				tool.CreatorType = typeof(PageWideTrackingToolTemplate);
+				chartControl.Chart.ChartTool = tool;
+			}
+		}
+
+		public void StopPageWideTracking() {
+			myInStopPageWideTracking = true;
+			try {
+				for (int i = 0; i < myTabs.TabPages.Count; i++) {
+					ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+					SelectionTool selectionTool = new SelectionTool(chartControl.Chart.SelectionManager, chartControl.Chart);
+					selectionTool.CreatorType = typeof(SelectionToolTemplate);
+					chartControl.Chart.ChartTool = selectionTool;
+				}
+			} finally {
+				myInStopPageWideTracking = false;
+			}
+		}
+
+		#endregion
+
+		#region Symbols, studies and properties
+
+		private ReplacableSymbolDomObject[] FindReplacableSymbolDomObjects() {
+			ArrayList found = new ArrayList();
+			FindReplacableSymbolDomObjects(found, myChartControl.Chart);
+			return (ReplacableSymbolDomObject[]) found.ToArray(typeof(ReplacableSymbolDomObject));
+		}
+
+		private void FindReplacableSymbolDomObjects(ArrayList found, DomObject target) {
+			if (target is ReplacableSymbolDomObject && !found.Contains(target)) {
+				found.Add(target);
+			}
+			if (target is DomObjectContainer) {
+				SimpleDomObjectCollection collection = new SimpleDomObjectCollection();
+				((DomObjectContainer) target).GetDomSubObjects(collection);
+				foreach (DomObject o in collection.SubObjects) {
+					FindReplacableSymbolDomObjects(found, o);
+				}
+			}
+		}
+
+		private ReplacableSymbolDomObject[] FilterObjectsBySymbol(ReplacableSymbolDomObject[] objects, SymbolName symbol) {
+			ArrayList matching = new ArrayList();
+			foreach (ReplacableSymbolDomObject o in objects) {
+				if (o.SymbolName == symbol) {
+					matching.Add(o);
+				}
+			}
+			return (ReplacableSymbolDomObject[]) matching.ToArray(typeof(ReplacableSymbolDomObject));
+		}
+
+		/// <summary>
+		/// Most recent first, each name once, at most RecentStudiesHistory names.
+		/// </summary>
+		private static void AddNameToRecentStudies(string name) {
+			if (ourRecentStudies.Contains(name)) {
+				ourRecentStudies.Remove(name);
+			}
+			ourRecentStudies.Insert(0, name);
+			if (ourRecentStudies.Count > RecentStudiesHistory) {
+				ourRecentStudies.RemoveAt(RecentStudiesHistory);
+			}
+		}
+
+		public ChartsProperties GetProperties() {
+			ChartsProperties properties = new ChartsProperties();
+			properties.GetFromChartColors(myChartControl.ChartColors);
+			properties.ShowingTabs = ShowingTabs;
+			properties.ShowSymbolDescriptions = myChartControl.Chart.ShowSymbolDescriptions;
+			properties.SimpleStudyHeaders = myChartControl.Chart.AbbreviateHeaderText;
+			return properties;
+		}
+
+		/// <summary>
+		/// Puts the settings on every tab; false, with nothing changed, when the window has them
+		/// already.
+		/// </summary>
+		public bool SetProperties(ChartsProperties properties) {
+			if (GetProperties().Equals(properties)) {
+				return false;
+			}
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				ChartControl chartControl = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+				properties.SetToChartColors(chartControl.ChartColors);
+				chartControl.Chart.ShowingHeaders = properties.ShowingHeaders;
+				chartControl.Chart.ShowSymbolDescriptions = properties.ShowSymbolDescriptions;
+				chartControl.Chart.AbbreviateHeaderText = properties.SimpleStudyHeaders;
+				chartControl.Invalidate(true);
+			}
+			ShowingTabs = properties.ShowingTabs;
+			return true;
+		}
+
+		public bool ApplyProperties(ChartsProperties properties) {
+			return SetProperties(properties);
+		}
+
+		#endregion
+
+		#region Templates
+
+		/// <summary>
+		/// Builds a chart control from the template's aggregation and chart, with this window's
+		/// kit.
+		/// </summary>
+		internal ChartControl CreateChartControlFromUserTemplate(UserTemplate template) {
+			IDictionary context = myChartControl.Chart.CreateContext();
+			XmlTextReader reader = new XmlTextReader(new StringReader(template.HierarchicalPart));
+			reader.XmlResolver = null;
+			Param.Check(reader.Read());
+			using (XmlReadBlock block = new XmlReadBlock(reader, "ChartPageData")) {
+				Aggregation aggregation = new Aggregation(reader);
+				MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(template.GraphPart));
+				System.Runtime.Serialization.IFormatter formatter = new DalleZo.Serialization.CleanXml.CleanXmlFormatter();
+				System.Runtime.Serialization.ISurrogateSelector eventsSelector = new NonSerializedEventsSurrogateSelector();
+				System.Runtime.Serialization.ISurrogateSelector refCountedSelector = new RefCountedSurrogateSelector();
+				refCountedSelector.ChainSelector(eventsSelector);
+				formatter.SurrogateSelector = refCountedSelector;
+				SimpleTimeSeriesProperties properties = new SimpleTimeSeriesProperties(aggregation);
+				context["TimeSeriesProperties"] = properties;
+				formatter.Context = new System.Runtime.Serialization.StreamingContext(System.Runtime.Serialization.StreamingContextStates.All, context);
+				object[] graphs = (object[]) formatter.Deserialize(stream);
+				stream.Close();
+				IdToObjectMap map = new ObjectToIdAndBackMapImpl(graphs);
+				ChartControl chartControl = new ChartControl(myKit, reader, map, properties);
+				UndoBuffer.Get.ReturnReadFormatter(formatter);
+				chartControl.Dock = DockStyle.Fill;
+				return chartControl;
+			}
+		}
+
+		/// <summary>
+		/// Stores the selected tab's aggregation and chart, with a small preview, as a user
+		/// template. Symbols named placeholderSymbolName are stored as placeholders, which a chart
+		/// made from the template asks to be filled in.
+		/// </summary>
+		public void SaveCurrentWindowAsTemplate(string templateName, string placeholderSymbolName) {
+			DalleZo.Avalanche.Charts.Chart chart = myChartControl.Chart;
+			ArrayList placeholderIdentities = new ArrayList();
+			ArrayList originalSources = new ArrayList();
+			if (placeholderSymbolName != null) {
+				foreach (Pane pane in chart.Panes) {
+					foreach (Layer layer in pane.LayerGroup.Layers) {
+						foreach (LayerObject lo in layer.LayerObjects) {
+							Symbol symbol = lo as Symbol;
+							if (symbol != null && !symbol.IsPlaceholder && symbol.SymbolName.Normalized == placeholderSymbolName) {
+								ChartDataSourceProxy identity = symbol.GetImbuedIdentity();
+								originalSources.Add(identity.GetInner());
+								identity.SetTo(new PlaceholderChartDataSource(myKit, chart.TimeSeriesProperties));
+								placeholderIdentities.Add(identity);
+							}
+						}
+					}
+				}
+			}
+			SerializedSaveable page;
+			try {
+				page = SaveableSerializer.Serialize(new Saveable[] { chart.TimeSeriesProperties.Aggregation, chart }, "ChartPageData");
+			} finally {
+				for (int i = 0; i < placeholderIdentities.Count; i++) {
+					ChartDataSourceProxy identity = (ChartDataSourceProxy) placeholderIdentities[i];
+					DalleZo.Avalanche.Charts.ChartDataSource original = (DalleZo.Avalanche.Charts.ChartDataSource) originalSources[i];
+					identity.SetTo(original);
+					original.DecrementRefCount();
+					identity.DecrementRefCount();
+				}
+			}
+			UserTemplate template = new UserTemplate(page.HierarchicalPart, page.GraphPart, GenerateThumbnailImage());
+			if (ChartsTemplate.UserTemplates.ContainsKey(templateName)) {
+				UndoBuffer.Get.BeginCompositeAction("Replace Charts Template");
+				UndoBuffer.Get.Execute(new ChartsTemplate.DeleteTemplateAction(templateName));
+				UndoBuffer.Get.Execute(new ChartsTemplate.AddTemplateAction(templateName, template));
+				UndoBuffer.Get.EndCompositeAction();
+			} else {
+				UndoBuffer.Get.Execute(new ChartsTemplate.AddTemplateAction(templateName, template));
+			}
+		}
+
+		/// <summary>
+		/// A square snapshot of the selected chart scaled into 128 by 128 pixels.
+		/// </summary>
+		private Bitmap GenerateThumbnailImage() {
+			ChartControl chartControl = myChartControl;
+			SuspendLayout();
+			Size originalSize = chartControl.Size;
+			int side = Math.Min(Math.Max(chartControl.Width, 1), 400);
+			chartControl.Size = new Size(side, side);
+			Bitmap snapshot = DalleZo.Windows.Forms.Utility.FormBitmap.GetClientArea(chartControl);
+			chartControl.Size = originalSize;
+			ResumeLayout(false);
+
+			Bitmap thumbnail = new Bitmap(128, 128);
+			using (Graphics g = Graphics.FromImage(thumbnail)) {
+				g.InterpolationMode = InterpolationMode.High;
+				g.Clear(Color.FromArgb(0, Color.White));
+				int width = 128;
+				int height = 128;
+				if (snapshot.Height > snapshot.Width) {
+					width = Math.Max(1, Math.Min(128, height * snapshot.Width / snapshot.Height));
+				} else {
+					height = Math.Max(1, Math.Min(128, width * snapshot.Height / snapshot.Width));
+				}
+				g.DrawImage(snapshot, (128 - width) / 2, (128 - height) / 2, width, height);
+			}
+			snapshot.Dispose();
+			return thumbnail;
+		}
+
+		/// <summary>
+		/// Puts the named user template on the selected tab, as one undoable step.
+		/// </summary>
+		public void ApplyTemplate(string templateName) {
+			UndoBuffer.Get.Execute(new ApplyTemplateToCurrentTabAction(this, templateName));
+		}
+
+		/// <summary>
+		/// A window opened from a template starts with it, outside the undo history.
+		/// </summary>
+		public void ApplyTemplateToNewWindow(string templateName) {
+			UserTemplate template = ChartsTemplate.UserTemplates[templateName] as UserTemplate;
+			if (template != null) {
+				ReplaceCurrentWithChartControl(CreateChartControlFromUserTemplate(template));
+				UpdateToolbarAndMenuEnablements();
+			}
+		}
+
+		#endregion
+
+		#region Workspace, DOM and printing
+
+		/// <summary>
+		/// Once in a workspace the first pane is selected, after the current message.
+		/// </summary>
+		public void AddedToWorkspace() {
+			MessageQueuePoster.Post(new VoidFunction(SelectFirstLayerGroupLater));
+		}
+
+		public void GetDomSubObjects(DomObjectCollection collection) {
+			for (int i = 0; i < myTabs.TabPages.Count; i++) {
+				collection.Add("Chart" + i, ((ChartTabPage) myTabs.TabPages[i]).ChartControl.Chart);
+			}
+		}
+
+		public bool HasDataToPrint(WSPrintFlags wsPrintFlags) {
+			return myChartControl != null;
+		}
+
+		/// <summary>
+		/// Holds the series, formats and time zones of the selected chart's sources for the
+		/// print, so that every page comes from the same data.
+		/// </summary>
+		public void CreateSnapshot(WSPrintFlags wsPrintFlags) {
+			DropSnapshot();
+			ArrayList statuses = new ArrayList();
+			ArrayList series = new ArrayList();
+			ArrayList offsets = new ArrayList();
+			ArrayList formats = new ArrayList();
+			foreach (Pane pane in myChartControl.Chart.Panes) {
+				foreach (Layer layer in pane.LayerGroup.Layers) {
+					foreach (LayerObject lo in layer.LayerObjects) {
+						ChartDataSourceProvider provider = lo as ChartDataSourceProvider;
+						if (provider == null) {
+							continue;
+						}
+						ChartDataSourceProxy identity = provider.GetImbuedIdentity();
+						TimeSeries ts = identity.GetTimeSeries();
+						LiveFormatDef format = identity.GetFormatDef();
+						TimeZoneOffset offset = identity.GetTimeZoneOffset();
+						identity.DecrementRefCount();
+						CompositeStatus status = new CompositeStatus();
+						status.Add(ts, format, offset);
+						statuses.Add(status);
+						series.Add(ts);
+						formats.Add(format);
+						offsets.Add(offset);
+					}
+				}
+			}
+			myPrintingCompositeStatuses = (CompositeStatus[]) statuses.ToArray(typeof(CompositeStatus));
+			myPrintingTimeSeries = (TimeSeries[]) series.ToArray(typeof(TimeSeries));
+			myPrintingLiveFormatDefs = (LiveFormatDef[]) formats.ToArray(typeof(LiveFormatDef));
+			myPrintingTimeZoneOffsets = (TimeZoneOffset[]) offsets.ToArray(typeof(TimeZoneOffset));
+		}
+
+		public void DropSnapshot() {
+			if (myPrintingTimeSeries == null) {
+				return;
+			}
+			for (int i = 0; i < myPrintingTimeSeries.Length; i++) {
+				myPrintingCompositeStatuses[i].RemoveAll();
+				myPrintingTimeSeries[i].DecrementRefCount();
+				myPrintingLiveFormatDefs[i].DecrementRefCount();
+				myPrintingTimeZoneOffsets[i].DecrementRefCount();
+			}
+			myPrintingCompositeStatuses = null;
+			myPrintingTimeSeries = null;
+			myPrintingLiveFormatDefs = null;
+			myPrintingTimeZoneOffsets = null;
+		}
+
+		public void BeginPrint(WSPrintEventArgs e) {
+		}
+
+		/// <summary>
+		/// The selected chart on one page: laid out anew in the page's margins and drawn component
+		/// by component.
+		/// </summary>
+		public void PrintPage(WSPrintPageEventArgs e) {
+			DalleZo.Avalanche.Charts.Chart chart = myChartControl.Chart;
+			Graphics g = e.Graphics;
+			Rectangle margins = e.MarginBounds;
+			PrintRenderingContext context = new PrintRenderingContext(g.DpiX, g.DpiY, margins);
+			context.IsForcedBW = e.IsForcedBW;
+			context.SetBounds(chart, 0, 0, margins.Width, margins.Height);
+			context.SetVisible(chart, true);
+			chart.DoLayoutWithChildren(g, context);
+
+			GraphicsState state = g.Save();
+			g.TranslateTransform(margins.X, margins.Y);
+			g.SetClip(new Rectangle(0, 0, margins.Width, margins.Height));
+			chart.Render(g, context);
+			g.Restore(state);
+
+			foreach (ChartingComponent component in chart.GetAllChartingComponents()) {
+				if (!context.IsVisible(component)) {
+					continue;
+				}
+				Rectangle bounds = context.GetAbsolutePosition(component);
+				state = g.Save();
+				g.TranslateTransform(margins.X + bounds.X, margins.Y + bounds.Y);
+				g.SetClip(new Rectangle(0, 0, bounds.Width, bounds.Height));
+				component.Render(g, context);
+				g.Restore(state);
+			}
+			e.HasMorePages = false;
+		}
+
+		public void EndPrint(WSPrintEventArgs e) {
+		}
+
+		/// <summary>
+		/// The window's caption on the left, the tab's title on the right.
+		/// </summary>
+		public string PrintHeaderText(PrintHeaderTextPosition position) {
+			switch (position) {
+				case PrintHeaderTextPosition.Left:
+					return Caption;
+				case PrintHeaderTextPosition.Right:
+					return myTabs.SelectedTab == null ? "" : myTabs.SelectedTab.Title;
+				default:
+					return "";
+			}
+		}
+
+		#endregion
+
+		#endregion
+
 	}
 }

@@ -227,7 +227,7 @@ namespace Avalanche.Application.Charts
 	
 				ChartControl[] chartControls = new ChartControl[numTabs];
 				String[] tabNames = new String[numTabs];
-				IDictionary dict = new Hashtable(xmlFormatter.Context.Context);
+				IDictionary dict = new Hashtable((IDictionary)xmlFormatter.Context.Context);
 				Kit kit = (Kit)dict[typeof(Kit)];
 				Param.Check(kit != null);
 
@@ -341,7 +341,7 @@ namespace Avalanche.Application.Charts
 					s.ChainSelector(nonSerializedSelector);
 					formatter.SurrogateSelector = s;
 
-					IDictionary dict = new Hashtable(((Formatter)xmlFormatter).Context.Context);
+					IDictionary dict = new Hashtable((IDictionary)((Formatter)xmlFormatter).Context.Context);
 					SimpleTimeSeriesProperties tsProperties = new SimpleTimeSeriesProperties(aggregation);
 					dict.Add("TimeSeriesProperties", tsProperties);
 					dict["StudyTemplates"] = StudyTemplates;

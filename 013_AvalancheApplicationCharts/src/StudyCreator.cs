@@ -68,6 +68,9 @@ namespace Avalanche.Application.Charts {
         /// Places all new studies in a separate pane.
         /// </summary>
         AllToSeparatePane,
-        OverlayAllNewLayers
+        OverlayAllNewLayers,
+        COMMON_PANE = OverlayAll,
+        NEW_PANE = AllToSeparatePane,
+        NEW_SCALE = OverlayAllNewLayers
     }
 }

@@ -66,9 +66,9 @@ namespace Avalanche.Application.Charts
 		{
 			switch (myStudyTemplate.StudyPlacement)
 			{
-				case StudyPlacement.OverlayAll:
+				case StudyPlacement.Overlay:
 					return StudyPlacement2.OverlayAll;
-				case StudyPlacement.OverlayAllNewLayers:
+				case StudyPlacement.OverlayNewLayer:
 					return StudyPlacement2.OverlayAllNewLayers;
 				case StudyPlacement.SeparatePane:
 					return StudyPlacement2.AllToSeparatePane;

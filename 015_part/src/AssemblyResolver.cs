@@ -45,6 +45,30 @@ internal static partial class AssemblyResolver
 
     #endregion
 
+    #region Private Methods
+
+    /// <summary>
+    /// Looks for the requested assembly's file in the binding directories, in the order they
+    /// were added; returns null when none holds it.
+    /// </summary>
+    private static Assembly assemblyResolveEventHandler(object sender, ResolveEventArgs args)
+    {
+        string fileName = new AssemblyName(args.Name).Name + ".dll";
+        foreach (string directory in m_bindingDirectories)
+        {
+            if (directory == null)
+                continue;
+            string path = Path.Combine(directory, fileName);
+            if (File.Exists(path))
+            {
+                return Assembly.LoadFrom(path);
+            }
+        }
+        return null;
+    }
+
+    #endregion
+
     #region Private Fields
 
     private static List<string> m_bindingDirectories;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Forms;
-using DalleZo.Avalanche.Client.Shared;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche;
 
@@ -1146,7 +1145,7 @@ namespace DataExport
 				mySymbolOrForexLists = new LiveSymbolOrForexList[myCategories.Length];
 				for(int i=0; i<myCategories.Length; i++)
 				{
-					if(myCategories[i].SymbolType.TypeCode == SymbolTypeCode.SymbolForex)
+					if(myCategories[i].SymbolType.TypeCode == DalleZo.Avalanche.SymbolType.FOREX)
 						mySymbolOrForexLists[i] = new LiveSymbolOrForexList(myCategories[i].GetForexes());
 					else
 						mySymbolOrForexLists[i] = new LiveSymbolOrForexList(myCategories[i].GetSymbols(/*excExp*/!myIncludeExpired));

@@ -9,14 +9,9 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Utility.Expressions;
 using DalleZo.Avalanche.SymbolChoice;
-using DalleZo.Utility.Detect;
-using DalleZo.Avalanche.Realtime;
 using DalleZo.Windows.Forms;
 using DalleZo.Utility;
-using DalleZo.Utility.Dump;
-using DalleZo.Windows.Forms.Form;
 using AvalancheResources;
 #endregion Using Directives
 
@@ -217,8 +212,8 @@ namespace DataExport
 			this.chkExpiredContracts = new System.Windows.Forms.CheckBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.cbTimeDisplayZone = new System.Windows.Forms.ComboBox();
-			this.cbOutputPath = new DalleZo.Windows.Forms.LruListComboBox();
-			this.cbSymbols = new DalleZo.Windows.Forms.LruListComboBox();
+			this.cbOutputPath = new LruListComboBox();
+			this.cbSymbols = new LruListComboBox();
 			((System.ComponentModel.ISupportInitialize)(this.nudMinutesPerBar)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.nudNumberOfRecords)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.nudNumberOfDays)).BeginInit();

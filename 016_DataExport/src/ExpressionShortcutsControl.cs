@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Shared;
 using DalleZo.Windows.Forms.Utility.Tree.NodeControls;
 
 namespace DataExport

@@ -6,7 +6,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.KitSupport;
 
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.Utility;
 
 namespace DataExport
 {

@@ -29,7 +29,7 @@ namespace DataExport
             var ttNode = new TimeTemplateTreeNode(timeTemplate);
             
             // A template with no entries still gets a node, just with no children.
-            foreach (var ttEntry in timeTemplate.Entries)
+            foreach (TimeTemplateEntry ttEntry in timeTemplate.Entries)
             {
                 var node = new TimeTemplateEntryTreeNode(ttEntry);
                 ttNode.Nodes.Add(node);

@@ -100,6 +100,35 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			return rows;
 		}
 
+		/// <summary>
+		/// The first rowCount rows of the worksheet as a table of texts, one column per sheet
+		/// column; throws when the workbook has no such worksheet.
+		/// </summary>
+		public System.Data.DataTable GetWorksheetDataTable(string worksheetName, int rowCount)
+		{
+			ExtDataRow[] rows = ReadWorksheetRows(worksheetName);
+			if (rows == null)
+			{
+				throw new ArgumentException("Worksheet not found: " + worksheetName);
+			}
+			System.Data.DataTable table = new System.Data.DataTable(worksheetName);
+			for (int i = 0; i < rows.Length && i < rowCount; i++)
+			{
+				string[] values = rows[i].ReadAsStringArray();
+				while (table.Columns.Count < values.Length)
+				{
+					table.Columns.Add();
+				}
+				table.Rows.Add(values);
+			}
+			return table;
+		}
+
+		public void Close()
+		{
+			Dispose();
+		}
+
 		public ExcelWorksheet ReadWorksheet(string worksheetName)
 		{
 			ExtDataRow[] rows = ReadWorksheetRows(worksheetName);

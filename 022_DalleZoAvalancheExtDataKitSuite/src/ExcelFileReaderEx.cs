@@ -3,6 +3,7 @@ using System.IO;
 using System.Data;
 using System.Collections;
 using DalleZo.Utility;
+using Excel;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {

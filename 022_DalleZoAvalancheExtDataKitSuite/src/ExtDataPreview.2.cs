@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	///
 	/// See also ExtDataCollectionReader
 	/// </summary>
-	public class ExtDataPreview
+	public partial class ExtDataPreview
 	{
 		/// <summary>
 		/// Worksheets use the all-columns setup; text files use a default setup for the separator.

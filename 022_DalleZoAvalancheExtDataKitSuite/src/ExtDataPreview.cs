@@ -4,14 +4,8 @@ using DalleZo.Windows.Forms.Utility;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {
-    public class ExtDataPreview
+    public partial class ExtDataPreview
     {
-        public static void Preview(IWin32Window parent, ExtDataLink link)
-        {
-            // The reader is obtained with the flag set to true before any rows are shown.
-            IExtDataReader rd = ExtDataReaderFactory.GetReader(link, true);
-            Preview(parent, rd);
-        }
         public static void Preview(IWin32Window parent, IExtDataReader rd)
         {
             using (StringMatrixDisplayDialog prevDlg = new StringMatrixDisplayDialog())

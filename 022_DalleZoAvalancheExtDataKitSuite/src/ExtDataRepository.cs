@@ -13,6 +13,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         Default = 1,
         AddRenamed = 2,
         Overwrite = 3,
-        Discard = 4
+        Discard = 4,
+        // The names the import dialog (016) uses for the same answers.
+        Skip = Discard,
+        Rename = AddRenamed
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
-using StatusSource = DalleZo.Avalanche.Utility.StatusSource;
+using StatusSource = DalleZo.Avalanche.StatusSource;
 using System.Threading;
 
 namespace DalleZo.Avalanche.ExtDataKitSuite

@@ -108,7 +108,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
     public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d)
     {
-      return (TimeSeriesIterator) new ZEDataTimeSeriesIterator(this.Properties.Aggregation, (TimeSeries) this, d);
+      return (TimeSeriesIterator) new ZEDataTimeSeriesIterator(this.Properties.Aggregation, this, d);
     }
 
     /// <summary>
@@ -335,7 +335,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
     public TimeIterator GetSmallerOrEqualTimeIterator(DateTime d)
     {
-      return ZEDataTimeIteratorFactory.Create(this.Properties.Aggregation, d, (TimeSeries) this);
+      return ZEDataTimeIteratorFactory.Create(this.Properties.Aggregation, d, this);
     }
 
     public Aggregation GetAggregation()

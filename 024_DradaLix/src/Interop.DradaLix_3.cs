@@ -22,11 +22,27 @@ namespace DradaLix {
         [DispId(2)]
         void Logoff();
         
-        /// <summary>
-        /// DispId 3 is not used by this interface.
-        /// </summary>
+        [DispId(3)]
+        [ComAliasName("DradaLix.eLoginState")]
+        eLoginState State {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: ComAliasName("DradaLix.eLoginState")]
+            get;
+        }
+        
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [DispId(4)]
         void ProposeSymbol([MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string symbol);
+        
+        [DispId(5)]
+        string UserId {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In()]
+            [param: MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
     }
 }

@@ -35,16 +35,33 @@ namespace DradaLix {
         [DispId(4)]
         public virtual extern void ProposeSymbol([MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string symbol);
         
+        [DispId(3)]
+        [ComAliasName("DradaLix.eLoginState")]
+        public virtual extern eLoginState State {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: ComAliasName("DradaLix.eLoginState")]
+            get;
+        }
+        
+        [DispId(5)]
+        public virtual extern string UserId {
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
+            [param: In()]
+            [param: MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+        
+        public virtual extern event _DCQGTraderXCommonEvents_LogEventHandler Log;
+        
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         extern void global::DradaLix.ICQGTraderCtrl.Logon([In(), MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string userName, [In(), MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string password);
         
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         extern void global::DradaLix.ICQGTraderCtrl.Logoff();
         
-        /// <summary>
-        /// State and UserId are reachable only by casting to ICQGTraderCtrl, since they have no
-        /// public counterpart on this class.
-        /// </summary>
         [ComAliasName("DradaLix.eLoginState")]
         extern eLoginState global::DradaLix.ICQGTraderCtrl.State {
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]

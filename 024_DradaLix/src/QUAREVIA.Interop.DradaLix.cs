@@ -30,10 +30,11 @@ namespace DradaLix
         }
 
         /// <summary>
-        /// Subscribe to the Log event.
+        /// Subscribe to and unsubscribe from the Log event.
         /// </summary>
-        /// <param name="value">Event handler.</param>
-        public void add_Log(_DCQGTraderXCommonEvents_LogEventHandler value)
+        public event _DCQGTraderXCommonEvents_LogEventHandler Log
+        {
+        add
         {
             _DCQGTraderXCommonEvents_SinkHelper EventSink_Helper;
             int cookie = 0;
@@ -54,11 +55,7 @@ namespace DradaLix
                 m_aEventSinkHelpers.Add(EventSink_Helper);
             }
         }
-        /// <summary>
-        /// Unsubscribe from the Log event.
-        /// </summary>
-        /// <param name="value">Event handler.</param>
-        public void remove_Log(_DCQGTraderXCommonEvents_LogEventHandler value)
+        remove
         {
             int savedSize;
             int i;
@@ -93,6 +90,7 @@ namespace DradaLix
                 }
             }
         }
+        }
         /// <summary>
         /// Constructor.
         /// </summary>
@@ -107,7 +105,6 @@ namespace DradaLix
         /// </summary>
         public void Dispose()
         {
-            Finalize();
             System.GC.SuppressFinalize(this);
         }
     }

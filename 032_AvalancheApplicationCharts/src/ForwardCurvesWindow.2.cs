@@ -9,7 +9,6 @@ using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.PlugIn;
-using Avalanche.Resources;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Printing;

@@ -2,6 +2,7 @@ using System;
 using System.Resources;
 using Avalanche.Application;
 using System.Windows.Forms;
+using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
@@ -684,7 +685,7 @@ namespace Avalanche.Application.Charts
                     MenuItem singleChartViewMenu = new MenuItem("View", 
                         PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(
                             ForwardCurvesTemplate.Instance, dESymbolInfo.ChartExpression, 
-                            Aggregation.AggregationType == AggregationType.Week ? Aggregation : Aggregation.Intraday10min));
+                            Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     foreach (MenuItem menuItem2 in singleChartViewMenu.MenuItems)
                     {
                         if (menuItem2.Text.StartsWith("Show Data Table for "))

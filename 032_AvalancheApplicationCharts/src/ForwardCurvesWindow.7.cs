@@ -10,7 +10,6 @@ using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Resources;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.KitSupport;
@@ -19,7 +18,6 @@ using DalleZo.Utility.Undo;
 using UtilityLibrary;
 using UtilityLibrary.Menus;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
-using AvalancheResources = DalleZo.Avalanche.Resources.AvalancheResources;
 
 namespace Avalanche.Application.Charts
 {

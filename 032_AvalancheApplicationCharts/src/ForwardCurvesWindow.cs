@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Specialized;
 using System.Drawing;
 using System.IO;
@@ -704,5 +705,1079 @@ namespace Avalanche.Application.Charts
 			ContextMenuOpenedByValueScale   += new ContextMenuOpened(OnContextMenuOpenedByValueScale);
 			ContextMenuOpenedByTimeScale    += new ContextMenuOpened(OnContextMenuOpenedByTimeScale);
 		}
+
+		#region Window parts: tabs, menus, enablements, tracking, templates, printing
+
+		/// <summary>
+		/// A new window from the template: one tab holding an empty chart with one pane, drawn with
+		/// the default display settings.
+		/// </summary>
+		public ForwardCurvesWindow(Kit kit, ForwardCurvesTemplate template)
+			: this(kit, CreateNewChartTabData(kit, ForwardCurvesTemplate.DefaultChartsProperties))
+		{
+			this.Template = template;
+		}
+
+		private static ChartTabData CreateNewChartTabData(Kit kit, ChartsProperties properties)
+		{
+			ChartControl chartControl = new ChartControl();
+			chartControl.Chart.Kit = kit;
+			properties.SetToChartColors(chartControl.ChartColors);
+			chartControl.Chart.ShowSymbolDescriptions = properties.ShowSymbolDescriptions;
+			chartControl.Chart.AbbreviateHeaderText = properties.SimpleStudyHeaders;
+			chartControl.Chart.AppendNewPane();
+			return new ChartTabData(0, new string[] { "Chart-1" }, new ChartControl[] { chartControl });
+		}
+
+		/// <summary>
+		/// The chart control of the selected tab page; null while there is no page.
+		/// </summary>
+		private Control myControl
+		{
+			get
+			{
+				ChartTabPage page = (myTabs == null) ? null : myTabs.SelectedTab as ChartTabPage;
+				return (page == null) ? null : page.ChartControl;
+			}
+		}
+
+		/// <summary>
+		/// Whether the strip of tab titles is shown; the pages stay either way.
+		/// </summary>
+		private bool ShowingTabs
+		{
+			get { return !myTabs.HideTabsAlways; }
+			set { myTabs.HideTabsAlways = !value; }
+		}
+
+		#region Tab control
+
+		private void InitTabControl()
+		{
+			myTabs = new Crownwood.Magic.Controls.TabControl();
+			myTabs.Dock = DockStyle.Fill;
+			myTabs.ShowClose = true;
+			myTabs.PageDragEnabled = true;
+			myTabs.ClosePressed += new EventHandler(OnTabsClosePressed);
+			myTabs.DoubleClickTab += new Crownwood.Magic.Controls.TabControl.DoubleClickTabHandler(OnTabsDoubleClickTab);
+			myTabs.TabPageIPERenamed += new Crownwood.Magic.Controls.TabControl.TabPageIPERenamedHandler(OnTabPageRenamed);
+			myTabs.PageDragEnd += new Crownwood.Magic.Controls.TwoPagesEvent(OnTabsPageDragEnd);
+			myTabs.MouseUp += new MouseEventHandler(OnTabsMouseUp);
+			Controls.Add(myTabs);
+		}
+
+		private void CleanupTabControl()
+		{
+			myTabs.ClosePressed -= new EventHandler(OnTabsClosePressed);
+			myTabs.DoubleClickTab -= new Crownwood.Magic.Controls.TabControl.DoubleClickTabHandler(OnTabsDoubleClickTab);
+			myTabs.TabPageIPERenamed -= new Crownwood.Magic.Controls.TabControl.TabPageIPERenamedHandler(OnTabPageRenamed);
+			myTabs.PageDragEnd -= new Crownwood.Magic.Controls.TwoPagesEvent(OnTabsPageDragEnd);
+			myTabs.MouseUp -= new MouseEventHandler(OnTabsMouseUp);
+		}
+
+		private void OnTabsClosePressed(object sender, EventArgs e)
+		{
+			OnDeleteTab(sender, e);
+		}
+
+		private void OnTabsDoubleClickTab(Crownwood.Magic.Controls.TabControl sender, Crownwood.Magic.Controls.TabPage page)
+		{
+			myTabs.InPlaceEditTitle(myTabs.TabPages.IndexOf(page));
+		}
+
+		/// <summary>
+		/// The box has already put the new title on the page; the rename goes through the undo
+		/// buffer so that it can be undone.
+		/// </summary>
+		private void OnTabPageRenamed(Crownwood.Magic.Controls.TabControl sender, Crownwood.Magic.Controls.TabPage page, string oldName)
+		{
+			if (page.Title != oldName)
+				UndoBuffer.Get.Execute(new RenameTabPageAction(this, oldName, page.Title));
+		}
+
+		private void OnTabsPageDragEnd(Crownwood.Magic.Controls.TabControl ctrl, int from, int to)
+		{
+			myPrevSelectedTabIndex = myTabs.SelectedIndex;
+		}
+
+		private void OnTabsMouseUp(object sender, MouseEventArgs e)
+		{
+			if (e.Button != MouseButtons.Right)
+				return;
+			ContextMenu menu = new ContextMenu();
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("New Tab", new EventHandler(OnNewTab)));
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Rename Tab", new EventHandler(OnRenameTab)));
+			MenuItem delete = new MenuItemWithErrorHandling("Delete Tab", new EventHandler(OnDeleteTab));
+			delete.Enabled = myTabs.TabPages.Count > 1;
+			menu.MenuItems.Add(delete);
+			menu.Show(myTabs, new Point(e.X, e.Y));
+		}
+
+		private void OnNewTab(object sender, EventArgs e)
+		{
+			UndoBuffer.Get.Execute(new CreateNewTabPageAction(this));
+		}
+
+		private void OnRenameTab(object sender, EventArgs e)
+		{
+			myTabs.InPlaceEditTitle(myTabs.SelectedIndex);
+		}
+
+		private void OnDeleteTab(object sender, EventArgs e)
+		{
+			if (myTabs.TabPages.Count > 1)
+				UndoBuffer.Get.Execute(new DeleteTabPageAction(this, myTabs.SelectedIndex));
+		}
+
+		#endregion
+
+		#region Menus
+
+		private void BuildMenus()
+		{
+			myShowChartTabsContextMenuItem = new MenuItemWithErrorHandling("Show Chart Tabs", new EventHandler(OnShowTabs));
+			myShowChartHeadersContextMenuItem = new MenuItemWithErrorHandling("Show Chart Headers", new EventHandler(OnShowChartHeaders));
+			myBringToFrontContextMenuItem = new MenuItemWithErrorHandling("Bring to Front", new EventHandler(OnBringToTop));
+			myAbbreviateHeadersContextMenuItem = new MenuItemWithErrorHandling("Short Study Headers", new EventHandler(OnToggleAbbreviateHeaders));
+			myShowSymbolDescriptionsContextMenuItem = new MenuItemWithErrorHandling("Show Symbol Descriptions", new EventHandler(OnToggleShowSymbolDescriptions));
+			// No display settings dialog goes with this window, so the entry stays disabled.
+			myDisplaySettingsContextMenuItem = new MenuItemWithErrorHandling("Display Settings...");
+			myDisplaySettingsContextMenuItem.Enabled = false;
+			myCreateSeasonalSpreadContextMenuItem = new MenuItemWithErrorHandling("Add Seasonal Spread...", new EventHandler(OnAddSeasonalSpread));
+			myCreateSeasonalContextMenuItem = new MenuItemWithErrorHandling("Add Seasonal...", new EventHandler(OnAddSeasonal));
+
+			myPropertiesMenuItem = new MenuItemWithErrorHandling("Modify Object...", new EventHandler(OnModifySelectedObject));
+			myBringToFrontMenuItem = new MenuItemWithErrorHandling("Bring to Front", new EventHandler(OnBringToTop));
+			myChangeLineWidthMenuItem = new MenuItem("Change Line Width", new MenuItem[] { new MenuItem("None") });
+			myChangeLineWidthMenuItem.Popup += new EventHandler(OnChangeLineWidthMenuPopup);
+			myChangeLineStyleMenuItem = new MenuItem("Change Line Style", new MenuItem[] { new MenuItem("None") });
+			myChangeLineStyleMenuItem.Popup += new EventHandler(OnChangeLineStyleMenuPopup);
+
+			myDeleteObjectMenuItem = new CategorizedMenuItem("Delete", new EventHandler(OnDeleteButtonClicked));
+			myCopyMenuItem = new CategorizedMenuItem("Copy", new EventHandler(OnCopySelectedObject));
+			myCutMenuItem = new CategorizedMenuItem("Cut", new EventHandler(OnCutSelectedObject));
+
+			myStudyMenu.Popup += new EventHandler(OnStudyMenuPopup);
+			mySeasonalMenu.Popup += new EventHandler(OnSeasonalMenuPopup);
+			myForwardCurveMenu.Popup += new EventHandler(OnForwardCurveMenuPopup);
+
+			myViewMenuItem = new MenuItem("Chart", new MenuItem[] { new MenuItem("None") });
+			myViewMenuItem.Popup += new EventHandler(OnViewMenuPopup);
+		}
+
+		/// <summary>
+		/// The chart menu is rebuilt on each popup, so that its entries follow the selection.
+		/// </summary>
+		private void OnViewMenuPopup(object sender, EventArgs e)
+		{
+			UpdateToolbarAndMenuEnablements();
+			myViewMenuItem.MenuItems.Clear();
+			myViewMenuItem.MenuItems.Add(myPropertiesMenuItem);
+			myViewMenuItem.MenuItems.Add(myBringToFrontMenuItem);
+			myViewMenuItem.MenuItems.Add(myChangeLineWidthMenuItem);
+			myViewMenuItem.MenuItems.Add(myChangeLineStyleMenuItem);
+			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
+			myViewMenuItem.MenuItems.Add(myForwardCurveMenu);
+			myViewMenuItem.MenuItems.Add(myStudyMenu);
+			myViewMenuItem.MenuItems.Add(mySeasonalMenu);
+			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
+			myViewMenuItem.MenuItems.Add(CreateTrackingOptionsMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowTabsMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowChartHeadersMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
+			myViewMenuItem.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
+		}
+
+		public override MenuItem[] TopLevelMenuItems
+		{
+			get { return new MenuItem[] { myViewMenuItem }; }
+		}
+
+		public override MenuItem[] EditMenuItems
+		{
+			get
+			{
+				UpdateEditMenu();
+				return new MenuItem[] { myDeleteObjectMenuItem, myCopyMenuItem, myCutMenuItem };
+			}
+		}
+
+		/// <summary>
+		/// Names the edit entries after the selected object and enables the ones that apply to it.
+		/// </summary>
+		public void UpdateEditMenu()
+		{
+			if (myChartControl == null || myDeleteObjectMenuItem == null)
+				return;
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			string name = GetSelectedObjectName(selected);
+			myDeleteObjectMenuItem.Text = "Delete " + name;
+			myCopyMenuItem.Text = "Copy " + name;
+			myCutMenuItem.Text = "Cut " + name;
+			myDeleteObjectMenuItem.Enabled = CanDelete(selected);
+			myCopyMenuItem.Enabled = selected is VisualObject || selected is LayerObject || selected is ValueScale
+				|| selected is LayerGroup || selected is TimeScaleObject;
+			myCutMenuItem.Enabled = myCopyMenuItem.Enabled && myDeleteObjectMenuItem.Enabled;
+		}
+
+		private static string GetSelectedObjectName(object selected)
+		{
+			if (selected is VisualObject)
+				return ((VisualObject)selected).Owner.GetLongName();
+			if (selected is LayerObject)
+				return ((LayerObject)selected).GetLongName();
+			if (selected is TimeScaleObject)
+				return ((TimeScaleObject)selected).GetName();
+			if (selected is ValueScale)
+				return "Layer";
+			if (selected is LayerGroup)
+				return "Pane";
+			return "Object";
+		}
+
+		/// <summary>
+		/// The same rules as the Delete key: a pane or a scale covering the whole pane goes only
+		/// while another pane remains.
+		/// </summary>
+		private bool CanDelete(object selected)
+		{
+			if (selected is VisualObject || selected is LayerObject || selected is TimeScaleObject)
+				return true;
+			if (selected is LayerGroup)
+				return myChartControl.Chart.Panes.Count > 1;
+			if (selected is ValueScale)
+			{
+				ValueScale vs = (ValueScale)selected;
+				return vs.Layers.Count != vs.LayerGroup.Layers.Count || myChartControl.Chart.Panes.Count > 1;
+			}
+			return false;
+		}
+
+		private void OnModifySelectedObject(object sender, EventArgs e)
+		{
+			LayerObject layerObject = LayerObjectFinder.GetMainLayerObject(myChartControl.Chart.SelectionManager.SelectedObject, false);
+			if (CreatePropertiesMenuItem(layerObject).Enabled)
+				OpeningObjectWithAPropertiesDialog(layerObject);
+		}
+
+		private void OnCopySelectedObject(object sender, EventArgs e)
+		{
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			if (selected is VisualObject)
+				new CopyLayerObjectActionHandler(this, ((VisualObject)selected).Owner, (VisualObject)selected).CopyLayerObject();
+			else if (selected is LayerObject)
+				new CopyLayerObjectActionHandler(this, (LayerObject)selected, null).CopyLayerObject();
+			else if (selected is ValueScale)
+			{
+				Layer layer = (Layer)((ValueScale)selected).Layers[0];
+				new CopyLayerActionHandler(layer, ConvertLayerToDESymbol(layer)).CopyLayer();
+			}
+			else if (selected is LayerGroup)
+			{
+				LayerGroup layerGroup = (LayerGroup)selected;
+				new CopyLayerGroupActionHandler(myChartControl.Chart, layerGroup, ConvertLayerGroupToDESymbol(layerGroup)).CopyLayerGroup();
+			}
+			else if (selected is TimeScaleObject)
+				new CopyTimeScaleObjectActionHandler(this, (TimeScaleObject)selected).CopyTimeScaleObject();
+		}
+
+		private void OnCutSelectedObject(object sender, EventArgs e)
+		{
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			if (!CanDelete(selected))
+				return;
+			if (selected is VisualObject)
+				new CutLayerObjectActionHandler(this, ((VisualObject)selected).Owner, (VisualObject)selected).CutLayerObject();
+			else if (selected is LayerObject)
+				new CutLayerObjectActionHandler(this, (LayerObject)selected, null).CutLayerObject();
+			else if (selected is ValueScale)
+			{
+				Layer layer = (Layer)((ValueScale)selected).Layers[0];
+				new CutLayerActionHandler(this, layer, ConvertLayerToDESymbol(layer)).CutLayer();
+			}
+			else if (selected is LayerGroup)
+			{
+				LayerGroup layerGroup = (LayerGroup)selected;
+				new CutLayerGroupActionHandler(myChartControl.Chart, layerGroup, ConvertLayerGroupToDESymbol(layerGroup)).CutLayerGroup();
+			}
+			else if (selected is TimeScaleObject)
+				new CutTimeScaleObjectActionHandler(this, (TimeScaleObject)selected).CutTimeScaleObject();
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnChangeLineWidthMenuPopup(object sender, EventArgs e)
+		{
+			PopulateChangeLineWidthMenuItem(myChangeLineWidthMenuItem,
+				myChartControl.Chart.SelectionManager.SelectedObject as LineWidthConfigurablePlot);
+		}
+
+		private void OnChangeLineStyleMenuPopup(object sender, EventArgs e)
+		{
+			PopulateChangeLineStyleMenuItem(myChangeLineStyleMenuItem,
+				myChartControl.Chart.SelectionManager.SelectedObject as LineConfigurablePlot);
+		}
+
+		/// <summary>
+		/// One owner-drawn entry per width, the plot's own one checked; automatic width (0) only
+		/// for plots that support it. A null plot leaves the menu disabled.
+		/// </summary>
+		private void PopulateChangeLineWidthMenuItem(MenuItem menuItem, LineWidthConfigurablePlot plot)
+		{
+			menuItem.MenuItems.Clear();
+			if (plot == null)
+			{
+				menuItem.MenuItems.Add(new MenuItem("None"));
+				menuItem.Enabled = false;
+				return;
+			}
+			menuItem.Enabled = true;
+			float[] widths = plot.SupportsAutomaticWidth() ? new float[] { 0, 1, 2, 3, 4, 5, 6 } : new float[] { 1, 2, 3, 4, 5, 6 };
+			foreach (float width in widths)
+			{
+				MenuItem item = new MyLineWidthMenuItem(plot, width, this.Font, SystemColors.MenuText, SystemColors.Menu);
+				item.Checked = plot.PenWidth == width;
+				menuItem.MenuItems.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// One owner-drawn entry per dash style, the plot's own one checked.
+		/// </summary>
+		private void PopulateChangeLineStyleMenuItem(MenuItem menuItem, LineConfigurablePlot plot)
+		{
+			menuItem.MenuItems.Clear();
+			if (plot == null)
+			{
+				menuItem.MenuItems.Add(new MenuItem("None"));
+				menuItem.Enabled = false;
+				return;
+			}
+			menuItem.Enabled = true;
+			System.Drawing.Drawing2D.DashStyle[] styles = {
+				System.Drawing.Drawing2D.DashStyle.Solid, System.Drawing.Drawing2D.DashStyle.Dash,
+				System.Drawing.Drawing2D.DashStyle.DashDot, System.Drawing.Drawing2D.DashStyle.DashDotDot,
+				System.Drawing.Drawing2D.DashStyle.Dot };
+			foreach (System.Drawing.Drawing2D.DashStyle style in styles)
+			{
+				MenuItem item = new MyLineStyleMenuItem(plot, style, this.Font, SystemColors.MenuText, SystemColors.Menu);
+				item.Checked = plot.PenDashStyle == style;
+				menuItem.MenuItems.Add(item);
+			}
+		}
+
+		/// <summary>
+		/// The places the Add buttons can put what they add besides their default one.
+		/// </summary>
+		private ContextMenu CreateAddChoicesMenu(EventHandler toNewPane, EventHandler asOverlay, EventHandler toExistingLayer)
+		{
+			ContextMenu menu = new ContextMenu();
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Add to &New Pane", toNewPane));
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Add as &Overlay", asOverlay));
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Add to &Existing Layer", toExistingLayer));
+			return menu;
+		}
+
+		private void OnAddButtonDownArrowClicked(object sender, EventArgs e)
+		{
+			ShowMenuUnderButton(CreateAddChoicesMenu(new EventHandler(OnAddToNewPane),
+				new EventHandler(OnAddAsOverlay), new EventHandler(OnAddToExistingLayer)), myAddButton);
+		}
+
+		private void OnAddAsOverlay(object sender, EventArgs e)
+		{
+			OnAddButtonClicked(DefaultAddOption.Superpose);
+		}
+
+		private void OnAddToExistingLayer(object sender, EventArgs e)
+		{
+			OnAddButtonClicked(DefaultAddOption.ExistingPane);
+		}
+
+		private void OnAddCurvesButtonDownArrowClicked(object sender, EventArgs e)
+		{
+			ShowMenuUnderButton(CreateAddChoicesMenu(new EventHandler(OnAddCurvesToNewPane),
+				new EventHandler(OnAddCurvesAsOverlay), new EventHandler(OnAddCurvesToExistingLayer)), myAddCurvesButton);
+		}
+
+		private void OnAddCurvesAsOverlay(object sender, EventArgs e)
+		{
+			OnAddCurvesButtonClicked(DefaultAddOption.Superpose);
+		}
+
+		private void OnAddCurvesToExistingLayer(object sender, EventArgs e)
+		{
+			OnAddCurvesButtonClicked(DefaultAddOption.ExistingPane);
+		}
+
+		private void OnAddSpreadsButtonDownArrowClicked(object sender, EventArgs e)
+		{
+			ShowMenuUnderButton(CreateAddChoicesMenu(new EventHandler(OnAddSpreadsToNewPane),
+				new EventHandler(OnAddSpreadsAsOverlay), new EventHandler(OnAddSpreadsToExistingLayer)), myAddSpreadsButton);
+		}
+
+		private void OnAddSpreadsAsOverlay(object sender, EventArgs e)
+		{
+			OnAddSpreadsButtonClicked(DefaultAddOption.Superpose);
+		}
+
+		private void OnAddSpreadsToExistingLayer(object sender, EventArgs e)
+		{
+			OnAddSpreadsButtonClicked(DefaultAddOption.ExistingPane);
+		}
+
+		/// <summary>
+		/// As for curves: a free layer (one no wizard generated) is filled, else the spreads go to a
+		/// new pane or over the first one.
+		/// </summary>
+		private void OnAddSpreadsButtonClicked(DefaultAddOption addOption)
+		{
+			Layer layer = null;
+			if (addOption == DefaultAddOption.NewPane)
+				layer = myChartControl.Chart.FindEmptyLayerInNewPane();
+			else
+			{
+				foreach (LayerGroup layerGroup in myChartControl.Chart.LayerGroups)
+				{
+					foreach (Layer candidate in layerGroup.Layers)
+					{
+						if (candidate.GenerationSettings == null)
+						{
+							layer = candidate;
+							break;
+						}
+					}
+					if (layer != null)
+						break;
+				}
+			}
+			switch (addOption)
+			{
+				case DefaultAddOption.NewPane:
+					if (layer != null)
+						DoAddSpreads(DefaultAddOption.ExistingPane, layer, -1);
+					else
+						DoAddSpreads(DefaultAddOption.NewPane, null, -1);
+					break;
+				case DefaultAddOption.Superpose:
+					DoAddSpreads(DefaultAddOption.Superpose, null, 0);
+					break;
+				case DefaultAddOption.ExistingPane:
+					if (layer != null)
+						DoAddSpreads(DefaultAddOption.ExistingPane, layer, -1);
+					else
+						DoAddSpreads(DefaultAddOption.Superpose, null, 0);
+					break;
+			}
+		}
+
+		private void OnModifyButtonClicked(object sender, EventArgs e)
+		{
+			if (CreateModifyForwardCurveOrSpreadMenuItem().Enabled)
+				OnModifyForwardCurveOrSpread();
+		}
+
+		#endregion
+
+		#region Toolbar and menu enablements
+
+		internal void UpdateToolbarAndMenuEnablements()
+		{
+			if (myChartControl != null)
+				UpdateToolbarAndMenuEnablements(myChartControl.Chart);
+		}
+
+		/// <summary>
+		/// Brings buttons and menu entries in line with the chart's selection: the text field
+		/// decides Add, a replaceable selected object Change, the Delete key rules Delete, a
+		/// generated layer Modify, and the selected object's colour, plot style and z-order the
+		/// rest.
+		/// </summary>
+		internal void UpdateToolbarAndMenuEnablements(Chart chart)
+		{
+			if (myProxies == null)
+				return;
+			object selected = chart.SelectionManager.SelectedObject;
+			bool hasText = mySymbolEntryField.Text != null && mySymbolEntryField.Text.Trim().Length > 0;
+			LayerObject changeTarget = GetChangeTarget(chart);
+			Aggregation aggregation = chart.TimeSeriesProperties.Aggregation;
+			bool curvesAllowed = aggregation == Aggregation.Daily || aggregation == Aggregation.Weekly || aggregation == Aggregation.Monthly;
+
+			myAddButton.Enabled = hasText;
+			myChangeButton.Enabled = hasText && changeTarget != null && !IsShownInSymbolTextBox(changeTarget);
+			myAddCurvesButton.Enabled = curvesAllowed;
+			myAddSpreadsButton.Enabled = curvesAllowed;
+			myModifyButton.Enabled = chart == myChartControl.Chart && CreateModifyForwardCurveOrSpreadMenuItem().Enabled;
+			myDeleteButton.Enabled = CanDelete(selected);
+			myBringToFrontButton.Enabled = CanBringToFront(selected);
+
+			LayerObject owner = LayerObjectFinder.GetMainLayerObject(selected, false);
+			PlotOwner plotOwner = owner as PlotOwner;
+			myPlotStyleButton.Enabled = plotOwner != null && plotOwner.CompatiblePlotStyles.Length > 1;
+
+			Colored colored = (selected is WithColored) ? ((WithColored)selected).Colored : selected as Colored;
+			myColorPicker.Enabled = colored != null && colored.IsColored;
+			if (myColorPicker.Enabled)
+				myColorPicker.Color = colored.Color;
+
+			if (myPropertiesMenuItem != null)
+			{
+				myPropertiesMenuItem.Enabled = CreatePropertiesMenuItem(owner).Enabled;
+				myBringToFrontMenuItem.Enabled = myBringToFrontButton.Enabled;
+				myChangeLineWidthMenuItem.Enabled = selected is LineWidthConfigurablePlot;
+				myChangeLineStyleMenuItem.Enabled = selected is LineConfigurablePlot;
+				UpdateEditMenu();
+			}
+
+			if (Font != null && myChangeButton.Font != null && myAddButton.Font != null)
+			{
+				if (myChangeButton.Font.Bold != myChangeButton.Enabled)
+					myChangeButton.Font = new Font(Font, myChangeButton.Enabled ? FontStyle.Bold : FontStyle.Regular);
+				bool addBold = myAddButton.Enabled && !myChangeButton.Enabled;
+				if (myAddButton.Font.Bold != addBold)
+					myAddButton.Font = new Font(Font, addBold ? FontStyle.Bold : FontStyle.Regular);
+			}
+		}
+
+		/// <summary>
+		/// Already on top: the last object of the top layer, the top layer of a scale's pane, the
+		/// last object of the time scale.
+		/// </summary>
+		private static bool CanBringToFront(object selected)
+		{
+			if (selected is VisualObject)
+			{
+				VisualObject vo = (VisualObject)selected;
+				Layer layer = vo.Owner.Layer;
+				if (layer == null)
+					return false;
+				IList objects = layer.VisualObjects.Contains(vo) ? layer.VisualObjects : layer.VisualObjectsBelowGrid;
+				return layer.LayerGroup.TopLayer != layer || layer.GetObjectZOrderHeight(vo) != objects.Count - 1;
+			}
+			if (selected is ValueScale)
+			{
+				ValueScale vs = (ValueScale)selected;
+				return vs.LayerGroup.TopLayer != vs.Layers[0];
+			}
+			if (selected is TimeScaleObject)
+			{
+				TimeScaleObject tso = (TimeScaleObject)selected;
+				IList objects = tso.Owner.TimeScaleObjects;
+				return objects.IndexOf(tso) != objects.Count - 1;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The object the Change button replaces: the selected data source object, or the single
+		/// main one of a selected pane or scale.
+		/// </summary>
+		private static LayerObject GetChangeTarget(Chart chart)
+		{
+			object selected = chart.SelectionManager.SelectedObject;
+			if (selected == null)
+				return null;
+			LayerObject target = LayerObjectFinder.GetMainLayerObject(selected, false);
+			return target is ChartDataSourceProvider ? target : null;
+		}
+
+		private bool IsShownInSymbolTextBox(LayerObject layerObject)
+		{
+			return mySymbolEntryField.Text.Trim() == GetSymbolTextBoxText(layerObject);
+		}
+
+		private static string GetSymbolTextBoxText(LayerObject layerObject)
+		{
+			if (layerObject is Symbol && ((Symbol)layerObject).IsPlaceholder)
+				return "";
+			return layerObject.GetLongName();
+		}
+
+		/// <summary>
+		/// Shows the name of the object the Change button would replace, ready to be typed over.
+		/// </summary>
+		internal void UpdateSymbolTextBox()
+		{
+			if (myChartControl == null || mySymbolEntryField == null)
+				return;
+			LayerObject target = GetChangeTarget(myChartControl.Chart);
+			if (target == null)
+				return;
+			string text = GetSymbolTextBoxText(target);
+			if (mySymbolEntryField.Text != text)
+				mySymbolEntryField.Text = text;
+			mySymbolEntryField.SelectAll();
+		}
+
+		private void OnSelectionChanged(object before, object after)
+		{
+			UpdateToolbarAndMenuEnablements();
+			UpdateSymbolTextBox();
+		}
+
+		/// <summary>
+		/// A plot asked to make its settings the default of its style; done through the undo
+		/// buffer.
+		/// </summary>
+		private void OnNewPlotStyleDefaultsSetRequested(PlotStyle plotStyle, AdditionalSettings settings)
+		{
+			UndoBuffer.Get.Execute(new ChangePlotStyleDefaults(plotStyle, settings));
+		}
+
+		/// <summary>
+		/// Repaints every pane of every tab, so that the axes follow the window's active state.
+		/// </summary>
+		private void TriggerLayerGroupsInvalidation()
+		{
+			if (myTabs == null)
+				return;
+			for (int i = 0; i < myTabs.TabPages.Count; i++)
+			{
+				Chart chart = ((ChartTabPage)myTabs.TabPages[i]).ChartControl.Chart;
+				foreach (LayerGroup layerGroup in chart.LayerGroups)
+					layerGroup.Invalidate();
+			}
+		}
+
+		#endregion
+
+		#region Toolbar handlers
+
+		/// <summary>
+		/// Replaces the object the selection names with the expression typed, keeping its colours.
+		/// </summary>
+		private void OnChangeButtonClicked(object sender, EventArgs e)
+		{
+			LayerObject target = GetChangeTarget(myChartControl.Chart);
+			if (target == null)
+				return;
+			string newSymbolText = mySymbolEntryField.Text;
+			bool invalid = !DalleZo.Avalanche.ExpressionFunctions.InputValidator.UpdateValidateAndShowHint(myKit, ref newSymbolText, DalleZo.Avalanche.ExpressionFunctions.PreferWhat.Credit, mySymbolEntryField.CurrentTextBox);
+			if (mySymbolEntryField.Text != newSymbolText)
+				mySymbolEntryField.Text = newSymbolText;
+			if (invalid)
+				return;
+			VisualObject plot = target.GetVisualObjects().Length != 0 ? target.GetVisualObjects()[0] : null;
+			Color[] colors;
+			if (plot is Colored)
+				colors = (plot is AlternateColored)
+					? new Color[] { ((Colored)plot).Color, ((AlternateColored)plot).AlternateColor }
+					: new Color[] { ((Colored)plot).Color };
+			else
+				colors = target.Layer.LayerGroup.GetGoodObjectColorWithAlternate();
+			try
+			{
+				SerializedSaveable package = CreateAndPackageLayerObjectFromExpression(newSymbolText, colors, target, ChartsTemplate.GetPlotStyleDefaults());
+				myChartControl.Chart.ExecuteAction(new ReplaceObjectAction(target, package, myChartControl.Chart, true), target.Layer.ValueScale);
+				mySymbolEntryField.SelectAll();
+			}
+			catch (DalleZo.Avalanche.Expressions.ExpressionException ex)
+			{
+				ToolbarAutoCompleteTextBox textBox = mySymbolEntryField.CurrentTextBox;
+				if (textBox != null)
+					DalleZo.Avalanche.ExpressionFunctions.InputValidator.ShowHint(newSymbolText, ex.InputPosition.Column, ex.Message, true, textBox);
+			}
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnDeleteButtonClicked(object sender, EventArgs e)
+		{
+			DeleteobjectAction();
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		private void OnPlotStyleButtonPressed(object sender, EventArgs e)
+		{
+			LayerObject owner = LayerObjectFinder.GetMainLayerObject(myChartControl.Chart.SelectionManager.SelectedObject, false);
+			MenuItem styles = CreateChangePlotStyleMenuItem(owner as PlotOwner);
+			ContextMenu menu = new ContextMenu();
+			foreach (MenuItem item in styles.MenuItems)
+				menu.MenuItems.Add(item.CloneMenu());
+			ShowMenuUnderButton(menu, myPlotStyleButton);
+		}
+
+		private void OnNewColorPickerColor(object sender, Color newColor)
+		{
+			object selected = myChartControl.Chart.SelectionManager.SelectedObject;
+			Colored colored = (selected is WithColored) ? ((WithColored)selected).Colored : selected as Colored;
+			if (colored != null && colored.IsColored && colored.Color != newColor)
+				UndoBuffer.Get.Execute(new ChangeColorAction(colored, newColor, colored.Color));
+		}
+
+		/// <summary>
+		/// Opens the menu under the button's drop-down, or at the window's corner while the button
+		/// is on no toolbar.
+		/// </summary>
+		private void ShowMenuUnderButton(ContextMenu menu, ToolbarDropDownButtonProxy button)
+		{
+			ToolbarDropDownButton current = button.CurrentDropDownButton;
+			if (current != null && current.Parent != null)
+			{
+				Rectangle onScreen = current.Parent.RectangleToScreen(current.Bounds);
+				Rectangle inWindow = this.RectangleToClient(onScreen);
+				menu.Show(this, new Point(inWindow.Left, inWindow.Bottom));
+			}
+			else
+				menu.Show(this, new Point(0, 0));
+		}
+
+		#endregion
+
+		#region Keyboard on the chart
+
+		/// <summary>
+		/// The window's key bindings reach the chart through the tool; a letter or digit typed on
+		/// the chart starts symbol entry in the toolbar field.
+		/// </summary>
+		private void AddEvents(ChartTool tool)
+		{
+			tool.KeyDownLayerGroup += new KeyLayerGroupHandler(OnLayerGroupKeyDown);
+			tool.KeyUpLayerGroup += new KeyLayerGroupHandler(OnLayerGroupKeyUp);
+			tool.KeyPressLayerGroup += new KeyPressLayerGroupHandler(OnLayerGroupKeyPress);
+			tool.IsLayerGroupInputKeyEvent += new IsLayerGroupInputKeyHandler(OnIsLayerGroupInputKey);
+			tool.IsLayerGroupInputCharEvent += new IsLayerGroupInputCharHandler(OnIsLayerGroupInputSymbolChar);
+			tool.KeyDownValueScale += new KeyValueScaleHandler(OnValueScaleKeyDown);
+			tool.KeyUpValueScale += new KeyValueScaleHandler(OnValueScaleKeyUp);
+			tool.KeyPressValueScale += new KeyPressValueScaleHandler(OnValueScaleKeyPress);
+			tool.IsValueScaleInputKeyEvent += new IsValueScaleInputKeyHandler(OnIsValueScaleInputKey);
+			tool.IsValueScaleInputCharEvent += new IsValueScaleInputCharHandler(OnIsValueScaleInputSymbolChar);
+			tool.KeyDownTimeScale += new KeyTimeScaleHandler(OnTimeScaleKeyDown);
+			tool.KeyUpTimeScale += new KeyTimeScaleHandler(OnTimeScaleKeyUp);
+			tool.KeyPressTimeScale += new KeyPressTimeScaleHandler(OnTimeScaleKeyPress);
+			tool.IsTimeScaleInputKeyEvent += new IsTimeScaleInputKeyHandler(OnIsTimeScaleInputKey);
+			tool.IsTimeScaleInputCharEvent += new IsTimeScaleInputCharHandler(OnIsTimeScaleInputSymbolChar);
+		}
+
+		private void RemoveEvents(ChartTool tool)
+		{
+			tool.KeyDownLayerGroup -= new KeyLayerGroupHandler(OnLayerGroupKeyDown);
+			tool.KeyUpLayerGroup -= new KeyLayerGroupHandler(OnLayerGroupKeyUp);
+			tool.KeyPressLayerGroup -= new KeyPressLayerGroupHandler(OnLayerGroupKeyPress);
+			tool.IsLayerGroupInputKeyEvent -= new IsLayerGroupInputKeyHandler(OnIsLayerGroupInputKey);
+			tool.IsLayerGroupInputCharEvent -= new IsLayerGroupInputCharHandler(OnIsLayerGroupInputSymbolChar);
+			tool.KeyDownValueScale -= new KeyValueScaleHandler(OnValueScaleKeyDown);
+			tool.KeyUpValueScale -= new KeyValueScaleHandler(OnValueScaleKeyUp);
+			tool.KeyPressValueScale -= new KeyPressValueScaleHandler(OnValueScaleKeyPress);
+			tool.IsValueScaleInputKeyEvent -= new IsValueScaleInputKeyHandler(OnIsValueScaleInputKey);
+			tool.IsValueScaleInputCharEvent -= new IsValueScaleInputCharHandler(OnIsValueScaleInputSymbolChar);
+			tool.KeyDownTimeScale -= new KeyTimeScaleHandler(OnTimeScaleKeyDown);
+			tool.KeyUpTimeScale -= new KeyTimeScaleHandler(OnTimeScaleKeyUp);
+			tool.KeyPressTimeScale -= new KeyPressTimeScaleHandler(OnTimeScaleKeyPress);
+			tool.IsTimeScaleInputKeyEvent -= new IsTimeScaleInputKeyHandler(OnIsTimeScaleInputKey);
+			tool.IsTimeScaleInputCharEvent -= new IsTimeScaleInputCharHandler(OnIsTimeScaleInputSymbolChar);
+		}
+
+		/// <summary>
+		/// Characters that begin a symbol or an expression.
+		/// </summary>
+		private static bool IsSymbolStartChar(char c)
+		{
+			return char.IsLetterOrDigit(c) || c == '=' || c == '$' || c == '#' || c == '@' || c == '.';
+		}
+
+		private void ProcessKeyDown(KeyEventArgs e)
+		{
+			if (!e.Handled && myKbdMapper != null && myKbdMapper.ProcessKeyDown(e.KeyData))
+				e.Handled = true;
+		}
+
+		private void ProcessKeyUp(KeyEventArgs e)
+		{
+			if (!e.Handled && myKbdMapper != null && myKbdMapper.ProcessKeyUp(e.KeyData))
+				e.Handled = true;
+		}
+
+		/// <summary>
+		/// A bound character runs its action; a symbol character goes to the symbol field, which
+		/// Escape leaves again for the component remembered by the caller.
+		/// </summary>
+		private bool ProcessKeyPress(KeyPressEventArgs e)
+		{
+			if (e.Handled)
+				return false;
+			if (myKbdMapper != null && myKbdMapper.ProcessKeyPress(e.KeyChar))
+			{
+				e.Handled = true;
+				return true;
+			}
+			if (IsSymbolStartChar(e.KeyChar) && mySymbolEntryField != null)
+			{
+				mySymbolEntryField.Focus();
+				mySymbolEntryField.ForceKey(e.KeyChar);
+				e.Handled = true;
+				return true;
+			}
+			return false;
+		}
+
+		private bool IsInputKey(Keys key)
+		{
+			return myKbdMapper != null && myKbdMapper.IsInputKey(key);
+		}
+
+		private bool IsInputSymbolChar(char c)
+		{
+			return (myKbdMapper != null && myKbdMapper.IsInputChar(c)) || IsSymbolStartChar(c);
+		}
+
+		private void OnLayerGroupKeyDown(LayerGroup layerGroup, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnLayerGroupKeyUp(LayerGroup layerGroup, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnLayerGroupKeyPress(LayerGroup layerGroup, KeyPressEventArgs e)
+		{
+			if (ProcessKeyPress(e))
+				myLGroup = layerGroup;
+		}
+		private void OnIsLayerGroupInputKey(LayerGroup layerGroup, Keys key, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputKey(key))
+				isInputKey.Set();
+		}
+		private void OnIsLayerGroupInputSymbolChar(LayerGroup layerGroup, char c, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputSymbolChar(c))
+				isInputKey.Set();
+		}
+
+		private void OnValueScaleKeyDown(ValueScale valueScale, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnValueScaleKeyUp(ValueScale valueScale, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnValueScaleKeyPress(ValueScale valueScale, KeyPressEventArgs e)
+		{
+			if (ProcessKeyPress(e))
+				myVScale = valueScale;
+		}
+		private void OnIsValueScaleInputKey(ValueScale valueScale, Keys key, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputKey(key))
+				isInputKey.Set();
+		}
+		private void OnIsValueScaleInputSymbolChar(ValueScale valueScale, char c, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputSymbolChar(c))
+				isInputKey.Set();
+		}
+
+		private void OnTimeScaleKeyDown(TimeScale timeScale, KeyEventArgs e) { ProcessKeyDown(e); }
+		private void OnTimeScaleKeyUp(TimeScale timeScale, KeyEventArgs e) { ProcessKeyUp(e); }
+		private void OnTimeScaleKeyPress(TimeScale timeScale, KeyPressEventArgs e)
+		{
+			if (ProcessKeyPress(e))
+				myTScale = timeScale;
+		}
+		private void OnIsTimeScaleInputKey(TimeScale timeScale, Keys key, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputKey(key))
+				isInputKey.Set();
+		}
+		private void OnIsTimeScaleInputSymbolChar(TimeScale timeScale, char c, ref IsInputKeyData isInputKey)
+		{
+			if (IsInputSymbolChar(c))
+				isInputKey.Set();
+		}
+
+		#endregion
+
+		#region Tracking
+
+		/// <summary>
+		/// The tracking choices, the one in use checked.
+		/// </summary>
+		private void FillTrackingMenu(Menu.MenuItemCollection menuItems)
+		{
+			ChartTool tool = myChartControl.Chart.ChartTool;
+			DataInfoTool infoTool = tool as DataInfoTool;
+			AddTrackingItem(menuItems, "No Tracking", new EventHandler(OnNoTrackingChosen), infoTool == null);
+			AddTrackingItem(menuItems, "Data Only", new EventHandler(OnDataInfoOnlyTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.None);
+			AddTrackingItem(menuItems, "Bar Tracking", new EventHandler(OnBarTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.Bar);
+			AddTrackingItem(menuItems, "Cross Tracking", new EventHandler(OnSimpleTracking),
+				infoTool != null && !infoTool.IsSticky && infoTool.Mode == DataInfoMode.All);
+			AddTrackingItem(menuItems, "Sticky Tracking", new EventHandler(OnStickyTracking),
+				infoTool != null && infoTool.IsSticky && !IsGlobalTracking(tool));
+			AddTrackingItem(menuItems, "Page-Wide Tracking", new EventHandler(OnGlobalTracking), IsGlobalTracking(tool));
+		}
+
+		private static void AddTrackingItem(Menu.MenuItemCollection menuItems, string text, EventHandler handler, bool isChecked)
+		{
+			MenuItem item = new MenuItemWithErrorHandling(text, handler);
+			item.RadioCheck = true;
+			item.Checked = isChecked;
+			menuItems.Add(item);
+		}
+
+		private bool IsGlobalTracking(ChartTool tool)
+		{
+			return tool != null && tool.CreatorType == typeof(PageWideTrackingToolTemplate);
+		}
+
+		/// <summary>
+		/// Ends the tracking of every tab of every peer window.
+		/// </summary>
+		private void OnNoTracking()
+		{
+			CallForAllPeerCharts(new VoidFunction(StopTracking));
+		}
+
+		private void OnNoTrackingChosen(object sender, EventArgs args)
+		{
+			OnNoTracking();
+		}
+
+		#endregion
+
+		#region Templates
+
+		/// <summary>
+		/// The window's two templates: "Stretch Chart" shows intraday bars stretched over the
+		/// width, "Fixed Chart" daily bars of fixed width.
+		/// </summary>
+		public void ApplyTemplate(string templateName)
+		{
+			bool stretched = templateName == "Stretch Chart";
+			Aggregation aggregation = stretched ? Aggregation.Intraday10min : Aggregation.Daily;
+			for (int i = 0; i < myTabs.TabPages.Count; i++)
+			{
+				Chart chart = ((ChartTabPage)myTabs.TabPages[i]).ChartControl.Chart;
+				chart.IsStretched = stretched;
+				chart.SimpleTimeSeriesProperties.Aggregation = aggregation;
+			}
+			CreateCaption();
+			UpdateToolbarAndMenuEnablements();
+		}
+
+		#endregion
+
+		#region DOM and printing
+
+		public void GetDomSubObjects(DomObjectCollection collection)
+		{
+			for (int i = 0; i < myTabs.TabPages.Count; i++)
+				collection.Add("Chart" + i, ((ChartTabPage)myTabs.TabPages[i]).ChartControl.Chart);
+		}
+
+		public bool HasDataToPrint(WSPrintFlags wsPrintFlags)
+		{
+			return myChartControl != null;
+		}
+
+		/// <summary>
+		/// Holds the series, formats and time zones of the selected chart's sources for the
+		/// print, so that every page comes from the same data.
+		/// </summary>
+		public void CreateSnapshot(WSPrintFlags wsPrintFlags)
+		{
+			DropSnapshot();
+			ArrayList statuses = new ArrayList();
+			ArrayList series = new ArrayList();
+			ArrayList offsets = new ArrayList();
+			ArrayList formats = new ArrayList();
+			foreach (Pane pane in myChartControl.Chart.Panes)
+			{
+				foreach (Layer layer in pane.LayerGroup.Layers)
+				{
+					foreach (LayerObject lo in layer.LayerObjects)
+					{
+						ChartDataSourceProvider provider = lo as ChartDataSourceProvider;
+						if (provider == null)
+							continue;
+						ChartDataSourceProxy identity = provider.GetImbuedIdentity();
+						TimeSeries ts = identity.GetTimeSeries();
+						LiveFormatDef format = identity.GetFormatDef();
+						TimeZoneOffset offset = identity.GetTimeZoneOffset();
+						identity.DecrementRefCount();
+						CompositeStatus status = new CompositeStatus();
+						status.Add(ts, format, offset);
+						statuses.Add(status);
+						series.Add(ts);
+						formats.Add(format);
+						offsets.Add(offset);
+					}
+				}
+			}
+			myPrintingCompositeStatuses = (CompositeStatus[])statuses.ToArray(typeof(CompositeStatus));
+			myPrintingTimeSeries = (TimeSeries[])series.ToArray(typeof(TimeSeries));
+			myPrintingLiveFormatDefs = (LiveFormatDef[])formats.ToArray(typeof(LiveFormatDef));
+			myPrintingTimeZoneOffsets = (TimeZoneOffset[])offsets.ToArray(typeof(TimeZoneOffset));
+		}
+
+		public void DropSnapshot()
+		{
+			if (myPrintingTimeSeries == null)
+				return;
+			for (int i = 0; i < myPrintingTimeSeries.Length; i++)
+			{
+				myPrintingCompositeStatuses[i].RemoveAll();
+				myPrintingTimeSeries[i].DecrementRefCount();
+				myPrintingLiveFormatDefs[i].DecrementRefCount();
+				myPrintingTimeZoneOffsets[i].DecrementRefCount();
+			}
+			myPrintingCompositeStatuses = null;
+			myPrintingTimeSeries = null;
+			myPrintingLiveFormatDefs = null;
+			myPrintingTimeZoneOffsets = null;
+		}
+
+		public void BeginPrint(WSPrintEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// The selected chart on one page: laid out anew in the page's margins and drawn component
+		/// by component.
+		/// </summary>
+		public void PrintPage(WSPrintPageEventArgs e)
+		{
+			Chart chart = myChartControl.Chart;
+			Graphics g = e.Graphics;
+			Rectangle margins = e.MarginBounds;
+			PrintRenderingContext context = new PrintRenderingContext(g.DpiX, g.DpiY, margins);
+			context.IsForcedBW = e.IsForcedBW;
+			context.SetBounds(chart, 0, 0, margins.Width, margins.Height);
+			context.SetVisible(chart, true);
+			chart.DoLayoutWithChildren(g, context);
+
+			System.Drawing.Drawing2D.GraphicsState state = g.Save();
+			g.TranslateTransform(margins.X, margins.Y);
+			g.SetClip(new Rectangle(0, 0, margins.Width, margins.Height));
+			chart.Render(g, context);
+			g.Restore(state);
+
+			foreach (ChartingComponent component in chart.GetAllChartingComponents())
+			{
+				if (!context.IsVisible(component))
+					continue;
+				Rectangle bounds = context.GetAbsolutePosition(component);
+				state = g.Save();
+				g.TranslateTransform(margins.X + bounds.X, margins.Y + bounds.Y);
+				g.SetClip(new Rectangle(0, 0, bounds.Width, bounds.Height));
+				component.Render(g, context);
+				g.Restore(state);
+			}
+			e.HasMorePages = false;
+		}
+
+		public void EndPrint(WSPrintEventArgs e)
+		{
+		}
+
+		/// <summary>
+		/// The window's caption on the left, the tab's title on the right.
+		/// </summary>
+		public string PrintHeaderText(PrintHeaderTextPosition position)
+		{
+			switch (position)
+			{
+				case PrintHeaderTextPosition.Left:
+					return Caption;
+				case PrintHeaderTextPosition.Right:
+					return myTabs.SelectedTab == null ? "" : myTabs.SelectedTab.Title;
+				default:
+					return "";
+			}
+		}
+
+		#endregion
+
+		#endregion
+
 	}
 }

@@ -507,12 +507,12 @@ namespace DalleZo.Footprint {
           return;
         }
       } else if (Array.IndexOf(changedFields, StandardRecordFields.LAST) != -1 && !(bool)myRecord.ReadField(StandardRecordFields.IS_SETTLE)) {
-        double trP = (Price)myRecord.ReadField(StandardRecordFields.LAST);
+        double trP = (double)(Price)myRecord.ReadField(StandardRecordFields.LAST);
         DateTime ts = (DateTime)myRecord.ReadField(StandardRecordFields.LAST_TIME);
         int trQ = (int)myRecord.ReadField(StandardRecordFields.TRADE_SIZE);
-        double askP = (Price)myRecord.ReadField(StandardRecordFields.ASK);
+        double askP = (double)(Price)myRecord.ReadField(StandardRecordFields.ASK);
         int askQ = (int)myRecord.ReadField(StandardRecordFields.ASK_SIZE);
-        double bidP = (Price)myRecord.ReadField(StandardRecordFields.BID);
+        double bidP = (double)(Price)myRecord.ReadField(StandardRecordFields.BID);
         int bidQ = (int)myRecord.ReadField(StandardRecordFields.BID_SIZE);
       
         // All seven values must be defined or the update is dropped, so a partly filled record

@@ -78,15 +78,14 @@ namespace DalleZo.MultiKitHandlers
                             s.Append("Partially Connected\n");
                         break;
 
-                    case EConnectionStatus.NotConnectedBadCredentials:
+                    case EConnectionStatus.CONNECTION_ERROR:
                         if (!hasConnected)
                             s.Append("Error connecting to the server(s)\n");
                         else
                             s.Append("Partially Connected\n");
                         break;
 
-                    case EConnectionStatus.NotConnectedAltLogin:
-                    case EConnectionStatus.NotConnected:
+                    case EConnectionStatus.DISCONNECTED:
                     default:
                         if (!hasConnected || hasError)
                             s.Append("Not connected\n\nDisconnected from\nthe server(s)\n");
@@ -136,7 +135,7 @@ namespace DalleZo.MultiKitHandlers
                         return hasConnected ? EConnectionStatus.PartiallyConnected : EConnectionStatus.Connecting;
                     }
                     if (k.ConnectionStatus == EConnectionStatus.NotConnected ||
-                        k.ConnectionStatus == EConnectionStatus.NotConnectedAltLogin ||
+                        k.ConnectionStatus == EConnectionStatus.DISCONNECTED ||
                         k.ConnectionStatus == EConnectionStatus.Error)
                     {
                         res = EConnectionStatus.NotConnected;

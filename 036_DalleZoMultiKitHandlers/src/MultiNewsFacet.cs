@@ -133,8 +133,8 @@ namespace DalleZo.MultiKitHandlers
 					{
 						if (nh.NewsConnectionStatus == EConnectionStatus.Connecting)
 							return EConnectionStatus.Connecting;
-						else if (nh.NewsConnectionStatus == EConnectionStatus.NotConnected)
-							status = EConnectionStatus.NotConnected;
+						else if (nh.NewsConnectionStatus == EConnectionStatus.DISCONNECTED)
+							status = EConnectionStatus.DISCONNECTED;
 					}
 				}
 				return status;
@@ -531,7 +531,7 @@ namespace DalleZo.MultiKitHandlers
 		{
 			// This is the reverse of the facet-wide status: one connected feed is enough for this
 			// collection to leave DOWNLOADING and report OK.
-			EConnectionStatus status = EConnectionStatus.NotConnected;
+			EConnectionStatus status = EConnectionStatus.DISCONNECTED;
 			foreach (Kit kit in myKits)
 			{
 				NewsFacet nh = kit as NewsFacet;
@@ -568,7 +568,7 @@ namespace DalleZo.MultiKitHandlers
 
         private void MultiNewsCollection_NewsCollectionEvent(NewsCollection source, ENewsCollectionEventType eventType, NewsStoryID id)
 		{
-			if (eventType == ENewsCollectionEventType.AFTER_ADD)
+			if (eventType == ENewsCollectionEventType.ADDED)
 			{
 				NewsStory story = source[id];
 				if (story == null)
@@ -579,15 +579,15 @@ namespace DalleZo.MultiKitHandlers
 				if (myStories.Add(story) == false)
 					return;
 			}
-			else if (eventType == ENewsCollectionEventType.AFTER_REMOVE)
+			else if (eventType == ENewsCollectionEventType.REMOVED)
 			{
 				myStories.Remove(id);
 			}
-			else if (eventType == ENewsCollectionEventType.AFTER_CLEAR)
+			else if (eventType == ENewsCollectionEventType.CLEARED)
 			{
 				myStories.Clear();
 			}
-			else if (eventType == ENewsCollectionEventType.BEGIN_BURST_CHANGE)
+			else if (eventType == ENewsCollectionEventType.BURST_START)
 			{
 				// Bursts from several feeds can overlap. Only the first BURST_START and the last
 				// BURST_END are passed on, so listeners see one burst. For example, feeds A and B
@@ -596,7 +596,7 @@ namespace DalleZo.MultiKitHandlers
 				if (myBurstCount > 1)
 					return;
 			}
-			else if (eventType == ENewsCollectionEventType.END_BURST_CHANGE)
+			else if (eventType == ENewsCollectionEventType.BURST_END)
 			{
 				myBurstCount--;
 				if (myBurstCount > 0)

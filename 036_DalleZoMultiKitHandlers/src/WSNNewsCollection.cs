@@ -129,12 +129,12 @@ namespace DalleZo.MultiKitHandlers
 			{
 				// The list is cleared, filled with the single story, then checkpointed, in that
 				// order, only on the first result.
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.AFTER_CLEAR,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.CLEAR,
 					null);
 				myStory = new MKNewsStory(myServiceAndNumber, myLMTime);
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.AFTER_ADD,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.ADD,
 					myStory.ID);
-				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.END_BURST_CHANGE,
+				myNewsCollectionEventDelegate(this, ENewsCollectionEventType.CHECKPOINT,
 					null);
 			}
 			// MinValue means no last-modified time was obtained, which is reported as no stories.

@@ -38,10 +38,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         public bool Matches(Aggregation ag)
         {
             Aggregation a = GetAggregation();
-            if (ag.AggregationType == AggregationType.Tick)
-                ag = new Aggregation(AggregationType.BidsAsksAndTrades);
-            if (a.AggregationType == AggregationType.Tick)
-                a = new Aggregation(AggregationType.BidsAsksAndTrades);
+            if (ag.AggregationType == AggregationType.Trades)
+                ag = new Aggregation(AggregationType.Tick);
+            if (a.AggregationType == AggregationType.Trades)
+                a = new Aggregation(AggregationType.Tick);
             return a == ag;
         }
 
@@ -217,12 +217,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         {
             switch (myAggregation)
             {
-                case AGGREGATION_DAILY: return new Aggregation(AggregationType.Daily);
-                case AGGREGATION_WEEKLY: return new Aggregation(AggregationType.Weekly);
-                case AGGREGATION_MONTHLY: return new Aggregation(AggregationType.Monthly);
-                case AGGREGATION_TICK: return new Aggregation(AggregationType.Tick);
-                case AGGREGATION_INTRADAY: return new Aggregation(AggregationType.Intraday, myIntradayPeriod);
-                default: return new Aggregation(AggregationType.Daily);
+                case AGGREGATION_DAILY: return new Aggregation(AggregationType.Days);
+                case AGGREGATION_WEEKLY: return new Aggregation(AggregationType.Weeks);
+                case AGGREGATION_MONTHLY: return new Aggregation(AggregationType.Months);
+                case AGGREGATION_TICK: return new Aggregation(AggregationType.Trades);
+                case AGGREGATION_INTRADAY: return new Aggregation(AggregationType.Minutes, myIntradayPeriod);
+                default: return new Aggregation(AggregationType.Days);
             }
         }
 

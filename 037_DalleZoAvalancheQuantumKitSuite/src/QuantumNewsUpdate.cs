@@ -51,7 +51,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 updateType = NewsUpdateType.ADD;
                 break;
               case 3:
-                updateType = NewsUpdateType.DELETE;
+                updateType = NewsUpdateType.REMOVE;
                 break;
               default:
                 throw new ServerProblemException( "QuantumNewsUpdate: Wrong update type " + typeInt + ". " ) ;
@@ -120,11 +120,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						}
 					}
                     break;
-				case NewsUpdateType.DELETE:
+				case NewsUpdateType.REMOVE:
 					string id2ToRemove = QuantumReader.ReadString( inStream ) ;
 					UInt64 id2 = System.Convert.ToUInt64( id2ToRemove ) ;
 
-					AddItem( null, NewsUpdateType.DELETE, new UniqueNewsStoryID( id2 ) ) ;
+					AddItem( null, NewsUpdateType.REMOVE, new UniqueNewsStoryID( id2 ) ) ;
                     break ;
 			}
 		}

@@ -2,7 +2,7 @@ using System;
 
 namespace DalleZo.Avalanche.QuantumKitSuite
 {
-	internal class QuantumSearchedFutureOption : SearchedOption
+	internal class QuantumSearchedFutureOption : SearchedFutureOption
 	{
     #region Variables
 
@@ -74,6 +74,15 @@ namespace DalleZo.Avalanche.QuantumKitSuite
     public DateTime ExpirationDate
     {
       get { return new DateTime(Year, Month, 1); }
+    }
+
+    /// <summary>
+    /// The series as a month letter and the last digit of the year, e.g. "H4" for March 2024;
+    /// empty when the month is unknown.
+    /// </summary>
+    public string MY
+    {
+      get { return (Month < 1 || Month > 12) ? "" : "FGHJKMNQUVXZ"[Month - 1] + (Year % 10).ToString(); }
     }
 	}
 }

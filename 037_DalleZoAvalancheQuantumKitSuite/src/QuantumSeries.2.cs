@@ -54,11 +54,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 				DateTime d = mySeries.myStrategy.GetDateTimeFor(pos, myAdditionalBars);
 				if (d < myTarget)
-					return ComparisonResult.SmallerThanTarget;
+					return ComparisonResult.Left;
 				if (d > myTarget)
-					return ComparisonResult.GreaterThanTarget;
+					return ComparisonResult.Right;
 
-				return ComparisonResult.EqualToTarget;
+				return ComparisonResult.Exact;
 			}
 
 			public void SetTarget(DateTime target, SeriesElement[] additionalBars)
@@ -1463,11 +1463,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.Ticks[pos].GetDateTime();
 					if (d < myTarget)
-						return ComparisonResult.SmallerThanTarget;
+						return ComparisonResult.Left;
 					if (d > myTarget)
-						return ComparisonResult.GreaterThanTarget;
+						return ComparisonResult.Right;
 
-					return ComparisonResult.EqualToTarget;
+					return ComparisonResult.Exact;
 				}
 
 				public void SetTarget(DateTime target)
@@ -1850,11 +1850,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.Bates[pos].GetDateTime();
 					if (d < myTarget)
-						return ComparisonResult.SmallerThanTarget;
+						return ComparisonResult.Left;
 					if (d > myTarget)
-						return ComparisonResult.GreaterThanTarget;
+						return ComparisonResult.Right;
 
-					return ComparisonResult.EqualToTarget;
+					return ComparisonResult.Exact;
 				}
 
 				public void SetTarget(DateTime target)
@@ -2326,11 +2326,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.GetDateTimeFor(pos);
 					if (d < myTarget)
-						return ComparisonResult.SmallerThanTarget;
+						return ComparisonResult.Left;
 					if (d > myTarget)
-						return ComparisonResult.GreaterThanTarget;
+						return ComparisonResult.Right;
 
-					return ComparisonResult.EqualToTarget;
+					return ComparisonResult.Exact;
 				}
 
 				public void SetTarget(DateTime target)
@@ -2875,7 +2875,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					return ReadDoubleField(field);
 				}
 				else
-				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if(field == StandardFields.BidAskSettleOrTrade)
@@ -2911,7 +2911,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return parxy.GetVolumeFor(myPos, myAdditionalElements);
 					}
 				}
-				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+				else if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if(field == StandardFields.BidAskSettleOrTrade)
@@ -3012,7 +3012,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return  parxy.GetHLCAvgFor(myPos, myAdditionalElements);
 					}
 				}
-				else if(atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+				else if(atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick && atype != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				{
 					QuantumSeries.DailyWeeklyMonthlyAggregationStrategyBase parxy = myQuantumSeries.myStrategy as QuantumSeries.DailyWeeklyMonthlyAggregationStrategyBase;
 					
@@ -3059,7 +3059,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					}
 				}
 				else
-				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+				if(atype == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				{
 					QuantumSeries.BateAggregationStrategy parxy = myQuantumSeries.myStrategy as QuantumSeries.BateAggregationStrategy;
 					if((field == StandardFields.Price))
@@ -3123,11 +3123,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					DateTime d = myStrategy.GetDateTimeFor(pos);
 					if (d < myTarget)
-						return ComparisonResult.SmallerThanTarget;
+						return ComparisonResult.Left;
 					if (d > myTarget)
-						return ComparisonResult.GreaterThanTarget;
+						return ComparisonResult.Right;
 
-					return ComparisonResult.EqualToTarget;
+					return ComparisonResult.Exact;
 				}
 
 				public void SetTarget(DateTime target)

@@ -94,7 +94,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 			 	return TICK_FIELD_STORAGE;
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				return BATE_FIELD_STORAGE;
 			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday)
 				return INTRADAY_FIELD_STORAGE;
@@ -135,7 +135,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				return StandardFields.Price;
-			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+			if(ag.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				return StandardFields.None;
 			else
 				return StandardFields.Close;
@@ -411,7 +411,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			myLongName = tracker.GetSymbolName().ToString();
 			myFinder = new Finder(this);
 
-			if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BidsAsksAndTrades)
+			if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.BATE)
 				myStrategy = new BateAggregationStrategy(this);
 			else if(aggregation.AggregationType == DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Tick)
 				myStrategy = new TickAggregationStrategy(this);

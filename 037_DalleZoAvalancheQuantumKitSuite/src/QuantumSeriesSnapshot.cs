@@ -421,6 +421,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			// 2.
 			FormatDefinition formatDefinition = FormatDefinition.Create(formatType, -priceExp, priceNumerator, priceDenominator, priceDisplayHint);
 
+			SkipHeader(inStream);
 			// number of OHLCVOi's coming
 			int elementsInBlock = QuantumReader.ReadInt32(inStream);
 			// Elements that parse to null are left out, so Count can be smaller than
@@ -468,13 +469,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 				case AggregationType.Tick:
 					return false;
-				case AggregationType.Intraday:
+				case AggregationType.INTRADAY_MINUTE:
 					return true;
 				case AggregationType.Daily:
 				case AggregationType.Weekly:
 				case AggregationType.Monthly:
 					return true;
-				case AggregationType.BidsAsksAndTrades:
+				case AggregationType.NONE:
 					return false;
 				default:
 					return false;
@@ -508,7 +509,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				case AggregationType.Tick:
 					return ParseSeriesElement_Tick(protocolVersion,
 						inStream, multiplyer, dt);
-				case AggregationType.Intraday:
+				case AggregationType.INTRADAY_MINUTE:
 					return ParseSeriesElement_Intraday(protocolVersion,
 						inStream, multiplyer, dt);
 				case AggregationType.Daily:
@@ -516,7 +517,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				case AggregationType.Monthly:
 					return ParseSeriesElement_DMW(protocolVersion,
 						inStream, multiplyer, dt, needsVOi);
-				case AggregationType.BidsAsksAndTrades:
+				case AggregationType.NONE:
 					return ParseSeriesElement_BATE(protocolVersion,
 						inStream, multiplyer, dt);
 				default:
@@ -601,9 +602,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			switch (myAggregation.AggregationType)
 			{
 				case AggregationType.Tick:
-				case AggregationType.Intraday:
+				case AggregationType.INTRADAY_MINUTE:
 					return false;
-				case AggregationType.TickBar:
+				case AggregationType.INTRADAY_TICK:
 				default:
 					return true;
 			}
@@ -622,7 +623,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					altrantype = "t";
 					isIntraday = true;
 					break;
-				case AggregationType.Intraday:
+				case AggregationType.INTRADAY_MINUTE:
 					altrantype = "i" + myAggregation.IntradayMinutes.ToString();
 					isIntraday = true;
 					break;

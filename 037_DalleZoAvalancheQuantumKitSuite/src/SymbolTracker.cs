@@ -233,7 +233,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         {
             foreach (QuantumSeries qs in myTrackedSeries)
             {
-                if (qs.GetAggregation().AggregationType == AggregationType.Intraday)
+                if (qs.GetAggregation().AggregationType == AggregationType.Minutes)
                     qs.SetGaplessIntraday(gapless);
             }
         }

@@ -19,42 +19,42 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			switch (type.ToLower())
 			{
 				case "index": 
-					return SymbolType.FromTypeCode(SymbolType.INDEX);
+					return SymbolType.Index;
 				case "index_option": 
-					return SymbolType.FromTypeCode(SymbolType.INDEX_OPTION);
+					return SymbolType.IndexOption;
 				case "future": 
-					return SymbolType.FromTypeCode(SymbolType.FUTURE);
+					return SymbolType.Future;
 				case "future_option": 
-					return SymbolType.FromTypeCode(SymbolType.FUTURE_OPTION);
+					return SymbolType.FutureOption;
 				case "equity": 
-					return SymbolType.FromTypeCode(SymbolType.EQUITY);
+					return SymbolType.Equity;
 				case "ssf":
-					return SymbolType.FromTypeCode(SymbolType.EQUITY_FUTURE);
+					return SymbolType.SingleStockFuture;
 				case "equity_option": 
-					return SymbolType.FromTypeCode(SymbolType.EQUITY_OPTION);
+					return SymbolType.EquityOption;
 				case "spread": 
-					return SymbolType.FromTypeCode(SymbolType.SPREAD);
+					return SymbolType.SymbolSpreadInstrument;
 				// Both "platts" and "platts_category" map to PlattsCategory, but the reverse
 				// mapping always writes "platts_category".
 				case "platts": 
 				case "platts_category": 
-					return SymbolType.FromTypeCode(SymbolType.PLATTS);
+					return SymbolType.PlattsCategory;
 				case "termed_supplier":
-					return SymbolType.FromTypeCode(SymbolType.TERMED_SUPPLIER);
+					return SymbolType.TermedSupplier;
 				case "cashprice":
-					return SymbolType.FromTypeCode(SymbolType.CASH_PRICE);
+					return SymbolType.CashPrice;
 				case "cashbond":
-					return SymbolType.FromTypeCode(SymbolType.CASH_BOND);
+					return SymbolType.CashBond;
 				case "forex": 
-					return SymbolType.FromTypeCode(SymbolType.FOREX);
+					return SymbolType.Forex;
 				case "lme_spread":
-					return SymbolType.FromTypeCode(SymbolType.LME_SPREAD);
+					return SymbolType.LmeOptionSpread;
 				case "lme_warehouse":
-					return SymbolType.FromTypeCode(SymbolType.LME_WAREHOUSE);
+					return SymbolType.LmeWarehouse;
 				// An empty type means unclassified, matching UNDEF, which is written as an empty
 				// string.
 				case "":
-					return new SymbolType(SymbolType.NONE);
+					return SymbolType.Unclassified;
 				default: 
 					throw new IOException("cannot convert xml type to SymbolType:" + type);				
 			}
@@ -69,37 +69,37 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			// request.
 			switch (symbolType.TypeCode)
 			{
-				case SymbolType.NONE:
+				case SymbolType.UNDEF:
 					return "";
-				case SymbolType.INDEX:
+				case SymbolType.INDEX_TYPE:
 					return "index";
-				case SymbolType.INDEX_OPTION:   
+				case SymbolType.INDEXOPTIONS_TYPE:   
 					return "index_option";
-				case SymbolType.FUTURE:
+				case SymbolType.FUTURE_TYPE:
 					return "future";
-				case SymbolType.FUTURE_OPTION:	
+				case SymbolType.FUTUREOPTIONS_TYPE:	
 					return "future_option";
-				case SymbolType.EQUITY:
+				case SymbolType.EQUITY_TYPE:
 					return "equity";
-				case SymbolType.EQUITY_FUTURE:
+				case SymbolType.SINGLESTOCKFUTURE_TYPE:
 					return "ssf";
-				case SymbolType.EQUITY_OPTION:		  
+				case SymbolType.EQUITYOPTIONS_TYPE:		  
 					return "equity_option";
-				case SymbolType.PLATTS: 
+				case SymbolType.SYMBOLPLATTSINSTRUMENT_TYPE: 
 					return "platts_category";
-				case SymbolType.SPREAD:
+				case SymbolType.SPREAD_TYPE:
 					return "spread";
-				case SymbolType.TERMED_SUPPLIER:
+				case SymbolType.TERMED_SUPPLIER_TYPE:
 					return "termed_supplier";
-				case SymbolType.CASH_PRICE:
+				case SymbolType.CASHPRICE_TYPE:
 					return "cashprice";
-				case SymbolType.CASH_BOND:
+				case SymbolType.CASHBOND_TYPE:
 					return "cashbond";
-				case SymbolType.FOREX:
+				case SymbolType.FOREXPRICE_TYPE:
 					return "forex";
-				case SymbolType.LME_SPREAD:
+				case SymbolType.LMEOPTSPREAD_TYPE:
 					return "lme_spread";
-				case SymbolType.LME_WAREHOUSE:
+				case SymbolType.LMEWARE_TYPE:
 					return "lme_warehouse";
 				default:
 					throw new IOException("cannot convert SymbolType to xml type: " + symbolType.LongName);	

@@ -102,7 +102,9 @@ namespace DalleZo.Windows.Forms.Utility
       PRF_CLIENT = 4,
       PRF_ERASEBKGND = 8,
       PRF_CHILDREN = 16,
-      PRF_OWNED = 32
+      PRF_OWNED = 32,
+      PW_CLIENTONLY = PRF_CLIENT,
+      PW_RENDERFULLCONTENT = PRF_CHILDREN | PRF_OWNED
     }
   }
 }

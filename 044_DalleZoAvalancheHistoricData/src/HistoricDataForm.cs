@@ -162,7 +162,7 @@ namespace DalleZo.Avalanche.HistoricData
 			
 			this.Controls.Add(myTimeSeriesDisplayControl);
 
-			this.SymbolLinkLevel = ESymbolLinkLevel.ESLLAll;
+			this.SymbolLinkLevel = ESymbolLinkLevel.Column;
 
 			BuildToolbarEx();
 			// Every live form is registered so that template changes can be pushed to it. Dispose
@@ -219,7 +219,7 @@ namespace DalleZo.Avalanche.HistoricData
 			if (objectsInStream.Contains("SymbolLinkLevel"))
 				this.SymbolLinkLevel = (ESymbolLinkLevel) info.GetValue("SymbolLinkLevel", typeof(ESymbolLinkLevel));
 			else
-				this.SymbolLinkLevel = ESymbolLinkLevel.ESLLAll;
+				this.SymbolLinkLevel = ESymbolLinkLevel.Column;
  
 			// Only the control is created here; handlers, data and the toolbar are attached in
 			// OnDeserialization once the whole graph is rebuilt.
@@ -364,7 +364,7 @@ namespace DalleZo.Avalanche.HistoricData
 				case AggregationType.Monthly:
 				case AggregationType.Quarterly:
 				case AggregationType.Semiannually:
-				case AggregationType.Annually:
+				case AggregationType.Yearly:
 					return new TimeSeriesField[] {new TimeSeriesField("Date", typeof(DateTime)), 
 															 StandardFields.Open, 
 															 StandardFields.High, 
@@ -667,7 +667,7 @@ namespace DalleZo.Avalanche.HistoricData
 			// rewritten text even when validation fails, so the hint refers to what the user sees.
 			bool invalid = !InputValidator.UpdateValidateAndShowHint(LocalKit, 
 														ref expression, 
-														PreferWhat.PreferChartExpression, 
+														PreferWhat.TimeSeries, 
 														this.mySymbolEntryTextBox.CurrentTextBox);
 			if (mySymbolEntryTextBox.Text != expression)
 				mySymbolEntryTextBox.Text = expression;
@@ -692,7 +692,7 @@ namespace DalleZo.Avalanche.HistoricData
 				InputValidationResult ivr;
 				if (!InputValidator.ValidateAndShowHint(LocalKit,
 					expression,
-					PreferWhat.PreferChartExpression,
+					PreferWhat.TimeSeries,
 					tatb.Parent,
 					tatb.Left,
 					tatb.Bottom - 1,
@@ -952,7 +952,7 @@ namespace DalleZo.Avalanche.HistoricData
 					dlg		= new TimeSeriesDownloadProgress("Data Table", series, 
 															 ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value,
 															 (int)form.udRecordsUntil.Value, cstat);
-				else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.FromTo)
+				else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
 					dlg		= new TimeSeriesDownloadProgress("Data Table", series,
 															 ShowTime? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value,
 															 ShowTime ? Time.ToUTC(form.dtpFrom.Value, tzo.GetOffsetFromUTC(form.dtpFrom.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpFrom.Value,
@@ -970,7 +970,7 @@ namespace DalleZo.Avalanche.HistoricData
 					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.RecordsTo)
 						it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), 
 																						TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value);
-					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.FromTo)
+					else if (myProps.DefCopyDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
 						it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value),
 																						TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value);
 					else
@@ -1354,7 +1354,7 @@ namespace DalleZo.Avalanche.HistoricData
 						progress	= new TimeSeriesDownloadProgress("Data Table", series, 
 																 ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value,
 																 (int)form.udRecordsUntil.Value, cstat);
-					else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.FromTo)
+					else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
 						progress	= new TimeSeriesDownloadProgress("Data Table", series,
 																 ShowTime? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value,
 																 ShowTime ? Time.ToUTC(form.dtpFrom.Value, tzo.GetOffsetFromUTC(form.dtpFrom.Value), TimeDisplay.DefaultTimeDisplayZone) : form.dtpFrom.Value,
@@ -1371,7 +1371,7 @@ namespace DalleZo.Avalanche.HistoricData
 						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.RecordsTo)
 							it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpUpTo.Value, tzo.GetOffsetFromUTC(form.dtpUpTo.Value), 
 																							TimeDisplay.DefaultTimeDisplayZone) : form.dtpUpTo.Value);
-						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.FromTo)
+						else if (myProps.DefExportDataOption == SHistoricDataProps.RangeOption.DateTimeRange)
 							it		= series.GetSmallerOrEqualIterator(ShowTime ? Time.ToUTC(form.dtpTo.Value, tzo.GetOffsetFromUTC(form.dtpTo.Value),
 																							TimeDisplay.DefaultTimeDisplayZone) : form.dtpTo.Value);
 						else
@@ -1652,11 +1652,11 @@ namespace DalleZo.Avalanche.HistoricData
 		#region IPrintableHeader implementation
 		public string PrintHeaderText(PrintHeaderTextPosition p)
 		{
-			if (p == PrintHeaderTextPosition.Left)
+			if (p == PrintHeaderTextPosition.LeftOfMiddle)
 			{
 				return this.Caption;
 			}
-			else if (p == PrintHeaderTextPosition.Right)
+			else if (p == PrintHeaderTextPosition.RightOfMiddle)
 			{
 				// The page number post-increments every time the right-of-middle header text is
 				// asked for. The count is therefore right only if the header is requested exactly

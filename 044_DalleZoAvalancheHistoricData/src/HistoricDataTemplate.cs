@@ -72,7 +72,7 @@ namespace DalleZo.Avalanche.HistoricData
 
 		public MenuSymbolHandlerPosition MenuPosition
 		{
-			get { return MenuSymbolHandlerPosition.PositionMiddle; }
+			get { return MenuSymbolHandlerPosition.MenuItemEmbeddedPopup; }
 		}
 
 		public MenuItem[] QueryMenuSingle(object QueryingTemplate, string Symbol, Aggregation preferredIntradayAggregation)

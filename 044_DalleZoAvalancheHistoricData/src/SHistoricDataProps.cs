@@ -55,7 +55,7 @@ namespace DalleZo.Avalanche.HistoricData
         public bool DefExportDataLRF;
         public int DefExportToDataRows;
         public int DefExportLastDataRows;
-		public enum RangeOption : int {FromTo, RecordsTo, LastRecords, AllRecords};
+		public enum RangeOption : int {FromTo, RecordsTo, LastRecords, AllRecords, DateTimeRange = FromTo};
         public RangeOption DefExportDataOption;
 
         public bool DefCopyDataYYYY;

@@ -21,7 +21,9 @@ namespace DalmeVex
 		public enum enumFootprintType
 		{
 			Tick,
-			Time
+			Time,
+			enumFootprintType_Ticks = Tick,
+			enumFootprintType_Intraday = Time
 		};
 
 		private TradeState state;
@@ -494,6 +496,43 @@ namespace DalmeVex
 				// throws.
 				CategorizedTrades.Add(state.tradeCount, newtrade);
 				state.tradeCount += 1;
+			}
+		}
+
+		/// <summary>
+		/// Classifies a live trade against the quote it printed at and applies it at once. A
+		/// trade at or below the bid, or nearer the bid than the ask, was sold into the bid; any
+		/// other trade was bought from the ask.
+		/// </summary>
+		private void AddtradeToCategorizedList(Trade trade)
+		{
+			CategorizedTrade categorized = new CategorizedTrade();
+			categorized.Price = trade.TradePrice;
+			categorized.Quantity = trade.TradeQuantity;
+			categorized.TimeStamp = trade.TimeStamp;
+			if(trade.TradePrice <= trade.BidPrice)
+				categorized.TradeType = enumTradeClassification.Bid;
+			else if(trade.TradePrice >= trade.AskPrice)
+				categorized.TradeType = enumTradeClassification.Ask;
+			else
+				categorized.TradeType = (trade.TradePrice - trade.BidPrice < trade.AskPrice - trade.TradePrice) ? enumTradeClassification.Bid : enumTradeClassification.Ask;
+
+			lock(CategorizedTrades.SyncRoot)
+			{
+				AddtradeToCategorizedList(categorized);
+				IncrementSeries(categorized);
+			}
+		}
+
+		/// <summary>
+		/// Rebuilds the derived data by applying the stored trades in arrival order. Callers hold
+		/// the list's lock.
+		/// </summary>
+		private void WorkTheCategorizedList()
+		{
+			foreach(DictionaryEntry entry in CategorizedTrades)
+			{
+				IncrementSeries((CategorizedTrade)entry.Value);
 			}
 		}
 

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.GlobalSerializers;
 
 namespace DalleZo.Avalanche.MarketDepth
 {

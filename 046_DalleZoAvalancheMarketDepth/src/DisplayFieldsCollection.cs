@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Collections;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.GlobalSerializers;
 
 namespace DalleZo.Avalanche.MarketDepth
 {
@@ -24,7 +23,7 @@ namespace DalleZo.Avalanche.MarketDepth
         /// Construct new collection of fields with list of fields
         /// </summary>
         /// <param name="fields">List of field</param>
-        public DisplayFieldsCollection(DisplayField[] fields)
+        public DisplayFieldsCollection(params DisplayField[] fields)
         {
             Clear();
             // A null array throws here. The array's entries are added in order, including null

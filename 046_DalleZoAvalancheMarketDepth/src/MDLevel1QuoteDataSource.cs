@@ -7,10 +7,6 @@ using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.KitSupport;
 
 namespace DalleZo.Avalanche.MarketDepth {
-public delegate void Level1QuoteNameChangedType(
-    MDLevel1QuoteDataSource dataSource);
-public delegate void Level1QuoteFieldsChangedType(
-    MDLevel1QuoteDataSource dataSource);
 
 /// <summary>
 /// Re-raises the base events with the level 1 type so handlers receive an MDLevel1QuoteDataSource.

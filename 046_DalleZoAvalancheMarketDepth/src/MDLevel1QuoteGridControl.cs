@@ -5,7 +5,6 @@ namespace DalleZo.Avalanche.MarketDepth {
 	using DalleZo.Avalanche.Header;
 	using DalleZo.Avalanche.RecordSuite;
 	using DalleZo.Avalanche.ExpressionFunctions;
-	using DalleZo.Avalanche.AvalancheResources;
 	
 	/// <summary>
 	/// Single-row quote strip whose columns follow the shared header's leaf columns; each cell

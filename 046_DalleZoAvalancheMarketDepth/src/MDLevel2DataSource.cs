@@ -35,7 +35,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 
 				if (myLevel1DataSource.StatusCode == StatusCode.OK && !IsForwardSymbol(myLevel1DataSource.ResolvedName)) {
 					myResolvedName = myLevel1DataSource.ResolvedName;
-					myMD = myParent.Kit.GetMarketDepthFor(new SymbolName(myResolvedName));
+					myMD = ((MarketDepthFacet)myParent.Kit).GetMarketDepthFor(new SymbolName(myResolvedName));
 					myMD.MarketDepthUpdatedEvent += new MarketDepthUpdated(OnMarketDepthUpdated);
 					OnMarketDepthUpdated();
 					//Limit the speed at which updated events are sent to the subscriber. this can be a particular problem for bid/ask spreads, in which the peak can be just the second as VF worth of updates, but at the peak, we can get many updates per second, depending on feed speed, roundtrip, etc. We don't need that to go to the UI immediately, and this is a horribly old, busy control whose painting we want to minimize. Far better to throttle the updates to some number of times per second.
@@ -43,7 +43,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 					myThrottleTimer.Start();
 				}
 			} else {
-				myMD = myParent.Kit.GetMarketDepthFor(new SymbolName(myLevel1DataSource.SymbolName));
+				myMD = ((MarketDepthFacet)myParent.Kit).GetMarketDepthFor(new SymbolName(myLevel1DataSource.SymbolName));
 				myMD.MarketDepthUpdatedEvent += new MarketDepthUpdated(OnMarketDepthUpdated);
 				OnMarketDepthUpdated();
 				//Limit the speed at which updated events are sent to the subscriber. this can be a particular problem for bid/ask spreads, in which the peak can be just the second as VF worth of updates, but at the peak, we can get many updates per second, depending on feed speed, roundtrip, etc. We don't need that to go to the UI immediately, and this is a horribly old, busy control whose painting we want to minimize. Far better to throttle the updates to some number of times per second.
@@ -222,7 +222,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 			lock (this) {
 				if (myMD == null) {
 					myResolvedName = myLevel1DataSource.ResolvedName;
-					myMD = myParent.Kit.GetMarketDepthFor(new SymbolName(myResolvedName));
+					myMD = ((MarketDepthFacet)myParent.Kit).GetMarketDepthFor(new SymbolName(myResolvedName));
 					myMD.MarketDepthUpdatedEvent += new MarketDepthUpdated(OnMarketDepthUpdated);
 					OnMarketDepthUpdated();
 				}
@@ -249,7 +249,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 					myMD = null;
 				}
 				myResolvedName = myLevel1DataSource.ResolvedName;
-				myMD = myParent.Kit.GetMarketDepthFor(new SymbolName(myResolvedName));
+				myMD = ((MarketDepthFacet)myParent.Kit).GetMarketDepthFor(new SymbolName(myResolvedName));
 				myMD.MarketDepthUpdatedEvent += new MarketDepthUpdated(OnMarketDepthUpdated);
 				OnMarketDepthUpdated();
 				if (myThrottleTimer == null) {
@@ -337,11 +337,11 @@ namespace DalleZo.Avalanche.MarketDepth {
 			}
 			if (myCompareBids) {
 				if (o1.Price != o2.Price) {
-					return o1.Price > o2.Price ? -1 : 1;
+					return (double)o1.Price > (double)o2.Price ? -1 : 1;
 				}
 			} else {
 				if (o1.Price != o2.Price) {
-					return o1.Price > o2.Price ? 1 : -1;
+					return (double)o1.Price > (double)o2.Price ? 1 : -1;
 				}
 			}
 			if (o1.Size != o2.Size) {

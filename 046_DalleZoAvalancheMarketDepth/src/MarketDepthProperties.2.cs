@@ -10,7 +10,6 @@ namespace DalleZo.Avalanche.MarketDepth
 	using DalleZo.Avalanche;
 	using DalleZo.Avalanche.PlugIn;
 	using DalleZo.Avalanche.Utility;
-	using DalleZo.Avalanche.Utility.Decompress;
 
 	using DalleZo.Avalanche.Header;
 

@@ -3,14 +3,11 @@ using System;
 using DalleZo.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.DDE.Records;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Windows.Forms.Utility;
 
 namespace DalleZo.Avalanche.MarketDepth {
-public delegate void SymbolNameChangedType(SymbolDataSource dataSource);
-public delegate void SymbolFieldsChangedType(SymbolDataSource dataSource);
 
 /// <summary>
 /// Wraps the live record for one symbol: it formats fields, adds suffixes and tracks short-lived

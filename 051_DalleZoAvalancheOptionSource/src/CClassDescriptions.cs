@@ -4,16 +4,8 @@ using System.Drawing.Drawing2D;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Utility;
-using DalleZo.Utility.Collections;
-using DalleZo.Utility.Localizing;
 using DalleZo.Utility.Serialization;
 using DalleZo.Windows.UsefulFunctions;
-using DalleZo.Windows.Forms.OJATable;
-using DalleZo.Avalanche.DrawingResourceKit.Settings;
-using DalleZo.Avalanche.DrawingResourceKit.Containers;
-using DalleZo.Avalanche.DrawingResourceKit.Containers.Cell;
-using DalleZo.Avalanche.Interface;
-using DalleZo.Utility.Data;
 using System.Windows.Forms;
 using System.IO;
 

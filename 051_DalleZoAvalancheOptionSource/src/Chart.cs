@@ -9,7 +9,6 @@ using System.IO;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Utility;
-using DalleZo.Utility.Debug;
 using DalleZo.Utility.Serialization;
 
 namespace DalleZo.Avalanche.OptionSource
@@ -457,7 +456,7 @@ namespace DalleZo.Avalanche.OptionSource
 			for ( int i = 0; i < objectCount; i++ )
 			{
 				string toolString = visualObjects.GetString( string.Format( "VisualObject{0}", i ) );
-				myVisualObjectManager.AddVisualObject( ChartToolFactory.CreateChartTool( toolString, this, new VoidFunction( CancelActiveTool ), false ) );
+				myVisualObjectManager.AddVisualObject( (IVisualObject)ChartToolFactory.CreateChartTool( toolString, this, new VoidFunction( CancelActiveTool ), false ) );
 			}
 		}
 

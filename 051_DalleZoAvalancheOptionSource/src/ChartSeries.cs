@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Avalanche.OptionSource.Utility;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.OptionSource

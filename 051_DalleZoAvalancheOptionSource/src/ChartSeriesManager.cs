@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Drawing;
 
-using DalleZo.Windows.Forms.Utility.DragDrop;
 
 namespace DalleZo.Avalanche.OptionSource
 {

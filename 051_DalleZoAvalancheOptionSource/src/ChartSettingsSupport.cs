@@ -24,7 +24,11 @@ namespace DalleZo.Avalanche.OptionSource
 	public enum EUpDownType
 	{
 		Decimal,
-		Binary
+		Binary,
+		Integer,
+		Price,
+		Date,
+		Volatility
 	}
 
 	public enum EChartXAxisDockStyle

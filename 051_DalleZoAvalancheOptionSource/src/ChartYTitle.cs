@@ -30,7 +30,7 @@ namespace DalleZo.Avalanche.OptionSource {
 				DrawBounds = false;
 				
 				// Ensure there is no space between the series name and the series headers by accounting for the headers height
-				if (myChartContext.Settings.ShowingHeaders == EYesAndNo.Yes && myChartContext.SeriesHeadersManager.GetSeriesHeaders().Count > 0) {
+				if (myChartContext.Settings.ShowingHeaders != EChartHeadersLayout.Hide && myChartContext.SeriesHeadersManager.GetSeriesHeaders().Count > 0) {
 					IChartSeriesHeader header = (IChartSeriesHeader) myChartContext.SeriesHeadersManager.GetSeriesHeaders()[0];
 					Size size = myChartContext.GetClientSize();
 					// If the label plus a 3 pixel gap would reach past the right end of that

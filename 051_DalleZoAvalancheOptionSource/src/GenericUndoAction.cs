@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Utility.Native;
 using DalleZo.Utility.Undo;
 
 namespace DalleZo.Avalanche.OptionSource

@@ -14,16 +14,12 @@ using Crownwood.Magic.Controls;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.AvalancheResources;
 
-using DalleZo.Avalanche.kernel;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Menus;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche.Printing;
 
-using DalleZo.Utility.Reflection;
 
 using LorleZo;
 

@@ -7,8 +7,6 @@ using DalleZo.Utility.Undo;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.AvalancheControls;
-using DalleZo.Avalanche.AvalancheGrid;
 using DalleZo.Avalanche.OptionSourceAnalytics;
 
 namespace DalleZo.Avalanche.OptionSource

@@ -1,16 +1,13 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
-using DalleZo.Avalanche.Analytics;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RecordSuite.Simulation;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Windows.Forms.Utility;
-using MenuBarsCommands;
 
 namespace DalleZo.Avalanche.OptionSource
 {

@@ -6,11 +6,9 @@ using System.Drawing;
 
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Utility.Reflection;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.ExpressionFunctions;
-using DalleZo.Avalanche.Calculations;
 
 namespace DalleZo.Avalanche.OptionSource
 {  

@@ -10,7 +10,6 @@ using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.Grid.Utilities;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.InstrumentSuite;
-using DalleZo.Avalanche.TableSuite;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Printing;
@@ -20,7 +19,6 @@ using DalleZo.Utility.Undo;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.EditEventLinker;
 
 using U  = DalleZo.Avalanche.OptionSourceAnalytics.OSFields;
 

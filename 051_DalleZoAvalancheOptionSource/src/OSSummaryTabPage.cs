@@ -4,7 +4,6 @@ using System.Security.Permissions;
 using System.Runtime.Serialization;
 using LibraryKits = DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.Backbone;
 
 namespace DalleZo.Avalanche.OptionSource {
 	/// <summary>

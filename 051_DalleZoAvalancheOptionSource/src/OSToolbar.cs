@@ -4,10 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Utility;
 using LorleZo;
-using DalleZo.Avalanche.Common.RefreshLogic;
 
-using DalleZo.Avalanche.Interfaces;
-using LS = DalleZo.Avalanche.LocalStrings.Translations;
 using DalleZo.Avalanche;
 using DalleZo.Windows.Forms;
 

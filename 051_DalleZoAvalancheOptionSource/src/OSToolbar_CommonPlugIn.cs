@@ -7,13 +7,11 @@ namespace DalleZo.Avalanche.OptionSource
 	using DalleZo.Windows.Forms.Utility;
 	using DalleZo.Windows.UsefulFunctions;
 
-	using DalleZo.Avalanche.App;
 	using DalleZo.Avalanche.PlugIn;
 	using DalleZo.Avalanche.SymbolChoice;
 	using DalleZo.Avalanche.ExpressionFunctions;
 
 	using LorleZo;
-	using DalleZo.MagicLibrary;
 	using AvalancheResources;
 	using DalleZo.Utility;
 	

@@ -6,22 +6,11 @@ using UtilityLibrary;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
 using Crownwood.Magic.Controls;
-using OptionSourceAnalytics;
-using DalleZo.Avalanche.Binding;
-using DalleZo.Avalanche.Security;
-using DalleZo.Avalanche.DDESupport;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Persistance;
-using DalleZo.Avalanche.DomainValues;
-using DalleZo.Avalanche.Exceptions;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Windows.UsefulFunctions;
-using DalleZo.Avalanche.HistoricalAnalysis;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.GridEventArgs;
-using DalleZo.Avalanche.GridPrinting;
-using BlackScholes;
 
 namespace DalleZo.Avalanche.OptionSource
 {

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using ExtendedWebBrowser;
 
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.ValueLinkConnection;
-using DalleZo.Avalanche.VirtualFields.Common.ValueLinkFields;
 
 namespace DalleZo.Avalanche.OptionSource
 {

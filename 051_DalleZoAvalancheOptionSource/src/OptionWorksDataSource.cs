@@ -1,17 +1,7 @@
 using System.Drawing.Printing;
-using DalleZo.Avalanche.AvalancheDictionary;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.Grid.KeyEvents;
-using DalleZo.Avalanche.Grid.Views;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Utility.Logging;
-using DalleZo.Avalanche.OptionSource.Utility.Generator;
-using DalleZo.Avalanche.OptionSource.Serialization;
-using DalleZo.Avalanche.Print;
-using DalleZo.Avalanche.ValueLinkConnection;
-using DalleZo.Avalanche.OptionSource.Print;
 using Microsoft.Win32;
-using DalleZo.Avalanche.OptionSource.Utility;
 
 namespace DalleZo.Avalanche.OptionSource
 {

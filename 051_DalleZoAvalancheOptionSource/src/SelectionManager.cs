@@ -2,7 +2,6 @@ using DalleZo.Utility.Serialization;
 
 namespace DalleZo.Avalanche.OptionSource {
 	//-------------------------------------------------------------------------
-	public delegate void SelectionChanged(object oldSelectedObject, object newSelectedObject);
 
 	//-------------------------------------------------------------------------
 	public class SelectionManager {

@@ -3,9 +3,7 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 
-using ValueLinks;
 using DalleZo.Utility;
-using DalleZo.Utility.Analytics;
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Avalanche.ExpressionFunctions;
 
@@ -22,7 +20,6 @@ namespace DalleZo.Avalanche.OptionSource
   /// </summary>
   public delegate void SelectionChanged ( object before, object after );
   public delegate MenuItem[] ViewSymbolMenuItems ( String sym );
-  public delegate void OnValueScaleTypeChangedHandler ( ChartValueScaleSettings valueScale );
   #endregion
 
   #region SOSViewSetRowEditInfo

@@ -1,4 +1,3 @@
-using ValueLinks;
 
 namespace DalleZo.Avalanche.OptionSource
 {

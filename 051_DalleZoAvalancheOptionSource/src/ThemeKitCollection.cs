@@ -1,3 +1,5 @@
+using DalleZo.Avalanche.DrawingResourceKit;
+
 namespace DalleZo.Avalanche.OptionSource
 {
     /// <summary>

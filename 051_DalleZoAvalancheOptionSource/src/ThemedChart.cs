@@ -7,9 +7,7 @@ using System.IO;
 using System.Runtime.Serialization;
 
 using DalleZo.Utility;
-using DalleZo.Utility.Collections;
 using DalleZo.Utility.Serialization;
-using DalleZo.Utility.Diagnostics;
 
 namespace DalleZo.Avalanche.OptionSource
 {

@@ -2,16 +2,9 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using DalleZo.Avalanche.Chart.DataContainerImplementation;
-using DalleZo.Avalanche.Chart.Tools;
-using DalleZo.Avalanche.Logging;
-using DalleZo.Avalanche.Language;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Chart.Styles;
 using DalleZo.Avalanche;
-using AvalancheCommon;
-using DalleZo.Avalanche.DataModel;
 
 namespace DalleZo.Avalanche.OptionSource
 {

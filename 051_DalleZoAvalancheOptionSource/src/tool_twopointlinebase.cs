@@ -4,13 +4,10 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.UndoSupport;
 using DalleZo.Utility;
-using DalleZo.Utility.Forms;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 
-using DalleZo.Avalanche.AvalancheResources;
 
 namespace DalleZo.Avalanche.OptionSource
 {

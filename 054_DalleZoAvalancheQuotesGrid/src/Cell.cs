@@ -1,8 +1,4 @@
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Framework;
-using DalleZo.Drawing;
-using DalleZo.Osl.Edf;
-using formatter = DalleZo.Util.FormatDoubleIncrement1;
 using Utility=DalleZo.Windows.Forms.Utility;
 
 namespace DalleZo.Avalanche.QuotesGrid{

@@ -3,8 +3,6 @@ using Fonts = System.Drawing.Font; // preventing ambiguous name with class Forma
 using System.Windows.Forms;
 
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.Framework;
-using DalleZo.Osl.Edf;
 using DalleZo.Avalanche.ExpressionFunctions;
 
 namespace DalleZo.Avalanche.QuotesGrid{

@@ -9,7 +9,6 @@ using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Utility;
 using DalleZo.Avalanche.ExpressionFunctions;
-using DalleZo.Utility.Ergonomy;
 
 namespace DalleZo.Avalanche.QuotesGrid
 {

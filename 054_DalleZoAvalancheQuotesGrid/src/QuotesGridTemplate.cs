@@ -13,7 +13,6 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Toolbars;
 
 using DalleZo.Utility;
-using DalleZo.Utility.VBHelper;
 using DalleZo.Utility.Undo;
 
 namespace DalleZo.Avalanche.QuotesGrid

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using DalleZo.Windows.Forms.Utility.Grids.Simple;
 using DalleZo.Utility.Undo;
 
 namespace DalleZo.Avalanche.QuotesGrid

@@ -1,7 +1,4 @@
-using DalleZo.Avalanche.Compatibility;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.ExpressionTypes;
-using DalleZo.Avalanche.MagicCore;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.UniversalGDI;

@@ -13,7 +13,6 @@ using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 using DalleZo.Utility.CrashReporting;
-using DalleZo.Avalanche.ValueLinks;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.EasyBookmark;

@@ -8,23 +8,14 @@ using Microsoft.Win32;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
 
-using DalleZo.Resources;
-using DalleZo.Avalanche.Resources;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
-using DalleZo.Avalanche.TimeSeriesSuite.Expressions;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
-using DalleZo.Avalanche.SQuotes;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.SpreadGrid;
-using DalleZo.Avalanche.AdapterSuite;
 
-using DalleZo.Avalanche.Adapter.AdapterSuiteEx;
-using DalleZo.Avalanche.Adapter.AdapterSuiteEx.ExpressionFunctions;
 
-using DalleZo.Symbols;
 
 namespace DalleZo.Avalanche.QuotesPlugIn
 {

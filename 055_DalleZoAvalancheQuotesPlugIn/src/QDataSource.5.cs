@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 
-using AvalancheFramework;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.ExpressionFunctions;
@@ -17,25 +16,13 @@ using DalleZo.Avalanche.Grid.Utilities;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Avalanche.QueryTool.Groups;
 using DalleZo.Avalanche.RecordFunctions;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RecordSuite.Misc;
-using DalleZo.Avalanche.ServerComm;
 using DalleZo.Avalanche.SharedSymbolsLists;
-using DalleZo.Avalanche.Sink;
-using DalleZo.Avalanche.ToolbarSuite;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.Utility.Extensions;
-using DalleZo.Avalanche.Utility.Storage;
-using DalleZo.Avalanche.ErrorManager;
-using DalleZo.Avalanche.ErrorManager.Support;
 
-using DalleZo.Utility.Analytics;
-using DalleZo.Utility.Crashes;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Utility.Undo;
-using DalleZo.Utility.Web;
 
 namespace DalleZo.Avalanche.QuotesPlugIn {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using DalleZo.Utility;
-using DalleZo.Utility.ConfigurationSetting;
 using DalleZo.Utility.Undo;
 
 

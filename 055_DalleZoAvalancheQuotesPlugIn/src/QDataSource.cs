@@ -11,12 +11,6 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.MilestoneSuite;
-using DalleZo.Avalanche.ExpressionParser;
-using DalleZo.Avalanche.ExchangeSuite;
-using DalleZo.Avalanche.CcySuite;
-using DalleZo.Avalanche.VenueSuite;
-using DalleZo.Avalanche.DataCubeSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.SharedSymbolsLists;
 

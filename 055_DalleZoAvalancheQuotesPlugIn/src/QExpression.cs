@@ -8,14 +8,12 @@ using System.Windows.Forms;
 
 using System.IO;
 
-using DalleZo.Avalanche.Props;
 using DalleZo.Avalanche.Utility;
 
 using DalleZo.Windows.Forms.Utility;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ToolbarSupport;
 using DalleZo.Avalanche.Grid;
 
 using DalleZo.Avalanche.RecordFunctions;
@@ -23,14 +21,11 @@ using DalleZo.Avalanche.SymbolSubstitutionSuite;
 using DalleZo.Avalanche.ExpressionFunctions;
 
 using DalleZo.Avalanche.UniversalGDI;
-using DalleZo.Avalanche.UniversalGDIForWindowsOS;
 
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Printing;
 
-using DalleZo.Avalanche.OneDocPlugIn.Seasonalities;
-using DalleZo.Avalanche.OneDocPlugIn.OutrightCalculations;
 
 namespace DalleZo.Avalanche.QuotesPlugIn
 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime.Serialization;
 
 
-using TimeAndSales;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.UniversalGDI;
@@ -16,7 +15,6 @@ using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Mnemonics;
 using System.Drawing.Drawing2D;
 using DalleZo.Utility.Serialization;
 

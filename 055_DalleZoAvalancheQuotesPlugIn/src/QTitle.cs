@@ -12,8 +12,6 @@ using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Grid;
 
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.OneDocPlugIn.Seasonalities;
-using DalleZo.Avalanche.OneDocPlugIn.OutrightCalculations;
 
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.DrawingResourceKit;

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.Serialization;
 using DalleZo.Avalanche.DrawingResourceKit;
-using DalleZo.Avalanche.Extensible;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.SpreadMatrixUtil;

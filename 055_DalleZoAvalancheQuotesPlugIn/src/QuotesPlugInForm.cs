@@ -6,51 +6,24 @@ using System.Collections;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Logger = DalleZo.Utility.Logger;
 
 using AvalancheResources;
 using DalleZo.Utility;
-using GuiLink = DalleZo.Utility.Serialization.GuiLink;
-using GuiLinkArray = DalleZo.Utility.Serialization.GuiLinkArray;
 using HierarchicalReadAdapter = DalleZo.Utility.Serialization.HierarchicalReadAdapter;
 using HierarchicalWriteAdapter = DalleZo.Utility.Serialization.HierarchicalWriteAdapter;
 using NamedValues = DalleZo.Utility.Serialization.NamedValues;
 
-using DalleZo.CrossAssemblyReferences;
 
-using DalleZo.Avalanche.Analytix.Definitions;
-using DalleZo.Avalanche.Composite;
-using DalleZo.Avalanche.ConfigSupport;
-using DalleZo.Avalanche.DataSuite;
 using DalleZo.Avalanche.DrawingResourceKit;
-using DalleZo.Avalanche.ExpressionSuite;
-using DalleZo.Avalanche.GuiSuite;
-using DalleZo.Avalanche.IMsgRecord;
-using DalleZo.Avalanche.IMsgRecWrappers;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.MagicBrokerSuite;
-using DalleZo.Avalanche.MagicList;
-using DalleZo.Avalanche.MessageRecord;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.QSACommunications;
-using DalleZo.Avalanche.ScalableSuite;
-using DalleZo.Avalanche.ScalableSuite.Column;
-using DalleZo.Avalanche.ScalableSuite.ColumnSet;
-using DalleZo.Avalanche.ScalableSuite.ColumnSettings;
-using DalleZo.Avalanche.ScalableSuite.Fields;
-using DalleZo.Avalanche.ScalableSuite.RecordSource;
-using DalleZo.Avalanche.SnapSuite;
 using DalleZo.Avalanche.SpreadMatrix;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Toolbars;
 using LorleZo;
 
-using FSPI = LorleZo.ToolbarItemFactory.StdPackageIndices;
-using FSExc = DalleZo.Avalanche.Expressions.FSException;
 
 using Default = DalleZo.Avalanche.QuotesPlugIn.QuotesPlugInFormTemplate;
-using DalleZo.Avalanche.Composite.DataTable;
-using DalleZo.Avalanche.ScalableSuite.ColumnSet.Parsing;
 
 namespace DalleZo.Avalanche.QuotesPlugIn
 {

@@ -5,16 +5,12 @@ using System.Drawing.Drawing2D;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 
-using FMR = DalleZo.Avalanche.Globals.ResourceAdapter.FormRecords;
-using DalleZo.Avalanche.Globals;
-using DalleZo.Avalanche.AvalancheGrid;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Avalanche.DrawingResourceKit;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 
-using SUtils=DalleZo.Avalanche.SpreadMatrixUtil.Utils;
 
 namespace DalleZo.Avalanche.QuotesPlugIn
 {

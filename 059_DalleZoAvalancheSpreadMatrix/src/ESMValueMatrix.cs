@@ -1,7 +1,6 @@
 using System;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.SharedUtilSupport;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.SpreadMatrixUtil;
@@ -282,7 +281,7 @@ namespace DalleZo.Avalanche.SpreadMatrix {
         /// This event is fired when status is changed, for example
         /// whenever currently ready SMValueMatrix becomes downloading again.
         /// </summary>
-        internal event Utility.VoidFunction EvStatusChanged;
+        internal event DalleZo.Utility.VoidFunction EvStatusChanged;
         #endregion
         #region Private Data
         private InstrumentSource myInstrumentSource;

@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Avalanche.Data;
 using DalleZo.Avalanche.RecordSuite;
 using FSLib = DalleZo.Utility;
 using FSLibSerialization = DalleZo.Utility.Serialization;

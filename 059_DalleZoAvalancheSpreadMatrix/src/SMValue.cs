@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using DalleZo.Avalanche.Symbols;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.SpreadMatrixUtil;
@@ -13,7 +12,6 @@ using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.SpreadMatrix {
     //  delegates
-    internal delegate void SMValueEvent(SMValue source);
 
     //  SMValue
     class SMValue 

@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using System.Windows.Forms;
 
 using DalleZo.Avalanche.DataExchange;
-using DalleZo.Avalanche.Drawing;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
@@ -21,7 +20,6 @@ using DalleZo.Utility.Serialization;
 
 using DalleZo.Windows.Forms.Utility;
 
-using GDI = DalleZo.Avalanche.UniversalGDI;
 
 #endregion
 
@@ -336,14 +334,14 @@ public class SpreadMatrixDataSource : IDisposable,
         int y = cdInfo.drawRect.Top + 5;
         int dx = 5;
         int dy = 5;
-        GDI.UniBrush brush = null;
+        UniversalGDI.UniBrush brush = null;
         switch (sts) {
         case StatusCode.Red:
-            brush = new GDI.UniBrush(Color.Red);
+            brush = new UniversalGDI.UniBrush(Color.Red);
             cdInfo.g.FillEllipse(brush, x, y, dx, dy);
             break;
         case StatusCode.Yellow:
-            brush = new GDI.UniBrush(Color.Orange);
+            brush = new UniversalGDI.UniBrush(Color.Orange);
             cdInfo.g.FillEllipse(brush, x, y, dx, dy);
             break;
         case StatusCode.Green:
@@ -358,7 +356,7 @@ public class SpreadMatrixDataSource : IDisposable,
     #endregion
 
     #region Size calcs
-    private Size measureMaxCellSize(CellKitPair cellKit, GDI.UniGraphics g, string[] strVals) {
+    private Size measureMaxCellSize(CellKitPair cellKit, UniversalGDI.UniGraphics g, string[] strVals) {
         int maxWidth = 0;
         int maxHeight = 0;
         foreach (String strVal in strVals) {
@@ -567,7 +565,7 @@ public class SpreadMatrixDataSource : IDisposable,
     #region Interface IGridRowHeaderCellSource
     Size IGridRowHeaderCellSource.RowHeaderCellSize {
         get {
-            using (GDI.UniGraphics g = new GDI.UniGraphics(myGrid)) {
+            using (UniversalGDI.UniGraphics g = new UniversalGDI.UniGraphics(myGrid)) {
                 // The sizes are fixed from sample text. Eight wide characters give two label
                 // widths, and the height allows four label lines for B/A, Size, Last and Chg.
                 Size lblSize = myGrid.HeaderCellKit.Measure(g, "WWWWWWWW");
@@ -576,7 +574,7 @@ public class SpreadMatrixDataSource : IDisposable,
         }
     }
 
-    void IGridRowHeaderCellSource.DrawRowHeaderCell(GDI.UniGraphics g, Rectangle drawRect, int rowIndex) {
+    void IGridRowHeaderCellSource.DrawRowHeaderCell(UniversalGDI.UniGraphics g, Rectangle drawRect, int rowIndex) {
         CellKitPair lblKit = myGrid.HeaderCellKit;
         Rectangle clientRect = drawRect;
         Size valueCellSize = lblKit.Measure(g, "WWWW");

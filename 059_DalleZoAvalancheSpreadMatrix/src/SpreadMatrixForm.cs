@@ -5,14 +5,11 @@ using System.Runtime.Serialization;
 using System.IO;
 using System.Windows.Forms;
 
-using DalleZo.Avalanche.Core;
-using DalleZo.Avalanche.Data;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.RecordSuite;
-using LorleZo = DalleZo.Windows.Forms.Utility.Toolbar;
 using FSLib = DalleZo.Utility;
 using FSLibSerialization = DalleZo.Utility.Serialization;
 using FSLibUndo = DalleZo.Utility.Undo;

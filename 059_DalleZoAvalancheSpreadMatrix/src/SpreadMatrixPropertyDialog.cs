@@ -11,7 +11,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 	{
         #region control fields
 
-        private DalleZo.Avalanche.SpreadMatrix.PopupButton btnOK;
+        private PopupButton btnOK;
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.GroupBox groupBoxTheme;
         private System.Windows.Forms.ComboBox comboBoxTheme;
@@ -19,7 +19,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
         private System.Windows.Forms.Button btnThemeSaveAs;
         private System.Windows.Forms.Button btnThemeDelete;
         private System.Windows.Forms.GroupBox groupBox1;
-        private DalleZo.Avalanche.SpreadMatrix.PopupButton btnApplyTo;
+        private PopupButton btnApplyTo;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Label label5;
@@ -102,7 +102,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 		/// </summary>
 		private void InitializeComponent()
 		{
-            this.btnOK = new DalleZo.Avalanche.SpreadMatrix.PopupButton();
+            this.btnOK = new PopupButton();
             this.btnCancel = new System.Windows.Forms.Button();
             this.groupBoxTheme = new System.Windows.Forms.GroupBox();
             this.btnSetAsDefault = new System.Windows.Forms.Button();
@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
             this.colorPickerDirectionZero = new UtilityLibrary.Old.EnhancedColorPicker();
             this.label13 = new System.Windows.Forms.Label();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.fontPickerCellFont = new DalleZo.Avalanche.SpreadMatrix.FontPickerControl();
+            this.fontPickerCellFont = new FontPickerControl();
             this.colorPickerCellTextColor = new UtilityLibrary.Old.EnhancedColorPicker();
             this.label8 = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
@@ -141,7 +141,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
             this.btnThemeSaveAs = new System.Windows.Forms.Button();
             this.btnThemeSave = new System.Windows.Forms.Button();
             this.comboBoxTheme = new System.Windows.Forms.ComboBox();
-            this.btnApplyTo = new DalleZo.Avalanche.SpreadMatrix.PopupButton();
+            this.btnApplyTo = new PopupButton();
             this.groupBoxTheme.SuspendLayout();
             this.groupBox5.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownGridLinesWidth)).BeginInit();
@@ -436,7 +436,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
             this.fontPickerCellFont.SelectedFont = new System.Drawing.Font("Tahoma", 8F);
             this.fontPickerCellFont.Size = new System.Drawing.Size(248, 24);
             this.fontPickerCellFont.TabIndex = 11;
-            this.fontPickerCellFont.SelectedFontChanged += new DalleZo.Avalanche.SpreadMatrix.FontPickerControl.SelectedFontChangedEventHandler(this.OnSelectedFontChanged);
+            this.fontPickerCellFont.SelectedFontChanged += new FontPickerControl.SelectedFontChangedEventHandler(this.OnSelectedFontChanged);
             // 
             // colorPickerCellTextColor
             // 

@@ -1,8 +1,6 @@
 using System;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.SpreadMatrix;
-using SMUtility = DalleZo.Avalanche.SpreadMatrix.SMUtility;
-using Setup;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil {
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.MarketData;
-using DalleZo.Avalanche.MarketData.MathChart;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil
 {       

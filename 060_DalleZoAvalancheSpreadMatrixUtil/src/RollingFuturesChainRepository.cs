@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using DalleZo.Avalanche.ChainSupport;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
-using Setup;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil
 {

@@ -2,7 +2,6 @@ using System;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.SpreadMatrix;
 using DalleZo.Utility;
-using Setup;
 using ChainRoot = DalleZo.Avalanche.SpreadMatrixUtil.ChainRoot;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.SpreadMatrix;
-using SMUtility = DalleZo.Avalanche.SpreadMatrix.SMUtility;
-using LCName = DalleZo.Utility.LocalName;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil {
     /// <summary>

@@ -4,7 +4,6 @@ using System.Collections;
 using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.ApplicationSupport;
 
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.SpreadMatrixUtil;

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using DalleZo.Avalanche.DockerKit;
 using DalleZo.Avalanche.DrawingResourceKit;
-using DalleZo.Avalanche.DrawingResourceKit.ExportImport;
 
 namespace DalleZo.Avalanche.StripCalculator
 {

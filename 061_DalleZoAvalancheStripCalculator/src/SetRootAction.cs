@@ -7,9 +7,7 @@ using DalleZo.Utility.Undo;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.GUIKit;
 using DalleZo.Avalanche.DrawingResourceKit;
-using DalleZo.Avalanche.StatusBarManager;
 using DalleZo.Avalanche.DataExchange;
 
 namespace DalleZo.Avalanche.StripCalculator

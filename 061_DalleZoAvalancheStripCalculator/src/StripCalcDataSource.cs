@@ -11,9 +11,7 @@ using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Toolbars;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.GUIKit;
 using DalleZo.Avalanche.UniversalGDI;
-using DalleZo.Avalanche.StatusBarManager;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.DataExchange;
 using DalleZo.Utility.CrashReporting;
@@ -961,7 +959,7 @@ namespace DalleZo.Avalanche.StripCalculator
 				{
 					LorleZo.ToolbarLabel		label		= new LorleZo.ToolbarLabel (null, "Strips:", "Strips:", "Number of Strips To Display", LorleZo.ToolbarItemDisplayStyle.ImageAndText);
 					// Strip counts range from 0 to 30.
-					LorleZo.BaseToolbarItem	number		= ToolbarBuilder.CreateNumericUpDown (0, 30);
+					LorleZo.IToolbarItem	number		= ToolbarBuilder.CreateNumericUpDown (0, 30);
 					return new ControlledToolbarItem (label, number);
 				}
 				default:	return ControlledToolbarItem.EMPTY;

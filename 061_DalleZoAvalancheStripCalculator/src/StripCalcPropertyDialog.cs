@@ -62,7 +62,7 @@ namespace DalleZo.Avalanche.StripCalculator
 		{
 			this.btnOK = new PopupButton();
 			this.btnCancel = new System.Windows.Forms.Button();
-			this.btnApplyTo = new DalleZo.Utility.PopupButton();
+			this.btnApplyTo = new PopupButton();
 			this.groupBoxTheme = new System.Windows.Forms.GroupBox();
 			this.btnSetAsDefault = new System.Windows.Forms.Button();
 			this.groupBox5 = new System.Windows.Forms.GroupBox();
@@ -473,7 +473,7 @@ namespace DalleZo.Avalanche.StripCalculator
 			this.fontPickerCellFont.SelectedFont = new System.Drawing.Font("Tahoma", 8F);
 			this.fontPickerCellFont.Size = new System.Drawing.Size(248, 24);
 			this.fontPickerCellFont.TabIndex = 11;
-			this.fontPickerCellFont.SelectedFontChanged += new DalleZo.Avalanche.StripCalculator.FontPickerControl.SelectedFontChangedEventHandler(this.OnSelectedFontChanged);
+			this.fontPickerCellFont.SelectedFontChanged += new FontPickerControl.SelectedFontChangedEventHandler(this.OnSelectedFontChanged);
 			// 
 			// colorPickerCellTextColor
 			// 

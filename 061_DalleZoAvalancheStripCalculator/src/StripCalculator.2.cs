@@ -9,8 +9,6 @@ using LorleZo;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.AvalancheUtil;
-using DalleZo.Avalanche.Resources;
 
 
 using DalleZo.Utility;
@@ -412,10 +410,6 @@ namespace DalleZo.Avalanche.StripCalculator
         EFDSError
     }
 
-    internal delegate void FlashItemEvent( FlashItem source );
-    internal delegate void FuturesHolderEvent( FuturesHolder source  );
-    internal delegate void FuturesDownloaderDelegate_bak( FuturesDownloader_bak source );
-    internal delegate void FuturesDownloaderDelegate( FuturesDownloader source );
     internal delegate void StructureChangedDelegate() ;
     internal delegate void CellChangedDelegate( int rowIndex, int colIndex );
 

@@ -278,9 +278,9 @@ internal class StripCalculator : IDisposable
 			case 0:
 				return ValueLinkSource.GetConstantValueLinkString(holder.FormattedMY);
 			case 1:
-				return ValueLinkSource.GetRecordFieldLinkString(holder.Symbol, RecordSuite.StandardRecordFields.LAST.Name);
+				return ValueLinkSource.GetRecordFieldLinkString(holder.Symbol, RecordSuite.StandardRecordFields.LAST.Name, null, null);
 			case 2:
-				return ValueLinkSource.GetRecordFieldLinkString(holder.Symbol, RecordSuite.StandardRecordFields.NET_CHANGE.Name);
+				return ValueLinkSource.GetRecordFieldLinkString(holder.Symbol, RecordSuite.StandardRecordFields.NET_CHANGE.Name, null, null);
 			case 3:
 				return ValueLinkSource.GetConstantValueLinkString(holder.FormattedStrip);
 		}

@@ -18,9 +18,9 @@ namespace DalleZo.Avalanche.TimeAndSales
         {
             Param.NotNull(kit, timeSeriesProperties);
             
-            TimeSeriesFacet timeSeriesFacet = kit;
-            SymbolInfoFacet symbolInfoFacet = kit;
-            RecordFacet recordFacet = kit;
+            TimeSeriesFacet timeSeriesFacet = (TimeSeriesFacet)kit;
+            SymbolInfoFacet symbolInfoFacet = (SymbolInfoFacet)kit;
+            RecordFacet recordFacet = (RecordFacet)kit;
 
             mySymbolName = symbol;
 

@@ -2,13 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Utility = UtilityLibrary.Old.Utility;
-using DalleZo.Avalanche.AvalancheWizard;
 using UtilityLibrary.Old;
-using LorleZo.Extensions;
-using DalleZo.Avalanche.Scripting;
-using DalleZo.Avalanche.WinFormsControlLibrary;
-using DalleZo.Avalanche.ProgExpressionFunctions;
 
 namespace DalleZo.Avalanche.TimeAndSales
 {
@@ -144,7 +138,7 @@ namespace DalleZo.Avalanche.TimeAndSales
 			this.label9 = new Label();
 			this.colorPickerTextColor = new EnhancedColorPicker();
 			this.groupBoxTextProps = new GroupBox();
-			this.fontPickerFont = new DalleZo.Avalanche.TimeAndSales.FontPickerControl();
+			this.fontPickerFont = new FontPickerControl();
 			this.label10 = new Label();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnApply = new System.Windows.Forms.Button();

@@ -669,7 +669,7 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 													 false,
 										             TimeDisplay.DefaultShowAMPM,
 										             myTimeSeriesProperties.Aggregation.AggregationType !=
-										             AggregationType.Minute);
+										             AggregationType.Intraday);
 								}
 								else if (field.Name == "EXGDATE")
 								{
@@ -696,7 +696,7 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 										false,
 										TimeDisplay.DefaultShowAMPM,
 										myTimeSeriesProperties.Aggregation.AggregationType !=
-											AggregationType.Minute);
+											AggregationType.Intraday);
 								}
 								else
 								{

@@ -327,7 +327,7 @@ namespace     DalleZo.Avalanche.TimeSeriesGUIUtils
 				// Hours are marked only for series that carry time and are either not intraday or
 				// have bars of 15 minutes or less, for example 5-minute bars but not 60-minute
 				// bars.
-				myGrid.MarkHours = (value.Aggregation.HasTime && (value.Aggregation.AggregationType != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.INTRADAY || value.Aggregation.IntradayMinutes <= 15) );
+				myGrid.MarkHours = (value.Aggregation.HasTime && (value.Aggregation.AggregationType != DalleZo.Avalanche.TimeSeriesSuite.AggregationType.Intraday || value.Aggregation.IntradayMinutes <= 15) );
 				}
 			}
 

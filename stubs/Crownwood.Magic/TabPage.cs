@@ -15,10 +15,31 @@ namespace Crownwood.Magic.Controls
 		{
 		}
 
+		/// <summary>
+		/// The properties of a page whose change OnPropertyChanged reports.
+		/// </summary>
+		public enum Property
+		{
+			Title
+		}
+
 		public string Title
 		{
 			get { return Text; }
-			set { Text = value; }
+			set
+			{
+				string old = Text;
+				Text = value;
+				if (old != value)
+					OnPropertyChanged(Property.Title, old);
+			}
+		}
+
+		/// <summary>
+		/// Called after a property of the page changed, with its old value.
+		/// </summary>
+		public virtual void OnPropertyChanged(Property prop, object oldValue)
+		{
 		}
 	}
 }

@@ -23,7 +23,14 @@ namespace DalleZo.Avalanche
 			Ok, 
 			Cancelled,
 			CancelledAltLogin,
-			ReviseCredentials
+			ReviseCredentials,
+			UserInvalid = Cancelled,
+			Offline = CancelledAltLogin,
+			UserInvalidRetry = ReviseCredentials,
+			Failure = CancelledAltLogin,
+			Failed = Cancelled,
+			InvalidCredentials = ReviseCredentials,
+			NotAuthorized = ReviseCredentials
 		}
 		public static readonly EnablementsHandler Instance = new EnablementsHandler();
 		private EnablementsParametersConfigReader myCfgReader;
@@ -91,6 +98,8 @@ namespace DalleZo.Avalanche
 			// A blank or whitespace-only server address counts as a failed init, even when the
 			// file parses.
 			myInitOk &= ((myCfgReader.ServerAddress != null) && (myCfgReader.ServerAddress.Trim() != ""));
+			if (myInitOk)
+				myAuthenticationAddress = myCfgReader.ServerAddress.Trim() + ":" + myCfgReader.ServerPort;
 
 			// Runs once per process, because the constructor runs only when the singleton is first
 			// touched.

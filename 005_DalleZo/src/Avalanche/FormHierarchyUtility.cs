@@ -11,6 +11,14 @@ namespace DalleZo.Avalanche
 	public class FormHierarchyUtility
 	{
 		/// <summary>
+		/// Values for levelsUp: Workspace climbs from a form's page to its workspace.
+		/// </summary>
+		public static class HierarchyLevel
+		{
+			public const int Workspace = 1;
+		}
+
+		/// <summary>
 		/// Counts parent environments above the start form's environment: 0 when it has no parent,
 		/// -1 when the form or its environment is missing, and also -1 after more than 100 steps to
 		/// stop on a cyclic chain.

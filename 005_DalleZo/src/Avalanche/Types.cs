@@ -326,6 +326,44 @@ namespace DalleZo.Avalanche
         public const int MUTUAL_FUND = 19;
         public const int GARVIN_BOND = 20;
 
+        // The same codes under the names the symbol search protocol uses.
+        public const int UNDEF = NONE;
+        public const int INDEX_TYPE = INDEX;
+        public const int INDEXOPTIONS_TYPE = INDEX_OPTION;
+        public const int FUTURE_TYPE = FUTURE;
+        public const int FUTUREOPTIONS_TYPE = FUTURE_OPTION;
+        public const int EQUITY_TYPE = EQUITY;
+        public const int SINGLESTOCKFUTURE_TYPE = EQUITY_FUTURE;
+        public const int EQUITYOPTIONS_TYPE = EQUITY_OPTION;
+        public const int SYMBOLPLATTSINSTRUMENT_TYPE = PLATTS;
+        public const int SPREAD_TYPE = SPREAD;
+        public const int TERMED_SUPPLIER_TYPE = TERMED_SUPPLIER;
+        public const int CASHPRICE_TYPE = CASH_PRICE;
+        public const int CASHBOND_TYPE = CASH_BOND;
+        public const int FOREXPRICE_TYPE = FOREX;
+        public const int LMEOPTSPREAD_TYPE = LME_SPREAD;
+        public const int LMEWARE_TYPE = LME_WAREHOUSE;
+
+        // The shared instances under the names the symbol search protocol uses; Unclassified has no
+        // table entry, so it is a fresh instance of NONE.
+        public static SymbolType Index { get { return FromTypeCode(INDEX); } }
+        public static SymbolType IndexOption { get { return FromTypeCode(INDEX_OPTION); } }
+        public static SymbolType Future { get { return FromTypeCode(FUTURE); } }
+        public static SymbolType FutureOption { get { return FromTypeCode(FUTURE_OPTION); } }
+        public static SymbolType Equity { get { return FromTypeCode(EQUITY); } }
+        public static SymbolType SingleStockFuture { get { return FromTypeCode(EQUITY_FUTURE); } }
+        public static SymbolType EquityOption { get { return FromTypeCode(EQUITY_OPTION); } }
+        public static SymbolType Option { get { return FromTypeCode(FUTURE_OPTION); } }
+        public static SymbolType SymbolSpreadInstrument { get { return FromTypeCode(SPREAD); } }
+        public static SymbolType PlattsCategory { get { return FromTypeCode(PLATTS); } }
+        public static SymbolType TermedSupplier { get { return FromTypeCode(TERMED_SUPPLIER); } }
+        public static SymbolType CashPrice { get { return FromTypeCode(CASH_PRICE); } }
+        public static SymbolType CashBond { get { return FromTypeCode(CASH_BOND); } }
+        public static SymbolType Forex { get { return FromTypeCode(FOREX); } }
+        public static SymbolType LmeOptionSpread { get { return FromTypeCode(LME_SPREAD); } }
+        public static SymbolType LmeWarehouse { get { return FromTypeCode(LME_WAREHOUSE); } }
+        public static SymbolType Unclassified { get { return new SymbolType(NONE); } }
+
         private int myTypeCode;
 
         public SymbolType(int typeCode)

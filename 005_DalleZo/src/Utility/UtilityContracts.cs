@@ -33,7 +33,11 @@ namespace DalleZo.Utility
 		/// </summary>
 		EqualToTarget,
 		SmallerThanTarget,
-		GreaterThanTarget
+		GreaterThanTarget,
+		Exact = EqualToTarget,
+		// The element lies left of (before) or right of (after) the target.
+		Left = SmallerThanTarget,
+		Right = GreaterThanTarget
 	}
 
 	/// <summary>

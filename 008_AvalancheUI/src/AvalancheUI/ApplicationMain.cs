@@ -289,7 +289,7 @@ namespace AvalancheUI {
                 RtdDataProvider.InitInstance(ourKit);
 
                 ddeForm = DDEform.Instance;
-                ddeForm.DdeEnabled = EnablementsHandler.Instance.AllowDDE ? DdeEnablements.Enabled : DdeEnablements.Disabled;  // In case DDE was not allowed from the login dialog
+                ddeForm.DdeEnabled = EnablementsHandler.Instance.AllowDDE ? DdeEnablements.All : DdeEnablements.None;  // In case DDE was not allowed from the login dialog
                 if (parsedArgs.switchedDDE)
                 {
                     ddeForm.AutoStop = true;
@@ -1252,7 +1252,7 @@ namespace AvalancheUI {
                 SymbolLinksManager.Instance.LinksScope = (ESymbolLinksScope)
                     localFormData.SafeGet("SymbolLinkingScope", ESymbolLinksScope.CURRENT_WORKSPACE);
                 SymbolLinksManager.Instance.DefaultTrigger = (ESymbolLinkTrigger)
-                    localFormData.SafeGet("SymbolLinkingDefaultTrigger", ESymbolLinkTrigger.ESLTAltClick);
+                    localFormData.SafeGet("SymbolLinkingDefaultTrigger", ESymbolLinkTrigger.ROW_SELECTION);
                 if (ApplicationMain.Kit is TimeSeriesFacet)
                 {
                     ((TimeSeriesFacet)ApplicationMain.Kit).GaplessIntraday = localFormData.SafeGetBoolean("GaplessIntradayCharts", false);
@@ -1363,14 +1363,16 @@ namespace AvalancheUI {
 
         /// <summary>
         /// Decrements, by one, a non-public counter of the Windows Forms thread context, reached by
-        /// reflection through the members "ThreadContext", "FromCurrent" and "messageLoopCount". If
-        /// the framework lacks any of these names, the lookups return null and the call throws. It
-        /// is called once on each startup path: either when enablements fail, or just before the
+        /// reflection through the members "ThreadContext", "FromCurrent" and "messageLoopCount". A
+        /// framework without the thread context does nothing. It is called once on each startup path: either when enablements fail, or just before the
         /// listener starts.
         /// </summary>
         private static void DecMessageLoopCount()
         {
             Type threadContextType = typeof(System.Windows.Forms.Application).GetNestedType("ThreadContext", BindingFlags.NonPublic);
+            // A runtime whose Windows Forms has no thread context (Mono) keeps no such count.
+            if (threadContextType == null)
+                return;
             MethodInfo fromCurrentMethod = threadContextType.GetMethod("FromCurrent", BindingFlags.Static | BindingFlags.NonPublic);
             object threadContext = fromCurrentMethod.Invoke(null, new object[0]);
             FieldInfo loopCountField = threadContextType.GetField("messageLoopCount", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -1780,11 +1782,11 @@ namespace AvalancheUI {
             {
                 EnablementsHandler.EnablementsResult result =
                     EnablementsHandler.Instance.GetEnablements(null, false, true, MainForm.GetRouteMap());
-                if (result == EnablementsHandler.EnablementsResult.CancelledAltLogin || result == EnablementsHandler.EnablementsResult.Cancelled)
+                if (result == EnablementsHandler.EnablementsResult.Failure || result == EnablementsHandler.EnablementsResult.Cancelled)
                 {
                     return false;
                 }
-                if (result == EnablementsHandler.EnablementsResult.ReviseCredentials)
+                if (result == EnablementsHandler.EnablementsResult.InvalidCredentials)
                 {
                     if (EnablementsHandler.Instance.InvokeLoginDialog())
                     {

@@ -12,6 +12,7 @@ using DalleZo.Utility;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.SingleInstance;
+using DalleZo.Avalanche.DDE;
 using DalleZo.Utility.NGen;
 
 namespace AvalancheUI
@@ -567,8 +568,8 @@ namespace AvalancheUI
                         AvalancheResources.SplashWindow.Init();
                         // Raises the Windows Forms message loop count in the current thread
                         // context through reflection on non-public members, before the splash
-                        // window and the DDE form run. Any change to those internal names makes
-                        // this throw.
+                        // window and the DDE form run. A runtime without the thread context type
+                        // skips it; any other change to those internal names makes this throw.
                         IncMessageLoopCount();
                         DDEform.CreateInstance("FSDDE", "Quote");
                         DDEform.Instance.DDEStart();
@@ -695,6 +696,9 @@ namespace AvalancheUI
         static void IncMessageLoopCount()
         {
             Type ThreadContextClass = typeof(Application).GetNestedType("ThreadContext", BindingFlags.NonPublic);
+            // A runtime whose Windows Forms has no thread context (Mono) keeps no such count.
+            if (ThreadContextClass == null)
+                return;
             MethodInfo fromCurrent = ThreadContextClass.GetMethod("FromCurrent", BindingFlags.NonPublic | BindingFlags.Static);
             object threadContext = fromCurrent.Invoke(null, new object[] { });
             FieldInfo messageLoopCountField = ThreadContextClass.GetField("messageLoopCount", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -704,6 +708,9 @@ namespace AvalancheUI
         static void DecMessageLoopCount()
         {
             Type ThreadContextClass = typeof(Application).GetNestedType("ThreadContext", BindingFlags.NonPublic);
+            // A runtime whose Windows Forms has no thread context (Mono) keeps no such count.
+            if (ThreadContextClass == null)
+                return;
             MethodInfo fromCurrent = ThreadContextClass.GetMethod("FromCurrent", BindingFlags.NonPublic | BindingFlags.Static);
             object threadContext = fromCurrent.Invoke(null, new object[] { });
             FieldInfo messageLoopCountField = ThreadContextClass.GetField("messageLoopCount", BindingFlags.NonPublic | BindingFlags.Instance);

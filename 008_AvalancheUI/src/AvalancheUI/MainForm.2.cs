@@ -445,15 +445,15 @@ namespace AvalancheUI {
                 return null;
             }
             switch (template.SingletonType) {
-                case FormTemplate.ESingletonType.Application:
+                case FormTemplate.ESingletonType.WORKSPACE:
                     return ApplicationMain.Configuration.FindWindowFromTemplate(template.Moniker);
-                case FormTemplate.ESingletonType.Workspace:
+                case FormTemplate.ESingletonType.FORM:
                     if (ActiveWorkspace != null) {
                         return ActiveWorkspace.FindWindowFromTemplate(template.Moniker);
                     } else {
                         return null;
                     }
-                case FormTemplate.ESingletonType.None:
+                case FormTemplate.ESingletonType.NONE:
                     return null;
                 default:
                     return null;

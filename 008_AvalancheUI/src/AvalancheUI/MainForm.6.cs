@@ -76,7 +76,7 @@ namespace AvalancheUI
 			foreach (MenuGenerator mg in PlugInManager.Instance.MenuGenerators)
 			{
 				//hook up window menu generators
-				if (mg.ActionType == MenuGenActionType.NewFormAction && mg is FormTemplate)
+				if (mg.ActionType == MenuGenActionType.NewWindow && mg is FormTemplate)
 				{
 					mg.MainWindowActionHandler = GetFormCreationEventHandler(mg as FormTemplate);
 				}

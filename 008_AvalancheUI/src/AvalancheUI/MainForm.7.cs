@@ -344,8 +344,8 @@ namespace AvalancheUI
         private System.Drawing.Bitmap GetMdiClientBitmap()
         {
             DalleZo.Windows.Forms.Utility.FormBitmap.PrintFlags flags;
-            flags = DalleZo.Windows.Forms.Utility.FormBitmap.PrintFlags.PRF_CHILDREN
-                    | DalleZo.Windows.Forms.Utility.FormBitmap.PrintFlags.PRF_CLIENT;
+            flags = DalleZo.Windows.Forms.Utility.FormBitmap.PrintFlags.PW_RENDERFULLCONTENT
+                    | DalleZo.Windows.Forms.Utility.FormBitmap.PrintFlags.PW_CLIENTONLY;
             // The MDI client area is captured first as the background. Each window on the active
             // page is then drawn over it at its form Location, in the order of the page's window
             // list, so later windows cover earlier ones.
@@ -710,19 +710,19 @@ namespace AvalancheUI
                 // Any unrecognised value is shown as Auto, the same as Unknown, so exactly one
                 // item is always checked.
                 default:
-                case DalleZo.Avalanche.Printing.E3State.Auto:
+                case DalleZo.Avalanche.Printing.E3State.Unknown:
                     this.myColorPrintingOnMenuItem.Checked = false;
                     this.myColorPrintingOffMenuItem.Checked = false;
                     this.myColorPrintingAutoMenuItem.Checked = true;
                     break;
 
-                case DalleZo.Avalanche.Printing.E3State.Off:
+                case DalleZo.Avalanche.Printing.E3State.False:
                     this.myColorPrintingOnMenuItem.Checked = false;
                     this.myColorPrintingOffMenuItem.Checked = true;
                     this.myColorPrintingAutoMenuItem.Checked = false;
                     break;
 
-                case DalleZo.Avalanche.Printing.E3State.On:
+                case DalleZo.Avalanche.Printing.E3State.True:
                     this.myColorPrintingOnMenuItem.Checked = true;
                     this.myColorPrintingOffMenuItem.Checked = false;
                     this.myColorPrintingAutoMenuItem.Checked = false;
@@ -732,18 +732,18 @@ namespace AvalancheUI
 
         private void myColorPrintingOnMenuItem_Click(object sender, System.EventArgs e)
         {
-            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.On;
+            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.True;
         }
 
         private void myColorPrintingOffMenuItem_Click(object sender, System.EventArgs e)
         {
-            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.Off;
+            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.False;
         }
 
         private void myColorPrintingAutoMenuItem_Click(object sender, System.EventArgs e)
         {
             // Unknown is the stored value for Auto.
-            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.Auto;
+            DalleZo.Avalanche.Printing.PrintManager.ColorPrintingOption = DalleZo.Avalanche.Printing.E3State.Unknown;
         }
 
         private void myExportGUIMenuItem_Click(object sender, System.EventArgs e)

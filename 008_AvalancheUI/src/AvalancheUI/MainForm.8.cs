@@ -133,28 +133,28 @@ namespace AvalancheUI
 		private void myDefaultTrackingMenuItem_Popup(object sender, EventArgs e) 
 		{
             DefaultTracking dt = DefaultTracking;
-            myNoTrackingMenuItem.Checked = dt == DefaultTracking.None;
-            myDataTrackingMenuItem.Checked = dt == DefaultTracking.DataOnly;
-            myBarTrackingMenuItem.Checked = dt == DefaultTracking.Bar;
-            myCrossTrackingMenuItem.Checked = dt == DefaultTracking.Cross;
-            myStickyTrackingMenuItem.Checked = dt == DefaultTracking.Sticky;
-            myGlobalTrackingMenuItem.Checked = dt == DefaultTracking.Global;
+            myNoTrackingMenuItem.Checked = dt == DefaultTracking.NoTracking;
+            myDataTrackingMenuItem.Checked = dt == DefaultTracking.DataTracking;
+            myBarTrackingMenuItem.Checked = dt == DefaultTracking.BarTracking;
+            myCrossTrackingMenuItem.Checked = dt == DefaultTracking.CrossTracking;
+            myStickyTrackingMenuItem.Checked = dt == DefaultTracking.StickyTracking;
+            myGlobalTrackingMenuItem.Checked = dt == DefaultTracking.GlobalTracking;
 		}
 		private void OnDefaultTrackingChanged(object sender, EventArgs e) 
 		{
 			// Any sender not matched below falls back to NoTracking, including the no-tracking
 			// item itself.
-			DefaultTracking dt = DefaultTracking.None;
+			DefaultTracking dt = DefaultTracking.NoTracking;
 			if (sender == myDataTrackingMenuItem)
-				dt = DefaultTracking.DataOnly;
+				dt = DefaultTracking.DataTracking;
 			if (sender == myBarTrackingMenuItem)
-				dt = DefaultTracking.Bar;
+				dt = DefaultTracking.BarTracking;
 			if (sender == myCrossTrackingMenuItem)
-				dt = DefaultTracking.Cross;
+				dt = DefaultTracking.CrossTracking;
 			if (sender == myStickyTrackingMenuItem)
-				dt = DefaultTracking.Sticky;
+				dt = DefaultTracking.StickyTracking;
 			if (sender == myGlobalTrackingMenuItem)
-				dt = DefaultTracking.Global;
+				dt = DefaultTracking.GlobalTracking;
 			DefaultTracking = dt;
 		}
 		

@@ -148,7 +148,7 @@ namespace AvalancheUI {
                         existingSingletonWindow.WakeUp();
                         // ChooseExisting reuses the window: it moves it to the active workspace
                         // through the undo buffer, or just activates it when it is already there.
-                        if (myFormTemplate.SingletonType == FormTemplate.ESingletonType.Application) {
+                        if (myFormTemplate.SingletonType == FormTemplate.ESingletonType.ChooseExisting) {
                             if (mainForm.ActiveWorkspace != existingSingletonWindow.Owner) {
                                 UndoBuffer.Get.Execute(new MoveWindowToWorkspaceUserAction(existingSingletonWindow, mainForm.ActiveWorkspace, "View " + myFormTemplate.MenuItemText + " Window"));
                             }
@@ -156,7 +156,7 @@ namespace AvalancheUI {
                                 existingSingletonWindow.Form.Activate();
                             }
                         }
-                        else if (myFormTemplate.SingletonType == FormTemplate.ESingletonType.Workspace) {
+                        else if (myFormTemplate.SingletonType == FormTemplate.ESingletonType.CreateNewOrChooseExisting) {
                             // The new window and the close of the old one are grouped so that one
                             // undo reverts both.
                             UndoBuffer.Get.BeginCompositeAction("New " + myFormTemplate.MenuItemText + " Window");

@@ -360,7 +360,7 @@ namespace AvalancheUI
 			KitParameters kitParamsOriginal = (KitParameters)facet.KitParameters.Clone();
 
 			IConnectionStatus igcstatus = ApplicationMain.Kit as IConnectionStatus;
-			EConnectionStatus currentCstatus = igcstatus != null ? igcstatus.ConnectionStatus : EConnectionStatus.NotConnected;
+			EConnectionStatus currentCstatus = igcstatus != null ? igcstatus.ConnectionStatus : EConnectionStatus.Unknown;
 
 			EnablementsHandler.EnablementsResult result;
 			// The dialog is shown again for as long as the credentials are rejected as not
@@ -379,7 +379,7 @@ namespace AvalancheUI
 				// On failure the old credentials and kit parameters are restored only if the kit
 				// was not connected when the dialog opened. If it was connected, the newly entered
 				// values remain.
-				if (result == EnablementsHandler.EnablementsResult.Cancelled || result == EnablementsHandler.EnablementsResult.CancelledAltLogin)
+				if (result == EnablementsHandler.EnablementsResult.Failed)
 				{
 					//restore old credentials !
 					if (currentCstatus != EConnectionStatus.Connected)
@@ -392,9 +392,9 @@ namespace AvalancheUI
 					return;
 				}
 			}
-			while(result == EnablementsHandler.EnablementsResult.ReviseCredentials);
+			while(result == EnablementsHandler.EnablementsResult.NotAuthorized);
 
-			DDEform.Instance.DdeEnabled = (EnablementsHandler.Instance.AllowDDE ? DdeEnablements.Enabled : DdeEnablements.Disabled);
+			DDEform.Instance.DdeEnabled = (EnablementsHandler.Instance.AllowDDE ? DdeEnablements.Yes : DdeEnablements.No);
 			bool somethingChanged = false;
 			bool CCSFieldsChanged = false;
             bool templateWindowCoercedToZero;

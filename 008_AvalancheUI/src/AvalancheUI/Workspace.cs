@@ -385,7 +385,7 @@ delegate void AutoSuspendParamsChanged();
                 ArrayList windowsToSerialize = new ArrayList();
                 foreach (Window win in myWindows)
                 {
-                    if (win.AvalancheForm.Template != null && win.AvalancheForm.Template.SingletonType != FormTemplate.ESingletonType.Application)
+                    if (win.AvalancheForm.Template != null && win.AvalancheForm.Template.SingletonType != FormTemplate.ESingletonType.Global)
                     {
                         windowsToSerialize.Add(win);
                     }

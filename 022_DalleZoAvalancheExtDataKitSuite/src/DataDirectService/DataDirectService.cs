@@ -37,18 +37,12 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         public double[,] values;
     }
     
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.17929")]
-    [System.SerializableAttribute()]
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://services.datakit.example/AvalancheExtDataKitService/")]
     public partial class labelValue : object {
         /// <remarks/>
         public string label;
         
         /// <remarks/>
-        public double value;
+        public string value;
     }
     
     /// <remarks/>
@@ -355,109 +349,6 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
 }
 
 namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.17929")]
-    [System.ServiceModel.ServiceContractAttribute(Namespace="http://services.datakit.example/AvalancheExtDataKitService/", ConfigurationName="DataDirectService")]
-    public interface DataDirectService {
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfile", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileResponse/r" +
-            "eturn")]
-        getDataForProfileResponse getDataForProfile(getDataForProfileRequest request);
-        
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfile", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileResponse/r" +
-            "eturn")]
-        System.IAsyncResult BegingetDataForProfile(getDataForProfileRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getDataForProfileResponse EndgetDataForProfile(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientWithProfil" +
-            "es", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientWithProfilesRespon" +
-            "se/return")]
-        getAllUsersForClientWithProfilesResponse getAllUsersForClientWithProfiles(getAllUsersForClientWithProfilesRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientWithProfil" +
-            "es", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientWithProfilesRespon" +
-            "se/return")]
-        System.IAsyncResult BegingetAllUsersForClientWithProfiles(getAllUsersForClientWithProfilesRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getAllUsersForClientWithProfilesResponse EndgetAllUsersForClientWithProfiles(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getAllProfilesForClient", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllProfilesForClientR" +
-            "esponse/return")]
-        getAllProfilesForClientResponse getAllProfilesForClient(getAllProfilesForClientRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getAllProfilesForClient", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllProfilesForClientR" +
-            "esponse/return")]
-        System.IAsyncResult BegingetAllProfilesForClient(getAllProfilesForClientRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getAllProfilesForClientResponse EndgetAllProfilesForClient(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClient", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientRespo" +
-            "nse/return")]
-        getAllUsersForClientResponse getAllUsersForClient(getAllUsersForClientRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClient", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getAllUsersForClientRespo" +
-            "nse/return")]
-        System.IAsyncResult BegingetAllUsersForClient(getAllUsersForClientRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getAllUsersForClientResponse EndgetAllUsersForClient(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/isTokenValid", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/isTokenValidRespons" +
-            "e/return")]
-        isTokenValidResponse isTokenValid(isTokenValidRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/isTokenValid", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/isTokenValidRespons" +
-            "e/return")]
-        System.IAsyncResult BeginisTokenValid(isTokenValidRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        isTokenValidResponse EndisTokenValid(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileTemplate", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileTemplateResp" +
-            "onse/return")]
-        getDataForProfileTemplateResponse getDataForProfileTemplate(getDataForProfileTemplateRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileTemplate", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getDataForProfileTemplateResp" +
-            "onse/return")]
-        System.IAsyncResult BegingetDataForProfileTemplate(getDataForProfileTemplateRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getDataForProfileTemplateResponse EndgetDataForProfileTemplate(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForProfileTemplate", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForProfileTempla" +
-            "teResponse/return")]
-        getRawDataForProfileTemplateResponse getRawDataForProfileTemplate(getRawDataForProfileTemplateRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForProfileTemplate", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForProfileTempla" +
-            "teResponse/return")]
-        System.IAsyncResult BegingetRawDataForProfileTemplate(getRawDataForProfileTemplateRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getRawDataForProfileTemplateResponse EndgetRawDataForProfileTemplate(System.IAsyncResult result);
-        
-        [System.ServiceModel.OperationContractAttribute(Action="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForTemplateConfig", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForTemplateConfi" +
-            "gResponse/return")]
-        getRawDataForTemplateConfigResponse getRawDataForTemplateConfig(getRawDataForTemplateConfigRequest request);
-
-        /// <remarks/>
-        [System.ServiceModel.OperationContractAttribute(AsyncPattern=true, Action="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForTemplateConfig", ReplyAction="http://services.datakit.example/AvalancheExtDataKitService/getRawDataForTemplateConfi" +
-            "gResponse/return")]
-        System.IAsyncResult BegingetRawDataForTemplateConfig(getRawDataForTemplateConfigRequest request, System.AsyncCallback callback, object asyncState);
-
-        /// <remarks/>
-        getRawDataForTemplateConfigResponse EndgetRawDataForTemplateConfig(System.IAsyncResult result);
-    }
 
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("svcutil", "4.0.30319.17929")]

@@ -1,6 +1,4 @@
 namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class DataDirectServiceClient : System.ServiceModel.ClientBase<DataDirectService>, DataDirectService {
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         getUserIdResponse DataDirectService.getUserId(getUserIdRequest request) {
@@ -106,42 +104,5 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
             return base.Channel.EndgetProfilesByProperty(result);
         }
         
-        public event System.EventHandler<retrieveUnitConversionCompletedEventArgs> retrieveUnitConversionCompleted;
-        
-        public event System.EventHandler<getAllCurvesCompletedEventArgs> getAllCurvesCompleted;
-        
-        public event System.EventHandler<getAllCurvesByAccessTokenCompletedEventArgs> getAllCurvesByAccessTokenCompleted;
-        
-        public event System.EventHandler<getDataForAllCurvesCompletedEventArgs> getDataForAllCurvesCompleted;
-        
-        public event System.EventHandler<getCurvesCompletedEventArgs> getCurvesCompleted;
-        
-        public event System.EventHandler<getCurvesByAccessTokenCompletedEventArgs> getCurvesByAccessTokenCompleted;
-        
-        public event System.EventHandler<getDataForCurvesCompletedEventArgs> getDataForCurvesCompleted;
-        
-        public event System.EventHandler<getCurvesModifiedCompletedEventArgs> getCurvesModifiedCompleted;
-        
-        public event System.EventHandler<getCurvesModifiedByAccessTokenCompletedEventArgs> getCurvesModifiedByAccessTokenCompleted;
-        
-        public event System.EventHandler<getDataForCurvesModifiedCompletedEventArgs> getDataForCurvesModifiedCompleted;
-        
-        public event System.EventHandler<getProfilesByUserAndPropertyCompletedEventArgs> getProfilesByUserAndPropertyCompleted;
-        
-        public event System.EventHandler<getCurvesByStatusCompletedEventArgs> getCurvesByStatusCompleted;
-        
-        public event System.EventHandler<getDataForCurvesByStatusCompletedEventArgs> getDataForCurvesByStatusCompleted;
-        
-        public event System.EventHandler<getCurveStatusCompletedEventArgs> getCurveStatusCompleted;
-        
-        public event System.EventHandler<getCurveStatusByDateCompletedEventArgs> getCurveStatusByDateCompleted;
-        
-        public event System.EventHandler<getCurveStatusByNameCompletedEventArgs> getCurveStatusByNameCompleted;
-        
-        public event System.EventHandler<getCurveStatusByNameAndDateCompletedEventArgs> getCurveStatusByNameAndDateCompleted;
-        
-        public event System.EventHandler<getEncryptedPasswordCompletedEventArgs> getEncryptedPasswordCompleted;
-        
-        public event System.EventHandler<writeResultsetDataCompletedEventArgs> writeResultsetDataCompleted;
     }
 }

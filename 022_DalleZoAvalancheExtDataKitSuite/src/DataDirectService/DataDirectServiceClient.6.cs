@@ -1,6 +1,4 @@
 namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class DataDirectServiceClient : System.ServiceModel.ClientBase<DataDirectService>, DataDirectService {
         public void retrieveReportInformationAsync(string accessToken, dataSource dataSource) {
             this.retrieveReportInformationAsync(accessToken, dataSource, null);

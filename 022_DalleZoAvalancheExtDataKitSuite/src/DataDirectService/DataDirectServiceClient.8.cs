@@ -85,9 +85,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// unchanged, so a failed call still reaches this method.
         /// </summary>
         private void OngetCurvesModifiedCompleted(object state) {
-            if ((this.jv != null)) {
+            if ((this.getCurvesModifiedCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.jv(this, new getCurvesModifiedCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurvesModifiedCompleted(this, new getCurvesModifiedCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -219,9 +219,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// unchanged.
         /// </summary>
         private void OngetCurvesModifiedByAccessTokenCompleted(object state) {
-            if ((this.jw != null)) {
+            if ((this.getCurvesModifiedByAccessTokenCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.jw(this, new getCurvesModifiedByAccessTokenCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurvesModifiedByAccessTokenCompleted(this, new getCurvesModifiedByAccessTokenCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -335,9 +335,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         }
         
         private void OngetDataForCurvesModifiedCompleted(object state) {
-            if ((this.jx != null)) {
+            if ((this.getDataForCurvesModifiedCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.jx(this, new getDataForCurvesModifiedCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getDataForCurvesModifiedCompleted(this, new getDataForCurvesModifiedCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -434,9 +434,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         }
         
         private void OngetProfilesByUserAndPropertyCompleted(object state) {
-            if ((this.jy != null)) {
+            if ((this.getProfilesByUserAndPropertyCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.jy(this, new getProfilesByUserAndPropertyCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getProfilesByUserAndPropertyCompleted(this, new getProfilesByUserAndPropertyCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -544,9 +544,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         }
         
         private void OngetCurvesByStatusCompleted(object state) {
-            if ((this.jz != null)) {
+            if ((this.getCurvesByStatusCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.jz(this, new getCurvesByStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurvesByStatusCompleted(this, new getCurvesByStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -652,9 +652,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         }
         
         private void OngetDataForCurvesByStatusCompleted(object state) {
-            if ((this.ka != null)) {
+            if ((this.getDataForCurvesByStatusCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.ka(this, new getDataForCurvesByStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getDataForCurvesByStatusCompleted(this, new getDataForCurvesByStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         

@@ -115,13 +115,13 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// is dropped and nothing is raised, including any error from the call.
         /// </summary>
         private void OngetCurveStatusCompleted(object state) {
-            if ((this.kb != null)) {
+            if ((this.getCurveStatusCompleted != null)) {
                 // The state passed by InvokeAsync always has this type, so a direct cast is used
                 // rather than an as check.
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
                 // Results, Error, Cancelled and UserState are forwarded unchanged. When Error is
                 // set, the typed result inside the args should not be read.
-                this.kb(this, new getCurveStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurveStatusCompleted(this, new getCurveStatusCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -224,9 +224,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// When kc is null the completion is discarded.
         /// </summary>
         private void OngetCurveStatusByDateCompleted(object state) {
-            if ((this.kc != null)) {
+            if ((this.getCurveStatusByDateCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.kc(this, new getCurveStatusByDateCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurveStatusByDateCompleted(this, new getCurveStatusByDateCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -323,9 +323,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// When kd is null the completion is discarded.
         /// </summary>
         private void OngetCurveStatusByNameCompleted(object state) {
-            if ((this.kd != null)) {
+            if ((this.getCurveStatusByNameCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.kd(this, new getCurveStatusByNameCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurveStatusByNameCompleted(this, new getCurveStatusByNameCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
 
@@ -425,9 +425,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// When ke is null the completion is discarded.
         /// </summary>
         private void OngetCurveStatusByNameAndDateCompleted(object state) {
-            if ((this.ke != null)) {
+            if ((this.getCurveStatusByNameAndDateCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.ke(this, new getCurveStatusByNameAndDateCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getCurveStatusByNameAndDateCompleted(this, new getCurveStatusByNameAndDateCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -512,9 +512,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// When kf is null the completion is discarded.
         /// </summary>
         private void OngetEncryptedPasswordCompleted(object state) {
-            if ((this.kf != null)) {
+            if ((this.getEncryptedPasswordCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.kf(this, new getEncryptedPasswordCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.getEncryptedPasswordCompleted(this, new getEncryptedPasswordCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -606,9 +606,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         /// error, is never reported.
         /// </summary>
         private void OnwriteResultsetDataCompleted(object state) {
-            if ((this.kg != null)) {
+            if ((this.writeResultsetDataCompleted != null)) {
                 System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<DataDirectService>.InvokeAsyncCompletedEventArgs)(state));
-                this.kg(this, new writeResultsetDataCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                this.writeResultsetDataCompleted(this, new writeResultsetDataCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         

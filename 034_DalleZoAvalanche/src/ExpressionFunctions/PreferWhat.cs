@@ -6,6 +6,9 @@ namespace DalleZo.Avalanche.ExpressionFunctions
 	public enum PreferWhat
 	{
 		PreferRecordExpression,
-		PreferChartExpression
+		PreferChartExpression,
+		Symbol = PreferRecordExpression,
+		PREFER_NAMES = PreferRecordExpression,
+		TimeSeries = PreferChartExpression
 	}
 }

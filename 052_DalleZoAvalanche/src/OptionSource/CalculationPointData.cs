@@ -1,4 +1,3 @@
-using DalleZo.Platform;
 
 namespace DalleZo.Avalanche.OptionSource {
 	public class CalculationPointData {

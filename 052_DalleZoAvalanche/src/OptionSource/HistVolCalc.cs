@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using DalleZo.Platform;
 
 namespace DalleZo.Avalanche.OptionSource {
 	internal class HistVolCalc {

@@ -1,5 +1,4 @@
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.OptionSource.WindowsForms;
 
 namespace DalleZo.Avalanche.OptionSource {
 	/// <summary>

@@ -6,7 +6,6 @@ namespace DalleZo.Avalanche.OptionSource {
 
     using DalleZo.Avalanche.RecordSuite;
     using DalleZo.Avalanche.OptionSourceAnalytics;
-    using DalleZo.RDT;
 
     //================================================================================
     // OSFuturesRecord

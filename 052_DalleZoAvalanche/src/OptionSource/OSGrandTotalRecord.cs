@@ -7,7 +7,7 @@ using DalleZo.Avalanche.OptionSourceAnalytics;
 
 namespace DalleZo.Avalanche.OptionSource {
 	public class OSGrandTotalRecord : OSRecordBase {
-		public OSGrandTotalRecord(OSInstrumentSource instrumentSource) : base (instrumentSource, null) {
+		public OSGrandTotalRecord(OSInstrumentSource instrumentSource) : base (instrumentSource, (string)null) {
 		}
 
 		public override string RecordType {

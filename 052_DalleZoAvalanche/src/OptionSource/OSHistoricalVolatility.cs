@@ -6,10 +6,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
 using System.IO;
-using DalleZo.Avalanche.AddInSuite;
-using DalleZo.Avalanche.Framework.Security;
 using DataInspection;
-using DalleZo.Avalanche.DataInspection;
 
 
 namespace DalleZo.Avalanche.OptionSource

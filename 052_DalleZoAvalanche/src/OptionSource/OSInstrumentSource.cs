@@ -1,7 +1,6 @@
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RunningDay;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.OptionSource

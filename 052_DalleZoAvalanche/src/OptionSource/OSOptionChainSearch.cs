@@ -5,16 +5,12 @@ using System.IO;
 using System.Runtime.Serialization;
 
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.NewsSuite;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
-using DalleZo.Utility.Collections;
-using DalleZo.Utility.Mathematics;
 using DalleZo.Utility.Serialization;
 
 namespace DalleZo.Avalanche.OptionSource
 {
-  public delegate void OSOptionChainSearchEventHandler(OSOptionChainSearch osSearch);
 
   /// <summary>
   /// Keeps one live option-chain search for a query: the search hits, the underlying record's

@@ -2,7 +2,6 @@ using System;
 using DalleZo.Avalanche.BlackScholes;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
-using DalleZo.Utility.Xml;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.OptionSourceAnalytics;
 
@@ -21,7 +20,15 @@ namespace DalleZo.Avalanche.OptionSource
     VolChange,
     Strike,
     History,
-    Current
+    Current,
+    // Names the option source views use for the same ranges
+    FuturesRange = Futures,
+    DateRange = Time,
+    VolatilityRange = Volatility,
+    VolatilityChangeRange = VolChange,
+    StrikeRange = Strike,
+    HistoryRange = History,
+    CurrentRange = Current
   }
 
   #region Interfaces for OS calculations results
@@ -150,7 +157,7 @@ namespace DalleZo.Avalanche.OptionSource
     /// <param name="vol">Volatility.</param>
     /// <param name="volChg">Volatility change (in %).</param>
     /// <param name="sum">Object containing the SumOfValues field.</param>
-    void UpdateSum(bool ignoreQuantity, Price futuresPrice, Utility.Date valuationDate, TVolatility vol, TVolatility volChg, ref OSYValue sum);
+    void UpdateSum(bool ignoreQuantity, Price futuresPrice, DalleZo.Utility.Date valuationDate, TVolatility vol, TVolatility volChg, ref OSYValue sum);
 
     /// <summary>
     /// Create snapshot of current state of an Option
@@ -513,7 +520,7 @@ namespace DalleZo.Avalanche.OptionSource
     /// <summary>
     /// Set user valuation date (today if not set)
     /// </summary>
-    Utility.Date UserValuationDate
+    DalleZo.Utility.Date UserValuationDate
     {
       get;
       // When unset, valuation uses today. IsUserValuationDate shows whether a custom date is in
@@ -577,7 +584,7 @@ namespace DalleZo.Avalanche.OptionSource
     /// <summary>
     /// Use the specified date as valuation (not current date).
     /// </summary>
-    Utility.Date ValuationDate
+    DalleZo.Utility.Date ValuationDate
     {
       get;
       set;

@@ -3,7 +3,6 @@ using System;
 using DalleZo.Utility;
 
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.FieldSuite;
 
 namespace DalleZo.Avalanche.OptionSource
 {

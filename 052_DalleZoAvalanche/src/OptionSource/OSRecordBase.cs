@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Xml.Serialization;
-using DalleZo.Avalanche.Provider;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 

@@ -5,18 +5,10 @@ using System.Text;
 using System.Collections;
 using System.Collections.Generic;
 
-using DalleZo.Avalanche.Kernel;
-using DalleZo.Avalanche.Futures;
-using DalleZo.Avalanche.GSGrids;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.OptionSource;
 using DalleZo.Avalanche.OptionSourceAnalytics;
-using DalleZo.Avalanche.Options;
 using DalleZo.Avalanche.RecordSuite;
-using DalleZo.Avalanche.RecordSuite.Field;
-using DalleZo.Avalanche.RecordSuite.Sort;
-using DalleZo.Avalanche.RecordSuite.JsonPositions;
-using DalleZo.Avalanche.RecordSuite.Support;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;

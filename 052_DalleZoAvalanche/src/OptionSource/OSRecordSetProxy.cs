@@ -1,4 +1,3 @@
-using DalleZo.Avalanche.DataInspectionInterface;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using System.Collections.Generic;

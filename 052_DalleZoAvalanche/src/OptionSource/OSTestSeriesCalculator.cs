@@ -8,7 +8,7 @@ using DalleZo.Avalanche.OptionSource;
 using DalleZo.Utility.Serialization;
 using DalleZo.Windows.Forms.Utility;
 
-using TVolatility = DalleZo.Avalanche.RecordSuite.Volatility;
+using TVolatility = DalleZo.Avalanche.TVolatility;
 
 namespace DalleZo.Avalanche.OptionSource
 {

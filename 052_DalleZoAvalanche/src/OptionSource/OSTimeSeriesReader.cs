@@ -175,7 +175,7 @@ namespace DalleZo.Avalanche.OptionSource
 				if (myTimeSeries == null)
 					return true;
 
-				return myTimeSeries.StatusCode == DalleZo.Avalanche.KitSupport.StatusCode.Error;
+				return myTimeSeries.StatusCode == DalleZo.Avalanche.StatusCode.Error;
 			}
 		}
 
@@ -189,7 +189,7 @@ namespace DalleZo.Avalanche.OptionSource
 				if (myTimeSeries == null)
 					return true;
 
-				return myTimeSeries.StatusCode == DalleZo.Avalanche.KitSupport.StatusCode.InProgress;
+				return myTimeSeries.StatusCode == DalleZo.Avalanche.StatusCode.InProgress;
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace DalleZo.Avalanche.OptionSource
 				if (myRecord == null)
 					return false;
 
-				if (myRecord.StatusCode != DalleZo.Avalanche.KitSupport.StatusCode.Ok)
+				if (myRecord.StatusCode != DalleZo.Avalanche.StatusCode.Ok)
 					return false;
 
 				return true;
@@ -256,7 +256,7 @@ namespace DalleZo.Avalanche.OptionSource
 				if (myRecord == null)
 					return false;
 
-				if (myRecord.StatusCode != DalleZo.Avalanche.KitSupport.StatusCode.InProgress)
+				if (myRecord.StatusCode != DalleZo.Avalanche.StatusCode.InProgress)
 					return false;
 
 				return true;
@@ -270,7 +270,7 @@ namespace DalleZo.Avalanche.OptionSource
 				if (myRecord == null)
 					return true;
 
-				if (myRecord.StatusCode == DalleZo.Avalanche.KitSupport.StatusCode.Error)
+				if (myRecord.StatusCode == DalleZo.Avalanche.StatusCode.Error)
 					return true;
 
 				return false;
@@ -295,8 +295,8 @@ namespace DalleZo.Avalanche.OptionSource
 		/// </summary>
 		public double ReadRecordDbl(DalleZo.Avalanche.RecordSuite.RecordField fld)
 		{
-			if (fld.FieldType == typeof(DalleZo.Utility.Price))
-				return ((DalleZo.Utility.Price)ReadRecordField(fld)).AsDouble;
+			if (fld.FieldType == typeof(DalleZo.Avalanche.Price))
+				return ((DalleZo.Avalanche.Price)ReadRecordField(fld)).AsDouble;
 
 			return (double)ReadRecordField(fld);
 		}
@@ -455,7 +455,7 @@ namespace DalleZo.Avalanche.OptionSource
 		{
 			DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesIterator tsit = getTimeSeriesIteratorAt(d, exactDate);
 			if (tsit == null)
-				return DalleZo.Avalanche.KitSupport.Value.GetUndefinedFor(fld.FieldType);
+				return DalleZo.Avalanche.Value.GetUndefinedFor(fld.FieldType);
 
 			return tsit.ReadField(fld);
 		}
@@ -842,7 +842,7 @@ namespace DalleZo.Avalanche.OptionSource
 			get
 			{
 				if (myTimeSeries == null)
-					return DalleZo.Avalanche.KitSupport.Value.UndefinedDateTime;
+					return DalleZo.Avalanche.Value.UndefinedDateTime;
 
 				return myTimeSeries.LastTime;
 			}
@@ -996,7 +996,7 @@ namespace DalleZo.Avalanche.OptionSource
 		/// </summary>
 		private bool looksLikeExausted()
 		{
-			bool ret = myTimeSeries.StatusCode == DalleZo.Avalanche.KitSupport.StatusCode.Ok
+			bool ret = myTimeSeries.StatusCode == DalleZo.Avalanche.StatusCode.Ok
 					&& myMinRqDate.IsDefined && myMinReadyDate.IsDefined
 					&& myMinRqDate < myMinReadyDate;
 
@@ -1280,7 +1280,7 @@ namespace DalleZo.Avalanche.OptionSource
 			var ff = source.LastTime.ToShortDateString();
 		}
 
-		private void myTimeSeries_StatusChangedEvent(DalleZo.Avalanche.KitSupport.StatusSource source)
+		private void myTimeSeries_StatusChangedEvent(DalleZo.Avalanche.StatusSource source)
 		{
 			// The ready date is refreshed first, because the exhaustion test compares it with the
 			// requested date.
@@ -1308,7 +1308,7 @@ namespace DalleZo.Avalanche.OptionSource
 				return null;
 
 			DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties tsProps = new DalleZo.Avalanche.TimeSeriesSuite.SimpleTimeSeriesProperties(aggregation);
-			DalleZo.Avalanche.KitSupport.SymbolName sn = new DalleZo.Avalanche.KitSupport.SymbolName(symbolName);
+			DalleZo.Avalanche.SymbolName sn = new DalleZo.Avalanche.SymbolName(symbolName);
 			DalleZo.Avalanche.TimeSeriesSuite.TimeSeries ts = tsFacet.GetTimeSeriesFor(sn, tsProps);
 
 			return ts;
@@ -1324,7 +1324,7 @@ namespace DalleZo.Avalanche.OptionSource
 				return null;
 
 			DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties tsProps = new DalleZo.Avalanche.TimeSeriesSuite.SimpleTimeSeriesProperties(DalleZo.Avalanche.TimeSeriesSuite.Aggregation.Daily);
-			DalleZo.Avalanche.KitSupport.SymbolName sn = new DalleZo.Avalanche.KitSupport.SymbolName(symbolName);
+			DalleZo.Avalanche.SymbolName sn = new DalleZo.Avalanche.SymbolName(symbolName);
 			DalleZo.Avalanche.TimeSeriesSuite.TimeSeries ts = tsFacet.GetTimeSeriesFor(sn, tsProps);
 
 			return ts;
@@ -1339,14 +1339,14 @@ namespace DalleZo.Avalanche.OptionSource
 			if (tsFacet == null)
 				return null;
 
-			DalleZo.Avalanche.KitSupport.SymbolName sn = new DalleZo.Avalanche.KitSupport.SymbolName(symbolName);
+			DalleZo.Avalanche.SymbolName sn = new DalleZo.Avalanche.SymbolName(symbolName);
 			DalleZo.Avalanche.RecordSuite.Record r = tsFacet.GetRecordFor(sn);
 
 			return r;
 		}
 		#endregion
 
-		internal DalleZo.Avalanche.KitSupport.StatusSource GetStatusSource()
+		internal DalleZo.Avalanche.StatusSource GetStatusSource()
 		{
 			return myTimeSeries;
 		}

@@ -1,4 +1,3 @@
-using DalleZo.API;
 using DalleZo.Utility;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.RecordSuite;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using DalleZo.Utility.CommandLine;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordSuite;

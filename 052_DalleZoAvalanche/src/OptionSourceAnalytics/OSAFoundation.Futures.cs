@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Utility.CommandLine;
 using DalleZo.Avalanche.InstrumentSuite;
 
 namespace DalleZo.Avalanche.OptionSourceAnalytics

@@ -22,12 +22,12 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
         /// <summary>
         /// Fully qualified because this class declares its own members named Price and Value.
         /// </summary>
-        public static readonly RecordField Price = new RecordField("Price", "Pr", typeof(DalleZo.Utility.Price));
-        public static readonly RecordField Value = new RecordField("Value", "Val", typeof(DalleZo.Utility.Price));
+        public static readonly RecordField Price = new RecordField("Price", "Pr", typeof(DalleZo.Avalanche.Price));
+        public static readonly RecordField Value = new RecordField("Value", "Val", typeof(DalleZo.Avalanche.Price));
         public static readonly RecordField DTE_OS = new RecordField("DTE OS", "DTE OS", typeof(int));
         public static readonly RecordField DPY_OS = new RecordField("DPY OS", "DPY OS", typeof(int));
-        public static readonly RecordField TotalPL = new RecordField("Sum P/L", "Sum P/L", typeof(DalleZo.Utility.Price));
-        public static readonly RecordField SinglePL = new RecordField("P/L", "P/L", typeof(DalleZo.Utility.Price));
+        public static readonly RecordField TotalPL = new RecordField("Sum P/L", "Sum P/L", typeof(DalleZo.Avalanche.Price));
+        public static readonly RecordField SinglePL = new RecordField("P/L", "P/L", typeof(DalleZo.Avalanche.Price));
         public static readonly RecordField USD_Price = new RecordField("$Price", "$Pr", typeof(TCurrency));
         public static readonly RecordField USD_Value = new RecordField("$Value", "$Val", typeof(TCurrency));
         public static readonly RecordField USD_TotalPL = new RecordField("$Sum P/L", "$Sum P/L", typeof(TCurrency));

@@ -15,7 +15,7 @@ namespace DalleZo.Avalanche.Charts {
     /// Abstraction over the native control that hosts a component, so components don't depend on
     /// one Control type.
     /// </summary>
-    public interface ComponentHost : IDisposable {
+    public interface ComponentHost : IDisposable, System.Windows.Forms.IWin32Window {
         /// <summary>
         /// The bool says whether child hosts are invalidated as well as this one.
         /// </summary>

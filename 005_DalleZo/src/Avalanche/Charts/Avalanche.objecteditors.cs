@@ -56,7 +56,8 @@ namespace DalleZo.Avalanche.Charts {
     public interface DataPointValueProvider {
         double GetValue(DateTime t);
     }
-    public enum DataInfoMode { JustInfo, Vertical, Cross, Horizontal }
+    public enum DataInfoMode { JustInfo, Vertical, Cross, Horizontal,
+        None = JustInfo, Bar = Vertical, All = Cross, Value = Cross }
     /// <summary>
     /// Where a new object goes: into a new pane, as an overlay with its own value scale, or into
     /// an existing layer. The windows name these three choices in their own words.

@@ -172,7 +172,7 @@ namespace DalleZo.Avalanche.Charts
 				// Alternating colors apply only to time-based aggregations; tick and trade bars
 				// never alternate.
 				AggregationType aggType = myTimeSeries.GetAggregation().AggregationType;
-				return (aggType != AggregationType.Tick  &&  aggType != AggregationType.Trade);
+				return (aggType != AggregationType.Tick  &&  aggType != AggregationType.TickBar);
 			}
 		}
 

@@ -71,12 +71,12 @@ public void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
 	info.AddValue("mySymbol", mySymbol.ToString());
 }
 
-public TimeSeries GetTimeSeries() { return myKit.GetTimeSeriesFor(mySymbol, myTimeSeriesProperties); }
-public LiveFormatDef GetFormatDef() { return myKit.GetFormatDefFor(mySymbol); }
-public ErgonomicName GetErgonomicName() { return myKit.GetErgonomicNameFor(mySymbol); }
-public TimeZoneOffset GetTimeZoneOffset() { return myKit.GetTimeZoneOffsetFor(mySymbol); }
-public TimeSeriesField[] Fields { get { return myKit.GetFieldsFor(mySymbol, myTimeSeriesProperties); } }
-public TimeSeriesField DefaultField { get { return myKit.GetDefaultFieldFor(mySymbol, myTimeSeriesProperties); } }
+public TimeSeries GetTimeSeries() { return ((TimeSeriesFacet)myKit).GetTimeSeriesFor(mySymbol, myTimeSeriesProperties); }
+public LiveFormatDef GetFormatDef() { return ((SymbolInfoFacet)myKit).GetFormatDefFor(mySymbol); }
+public ErgonomicName GetErgonomicName() { return ((SymbolInfoFacet)myKit).GetErgonomicNameFor(mySymbol); }
+public TimeZoneOffset GetTimeZoneOffset() { return ((SymbolInfoFacet)myKit).GetTimeZoneOffsetFor(mySymbol); }
+public TimeSeriesField[] Fields { get { return ((TimeSeriesFacet)myKit).GetFieldsFor(mySymbol, myTimeSeriesProperties); } }
+public TimeSeriesField DefaultField { get { return ((TimeSeriesFacet)myKit).GetDefaultFieldFor(mySymbol, myTimeSeriesProperties); } }
 
 protected override void dispose() {}
 

@@ -1427,7 +1427,7 @@ namespace DalleZo.Avalanche.Charts
 			// minute boundaries. Each finer level is used only in gaps the coarser labels left
 			// free.
 			if (aggregationType == AggregationType.Tick || 
-				aggregationType == AggregationType.None || 
+				aggregationType == AggregationType.BidsAsksAndTrades || 
 				aggregationType == AggregationType.TickBar)
 			{
 				return new DayOfWeekSelector(

@@ -15,5 +15,7 @@ namespace DalleZo.Avalanche.DataExchange {
     /// This enum describes the type of a row in the data table and in what way we
     /// have to handle it when uploading.
     /// </summary>
-    public enum QuoteRowType { Empty, Symbol, Expression, Title }
+    public enum QuoteRowType { Empty, Symbol, Expression, Title,
+        RecordExpression = Symbol, QuoteRow = Symbol,
+        Alias = Expression, TimeSeries = Expression, Indicator = Expression, CalendarRow = Expression }
 }

@@ -14,8 +14,8 @@ namespace DalleZo.Avalanche.DrawingResourceKit
   /// <summary>
   /// NotSet means no alignment has been chosen.
   /// </summary>
-  public enum EHorAlign { NotSet, Left, Right, Center, Justify }
-  public enum EVerAlign { NotSet, Bottom, Middle, Top }
+  public enum EHorAlign { NotSet, Left, Right, Center, Justify, EHALeft = Left, Middle = Center, Stretch = Justify }
+  public enum EVerAlign { NotSet, Bottom, Middle, Top, Center = Middle }
 
   public interface IBorderKit : IDisposable, ILoadSave
   {

@@ -118,7 +118,13 @@ namespace DalleZo.Avalanche.Grid
         Empty,
         RowAtOnce,
         AllCells,
-        VisibleCells
+        VisibleCells,
+        // Names the option source rows use
+        Normal = VisibleCells,
+        Custom = VisibleCells,
+        FullspanEmpty = Empty,
+        FullRow = AllCells,
+        Doublewide = AllCells
     }
 
     public enum ESortDirectionArrow
@@ -289,7 +295,13 @@ namespace DalleZo.Avalanche.Header
         NotSet,
         Left,
         Right,
-        Center
+        Center,
+        LEFT = Left,
+        RIGHT = Right,
+        CENTER = Center,
+        HEAD_ALIGN_NEAR = Left,
+        HEAD_ALIGN_FAR = Right,
+        HEAD_ALIGN_CENTER = Center
     }
 
     public enum EVerAlign
@@ -332,7 +344,12 @@ namespace DalleZo.Avalanche.KeyboardMapper
     {
         KeyUp,
         KeyDown,
-        KeyPress
+        KeyPress,
+        Shortcut = KeyDown,
+        Key = KeyDown,
+        REGULAR = KeyDown,
+        Character = KeyPress,
+        ENUMERATE = KeyPress
     }
 
     public delegate void KeyboardShortcutHandler();
@@ -373,7 +390,13 @@ namespace DalleZo.Avalanche.KitSupport
         /// PartiallyConnected is neither Connected nor Error. Code that only checks for Connected
         /// will treat it as down.
         /// </summary>
-        PartiallyConnected
+        PartiallyConnected,
+        Unknown,
+        /// <summary>
+        /// The connection attempt failed; the multi-kit status reports it apart from Error.
+        /// </summary>
+        CONNECTION_ERROR,
+        DISCONNECTED = NotConnected
     }
 
     public interface IConnectionStatistics
@@ -603,7 +626,18 @@ namespace DalleZo.Avalanche.News
         BEFORE_CLEAR,
         AFTER_CLEAR,
         BEGIN_BURST_CHANGE,
-        END_BURST_CHANGE
+        END_BURST_CHANGE,
+        /// <summary>
+        /// A collection has delivered its first full set of stories.
+        /// </summary>
+        CHECKPOINT,
+        ADD = AFTER_ADD,
+        ADDED = AFTER_ADD,
+        REMOVED = AFTER_REMOVE,
+        CLEAR = AFTER_CLEAR,
+        CLEARED = AFTER_CLEAR,
+        BURST_START = BEGIN_BURST_CHANGE,
+        BURST_END = END_BURST_CHANGE
     }
 
     public delegate void ExtendableEventHandler(IExtendable source);
@@ -751,7 +785,7 @@ namespace DalleZo.Avalanche.News
     /// APPEND is separate from UPDATE, so a handler can add to existing content instead of
     /// replacing it.
     /// </summary>
-    public enum NewsUpdateType { ADD, DELETE, UPDATE, APPEND }
+    public enum NewsUpdateType { ADD, DELETE, UPDATE, APPEND, Added = ADD, REMOVE = DELETE }
 
     public interface ServiceAndNumber
     {
@@ -1005,7 +1039,12 @@ namespace DalleZo.Avalanche.PlugIn
     public enum MenuGenActionType
     {
         None,
-        NewFormAction
+        NewFormAction,
+        MainMenu = NewFormAction,
+        MainMenu_Window = NewFormAction,
+        New = NewFormAction,
+        NewWindow = NewFormAction,
+        Handle = NewFormAction
     }
 
     public interface MenuGenerator
@@ -1023,7 +1062,20 @@ namespace DalleZo.Avalanche.PlugIn
         /// from the other items.
         /// </summary>
         PositionMiddle, //no separator line will be drawn
-        PositionBottom
+        PositionBottom,
+        ChartAndStudy = PositionTop,
+        ON_COMMON_MENU = PositionMiddle,
+        BlackSholes = PositionMiddle,
+        Bottom = PositionBottom,
+        SINGLE_RIG = PositionMiddle,
+        Top = PositionTop,
+        Last = PositionBottom,
+        AFTER = PositionBottom,
+        Tools = PositionMiddle,
+        FixedPagesPosition = PositionMiddle,
+        MenuItemEmbeddedPopup = PositionMiddle,
+        GENERAL = PositionMiddle,
+        LowerLeft = PositionBottom
     }
 
     public delegate void MultiSymbolsHandler(string[] symbols);
@@ -1064,7 +1116,10 @@ namespace DalleZo.Avalanche.Printing
     {
         Auto = -1,
         Off = 0,
-        On = 1
+        On = 1,
+        Unknown = Auto,
+        False = Off,
+        True = On
     };
 
     public interface ICustomPrinting
@@ -1108,7 +1163,9 @@ namespace DalleZo.Avalanche.Printing
     {
         Left = 0,
         Center = 1,
-        Right = 2
+        Right = 2,
+        LeftOfMiddle = Left,
+        RightOfMiddle = Right
     }
 }
 
@@ -1237,7 +1294,18 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
         Monthly,
         Quarterly,
         Semiannually,
-        Annually
+        Annually,
+        TimeFrame = Intraday,
+        BATE = BidsAsksAndTrades,
+        NONE = BidsAsksAndTrades,
+        Trades = BidsAsksAndTrades,
+        INTRADAY_TICK = TickBar,
+        INTRADAY_MINUTE = Intraday,
+        Minutes = Intraday,
+        Days = Daily,
+        Weeks = Weekly,
+        Months = Monthly,
+        Yearly = Annually
     }
 
     /// <summary>
@@ -1249,6 +1317,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
         Bid = 0,
         Ask = 1,
         Trade = 2,
-        Settle = 3
+        Settle = 3,
+        TradeOnlyByVendor = 4
     }
 }

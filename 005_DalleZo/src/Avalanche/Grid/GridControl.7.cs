@@ -36,7 +36,13 @@ namespace DalleZo.Avalanche.Grid {
 			Hidden,
 			Empty,
 			RowNumber,
-			Custom
+			Custom,
+			// Names the option source grids use: their row header cells are drawn by the data
+			// source, and the combined summary style stays Custom.
+			Cell = Custom,
+			RowNumbers = RowNumber,
+			Sorting = Custom,
+			ResetSorting = Custom
 		}
 
 		#endregion

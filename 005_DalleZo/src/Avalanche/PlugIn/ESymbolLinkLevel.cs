@@ -24,6 +24,24 @@ namespace DalleZo.Avalanche
 		ESLLYellow = 5,
 		ESLLPink = 6,
 		ESLLPurple = 7,
-		ESLLOrange = 8
+		ESLLOrange = 8,
+		/// <summary>
+		/// The level a new chart window starts with: linked with every linked window.
+		/// </summary>
+		ByDate = ESLLAll,
+		/// <summary>
+		/// The level a new data table starts with: linked with every linked window.
+		/// </summary>
+		Column = ESLLAll,
+		/// <summary>
+		/// The level new time and sales and market profile windows start with: linked with every
+		/// linked window.
+		/// </summary>
+		linkLevelTo = ESLLAll,
+		SendReceive = ESLLAll,
+		/// <summary>
+		/// Link group 2, the one a new detailed quotes window joins.
+		/// </summary>
+		LINK_2 = ESLLGreen
 	}
 }

@@ -20,6 +20,7 @@ namespace DalleZo.Avalanche
 		DoubleClick = ESLTDoubleClick,
 		AltClick = ESLTAltClick,
 		AltSingleClick = ESLTAltClick,
-		Off = ESLTOff
+		Off = ESLTOff,
+		ROW_SELECTION = ESLTSingleClick
 	}
 }

@@ -162,7 +162,18 @@ namespace DalleZo.Avalanche.PlugIn
 			///  It is the plug-in developer's responsibility to have the form added to the
 			///  necessary workspaces.
 			/// </summary>
-			Application = 2
+			Application = 2,
+			Multiple = None,
+			ReopenSelf = Workspace,
+			NonModalSingleton = Workspace,
+			AssetClass = Workspace,
+			NONE = None,
+			FORM = Workspace,
+			CreateNewOrChooseExisting = Workspace,
+			WORKSPACE = Application,
+			ChooseExisting = Application,
+			Global = Application,
+			SingleApp = Application
 		}
 
 		/// <summary>

@@ -496,7 +496,12 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		IsDeleted = 4,
 		IsFastMarket = 8,
 		ByVendor = 16,
-		IsCorrected = 32
+		IsCorrected = 32,
+		HasQualifiersOpen = IsOpen,
+		HasQualifiersInsert = IsInserted,
+		HasQualifiersCancel = IsDeleted,
+		HasQualifiersFastMarket = IsFastMarket,
+		TradeFlaggedAtOrAboveAskOrAtOrBelowBid = ByVendor
 	}
 	
 	
@@ -647,7 +652,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		Default,
 		AddRenamed,
 		Overwrite,
-		Discard
+		Discard,
+		Skip = Discard,
+		Rename = AddRenamed
 	}
 
 	/// <summary>A delegate to call when user is presented with time template conflict.</summary> 

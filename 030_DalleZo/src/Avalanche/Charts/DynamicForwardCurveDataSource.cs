@@ -117,7 +117,7 @@ namespace DalleZo.Avalanche.Charts
 		{
 			if (fullCreate)
 			{				
-				IFuturesChainFacet	futuresChainFacet = myKit;
+				IFuturesChainFacet	futuresChainFacet = (IFuturesChainFacet)myKit;
 				myFuturesChain = futuresChainFacet.GetFuturesChainFor(myRoot);
 				myFuturesChainSignature = "";
 				myFuturesChain.StatusChanged += new EventHandler(OnFuturesChainStatusChanged);
@@ -178,8 +178,8 @@ namespace DalleZo.Avalanche.Charts
 
 				if(!myInputsAndExpDatesInitialized || (signature != myFuturesChainSignature) || myFuturesChainSignature == "")
 				{
-					TimeSeriesFacet			tsFacet = myKit;
-					SymbolInfoFacet			sifacet = myKit;
+					TimeSeriesFacet			tsFacet = (TimeSeriesFacet)myKit;
+					SymbolInfoFacet			sifacet = (SymbolInfoFacet)myKit;
 					myInputsAndExpDatesInitialized = true;
 					myFuturesChainSignature = signature;
 

@@ -8,6 +8,10 @@ namespace DalleZo.Avalanche.DDE
 	{
 		NotKnown,
 		Enabled,
-		Disabled
+		Disabled,
+		All = Enabled,
+		Yes = Enabled,
+		None = Disabled,
+		No = Disabled
 	}
 }

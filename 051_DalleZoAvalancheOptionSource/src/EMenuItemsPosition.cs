@@ -1,0 +1,11 @@
+namespace DalleZo.Avalanche.OptionSource
+{
+	/// <summary>
+	/// Where external items go in the context menu of a chart.
+	/// </summary>
+	public enum EMenuItemsPosition
+	{
+		Top,
+		Bottom
+	}
+}

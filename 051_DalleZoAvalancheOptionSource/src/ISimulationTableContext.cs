@@ -1,0 +1,9 @@
+namespace DalleZo.Avalanche.OptionSource
+{
+	/// <summary>
+	/// What the simulation table reaches its owner through.
+	/// </summary>
+	public interface ISimulationTableContext
+	{
+	}
+}
