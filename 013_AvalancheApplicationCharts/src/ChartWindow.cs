@@ -1167,7 +1167,9 @@ namespace Avalanche.Application.Charts {
 				return;
 			}
 			menuItem.Enabled = true;
-			float[] widths = plot.SupportsAutomaticWidth() ? new float[] { 0, 1, 2, 3, 4, 5, 6 } : new float[] { 1, 2, 3, 4, 5, 6 };
+			float[] widths = plot.SupportsAutomaticWidth()
+				? new float[] { 0F, 1F, 1.5F, 2F, 2.5F, 3F, 3.5F, 4F, 4.5F, 5F }
+				: new float[] { 1F, 1.5F, 2F, 2.5F, 3F, 3.5F, 4F, 4.5F, 5F };
 			foreach (float width in widths) {
 				MenuItem item = new MyLineWidthMenuItem(plot, width, this.Font, SystemColors.MenuText, SystemColors.Menu);
 				item.Checked = plot.PenWidth == width;

@@ -30,6 +30,12 @@ namespace Avalanche.Application.Charts
         Bar, 
         Cross, 
         Sticky, 
-        Global
+        Global,
+        NoTracking = None,
+        DataTracking = DataOnly,
+        BarTracking = Bar,
+        CrossTracking = Cross,
+        StickyTracking = Sticky,
+        GlobalTracking = Global
     }
 }

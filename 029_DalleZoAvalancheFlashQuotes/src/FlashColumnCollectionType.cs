@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using DalleZo.Avalanche.Record;
 using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.InstrumentSuite;

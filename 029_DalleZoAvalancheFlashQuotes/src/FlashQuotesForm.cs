@@ -7,24 +7,14 @@ using System.Windows.Forms;
 
 
 using DalleZo.Windows.Forms.Utility;
-using DalleZo.Avalanche.OneLine;
 using DalleZo.Avalanche.SymbolChoice;
-using DalleZo.Avalanche.Drawing;
-using DalleZo.Avalanche.WindowInfo;
 using LorleZo;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Printing;
-using DalleZo.Avalanche.OptionsTrader;
-using DalleZo.Avalanche.Environment;
-using DalleZo.Avalanche.Settlement;
-using DalleZo.Avalanche.EmailTickets;
-using DalleZo.Avalanche.HotListGrid;
 using DalleZo.Avalanche.Grid;
-using DalleZo.Avalanche.Hotlink;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.Analysis;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
@@ -744,7 +734,7 @@ namespace DalleZo.Avalanche.FlashQuotes
         }
         
         [Serializable]
-        private class ChangeRootAction : UserAction
+        private class ChangeRootAction : UserAction, UndoAction
         {
             private bool myFirstDo;
             private string myActionName;
@@ -856,7 +846,7 @@ namespace DalleZo.Avalanche.FlashQuotes
     
     [Serializable]
     [RecordAfterExecute]
-    internal class GenericUndoAction : UserAction
+    internal class GenericUndoAction : UserAction, UndoAction
     {   
         [SerializeReferenceOnly]
         private IUndoTarget myTarget;

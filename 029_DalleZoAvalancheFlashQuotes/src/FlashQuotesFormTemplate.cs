@@ -8,14 +8,11 @@ using System.Windows.Forms;
 using LorleZo;
 
 using DalleZo.Utility;
-using DalleZo.Avalanche.AvalancheReactions;
 using DalleZo.Avalanche.InstrumentSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.ProxyKitSupport;
-using DalleZo.Avalanche.Settings;
 using DalleZo.Avalanche.SymbolChoice;
-using DalleZo.Avalanche.TrackingPlace;
 using DalleZo.Avalanche.Toolbars;
 using ResKeeper = AvalancheResources.AvalancheIcons.PlugInIcons;
 using ResPics = AvalancheResources.AvalancheImages.QuotesToolbar;

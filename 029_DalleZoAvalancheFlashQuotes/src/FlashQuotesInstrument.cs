@@ -648,7 +648,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 
 			switch(ActiveInstrument.StatusCode)
 			{
-				case StatusCode.DELAYED:
+				case StatusCode.Error:
 					brush = new UniBrush(Color.Red);
 					cdInfo.g.FillEllipse(brush, left, top, width, height);
 					break;

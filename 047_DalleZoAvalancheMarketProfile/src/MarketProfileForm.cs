@@ -11,7 +11,6 @@ using HostedMarketProfile;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Core;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.MarketProfile;

@@ -7,21 +7,15 @@ using System.Runtime.Serialization;
 using DalleZo.Avalanche.KitSupport;
 
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.MarketStatistics;
 
-using DalleZo.Avalanche.MenuEnabler;
-using DalleZo.Avalanche.UIElements;
-using DalleZo.Avalanche.UIElements.ToggleElements;
 using DalleZo.Avalanche.Toolbars;
 
 using AvalancheResources;
 
 using DalleZo.Avalanche.TimeSeriesSuite;
 
-using DalleZo.Utility.Configuration;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
-using DalleZo.Windows.Forms.MultipleValueEditor;
 using LorleZo;
 
 namespace DalleZo.Avalanche.MarketProfile

@@ -1,10 +1,7 @@
 using DalleZo.Utility;
 using DalleZo.Avalanche.ExpressionFunctions;
 using DalleZo.Utility.CrashReporting;
-using DalleZo.Avalanche.AvalancheResources;
-using DalleZo.Avalanche.Framework;
 using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.UIFacets;
 
 namespace DalleZo.Avalanche.MarketProfile
 {

@@ -2,7 +2,6 @@ using DalleZo.Avalanche.Utility.News;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using DalleZo.Avalanche.Utility.Network;
 
 namespace Avalanche.Application.News {
   /// <summary>

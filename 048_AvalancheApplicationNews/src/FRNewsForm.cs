@@ -15,22 +15,13 @@ using System.ComponentModel;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using DalleZo.Webservices;
 
-using DalleZo.Avalanche.AvalancheInterop;
-using DalleZo.Avalanche.AvalancheIStuff;
-using DalleZo.Avalanche.IO;
-using DalleZo.Avalanche.Magic;
 using DalleZo.Avalanche.Printing;
 using AvalancheResources;
-using DalleZo.Avalanche.AvalancheInterop;
-using DalleZo.Avalanche.ResourceInfo;
-using DalleZo.Avalanche.Shared;
 using DalleZo.Avalanche.WebBrowserPlugin;
 
 using DalleZo.Windows.Forms.Utility;
 
-using DalleZo.Avalanche.IO;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.KitSupport;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using Avalanche.GUI;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 

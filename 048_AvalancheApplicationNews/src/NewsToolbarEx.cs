@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using LorleZo;
 using System.Windows.Forms;
-using DalleZo.Utility.OS;
 using System.Xml;
 using DalleZo.Avalanche.News;
 using DalleZo.Avalanche.Utility.News;
-using DalleZo.Net;
 using Avalanche.Application;
 
 namespace Avalanche.Application.News

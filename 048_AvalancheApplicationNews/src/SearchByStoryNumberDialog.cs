@@ -5,13 +5,10 @@ using System.Windows.Forms;
 
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Utility.Network;
 using DalleZo.Avalanche.Utility;
-using UtilityLibrary.Helpers;
 using DalleZo.Avalanche.Utility.News;
 using DalleZo.Avalanche.News;
 using AvalancheResources;
-using DalleZo.Search;
 using DalleZo.Utility.Serialization;
 
 namespace Avalanche.Application.News {

@@ -10,8 +10,6 @@ using DalleZo.Avalanche.RecordSuite;
 
 namespace DalleZo.Avalanche.OptionBoard
 {
-    public delegate void AlNumPressed(char c);
-    public delegate void CtrlPagePressed(bool up);
 
 	public class OBGridControl : UserControl
 	{

@@ -2,8 +2,6 @@ namespace DalleZo.Avalanche.OptionBoard
 {
 	using System;
 	using DalleZo.Avalanche.RecordSuite;
-	using DalleZo.Avalanche.Record;
-    using DalleZo.Avalanche.MagicLibrary;
     using DalleZo.Avalanche.Utility;
     using DalleZo.Utility;
 

@@ -4,7 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using UtilityLibrary;
-using DalleZo.Avalanche.Magic;
 using DalleZo.Avalanche.PlugIn;
 
 namespace DalleZo.Avalanche.OptionBoard
@@ -126,8 +125,8 @@ namespace DalleZo.Avalanche.OptionBoard
 		private void InitializeComponent()
 		{
 			this.chkChangeDefault = new System.Windows.Forms.CheckBox();
-			this.btnOK = new DalleZo.Avalanche.OptionBoard.PopupButton();
-			this.btnApply = new DalleZo.Avalanche.OptionBoard.PopupButton();
+			this.btnOK = new DalleZo.Avalanche.PopupButton();
+			this.btnApply = new DalleZo.Avalanche.PopupButton();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.myPropertyTabs = new System.Windows.Forms.TabControl();
 			this.tpGeneral = new System.Windows.Forms.TabPage();
@@ -1251,7 +1250,7 @@ namespace DalleZo.Avalanche.OptionBoard
 				get {
 					// Returns null when the form's environment is not an
 					// AvalancheEnvironmentForms, and that ends the menu walk.
-					return myParentForm.AvalancheEnvironment as DalleZo.Avalanche.OptionBoard.AvalancheEnvironmentForms;
+					return myParentForm.AvalancheEnvironment as DalleZo.Avalanche.PlugIn.AvalancheEnvironmentForms;
 				}
 			}
 			public string AvalancheEnvironmentName
@@ -1408,7 +1407,7 @@ namespace DalleZo.Avalanche.OptionBoard
 		private void SaveSpecificFields(int index)
 		{
 			DisplayFieldsCollection specificFields = new DisplayFieldsCollection();
-			DisplayFieldsCollection defaultFields = OBDataSource.InstrumentDisplayFields;
+			DisplayFieldsCollection defaultFields = new DisplayFieldsCollection(OBDataSource.InstrumentDisplayFields);
 			foreach (DisplayField df in lbSelectedSpecific.Items)
 				specificFields.Add(df);
 			if (index == 1)

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using DalleZo.Windows.Forms;
-using DalleZo.Windows.Forms.LorleZo;
 
 namespace DalleZo.Avalanche.OptionBoard {
     public delegate MenuItem[] PopupMenuItemsDelegateType();
@@ -27,7 +26,7 @@ namespace DalleZo.Avalanche.OptionBoard {
     /// <summary>
     /// Order matters to any code comparing or casting values: Down is 0, Zero is 1, Up is 2.
     /// </summary>
-    public enum PriceDirection { Down, Zero, Up }
+    public enum PriceDirection { Down, Zero, Up, Flat = Zero }
 
 
     public delegate void RowDataChangedType(OBRowDataSource dataSource);

@@ -465,8 +465,8 @@ namespace DalleZo.Avalanche.QuotesGrid
 				if ((x == Price.UNDEFINED) || (y == Price.UNDEFINED))
 					return PriceDirection.Zero;
 
-				double xx = x;
-				double yy = y;
+				double xx = (double)x;
+				double yy = (double)y;
 
 				if (xx == yy)
 					return PriceDirection.Zero;
@@ -654,7 +654,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 					}	
 					else if (field == StandardRecordFields.HIGH)
 					{
-						double val = (Price)myRecord.ReadField(StandardRecordFields.HIGH);
+						double val = (double)(Price)myRecord.ReadField(StandardRecordFields.HIGH);
 						// The previous high starts as NaN, and any comparison with NaN is false,
 						// so the first high seen only sets the baseline and is not marked new.
 						if (val > myPrevHigh)
@@ -667,7 +667,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 					}
 					else if (field == StandardRecordFields.LOW)
 					{
-						double val = (Price)myRecord.ReadField(StandardRecordFields.LOW);
+						double val = (double)(Price)myRecord.ReadField(StandardRecordFields.LOW);
 						if (val < myPrevLow)
 						{
 							lowChanged = true;

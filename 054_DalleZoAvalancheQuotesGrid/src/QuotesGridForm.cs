@@ -1532,9 +1532,9 @@ namespace DalleZo.Avalanche.QuotesGrid
 				Price delta = cds.Delta;
 				PriceDirection deltaDir;
 				// An undefined change counts as zero, so the cell prints in the plain text brush.
-				if (delta == Price.UNDEFINED || delta == 0f)
+				if (delta == Price.UNDEFINED || (double)delta == 0f)
 					deltaDir = PriceDirection.Zero;
-				else if (delta > 0f)
+				else if ((double)delta > 0f)
 					deltaDir = PriceDirection.Up;
 				else
 					deltaDir = PriceDirection.Down;
@@ -1574,10 +1574,10 @@ namespace DalleZo.Avalanche.QuotesGrid
 				if (myProps.ShowCandlesticks != false && cds.StatusCode == StatusCode.Ok &&
 					cds.Open != Price.UNDEFINED && cds.High != Price.UNDEFINED &&
 					cds.Low != Price.UNDEFINED && cds.Last != Price.UNDEFINED &&
-					cds.High >= cds.Low && cds.High >= cds.Open && cds.High >= cds.Last &&
-					cds.Low <= cds.Open && cds.Low <= cds.Last)
+					(double)cds.High >= (double)cds.Low && (double)cds.High >= (double)cds.Open && (double)cds.High >= (double)cds.Last &&
+					(double)cds.Low <= (double)cds.Open && (double)cds.Low <= (double)cds.Last)
 				{
-					double range = cds.High - cds.Low;
+					double range = (double)cds.High - (double)cds.Low;
 					// When High equals Low the range is zero, so the candle is drawn as a flat
 					// line. This also prevents the division by range below.
 					if (range == 0)
@@ -1596,14 +1596,14 @@ namespace DalleZo.Avalanche.QuotesGrid
 						// with Low 10, High 20, Open 12, Last 18 and range2 40, the bottom is 8
 						// units and the top 32 units above the baseline.
 						int range2 = myPrintCellHeight - 2 * myPrintLineHeight;
-						int bottom = myPrintCellHeight - myPrintLineHeight / 2 - (int)((Math.Min(cds.Open, cds.Last) - cds.Low) / range * range2);
-						int top = myPrintCellHeight - myPrintLineHeight / 2 - (int)((Math.Max(cds.Open, cds.Last) - cds.Low) / range * range2);
+						int bottom = myPrintCellHeight - myPrintLineHeight / 2 - (int)((Math.Min((double)cds.Open, (double)cds.Last) - (double)cds.Low) / range * range2);
+						int top = myPrintCellHeight - myPrintLineHeight / 2 - (int)((Math.Max((double)cds.Open, (double)cds.Last) - (double)cds.Low) / range * range2);
 
 						if (bottom != top)
 						{
 							Rectangle rect = new Rectangle(xc + myPrintCellWidth - myPrintCandleStickWidth,
 								yc + top, myPrintCandleStickWidth - 6, bottom - top);
-							if (cds.Open > cds.Last)
+							if ((double)cds.Open > (double)cds.Last)
 							{
 								g.FillRectangle(myPrintNegativeCandleBrush, rect);
 							}

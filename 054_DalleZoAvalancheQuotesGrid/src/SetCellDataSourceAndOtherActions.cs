@@ -197,7 +197,7 @@ namespace DalleZo.Avalanche.QuotesGrid
         [SerializeReferenceOnly()]
         QGridDataSource myDS;
 
-        public ClearSymbolsAction(QGridDataSource ds, QGridCellDataSource[] cells)
+        public ClearSymbolsAction(QGridDataSource ds, params QGridCellDataSource[] cells)
         {
             myDS = ds;
             myIndices = new Point[cells.Length];

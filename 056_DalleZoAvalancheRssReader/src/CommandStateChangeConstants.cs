@@ -1,7 +1,5 @@
 using System.Windows.Forms;
-using DalleZo.Avalanche.Resources.Strings;
 using DalleZo.Utility;
-using Res = DalleZo.Avalanche.Resources.Strings.Res;
 
 namespace DalleZo.Avalanche.RssReader
 {

@@ -1,9 +1,7 @@
 using UtilityLibrary.Old;
-using UtilityLibrary.Old.ShellUtils;
 using DalleZo.Utility;
 using DalleZo.Unmanaged.Utility;
 using Microsoft.Win32;
-using DalleZo.Avalanche.Resources;
 
 using System;
 using System.Drawing;

@@ -1,8 +1,6 @@
 using System.Windows.Forms;
-using DalleZo.Avalanche.Resources.Strings;
 using DalleZo.Utility;
 using DalleZo.Windows.Forms.Utility;
-using Res = DalleZo.Avalanche.Resources.Strings.Res;
 using System.Diagnostics.CodeAnalysis;
 
 namespace DalleZo.Avalanche.RssReader

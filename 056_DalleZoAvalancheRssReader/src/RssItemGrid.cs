@@ -7,7 +7,6 @@ using DalleZo.Utility;
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.UniversalGDI;
-using DalleZo.Utility.Unmanaged;
 using DalleZo.Windows.Forms.Utility;
 
 namespace DalleZo.Avalanche.RssReader

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using DalleZo.Utility;
-using DalleZo.Avalanche.TableKit;
 using DalleZo.Avalanche.DrawingResourceKit;
 
 namespace DalleZo.Avalanche.RssReader

@@ -5,19 +5,12 @@ using System.ComponentModel;
 
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Utility;
-using DalleZo.Utility.Logging;
 using DalleZo.Utility.Serialization;
-using DalleZo.Persistence;
-using DalleZo.Persistence.Serialization;
-using DalleZo.FSXml;
-using DalleZo.FSXml.Document;
-using DalleZo.FSXml.Document.ResourceKit;
 
 using DalleZo.Windows.Forms;
 using DalleZo.Windows.Forms.Utility;
 
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.Debugging;
 
 using LorleZo;
 

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Utility;
-using DalleZo.Utility.Logging;
 using DalleZo.Windows.Forms;
 
 using DalleZo.Avalanche.PlugIn;

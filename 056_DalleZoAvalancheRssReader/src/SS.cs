@@ -2,12 +2,7 @@ using System;
 using System.Drawing;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.Debugging;
 using DalleZo.Avalanche.DrawingResourceKit;
-using DalleZo.Persistence;
-using DalleZo.Persistence.Serialization;
-using DalleZo.FSXml;
-using DalleZo.FSXml.Document;
 
 using DalleZo.Utility;
 

@@ -184,6 +184,20 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		}
 
 
+		/// <summary>
+		/// True when the symbol has this symbol's root and, where this symbol gives them, its
+		/// expiration month and year and its call or put letter.
+		/// </summary>
+		public bool IsMatch(string symbol, int month, int year)
+		{
+			ESSSymbolSegmenter other = new ESSSymbolSegmenter(symbol);
+			if (other.Root != Root) return false;
+			if (myMonthChar != null && ExpMonth != month) return false;
+			if (myYearChar != null && ExpYear != year) return false;
+			if (myCallPutChar != null && other.CallPutChar != myCallPutChar) return false;
+			return true;
+		}
+
 		public bool IsExpired
 		 {
 			get

@@ -5,8 +5,6 @@ using System.Threading;
 using DalleZo.Utility;
 using DalleZo.Avalanche.Authentication;
 using DalleZo.Avalanche.Expressions;
-using DalleZo.Avalanche.StreamingEvents;
-using DalleZo.Quotations.Utility;
 using DalleZo.Avalanche.Utility;
 
 namespace DalleZo.Avalanche.ESignalKitSuite

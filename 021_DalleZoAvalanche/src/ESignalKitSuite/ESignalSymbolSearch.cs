@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Utility;
-using DalleZo.Avalanche.SymbolSearch;
+using DalleZo.Avalanche.MivoLinSuite;
 using DalleZo.Utility;
 #endregion
 

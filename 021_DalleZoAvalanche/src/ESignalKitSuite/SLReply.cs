@@ -1,3 +1,4 @@
+using DalleZo.Avalanche.MivoLinSuite;
 
 namespace DalleZo.Avalanche.ESignalKitSuite
 {

@@ -6,9 +6,6 @@ using System.Windows.Forms;
 using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Utility;
 using DalleZo.Utility.Controls;
-using DalleZo.Utility.Configuration;
-using DalleZo.Utility.IO;
-using DalleZo.Utility.MetaData;
 
 namespace DalleZo.Avalanche.ESignalKitSuite 
 {

@@ -8,6 +8,8 @@ using System.Linq;
 using DalleZo.Avalanche.ExtDataKitSuite;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Expressions;
+using DalleZo.Avalanche.ESignalKitSuite;
+using VoidFunction = DalleZo.Utility.VoidFunction;
 
 namespace DalleZo.Avalanche.MivoLinSuite
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using DalleZo.Utility;
+using DalleZo.Avalanche.ESignalKitSuite;
 
 namespace DalleZo.Avalanche.MivoLinSuite
 {

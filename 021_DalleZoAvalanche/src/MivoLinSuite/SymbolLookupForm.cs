@@ -7,8 +7,8 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Utility;
-using DalleZo.MivoLin;
-using DalleZo.AvalancheKit;
+using DalleZo.Avalanche.ESignalKitSuite;
+using FinderFeedback = DalleZo.Avalanche.ESignalKitSuite.FinderFeedback;
 
 #endregion
 
@@ -972,11 +972,11 @@ namespace DalleZo.Avalanche.MivoLinSuite
             this.components = new System.ComponentModel.Container();
             System.Windows.Forms.TreeNode treeNode1 = new System.Windows.Forms.TreeNode("Loading initial data, please wait...");
             this.panel3 = new System.Windows.Forms.Panel();
-            this.ffSearch = new DalleZo.Avalanche.MivoLinSuite.FinderFeedback();
+            this.ffSearch = new DalleZo.Avalanche.ESignalKitSuite.FinderFeedback();
             this.btnClear = new System.Windows.Forms.Button();
             this.btnStop = new System.Windows.Forms.Button();
             this.btnSearch = new System.Windows.Forms.Button();
-            this.txtSearch = new DalleZo.Avalanche.MivoLinSuite.EnterHandlingTextBox();
+            this.txtSearch = new DalleZo.Avalanche.ESignalKitSuite.EnterHandlingTextBox();
             this.label1 = new System.Windows.Forms.Label();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.mytvCategories = new DalleZo.Avalanche.MivoLinSuite.TriStateCBTreeView();

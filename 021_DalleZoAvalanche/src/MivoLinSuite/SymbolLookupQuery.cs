@@ -7,6 +7,7 @@ using System.Collections;
 using System.Xml;
 using System.IO;
 using System.Linq;
+using DalleZo.Avalanche.ESignalKitSuite;
 
 namespace DalleZo.Avalanche.MivoLinSuite
 {

@@ -9,6 +9,11 @@ namespace DalleZo.Avalanche.ExpressionFunctions
 		PreferChartExpression,
 		Symbol = PreferRecordExpression,
 		PREFER_NAMES = PreferRecordExpression,
-		TimeSeries = PreferChartExpression
+		TimeSeries = PreferChartExpression,
+		Nothing = PreferRecordExpression,
+		Symbols = PreferChartExpression,
+		STUDY_OR_SYMBOL = PreferChartExpression,
+		Credit = PreferChartExpression,
+		PreferAggregationSpecific = PreferChartExpression
 	}
 }

@@ -301,7 +301,12 @@ namespace DalleZo.Avalanche.Header
         CENTER = Center,
         HEAD_ALIGN_NEAR = Left,
         HEAD_ALIGN_FAR = Right,
-        HEAD_ALIGN_CENTER = Center
+        HEAD_ALIGN_CENTER = Center,
+        firstLine = NotSet,
+        hDefault = NotSet,
+        left = Left,
+        right = Right,
+        center = Center
     }
 
     public enum EVerAlign
@@ -1305,7 +1310,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
         Days = Daily,
         Weeks = Weekly,
         Months = Monthly,
-        Yearly = Annually
+        Yearly = Annually,
+        Sparse = Tick
     }
 
     /// <summary>

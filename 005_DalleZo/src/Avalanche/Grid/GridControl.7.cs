@@ -42,7 +42,9 @@ namespace DalleZo.Avalanche.Grid {
 			Cell = Custom,
 			RowNumbers = RowNumber,
 			Sorting = Custom,
-			ResetSorting = Custom
+			ResetSorting = Custom,
+			// The RSS item list shows no row header.
+			HideSelected = Hidden
 		}
 
 		#endregion

@@ -42,6 +42,10 @@ namespace DalleZo.Avalanche
 		/// <summary>
 		/// Link group 2, the one a new detailed quotes window joins.
 		/// </summary>
-		LINK_2 = ESLLGreen
+		LINK_2 = ESLLGreen,
+		/// <summary>
+		/// The level a new quotes grid starts with: linked with every linked window.
+		/// </summary>
+		FollowsActiveTemplate = ESLLAll
 	}
 }

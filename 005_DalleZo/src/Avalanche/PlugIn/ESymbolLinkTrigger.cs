@@ -21,6 +21,7 @@ namespace DalleZo.Avalanche
 		AltClick = ESLTAltClick,
 		AltSingleClick = ESLTAltClick,
 		Off = ESLTOff,
-		ROW_SELECTION = ESLTSingleClick
+		ROW_SELECTION = ESLTSingleClick,
+		SingleClickAndArrowHit = ESLTSingleClick
 	}
 }

@@ -126,7 +126,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
         return new ESignalLiveInstrumentSearch(eManager, 3, shortRoot, null, null);
       } else {
         // Futures Option symbol
-        string root = ESignalSymbolNameSegmenter.ExtractRoot(query2);
+        string root = ESSSymbolSegmenter.ExtractRoot(query2);
         return new ESignalLiveInstrumentSearch(eManager, 3, root, query2, null);
       }
     }

@@ -11,7 +11,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		private string myUnderlyingFilter;
 		private string myOptionSymbolFilter;
 		private string myMYFilter;
-		private ESignalSymbolNameSegmenter myOptionSymbolSegmenter;
+		private ESSSymbolSegmenter myOptionSymbolSegmenter;
 		private bool myIncludeExpiredFilter;
 		private bool myValidOptionsOnlyFilter;
 		
@@ -97,7 +97,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				else
 					xvalue = null;
 				myOptionSymbolFilter = xvalue;
-				myOptionSymbolSegmenter = new ESignalSymbolNameSegmenter(xvalue);
+				myOptionSymbolSegmenter = new ESSSymbolSegmenter(xvalue);
 				InvalidateCache();
 			}
 		}
@@ -139,7 +139,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				{
 					// Without an eight-character date, expiry is judged from the symbol text
 					// alone.
-					ESignalSymbolNameSegmenter product = new ESignalSymbolNameSegmenter(item.OptionSymbol);
+					ESSSymbolSegmenter product = new ESSSymbolSegmenter(item.OptionSymbol);
 					if (product.IsExpired)
 						return false;
 				}

@@ -130,7 +130,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		/// </summary>
 		private unsafe void extractMYS(string name, int* year, int* month, char* monthChar, int* strikeInt)
 		{
-			ESignalSymbolNameSegmenter product = new ESignalSymbolNameSegmenter(name);
+			ESSSymbolSegmenter product = new ESSSymbolSegmenter(name);
 			char n;
 			if (product.MonthChar != null && product.MonthChar.Length > 0)
 				n = product.MonthChar[0];
@@ -206,6 +206,33 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			return false;
 		}
 		
+		private bool isOptionUnderlyingValid()
+		{
+			return !string.IsNullOrEmpty(myUnderlying);
+		}
+
+		/// <summary>
+		/// The eight-character expiration date (yyyyMMdd); undefined when it is not given.
+		/// </summary>
+		public DalleZo.Utility.Date ExpirationDate
+		{
+			get
+			{
+				DateTime d;
+				if (IsExpirationDateDefined && DateTime.TryParseExact(myExpirationDateString, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out d))
+					return DalleZo.Utility.Date.From(d);
+				return DalleZo.Utility.Date.Undefined;
+			}
+		}
+
+		/// <summary>
+		/// The end of the expiration day at the exchange, as UTC time.
+		/// </summary>
+		public DateTime ExpirationUtcTime
+		{
+			get { return ExpirationDate.ToDateTime().AddDays(1).AddMinutes(-myMinutesFromUtc); }
+		}
+
 		private bool isOptionStrikeValid()
 		{
 			if (double.IsNaN(myStrikePrice))

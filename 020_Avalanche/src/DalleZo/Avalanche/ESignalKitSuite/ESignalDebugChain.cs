@@ -45,7 +45,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
                 }
                 else
                 {
-                    string root = ESignalSymbolNameSegmenter.ExtractRoot(trimmed);
+                    string root = ESSSymbolSegmenter.ExtractRoot(trimmed);
                     // Any other spaced query is a specific underlying and filters the chain of its
                     // extracted root.
                     myChain = ESignalChainCache.Instance.GetFuturesOptionChainFor(root, trimmed, null);

@@ -536,7 +536,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     public virtual unsafe LiveOptionChainSearch GetOptionChainSearchFor(string symbol)
     {
       Param.Check(MessageQueuePoster.IsPostingThread);
-      return (LiveOptionChainSearch) new ESignalOptionChainSearch(this.myEManager, ESignalSymbolNameSegmenter.ExtractRoot(symbol), symbol);
+      return (LiveOptionChainSearch) new ESignalOptionChainSearch(this.myEManager, ESSSymbolSegmenter.ExtractRoot(symbol), symbol);
     }
 
     /// <summary>
@@ -790,7 +790,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     internal bool IsRecordClearedDown(ESignalRecord record, DateTime lastTime)
     {
       SymbolName symbolName = record.SymbolName;
-      ESignalSymbolNameSegmenter nameSegmenter = new ESignalSymbolNameSegmenter(symbolName.Decoded.Replace("#F", ""));
+      ESSSymbolSegmenter nameSegmenter = new ESSSymbolSegmenter(symbolName.Decoded.Replace("#F", ""));
       int typeId = ((InstrumentType) record.ReadField(StandardRecordFields.TYPE)).TypeID;
       string key = nameSegmenter.Root + nameSegmenter.Remaining + ":" + (object) typeId;
       if (!this.myClearDownMap.Contains((object) key))
@@ -1701,7 +1701,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           decoded = decoded.Remove(index, checked (num1 - index + 1));
       }
       string str1 = "";
-      ESignalSymbolNameSegmenter symbolNameSegmenter = new ESignalSymbolNameSegmenter(decoded.Replace("#F", str1).Replace("#V", str1).Replace("#OI", str1));
+      ESSSymbolSegmenter symbolNameSegmenter = new ESSSymbolSegmenter(decoded.Replace("#F", str1).Replace("#V", str1).Replace("#OI", str1));
       string key = symbolNameSegmenter.Root + symbolNameSegmenter.Remaining;
       VOIShiftInfo voiShiftInfo = this.myVOIShiftMap[(object) key] as VOIShiftInfo;
       if (voiShiftInfo == null)

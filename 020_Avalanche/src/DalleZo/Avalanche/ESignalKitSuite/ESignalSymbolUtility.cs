@@ -6,7 +6,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
 		// Extract year from symbol
 		public static int GetYearFromSymbolName(string symbolName)
 		{
-			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+			ESSSymbolSegmenter ss = new ESSSymbolSegmenter(symbolName);
 
 			return ss.ExpYear;
 		}
@@ -14,7 +14,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
 		// Extract Month from symbol
 		public static int GetMonthFromSymbolName(string symbolName)
 		{
-			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+			ESSSymbolSegmenter ss = new ESSSymbolSegmenter(symbolName);
 
 			return ss.ExpMonth;
 		}
@@ -22,7 +22,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
 
 		public static bool IsExpired(string symbolName)
 		{
-			ESignalSymbolNameSegmenter ss = new ESignalSymbolNameSegmenter(symbolName);
+			ESSSymbolSegmenter ss = new ESSSymbolSegmenter(symbolName);
 
 			return ss.IsExpired;
 		}
