@@ -1,6 +1,7 @@
 using System;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ESignalKitSuite;
+using DalleZo.Avalanche.MivoLinSuite;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.Utility

@@ -5,6 +5,7 @@ using System.Text;
 
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ESignalKitSuite;
+using DalleZo.Avalanche.MivoLinSuite;
 
 #endregion
 

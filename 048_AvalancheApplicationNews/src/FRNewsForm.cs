@@ -98,7 +98,7 @@ namespace Avalanche.Application.News
         private string GetUrlForNewsType(EFRNewsType newsType)
         {
             // Without the enablement, every news type shows a blank page.
-            if (!EnablementsHandler.Instance.AllowFRNews) return "about:blank";
+            if (!DalleZo.Avalanche.EnablementsHandler.Instance.AllowFRNews) return "about:blank";
             switch (newsType)
             {
                 case EFRNewsType.EFRNTEnergy:

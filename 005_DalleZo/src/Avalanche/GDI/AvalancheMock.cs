@@ -124,14 +124,19 @@ namespace DalleZo.Avalanche.Grid
         Custom = VisibleCells,
         FullspanEmpty = Empty,
         FullRow = AllCells,
-        Doublewide = AllCells
+        Doublewide = AllCells,
+        mdsMeasureAndDraw = RowAtOnce,
+        mdsMeasureOnly = VisibleCells
     }
 
     public enum ESortDirectionArrow
     {
         None,
         Up,
-        Down
+        Down,
+        sdNone = None,
+        sdUp = Up,
+        sdDown = Down
     }
 
     public interface IGridCellDnDSource
@@ -401,7 +406,9 @@ namespace DalleZo.Avalanche.KitSupport
         /// The connection attempt failed; the multi-kit status reports it apart from Error.
         /// </summary>
         CONNECTION_ERROR,
-        DISCONNECTED = NotConnected
+        DISCONNECTED = NotConnected,
+        CS_Connecting = Connecting,
+        CS_Connected = Connected
     }
 
     public interface IConnectionStatistics
@@ -642,7 +649,9 @@ namespace DalleZo.Avalanche.News
         CLEAR = AFTER_CLEAR,
         CLEARED = AFTER_CLEAR,
         BURST_START = BEGIN_BURST_CHANGE,
-        BURST_END = END_BURST_CHANGE
+        BURST_END = END_BURST_CHANGE,
+        INSERT = AFTER_ADD,
+        REMOVE = BEFORE_REMOVE
     }
 
     public delegate void ExtendableEventHandler(IExtendable source);

@@ -34,7 +34,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     {
       myConnectionStatusChanged = null;
       myEnablementsChanged = null;
-      myConnectionStatus = EConnectionStatus.Disconnected;
+      myConnectionStatus = EConnectionStatus.NotConnected;
       
       myEnt1 = myEnt2 = myEnt3 = true;
       myStatusCode = 0;
@@ -57,11 +57,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         switch (myConnectionStatus)
         {
-          case EConnectionStatus.Disconnected:
+          case EConnectionStatus.NotConnected:
             return "Not Connected";
-          case EConnectionStatus.DisconnectedAlternateLogin:
+          case EConnectionStatus.NotConnectedAltLogin:
             return "Not Connected/Alternate Login";          
-          case EConnectionStatus.DisconnectedBadCredentials:
+          case EConnectionStatus.NotConnectedBadCredentials:
             return "Not Connected/Not Entitled";     
           case EConnectionStatus.Connecting:
             return "Connecting";
@@ -83,11 +83,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         switch (myConnectionStatus)
         {
-          case EConnectionStatus.Disconnected:
+          case EConnectionStatus.NotConnected:
             return string.Format("Not Connected ({0})", myStatusCode);
-          case EConnectionStatus.DisconnectedAlternateLogin:
+          case EConnectionStatus.NotConnectedAltLogin:
             return("Not Connected\n\nYou logged in\nfrom another location");
-          case EConnectionStatus.DisconnectedBadCredentials:
+          case EConnectionStatus.NotConnectedBadCredentials:
             return ("Not Connected\nYou are not entitled\nfor this application");
           case EConnectionStatus.Connecting:
             return string.Format("Connecting ({0})", myStatusCode);
@@ -232,7 +232,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     {
       myConnectedFeeds = 0;
       myAltConnectedFeeds = 0;
-      myConnectionStatus = EConnectionStatus.DisconnectedAlternateLogin;
+      myConnectionStatus = EConnectionStatus.NotConnectedAltLogin;
       
       CCSManager.Instance.SuspendUpdates();
       if (myConnectionStatusChanged != null)
@@ -246,10 +246,10 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     {
       myConnectedFeeds = 0;
       myAltConnectedFeeds = 0;
-      myConnectionStatus = EConnectionStatus.DisconnectedBadCredentials;
+      myConnectionStatus = EConnectionStatus.NotConnectedBadCredentials;
 
       if (myConnectionStatusChanged != null)
-        myConnectionStatusChanged(this, EConnectionStatus.DisconnectedBadCredentials);
+        myConnectionStatusChanged(this, EConnectionStatus.NotConnectedBadCredentials);
     }
     
     public virtual event ConnectionStatusChangedEvent ConnectionStatusChanged 

@@ -31,11 +31,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       MessageQueuePoster.Post(new VoidFunction(OnSearchFinished));
     }
      
-    public override void CancelSearch()
+    public void CancelSearch()
     {
     }
 
-    public override EnablementInfo[] Hits 
+    public EnablementInfo[] Hits 
     { 
       get 
       { 
