@@ -12,7 +12,6 @@ using DalleZo.Utility;
 using DalleZo.Utility.CrashReporting;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
-using DalleZo.Windows.Forms.Printing;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.News;
 using DalleZo.Avalanche.DataExchange;

@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Avalanche.DataAccess;
 using DalleZo.Utility;
 
 namespace DalleZo.FixedPages

@@ -84,11 +84,19 @@ namespace StandInServers
 		private readonly List<Symbol> mySymbols = new List<Symbol>();
 
 		/// <summary>
+		/// The folder of the servers' assembly (where it was loaded from, not a shadow copy).
+		/// </summary>
+		public static string Folder
+		{
+			get { return Path.GetDirectoryName(new Uri(typeof(MarketData).Assembly.CodeBase).LocalPath); }
+		}
+
+		/// <summary>
 		/// MarketData.txt beside the servers' assembly.
 		/// </summary>
 		public static string DefaultPath
 		{
-			get { return Path.Combine(Path.GetDirectoryName(typeof(MarketData).Assembly.Location), "MarketData.txt"); }
+			get { return Path.Combine(Folder, "MarketData.txt"); }
 		}
 
 		public static MarketData Load(string path)

@@ -22,7 +22,7 @@ namespace StandInServers
 	{
 		public static int Main(string[] args)
 		{
-			string folder = args.Length > 0 ? args[0] : Path.GetDirectoryName(typeof(Program).Assembly.Location);
+			string folder = args.Length > 0 ? args[0] : MarketData.Folder;
 			MarketData data = MarketData.Load(args.Length > 1 ? args[1] : MarketData.DefaultPath);
 
 			Dictionary<string, string[]> directory = ReadServices(Path.Combine(folder, "DirectoryParameters.xml"), "Directory");

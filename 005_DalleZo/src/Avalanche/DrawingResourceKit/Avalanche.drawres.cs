@@ -14,7 +14,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit
   /// <summary>
   /// NotSet means no alignment has been chosen.
   /// </summary>
-  public enum EHorAlign { NotSet, Left, Right, Center, Justify, EHALeft = Left, Middle = Center, Stretch = Justify, Centre = Center }
+  public enum EHorAlign { NotSet, Left, Right, Center, Justify, EHALeft = Left, Middle = Center, Stretch = Justify, Centre = Center, hDefault = NotSet }
   public enum EVerAlign { NotSet, Bottom, Middle, Top, Center = Middle }
 
   public interface IBorderKit : IDisposable, ILoadSave

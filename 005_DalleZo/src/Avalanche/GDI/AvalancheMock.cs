@@ -308,7 +308,6 @@ namespace DalleZo.Avalanche.Header
         HEAD_ALIGN_FAR = Right,
         HEAD_ALIGN_CENTER = Center,
         firstLine = NotSet,
-        hDefault = NotSet,
         left = Left,
         right = Right,
         center = Center
