@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.SWIG;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using AvalancheFramework;
 using System.Runtime.Serialization;
 using System.IO;
 using System.Threading;

@@ -1,11 +1,9 @@
 using System;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.SWIG;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
-using AvalancheFramework;
 using System.Runtime.Serialization;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.RecordFunctions;

@@ -67,7 +67,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 					return true;
 				}
 			}
-			col = null;
+			col = default(SQColumn);
 			return false;
 		}
 

@@ -388,19 +388,15 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		/// <summary>
 		/// Managing changed notification for Task Pane 
 		/// </summary>
-		public delegate void AutoFitColumnsChangedHandler(QDataSource sender, bool newValue);
 		public event AutoFitColumnsChangedHandler AutoFitColumnsChanged;
 		protected void OnAutoFitColumnsChanged(bool newValue) { if(AutoFitColumnsChanged!=null) AutoFitColumnsChanged(this, newValue); }
 
-		public delegate void AutoFitFontChangedHandler(QDataSource sender, bool newValue);
 		public event AutoFitFontChangedHandler AutoFitFontChanged;
 		protected void OnAutoFitFontChanged(bool newValue) { if(AutoFitFontChanged!=null) AutoFitFontChanged(this, newValue); }
 
-		public delegate void ColumnSetChangedHandler(QDataSource sender, string columnSetName);
 		public event ColumnSetChangedHandler ColumnSetChanged;
 		protected void OnColumnSetChanged(string columnSetName) { if(ColumnSetChanged!=null) ColumnSetChanged(this, columnSetName); }
 
-		public delegate void ThemeChangedHandler(QDataSource sender, QThemeCollection themeColl);
 		public event ThemeChangedHandler ThemeChanged;
 
 		public bool AutoFitColumns

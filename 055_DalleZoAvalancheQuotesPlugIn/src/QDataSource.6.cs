@@ -430,27 +430,5 @@ namespace DalleZo.Avalanche.QuotesPlugIn
         public delegate void ColumnSetChangedHandler(QDataSource source, string columnSetName);
         public delegate void ThemeChangedHandler(QDataSource source, ThemeRecord theme);
 
-        #region IPE related members
-        /// <summary>
-        /// State kept during in-place editing. Clear sets indexes to -1 to mean "none", not the
-        /// default 0.
-        /// </summary>
-        private struct SIpeSpecialInfo
-        {
-            public int RowCount;
-            public int RowIndex;
-            public bool WasInsertTitle;
-            public bool WasOverwriteTitle;
-            public string OverwrittenRow;
-            public void Clear()
-            {
-                RowCount = -1;
-                RowIndex = -1;
-                WasInsertTitle = false;
-                WasOverwriteTitle = false;
-                OverwrittenRow = null;
-            }
-        }
-        #endregion
     }
 }

@@ -15,8 +15,6 @@ using DalleZo.Avalanche.Utility;
 using DalleZo.Avalanche.SharedSymbolsLists;
 
 namespace DalleZo.Avalanche.QuotesPlugIn {
-	using COL_NAMES = QColumn.QColumnName;
-	using SSL_NAMES = SSymText.ESymStatus;
 
 	//------------------------------------------------------------------
 	public partial class QDataSource : IGridDataSource, IGridMixedSource, IGridContextMenuSource, IGridInPlaceEditSource, IGridFontSizeFitter, IGridSystemDnDHandler, IDisposable, IUndoTarget, ISymbolEditReplacer {
@@ -47,15 +45,6 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 		private SIpeSpecialInfo myIpeInfo = new SIpeSpecialInfo();
 
 		private bool isSortAscending = true;
-
-		//---------------------------------------------------------------
-		private class SSnapshot {
-			public string columnSetName;
-			public string themeName;
-
-			public int gridTopIndex;
-			public int gridSelectedIndex;
-		}
 
 		private SSnapshot mySavedSnapshot;
 		private int myUndoSuspendCount;

@@ -380,7 +380,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 		private CellKitPair getResKit(SRowDrawInfo rdInfo)
 		{
-			ThemedCellKitCollection kitColl = myParent.ThemeKitCollection;
+			ThemeKitCollection kitColl = myParent.ThemeKitCollection;
 			// The title kit is chosen by row index, so the look can differ from row to row. The
 			// shared kit pair gets this grid's font ratio before each use.
 			CellKitPair kitPair = kitColl.GetTitle((int)rdInfo.rowIndex);
@@ -391,7 +391,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 		public int QuickRowHeight(UniversalGDI.UniGraphics g, float fontResizeRatio)
 		{
-			ThemedCellKitCollection kitColl = myParent.ThemeKitCollection;
+			ThemeKitCollection kitColl = myParent.ThemeKitCollection;
 			CellKitPair kitPair = kitColl.GetTitle(0);
 			kitPair.FontResizeRatio = fontResizeRatio;
 			// Measuring an empty string gives the line height of the title font at the given

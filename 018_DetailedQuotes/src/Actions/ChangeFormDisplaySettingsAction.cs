@@ -6,14 +6,11 @@ using System.Drawing.Design;
 using System.Runtime.Serialization.Formatters;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.SWIG;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 
-using AvalancheFramework;
-using AvalancheFramework.Controls.Toolbar;
 using DalleZo.Avalanche.RecordFunctions;
 
 #endregion

@@ -2,7 +2,6 @@
 
 using System;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Utility.Serialization;
 using DalleZo.Utility;
 
 #endregion

@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using DalleZo.Utility.Undo;
-using DalleZo.Avalanche.Utility.Serialization;
 using DalleZo.Utility;
 
 #endregion

@@ -126,7 +126,15 @@ namespace DalleZo.Avalanche.Grid
         FullRow = AllCells,
         Doublewide = AllCells,
         mdsMeasureAndDraw = RowAtOnce,
-        mdsMeasureOnly = VisibleCells
+        mdsMeasureOnly = VisibleCells,
+        // Names the quotes board rows use: titles and chains draw the whole row, instruments,
+        // expressions and empty rows draw cell by cell; SameHeight adds nothing to a style
+        Default = VisibleCells,
+        CELLS = VisibleCells,
+        StrictByCells = VisibleCells,
+        SameHeight = NotSet,
+        ROW_MERGED = RowAtOnce,
+        RowDraw = RowAtOnce
     }
 
     public enum ESortDirectionArrow
@@ -1088,7 +1096,8 @@ namespace DalleZo.Avalanche.PlugIn
         FixedPagesPosition = PositionMiddle,
         MenuItemEmbeddedPopup = PositionMiddle,
         GENERAL = PositionMiddle,
-        LowerLeft = PositionBottom
+        LowerLeft = PositionBottom,
+        ABOVE_SEPARATOR = PositionTop
     }
 
     public delegate void MultiSymbolsHandler(string[] symbols);
@@ -1319,7 +1328,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
         Weeks = Weekly,
         Months = Monthly,
         Yearly = Annually,
-        Sparse = Tick
+        Sparse = Tick,
+        CUMULATIVE = Tick
     }
 
     /// <summary>

@@ -44,7 +44,11 @@ namespace DalleZo.Avalanche.Grid {
 			Sorting = Custom,
 			ResetSorting = Custom,
 			// The RSS item list shows no row header.
-			HideSelected = Hidden
+			HideSelected = Hidden,
+			// Names the quotes board uses to hide and show its row headers.
+			None = Hidden,
+			NoRowHeaders = Hidden,
+			ShowRowHeaders = RowNumber
 		}
 
 		#endregion
