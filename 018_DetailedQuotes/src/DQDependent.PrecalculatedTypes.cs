@@ -91,6 +91,7 @@ namespace DetailedQuotes
 	/// The size is only a suggestion; the receiver decides whether to apply it.
 	/// </summary>
 	public delegate void SuggestedSizeChangedDelegate(object sender, System.Drawing.Size suggestedSize, SizeChangeReason reason);
+	public delegate void DataChanged(int index, EChangeType changeType);
 	#endregion Delegates
 
 }

@@ -8,7 +8,6 @@ namespace DetailedQuotes {
     using System.Windows.Forms;
     using System.Linq;
     using System.Runtime.Serialization;
-    using AvalancheExpressions;
     using LorleZo;
     using DalleZo.Avalanche;
     using DalleZo.Avalanche.DataExchange;

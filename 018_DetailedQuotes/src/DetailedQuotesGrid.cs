@@ -8,11 +8,8 @@ using System.Windows.Forms;
 using DetailedQuotes. Actions;
 using DalleZo. Avalanche;
 using DalleZo. Avalanche. DataExchange;
-using DalleZo. Avalanche. Instrument;
 using DalleZo. Avalanche. RecordSuite;
-using DalleZo. Avalanche. Utils;
 using DalleZo. Utility;
-using DalleZo. Utility. Security;
 using DalleZo. Utility. Serialization;
 using DalleZo. Utility. Undo;
 
