@@ -1,0 +1,175 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Globalization;
+using Avalanche.Application.Charts;
+using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.Charts.Annotations;
+using DalleZo.Avalanche.PlugIn;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Utility.ReflectionCache;
+using Xunit;
+
+namespace Avalanche.Tests
+{
+	public class ChartsTests
+	{
+		[Fact]
+		public void TimeScaleMapsBarTimesToPixelsAndBack()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				control.Size = new Size(800, 400);
+				DalleZo.Avalanche.Charts.Chart chart = control.Chart;
+				chart.AppendNewPane();
+				chart.SimpleTimeSeriesProperties.Aggregation = Aggregation.Daily;
+				using (Graphics g = control.CreateGraphics())
+				{
+					TimeScaleRenderingContext context = chart.TimeScale.GetTimeScaleRenderingContext(g, control.RenderingContext);
+					int barWidth = context.BarWidth;
+					Assert.True(barWidth > 0);
+
+					// Bars lie one bar width apart, earlier bars to the left; a bar's time maps to
+					// the pixel it was read at and back.
+					DateTime last = context.ReferenceTime;
+					int xLast = context.DateTimeToX(last);
+					Assert.Equal(last, context.XTODateTime(xLast));
+					DateTime previous = context.XTODateTime(xLast - barWidth);
+					DateTime tenBack = context.XTODateTime(xLast - 10 * barWidth);
+					Assert.True(tenBack < previous && previous < last);
+					Assert.Equal(xLast - barWidth, context.DateTimeToX(previous));
+					Assert.Equal(xLast - 10 * barWidth, context.DateTimeToX(tenBack));
+					// Daily bars: one bar per day at least (weekends have none).
+					Assert.True((last - previous).TotalDays >= 1);
+					Assert.True((last - tenBack).TotalDays >= 10);
+				}
+			}
+		}
+
+		[Fact]
+		public void ValueScaleMapsValuesToPixelsLinearlyAndLogarithmically()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				Layer layer = control.Chart.AppendNewPane();
+				ValueScale scale = layer.ValueScale;
+
+				// 201 pixels high, no margins: 200 at the top row, 100 at the bottom row.
+				ValueScaleRenderingContext linear = new ValueScaleRenderingContext(control.RenderingContext, new Size(60, 201), 0, 0, 100, 200);
+				scale.Type = ValueScaleType.Linear;
+				Assert.Equal(0f, scale.ValueToY(200, linear));
+				Assert.Equal(200f, scale.ValueToY(100, linear));
+				Assert.Equal(100f, scale.ValueToY(150, linear));
+				Assert.Equal(150.0, scale.YToValue(100, linear), 6);
+				Assert.Equal(175.0, scale.YToValue(scale.ValueToY(175, linear), linear), 6);
+
+				// Margins keep the range off the edges.
+				ValueScaleRenderingContext withMargins = new ValueScaleRenderingContext(control.RenderingContext, new Size(60, 221), 10, 10, 100, 200);
+				Assert.Equal(10f, scale.ValueToY(200, withMargins));
+				Assert.Equal(210f, scale.ValueToY(100, withMargins));
+
+				// Logarithmic: equal ratios take equal heights, 10 to 100 as much as 100 to 1000.
+				ValueScaleRenderingContext logarithmic = new ValueScaleRenderingContext(control.RenderingContext, new Size(60, 201), 0, 0, 10, 1000);
+				scale.Type = ValueScaleType.Logarithmic;
+				Assert.Equal(0f, scale.ValueToY(1000, logarithmic));
+				Assert.Equal(100f, scale.ValueToY(100, logarithmic));
+				Assert.Equal(200f, scale.ValueToY(10, logarithmic));
+				Assert.Equal(100.0, scale.YToValue(100, logarithmic), 6);
+			}
+		}
+
+		[Fact]
+		public void FibonacciRetracementLevelsLieBetweenItsTwoPoints()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				Layer layer = control.Chart.AppendNewPane();
+				DateTime earlier = new DateTime(2020, 1, 6);
+				DateTime later = new DateTime(2020, 2, 3);
+				double[] expected = { 200, 161.8, 150, 138.2, 100 };
+				string[] names = { "Ret 0%", "Ret 38.2%", "Ret 50%", "Ret 61.8%", "Ret 100%" };
+
+				// From 100 to 200, and the same line drawn the other way round: level 0% sits at
+				// the later point, 100% at the earlier one, whichever point was set first.
+				foreach (bool reversed in new bool[] { false, true })
+				{
+					FibonacciRetrObject retracement = new FibonacciRetrObject();
+					layer.AddLayerObject(retracement);
+					retracement.MovePoint(reversed ? later : earlier, reversed ? 200 : 100, 0);
+					retracement.MovePoint(reversed ? earlier : later, reversed ? 100 : 200, 1);
+
+					DataPointInfo[] levels = retracement.GetInfoFor(later);
+					Assert.Equal(expected.Length, levels.Length);
+					for (int i = 0; i < expected.Length; i++)
+					{
+						Assert.Equal(names[i], levels[i].Name);
+						Assert.Equal(expected[i], double.Parse(levels[i].Value, CultureInfo.CurrentCulture), 6);
+					}
+					layer.RemoveLayerObject(retracement);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Hands the plug-in manager the chart tool template types of the program, last first, as
+		/// the reflection cache would list them.
+		/// </summary>
+		private class ChartToolTemplateTypes : IReflectionCacheUser
+		{
+			public string RCClassName
+			{
+				get { return "PlugInManager"; }
+			}
+
+			public RCItemInfo[] RCEnumerate()
+			{
+				ArrayList items = new ArrayList();
+				foreach (Type type in typeof(ChartToolTemplate).Assembly.GetExportedTypes())
+				{
+					if (type.IsSubclassOf(typeof(ChartToolTemplate)) && !type.IsAbstract)
+						items.Insert(0, new RCItemInfo(type));
+				}
+				return (RCItemInfo[])items.ToArray(typeof(RCItemInfo));
+			}
+		}
+
+		[Fact]
+		public void ChartToolsComeInTheOrderOfTheirLevels()
+		{
+			ReflectionCache.Instance.GetRCItems(new ChartToolTemplateTypes());
+			PlugInManager.Instance.InitLists();
+			ChartToolTemplate[] tools = PlugInManager.Instance.ChartToolTemplates;
+			Assert.True(tools.Length >= 20);
+
+			// Selection first, then the two tracking tools, the line tools and, last, zooming;
+			// the drawing tools between by level.
+			Assert.IsType<SelectionToolTemplate>(tools[0]);
+			Assert.IsType<StickyTrackingToolTemplate>(tools[1]);
+			Assert.IsType<PageWideTrackingToolTemplate>(tools[2]);
+			Assert.IsType<LineToolTemplate>(tools[3]);
+			Assert.IsType<RayToolTemplate>(tools[4]);
+			Assert.IsType<AndrewsPitchforkToolTemplate>(tools[5]);
+			Assert.IsType<LevelLineToolTemplate>(tools[6]);
+			Assert.IsType<VerticalLineToolTemplate>(tools[7]);
+			Assert.IsType<ZoomInToolTemplate>(tools[tools.Length - 1]);
+			int previous = int.MinValue;
+			foreach (ChartToolTemplate tool in tools)
+			{
+				int level = ((OrderAttribute)tool.GetType().GetCustomAttributes(typeof(OrderAttribute), false)[0]).Level;
+				Assert.True(level >= previous);
+				previous = level;
+			}
+
+			// The drawing tools offered in menus keep that order.
+			AnnotationToolTemplate[] annotations = PlugInManager.Instance.AnnotationToolTemplates;
+			Assert.True(annotations.Length > 0);
+			int last = -1;
+			foreach (AnnotationToolTemplate annotation in annotations)
+			{
+				int index = Array.IndexOf(tools, annotation);
+				Assert.True(index > last);
+				last = index;
+			}
+		}
+	}
+}
