@@ -68,6 +68,16 @@ namespace AxSHDocVw
 			set { myOcxState = value; }
 		}
 
+		/// <summary>
+		/// The browser is always enabled: the WebBrowser base refuses any set, so the designer's
+		/// Enabled = true is taken and not passed on.
+		/// </summary>
+		public new bool Enabled
+		{
+			get { return base.Enabled; }
+			set { }
+		}
+
 		void ISupportInitialize.BeginInit()
 		{
 		}

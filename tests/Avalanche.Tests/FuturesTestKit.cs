@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.Utility;
+
+namespace Avalanche.Tests
+{
+	/// <summary>
+	/// A data kit the way the program is handed one: records with fixed field values, names and
+	/// two-decimal formats, and futures chains by root. Unknown symbols answer with an error status.
+	/// </summary>
+	internal class FuturesTestKit : Kit, RecordFacet, SymbolInfoFacet, IFuturesChainFacet
+	{
+		internal class Quote : RefCountedStatusSource, Record, LiveFormatDef, ErgonomicName, TimeZoneOffset, IFuturesChainItem
+		{
+			private string mySymbol;
+			private Dictionary<RecordField, object> myFields = new Dictionary<RecordField, object>();
+
+			public Quote(string symbol, StatusCode status)
+				: base(status, new SimpleStatusDescription(status.ToString()))
+			{
+				mySymbol = symbol;
+			}
+
+			public Quote Set(RecordField field, object value)
+			{
+				myFields[field] = value;
+				return this;
+			}
+
+			protected override void dispose() { }
+
+			public RecordField[] GetFields() { return new List<RecordField>(myFields.Keys).ToArray(); }
+			public object ReadField(RecordField field)
+			{
+				object value;
+				return myFields.TryGetValue(field, out value) ? value : Value.GetUndefinedFor(field.FieldType);
+			}
+			public event FieldsChangedDelegate FieldsChangedEvent { add { } remove { } }
+			public bool Initialized { get { return true; } }
+			public bool IsSnapshot { get; set; }
+			public void Refresh() { }
+
+			public FormatDefinition FormatDef { get { return FormatDefinition.Create(2, 1, 1); } }
+			public event FormatDefChanged FormatDefChanged { add { } remove { } }
+
+			public string ShortName { get { return mySymbol; } }
+			public string LongName { get { return mySymbol; } }
+			public event ErgonomicNameChanged ErgonomicNameChanged { add { } remove { } }
+
+			public TimeSpan GetOffsetFromUTC(DateTime t) { return TimeSpan.Zero; }
+			public event TimeZoneOffsetChanged TimeZoneOffsetChanged { add { } remove { } }
+
+			public string Symbol { get { return mySymbol; } }
+			public DateTime ExpirationDate { get { return DateTime.MinValue; } }
+		}
+
+		private class Chain : IFuturesChain
+		{
+			private string myRoot;
+			private Quote[] myItems;
+
+			public Chain(string root, Quote[] items)
+			{
+				myRoot = root;
+				myItems = items;
+			}
+
+			public string Root { get { return myRoot; } }
+			public int Count { get { return myItems.Length; } }
+			public IFuturesChainItem this[int index] { get { return myItems[index]; } }
+			public bool IsReady { get { return true; } }
+			public bool IsError { get { return false; } }
+			public string ErrorMessage { get { return ""; } }
+			public event EventHandler StatusChanged { add { } remove { } }
+			public void Dispose() { }
+		}
+
+		private Dictionary<string, Quote> myQuotes = new Dictionary<string, Quote>();
+		private Dictionary<string, Quote[]> myChains = new Dictionary<string, Quote[]>();
+
+		public Quote Add(string symbol)
+		{
+			Quote quote = new Quote(symbol, StatusCode.Ok);
+			myQuotes[new SymbolName(symbol).Normalized] = quote;
+			return quote;
+		}
+
+		public void AddChain(string root, params string[] symbols)
+		{
+			Quote[] items = new Quote[symbols.Length];
+			for (int i = 0; i < symbols.Length; i++)
+				items[i] = myQuotes[new SymbolName(symbols[i]).Normalized];
+			myChains[root] = items;
+		}
+
+		private Quote Get(SymbolName symbol)
+		{
+			Quote quote;
+			if (!myQuotes.TryGetValue(symbol.Normalized, out quote))
+			{
+				quote = new Quote(symbol.Decoded, StatusCode.Error);
+				myQuotes[symbol.Normalized] = quote;
+			}
+			quote.IncrementRefCount();
+			return quote;
+		}
+
+		public string KitPrefix { get { return ""; } }
+		public void Dispose() { }
+
+		public Record GetRecordFor(SymbolName symbol) { return Get(symbol); }
+		public Record GetRecordFor(SymbolName symbol, bool isSnapshot) { return Get(symbol); }
+		public bool ThrottleRecordUpdates { get; set; }
+		public Record GetHistoricRecordFor(SymbolName symbol, DateTime forWhen, Aggregation ag, bool exactTime) { throw new NotSupportedException(); }
+		public RecordField[] GetFields() { return new RecordField[] { StandardRecordFields.LAST, StandardRecordFields.NET_CHANGE }; }
+
+		public bool IsQuotesOnlySymbol(SymbolName s) { return false; }
+		public LiveFormatDef GetFormatDefFor(SymbolName s) { return Get(s); }
+		public LiveFormatDef GetFormatDefFor(SymbolName s, bool isSnapshot) { return Get(s); }
+		public ErgonomicName GetErgonomicNameFor(SymbolName s) { return Get(s); }
+		public ErgonomicName GetErgonomicNameFor(SymbolName s, bool isSnapshot) { return Get(s); }
+		public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s) { return Get(s); }
+		public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s, bool isSnapshot) { return Get(s); }
+
+		public IFuturesChain GetFuturesChainFor(string root)
+		{
+			Quote[] items;
+			return myChains.TryGetValue(root, out items) ? new Chain(root, items) : null;
+		}
+	}
+}
