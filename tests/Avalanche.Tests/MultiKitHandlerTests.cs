@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.KitSupport;
+using DalleZo.Utility.ReflectionCache;
+using Xunit;
+
+namespace Avalanche.Tests
+{
+	public class MultiKitHandlerTests
+	{
+		// A data kit as the multi-kit sees it: a prefix, a futures search and a connection state.
+		private class TestKit : Kit, FuturesSearchFacet, IConnectionStatus
+		{
+			private readonly string myPrefix;
+			private EConnectionStatus myStatus = EConnectionStatus.Connected;
+			public readonly List<string> Roots = new List<string>();
+
+			public TestKit(string prefix)
+			{
+				myPrefix = prefix;
+			}
+
+			public string KitPrefix
+			{
+				get { return myPrefix; }
+			}
+
+			public void Dispose()
+			{
+			}
+
+			public LiveFuturesSearch GetFuturesSearchFor(string root)
+			{
+				Roots.Add(root);
+				return null;
+			}
+
+			public EConnectionStatus ConnectionStatus
+			{
+				get { return myStatus; }
+				set
+				{
+					myStatus = value;
+					if (ConnectionStatusChanged != null)
+						ConnectionStatusChanged(this, value);
+				}
+			}
+
+			public string ConnectionStatusString
+			{
+				get { return myStatus.ToString(); }
+			}
+
+			public string ConnectionStatusDescription
+			{
+				get { return myStatus.ToString(); }
+			}
+
+			public event ConnectionStatusChangedEvent ConnectionStatusChanged;
+		}
+
+		/// <summary>
+		/// Stands in for the scan of the assemblies beside the executable: the program's facet
+		/// handler classes, cached under the multi-kit creator's name.
+		/// </summary>
+		private class HandlerScan : IReflectionCacheUser
+		{
+			public string RCClassName { get { return "MultiKitCreator"; } }
+
+			public RCItemInfo[] RCEnumerate()
+			{
+				List<RCItemInfo> items = new List<RCItemInfo>();
+				foreach (Type type in typeof(MultiKitCreator).Assembly.GetTypes())
+					if (type.IsDefined(typeof(MultiFacetHandlerClassAttribute), false))
+						items.Add(new RCItemInfo(type));
+				return items.ToArray();
+			}
+		}
+
+		[Fact]
+		public void EachFacetCallGoesToTheKitItNamesOrToAllKitsTogether()
+		{
+			ReflectionCache.Instance.GetRCItems(new HandlerScan());
+			TestKit fs = new TestKit("FS");
+			TestKit es = new TestKit("ES");
+			object multiKit = MultiKitCreator.Create(new Kit[] { fs, es });
+
+			// A prefix picks the kit and is stripped, whatever its case; a root with a dash or an
+			// equals sign belongs to ES; any other root goes to the first kit.
+			FuturesSearchFacet search = (FuturesSearchFacet)multiKit;
+			search.GetFuturesSearchFor("ES@CL");
+			search.GetFuturesSearchFor("fs@NG");
+			search.GetFuturesSearchFor("GC-1");
+			search.GetFuturesSearchFor("HO");
+			Assert.Equal(new string[] { "NG", "HO" }, fs.Roots.ToArray());
+			Assert.Equal(new string[] { "CL", "GC-1" }, es.Roots.ToArray());
+
+			IKitCollection collection = (IKitCollection)multiKit;
+			Assert.Equal(new string[] { "FS", "ES" }, collection.KitIDs);
+			Assert.Same(es, collection.KitByID("ES"));
+			Assert.False(collection.Contains("XD"));
+
+			// The connection state is that of all kits together.
+			IConnectionStatus status = (IConnectionStatus)multiKit;
+			EConnectionStatus reported = EConnectionStatus.NotConnected;
+			status.ConnectionStatusChanged += delegate(IConnectionStatus source, EConnectionStatus s) { reported = s; };
+			Assert.Equal(EConnectionStatus.Connected, status.ConnectionStatus);
+			es.ConnectionStatus = EConnectionStatus.Connecting;
+			Assert.Equal(EConnectionStatus.PartiallyConnected, status.ConnectionStatus);
+			Assert.Equal(EConnectionStatus.PartiallyConnected, reported);
+			es.ConnectionStatus = EConnectionStatus.NotConnected;
+			Assert.Equal(EConnectionStatus.PartiallyConnected, status.ConnectionStatus);
+			fs.ConnectionStatus = EConnectionStatus.NotConnected;
+			Assert.Equal(EConnectionStatus.NotConnected, status.ConnectionStatus);
+			es.ConnectionStatus = EConnectionStatus.Error;
+			Assert.Equal(EConnectionStatus.Error, status.ConnectionStatus);
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.PlugIn;
+using DalleZo.Utility.ReflectionCache;
+using Xunit;
+
+namespace Avalanche.Tests
+{
+	public class PlugInManagerTests
+	{
+		public abstract class TestFormTemplate : FormTemplate
+		{
+			public override string MenuItemText { get { return GetType().Name; } }
+			public override Shortcut MenuItemDefaultShortcut { get { return Shortcut.None; } }
+			public override Icon Icon { get { return null; } }
+			public override AvalancheForm NewForm(Kit kit) { return null; }
+			public override AvalancheForm DeserializeForm(IFormatter formatter, Stream stream) { return null; }
+			public override void SerializeForm(IFormatter formatter, Stream stream, AvalancheForm form) { }
+		}
+
+		[Order(2, 5)] public class QuotesTemplate : TestFormTemplate { }
+		[Order(1, 40)] public class NewsTemplate : TestFormTemplate { }
+		public class UnorderedTemplate : TestFormTemplate { }
+		[Order(2)] public class ChartsTemplate : TestFormTemplate { }
+
+		public abstract class TestToolTemplate : ChartToolTemplate
+		{
+			public override string Name { get { return GetType().Name; } }
+			public override ChartTool NewTool(Chart chart) { return null; }
+			public override Image Image { get { return null; } }
+		}
+
+		[Order(3)] public class LineTool : TestToolTemplate { }
+		[Order(1)] public class ArrowTool : TestToolTemplate { }
+		[Order(2)] public class TextTool : TestToolTemplate { }
+
+		/// <summary>
+		/// Stands in for the scan of the assemblies beside the executable, which the reflection
+		/// cache keeps in its manifest under the plug-in manager's name. Once inactive it lists
+		/// nothing, so the next user of the cache scans again.
+		/// </summary>
+		private class Scan : IReflectionCacheUser
+		{
+			public bool Active = true;
+
+			public string RCClassName { get { return "PlugInManager"; } }
+
+			public RCItemInfo[] RCEnumerate()
+			{
+				if (!Active)
+					return null;
+				Type[] types = { typeof(QuotesTemplate), typeof(LineTool), typeof(NewsTemplate), typeof(UnorderedTemplate),
+					typeof(ArrowTool), typeof(ChartsTemplate), typeof(TextTool), typeof(TestFormTemplate) };
+				return Array.ConvertAll(types, t => new RCItemInfo(t));
+			}
+		}
+
+		private static string[] Names(FormTemplate[] templates)
+		{
+			return Array.ConvertAll(templates, t => t.MenuItemText);
+		}
+
+		[Fact]
+		public void TemplatesAreOrderedByLevelThenSubLevelAndDisabledOnesStayOut()
+		{
+			string manifest = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "ReflectionManifest.xml");
+			string saved = File.Exists(manifest) ? File.ReadAllText(manifest) : null;
+			Scan scan = new Scan();
+			try
+			{
+				ReflectionCache.Instance.Register(scan);
+				ReflectionCache.Instance.Recreate();
+
+				PlugInManager manager = new PlugInManager();
+				manager.DisableFormTemplate(typeof(NewsTemplate).FullName);
+				manager.InitLists();
+
+				// Level * 100 + SubLevel; a template without an order comes first and the abstract
+				// base is not instantiated.
+				Assert.Equal(new[] { "UnorderedTemplate", "ChartsTemplate", "QuotesTemplate" }, Names(manager.FormTemplates));
+				Assert.Null(manager.FindFormTemplate(typeof(NewsTemplate).FullName));
+
+				// Enabling brings the template back at the end, not at its order.
+				manager.EnableFormTemplate(typeof(NewsTemplate).FullName);
+				Assert.Equal(new[] { "UnorderedTemplate", "ChartsTemplate", "QuotesTemplate", "NewsTemplate" }, Names(manager.FormTemplates));
+				manager.DisableFormTemplate(typeof(ChartsTemplate).FullName);
+				Assert.Equal(new[] { "UnorderedTemplate", "QuotesTemplate", "NewsTemplate" }, Names(manager.FormTemplates));
+
+				// Chart tools are ordered by level alone.
+				Assert.Equal(new[] { "ArrowTool", "TextTool", "LineTool" }, Array.ConvertAll(manager.ChartToolTemplates, t => t.Name));
+				Assert.Same(manager.ChartToolTemplates[2], manager.FindChartToolTemplate("LineTool"));
+			}
+			finally
+			{
+				scan.Active = false;
+				ReflectionCache.Instance.Recreate();
+				if (saved != null)
+					File.WriteAllText(manifest, saved);
+				else
+					File.Delete(manifest);
+			}
+		}
+	}
+}
