@@ -547,6 +547,9 @@ namespace DalmeVex
 			try
 			{
 				float tradePrice = nextTrade.Price;
+				// Columns and bars count from the first trade's minute, not from DateTime.MinValue
+				// (which built a bar for every minute since year 1).
+				if(state.footprintBarStart == DateTime.MinValue) state.footprintBarStart = nextTrade.TimeStamp.AddTicks(-(nextTrade.TimeStamp.Ticks % TimeSpan.TicksPerMinute));
 
 				if(this.FootprintType == enumFootprintType.Tick)
 				{
@@ -785,10 +788,10 @@ namespace DalmeVex
 				{
 					try
 					{
-						// The first bar opens at 0 and is stamped with footprintBarStart, which
-						// starts at DateTime.MinValue.
+						// The first bar opens at 0 and is stamped with the first trade's minute.
 						if(this.BarHistory.Count == 0)
 						{
+							footprintBarStart = state.footprintBarStart;
 							Bar newHistoryBar = new Bar();
 							newHistoryBar.TimeStamp = footprintBarStart;
 
