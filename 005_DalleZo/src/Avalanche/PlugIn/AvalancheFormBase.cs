@@ -367,10 +367,12 @@ namespace DalleZo.Avalanche.PlugIn {
 				DisposeLocalKit();
 
 				// The small icon is kept in a private Form field, so it is read and cleared
-				// through reflection and disposed here, after base disposal.
+				// through reflection and disposed here, after base disposal. Mono's Form has no
+				// such field.
 				FieldInfo fi = typeof(Form).GetField("smallIcon", BindingFlags.Instance | BindingFlags.NonPublic);
-				Icon old = (Icon)fi.GetValue(this);
-				fi.SetValue(this, null);
+				Icon old = fi == null ? null : (Icon)fi.GetValue(this);
+				if (fi != null)
+					fi.SetValue(this, null);
 				if (old != null)
 					old.Dispose();
 			}
