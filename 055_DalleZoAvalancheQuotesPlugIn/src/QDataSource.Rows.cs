@@ -361,6 +361,17 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 			row.Dispose();
 		}
 
+		/// <summary>
+		/// Rows are added after the last row in use, above the empty rows the grid keeps at its
+		/// end.
+		/// </summary>
+		private int appendRowIndex() {
+			int rowIndex = myGrid.Rows.Count - 1;
+			while (rowIndex >= 0 && myGrid.Rows[rowIndex].ExtId == null)
+				rowIndex--;
+			return rowIndex + 1;
+		}
+
 		private void insertRow(IQRow row, int rowIndex) {
 			myGrid.SuspendGridStructure();
 			myGrid.InsertEmptyRowAt(rowIndex);
@@ -435,7 +446,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 		}
 
 		public void AppendEmptyRow() {
-			InsertEmptyRow(myGrid.Rows.Count);
+			InsertEmptyRow(appendRowIndex());
 		}
 
 		/// <summary>
@@ -449,7 +460,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 		}
 
 		public void AppendTitle(string text) {
-			InsertTitle(text, myGrid.Rows.Count);
+			InsertTitle(text, appendRowIndex());
 		}
 
 		/// <summary>
@@ -481,14 +492,14 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 				if (myGrid.IsRowValid(rowIndex + i))
 					overwriteRow(createRowObject(texts[i]), rowIndex + i);
 				else
-					insertInstrument(texts[i], myGrid.Rows.Count);
+					insertInstrument(texts[i], appendRowIndex());
 			}
 			myGrid.ResumeGridStructure();
 			SubmitUndo(texts.Length == 1 ? "overwrite symbol" : "overwrite symbols");
 		}
 
 		public void AppendInstrumentRange(string[] texts) {
-			InsertInstrumentRange(texts, myGrid.Rows.Count);
+			InsertInstrumentRange(texts, appendRowIndex());
 		}
 
 		public void DeleteRow(int rowIndex) {

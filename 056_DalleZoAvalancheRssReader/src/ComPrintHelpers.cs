@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using DalleZo.Avalanche.GDI;
 
 namespace DalleZo.Unmanaged.Utility
 {
@@ -13,12 +14,6 @@ namespace DalleZo.Unmanaged.Utility
 	{
 		private const int DVASPECT_CONTENT = 1;
 
-		[StructLayout(LayoutKind.Sequential)]
-		private struct RECT
-		{
-			public int Left, Top, Right, Bottom;
-		}
-
 		[DllImport("ole32.dll")]
 		private static extern int OleDraw(IntPtr pUnknown, int dwAspect, IntPtr hdcDraw, ref RECT lprcBounds);
 
@@ -30,7 +25,7 @@ namespace DalleZo.Unmanaged.Utility
 		{
 			if (pUnknown == IntPtr.Zero || hdc == IntPtr.Zero)
 				return false;
-			RECT rect = new RECT { Left = bounds.Left, Top = bounds.Top, Right = bounds.Right, Bottom = bounds.Bottom };
+			RECT rect = new RECT { left = bounds.Left, top = bounds.Top, right = bounds.Right, bottom = bounds.Bottom };
 			try
 			{
 				return OleDraw(pUnknown, DVASPECT_CONTENT, hdc, ref rect) == 0;

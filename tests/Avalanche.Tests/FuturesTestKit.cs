@@ -23,6 +23,7 @@ namespace Avalanche.Tests
 				: base(status, new SimpleStatusDescription(status.ToString()))
 			{
 				mySymbol = symbol;
+				myFields[StandardRecordFields.SYMBOL] = new SymbolName(symbol);
 			}
 
 			public Quote Set(RecordField field, object value)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage;
@@ -38,9 +39,7 @@ namespace Avalanche.Tests
 
 		private static Type Compile(string code)
 		{
-			AbstractSyntaxTree ast = StudyLanguageParser.ParseKnownClass(new ImprovedStringReader(code),
-				new Identifier("MyStudyClass1", new DummySourceLocation()),
-				new SourceLocationExtractor(ImprovedStringReader.ExtractLocation));
+			AbstractSyntaxTree ast = StudyLanguageParser.ParseKnownClass(new ImprovedStringReader(code), Id("MyStudyClass1"), Locations);
 			return StudyLanguageCompiler.CompileToType(ast, AppDomain.CurrentDomain,
 				new DynamicTypeIdentifier[] { new DynamicTypeIdentifier(typeof(StandardStudyFunctions)) }).ExtractType();
 		}
@@ -56,6 +55,36 @@ namespace Avalanche.Tests
 			f.SetInputRequirements();
 			foreach (VectorFunction input in f.InputFunctions)
 				Prepare(input, all);
+		}
+
+		private static SourceLocationExtractor Locations = new SourceLocationExtractor(ImprovedStringReader.ExtractLocation);
+
+		private static Identifier Id(string name)
+		{
+			return new Identifier(name, new DummySourceLocation());
+		}
+
+		/// <summary>
+		/// Compiles the template as the study's data source does: its code as one class, then its
+		/// plot over the parameters InputField, Period and TP in a class that sees the first.
+		/// </summary>
+		private static VectorFunction Plot(StudyTemplate5 template, Closes input, int period, int tp)
+		{
+			AbstractSyntaxTree code = StudyLanguageParser.ParseKnownClass(new ImprovedStringReader(template.StudyCode), Id("MyStudyClass1"), Locations);
+			StudyLanguageParser.TransformThis0(code);
+			DynamicTypeIdentifier standard = new DynamicTypeIdentifier(typeof(StandardStudyFunctions));
+			DynamicTypeIdentifier study = StudyLanguageCompiler.CompileToType(code, AppDomain.CurrentDomain, new DynamicTypeIdentifier[] { standard });
+
+			ParameterCollection args = new ParameterCollection();
+			args.Add(new Parameter(Id("vector"), Id("InputField"), (Expression)null));
+			args.Add(new Parameter(Id("int"), Id("Period"), (Expression)null));
+			args.Add(new Parameter(Id("int"), Id("TP"), (Expression)null));
+			AbstractSyntaxTree plots = new AbstractSyntaxTree();
+			plots.ClassName = Id("MyStudyClass2");
+			plots.Functions.Add(new Function(new FunctionAttributes(), Id("vector"), Id("Plot.0"), args,
+				StudyLanguageParser.ParseExpression(new ImprovedStringReader(template.Plots[0].Expression), Locations)));
+			Type plotClass = StudyLanguageCompiler.CompileToType(plots, AppDomain.CurrentDomain, new DynamicTypeIdentifier[] { study, standard }).ExtractType();
+			return (VectorFunction)plotClass.GetMethod("Plot.0").Invoke(null, new object[] { new ArrayList(), input, period, tp });
 		}
 
 		[Fact]
@@ -80,6 +109,36 @@ namespace Avalanche.Tests
 
 			Assert.Throws<CompileException>(() => Compile("vector Average(vector price, int period) = MA(price)"));
 			Assert.Throws<ParseException>(() => Compile("vector Average(vector price, int period) = MA(price, period"));
+		}
+
+		[Fact]
+		public void HistoricVolatilityIsTheAnnualisedDeviationOfTheLastLogReturns()
+		{
+			StudyTemplate5 template = HistoricVolatility.GetStudyTemplate();
+			double[] prices = { 100, 102, 101, 104, 103, 105 };
+			Closes closes = new Closes(prices);
+			VectorFunction hv = Plot(template, closes, 3, 252);
+			ArrayList all = new ArrayList();
+			Prepare(hv, all);
+			foreach (VectorFunction f in all)
+				f.InitData();
+
+			for (closes.Bar = 0; closes.Bar < prices.Length; closes.Bar++)
+			{
+				foreach (VectorFunction f in all)
+					f.ScrollData();
+				// the sample deviation of the (up to) three last log returns, times sqrt(252), in percent
+				double[] returns = Enumerable.Range(Math.Max(1, closes.Bar - 2), Math.Min(closes.Bar, 3))
+					.Select(i => Math.Log(prices[i] / prices[i - 1])).ToArray();
+				if (returns.Length < 2)
+				{
+					Assert.True(double.IsNaN(hv[0]));
+					continue;
+				}
+				double mean = returns.Average();
+				double expected = Math.Sqrt(returns.Sum(r => (r - mean) * (r - mean)) / (returns.Length - 1) * 252) * 100;
+				Assert.Equal(expected, hv[0], 8);
+			}
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
+using DalleZo.Avalanche;
 
 namespace DalleZo.Unmanaged.Utility
 {
@@ -10,30 +10,6 @@ namespace DalleZo.Unmanaged.Utility
 	/// </summary>
 	public class FontInfoUtility
 	{
-		private const byte SYMBOL_CHARSET = 2;
-		private const byte OEM_CHARSET = 255;
-		private const byte MAC_CHARSET = 77;
-
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-		private class LOGFONT
-		{
-			public int lfHeight;
-			public int lfWidth;
-			public int lfEscapement;
-			public int lfOrientation;
-			public int lfWeight;
-			public byte lfItalic;
-			public byte lfUnderline;
-			public byte lfStrikeOut;
-			public byte lfCharSet;
-			public byte lfOutPrecision;
-			public byte lfClipPrecision;
-			public byte lfQuality;
-			public byte lfPitchAndFamily;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-			public string lfFaceName;
-		}
-
 		/// <summary>
 		/// An unknown family gives all flags false.
 		/// </summary>
@@ -60,11 +36,13 @@ namespace DalleZo.Unmanaged.Utility
 				{
 					if (font == null)
 						return flags;
-					LOGFONT logFont = new LOGFONT();
+					// ToLogFont fills a boxed object, so the struct is boxed, filled and unboxed.
+					object logFont = new FontPickerControl.LOGFONT();
 					font.ToLogFont(logFont);
-					flags.IsSymbol = logFont.lfCharSet == SYMBOL_CHARSET;
-					flags.IsValidCharSet = logFont.lfCharSet != SYMBOL_CHARSET
-						&& logFont.lfCharSet != OEM_CHARSET && logFont.lfCharSet != MAC_CHARSET;
+					FontPickerControl.NativeCharset charSet = ((FontPickerControl.LOGFONT)logFont).lfCharSet;
+					flags.IsSymbol = charSet == FontPickerControl.NativeCharset.SYMBOL_CHARSET;
+					flags.IsValidCharSet = charSet != FontPickerControl.NativeCharset.SYMBOL_CHARSET
+						&& charSet != FontPickerControl.NativeCharset.OEM_CHARSET && charSet != FontPickerControl.NativeCharset.MAC_CHARSET;
 					flags.IsMonospaced = IsMonospaced(font);
 				}
 			}

@@ -1,7 +1,6 @@
 using System;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using DalleZo.Utility.DynamicPropertyDialogs;
 
 namespace DalleZo.Avalanche.Charts
 {
@@ -9,61 +8,19 @@ namespace DalleZo.Avalanche.Charts
 	/// Edits the properties of a histogram plot: its colour and bar width. "Set as default" asks the chart to take them as the
 	/// defaults for new plots of this style.
 	/// </summary>
-	internal class HistogramPlotPropertiesDialog : Form
+	internal class HistogramPlotPropertiesDialog : AutoLayoutDialog
 	{
-		private readonly Label myColorLabel = new Label();
 		private readonly UtilityLibrary.Old.EnhancedColorPicker myColorPicker = new UtilityLibrary.Old.EnhancedColorPicker();
-		private readonly Label myWidthLabel = new Label();
 		private readonly NumericUpDown myHistogramWidth = new NumericUpDown();
-		private readonly CheckBox mySetDefaultsCheckBox = new CheckBox();
-		private readonly Button myOkButton = new Button();
-		private readonly Button myCancelButton = new Button();
 
 		public HistogramPlotPropertiesDialog()
 		{
-			Text = "Histogram Plot Properties";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			Font = new Font("Tahoma", 8.25f);
-
-			int y = 12;
-			AddRow(myColorLabel, "Color:", myColorPicker, ref y);
+			Caption = "Histogram Plot Properties";
 			myHistogramWidth.Minimum = 1;
 			myHistogramWidth.Maximum = 20;
 			myHistogramWidth.DecimalPlaces = 1;
-			AddRow(myWidthLabel, "Bar width:", myHistogramWidth, ref y);
-			mySetDefaultsCheckBox.Text = "Set as default";
-			mySetDefaultsCheckBox.Location = new Point(12, y);
-			mySetDefaultsCheckBox.Size = new Size(200, 20);
-			Controls.Add(mySetDefaultsCheckBox);
-			y += 30;
-
-			myOkButton.Text = "OK";
-			myOkButton.DialogResult = DialogResult.OK;
-			myOkButton.Location = new Point(52, y);
-			myCancelButton.Text = "Cancel";
-			myCancelButton.DialogResult = DialogResult.Cancel;
-			myCancelButton.Location = new Point(134, y);
-			Controls.Add(myOkButton);
-			Controls.Add(myCancelButton);
-			AcceptButton = myOkButton;
-			CancelButton = myCancelButton;
-			ClientSize = new Size(224, y + 35);
-		}
-
-		private void AddRow(Label label, string text, Control control, ref int y)
-		{
-			label.Text = text;
-			label.Location = new Point(12, y + 3);
-			label.Size = new Size(90, 20);
-			control.Location = new Point(110, y);
-			control.Size = new Size(100, 22);
-			Controls.Add(label);
-			Controls.Add(control);
-			y += 30;
+			UseDefaultCheckbox("Set as default");
+			SetControls(new string[] { "Color:", "Bar width:" }, new Control[] { myColorPicker, myHistogramWidth });
 		}
 
 		/// <summary>
@@ -71,7 +28,7 @@ namespace DalleZo.Avalanche.Charts
 		/// </summary>
 		public bool SetDefaults
 		{
-			get { return mySetDefaultsCheckBox.Checked; }
+			get { return DefaultChecked; }
 		}
 
 		internal void setProperties(HistogramPlotProperties properties)

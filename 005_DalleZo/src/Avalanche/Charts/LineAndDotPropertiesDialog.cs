@@ -1,7 +1,6 @@
 using System;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using DalleZo.Utility.DynamicPropertyDialogs;
 
 namespace DalleZo.Avalanche.Charts
 {
@@ -9,67 +8,21 @@ namespace DalleZo.Avalanche.Charts
 	/// Edits the properties of a line and dot plot: its colour, line width, line style and dot size. "Set as default" asks the chart to take them as the
 	/// defaults for new plots of this style.
 	/// </summary>
-	internal class LineAndDotPropertiesDialog : Form
+	internal class LineAndDotPropertiesDialog : AutoLayoutDialog
 	{
-		private readonly Label myColorLabel = new Label();
 		private readonly UtilityLibrary.Old.EnhancedColorPicker myColorPicker = new UtilityLibrary.Old.EnhancedColorPicker();
-		private readonly Label myLineWidthLabel = new Label();
 		private readonly UtilityLibrary.LineWidthCombo myLineWidth = new UtilityLibrary.LineWidthCombo(new float[] { -1f, 0f, 1f, 1.5f, 2f, 2.5f, 3f, 3.5f, 4f, 4.5f, 5f });
-		private readonly Label myLineStyleLabel = new Label();
 		private readonly UtilityLibrary.DashStyleCombo myLineStyle = new UtilityLibrary.DashStyleCombo();
-		private readonly Label myDotSizeLabel = new Label();
 		private readonly NumericUpDown myDotSize = new NumericUpDown();
-		private readonly CheckBox mySetDefaultsCheckBox = new CheckBox();
-		private readonly Button myOkButton = new Button();
-		private readonly Button myCancelButton = new Button();
 
 		public LineAndDotPropertiesDialog()
 		{
-			Text = "Line and Dot Plot Properties";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			Font = new Font("Tahoma", 8.25f);
-
-			int y = 12;
-			AddRow(myColorLabel, "Color:", myColorPicker, ref y);
-			AddRow(myLineWidthLabel, "Line width:", myLineWidth, ref y);
-			AddRow(myLineStyleLabel, "Line style:", myLineStyle, ref y);
+			Caption = "Line and Dot Plot Properties";
 			myDotSize.Minimum = 1;
 			myDotSize.Maximum = 20;
 			myDotSize.DecimalPlaces = 1;
-			AddRow(myDotSizeLabel, "Dot size:", myDotSize, ref y);
-			mySetDefaultsCheckBox.Text = "Set as default";
-			mySetDefaultsCheckBox.Location = new Point(12, y);
-			mySetDefaultsCheckBox.Size = new Size(200, 20);
-			Controls.Add(mySetDefaultsCheckBox);
-			y += 30;
-
-			myOkButton.Text = "OK";
-			myOkButton.DialogResult = DialogResult.OK;
-			myOkButton.Location = new Point(52, y);
-			myCancelButton.Text = "Cancel";
-			myCancelButton.DialogResult = DialogResult.Cancel;
-			myCancelButton.Location = new Point(134, y);
-			Controls.Add(myOkButton);
-			Controls.Add(myCancelButton);
-			AcceptButton = myOkButton;
-			CancelButton = myCancelButton;
-			ClientSize = new Size(224, y + 35);
-		}
-
-		private void AddRow(Label label, string text, Control control, ref int y)
-		{
-			label.Text = text;
-			label.Location = new Point(12, y + 3);
-			label.Size = new Size(90, 20);
-			control.Location = new Point(110, y);
-			control.Size = new Size(100, 22);
-			Controls.Add(label);
-			Controls.Add(control);
-			y += 30;
+			UseDefaultCheckbox("Set as default");
+			SetControls(new string[] { "Color:", "Line width:", "Line style:", "Dot size:" }, new Control[] { myColorPicker, myLineWidth, myLineStyle, myDotSize });
 		}
 
 		/// <summary>
@@ -77,7 +30,7 @@ namespace DalleZo.Avalanche.Charts
 		/// </summary>
 		public bool SetDefaults
 		{
-			get { return mySetDefaultsCheckBox.Checked; }
+			get { return DefaultChecked; }
 		}
 
 		internal void setProperties(LineAndDotPlotProperties properties)

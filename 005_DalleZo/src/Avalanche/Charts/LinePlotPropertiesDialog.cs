@@ -1,7 +1,6 @@
 using System;
-using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using DalleZo.Utility.DynamicPropertyDialogs;
 
 namespace DalleZo.Avalanche.Charts
 {
@@ -9,61 +8,17 @@ namespace DalleZo.Avalanche.Charts
 	/// Edits the properties of a line plot: its colour, line width and line style. "Set as default" asks the chart to take them as the
 	/// defaults for new plots of this style.
 	/// </summary>
-	internal class LinePlotPropertiesDialog : Form
+	internal class LinePlotPropertiesDialog : AutoLayoutDialog
 	{
-		private readonly Label myColorLabel = new Label();
 		private readonly UtilityLibrary.Old.EnhancedColorPicker myColorPicker = new UtilityLibrary.Old.EnhancedColorPicker();
-		private readonly Label myLineWidthLabel = new Label();
 		private readonly UtilityLibrary.LineWidthCombo myLineWidth = new UtilityLibrary.LineWidthCombo(new float[] { -1f, 0f, 1f, 1.5f, 2f, 2.5f, 3f, 3.5f, 4f, 4.5f, 5f });
-		private readonly Label myLineStyleLabel = new Label();
 		private readonly UtilityLibrary.DashStyleCombo myLineStyle = new UtilityLibrary.DashStyleCombo();
-		private readonly CheckBox mySetDefaultsCheckBox = new CheckBox();
-		private readonly Button myOkButton = new Button();
-		private readonly Button myCancelButton = new Button();
 
 		public LinePlotPropertiesDialog()
 		{
-			Text = "Line Plot Properties";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			Font = new Font("Tahoma", 8.25f);
-
-			int y = 12;
-			AddRow(myColorLabel, "Color:", myColorPicker, ref y);
-			AddRow(myLineWidthLabel, "Line width:", myLineWidth, ref y);
-			AddRow(myLineStyleLabel, "Line style:", myLineStyle, ref y);
-			mySetDefaultsCheckBox.Text = "Set as default";
-			mySetDefaultsCheckBox.Location = new Point(12, y);
-			mySetDefaultsCheckBox.Size = new Size(200, 20);
-			Controls.Add(mySetDefaultsCheckBox);
-			y += 30;
-
-			myOkButton.Text = "OK";
-			myOkButton.DialogResult = DialogResult.OK;
-			myOkButton.Location = new Point(52, y);
-			myCancelButton.Text = "Cancel";
-			myCancelButton.DialogResult = DialogResult.Cancel;
-			myCancelButton.Location = new Point(134, y);
-			Controls.Add(myOkButton);
-			Controls.Add(myCancelButton);
-			AcceptButton = myOkButton;
-			CancelButton = myCancelButton;
-			ClientSize = new Size(224, y + 35);
-		}
-
-		private void AddRow(Label label, string text, Control control, ref int y)
-		{
-			label.Text = text;
-			label.Location = new Point(12, y + 3);
-			label.Size = new Size(90, 20);
-			control.Location = new Point(110, y);
-			control.Size = new Size(100, 22);
-			Controls.Add(label);
-			Controls.Add(control);
-			y += 30;
+			Caption = "Line Plot Properties";
+			UseDefaultCheckbox("Set as default");
+			SetControls(new string[] { "Color:", "Line width:", "Line style:" }, new Control[] { myColorPicker, myLineWidth, myLineStyle });
 		}
 
 		/// <summary>
@@ -71,7 +26,7 @@ namespace DalleZo.Avalanche.Charts
 		/// </summary>
 		public bool SetDefaults
 		{
-			get { return mySetDefaultsCheckBox.Checked; }
+			get { return DefaultChecked; }
 		}
 
 		internal void setProperties(LinePlotProperties properties)
