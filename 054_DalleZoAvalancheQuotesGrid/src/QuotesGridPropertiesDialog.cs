@@ -208,7 +208,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 			AvalancheForm parentForm = parent as AvalancheForm;
 			if (parentForm == null)
 				return new MenuItem[0];
-			for (AvalancheEnvironmentForms env = new WindowEnvironment(parentForm); env != null; env = env.ParentEnvironment)
+			for (AvalancheEnvironmentForms env = parentForm.AvalancheEnvironment as AvalancheEnvironmentForms; env != null; env = env.ParentEnvironment)
 			{
 				MenuItem item = new MenuItem("Apply Settings To " + env.AvalancheEnvironmentName, new EventHandler(OnApplyTo));
 				itemList.Add(item);
@@ -243,38 +243,6 @@ namespace DalleZo.Avalanche.QuotesGrid
 				OnApplyTo(btnApply.PopupItems[0], EventArgs.Empty);
 		}
 
-		/// <summary>
-		/// The lowest apply-to level: the dialog's own window alone.
-		/// </summary>
-		private class WindowEnvironment : AvalancheEnvironmentForms
-		{
-			private AvalancheForm myForm;
-
-			public WindowEnvironment(AvalancheForm form)
-			{
-				myForm = form;
-			}
-
-			public AvalancheForm[] FormSet
-			{
-				get { return new AvalancheForm[] { myForm }; }
-			}
-
-			public AvalancheForm[] ActiveFormSet
-			{
-				get { return FormSet; }
-			}
-
-			public AvalancheEnvironmentForms ParentEnvironment
-			{
-				get { return myForm.AvalancheEnvironment as AvalancheEnvironmentForms; }
-			}
-
-			public string AvalancheEnvironmentName
-			{
-				get { return "This Window"; }
-			}
-		}
 		#endregion
 	}
 }

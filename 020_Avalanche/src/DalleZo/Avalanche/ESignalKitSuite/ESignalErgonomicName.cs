@@ -107,9 +107,9 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
             this.ErgonomicNameChanged?.Invoke(this);
         }
         
-        private ESignalRecord InnerRecord {
+        private ErgonomicName InnerRecord {
             get {
-                return this.myRecord.InnerRecord;
+                return (ErgonomicName)this.myRecord.InnerRecord;
             }
         }
 

@@ -46,5 +46,19 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		public virtual void Dispose()
 		{
 		}
+
+		/// <summary>
+		/// The stand-in hands out no news bodies, so it has none to forget.
+		/// </summary>
+		internal void NewsBodyRemoved(ESignalNewsBody body)
+		{
+		}
+
+		/// <summary>
+		/// The stand-in keeps no exchange time-zone offsets, so there is no entry to remove.
+		/// </summary>
+		public void RemoveExchangeTimeZoneOffset(string exchangeName)
+		{
+		}
 	}
 }

@@ -88,7 +88,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
         // PRIVATE INTERFACE...
         //---------------------
 
-        private ESignalRecord InnerRecord {
+        private Record InnerRecord {
             get {
                 return this.myRecord.InnerRecord;
             }

@@ -34,22 +34,36 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		/// <summary>
 		/// Prefix that marks which kit this story belongs to.
 		/// </summary>
-		public override string KitPrefix{ get{return "ES";}}
+		public string KitPrefix{ get{return "ES";}}
 		
 		/// <summary>
 		/// Writes through the indexer are ignored.
 		/// </summary>
-		public override object this[NewsField field] 
+		public object this[NewsField field] 
 		{ 
+			get
+			{
+				if (field == StandardNewsFields.HEADLINE) return myHeadline;
+				if (field == StandardNewsFields.SERVICE) return mySource;
+				if (field == StandardNewsFields.SYMBOL) return mySymbols;
+				if (field == StandardNewsFields.CATEGORY) return myCategories;
+				if (field == StandardNewsFields.TIME) return myTime;
+				if (field == StandardNewsFields.NEWS_ID) return myStoryID;
+				// The source is the kit, as for the other kits' stories.
+				if (field == StandardNewsFields.SOURCE) return KitPrefix;
+				return null;
+			}
 			set{}
 		}
 		
-		public override NewsStoryID ID{ get{ return myStoryID;}}
+		public NewsStoryID ID{ get{ return myStoryID;}}
 
 		/// <summary>
 		/// False when no body has been created yet.
 		/// </summary>
-		public override bool IsBodyComplete
+		public NewsBody Body{ get{ return myBody;}}
+
+		public bool IsBodyComplete
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
@@ -70,6 +84,16 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		
 		public string Headline{ get{ return myHeadline;}}
 		
+		public void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			info.AddValue("locator", myStoryID == null ? null : myStoryID.Locator);
+			info.AddValue("headline", myHeadline);
+			info.AddValue("source", mySource);
+			info.AddValue("symbols", mySymbols);
+			info.AddValue("categories", myCategories);
+			info.AddValue("time", myTime);
+		}
+
 		internal void SetKit(ESignalKit kit) 
 		{
 			myKit = kit;
@@ -99,7 +123,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			}
 		}
 
-		public override event NewsStoryUpdatedDelegate newsStoryUpdatedEvent;
+		public event NewsStoryUpdatedDelegate newsStoryUpdatedEvent;
 		
 		/// <summary>
 		/// The Unix epoch, used as the base when converting times.

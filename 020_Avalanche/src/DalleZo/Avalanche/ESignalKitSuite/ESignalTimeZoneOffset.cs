@@ -1,7 +1,6 @@
 using System;
 
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.SymbolSearch;
 using DalleZo.Avalanche.Utility;
 
 namespace DalleZo.Avalanche.ESignalKitSuite {
@@ -20,6 +19,10 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
 
         public void Refresh() {
             return;
+        }
+
+        public TimeSpan GetOffsetFromUTC(DateTime t) {
+            return myTimeSpan;
         }
 
         /// <summary>
@@ -46,7 +49,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
         /// Wraps a shared exchange-level offset. The caller passes in a reference that this object
         /// releases in dispose(), so the caller must have counted it for this wrapper.
         /// </summary>
-        public ESignalTimeZoneOffset(ESignalKit kit, ESignalExchangeTimeZoneOffset etzo) : base(StatusCode.Ok) {
+        public ESignalTimeZoneOffset(ESignalKit kit, ESignalExchangeTimeZoneOffset etzo) : base(StatusCode.Ok, new SimpleStatusDescription(StatusCode.Ok)) {
             myKit = kit;
             myExchangeTZO = etzo;
             myExchangeTZO.TimeZoneOffsetChanged += new TimeZoneOffsetChanged(OnTZOChanged);

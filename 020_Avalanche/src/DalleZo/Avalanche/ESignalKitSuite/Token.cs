@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Xml;
 using DalleZo.Avalanche.News;
 using DalleZo.Utility;
 
@@ -236,6 +237,24 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			if (BodyUpdated != null)
 			{
 				BodyUpdated();
+			}
+		}
+
+		/// <summary>
+		/// The story server answers with an XML document whose text content is the story; a reply
+		/// that is not XML is shown as it came.
+		/// </summary>
+		private static string ExtractText(string downloadedText)
+		{
+			try
+			{
+				XmlDocument document = new XmlDocument();
+				document.LoadXml(downloadedText);
+				return document.DocumentElement.InnerText;
+			}
+			catch (XmlException)
+			{
+				return downloadedText;
 			}
 		}
 
