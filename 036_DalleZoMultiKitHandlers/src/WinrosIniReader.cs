@@ -29,6 +29,10 @@ namespace DalleZo.MultiKitHandlers
 		// Reads any string from the winros.ini file
 		public static string Read(string key)
 		{
+			// winros.ini is read through kernel32, which only Windows has; elsewhere there is no
+			// such file, so every key is missing.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return "";
 			// We must use a byte array because we must specify the encoding name.
 			byte[] valueBytes = new byte[256];
 

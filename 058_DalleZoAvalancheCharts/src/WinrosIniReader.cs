@@ -16,6 +16,10 @@ namespace DalleZo.Avalanche.Charts
 
       public static string Read(string key)
       {
+         // winros.ini is read through kernel32, which only Windows has; elsewhere there is no
+         // such file, so every key is missing.
+         if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            return "";
          // Values longer than the 256-byte buffer are truncated.
          byte[] buffer = new byte[256];        
          GetPrivateProfileString("winros", key, "", buffer, buffer.Length, "winros.ini");

@@ -675,6 +675,10 @@ namespace DalleZo.Avalanche.CCS
         /// </summary>
         public static string Read(string key)
         {
+            // winros.ini is read through kernel32, which only Windows has; elsewhere there is no
+            // such file, so every key is missing.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return "";
             byte[] buffer = new byte[256];
             GetPrivateProfileString("winros", key, "", buffer, buffer.Length, "winros.ini");
             string res = Encoding.UTF8.GetString(buffer);

@@ -61,6 +61,10 @@ namespace DalleZo.Avalanche.SymbolChoice {
 			/// buffer and padding nulls are removed.
 			/// </summary>
 			public static string Read(String key) {
+				// winros.ini is read through kernel32, which only Windows has; elsewhere there is
+				// no such file, so every key is missing.
+				if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+					return "";
 				Byte[] buffer = new Byte[256];
 				GetPrivateProfileString("winros", key, "", buffer, buffer.Length, "winros.ini");
 				string winros = Encoding.UTF8.GetString(buffer);
