@@ -416,11 +416,12 @@ namespace AvalancheUI {
             }
             if (close) {
                 // Clearing the private ContainerControl field by reflection before Validate()
-                // stops a pending unvalidated control from blocking validation of the form;
-                // GetField returns null if the field does not exist, so this depends on the
-                // Windows Forms internals of the targeted framework.
+                // stops a pending unvalidated control from blocking validation of the form. A
+                // Windows Forms without that field (Mono) keeps no such control, so there is
+                // nothing to clear.
                 FieldInfo fi = typeof(ContainerControl).GetField("unvalidatedControl", BindingFlags.NonPublic | BindingFlags.Instance);
-                fi.SetValue(this, null);
+                if (fi != null)
+                    fi.SetValue(this, null);
                 System.ComponentModel.CancelEventArgs e = new System.ComponentModel.CancelEventArgs();
                 e.Cancel = !Validate();
                 if (!e.Cancel) {

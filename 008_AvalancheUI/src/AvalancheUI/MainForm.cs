@@ -407,6 +407,10 @@ namespace AvalancheUI {
                 WindowState = mainFormData.WindowState;
             } else {
                 StartPosition = FormStartPosition.WindowsDefaultBounds;
+                // Windows chooses the size as well; Mono places the window but keeps the
+                // designer's empty client area, so elsewhere it gets three quarters of the screen.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    Size = new Size(Screen.PrimaryScreen.WorkingArea.Width * 3 / 4, Screen.PrimaryScreen.WorkingArea.Height * 3 / 4);
             }
 
             UpdateTitle();

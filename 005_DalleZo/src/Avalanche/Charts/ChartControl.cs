@@ -53,8 +53,10 @@ namespace DalleZo.Avalanche.Charts
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            // Inactive charts start no timer, so they are not repainted after a resize.
-            if (myChart.IsActive)
+            // Inactive charts start no timer, so they are not repainted after a resize. Mono also
+            // resizes the control when the chart's constructor creates its handle, before there
+            // is a chart.
+            if (myChart != null && myChart.IsActive)
             {
                 RestartTimer();
             }

@@ -346,7 +346,8 @@ namespace DalleZo.Avalanche.DataExchange
 		{
 			try 
 			{
-				return Clipboard.GetDataObject();
+				// Windows answers an empty data object for an empty clipboard, Mono null.
+				return Clipboard.GetDataObject() ?? new DataObject();
 			}
 			catch(System.Runtime.InteropServices.ExternalException)
 			{
