@@ -78,7 +78,7 @@ namespace DetailedQuotes
 			DalleZo.Avalanche.RecordSuite.RecordField rfield;
 			foreach (KeyValuePair<int, string> pair in fields)
 			{
-				rfield = getRecordFieldFromName(pair.Value);
+				rfield = getOrCreateRecordFieldFromName(pair.Value);
 				// Parent is set here because RefreshData reads through it.
 				AddField(new DetailedQuotesField(pair.Key, rfield) { Parent = this }, pair.Key);
 			}

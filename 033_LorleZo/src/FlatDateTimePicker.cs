@@ -289,6 +289,10 @@ namespace LorleZo
 			/// <summary>Pro version, should obtail more accurate result than without param</summary>
 			/// <returns>DropDown button width in pixels</returns>
 			public static int GetComboDropDownWidth(IntPtr handle) {
+				// GetComboBoxInfo is Windows' own (user32); elsewhere the button is as wide as a
+				// vertical scroll bar, as Windows draws it.
+				if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+					return SystemInformation.VerticalScrollBarWidth;
 				ComboBoxInfo cbInfo = new ComboBoxInfo();
 				// cbSize must be set to the struct size before the call. If the call fails,
 				// rcButton stays zero and the width returned is 0.

@@ -41,7 +41,9 @@ namespace AvalancheUI
 		}
 
 		/// <summary>
-		/// A template that is gone or refuses the kit creates nothing, and nothing is recorded.
+		/// A template that is gone, refuses the kit or makes no form (having told the user why, as
+		/// the weather map does before its map list arrives) creates nothing, and nothing is
+		/// recorded.
 		/// </summary>
 		public UndoAction PerformUserAction()
 		{
@@ -49,6 +51,8 @@ namespace AvalancheUI
 			if (template == null || !template.CanCreateForm(myKit))
 				return null;
 			AvalancheForm form = template.NewForm(myKit);
+			if (form == null)
+				return null;
 			if (form.Template == null)
 				form.Template = template;
 			Window window = new Window(form, myKit, FitInto(myWindowBounds, myMdiClientBounds));

@@ -435,6 +435,9 @@ public partial class GridControl : Control
     // changed. A height-only change is reported as false.
     if (Disposing) return;
     if (!Visible) return; // --->
+    // Mono also resizes the grid when its constructor first draws on it, before the columns
+    // and scroll bars exist.
+    if (myVScrollBar == null) return;
     base.OnResize(e);
     bool gridIsResized = Width != myPrvWidth || myPrvVSBVisible != myVScrollBar.Visible;
     myPrvWidth = Width;

@@ -472,7 +472,10 @@ namespace DalleZo.Avalanche.PlugIn {
 				// dropped entirely.
 				if (!myIgnoreWmMdiActivate)
 					base.WndProc(ref m);
-			} else if (!myShowCaptionIcon || (!myShowIconInternal && !myShowGlyphInternal)) {
+			} else if (!myShowCaptionIcon || (!myShowIconInternal && !myShowGlyphInternal)
+				// The indicator is drawn on the caption through a Windows window DC (user32),
+				// which Mono lacks; there the frame stays as the framework draws it.
+				|| Environment.OSVersion.Platform != PlatformID.Win32NT) {
 				base.WndProc(ref m);
 			} else {
 					switch (m.Msg) {

@@ -68,12 +68,6 @@ namespace UtilityLibrary.WinControls.VSNetWinFormsUtilities
 			set { myTextBox.SelectionLength = value; }
 		}
 
-		public override Color ForeColor
-		{
-			get { return myTextBox.ForeColor; }
-			set { myTextBox.ForeColor = value; }
-		}
-
 		/// <summary>
 		/// The nodes the drop-down tree offers.
 		/// </summary>
