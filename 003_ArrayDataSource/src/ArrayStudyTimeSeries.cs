@@ -67,7 +67,7 @@ namespace ArrayDataSource
          }
          else
          {
-            ExtractTimeArray(input);
+            AddSeries("Time", new DateTime[0]);
             foreach (var tsField in input.Fields)
             {
                var typeds = CreateBufferForField(tsField);

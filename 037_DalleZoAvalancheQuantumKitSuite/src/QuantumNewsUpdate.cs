@@ -69,15 +69,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						{
 							string fieldName = QuantumReader.ReadString(inStream) ;
 							NewsField field = MDSNewsFields.InputToField( fieldName ) ;
+							string valueString = QuantumReader.ReadString(inStream) ;
 
-							// The value of an unknown field is not read, so the stream is read on
-							// from the value string as if it were the next field name.
 							if ( field == null )
 							{
 								continue ;
 							}
-
-							string valueString = QuantumReader.ReadString(inStream) ;
 
 							if ( field.ValueType == typeof( string ) )
 							{

@@ -999,11 +999,11 @@ namespace DalleZo.Avalanche.HistoricData
 					long q;
 					DateTime dt;
 
-					// The count-limited ranges stop after num rows or at the series head. Here the
-					// date range is handled by the other branch, along with "all", which is
-					// bounded only by the series head.
+					// The count-limited ranges, and "all" with a cap of 1,000,000 rows, stop after
+					// num rows or at the series head. The date range is handled by the other branch.
 					if (form.RangeOption == SHistoricDataProps.RangeOption.LastRecords || 
-						form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo)
+						form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo || 
+						form.RangeOption == SHistoricDataProps.RangeOption.AllRecords)
 					{
 						// number of rows
 
@@ -1480,9 +1480,8 @@ namespace DalleZo.Avalanche.HistoricData
 										s		= "Unknown type";
 									}
 									sb.Append(s);
-									// In this branch every field, including the last, is followed
-									// by the separator.
-									sb.Append(sep);
+									if (j != myTimeSeriesDisplayControl.Fields.Length-1)
+										sb.Append(sep);
 								}
 
 								// With "last record first", rows go straight to the file in

@@ -918,6 +918,7 @@ namespace DalleZo.Avalanche.MarketProfile
 			myHostedControl.DisplayVolume = myDisplayVolume;
 			myHostedControl.DisplayCursor = myDisplayCursor;
 			myHostedControl.DisplayTPO = myDisplayTPO;
+			myHostedControl.IBBars = myIBBars;
 			myHostedControl.SnapshotHorizontal = mySnapshotHorizontal;
 			myHostedControl.SnapshotForegroundColor = mySnapshotForegroundColor;
 			myHostedControl.SnapshotBackgroundColor = mySnapshotBackgroundColor;

@@ -365,7 +365,7 @@ namespace DalleZo.Avalanche.MarketProfile
 
             SymbolLinkLevel = ESymbolLinkLevel.SendReceive;
 
-            myProps = MarketProfileTemplate.DefaultMarketProfileData;
+            myProps = MarketProfileTemplate.DefaultMarketProfileData.Clone();
             myAdditionalSettings = "";
 
             CommonInit();  // This must be called after any changes to myKit.

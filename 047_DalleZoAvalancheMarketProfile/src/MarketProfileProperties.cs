@@ -10,7 +10,7 @@ namespace DalleZo.Avalanche.MarketProfile
 {
 	/// <summary>
 	/// The market profile display settings dialog. setData hands in the settings to edit and
-	/// getData writes the edits into that same object. "Apply to" sends the edited settings,
+	/// getData gives them back edited, in a copy. "Apply to" sends the edited settings,
 	/// through ApplyTo, to every market profile window of the chosen level (tab, page, ...), and
 	/// the default check box also makes them the settings of new windows.
 	/// </summary>
@@ -67,7 +67,7 @@ namespace DalleZo.Avalanche.MarketProfile
 
 		public void setData(MarketProfileData data)
 		{
-			myData = data;
+			myData = data.Clone();
 			fpText.SelectedFont = data.TextFont;
 			cpText.Color = data.TextColor;
 			cpBackground.Color = data.BackgroundColor;

@@ -8,6 +8,7 @@ using DalleZo.Avalanche.DrawingResourceKit;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.UniversalGDI;
 using DalleZo.Windows.Forms.Utility;
+using ThemeRecord = DalleZo.Avalanche.SpreadMatrix.ThemeRecord;
 
 namespace DalleZo.Avalanche.RssReader
 	{

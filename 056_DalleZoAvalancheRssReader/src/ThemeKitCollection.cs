@@ -1,6 +1,7 @@
 using System;
 
 using DalleZo.Avalanche.DrawingResourceKit;
+using ThemeRecord = DalleZo.Avalanche.SpreadMatrix.ThemeRecord;
 
 namespace DalleZo.Avalanche.RssReader {
 	/// <summary>

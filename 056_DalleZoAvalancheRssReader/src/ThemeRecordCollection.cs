@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ThemeRecord = DalleZo.Avalanche.SpreadMatrix.ThemeRecord;
 
 namespace DalleZo.Avalanche.RssReader
 {

@@ -2,6 +2,7 @@ using System.Drawing;
 
 using DalleZo.Utility;
 using DalleZo.Avalanche.DrawingResourceKit;
+using ThemeRecord = DalleZo.Avalanche.SpreadMatrix.ThemeRecord;
 
 namespace DalleZo.Avalanche.RssReader {
 	public class ThemeRecordFactory {

@@ -14,6 +14,7 @@ using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.Printing;
+using DalleZo.Avalanche.RssReader;
 
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;

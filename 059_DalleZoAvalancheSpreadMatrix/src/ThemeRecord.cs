@@ -6,6 +6,9 @@ using System.Runtime.Serialization;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.DrawingResourceKit;
+using DalleZo.Avalanche.RssReader;
+using FontRecord = DalleZo.Avalanche.QuotesPlugIn.FontRecord;
+using BorderKitRecord2 = DalleZo.Avalanche.QuotesPlugIn.BorderKitRecord2;
 
 namespace DalleZo.Avalanche.SpreadMatrix
 {
@@ -94,23 +97,30 @@ namespace DalleZo.Avalanche.SpreadMatrix
 		#region Cell kits
 		/// <summary>
 		/// Builds the drawing kit of one cell type in one selection state from the theme's font,
-		/// colours and border.
+		/// colours and border. The records' cell types list the same members in the same order.
 		/// </summary>
-		public CellKit CreateCellKit(ECellType cellType, bool isSelected)
+		private CellKit CreateCellKit(RssReader.ECellType cellType, bool isSelected)
 		{
+			QuotesPlugIn.ECellType type = (QuotesPlugIn.ECellType)cellType;
 			CellKit kit = new CellKit();
-			kit.UniFont = Fonts.Get(cellType);
+			kit.UniFont = Fonts.Get(type);
 			kit.ForeColor = ColorPairs.Get(isSelected).Get(cellType).Fg;
 			kit.BackColor = ColorPairs.Get(isSelected).Get(cellType).Bg;
-			kit.Border = Borders.Get(isSelected).Get(cellType);
+			kit.Border = Borders.Get(isSelected).Get(type);
 			kit.Spacing = new Size(2, 0);
 			return kit;
 		}
 
-		/// <summary>
-		/// The pair copies both kits, which are disposed here.
-		/// </summary>
 		public CellKitPair CreateCellKitPair(ECellType cellType)
+		{
+			return CreateCellKitPair((RssReader.ECellType)cellType);
+		}
+
+		/// <summary>
+		/// The pair copies both kits, which are disposed here. The RSS item grid's themes are
+		/// records of this class too.
+		/// </summary>
+		public CellKitPair CreateCellKitPair(RssReader.ECellType cellType)
 		{
 			CellKit normal = CreateCellKit(cellType, false);
 			CellKit selected = CreateCellKit(cellType, true);

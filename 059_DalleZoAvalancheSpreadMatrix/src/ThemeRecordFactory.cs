@@ -1,6 +1,7 @@
 using System.Drawing;
 using FGlobal = DalleZo.Avalanche;
 using DRK = DalleZo.Avalanche.DrawingResourceKit;
+using DalleZo.Avalanche.RssReader;
 
 namespace DalleZo.Avalanche.SpreadMatrix
 {

@@ -9,6 +9,9 @@ using System.Drawing;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Avalanche.DrawingResourceKit;
+using DalleZo.Avalanche.RssReader;
+using FontRecord = DalleZo.Avalanche.QuotesPlugIn.FontRecord;
+using BorderKitRecord2 = DalleZo.Avalanche.QuotesPlugIn.BorderKitRecord2;
 
 namespace DalleZo.Avalanche.StripCalculator {
 	/// <summary>
@@ -96,15 +99,16 @@ namespace DalleZo.Avalanche.StripCalculator {
 		#region Cell kits
 		/// <summary>
 		/// Builds the drawing kit of one cell type in one selection state from the theme's font,
-		/// colours and border.
+		/// colours and border. The records' cell types list the same members in the same order.
 		/// </summary>
 		public CellKit CreateCellKit(ECellType cellType, bool isSelected)
 		{
+			QuotesPlugIn.ECellType type = (QuotesPlugIn.ECellType)cellType;
 			CellKit kit = new CellKit();
-			kit.UniFont = Fonts.Get(cellType);
-			kit.ForeColor = ColorPairs.Get(isSelected).Get(cellType).Fg;
-			kit.BackColor = ColorPairs.Get(isSelected).Get(cellType).Bg;
-			kit.Border = Borders.Get(isSelected).Get(cellType);
+			kit.UniFont = Fonts.Get(type);
+			kit.ForeColor = ColorPairs.Get(isSelected).Get((RssReader.ECellType)cellType).Fg;
+			kit.BackColor = ColorPairs.Get(isSelected).Get((RssReader.ECellType)cellType).Bg;
+			kit.Border = Borders.Get(isSelected).Get(type);
 			kit.Spacing = new Size(2, 0);
 			return kit;
 		}

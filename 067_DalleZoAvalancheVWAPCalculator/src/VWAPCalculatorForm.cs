@@ -685,7 +685,7 @@ namespace DalleZo.Avalanche.VWAPCalculator
 			{
 				// The pickers hold local time, and the calculator is given both ends in UTC.
 				myCalc = ((VWAPCalcFacet)LocalKit).GetVWAPCalcFor(sname, dtpStartTime.Value.ToUniversalTime(), dtpEndTime.Value.ToUniversalTime(),
-					Convert.ToDouble(txtMinimumPrice.Text), Convert.ToDouble(txtMaximumPrice.Text), minSize, maxSize);
+					ParsePrice(txtMinimumPrice.Text), ParsePrice(txtMaximumPrice.Text), minSize, maxSize);
 
 				// A null calculator is reported as a quotes-only symbol.
 				if (myCalc != null)

@@ -40,7 +40,17 @@ namespace Avalanche.Tests
 				object value;
 				return myFields.TryGetValue(field, out value) ? value : Value.GetUndefinedFor(field.FieldType);
 			}
-			public event FieldsChangedDelegate FieldsChangedEvent { add { } remove { } }
+			/// <summary>
+			/// Sets a field and reports it to the record's listeners, as a live update does.
+			/// </summary>
+			public void Update(RecordField field, object value)
+			{
+				myFields[field] = value;
+				if (FieldsChangedEvent != null)
+					FieldsChangedEvent(this, new RecordField[] { field });
+			}
+
+			public event FieldsChangedDelegate FieldsChangedEvent;
 			public bool Initialized { get { return true; } }
 			public bool IsSnapshot { get; set; }
 			public void Refresh() { }
@@ -117,7 +127,8 @@ namespace Avalanche.Tests
 		public Record GetRecordFor(SymbolName symbol, bool isSnapshot) { return Get(symbol); }
 		public bool ThrottleRecordUpdates { get; set; }
 		public Record GetHistoricRecordFor(SymbolName symbol, DateTime forWhen, Aggregation ag, bool exactTime) { throw new NotSupportedException(); }
-		public RecordField[] GetFields() { return new RecordField[] { StandardRecordFields.LAST, StandardRecordFields.NET_CHANGE }; }
+		public RecordField[] Fields = { StandardRecordFields.LAST, StandardRecordFields.NET_CHANGE };
+		public RecordField[] GetFields() { return Fields; }
 
 		public bool IsQuotesOnlySymbol(SymbolName s) { return false; }
 		public LiveFormatDef GetFormatDefFor(SymbolName s) { return Get(s); }

@@ -10,7 +10,9 @@ namespace DalleZo.Avalanche.Charts {
     /// </summary>
     public enum KindOfName { ShortAsEntered, LongAsEntered, ShortAsDisplayed, Common, Individual, LongAsDisplayed,
         // The forms the data sources of the expressions, studies and forward curves ask for.
-        Abbreviated, Chart, ChartLong, ChartShort, CommonName, Cooked, DIRECT, Ergonomic, FieldHeader, FieldLong, FieldShort, Full, LegendLabel, Letter, LongName, PriceScale, Raw, SL, Share, Short, ShortName, SingleLineAbsolute, SingleLineRelative, Technical, Unabbreviated, Unit };
+        Abbreviated, Chart, ChartLong, ChartShort, Cooked, DIRECT, Ergonomic, FieldHeader, FieldLong, FieldShort, Letter, PriceScale, Raw, SL, Share, ShortName, SingleLineAbsolute, SingleLineRelative, Technical, Unabbreviated, Unit,
+        // Other names of the kinds above.
+        Full = LongAsEntered, LegendLabel = ShortAsDisplayed, CommonName = Common, LongName = LongAsDisplayed, Short = ShortAsDisplayed };
     /// <summary>
     /// Abstraction over the native control that hosts a component, so components don't depend on
     /// one Control type.

@@ -478,15 +478,13 @@ namespace DalleZo.Avalanche.SymbolChoice
 		{
 			deinitSearch( );
 
+			SetState( EDownloadState.Searching );
 			if( !initSearch( symbolNames ) )
 			{
 				SetState( EDownloadState.Error );
 				return false;
 			}
 
-			// Setting Searching after initSearch can override a Completed or Error state that
-			// initSearch already reached.
-			SetState( EDownloadState.Searching );
 			return true;
 		}
 

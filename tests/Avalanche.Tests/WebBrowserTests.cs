@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using DalleZo.Avalanche.WebBrowserPlugin;
+using DalleZo.Utility.Serialization;
+using LorleZo;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Avalanche.Tests
+{
+	public class WebBrowserTests
+	{
+		private static ToolbarTextComboBoxProxy Address(WebBrowserForm form)
+		{
+			return form.GetToolbarItemProxies().OfType<ToolbarTextComboBoxProxy>().Single();
+		}
+
+		private static ToolbarButtonProxy Button(WebBrowserForm form, string name)
+		{
+			return form.GetToolbarItemProxies().OfType<ToolbarButtonProxy>().Single(b => b.Name == name);
+		}
+
+		[Fact]
+		public void TypedAddressesAreOpenedAndListedOnceForPickingAgain()
+		{
+			using (WebBrowserForm form = (WebBrowserForm)new WebBrowserTemplate().NewForm(null))
+			{
+				ToolbarTextComboBoxProxy address = Address(form);
+				address.Text = " http://127.0.0.1:1/quotes ";
+				address.OnEnterKeyPressed(null, EventArgs.Empty);
+				Assert.Equal("http://127.0.0.1:1/quotes", address.Text);
+				address.Text = "http://127.0.0.1:1/news";
+				Button(form, WebBrowserTemplate.GO_BUTTON).OnClick(null, EventArgs.Empty);
+				address.Text = "http://127.0.0.1:1/quotes";
+				address.OnEnterKeyPressed(null, EventArgs.Empty);
+				Assert.Equal(new object[] { "http://127.0.0.1:1/news", "http://127.0.0.1:1/quotes" }, address.Items.Cast<object>());
+
+				address.SelectedItem = "http://127.0.0.1:1/news";
+				address.OnSelectionChangeCommitted(null, EventArgs.Empty);
+				Assert.Equal("http://127.0.0.1:1/news", address.Text);
+			}
+		}
+
+		[Fact]
+		public void HomePageTakenFromTheCurrentPageIsKeptWithTheWorkspaceAndOpenedByHome()
+		{
+			WebBrowserTemplate template = new WebBrowserTemplate();
+			template.InitialUrlOverride = "http://127.0.0.1:1/start";
+			using (WebBrowserForm form = (WebBrowserForm)template.NewForm(null))
+			{
+				// The user asks for the current page in the home page dialog and confirms.
+				Timer user = new Timer();
+				user.Interval = 50;
+				user.Tick += delegate
+				{
+					if (form.HomePageDlg != null && form.HomePageDlg.Visible)
+					{
+						user.Stop();
+						form.HomePageDlg.Controls.OfType<Button>().Single(b => b.Text == "Use &Current").PerformClick();
+						form.HomePageDlg.AcceptButton.PerformClick();
+					}
+				};
+				user.Start();
+				form.DoSetHomePage();
+				Assert.Equal("http://127.0.0.1:1/start", WebBrowserTemplate.HomeURL);
+
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				template.SerializeTemplateData(writer, writer.WriteStream);
+				writer.EndWrite();
+				template.ResetTemplateData();
+				Assert.Equal(WebBrowserTemplate.DEFAULT_HOME_URL, WebBrowserTemplate.HomeURL);
+				HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+				reader.BeginRead(writer.ContentAsXml);
+				template.DeserializeTemplateData(reader, reader.ReadStream);
+				reader.EndRead();
+				Assert.Equal("http://127.0.0.1:1/start", WebBrowserTemplate.HomeURL);
+
+				Address(form).Text = "http://127.0.0.1:1/other";
+				Button(form, WebBrowserTemplate.HOME_BUTTON).OnClick(null, EventArgs.Empty);
+				Assert.Equal("http://127.0.0.1:1/start", Address(form).Text);
+				template.ResetTemplateData();
+			}
+		}
+
+		[Fact]
+		public void AWindowSavedWithTheWorkspaceReopensOnItsPage()
+		{
+			WebBrowserTemplate template = new WebBrowserTemplate();
+			template.InitialUrlOverride = "http://127.0.0.1:1/chart";
+			using (WebBrowserForm form = (WebBrowserForm)template.NewForm(null))
+			{
+				form.LinkGuid = "link-1";
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				template.SerializeForm(writer, writer.WriteStream, form);
+				writer.EndWrite();
+				HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+				reader.BeginRead(writer.ContentAsXml);
+				using (WebBrowserForm reloaded = (WebBrowserForm)template.DeserializeForm(reader, reader.ReadStream))
+				{
+					Assert.Equal("http://127.0.0.1:1/chart", reloaded.LastURL);
+					Assert.Equal("link-1", reloaded.LinkGuid);
+					Assert.Same(template, reloaded.Template);
+				}
+				reader.EndRead();
+			}
+		}
+	}
+}
