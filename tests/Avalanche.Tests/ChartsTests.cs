@@ -2,12 +2,14 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Globalization;
+using System.Reflection;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Annotations;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility.ReflectionCache;
+using DalleZo.Utility.Serialization;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -136,6 +138,10 @@ namespace Avalanche.Tests
 		[Fact]
 		public void ChartToolsComeInTheOrderOfTheirLevels()
 		{
+			// Another test may have listed the plug-in manager's types already, from the test host's
+			// folder; the program's own types are listed again.
+			((NamedValues)typeof(ReflectionCache).GetField("myItems", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(ReflectionCache.Instance)).Remove("PlugInManager");
 			ReflectionCache.Instance.GetRCItems(new ChartToolTemplateTypes());
 			PlugInManager.Instance.InitLists();
 			ChartToolTemplate[] tools = PlugInManager.Instance.ChartToolTemplates;

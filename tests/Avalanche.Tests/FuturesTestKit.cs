@@ -66,7 +66,7 @@ namespace Avalanche.Tests
 			public event TimeZoneOffsetChanged TimeZoneOffsetChanged { add { } remove { } }
 
 			public string Symbol { get { return mySymbol; } }
-			public DateTime ExpirationDate { get { return DateTime.MinValue; } }
+			public DateTime ExpirationDate { get; set; }
 		}
 
 		private class Chain : IFuturesChain

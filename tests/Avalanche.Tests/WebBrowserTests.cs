@@ -43,13 +43,13 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
-		public void HomePageTakenFromTheCurrentPageIsKeptWithTheWorkspaceAndOpenedByHome()
+		public void HomePageSetInTheDialogIsKeptWithTheWorkspaceAndOpenedByHome()
 		{
 			WebBrowserTemplate template = new WebBrowserTemplate();
 			template.InitialUrlOverride = "http://127.0.0.1:1/start";
 			using (WebBrowserForm form = (WebBrowserForm)template.NewForm(null))
 			{
-				// The user asks for the current page in the home page dialog and confirms.
+				// The user types the home page into the home page dialog and confirms.
 				Timer user = new Timer();
 				user.Interval = 50;
 				user.Tick += delegate
@@ -57,7 +57,7 @@ namespace Avalanche.Tests
 					if (form.HomePageDlg != null && form.HomePageDlg.Visible)
 					{
 						user.Stop();
-						form.HomePageDlg.Controls.OfType<Button>().Single(b => b.Text == "Use &Current").PerformClick();
+						form.HomePageDlg.Controls.OfType<TextBox>().Single().Text = "http://127.0.0.1:1/start";
 						form.HomePageDlg.AcceptButton.PerformClick();
 					}
 				};

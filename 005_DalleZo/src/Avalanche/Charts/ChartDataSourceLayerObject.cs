@@ -842,7 +842,7 @@ namespace DalleZo.Avalanche.Charts
                 }
             }
             string shortName = myErgonomicName.ShortName;
-            string shortNameVal = (it != null) ? myFormatDef.FormatDef.Format(it.ReadDoubleField(myField)) : "n/a";
+            string shortNameVal = (it != null) ? myFormatDef.FormatDef.Format(it.ReadDoubleField(myField == StandardFields.DefaultDoubleField ? myTimeSeries.DefaultField : myField)) : "n/a";
 
             TimeScale timeScale = myLayer.TimeScale;
             TimeScaleRenderingContext ctx = timeScale.GetTimeScaleRenderingContext(

@@ -65,6 +65,7 @@ namespace DalleZo.Avalanche.Charts
 			{
 				case KindOfName.ShortAsEntered:
 				case KindOfName.LongAsEntered:
+				case KindOfName.SingleLineAbsolute:
 					return mySymbol.Value;
 
 				case KindOfName.ShortAsDisplayed:

@@ -647,8 +647,10 @@ namespace DalleZo.Avalanche.PlugIn {
 		protected override void OnHandleCreated(EventArgs e) {
 			base.OnHandleCreated(e);
 			
-			// Only forms implementing ISymbolLinkClient get the caption indicator.
-			if (SupportsSymbolLinking) {
+			// Only forms implementing ISymbolLinkClient get the caption indicator. Mono draws none
+			// (see WndProc), and a handle made again after the form left its MDI parent must not
+			// change the text there: Mono's old MDI manager still handles the change and fails.
+			if (SupportsSymbolLinking && Environment.OSVersion.Platform == PlatformID.Win32NT) {
 				myShowCaptionIcon = true;
 			
 				AdjustCaption();

@@ -388,7 +388,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
             StudyIterator studyIterator = CreateStudyIterator(it2);
             // The cache is built from a study iterator that starts at t, with the cutoff time from
             // FindSuitableCacheCutoffTime passed along with it.
-            myCache = new TimeSeriesCache(myFields, studyIterator, FindSuitableCacheCutoffTime());
+            myCache = new TimeSeriesCache(Fields, studyIterator, FindSuitableCacheCutoffTime());
             myCacheIteratorsAreInvalid = false;
 
             return myCache;

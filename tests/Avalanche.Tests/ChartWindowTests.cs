@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Avalanche.Application.Charts;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.PlugIn;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.TimeSeriesSuite.Studies;
+using DalleZo.Utility.Undo;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Avalanche.Tests
+{
+	[Collection("Stand-in FS kit")]
+	public class ChartWindowTests : IDisposable
+	{
+		private readonly StandInFsKit myKit;
+		private readonly CultureInfo mySavedCulture = Thread.CurrentThread.CurrentCulture;
+
+		public ChartWindowTests(StandInFsKit kit)
+		{
+			myKit = kit;
+			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			// As at start-up: the plug-in manager lists the chart tools that chart windows offer.
+			PlugInManager.Instance.InitLists();
+			// Start-up also names the kit to the undo buffer, which actions refer to it by.
+			UndoBuffer.Get.RegisterObjectKeyMapping("Kit", myKit.Kit);
+		}
+
+		public void Dispose()
+		{
+			Thread.CurrentThread.CurrentCulture = mySavedCulture;
+		}
+
+		private static IEnumerable<LayerObject> LayerObjects(ChartWindow window)
+		{
+			foreach (Pane pane in window.Chart.Chart.Panes)
+				foreach (Layer layer in pane.LayerGroup.Layers)
+					foreach (LayerObject layerObject in layer.LayerObjects)
+						yield return layerObject;
+		}
+
+		/// <summary>
+		/// A chart window opened the way the main window opens one, showing a symbol once its bars
+		/// are there; the time of its last bar.
+		/// </summary>
+		private ChartWindow OpenChart(string symbol, string aggregation, out DateTime last)
+		{
+			ChartWindow window = (ChartWindow)new ChartsTemplate().NewForm(myKit.Kit);
+			// The undo buffer reaches windows through the main windows that hold them.
+			UndoBuffer.Get.AddTopObject(window);
+			new ChartWindow.OnSetSymbolAndAggregation(symbol, aggregation).Do(window);
+			ChartDataSourceProxy source = LayerObjects(window).OfType<ChartDataSourceLayerObject>().Single().GetImbuedIdentity();
+			TimeSeries series = source.GetTimeSeries();
+			StandInFsKit.PumpUntil(() => series.StatusCode == StatusCode.Ok && !series.GetSmallerOrEqualIterator(series.LastTime).IsAtHead());
+			last = series.GetSmallerOrEqualIterator(series.LastTime).Time;
+			series.DecrementRefCount();
+			source.DecrementRefCount();
+			return window;
+		}
+
+		[Fact]
+		public void AChartShowsTheLastBarsOfItsSymbolAndAStudyOverThem()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				// The last day of IBM in MarketData.txt, its close as the chart's data window shows it.
+				Assert.Equal(new DateTime(2026, 12, 11), last.Date);
+				ChartDataSourceLayerObject symbol = LayerObjects(window).OfType<ChartDataSourceLayerObject>().Single();
+				Assert.Equal("209.29", symbol.GetInfoFor(last).Single().Value);
+
+				// Add Study > Moving Average, from the window's study menu.
+				MenuItem menu = new MenuItem();
+				typeof(ChartWindow).GetMethod("FillStudiesMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { menu });
+				menu.MenuItems.Cast<MenuItem>().First(m => m.Text.StartsWith("Moving Average")).PerformClick();
+
+				// Its default: the average of the last nine closes.
+				Study study = LayerObjects(window).OfType<Study>().Single();
+				double[] closes = { 201.15, 200.54, 201.00, 201.50, 201.86, 202.52, 206.20, 206.32, 209.29 };
+				StandInFsKit.PumpUntil(() => study.GetInfoFor(last)[0].Value != "n/a");
+				Assert.Equal(closes.Average(), double.Parse(study.GetInfoFor(last)[0].Value, CultureInfo.InvariantCulture), 2);
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+	}
+}

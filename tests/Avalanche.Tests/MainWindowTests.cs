@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AvalancheUI;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.HistoricData;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Avalanche.Tests
+{
+	/// <summary>
+	/// The main window's own jobs, each run in the program started as ProgramStartTests starts it,
+	/// on the program's thread, through the main window's menu handlers.
+	/// </summary>
+	public class MainWindowTests
+	{
+		private static T Field<T>(object owner, string name)
+		{
+			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
+		private static MenuItem Find(Menu menu, string text)
+		{
+			return menu.MenuItems.Cast<MenuItem>().Select(i => i.Text == text ? i : Find(i, text)).FirstOrDefault(i => i != null);
+		}
+
+		/// <summary>
+		/// A data table from the New Window menu.
+		/// </summary>
+		private static HistoricDataForm NewDataTable(MainForm main)
+		{
+			Find(Field<MenuItem>(main, "myNewWindowMenuItem"), "Data Table").PerformClick();
+			return (HistoricDataForm)main.ActiveWorkspace.ActiveWindow.Form;
+		}
+
+		private static string Symbol(HistoricDataForm table)
+		{
+			object symbol = Field<object>(table, "mySymbol");
+			return symbol == null ? null : symbol.ToString();
+		}
+
+		private static void ShowPage(MainForm main, Workspace page)
+		{
+			Field<Crownwood.Magic.Controls.TabControl>(main, "myWorkspaceTabs").SelectedIndex = ApplicationMain.Configuration.Workspaces.IndexOf(page);
+		}
+
+		[Fact]
+		public void NewWindowMenuOpensAWindowOnTheShownPageThatUndoCloses()
+		{
+			ProgramStartTests.RunProgram(nameof(NewWindowFromTheMenu));
+		}
+
+		private static void NewWindowFromTheMenu(MainForm main)
+		{
+			Workspace page = main.ActiveWorkspace;
+			HistoricDataForm table = NewDataTable(main);
+			Window window = page.Windows.AsArray().Single();
+			Assert.Same(table, window.Form);
+			Assert.Same(main, table.MdiParent);
+			Assert.True(table.Visible);
+
+			Dialogs.Click(main, "myUndoMenuItem_Click");
+			Assert.Empty(page.Windows.AsArray());
+			Assert.False(table.Visible);
+		}
+
+		[Fact]
+		public void NewPageBecomesTheShownPageAndItsTabShowsTheOtherAgain()
+		{
+			ProgramStartTests.RunProgram(nameof(PagesAndTabs));
+		}
+
+		private static void PagesAndTabs(MainForm main)
+		{
+			Workspace first = main.ActiveWorkspace;
+			HistoricDataForm table = NewDataTable(main);
+			// A new page is numbered one past the largest "Page-N" number.
+			first.Name = "Page-7";
+			Dialogs.Click(main, "OnMyNewWorkspaceMenuItem_Click");
+			Workspace second = main.ActiveWorkspace;
+			Assert.Equal("Page-8", second.Name);
+			Assert.Equal(new[] { first, second }, ApplicationMain.Configuration.Workspaces.AsArray());
+			Assert.True(second.Active);
+			Assert.False(first.Active);
+			Assert.False(table.Visible);
+
+			ShowPage(main, first);
+			Assert.Same(first, main.ActiveWorkspace);
+			Assert.True(first.Active);
+			Assert.False(second.Active);
+			Assert.True(table.Visible);
+		}
+
+		[Fact]
+		public void SymbolSentFromAWindowReachesTheWindowsOfItsLinkLevelOnItsPage()
+		{
+			ProgramStartTests.RunProgram(nameof(SymbolLinking));
+		}
+
+		private static void SymbolLinking(MainForm main)
+		{
+			Workspace first = main.ActiveWorkspace;
+			HistoricDataForm red = NewDataTable(main), alsoRed = NewDataTable(main), all = NewDataTable(main), blue = NewDataTable(main);
+			red.SymbolLinkLevel = alsoRed.SymbolLinkLevel = ESymbolLinkLevel.ESLLRed;
+			blue.SymbolLinkLevel = ESymbolLinkLevel.ESLLBlue;
+			Dialogs.Click(main, "OnMyNewWorkspaceMenuItem_Click");
+			HistoricDataForm otherPage = NewDataTable(main);
+			otherPage.SymbolLinkLevel = ESymbolLinkLevel.ESLLRed;
+			ShowPage(main, first);
+
+			SymbolLinksManager.Instance.PropagateLink(red, ESymbolLinkLevel.ESLLRed, "SPX");
+			Assert.Equal("SPX", Symbol(alsoRed));
+			Assert.Equal("SPX", Symbol(all));
+			Assert.Null(Symbol(blue));
+			Assert.Null(Symbol(otherPage));
+		}
+	}
+}
