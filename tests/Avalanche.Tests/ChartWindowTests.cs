@@ -1,16 +1,20 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
+using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -91,6 +95,50 @@ namespace Avalanche.Tests
 			finally
 			{
 				window.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ASavedChartReopensWithItsSymbolAggregationAndStudy()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Weekly", out last);
+			ChartWindow reloaded = null;
+			try
+			{
+				MenuItem menu = new MenuItem();
+				typeof(ChartWindow).GetMethod("FillStudiesMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { menu });
+				menu.MenuItems.Cast<MenuItem>().First(m => m.Text.StartsWith("Moving Average")).PerformClick();
+				Study study = LayerObjects(window).OfType<Study>().Single();
+				StandInFsKit.PumpUntil(() => study.GetInfoFor(last)[0].Value != "n/a");
+
+				// Saved as a workspace saves its windows, and reopened.
+				ChartsTemplate template = new ChartsTemplate();
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				template.SerializeForm(writer, writer.WriteStream, window);
+				writer.EndWrite();
+				HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+				Hashtable context = new Hashtable();
+				context[typeof(Kit)] = myKit.Kit;
+				reader.Context = new StreamingContext(StreamingContextStates.All, context);
+				reader.BeginRead(writer.ContentAsXml);
+				reloaded = (ChartWindow)template.DeserializeForm(reader, reader.ReadStream);
+				reader.EndRead();
+
+				Assert.Equal(Aggregation.Weekly, reloaded.Aggregation);
+				ChartDataSourceProxy source = LayerObjects(reloaded).OfType<ChartDataSourceLayerObject>().Single().GetImbuedIdentity();
+				Assert.Equal("IBM", source.GetName(KindOfName.ShortAsEntered));
+				source.DecrementRefCount();
+				Study reread = LayerObjects(reloaded).OfType<Study>().Single();
+				StandInFsKit.PumpUntil(() => reread.GetInfoFor(last)[0].Value != "n/a");
+				Assert.Equal(study.GetInfoFor(last)[0].Value, reread.GetInfoFor(last)[0].Value);
+			}
+			finally
+			{
+				window.Dispose();
+				if (reloaded != null)
+					reloaded.Dispose();
 			}
 		}
 	}

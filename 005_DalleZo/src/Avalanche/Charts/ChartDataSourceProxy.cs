@@ -68,25 +68,25 @@ namespace DalleZo.Avalanche.Charts
 
 		public TimeSeries GetTimeSeries()
 		{
-			myTimeSeries.IncrementRefCount();
+			(myTimeSeries ??= new TimeSeriesProxy()).IncrementRefCount();
 			return myTimeSeries;
 		}
 
 		public LiveFormatDef GetFormatDef()
 		{
-			myFormatDef.IncrementRefCount();
+			(myFormatDef ??= new LiveFormatDefPlaceholder()).IncrementRefCount();
 			return myFormatDef;
 		}
 
 		public ErgonomicName GetErgonomicName()
 		{
-			myErgonomicName.IncrementRefCount();
+			(myErgonomicName ??= new ErgonomicNamePlaceholder()).IncrementRefCount();
 			return myErgonomicName;
 		}
 
 		public TimeZoneOffset GetTimeZoneOffset()
 		{
-			myTimeZoneOffset.IncrementRefCount();
+			(myTimeZoneOffset ??= new TimeZoneOffsetPlaceholder()).IncrementRefCount();
 			return myTimeZoneOffset;
 		}
 
@@ -166,14 +166,15 @@ namespace DalleZo.Avalanche.Charts
 		}
 
 		/// <summary>
-		/// Only the inner source is serialized; the proxies handed out are rebuilt around it.
+		/// Only the inner source is serialized; the proxies handed out are made when first asked for,
+		/// so that sources finished before this one can take them, and follow the inner source.
 		/// </summary>
 		void IDeserializationCallback.OnDeserialization(object sender)
 		{
-			myTimeSeries = new TimeSeriesProxy();
-			myFormatDef = new LiveFormatDefPlaceholder();
-			myErgonomicName = new ErgonomicNamePlaceholder();
-			myTimeZoneOffset = new TimeZoneOffsetPlaceholder();
+			myTimeSeries ??= new TimeSeriesProxy();
+			myFormatDef ??= new LiveFormatDefPlaceholder();
+			myErgonomicName ??= new ErgonomicNamePlaceholder();
+			myTimeZoneOffset ??= new TimeZoneOffsetPlaceholder();
 			if (myInner != null)
 			{
 				ChartDataSource dataSource = myInner;

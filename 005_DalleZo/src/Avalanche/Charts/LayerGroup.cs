@@ -64,8 +64,8 @@ namespace DalleZo.Avalanche.Charts {
 
             // Version 1 files have no Properties block, so headers default to shown. Only versions
             // 1 and 2 are accepted.
-            using (new XmlReadBlock(reader, "LayerGroup")) {
-                int version = int.Parse(reader.GetAttribute("Version"));
+            using (XmlReadBlock groupBlock = new XmlReadBlock(reader, "LayerGroup")) {
+                int version = int.Parse(groupBlock.GetAttribute("Version"));
                 Param.Check(version == 1 || version == 2);
 
                 if (version >= 2) {
