@@ -16,7 +16,20 @@ using Assert = Xunit.Assert;
 
 namespace Avalanche.Tests
 {
-	public class CrashReportTests
+	/// <summary>
+	/// Stops the reporter's thread after these tests: it pumps window messages every half second,
+	/// and under Mono a thread that pumps beside another can take the X events that the other waits
+	/// for, so later window tests could hang.
+	/// </summary>
+	public sealed class ReporterThread : IDisposable
+	{
+		public void Dispose()
+		{
+			CrashReporter.Instance.Deinit();
+		}
+	}
+
+	public class CrashReportTests : IClassFixture<ReporterThread>
 	{
 		/// <summary>
 		/// The report server on 127.0.0.1, reached as the web proxy of the report address, so no
@@ -114,12 +127,26 @@ namespace Avalanche.Tests
 		{
 			Task<bool> report = Task.Run(() => CrashReporter.Instance.Report(failure));
 			CrashReportDialog dialog = WaitForDialog<CrashReportDialog>();
-			dialog.Invoke((MethodInvoker)delegate
+			// The answer is given again while the dialog is up: under Mono an answer that comes
+			// while the window is still being shown can be missed.
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!report.Wait(TimeSpan.FromMilliseconds(200)))
 			{
-				dialog.chkSendReport.Checked = send;
-				dialog.DialogResult = button;
-			});
-			Assert.True(report.Wait(TimeSpan.FromSeconds(30)), "the report did not finish");
+				Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "the report did not finish");
+				try
+				{
+					if (dialog.Visible)
+						dialog.BeginInvoke((MethodInvoker)delegate
+						{
+							dialog.chkSendReport.Checked = send;
+							dialog.DialogResult = button;
+						});
+				}
+				catch (InvalidOperationException)
+				{
+					// the dialog closed meanwhile
+				}
+			}
 			return report.Result;
 		}
 
@@ -158,10 +185,7 @@ namespace Avalanche.Tests
 					{
 						ProblemReportDialog dialog = System.Windows.Forms.Application.OpenForms.OfType<ProblemReportDialog>().FirstOrDefault(f => f.Visible);
 						if (dialog != null)
-						{
-							user.Stop();
 							dialog.DialogResult = DialogResult.Yes;
-						}
 					};
 					user.Start();
 					CrashReporter.Instance.ProblemReport(Thrown(new IOException("disk full")));

@@ -49,20 +49,22 @@ namespace Avalanche.Tests
 			template.InitialUrlOverride = "http://127.0.0.1:1/start";
 			using (WebBrowserForm form = (WebBrowserForm)template.NewForm(null))
 			{
-				// The user types the home page into the home page dialog and confirms.
+				// The user types the home page into the home page dialog and confirms, again while
+				// the dialog is up, as under Mono a click while it is still being shown can be missed.
 				Timer user = new Timer();
 				user.Interval = 50;
 				user.Tick += delegate
 				{
 					if (form.HomePageDlg != null && form.HomePageDlg.Visible)
 					{
-						user.Stop();
 						form.HomePageDlg.Controls.OfType<TextBox>().Single().Text = "http://127.0.0.1:1/start";
 						form.HomePageDlg.AcceptButton.PerformClick();
 					}
 				};
+				System.Windows.Forms.Application.DoEvents();
 				user.Start();
 				form.DoSetHomePage();
+				user.Dispose();
 				Assert.Equal("http://127.0.0.1:1/start", WebBrowserTemplate.HomeURL);
 
 				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
