@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -115,6 +116,54 @@ namespace Avalanche.Tests
 			Assert.Equal("SPX", Symbol(all));
 			Assert.Null(Symbol(blue));
 			Assert.Null(Symbol(otherPage));
+		}
+
+		[Fact]
+		public void WorkspaceSavedToAFileOpensAgainWithItsPagesAndWindows()
+		{
+			ProgramStartTests.RunProgram(nameof(SaveAndOpen));
+		}
+
+		/// <summary>
+		/// Each page with its windows: template, symbol and window state.
+		/// </summary>
+		private static string Layout()
+		{
+			return string.Join(" | ", ApplicationMain.Configuration.Workspaces.AsArray().Select(page => page.Name + ": " +
+				string.Join(", ", page.Windows.AsArray().Select(w => w.TemplateMoniker + " " + Symbol((HistoricDataForm)w.Form) + " " + w.WindowState))));
+		}
+
+		private static void SaveAndOpen(MainForm main)
+		{
+			new HistoricDataForm.OnSetSymbolAndAggregation("IBM", "Daily").Do(NewDataTable(main));
+			Dialogs.Click(main, "OnMyNewWorkspaceMenuItem_Click");
+			NewDataTable(main);
+			// The window's maximize button.
+			NewDataTable(main).WindowState = FormWindowState.Maximized;
+			string saved = Layout();
+			Assert.Contains("IBM", saved);
+			Assert.Contains("Maximized", saved);
+
+			string file = Path.Combine(Path.GetTempPath(), "avalanche-" + Guid.NewGuid().ToString("N") + ".fsw");
+			try
+			{
+				ApplicationMain.FileName = file;
+				Assert.True(ApplicationMain.SaveConfiguration());
+				Assert.False(ApplicationMain.Modified);
+
+				Assert.True(ApplicationMain.ReloadConfigurationNoSavePrevious(file));
+				MainForm opened = ApplicationMain.MainForms.Cast<MainForm>().Single();
+				Assert.NotSame(main, opened);
+				Assert.Equal(1, opened.ActiveWorkspaceIndex);
+				// Reopened windows sleep until their page is shown.
+				foreach (Workspace page in ApplicationMain.Configuration.Workspaces.AsArray())
+					ShowPage(opened, page);
+				Assert.Equal(saved, Layout());
+			}
+			finally
+			{
+				File.Delete(file);
+			}
 		}
 	}
 }
