@@ -11,6 +11,9 @@ namespace DalleZo.Utility.CrashReporting
 	{
 		private Label myMessageLabel;
 		private ProgressBar myProgressBar;
+		private readonly object myLock = new object();
+		private bool myShown;
+		private bool mySubmitted;
 
 		public CrashReportProgressDialog()
 		{
@@ -18,14 +21,39 @@ namespace DalleZo.Utility.CrashReporting
 		}
 
 		/// <summary>
-		/// Closes the dialog once the report has been sent, or failed to be.
+		/// Closes the dialog once the report has been sent, or failed to be. A send that ends
+		/// before the dialog is up closes it as soon as it shows.
 		/// </summary>
 		public void SubmitClose()
 		{
-			if (InvokeRequired)
+			lock (myLock)
 			{
-				BeginInvoke(new MethodInvoker(SubmitClose));
-				return;
+				mySubmitted = true;
+				if (!myShown)
+					return;
+			}
+			BeginInvoke(new MethodInvoker(CloseSubmitted));
+		}
+
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			lock (myLock)
+			{
+				myShown = Visible;
+				if (!myShown || !mySubmitted)
+					return;
+			}
+			BeginInvoke(new MethodInvoker(CloseSubmitted));
+		}
+
+		private void CloseSubmitted()
+		{
+			lock (myLock)
+			{
+				if (!myShown || !mySubmitted)
+					return;
+				mySubmitted = false;
 			}
 			DialogResult = DialogResult.OK;
 			Close();

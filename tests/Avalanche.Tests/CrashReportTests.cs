@@ -202,6 +202,16 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ASendThatEndsBeforeTheProgressDialogShowsStillClosesIt()
+		{
+			using (CrashReportProgressDialog progress = new CrashReportProgressDialog())
+			{
+				progress.SubmitClose();
+				Assert.Equal(DialogResult.OK, progress.ShowDialog());
+			}
+		}
+
+		[Fact]
 		public void ExitEndsTheProgramAndAnUntickedReportIsNotSent()
 		{
 			using (ReportServer server = new ReportServer())
