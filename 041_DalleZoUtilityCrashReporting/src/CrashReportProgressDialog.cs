@@ -11,13 +11,14 @@ namespace DalleZo.Utility.CrashReporting
 	{
 		private Label myMessageLabel;
 		private ProgressBar myProgressBar;
-		private readonly object myLock = new object();
-		private bool myShown;
-		private bool mySubmitted;
+		private Timer mySubmitTimer = new Timer();
+		private volatile bool mySubmitted;
 
 		public CrashReportProgressDialog()
 		{
 			InitializeComponent();
+			mySubmitTimer.Interval = 100;
+			mySubmitTimer.Tick += new EventHandler(OnSubmitTimer);
 		}
 
 		/// <summary>
@@ -26,35 +27,23 @@ namespace DalleZo.Utility.CrashReporting
 		/// </summary>
 		public void SubmitClose()
 		{
-			lock (myLock)
-			{
-				mySubmitted = true;
-				if (!myShown)
-					return;
-			}
-			BeginInvoke(new MethodInvoker(CloseSubmitted));
+			mySubmitted = true;
 		}
 
+		/// <summary>
+		/// While the dialog is up, its own thread looks for the end of the send.
+		/// </summary>
 		protected override void OnVisibleChanged(EventArgs e)
 		{
 			base.OnVisibleChanged(e);
-			lock (myLock)
-			{
-				myShown = Visible;
-				if (!myShown || !mySubmitted)
-					return;
-			}
-			BeginInvoke(new MethodInvoker(CloseSubmitted));
+			mySubmitTimer.Enabled = Visible;
 		}
 
-		private void CloseSubmitted()
+		private void OnSubmitTimer(object sender, EventArgs e)
 		{
-			lock (myLock)
-			{
-				if (!myShown || !mySubmitted)
-					return;
-				mySubmitted = false;
-			}
+			if (!mySubmitted)
+				return;
+			mySubmitted = false;
 			DialogResult = DialogResult.OK;
 			Close();
 		}
