@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -174,17 +173,6 @@ namespace Avalanche.Tests
 			}
 		}
 
-		private static void PumpUntil(Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-			{
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			Assert.True(condition(), "timed out");
-		}
-
 		/// <summary>
 		/// The headlines the active page of the window lists, from the top.
 		/// </summary>
@@ -205,7 +193,7 @@ namespace Avalanche.Tests
 			AvalancheFormFactory.Instance = (AvalancheFormFactory)Activator.CreateInstance(
 				typeof(ApplicationMain).GetNestedType("PlugInFormFactory", BindingFlags.NonPublic), true);
 			QuantumKit kit = new QuantumKit("127.0.0.1", server.Port, "user", "secret");
-			PumpUntil(() => kit.IsConnected());
+			StandInFsKit.PumpUntil(() => kit.IsConnected());
 			return kit;
 		}
 
@@ -226,7 +214,7 @@ namespace Avalanche.Tests
 			using (QuantumKit kit = Connect(server))
 			using (NewsWindow window = Open(kit))
 			{
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 				Assert.Equal(new[] { "Soy steady", "Wheat exports fall", "Corn crop rises" }, Headlines(window));
 			}
 		}
@@ -243,15 +231,15 @@ namespace Avalanche.Tests
 			using (QuantumKit kit = Connect(server))
 			using (NewsWindow window = Open(kit))
 			{
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 				Proxy<ToolbarTextComboBoxProxy>(window, NewsTemplate.NEWS_SERVICE_COMBO_BOX).SelectedItem = "PGB";
 				Proxy<ToolbarTextBoxProxy>(window, NewsTemplate.STORY_NUMBER_TEXT_BOX).Text = "12";
 				Proxy<ToolbarButtonProxy>(window, NewsTemplate.STORY_NUMBER_GO_BUTTON).OnClick(null, EventArgs.Empty);
-				PumpUntil(() => Headlines(window).Length == 1);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 1);
 				Assert.Equal("Wheat exports fall", Headlines(window)[0]);
 
 				UndoBuffer.Get.Undo();
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 			}
 		}
 
@@ -262,11 +250,11 @@ namespace Avalanche.Tests
 			using (QuantumKit kit = Connect(server))
 			using (NewsWindow window = Open(kit))
 			{
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 				ToolbarTextComboBoxProxy keyword = Proxy<ToolbarTextComboBoxProxy>(window, NewsTemplate.KEYWORD_COMBO_BOX);
 				keyword.Text = "corn";
 				keyword.OnEnterKeyPressed(null, EventArgs.Empty);
-				PumpUntil(() => Headlines(window).Length == 1);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 1);
 				Assert.Equal("Corn crop rises", Headlines(window)[0]);
 				Assert.Equal("CORN", keyword.Text);
 				Assert.Contains("corn", NewsTemplate.Instance.KeywordHistory.CompleteHistory);
@@ -274,7 +262,7 @@ namespace Avalanche.Tests
 				ToolbarComboTreeProxy category = Proxy<ToolbarComboTreeProxy>(window, NewsTemplate.CATEGORY_COMBO_BOX);
 				category.Text = "Oilseeds";
 				category.OnEnterKeyPressed(null, EventArgs.Empty);
-				PumpUntil(() => Headlines(window).Length == 1 && Headlines(window)[0] == "Soy steady");
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 1 && Headlines(window)[0] == "Soy steady");
 			}
 		}
 
@@ -295,13 +283,13 @@ namespace Avalanche.Tests
 				TabsMenuItem(window, "&New Tab").PerformClick();
 				Assert.Equal(new[] { "News", "News 1" }, window.Pages.Select(p => p.Name));
 				Assert.Equal(1, window.ActiveTab);
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 
 				TabsMenuItem(window, "&Delete Tab").PerformClick();
 				Assert.Equal(new[] { "News" }, window.Pages.Select(p => p.Name));
 				UndoBuffer.Get.Undo();
 				Assert.Equal(new[] { "News", "News 1" }, window.Pages.Select(p => p.Name));
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 
 				UndoBuffer.Get.Undo();
 				Assert.Equal(new[] { "News" }, window.Pages.Select(p => p.Name));
@@ -317,10 +305,10 @@ namespace Avalanche.Tests
 			using (QuantumKit kit = Connect(server))
 			using (NewsWindow window = Open(kit))
 			{
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 				Proxy<ToolbarTextComboBoxProxy>(window, NewsTemplate.KEYWORD_COMBO_BOX).Text = "soy";
 				Proxy<ToolbarButtonProxy>(window, NewsTemplate.KEYWORD_GO_BUTTON).OnClick(null, EventArgs.Empty);
-				PumpUntil(() => Headlines(window).Length == 1);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 1);
 				TabsMenuItem(window, "&New Tab").PerformClick();
 
 				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
@@ -337,9 +325,9 @@ namespace Avalanche.Tests
 					reader.EndRead();
 					Assert.Equal(new[] { "News", "News 1" }, reloaded.Pages.Select(p => p.Name));
 					Assert.Equal(1, reloaded.ActiveTab);
-					PumpUntil(() => Headlines(reloaded).Length == 3);
+					StandInFsKit.PumpUntil(() => Headlines(reloaded).Length == 3);
 					reloaded.ActiveTab = 0;
-					PumpUntil(() => Headlines(reloaded).Length == 1);
+					StandInFsKit.PumpUntil(() => Headlines(reloaded).Length == 1);
 					Assert.Equal("Soy steady", Headlines(reloaded)[0]);
 				}
 			}
@@ -357,7 +345,7 @@ namespace Avalanche.Tests
 			using (QuantumKit kit = Connect(server))
 			using (NewsWindow window = Open(kit))
 			{
-				PumpUntil(() => Headlines(window).Length == 3);
+				StandInFsKit.PumpUntil(() => Headlines(window).Length == 3);
 				using (SearchByStoryNumberDialog dialog = new SearchByStoryNumberDialog(window, kit.GetNewsServerInfo(), kit))
 				{
 					dialog.Show();
@@ -365,7 +353,7 @@ namespace Avalanche.Tests
 					// Services in any case, numbers split by spaces, groups by commas.
 					Find<TextBox>(dialog, "myMultipleTextBox").Text = "pga 13  11, PGB 12,";
 					Find<Button>(dialog, "mySearchButton").PerformClick();
-					PumpUntil(() => server.Searched("PGA#13,PGA#11,PGB#12"));
+					StandInFsKit.PumpUntil(() => server.Searched("PGA#13,PGA#11,PGB#12"));
 					Assert.Equal(DialogResult.OK, dialog.DialogResult);
 
 					// An unknown service or a service without a number is shown and nothing is
@@ -388,7 +376,7 @@ namespace Avalanche.Tests
 					user.Stop();
 					Find<TextBox>(dialog, "myMultipleTextBox").Text = "PGB 12";
 					Find<Button>(dialog, "mySearchButton").PerformClick();
-					PumpUntil(() => Headlines(window).Length == 1);
+					StandInFsKit.PumpUntil(() => Headlines(window).Length == 1);
 					Assert.False(server.Searched("PGA#11"));
 				}
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -164,17 +163,6 @@ namespace Avalanche.Tests
 			return body.ToArray();
 		}
 
-		private static void PumpUntil(Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(20))
-			{
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			Assert.True(condition(), "timed out");
-		}
-
 		[Fact]
 		public void BarsAreRequestedAndReadBackOverTheServerProtocol()
 		{
@@ -184,7 +172,7 @@ namespace Avalanche.Tests
 				QuantumKit kit = new QuantumKit("127.0.0.1", server.Port, "user", "secret");
 				try
 				{
-					PumpUntil(() => kit.IsConnected());
+					StandInFsKit.PumpUntil(() => kit.IsConnected());
 					Assert.Equal(EConnectionStatus.Connected, kit.ConnectionStatus);
 
 					lock (server)
@@ -194,7 +182,7 @@ namespace Avalanche.Tests
 						server.Replies.Enqueue(ErrorReply("No such symbol"));
 					}
 					TimeSeriesSnapshot bars = kit.GetTail(new SymbolName("CL"), new Aggregation(AggregationType.Daily), 2);
-					PumpUntil(() => bars.StatusCode != StatusCode.Downloading);
+					StandInFsKit.PumpUntil(() => bars.StatusCode != StatusCode.Downloading);
 
 					Assert.Equal(StatusCode.Ok, bars.StatusCode);
 					Assert.Equal(2, bars.Count);
@@ -207,7 +195,7 @@ namespace Avalanche.Tests
 					// A symbol with a reserved character is escaped in the request; an error reply
 					// fails the snapshot and leaves it empty.
 					TimeSeriesSnapshot missing = kit.GetTail(new SymbolName("A&B"), new Aggregation(AggregationType.Weekly), 5);
-					PumpUntil(() => missing.StatusCode != StatusCode.Downloading);
+					StandInFsKit.PumpUntil(() => missing.StatusCode != StatusCode.Downloading);
 					Assert.Equal(StatusCode.Error, missing.StatusCode);
 					Assert.Equal(0, missing.Count);
 
