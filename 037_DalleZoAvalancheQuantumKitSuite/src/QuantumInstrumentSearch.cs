@@ -291,7 +291,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 
                 hits[i] = new QuantumSearchedOptionInstrument(info[0],  instrumentType, 
-                  put, month, strikePrice, year, underLyingSymbol);
+                  put, month, year, strikePrice, underLyingSymbol);
               }
 
           }

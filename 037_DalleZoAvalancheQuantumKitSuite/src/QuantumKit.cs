@@ -922,7 +922,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveSymbolSearch GetSymbolSearchFor(char searchType, string query, bool hideSessions)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumSymbolSearch(searchType, query);
+			return new QuantumSymbolSearch(this, myRouteMap, searchType, query);
 		}
 
 		public string[] GetAdditionalSearchDesignators()
@@ -940,13 +940,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveInstrumentSearch GetInstrumentSearchFor(string query)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumInstrumentSearch();
+			return new QuantumInstrumentSearch(this, myRouteMap, query);
 		}
 
 		public LiveFuturesSearch GetFuturesSearchFor(string root)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumFuturesSearch(root);
+			return new QuantumFuturesSearch(this, myRouteMap, root);
 		}
 
 		#region Helper classes for the above.
@@ -1111,7 +1111,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveOptionChainSearch GetOptionChainSearchFor(string query)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumOptionChainSearch();
+			return new QuantumOptionChainSearch(this, myRouteMap, query);
 		}
 
 		class DummyQuantumOptionChainSearch: RefCountedStatusSource, LiveOptionChainSearch

@@ -177,7 +177,7 @@ namespace StandInServers
 		/// <summary>
 		/// (..., "fs ROOT or SYMBOL", "ErgonomicSymbol Quid UnderlyerQuid"): for each instrument of
 		/// that root or name (and the underlyers of its options) the asked attributes. A quid is
-		/// "ID TYPE ROOT", for an option followed by 'P' or 'C', the strike, month and year.
+		/// "ID TYPE ROOT", for an option followed by 'P' or 'C', the whole-number strike, month and year.
 		/// </summary>
 		private object QueryFlash(object[] p)
 		{
@@ -202,7 +202,10 @@ namespace StandInServers
 				case "Quid":
 					string quid = SymbolQuid(s) + " " + s.Type + " " + s.Root.Name;
 					if (s.PutOrCall.Length > 0)
-						quid += " '" + s.PutOrCall + "' " + (s.Strike / (int)Math.Pow(10, s.Decimals)) + " " + s.Expiration.Month + " " + s.Expiration.Year;
+					{
+						int exponent;
+						quid += " '" + s.PutOrCall + "' " + s.RawStrike(out exponent) + " " + s.Expiration.Month + " " + s.Expiration.Year;
+					}
 					return quid;
 				case "UnderlyerQuid":
 					MarketData.Symbol underlyer = myData.Find(s.Underlyer);
@@ -213,7 +216,8 @@ namespace StandInServers
 		}
 
 		/// <summary>
-		/// (..., "fs UNDERLYER or ROOT"): the options on that underlyer, or of that root.
+		/// (..., "fs UNDERLYER or ROOT"): the options on that underlyer, or of that root. An item's
+		/// quid is "ID.TYPE.ROOT.C (or P).YEAR.MONTH" of its expiration.
 		/// </summary>
 		private string[] QueryOptionChain(object[] p)
 		{
@@ -234,7 +238,7 @@ namespace StandInServers
 					w.WriteStartElement("item");
 					w.WriteAttributeString("option-symbol", o.Name);
 					w.WriteAttributeString("strike-value", (o.Strike / Math.Pow(10, o.Decimals)).ToString(CultureInfo.InvariantCulture));
-					w.WriteAttributeString("quid", SymbolQuid(o));
+					w.WriteAttributeString("quid", string.Join(".", SymbolQuid(o), o.Type, o.Root.Name, o.PutOrCall, o.Expiration.Year, o.Expiration.Month));
 					w.WriteEndElement();
 				}
 				w.WriteEndElement();

@@ -71,6 +71,18 @@ namespace StandInServers
 			public readonly List<Bar> Days = new List<Bar>();
 			public readonly List<Bar> Minutes = new List<Bar>();
 
+			/// <summary>
+			/// The strike as a whole number and the power of ten it counts: 60.00 gives 60 and 0,
+			/// 60.50 gives 605 and -1.
+			/// </summary>
+			public int RawStrike(out int exponent)
+			{
+				int strike = Strike;
+				for (exponent = -Decimals; exponent < 0 && strike % 10 == 0; exponent++)
+					strike /= 10;
+				return strike;
+			}
+
 			public bool IsExpiredAt(DateTime utc)
 			{
 				return Expiration != DateTime.MinValue && utc.Date > Expiration;
