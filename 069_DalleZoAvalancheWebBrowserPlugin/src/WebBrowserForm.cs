@@ -296,7 +296,8 @@ namespace DalleZo.Avalanche.WebBrowserPlugin
 
         public void DoFavorites()
         {
-            myWebBrowser.AddFavorite(myWebBrowser.Url.ToString(), Caption);
+            // Mono's browser has no engine and so no Url: there the address shown is saved.
+            myWebBrowser.AddFavorite(myWebBrowser.Url != null ? myWebBrowser.Url.ToString() : myToolBarEx.edtURL.Text, Caption);
         }
 
 
@@ -494,6 +495,21 @@ namespace DalleZo.Avalanche.WebBrowserPlugin
             }
         }
 
+        /// <summary>
+        /// The user's Favorites folder. Mono gives none: there it is the Favorites folder of the
+        /// application data, where the browser's Add to Favorites saves, made when missing.
+        /// </summary>
+        private static string FavoritesFolder
+        {
+            get
+            {
+                string path = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+                if (path == "")
+                    path = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Favorites")).FullName;
+                return path;
+            }
+        }
+
         public void BuildFavMnu(MenuItem mnu)
         {
             MenuItem mnAdd = new MenuItem("&Add to Favorites", this.Addtofav_click);
@@ -502,7 +518,7 @@ namespace DalleZo.Avalanche.WebBrowserPlugin
             MenuItem mnSetHomePage = new MenuItem("&Set Home Page", this.SetHomePage_click);
             MenuItem mnSep = new MenuItem("-");
 
-            string path = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+            string path = FavoritesFolder;
             MenuItem.MenuItemCollection mnuCol = mnu.MenuItems; ;
             mnuCol.Add(mnAdd);
             mnuCol.Add(mnOrg);
@@ -617,7 +633,7 @@ namespace DalleZo.Avalanche.WebBrowserPlugin
         {
             MenuItem itm = (MenuItem)sender;
             MenuItem pt = itm.Parent as MenuItem;
-            string fullpath = Environment.GetFolderPath(Environment.SpecialFolder.Favorites) + "\\";
+            string fullpath = FavoritesFolder + "\\";
             string tmpath = "";
 
             if (!itm.IsParent)
@@ -647,7 +663,7 @@ namespace DalleZo.Avalanche.WebBrowserPlugin
             // Contents are rebuilt on every popup, which drops the stub item added when the folder
             // entry was created.
             mnu.MenuItems.Clear();
-            string fullpath = Environment.GetFolderPath(Environment.SpecialFolder.Favorites) + "\\";
+            string fullpath = FavoritesFolder + "\\";
             MenuItem pt = mnu.Parent as MenuItem;
             string tmpath = "";
             // Builds the same parent-derived path as the click handler, so this submenu lists the

@@ -102,5 +102,45 @@ namespace Avalanche.Tests
 				Assert.Equal(1, provider.Connections);
 			}
 		}
+
+		/// <summary>
+		/// The program run for DDE alone, as its start shows the server window, in an application
+		/// domain of its own (closing the window ends the application's message loop).
+		/// </summary>
+		public class DdeAlone : MarshalByRefObject
+		{
+			public bool Run()
+			{
+				DDEform.CreateInstance("FSDDE", "Quote");
+				DDEform.Instance.DDEStart();
+				DDEform.Instance.AutoStop = true;
+				DDEform.Instance.Show();
+				// The user closes the window.
+				Timer user = new Timer();
+				user.Interval = 200;
+				user.Tick += delegate
+				{
+					user.Stop();
+					DDEform.Instance.Close();
+				};
+				user.Start();
+				System.Windows.Forms.Application.Run();
+				return DDEform.Instance.IsDisposed;
+			}
+		}
+
+		[Fact]
+		public void ClosingTheServerWindowOfTheDdeAloneProgramEndsIt()
+		{
+			AppDomain domain = AppDomain.CreateDomain("dde", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			try
+			{
+				Assert.True(((DdeAlone)domain.CreateInstanceAndUnwrap(typeof(DdeAlone).Assembly.FullName, typeof(DdeAlone).FullName)).Run());
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
 	}
 }

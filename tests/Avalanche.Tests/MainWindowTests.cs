@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -164,6 +165,67 @@ namespace Avalanche.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void ASecondStartHandsItsWorkspaceToTheRunningProgramAndEnds()
+		{
+			ProgramStartTests.RunProgram(nameof(SecondStart));
+		}
+
+		/// <summary>
+		/// The program started again, in a process of its own, with the running one's port and the
+		/// absolute path of another workspace file: it hands the file over and ends, and the running
+		/// program asks and opens it.
+		/// </summary>
+		private static void SecondStart(MainForm main)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "avalanche-" + Guid.NewGuid().ToString("N") + ".fsw");
+			string other = Path.Combine(Path.GetTempPath(), "avalanche-" + Guid.NewGuid().ToString("N") + ".fsw");
+			try
+			{
+				ApplicationMain.FileName = file;
+				Assert.True(ApplicationMain.SaveConfiguration());
+				File.Copy(file, other);
+				int port = ((AvalancheAppArguments)typeof(ApplicationMain).GetField("FirstAppArguments", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).forceUsingPort;
+				using (Process second = Process.Start(new ProcessStartInfo("mono", "\"" + typeof(ApplicationMain).Assembly.Location + "\" /PORT " + port + " " + other) { UseShellExecute = false }))
+				{
+					bool ended = second.WaitForExit(20000);
+					if (!ended)
+						second.Kill();
+					Assert.True(ended, "the second start did not end");
+					Assert.Equal(0, second.ExitCode);
+				}
+				Dialogs.Answering(() =>
+				{
+					Stopwatch watch = Stopwatch.StartNew();
+					while (ApplicationMain.FileName != other && watch.Elapsed < TimeSpan.FromSeconds(20))
+						System.Windows.Forms.Application.DoEvents();
+				}, dialog => dialog.DialogResult = DialogResult.Yes);
+				Assert.Equal(other, ApplicationMain.FileName);
+			}
+			finally
+			{
+				File.Delete(file);
+				File.Delete(other);
+			}
+		}
+
+		[Fact]
+		public void SystemInformationWithoutAProgramFilesFolderEndsInItsErrorMessage()
+		{
+			ProgramStartTests.RunProgram(nameof(SystemInformation));
+		}
+
+		private static void SystemInformation(MainForm main)
+		{
+			string shown = null;
+			Dialogs.Answering(() => Dialogs.Click(main, "mySystemInformationMenuItem_Click"), dialog =>
+			{
+				shown = (string)dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+				dialog.Close();
+			});
+			Assert.StartsWith("Error starting ", shown);
 		}
 	}
 }

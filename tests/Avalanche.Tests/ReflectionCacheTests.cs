@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Reflection;
+using AvalancheUI;
 using DalleZo.Utility.ReflectionCache;
 using Xunit;
 
@@ -48,6 +51,52 @@ namespace Avalanche.Tests
 				Assert.Equal(typeof(ReflectionCacheTests), items[0].CreateType());
 				Assert.Equal("Length", ((RCMemberInfo)items[1]).MemberName);
 				Assert.Equal(typeof(string), items[1].CreateType());
+			}
+			finally
+			{
+				if (saved != null)
+					File.WriteAllText(manifest, saved);
+				else
+					File.Delete(manifest);
+			}
+		}
+
+		/// <summary>
+		/// The program's entry point with /RMGEN, in an application domain of its own, so that the
+		/// program's singletons are made there; a message box it shows is closed.
+		/// </summary>
+		public class Rmgen : MarshalByRefObject
+		{
+			public int Run()
+			{
+				// The scan of the assemblies beside the executable (the test host) is given the
+				// program's assembly.
+				typeof(ReflectionCache).GetField("myLocalAssemblies", BindingFlags.NonPublic | BindingFlags.Instance)
+					.SetValue(ReflectionCache.Instance, new[] { typeof(AvalancheApp).Assembly });
+				int result = 1;
+				Dialogs.Answering(() => result = AvalancheApp.Main(new[] { "/RMGEN" }), dialog => dialog.Close());
+				return result;
+			}
+		}
+
+		[Fact]
+		public void RmgenWritesTheManifestOfTheProgramWithoutItsPortInTheRegistry()
+		{
+			string manifest = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "ReflectionManifest.xml");
+			string saved = File.Exists(manifest) ? File.ReadAllText(manifest) : null;
+			try
+			{
+				File.Delete(manifest);
+				AppDomain domain = AppDomain.CreateDomain("rmgen", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+				try
+				{
+					Assert.Equal(0, ((Rmgen)domain.CreateInstanceAndUnwrap(typeof(Rmgen).Assembly.FullName, typeof(Rmgen).FullName)).Run());
+				}
+				finally
+				{
+					AppDomain.Unload(domain);
+				}
+				Assert.Contains("CreateKit_Quantum", File.ReadAllText(manifest));
 			}
 			finally
 			{

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DalleZo.Avalanche.WebBrowserPlugin;
 using DalleZo.Utility.Serialization;
@@ -19,6 +21,11 @@ namespace Avalanche.Tests
 		private static ToolbarButtonProxy Button(WebBrowserForm form, string name)
 		{
 			return form.GetToolbarItemProxies().OfType<ToolbarButtonProxy>().Single(b => b.Name == name);
+		}
+
+		private static void Open(MenuItem menu)
+		{
+			typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(menu, new object[] { EventArgs.Empty });
 		}
 
 		[Fact]
@@ -107,6 +114,41 @@ namespace Avalanche.Tests
 					Assert.Same(template, reloaded.Template);
 				}
 				reader.EndRead();
+			}
+		}
+
+		[Fact]
+		public void AnAddressAddedToFavoritesIsListedInTheMenuAndOpenedFromIt()
+		{
+			// Mono gives no Favorites folder: the one of the application data is used.
+			string savedAppData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			string appData = Path.Combine(Path.GetTempPath(), "avalanche-favorites-" + Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+			try
+			{
+				using (WebBrowserForm form = (WebBrowserForm)new WebBrowserTemplate().NewForm(null))
+				{
+					MenuItem favorites = form.TopLevelMenuItems.Single();
+					Open(favorites);
+					Assert.Equal(new[] { "&Add to Favorites", "&Organize Favorites", "&Home Page", "&Set Home Page", "-" }, favorites.MenuItems.Cast<MenuItem>().Select(i => i.Text));
+
+					Address(form).Text = "http://127.0.0.1:1/quotes";
+					Address(form).OnEnterKeyPressed(null, EventArgs.Empty);
+					favorites.MenuItems[0].PerformClick();
+					Open(favorites);
+					MenuItem saved = favorites.MenuItems.Cast<MenuItem>().Last();
+					Assert.Equal("Browser", saved.Text);
+
+					Address(form).Text = "http://127.0.0.1:1/other";
+					saved.PerformClick();
+					Assert.Equal("http://127.0.0.1:1/quotes", Address(form).Text);
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", savedAppData);
+				if (Directory.Exists(appData))
+					Directory.Delete(appData, true);
 			}
 		}
 	}

@@ -2293,8 +2293,9 @@ namespace AvalancheUI {
                     else
                     {
                         // A disabled main window means a modal dialog is open. In that case the
-                        // request is dropped.
-                        bool isEnabled = IsWindowEnabled(ApplicationMain.ourMainForms[0].Handle);
+                        // request is dropped. Off Windows (no user32) the form's Enabled tells it.
+                        bool isEnabled = Environment.OSVersion.Platform == PlatformID.Win32NT ?
+                            IsWindowEnabled(ApplicationMain.ourMainForms[0].Handle) : ApplicationMain.ourMainForms[0].Enabled;
                         if (isEnabled)
                         {
                             // A different workspace asks before replacing the open one. The same

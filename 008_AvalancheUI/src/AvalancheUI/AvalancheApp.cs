@@ -78,10 +78,11 @@ namespace AvalancheUI
                     string param = item.ToUpper(CultureInfo.InvariantCulture);
 
                     // The first argument not starting with '/' and containing ".FSW" becomes the
-                    // workspace path, unless a switch value is awaited. An empty or all-blank
-                    // argument throws here because [0] reads past the end.
+                    // workspace path, unless a switch value is awaited. Where '/' separates folders
+                    // (off Windows) an absolute path starts with it and is taken too. An empty or
+                    // all-blank argument throws here because [0] reads past the end.
                     if (!nextArgIsRecordedActionsFileName && !nextArgIsPortNumber &&
-                        param.TrimStart(null)[0] != '/' && param.LastIndexOf(".FSW") != -1)
+                        (param.TrimStart(null)[0] != '/' || Path.DirectorySeparatorChar == '/') && param.LastIndexOf(".FSW") != -1)
                     {
                         this.userSuppliedCLWorkspace = item.Trim(' ', '"');
                         try
@@ -293,7 +294,7 @@ namespace AvalancheUI
                 string param = item.ToUpper(CultureInfo.InvariantCulture);
 
                 if (!nextArgIsRecordedActionsFileName && !nextArgIsPortNumber &&
-                    param.TrimStart(null)[0] != '/' && param.LastIndexOf(".FSW") != -1)
+                    (param.TrimStart(null)[0] != '/' || Path.DirectorySeparatorChar == '/') && param.LastIndexOf(".FSW") != -1)
                 {
                     userSuppliedCLWorkspace = item.Trim(' ', '"');
                     try
@@ -514,9 +515,9 @@ namespace AvalancheUI
                     // forced port
                     port = parsedArgs.forceUsingPort;
                 }
-                else
+                else if (!parsedArgs.switchedGenerateReflectionManifest)
                 {
-                    // user-bound port
+                    // user-bound port, which /RMGEN does not need (a machine may have no key)
                     try
                     {
                         port = GetUserPort();
@@ -560,7 +561,7 @@ namespace AvalancheUI
 
                 // Only the first instance builds the UI. Later ones pass their request to it over
                 // the user's port and return 0.
-                SingleProgramInstance singleInstance = new SingleProgramInstance("BC32988E-EDFD-4be8-94C7-FF45D79D43CD");
+                SingleProgramInstance singleInstance = new SingleProgramInstance("BC32988E-EDFD-4be8-94C7-FF45D79D43CD", port);
                 using (singleInstance)
                 {
                     if (singleInstance.IsSingleInstance)

@@ -48,12 +48,13 @@ namespace AvalancheUI
 
         private void DisplaySystemInformation()
         {
-            // The msinfo32 path is built under Program Files. Any failure to start it is shown to
-            // the user together with the attempted path.
-            System.IO.DirectoryInfo common = new System.IO.DirectoryInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles));
-            string exeName = System.IO.Path.Combine(common.FullName, @"Common Files\Microsoft Shared\Msinfo\msinfo32.exe");
+            // The msinfo32 path is built under Program Files, which Mono leaves empty. Any failure
+            // to build the path or start it is shown to the user together with the attempted path.
+            string exeName = @"Common Files\Microsoft Shared\Msinfo\msinfo32.exe";
             try
             {
+                System.IO.DirectoryInfo common = new System.IO.DirectoryInfo(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles));
+                exeName = System.IO.Path.Combine(common.FullName, exeName);
                 DalleZo.Windows.UsefulFunctions.ProcessStarter.RunProgramOnSameDesktopAs(this, exeName, null);
             }
             catch (System.Exception e)

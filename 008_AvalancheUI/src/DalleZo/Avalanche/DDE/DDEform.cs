@@ -18,6 +18,7 @@ namespace DalleZo.Avalanche.DDE
 		private readonly DDEDataProvider myProvider;
 		private readonly NotifyIcon myNotifyIcon;
 		private readonly Label myStatusLabel;
+		private bool myIsExiting;
 		#endregion // Fields
 
 		#region Creation
@@ -104,11 +105,14 @@ namespace DalleZo.Avalanche.DDE
 
 		/// <summary>
 		/// While other windows keep the program running the form only hides; when DDE is all that
-		/// runs, closing it stops the server and ends the program.
+		/// runs, closing it stops the server and ends the program. Mono's Application.Exit closes
+		/// this form again, which then only closes.
 		/// </summary>
 		protected override void OnClosing(CancelEventArgs e)
 		{
 			base.OnClosing(e);
+			if (myIsExiting)
+				return;
 			if (!AutoStop)
 			{
 				e.Cancel = true;
@@ -117,6 +121,7 @@ namespace DalleZo.Avalanche.DDE
 			}
 			DDEStop();
 			IconVisible = false;
+			myIsExiting = true;
 			Application.Exit();
 		}
 
