@@ -147,9 +147,9 @@ public class AlertsOptionsDialog : Form
 		}
 		else
 		{
+			cbPrinters.Enabled = false;
 			cbPrinters.Items.Add("No printers installed");
 			cbPrinters.Text = "No printers installed";
-			cbPrinters.Enabled = false;
 			btnPrinterPageSettings.Enabled = false;
 		}
 		// With the printer controls disabled, page settings are left untouched.
@@ -592,7 +592,12 @@ public class AlertsOptionsDialog : Form
 
 	private void cbPrinters_SelectedIndexChanged(object sender, EventArgs e)
 	{
-		myPrintDocument.PrinterSettings.PrinterName = cbPrinters.Text;
+		// The disabled combo holds only the "No printers installed" placeholder, which is no
+		// printer.
+		if (cbPrinters.Enabled)
+		{
+			myPrintDocument.PrinterSettings.PrinterName = cbPrinters.Text;
+		}
 	}
 
 	private void AlertsOptionsDialog_Closing(object sender, CancelEventArgs e)

@@ -236,6 +236,10 @@ namespace DalleZo.Avalanche.Alerts
 
 		private	int	MeasureTextHeight(Graphics g, string text, Font font, int width)
 		{
+			// Without Win32 (Mono on Linux) there is no GDI DrawText: TextRenderer wraps the text
+			// the same way.
+			if(Environment.OSVersion.Platform != PlatformID.Win32NT)
+				return TextRenderer.MeasureText(g, text, font, new Size(width - 6, int.MaxValue), TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding).Height;
 			IntPtr	hdc = g.GetHdc();
 			WindowsAPI.RECT	r = new WindowsAPI.RECT();
 			r.left = 2;
@@ -253,6 +257,11 @@ namespace DalleZo.Avalanche.Alerts
 
 		private	void	DrawGDIText(Graphics g, string text, Font font, Color color, Rectangle layoutRect)
 		{
+			if(Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				TextRenderer.DrawText(g, text, font, Rectangle.FromLTRB(layoutRect.Left + 2, layoutRect.Top, layoutRect.Right - 4, layoutRect.Bottom), color, TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak | TextFormatFlags.NoPadding);
+				return;
+			}
 			IntPtr	hdc = g.GetHdc();
 			WindowsAPI.RECT	r = new WindowsAPI.RECT();
 			r.left = layoutRect.Left + 2;

@@ -265,7 +265,7 @@ namespace DalleZo.Avalanche.Alerts
 			myTCPClient = new TcpClient(); 
 			try
 			{
-				myTCPClient.Connect(myServerName, 25);
+				myTCPClient.Connect(myServerName, myServerPort);
 			}
 			catch(SocketException)
 			{
@@ -533,7 +533,7 @@ namespace DalleZo.Avalanche.Alerts
 			myTCPClient = new TcpClient(); 
 			try
 			{
-				myTCPClient.Connect(myServerName, 25);
+				myTCPClient.Connect(myServerName, myServerPort);
 			}
 			catch(SocketException)
 			{

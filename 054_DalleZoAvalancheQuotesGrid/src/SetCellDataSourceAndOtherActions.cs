@@ -160,7 +160,7 @@ namespace DalleZo.Avalanche.QuotesGrid
             myPackageEmpty = myDS[row] == null;
             // The row is packaged when the action is built, so it must be constructed before
             // PerformUserAction runs.
-            myPackagedRow = UndoBuffer.Get.Serialize(myDS[row]);
+            myPackagedRow = myPackageEmpty ? null : UndoBuffer.Get.Serialize(myDS[row]);
         }
         public string GetActionName()
         {

@@ -385,7 +385,9 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		}
 
 		/// <summary>
-		/// A forced link always goes out; otherwise the click has to match the link trigger.
+		/// A forced link always goes out; otherwise the click has to match the link trigger. The
+		/// grid asks with no symbol whether its click links; the row's symbol follows from the
+		/// data source's mouse handler.
 		/// </summary>
 		private bool SendSymbolLink(string symbol, bool doubleClick, bool altPressed, bool forced)
 		{
@@ -395,7 +397,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 				|| (doubleClick && !altPressed && trigger == ESymbolLinkTrigger.DoubleClick)
 				|| (!doubleClick && !altPressed && trigger == ESymbolLinkTrigger.SingleClick))
 			{
-				SymbolLinksManager.Instance.PropagateLink(this, SymbolLinkLevel, symbol);
+				if (symbol != null)
+					SymbolLinksManager.Instance.PropagateLink(this, SymbolLinkLevel, symbol);
 				return true;
 			}
 			return false;

@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using DalleZo.Avalanche.Alerts;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -42,6 +46,75 @@ namespace Avalanche.Tests
 			once.Date = new DateTime(2010, 6, 5);
 			once.AdjustWeekdaysDate();
 			Assert.Equal(new DateTime(2010, 6, 5), once.Date);
+		}
+
+		/// <summary>
+		/// A mail server on this machine that takes one mail and keeps what it was sent.
+		/// </summary>
+		private static string ReceiveOneMail(TcpListener listener)
+		{
+			using (TcpClient client = listener.AcceptTcpClient())
+			using (StreamReader reader = new StreamReader(client.GetStream()))
+			using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+			{
+				string session = "", line;
+				bool data = false;
+				writer.WriteLine("220 sink");
+				while ((line = reader.ReadLine()) != null && line != "QUIT")
+				{
+					session += line + "\n";
+					if (data && line == ".")
+						data = false;
+					else if (data)
+						continue;
+					else if (line == "DATA")
+						data = true;
+					writer.WriteLine(data ? "354 go on" : "250 OK");
+				}
+				writer.WriteLine("221 bye");
+				return session;
+			}
+		}
+
+		[Fact]
+		public void APriceAlertThatFiresIsLoggedAndMailedToTheServerOfTheOptions()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			string mail = null;
+			// A mail that never comes ends the wait when the listener stops.
+			Thread server = new Thread(() => { try { mail = ReceiveOneMail(listener); } catch (SocketException) { } });
+			server.Start();
+			using (StandInFsKit fs = new StandInFsKit())
+			{
+				AlertsManager.Instance.Init(fs.Kit);
+				try
+				{
+					NotificationParams pars = NotificationParams.CreateDefault();
+					pars.NotifyWindow = false;
+					pars.NotifyEmail = true;
+					pars.EmailHostName = "127.0.0.1";
+					pars.EmailPort = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+					pars.EmailUser = "alerts@127.0.0.1";
+					pars.EmailAddress = "trader@127.0.0.1";
+					AlertsManager.Instance.NotificationParams = pars;
+
+					// IBM last traded at 209.29.
+					AlertPriceEntry entry = new AlertPriceEntry { Symbol = "IBM", ValueAbove = "200.00", DoubleValAbove = 200, DoubleValBelow = double.NegativeInfinity };
+					AlertsManager.Instance.AddAlertEntry(entry);
+					StandInFsKit.PumpUntil(() => mail != null);
+					Assert.Equal("Last of IBM is Above 200.00", AlertsManager.Instance.AlertsLog[0].Message);
+					Assert.False(entry.Enabled);
+					Assert.Contains("RCPT TO: trader@127.0.0.1\n", mail);
+					Assert.Contains("Subject: PriceAlert at ", mail);
+					Assert.Contains("Current Value: 209.29\n", mail);
+				}
+				finally
+				{
+					AlertsManager.Instance.Dispose();
+					listener.Stop();
+				}
+			}
 		}
 	}
 }

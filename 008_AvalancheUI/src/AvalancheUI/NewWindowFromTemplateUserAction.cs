@@ -41,14 +41,14 @@ namespace AvalancheUI
 		}
 
 		/// <summary>
-		/// A template that is gone, refuses the kit or makes no form (having told the user why, as
-		/// the weather map does before its map list arrives) creates nothing, and nothing is
-		/// recorded.
+		/// A template that is gone or makes no form (having told the user why, as the weather map
+		/// does before its map list arrives) creates nothing, and nothing is recorded. The menu
+		/// asks the template's CanCreateForm before this runs, so it is not asked again here.
 		/// </summary>
 		public UndoAction PerformUserAction()
 		{
 			FormTemplate template = PlugInManager.Instance.FindFormTemplate(myTemplateMoniker);
-			if (template == null || !template.CanCreateForm(myKit))
+			if (template == null)
 				return null;
 			AvalancheForm form = template.NewForm(myKit);
 			if (form == null)
