@@ -636,7 +636,7 @@ namespace DalleZo.Avalanche.Alerts
 
 			// News alerts connect here only when the server's field list is known. Otherwise
 			// OnNewsInfoReceived connects them later.
-			if (myNewsServerInfo.Fields != null) {	// Only if thereis a news service available
+			if (myNewsServerInfo != null && myNewsServerInfo.Fields != null) {	// Only if thereis a news service available
 				foreach (AlertEntry ent in myNewsAlerts)
 				{
 					AlertNewsEntry entry = ent as AlertNewsEntry;

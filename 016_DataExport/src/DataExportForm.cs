@@ -1148,7 +1148,8 @@ namespace DataExport
 			// markCurrentRecordModified, which checks this flag.
 			myCatchChanges = false;
 
-			cbConfiguration.SelectedItem = r.Name;
+			// The box holds display names ("Default (default)"), not the record's base name.
+			selectConfigurationInCombo(r.Name);
 			cbSymbols.Text = r.Symbols;
 			cbSymbols.UpdateLruItems();
 			chkExpiredContracts.Checked = r.ExpiredContracts;

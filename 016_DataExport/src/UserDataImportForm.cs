@@ -25,7 +25,7 @@ namespace DataExport
         /// The same file is used for the snapshot before import, the restore on cancel and the save
         /// after success.
         /// </summary>
-        private String timeTemplatesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Examplesoft Workstation Data\TimeTemplates.xml");
+        private String timeTemplatesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"DalleZo Workstation Data\TimeTemplates.xml");
 
         private bool isCancel;
 

@@ -585,7 +585,10 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       set
       {
         cbDateFormat.SelectedItem = value.DateFormat;
-        cbPriceFormat.SelectedItem = value.PriceFormat;
+        // A name not in the list, such as the default "Dec 2" (parsed as Formatted Dec), keeps the
+        // current item as on Windows; Mono would clear the selection.
+        if (cbPriceFormat.Items.Contains(value.PriceFormat))
+          cbPriceFormat.SelectedItem = value.PriceFormat;
         // Columns are set before the aggregation so that an aggregation change checks the loaded
         // columns, not the previous ones. If the aggregation is unchanged, no check runs.
         ColumnNames = value.ColumnNames;

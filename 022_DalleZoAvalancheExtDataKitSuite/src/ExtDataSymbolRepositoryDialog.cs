@@ -88,7 +88,10 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
 		private void add()
 		{
-			ExtDataSymbol sym = runEditor(new ExtDataSymbol());
+			// A new symbol starts with an empty link, which the editor shows as no file yet.
+			ExtDataSymbol blank = new ExtDataSymbol();
+			blank.Link = new ExtDataLink();
+			ExtDataSymbol sym = runEditor(blank);
 			if (sym != null)
 			{
 				myRepository.Add(sym);

@@ -57,7 +57,7 @@ namespace Avalanche.Tests
 				ReflectionCache.Instance.GetRCItems(new KitCreatorScan());
 				KitFactory factory = new KitFactory();
 				Assert.False(factory.IsError, factory.ErrorMessage);
-				Assert.Equal(new string[] { "FS", "XD", "MK" }, factory.DefinedKitIDs);
+				Assert.Equal(new string[] { "FS", "ES", "XD", "MK" }, factory.DefinedKitIDs);
 				Assert.Equal("FS", factory.DefaultKitId);
 
 				// EnablementsParameters.xml: the sign-in goes to the entitlement server it names.

@@ -1,6 +1,13 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using AvalancheUI;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.TimeSeriesSuite;
+using DataExport;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -33,6 +40,62 @@ namespace Avalanche.Tests
 			Assert.True(copy.IsEqual(template));
 			copy.Entries.RemoveAt(1);
 			Assert.False(copy.IsEqual(template));
+		}
+
+		[Fact]
+		public void ImportedTimeTemplatesAreReadAtTheNextStart()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "TimeTemplateTests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			// The user's data folder, as start-up makes it.
+			string userFile = AvalancheApp.GetApplicationDataFile("TimeTemplates.xml").FullName;
+			string before = File.Exists(userFile) ? File.ReadAllText(userFile) : null;
+			string empty = Path.Combine(folder, "empty.xml");
+			File.WriteAllText(empty, "<TimeTemplates/>");
+			// The user's success message is answered as it comes up.
+			Timer user = new Timer();
+			user.Interval = 50;
+			user.Tick += delegate
+			{
+				foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+					box.Close();
+			};
+			try
+			{
+				// An archive as Export User Data writes it, with one time template.
+				TimeTemplatesCollection templates = new TimeTemplatesCollection();
+				TimeTemplate template = new TimeTemplate("Imported Session");
+				template.Entries.Add(new TimeTemplateEntry(0, 5, false, 570, 960, false, EAutoSessions.EASNone));
+				templates.Add(template);
+				string archive = Path.Combine(folder, "userdata.zip");
+				using (ZipOutputStream zip = new ZipOutputStream(File.Create(archive)))
+				{
+					byte[] bytes = Encoding.UTF8.GetBytes(templates.Xml);
+					zip.PutNextEntry(new ZipEntry(UserDataExportForm.TIME_TEMPLATES_ENTRY) { Size = bytes.Length });
+					zip.Write(bytes, 0, bytes.Length);
+				}
+				TimeTemplatesManager.Instance.LoadTemplatesData(empty);
+
+				user.Start();
+				using (UserDataImportForm form = new UserDataImportForm(archive, false, false, true))
+					form.Import();
+				user.Stop();
+
+				// A new start has only what start-up reads from the user's data folder.
+				TimeTemplatesManager.Instance.LoadTemplatesData(empty);
+				TimeTemplatesManager.Instance.LoadTemplatesDataWithFallback("TimeTemplates.xml");
+				Assert.Equal(new[] { "Imported Session" }, TimeTemplatesManager.Instance.GetTemplatesNames());
+			}
+			finally
+			{
+				user.Stop();
+				TimeTemplatesManager.Instance.LoadTemplatesData(empty);
+				if (before != null)
+					File.WriteAllText(userFile, before);
+				else
+					File.Delete(userFile);
+				Directory.Delete(folder, true);
+			}
 		}
 	}
 }
