@@ -40,7 +40,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		IWeatherMapFacet,
         TimeSeriesSnapshotFacet,
 		DalleZo.Utility.SymbolValidityCheckerFactory,
-		SymbolContainmentFacet
+		SymbolContainmentFacet,
+		DalleZo.Avalanche.VWAPCalc.VWAPCalcFacet,
+		DalleZo.Avalanche.MarketDepth.MarketDepthFacet
 	{
 		#region Construction and destruction.
 
@@ -2101,6 +2103,22 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             return QuantumSeriesSnapshotFacet.GetTail(serverConnection, symbol, aggregation, count);
         }
         #endregion
+
+		#region VWAPCalcFacet and MarketDepthFacet members.
+
+		public DalleZo.Avalanche.VWAPCalc.IVWAPCalc GetVWAPCalcFor(SymbolName symbol, DateTime from, DateTime to,
+			double minPrice, double maxPrice, int minSize, int maxSize)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumVWAPCalc(this, symbol, from, to, minPrice, maxPrice, minSize, maxSize);
+		}
+
+		public DalleZo.Avalanche.MarketDepth.IMarketDepth GetMarketDepthFor(SymbolName symbol)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumMarketDepth(this, symbol);
+		}
+		#endregion
 
 		#region SymbolValidityCheckerFactory members.
 

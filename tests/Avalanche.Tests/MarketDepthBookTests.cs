@@ -1,15 +1,25 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.MarketDepth;
 using DalleZo.Avalanche.Utility;
+using StandInServers;
 using Xunit;
 
 namespace Avalanche.Tests
 {
+	[Collection("Stand-in FS kit")]
 	public class MarketDepthBookTests
 	{
+		private readonly StandInFsKit myFs;
+
+		public MarketDepthBookTests(StandInFsKit fs)
+		{
+			myFs = fs;
+		}
+
 		private class Quote : IMarketDepthData
 		{
 			private string myMM;
@@ -103,7 +113,7 @@ namespace Avalanche.Tests
 		{
 			string[] parts = new string[rows.Length];
 			for (int i = 0; i < rows.Length; i++)
-				parts[i] = rows[i].MM + "@" + ((double)rows[i].Price).ToString(System.Globalization.CultureInfo.InvariantCulture) + "x" + rows[i].Size;
+				parts[i] = rows[i].MM + "@" + ((double)rows[i].Price).ToString(CultureInfo.InvariantCulture) + "x" + rows[i].Size;
 			return string.Join(" ", parts);
 		}
 
@@ -124,6 +134,26 @@ namespace Avalanche.Tests
 			Assert.Equal("1@10.5x130 2@10x100", Describe(rows[0]));
 			Assert.Equal("1@10.75x20 2@11x40", Describe(rows[1]));
 			Assert.Equal(130, maxSize);
+		}
+
+		[Fact]
+		public void TheFsKitsBookIsTheBestBidAndAskOfTheQuote()
+		{
+			MarketDepthForm form = (MarketDepthForm)MarketDepthTemplate.Instance.NewForm(myFs.Kit);
+			form.SetSymbol("SPX");
+			MDLevel2DataSource level2 = (MDLevel2DataSource)typeof(PageData).GetField("myLevel2DataSource", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.ActivePage);
+			MDRow[][] rows = null;
+			level2.MDRowsUpdated += delegate(MDRow[] bids, MDRow[] asks, long maxSizeSent)
+			{
+				if (bids.Length > 0)
+					rows = new MDRow[][] { bids, asks };
+			};
+			StandInFsKit.PumpUntil(() => rows != null);
+			MarketData.Symbol spx = myFs.Data.Find("SPX");
+			Func<int, int, string> level = (price, size) => spx.Root.Exchange + "@" + (price / 100.0).ToString(CultureInfo.InvariantCulture) + "x" + size;
+			Assert.Equal(level(spx.Bid, spx.BidSize), Describe(rows[0]));
+			Assert.Equal(level(spx.Ask, spx.AskSize), Describe(rows[1]));
+			form.Dispose();
 		}
 	}
 }

@@ -55,7 +55,13 @@ namespace AvalancheUI
 				return null;
 			if (form.Template == null)
 				form.Template = template;
-			Window window = new Window(form, myKit, FitInto(myWindowBounds, myMdiClientBounds));
+			// A form designed with a fixed border (a dialog such as the VWAP calculator) keeps its
+			// designed size.
+			Rectangle bounds = myWindowBounds;
+			System.Windows.Forms.Form f = form as System.Windows.Forms.Form;
+			if (f != null && f.FormBorderStyle != System.Windows.Forms.FormBorderStyle.Sizable && f.FormBorderStyle != System.Windows.Forms.FormBorderStyle.SizableToolWindow)
+				bounds.Size = f.Size;
+			Window window = new Window(form, myKit, FitInto(bounds, myMdiClientBounds));
 			myWorkspace.Windows.Add(window);
 			InitializeForm(form);
 			if (window.Form != null)
