@@ -42,7 +42,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		DalleZo.Utility.SymbolValidityCheckerFactory,
 		SymbolContainmentFacet,
 		DalleZo.Avalanche.VWAPCalc.VWAPCalcFacet,
-		DalleZo.Avalanche.MarketDepth.MarketDepthFacet
+		DalleZo.Avalanche.MarketDepth.MarketDepthFacet,
+		IFuturesChainFacet,
+		IOptionChainFacet
 	{
 		#region Construction and destruction.
 
@@ -2103,6 +2105,21 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             return QuantumSeriesSnapshotFacet.GetTail(serverConnection, symbol, aggregation, count);
         }
         #endregion
+
+		#region IFuturesChainFacet and IOptionChainFacet members.
+
+		public IFuturesChain GetFuturesChainFor(string root)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumFuturesChain(this, root);
+		}
+
+		public IOptionChain GetOptionChainFor(string root)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumOptionChain(this, root);
+		}
+		#endregion
 
 		#region VWAPCalcFacet and MarketDepthFacet members.
 
