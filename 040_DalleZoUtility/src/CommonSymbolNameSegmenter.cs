@@ -6,7 +6,8 @@ namespace DalleZo.Utility
     /// Splits futures and option symbol names of the common form
     /// "ROOT MY[Y...][C|P STRIKE][-EXCHANGE][=SESSION]", e.g. "NG F3P3700" or "ZN U6-CBT": the
     /// root, one month code letter (F G H J K M N Q U V X Z for January to December), the year
-    /// digits, then for an option C or P and the strike.
+    /// digits, then for an option C or P and the strike. The FS kit's names have no space
+    /// ("CLH27", "CLM27C60"): there the root runs up to the first month code that a digit follows.
     /// </summary>
     public class CommonSymbolNameSegmenter
     {
@@ -32,8 +33,17 @@ namespace DalleZo.Utility
             if (symbolName == null)
                 return false;
 
-            Parser p = new Parser(symbolName.Trim());
+            string name = symbolName.Trim();
+            Parser p = new Parser(name);
             string bare = p.GetUpToDelimiter(' ', false);
+            for (int i = 1; bare == null && i + 1 < name.Length; i++)
+            {
+                if (MonthCodes.IndexOf(name[i]) >= 0 && Char.IsDigit(name[i + 1]))
+                {
+                    bare = name.Substring(0, i);
+                    p.SetPos(i);
+                }
+            }
             if (bare == null || bare.Length == 0 || !p.IsNextCharFromSet(ourMonthCodes, false))
                 return false;
             string month = p.GetLiteral(1, false);

@@ -281,7 +281,9 @@ namespace StandInServers
 				w.Write(1);                                     // denominator
 				w.Write(1);                                     // numerator
 				w.Write(-s.Decimals);                           // exponent
-				w.Write(0);                                     // strike scale
+				int strikeExponent;
+				int strike = s.RawStrike(out strikeExponent);
+				w.Write(strikeExponent);                        // strike scale
 				w.Write(0);                                     // plain decimal prices
 				w.Write(1);                                     // minimum move
 				w.Write(0);                                     // rounding
@@ -321,6 +323,14 @@ namespace StandInServers
 				WriteText(w, 202, s.Description);
 				WriteText(w, 204, s.Root.Name);
 				WriteInt(w, 205, InstrumentTypeCode(s.Type));
+				if (s.PutOrCall.Length > 0)
+				{
+					// An option's strike, days to expiration, underlyer and flags (1: a put).
+					WriteInt(w, 200, strike);
+					WriteInt(w, 213, (s.Expiration - DateTime.UtcNow.Date).Days);
+					WriteText(w, 214, s.Underlyer);
+					WriteInt(w, 215, s.PutOrCall == "P" ? 1 : 0);
+				}
 				w.Write((byte)0xFF);
 
 				w.Write(0);                                     // server offset

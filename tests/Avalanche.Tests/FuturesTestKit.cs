@@ -10,11 +10,11 @@ namespace Avalanche.Tests
 {
 	/// <summary>
 	/// A data kit the way the program is handed one: records with fixed field values, names and
-	/// two-decimal formats, and futures chains by root. Unknown symbols answer with an error status.
+	/// two-decimal formats. Unknown symbols answer with an error status.
 	/// </summary>
-	internal class FuturesTestKit : Kit, RecordFacet, SymbolInfoFacet, IFuturesChainFacet
+	internal class FuturesTestKit : Kit, RecordFacet, SymbolInfoFacet
 	{
-		internal class Quote : RefCountedStatusSource, Record, LiveFormatDef, ErgonomicName, TimeZoneOffset, IFuturesChainItem
+		internal class Quote : RefCountedStatusSource, Record, LiveFormatDef, ErgonomicName, TimeZoneOffset
 		{
 			private string mySymbol;
 			private Dictionary<RecordField, object> myFields = new Dictionary<RecordField, object>();
@@ -66,46 +66,15 @@ namespace Avalanche.Tests
 			public event TimeZoneOffsetChanged TimeZoneOffsetChanged { add { } remove { } }
 
 			public string Symbol { get { return mySymbol; } }
-			public DateTime ExpirationDate { get; set; }
-		}
-
-		private class Chain : IFuturesChain
-		{
-			private string myRoot;
-			private Quote[] myItems;
-
-			public Chain(string root, Quote[] items)
-			{
-				myRoot = root;
-				myItems = items;
-			}
-
-			public string Root { get { return myRoot; } }
-			public int Count { get { return myItems.Length; } }
-			public IFuturesChainItem this[int index] { get { return myItems[index]; } }
-			public bool IsReady { get { return true; } }
-			public bool IsError { get { return false; } }
-			public string ErrorMessage { get { return ""; } }
-			public event EventHandler StatusChanged { add { } remove { } }
-			public void Dispose() { }
 		}
 
 		private Dictionary<string, Quote> myQuotes = new Dictionary<string, Quote>();
-		private Dictionary<string, Quote[]> myChains = new Dictionary<string, Quote[]>();
 
 		public Quote Add(string symbol)
 		{
 			Quote quote = new Quote(symbol, StatusCode.Ok);
 			myQuotes[new SymbolName(symbol).Normalized] = quote;
 			return quote;
-		}
-
-		public void AddChain(string root, params string[] symbols)
-		{
-			Quote[] items = new Quote[symbols.Length];
-			for (int i = 0; i < symbols.Length; i++)
-				items[i] = myQuotes[new SymbolName(symbols[i]).Normalized];
-			myChains[root] = items;
 		}
 
 		private Quote Get(SymbolName symbol)
@@ -137,11 +106,5 @@ namespace Avalanche.Tests
 		public ErgonomicName GetErgonomicNameFor(SymbolName s, bool isSnapshot) { return Get(s); }
 		public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s) { return Get(s); }
 		public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s, bool isSnapshot) { return Get(s); }
-
-		public IFuturesChain GetFuturesChainFor(string root)
-		{
-			Quote[] items;
-			return myChains.TryGetValue(root, out items) ? new Chain(root, items) : null;
-		}
 	}
 }

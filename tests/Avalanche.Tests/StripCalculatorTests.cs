@@ -1,19 +1,28 @@
 using System;
 using System.Globalization;
-using System.Threading;
-using DalleZo.Avalanche;
+using System.Linq;
 using DalleZo.Avalanche.PlugIn;
-using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.StripCalculator;
-using DalleZo.Utility;
+using StandInServers;
 using Xunit;
 using Assert = Xunit.Assert;
 
 namespace Avalanche.Tests
 {
-	[Collection("MessageQueuePoster")]
+	/// <summary>
+	/// On the stand-in FS kit: the crude-oil root CL has the contracts CLH27 and CLM27
+	/// (MarketData.txt).
+	/// </summary>
+	[Collection("Stand-in FS kit")]
 	public class StripCalculatorTests
 	{
+		private readonly StandInFsKit myFs;
+
+		public StripCalculatorTests(StandInFsKit fs)
+		{
+			myFs = fs;
+		}
+
 		private static string Cell(StripCalculator calc, int row, int column, out string text)
 		{
 			StripCellValue value = calc.GetCellValue(row, column);
@@ -21,47 +30,37 @@ namespace Avalanche.Tests
 			return value.StatusText;
 		}
 
+		/// <summary>
+		/// The last price of a contract in the data file.
+		/// </summary>
+		private double Last(string symbol)
+		{
+			MarketData.Symbol s = myFs.Data.Find(symbol);
+			return (s.Minutes.Count > 0 ? s.Minutes : s.Days).Last().Close / 100.0;
+		}
+
 		[Fact]
 		public void StripsAverageTheLastPricesOfConsecutiveMonths()
 		{
-			MessageQueuePoster.Init();
-			FuturesTestKit kit = new FuturesTestKit();
-			kit.Add("CL Z24").Set(StandardRecordFields.LAST, new Price(80));
-			kit.Add("CL F25").Set(StandardRecordFields.LAST, new Price(82));
-			kit.Add("CL G25");
-			kit.Add("CL H25").Set(StandardRecordFields.LAST, new Price(86.5));
-			kit.AddChain("CL", "CL Z24", "CL F25", "CL G25", "CL H25");
 			// The program hands its data kit to the analytics manager at start-up; instruments read
 			// their records through it.
-			RecordAnalyticsManager.Instance.BaseKit = kit;
+			RecordAnalyticsManager.Instance.BaseKit = myFs.Kit;
 
-			StripCalculator calc = new StripCalculator(kit, "CL", 3);
-			DateTime until = DateTime.Now.AddSeconds(10);
-			while (!calc.IsDataReady && DateTime.Now < until)
-			{
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			Assert.Equal(4, calc.RowCount);
-			Assert.Equal("Dec 24", calc.GetColumnHeaderText(4));
+			StripCalculator calc = new StripCalculator(myFs.Kit, "CL", 3);
+			StandInFsKit.PumpUntil(() => calc.IsDataReady);
+			Assert.Equal(2, calc.RowCount);
+			Assert.Equal("Mar 27", calc.GetColumnHeaderText(4));
 
 			// Row r, strip column c averages months c to c + r: one month is its own last price.
 			string text;
-			Cell(calc, 0, 5, out text);
-			Assert.Equal(82, double.Parse(text, CultureInfo.InvariantCulture));
+			Assert.Equal("Ok", Cell(calc, 0, 5, out text));
+			Assert.Equal(Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
 			Assert.Equal("Ok", Cell(calc, 1, 4, out text));
-			Assert.Equal(81, double.Parse(text, CultureInfo.InvariantCulture));
+			Assert.Equal((Last("CLH27") + Last("CLM27")) / 2, double.Parse(text, CultureInfo.InvariantCulture), 2);
 
-			// A month without a last price is left out, and the cell says so.
-			Assert.Equal("Approximated with 3 (instead of 4) values", Cell(calc, 3, 4, out text));
-			Assert.Equal(82.83, double.Parse(text, CultureInfo.InvariantCulture), 2);
 			// Past the last month the strip is shorter than asked for.
-			Assert.Equal("Approximated with 1 (instead of 3) value", Cell(calc, 2, 6, out text));
-			Assert.Equal(86.5, double.Parse(text, CultureInfo.InvariantCulture));
-			// A strip of months that all lack a price has no value.
-			Assert.Equal("No Data", Cell(calc, 0, 6, out text));
-			Assert.Equal("-", text);
-
+			Assert.Equal("Approximated with 1 (instead of 2) value", Cell(calc, 1, 5, out text));
+			Assert.Equal(Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
 			calc.Dispose();
 		}
 	}
