@@ -1,6 +1,7 @@
 using System;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.SpreadMatrix;
+using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil {
     /// <summary>
@@ -123,14 +124,20 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
 
         /// <summary>
         /// Takes the text after the first space, up to the next hyphen: "6E H9-FWD" gives "H9".
-        /// Returns null when there is no space at index 1 or later, or when nothing is left after
-        /// trimming.
+        /// A name without a space, as the FS kit's futures are, gives its month and year: "CLH27"
+        /// gives "H27". Returns null when the name starts with a space, has no month and year, or
+        /// when nothing is left after trimming.
         /// </summary>
         static public string ExtractMY(string futName) {
             if (string.IsNullOrEmpty(futName)) {
                 return null;
             }
             int posesp = futName.IndexOf(' ');
+            if (posesp < 0) {
+                string root, bareRoot, callOrPut, strike, month, year;
+                int monthInt, yearInt;
+                return CommonSymbolNameSegmenter.ProcessSymbolName(futName, out root, out bareRoot, out callOrPut, out strike, out month, out year, out monthInt, out yearInt) ? month + year : null;
+            }
             if (posesp <= 0) {
                 return null;
             }

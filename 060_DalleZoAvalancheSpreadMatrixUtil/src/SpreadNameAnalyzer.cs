@@ -167,7 +167,10 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
 
                 StringBuilder sb = new StringBuilder();
                 sb.Append(BareRoot);
-                sb.Append(" ");
+                // The FS kit names its futures without a space ("CLH27"), and so its spreads:
+                // "CLH27:CLM27".
+                string fut = myChain.FutAt(0);
+                if (fut == null || fut.IndexOf(' ') >= 0) sb.Append(" ");
                 sb.Append(CalcMY1);
                 if (!String.IsNullOrEmpty(myCode)) {
                     sb.Append(myCode);

@@ -93,7 +93,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 
 			if (myAnalyzer.IsFwd)
 			{
-				string firstSymbol = myAnalyzer.Chain.SpreadAt(0, 1);
+				string firstSymbol = myAnalyzer.Chain.SpreadAt(0, 0);
 
 				// For forward spreads the chain may fire without its first spread changing;
 				// re-binding then would drop and re-fetch the same records.
@@ -126,6 +126,8 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 
 			SymbolName spreadSymName = new SymbolName(spreadSymbol);
 			mySpread = myRecordFacet.GetRecordFor(spreadSymName, IsSnapshot);
+			// A record of the FS kit asks the server for its data at its first read.
+			mySpread.ReadField(StandardRecordFields.LAST);
 			myCalc.Spread = mySpread;
 			myCalc.Info = myAnalyzer.InfoRecord;
 

@@ -348,6 +348,7 @@ namespace StandInServers
 					case "future_option": return 3;
 					case "equity": return 4;
 					case "equity_option": return 5;
+					case "spread": return 8;
 					case "forex": return 14;
 					default: return MDS_UNDEFINED;
 				}

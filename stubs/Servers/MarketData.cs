@@ -217,9 +217,38 @@ namespace StandInServers
 			get { return myRoots; }
 		}
 
+		/// <summary>
+		/// The symbol of that name; a calendar spread "CLH27:CLM27" of two known futures is made
+		/// from its legs (see Spread).
+		/// </summary>
 		public Symbol Find(string name)
 		{
+			int colon = name.IndexOf(':');
+			if (colon > 0)
+				return Spread(name, Find(name.Substring(0, colon)), Find(name.Substring(colon + 1)));
 			return mySymbols.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// The first leg less the second: its bid is the first bid less the second ask, its ask the
+		/// first ask less the second bid, and its daily bars, on the days both legs have one, open
+		/// and close at the differences of theirs (high and low the larger and smaller of these).
+		/// Null unless both legs are known.
+		/// </summary>
+		private static Symbol Spread(string name, Symbol a, Symbol b)
+		{
+			if (a == null || b == null)
+				return null;
+			Symbol s = new Symbol { Name = name.ToUpperInvariant(), Type = "spread", Root = a.Root, Description = a.Description + " - " + b.Description,
+				Decimals = a.Decimals, SessionOpen = a.SessionOpen, SessionClose = a.SessionClose, Expiration = a.Expiration,
+				Bid = a.Bid - b.Ask, BidSize = Math.Min(a.BidSize, b.AskSize), Ask = a.Ask - b.Bid, AskSize = Math.Min(a.AskSize, b.BidSize) };
+			foreach (Bar x in a.Days)
+			{
+				Bar y = b.Days.FirstOrDefault(d => d.Time == x.Time);
+				if (y != null)
+					s.Days.Add(new Bar { Time = x.Time, Open = x.Open - y.Open, Close = x.Close - y.Close, High = Math.Max(x.Open - y.Open, x.Close - y.Close), Low = Math.Min(x.Open - y.Open, x.Close - y.Close) });
+			}
+			return s;
 		}
 
 		public Account FindAccount(string name)

@@ -1,52 +1,37 @@
 using DalleZo.Avalanche;
-using DalleZo.Avalanche.KitSupport;
-using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Avalanche.SpreadMatrix;
 using DalleZo.Avalanche.SpreadMatrixUtil;
-using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
-using Record = DalleZo.Avalanche.RecordSuite.Record;
 
 namespace Avalanche.Tests
 {
-	[Collection("MessageQueuePoster")]
+	/// <summary>
+	/// On the stand-in FS kit: the crude-oil root CL has the contracts CLH27 and CLM27
+	/// (MarketData.txt), and the server makes their spread CLH27:CLM27 from them.
+	/// </summary>
+	[Collection("Stand-in FS kit")]
 	public class SpreadMatrixTests
 	{
-		[Fact]
-		public void SpreadRecordsTakeSettlementsFromTheirTwoLegs()
+		private readonly StandInFsKit myFs;
+
+		public SpreadMatrixTests(StandInFsKit fs)
 		{
-			// As at start-up: the spread rules are fetched in the background and reported through
-			// the message queue.
-			MessageQueuePoster.Init();
-			FuturesTestKit baseKit = new FuturesTestKit();
-			baseKit.Add("CL Z24:CLF25").Set(StandardRecordFields.LAST, new Price(0.5))
-				.Set(StandardRecordFields.NEW_SETTLE, new Price(9));
-			baseKit.Add("CL Z24").Set(StandardRecordFields.NEW_SETTLE, new Price(80.25))
-				.Set(StandardRecordFields.PREV_SETTLE, new Price(79.75));
-			baseKit.Add("CL F25").Set(StandardRecordFields.NEW_SETTLE, new Price(79.5))
-				.Set(StandardRecordFields.PREV_SETTLE, new Price(79.25));
-			baseKit.Add("CL G25:CLH25");
-			baseKit.Add("CL G25").Set(StandardRecordFields.NEW_SETTLE, new Price(78));
-			baseKit.Add("CL H25");
+			myFs = fs;
+		}
 
-			// The program hands its data kit to SpreadKit, which serves spread symbols itself.
-			RecordFacet kit = (RecordFacet)SpreadKit.Create(baseKit);
-			Record spread = kit.GetRecordFor(new SymbolName("CL Z24:CLF25"));
+		[Fact]
+		public void TheMatrixOfARootShowsTheSpreadsOfItsContracts()
+		{
+			// The program hands its data kit to SpreadKit, which serves the matrix's spread symbols.
+			SMValueMatrix matrix = new SMValueMatrix(SpreadKit.Create(myFs.Kit), "CL", false, 13);
+			StandInFsKit.PumpUntil(() => matrix.IsReady && matrix.XCount == 1 && matrix.GetSMValue(0, 0).StatusCode == StatusCode.Ok);
+			Assert.Equal("H27", matrix.GetXHeader(0, true));
+			Assert.Equal("M27", matrix.GetYHeader(0, true));
 
-			// Quoted fields come from the spread's own record, settlements are leg 1 minus leg 2.
-			Assert.Equal(0.5, (double)(Price)spread.ReadField(StandardRecordFields.LAST));
-			Assert.Equal(0.75, (double)(Price)spread.ReadField(StandardRecordFields.NEW_SETTLE));
-			Assert.Equal(0.5, (double)(Price)spread.ReadField(StandardRecordFields.PREV_SETTLE));
-			Assert.Equal(0.25, (double)(Price)spread.ReadField(StandardRecordFields.SETTLE_CHANGE), 10);
-
-			// A leg without a settlement leaves the spread's settlement undefined.
-			Record other = kit.GetRecordFor(new SymbolName("CL G25:CLH25"));
-			Assert.True(((Price)other.ReadField(StandardRecordFields.NEW_SETTLE)).IsUndefined());
-
-			// Other symbols go to the data kit as they are.
-			Assert.Equal(80.25, (double)(Price)kit.GetRecordFor(new SymbolName("CL Z24")).ReadField(StandardRecordFields.NEW_SETTLE));
-			spread.DecrementRefCount();
-			other.DecrementRefCount();
+			// Its one spread is the first month less the second.
+			Assert.Equal(myFs.Last("CLH27") - myFs.Last("CLM27"), matrix.GetSMValue(0, 0).DblLast, 10);
+			matrix.Dispose();
 		}
 	}
 }

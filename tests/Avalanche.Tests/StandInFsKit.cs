@@ -71,6 +71,16 @@ namespace Avalanche.Tests
 		}
 
 		/// <summary>
+		/// The last price of a symbol in the data file: the close of its last minute, or of its last
+		/// day when it has no minutes.
+		/// </summary>
+		public double Last(string symbol)
+		{
+			MarketData.Symbol s = Data.Find(symbol);
+			return (s.Minutes.Count > 0 ? s.Minutes : s.Days).Last().Close / 100.0;
+		}
+
+		/// <summary>
 		/// A data table window opened the way other windows open one, once its bars are there.
 		/// </summary>
 		public HistoricDataForm OpenDataTable(string symbol, string aggregation)

@@ -1,9 +1,7 @@
 using System;
 using System.Globalization;
-using System.Linq;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.StripCalculator;
-using StandInServers;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -30,15 +28,6 @@ namespace Avalanche.Tests
 			return value.StatusText;
 		}
 
-		/// <summary>
-		/// The last price of a contract in the data file.
-		/// </summary>
-		private double Last(string symbol)
-		{
-			MarketData.Symbol s = myFs.Data.Find(symbol);
-			return (s.Minutes.Count > 0 ? s.Minutes : s.Days).Last().Close / 100.0;
-		}
-
 		[Fact]
 		public void StripsAverageTheLastPricesOfConsecutiveMonths()
 		{
@@ -54,13 +43,13 @@ namespace Avalanche.Tests
 			// Row r, strip column c averages months c to c + r: one month is its own last price.
 			string text;
 			Assert.Equal("Ok", Cell(calc, 0, 5, out text));
-			Assert.Equal(Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
+			Assert.Equal(myFs.Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
 			Assert.Equal("Ok", Cell(calc, 1, 4, out text));
-			Assert.Equal((Last("CLH27") + Last("CLM27")) / 2, double.Parse(text, CultureInfo.InvariantCulture), 2);
+			Assert.Equal((myFs.Last("CLH27") + myFs.Last("CLM27")) / 2, double.Parse(text, CultureInfo.InvariantCulture), 2);
 
 			// Past the last month the strip is shorter than asked for.
 			Assert.Equal("Approximated with 1 (instead of 2) value", Cell(calc, 1, 5, out text));
-			Assert.Equal(Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
+			Assert.Equal(myFs.Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
 			calc.Dispose();
 		}
 	}
