@@ -114,11 +114,13 @@ namespace DalleZo.Avalanche.OptionBoard
 		}
 
 		/// <summary>
-		/// The grids show in the Full state only; the other states show their message instead.
+		/// The grids show in the Full state only; the other states show their message instead. The
+		/// underlyer's row shows while it is awaited too: its first paint starts its data source.
 		/// </summary>
 		private void updateState()
 		{
 			bool full = myDisplayState == EDisplayState.Full;
+			bool underlyer = full || myDisplayState == EDisplayState.WaitingUnderlyer;
 			switch (myDisplayState)
 			{
 				case EDisplayState.WaitingQueryMessage: myMessage.Text = "Searching options..."; break;
@@ -128,8 +130,8 @@ namespace DalleZo.Avalanche.OptionBoard
 				default: myMessage.Text = ""; break;
 			}
 			myMessage.Visible = !full;
-			myUnderlyerHeader.Visible = full;
-			myUnderlyerGrid.Visible = full;
+			myUnderlyerHeader.Visible = underlyer;
+			myUnderlyerGrid.Visible = underlyer;
 			myHeader.Visible = full;
 			myGrid.Visible = full;
 			myScrollBar.Visible = full && myShowScrollBar;

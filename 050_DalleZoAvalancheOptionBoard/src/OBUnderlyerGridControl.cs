@@ -325,6 +325,26 @@ namespace DalleZo.Avalanche.OptionBoard
 			Invalidate();
 		}
 		
+		private bool myIsHandleOutsideParent;
+
+		/// <summary>
+		/// The constructor measures on the control, which makes its window before its parent's. Mono
+		/// leaves such a window outside the parent's when the control is hidden as the parent's is
+		/// made, and it never shows; so under Mono it is made again inside once it is shown.
+		/// </summary>
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			myIsHandleOutsideParent = Parent == null || !Parent.IsHandleCreated;
+		}
+
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (Visible && myIsHandleOutsideParent && Parent != null && Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
+				RecreateHandle();
+		}
+
 		int CalcRowHeight()
 		{
 			// The row height is the height of one measured line of the current font plus 4 pixels,

@@ -422,10 +422,23 @@ public partial class GridControl : Control
     AdjustScroller();
     }
 
+  private bool myIsHandleOutsideParent;
+
+  /// <summary>
+  /// The constructor measures on the control, which makes its window before its parent's. Mono
+  /// leaves such a window outside the parent's when the control is hidden as the parent's is
+  /// made, and it never shows; so under Mono it is made again inside once it is shown.
+  /// </summary>
+  protected override void OnHandleCreated(EventArgs e) {
+    base.OnHandleCreated(e);
+    myIsHandleOutsideParent = Parent == null || !Parent.IsHandleCreated;
+    }
+
   // Hot Issue 89510
   protected override void OnVisibleChanged(EventArgs e) {
     if (Disposing) return;
     base.OnVisibleChanged(e);
+    if (Visible && myIsHandleOutsideParent && Parent != null && Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null) RecreateHandle();
     if (Visible) OnGridStructChanged();
     }
 
