@@ -2888,6 +2888,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						return parxy.GetFlagsFor(myPos, myAdditionalElements);
 					}
 				}
+				// A time or text this aggregation does not store (the exchange time, the qualifiers)
+				// reads as undefined, as an unstored price reads as NaN.
+				if (type == typeof(DateTime) || type == typeof(string))
+					return Value.GetUndefinedFor(type);
 
 				Param.Check(false);
 				return null;
@@ -2895,6 +2899,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			public long ReadLongField(TimeSeriesField field)
 			{
+				// No long field (a sequence number) is stored: it reads as undefined.
+				if (field.FieldType == typeof(long))
+					return Value.UndefinedLong;
 				return ReadIntField(field);
 			}
 

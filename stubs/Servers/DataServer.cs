@@ -261,7 +261,8 @@ namespace StandInServers
 
 			/// <summary>
 			/// The reply to a record subscription: the symbol's names and price format, then its
-			/// fields as one update (type, field number, value; 0xFF ends the list).
+			/// fields as one update (type, field number, value; 0xFF ends the list); an option's
+			/// strike, put flag, underlyer and days to expiration among them.
 			/// </summary>
 			private static void WriteRecord(BinaryWriter w, MarketData.Symbol s, string name)
 			{
@@ -272,7 +273,9 @@ namespace StandInServers
 					WriteString(w, "Unknown symbol " + name);
 					return;
 				}
-				WriteString(w, s.Name);
+				int strikeExponent;
+				int strike = s.RawStrike(out strikeExponent);
+				WriteString(w, QualifiedName(s));
 				WriteString(w, s.Name);
 				WriteString(w, s.Description);
 				w.Write(s.Decimals);
@@ -281,13 +284,13 @@ namespace StandInServers
 				w.Write(1);                                     // denominator
 				w.Write(1);                                     // numerator
 				w.Write(-s.Decimals);                           // exponent
-				w.Write(0);                                     // strike scale
+				w.Write(strikeExponent);                        // strike scale
 				w.Write(0);                                     // plain decimal prices
 				w.Write(1);                                     // minimum move
 				w.Write(0);                                     // rounding
 
 				w.Write(3);
-				WriteString(w, s.Name);
+				WriteString(w, QualifiedName(s));
 				MarketData.Bar day = s.Days.LastOrDefault();
 				MarketData.Bar previous = s.Days.Count > 1 ? s.Days[s.Days.Count - 2] : null;
 				MarketData.Bar minute = s.Minutes.LastOrDefault();
@@ -317,6 +320,20 @@ namespace StandInServers
 				WriteInt(w, 39, s.AskSize);
 				if (s.Expiration != DateTime.MinValue)
 					WriteTime(w, 25, s.Expiration);
+				if (s.PutOrCall.Length > 0)
+				{
+					WriteInt(w, 200, strike);
+					WriteInt(w, 215, s.PutOrCall == "P" ? 1 : 0);                   // option flags: put
+					WriteText(w, 214, s.Underlyer);
+					if (day != null)
+					{
+						// Days to expiration from the trading day, in calendar and in trading days.
+						int days = Math.Max(0, (s.Expiration - day.Time).Days);
+						WriteInt(w, 213, days);
+						WriteInt(w, 212, Enumerable.Range(1, days).Count(d => day.Time.AddDays(d).DayOfWeek != DayOfWeek.Saturday
+							&& day.Time.AddDays(d).DayOfWeek != DayOfWeek.Sunday));
+					}
+				}
 				WriteText(w, 201, s.Root.Exchange);
 				WriteText(w, 202, s.Description);
 				WriteText(w, 204, s.Root.Name);
@@ -326,6 +343,18 @@ namespace StandInServers
 				w.Write(0);                                     // server offset
 				w.Write(0);                                     // currency denominator
 				w.Write(0);                                     // tick value
+			}
+
+			/// <summary>
+			/// The server's own name of a symbol: its name, or for an option
+			/// "ROOT'EXCHANGE'TYPE'YEAR'MONTH LETTER'NAME" of its expiration, which the kit reads the
+			/// option's month and year from.
+			/// </summary>
+			private static string QualifiedName(MarketData.Symbol s)
+			{
+				if (s.PutOrCall.Length == 0)
+					return s.Name;
+				return string.Join("'", s.Root.Name, s.Root.Exchange, s.Type, s.Expiration.Year, "FGHJKMNQUVXZ"[s.Expiration.Month - 1], s.Name);
 			}
 
 			private static int InstrumentTypeCode(string type)
@@ -433,6 +462,13 @@ namespace StandInServers
 					if (kind == 't')
 					{
 						w.Write(b.Close);
+						w.Write(b.Volume);
+						continue;
+					}
+					if (kind == 'b')
+					{
+						w.Write(b.Close);
+						w.Write(b.Flags);
 						w.Write(b.Volume);
 						continue;
 					}

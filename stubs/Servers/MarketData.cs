@@ -47,6 +47,8 @@ namespace StandInServers
 			public int Volume;
 			public int OpenInterest;
 			public int Ticks;
+			/// <summary>Of a bid and ask record: 1 a trade, 2 a bid, 4 an ask.</summary>
+			public int Flags;
 		}
 
 		public class Symbol
@@ -256,7 +258,8 @@ namespace StandInServers
 		/// The symbol's bars in the aggregation the data server's requests name: "d" daily, "w"
 		/// weekly (dated on the week's Friday), "m" monthly (dated on the 1st), "iN" N-minute bars
 		/// (dated at their start, counted from the session's open), "t" ticks (one a minute bar, at
-		/// its close), "b" bid and ask records (none are held). Null for any other name.
+		/// its close), "b" bid, ask and trade records (a minute bar's close as a trade, a bid and an
+		/// ask around it at the quote's spread and sizes, just before). Null for any other name.
 		/// </summary>
 		public static List<Bar> GetBars(Symbol s, string aggregation)
 		{
@@ -276,7 +279,11 @@ namespace StandInServers
 				case 't':
 					return s.Minutes.Select(m => new Bar { Time = m.Time.AddSeconds(59), Close = m.Close, Volume = m.Volume }).ToList();
 				case 'b':
-					return new List<Bar>();
+					int spread = s.Ask - s.Bid;
+					return s.Minutes.SelectMany(m => new Bar[] {
+						new Bar { Time = m.Time.AddSeconds(57), Close = m.Close - spread / 2, Volume = s.BidSize, Flags = 2 },
+						new Bar { Time = m.Time.AddSeconds(58), Close = m.Close - spread / 2 + spread, Volume = s.AskSize, Flags = 4 },
+						new Bar { Time = m.Time.AddSeconds(59), Close = m.Close, Volume = m.Volume, Flags = 1 } }).ToList();
 				default:
 					return null;
 			}

@@ -23,10 +23,13 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		public static readonly TimeSeriesField OpenInterest = new TimeSeriesField("OpenInterest", typeof(int), "Open Interest");
 		public static readonly TimeSeriesField TickCount = new TimeSeriesField("TickCount", typeof(int), "Tick Count");
 
-		public static readonly TimeSeriesField Price = new TimeSeriesField("Price", typeof(double), "Price");
+		/// <summary>
+		/// The tick and bid and ask fields are named as Time &amp; Sales reads them: Value, Size, Type, Flags.
+		/// </summary>
+		public static readonly TimeSeriesField Price = new TimeSeriesField("Value", typeof(double), "Price");
 		public static readonly TimeSeriesField Size = new TimeSeriesField("Size", typeof(int), "Size");
-		public static readonly TimeSeriesField BidAskSettleOrTrade = new TimeSeriesField("BidAskSettleOrTrade", typeof(BidAskSettleOrTrade), "Bid/Ask/Settle/Trade");
-		public static readonly TimeSeriesField BidAskSettleOrTradeFlags = new TimeSeriesField("BidAskSettleOrTradeFlags", typeof(BidAskSettleOrTradeFlags), "Flags");
+		public static readonly TimeSeriesField BidAskSettleOrTrade = new TimeSeriesField("Type", typeof(BidAskSettleOrTrade), "Bid/Ask/Settle/Trade");
+		public static readonly TimeSeriesField BidAskSettleOrTradeFlags = new TimeSeriesField("Flags", typeof(BidAskSettleOrTradeFlags), "Flags");
 		public static readonly TimeSeriesField ExchangeTime = new TimeSeriesField("ExchangeTime", typeof(DateTime), "Exchange Time");
 		public static readonly TimeSeriesField Qualifiers = new TimeSeriesField("Qualifiers", typeof(string), "Qualifiers");
 		public static readonly TimeSeriesField ExtQualifiers = new TimeSeriesField("ExtQualifiers", typeof(string), "Extended Qualifiers");
@@ -34,7 +37,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		/// <summary>
 		/// The single output field of a series that computes one value a bar.
 		/// </summary>
-		public static readonly TimeSeriesField DefaultDoubleField = new TimeSeriesField("Value", typeof(double), "Value");
+		public static readonly TimeSeriesField DefaultDoubleField = new TimeSeriesField("DefaultValue", typeof(double), "Value");
 
 		/// <summary>
 		/// Every standard field, for lookups by name.
