@@ -1419,24 +1419,28 @@ namespace DalleZo.Avalanche.OptionBoard
           } // for i in rows
       }
 
-      private bool myIsHandleOutsideParent;
-
       /// <summary>
       /// The constructor measures on the control, which makes its window before its parent's. Mono
-      /// leaves such a window outside the parent's when the control is hidden as the parent's is
-      /// made, and it never shows; so under Mono it is made again inside once it is shown.
+      /// leaves such a window outside the parent's when the control is hidden as the parent's window
+      /// is made, and it never shows; so under Mono it is dropped then, to be made again inside.
       /// </summary>
-      protected override void OnHandleCreated(EventArgs e)
+      protected override void OnParentChanged(EventArgs e)
       {
-          base.OnHandleCreated(e);
-          myIsHandleOutsideParent = Parent == null || !Parent.IsHandleCreated;
+          base.OnParentChanged(e);
+          if (Parent != null && !Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
+              Parent.HandleCreated += OnParentHandleCreated;
+      }
+
+      private void OnParentHandleCreated(object sender, EventArgs e)
+      {
+          ((Control)sender).HandleCreated -= OnParentHandleCreated;
+          if (IsHandleCreated)
+              DestroyHandle();
       }
 
       protected override void OnVisibleChanged(EventArgs e)
       {
           base.OnVisibleChanged(e);
-          if (Visible && myIsHandleOutsideParent && Parent != null && Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
-              RecreateHandle();
           // The matching row and the scroll bar depend on Visible, so both are recomputed when
           // visibility changes.
           CalculateMatchingRowIndex();

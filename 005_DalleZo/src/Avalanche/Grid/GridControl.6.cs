@@ -422,23 +422,26 @@ public partial class GridControl : Control
     AdjustScroller();
     }
 
-  private bool myIsHandleOutsideParent;
-
   /// <summary>
-  /// The constructor measures on the control, which makes its window before its parent's. Mono
-  /// leaves such a window outside the parent's when the control is hidden as the parent's is
-  /// made, and it never shows; so under Mono it is made again inside once it is shown.
+  /// The constructor measures on the grid, which makes its window before its parent's. Mono
+  /// leaves such a window outside the parent's when the grid is hidden as the parent's window is
+  /// made, and it never shows; so under Mono it is dropped then, to be made again inside.
   /// </summary>
-  protected override void OnHandleCreated(EventArgs e) {
-    base.OnHandleCreated(e);
-    myIsHandleOutsideParent = Parent == null || !Parent.IsHandleCreated;
+  protected override void OnParentChanged(EventArgs e) {
+    base.OnParentChanged(e);
+    if (Parent != null && !Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
+      Parent.HandleCreated += OnParentHandleCreated;
+    }
+
+  private void OnParentHandleCreated(object sender, EventArgs e) {
+    ((Control)sender).HandleCreated -= OnParentHandleCreated;
+    if (IsHandleCreated) DestroyHandle();
     }
 
   // Hot Issue 89510
   protected override void OnVisibleChanged(EventArgs e) {
     if (Disposing) return;
     base.OnVisibleChanged(e);
-    if (Visible && myIsHandleOutsideParent && Parent != null && Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null) RecreateHandle();
     if (Visible) OnGridStructChanged();
     }
 
