@@ -1,16 +1,19 @@
 // Part of the stand-in servers (stubs/Servers): stands in for the FS kit's market-data server, the
 // TCP server that 037's ServerConnection and QuantumAuthenticationHandler talk to. It signs users
-// in against MarketData.txt and answers quote (record) subscriptions, bar and tick requests and
-// keep-alive checks from the data it holds; it grants no enablements.
+// in against MarketData.txt and answers quote (record) subscriptions, bar, tick and bid and ask
+// requests, news (services, stories, story texts and fixed pages) and keep-alive checks from the
+// data it holds; it grants no enablements.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace StandInServers
@@ -202,10 +205,14 @@ namespace StandInServers
 				}
 
 				Dictionary<string, string> args = ParseArguments(query);
+				if (args.ContainsKey("news"))
+				{
+					Answer(sequence, w => WriteNews(w, myServer.myData, args));
+					return;
+				}
 				string name;
 				if (!args.TryGetValue("s", out name))
 				{
-					// News and the other services are not served.
 					Trace.WriteLine("Data server: no service for " + command);
 					return;
 				}
@@ -490,6 +497,151 @@ namespace StandInServers
 				w.Write(0);                                     // no last historic date
 				w.Write(0);                                     // no bar of the day in progress
 			}
+
+			#region News
+
+			/// <summary>
+			/// "news&amp;t=i": the news fields, filter attributes, and services with their categories;
+			/// "t=e&amp;f=[FILTER]": the stories that pass the filter, newest first, as an update of
+			/// the filter's collection (CID); "t=d&amp;i=ID": a story's text (a fixed page's encoded);
+			/// "t=n": a collection's updates on or off (no story comes later, so it is only confirmed).
+			/// </summary>
+			private static void WriteNews(BinaryWriter w, MarketData data, Dictionary<string, string> args)
+			{
+				switch (args["t"])
+				{
+					case "i":
+						w.Write(3);
+						WriteStrings(w, "DTM", "HDL", "SNM", "SRV", "NID", "CAT");
+						WriteStrings(w, "SRV", "SRNM", "STR", "CAT", "SYM", "BTM", "ETM", "CNT");
+						w.Write(2);
+						WriteString(w, "SRCT");
+						w.Write(data.NewsServices.Count);
+						foreach (MarketData.NewsService service in data.NewsServices)
+						{
+							WriteString(w, service.Name);
+							WriteString(w, service.Description);
+							WriteStrings(w, data.Stories.Where(t => t.Service == service).Select(t => t.Category).Distinct().ToArray());
+						}
+						WriteString(w, "CAT");
+						WriteStrings(w, data.Stories.Select(t => t.Category).Distinct().ToArray());
+						break;
+					case "e":
+						Dictionary<string, string> filter = ParseNewsFilter(args["f"]);
+						List<MarketData.Story> found = data.Stories.Where(t => PassesNewsFilter(t, filter)).OrderByDescending(t => t.Time).ToList();
+						string count;
+						if (filter.TryGetValue("CNT", out count) && int.Parse(count, CultureInfo.InvariantCulture) < found.Count)
+							found = found.GetRange(0, int.Parse(count, CultureInfo.InvariantCulture));
+						w.Write(4);
+						w.Write(5);
+						WriteString(w, filter["CID"]);
+						w.Write(0);                                     // stories added
+						w.Write(found.Count);
+						foreach (MarketData.Story t in found)
+						{
+							w.Write(6);                                 // fields, each a name and a value
+							foreach (string text in new string[] { "NID", t.Id.ToString(CultureInfo.InvariantCulture), "SRV", t.Service.Name,
+								"SNM", t.Number.ToString(CultureInfo.InvariantCulture), "DTM", Seconds(t.Time).ToString(CultureInfo.InvariantCulture),
+								"HDL", t.Headline, "CAT", t.Category })
+								WriteString(w, text);
+						}
+						break;
+					case "d":
+						MarketData.Story story = data.Stories.FirstOrDefault(t => t.Id.ToString(CultureInfo.InvariantCulture) == args["i"]);
+						w.Write(6);
+						w.Write(7);
+						WriteString(w, args["i"]);
+						w.Write(0);
+						w.Write(1);                                     // the whole text, at once
+						WriteString(w, story == null ? "" : story.Service.HoldsPages ? EncodePage(story.Text) : story.Text);
+						break;
+					case "n":
+						w.Write(5);
+						WriteString(w, args.ContainsKey("c") ? args["c"] : ParseNewsFilter(args["f"])["CID"]);
+						w.Write(1);                                     // done
+						break;
+				}
+			}
+
+			/// <summary>
+			/// "[CID=7;SRV=MKT,WSN;STR={crude}AND{oil}]" gives CID = "7", SRV = "MKT,WSN" and
+			/// STR = "{crude}AND{oil}".
+			/// </summary>
+			private static Dictionary<string, string> ParseNewsFilter(string filter)
+			{
+				return filter.Trim('[', ']').Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+					.ToDictionary(a => a.Substring(0, a.IndexOf('=')), a => a.Substring(a.IndexOf('=') + 1));
+			}
+
+			/// <summary>
+			/// A fixed page passes only a filter that names its service.
+			/// </summary>
+			private static bool PassesNewsFilter(MarketData.Story t, Dictionary<string, string> filter)
+			{
+				string value;
+				if (t.Service.HoldsPages && !filter.ContainsKey("SRV") && !filter.ContainsKey("SRNM"))
+					return false;
+				if (filter.TryGetValue("SRV", out value) && !value.Split(',').Contains(t.Service.Name))
+					return false;
+				if (filter.TryGetValue("SRNM", out value) && !value.Split(',').Contains(t.Service.Name + "#" + t.Number))
+					return false;
+				if (filter.TryGetValue("CAT", out value) && !value.Split(',').Contains(t.Category))
+					return false;
+				if (filter.TryGetValue("SYM", out value) && value.Length > 0 && !string.Equals(value, t.Symbol, StringComparison.OrdinalIgnoreCase))
+					return false;
+				if (filter.TryGetValue("BTM", out value) && Seconds(t.Time) < long.Parse(value, CultureInfo.InvariantCulture))
+					return false;
+				if (filter.TryGetValue("ETM", out value) && Seconds(t.Time) >= long.Parse(value, CultureInfo.InvariantCulture))
+					return false;
+				return !filter.TryGetValue("STR", out value) || Matches(t.Headline + " " + t.Text, value);
+			}
+
+			/// <summary>
+			/// Whether the text holds the search: words in braces joined by AND, OR and NOT, read
+			/// from the left ("{crude}AND{oil}NOT{gas}").
+			/// </summary>
+			private static bool Matches(string text, string search)
+			{
+				bool result = true;
+				string join = "AND";
+				foreach (string part in Regex.Split(search, @"(\{[^}]*\}|AND|OR|NOT)"))
+				{
+					if (part == "AND" || part == "OR" || part == "NOT")
+						join = part;
+					else if (part.StartsWith("{"))
+					{
+						bool found = text.IndexOf(part.Trim('{', '}').Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+						result = join == "OR" ? result || found : join == "NOT" ? result && !found : result && found;
+						join = "AND";
+					}
+				}
+				return result;
+			}
+
+			/// <summary>
+			/// A fixed page as the fixed pages window reads it: the text's UTF-8 bytes deflated, in
+			/// base64, in an EncodedFixedPage element.
+			/// </summary>
+			private static string EncodePage(string text)
+			{
+				byte[] bytes = Encoding.UTF8.GetBytes(text);
+				MemoryStream packed = new MemoryStream();
+				using (DeflateStream deflate = new DeflateStream(packed, CompressionMode.Compress, true))
+					deflate.Write(bytes, 0, bytes.Length);
+				return "<EncodedFixedPage encoding=\"deflate-base64\">" + Convert.ToBase64String(packed.ToArray()) + "</EncodedFixedPage>";
+			}
+
+			/// <summary>
+			/// A count and the strings.
+			/// </summary>
+			private static void WriteStrings(BinaryWriter w, params string[] strings)
+			{
+				w.Write(strings.Length);
+				foreach (string s in strings)
+					WriteString(w, s);
+			}
+
+			#endregion
 
 			private static DateTime ParseTime(string s)
 			{

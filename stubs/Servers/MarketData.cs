@@ -1,6 +1,7 @@
 // Part of the stand-in servers (stubs/Servers), which stand in for the FS kit's market-data server,
 // its XML-RPC directory services and the entitlement server: the data they all serve, read from
-// MarketData.txt (accounts, search roots, symbols, bid and ask, daily and one-minute bars).
+// MarketData.txt (accounts, search roots, symbols, bid and ask, daily and one-minute bars, news
+// services and stories, fixed pages).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -91,11 +92,35 @@ namespace StandInServers
 			}
 		}
 
+		/// <summary>
+		/// A news service; one whose kind is "pages" holds fixed pages, a story a page.
+		/// </summary>
+		public class NewsService
+		{
+			public string Name;
+			public string Description;
+			public bool HoldsPages;
+		}
+
+		public class Story
+		{
+			public ulong Id;
+			public NewsService Service;
+			public uint Number;
+			public DateTime Time;
+			public string Category;
+			public string Symbol;
+			public string Headline;
+			public string Text;
+		}
+
 		#endregion
 
 		private readonly List<Account> myAccounts = new List<Account>();
 		private readonly List<Root> myRoots = new List<Root>();
 		private readonly List<Symbol> mySymbols = new List<Symbol>();
+		private readonly List<NewsService> myNewsServices = new List<NewsService>();
+		private readonly List<Story> myStories = new List<Story>();
 
 		/// <summary>
 		/// The folder of the servers' assembly (where it was loaded from, not a shadow copy).
@@ -176,6 +201,15 @@ namespace StandInServers
 					Symbol m = Known(f[1]);
 					m.Minutes.Add(new Bar { Time = DateTime.ParseExact(f[2], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = Price(f[3], m.Decimals), High = Price(f[4], m.Decimals), Low = Price(f[5], m.Decimals), Close = Price(f[6], m.Decimals), Volume = Int(f[7]), Ticks = Int(f[8]) });
 					break;
+				case "newsservice":
+					myNewsServices.Add(new NewsService { Name = f[1], Description = f[2], HoldsPages = f[3] == "pages" });
+					break;
+				case "story":
+					// The text runs to the end of the line, commas and all; "|" starts a new line.
+					myStories.Add(new Story { Id = ulong.Parse(f[1], CultureInfo.InvariantCulture), Service = myNewsServices.First(n => n.Name == f[2]),
+						Number = uint.Parse(f[3], CultureInfo.InvariantCulture), Time = DateTime.ParseExact(f[4], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+						Category = f[5], Symbol = f[6], Headline = f[7], Text = string.Join(",", f.Skip(8)).Replace("|", "\n") });
+					break;
 				default:
 					throw new InvalidDataException("unknown record " + f[0]);
 			}
@@ -217,6 +251,16 @@ namespace StandInServers
 		public IList<Root> Roots
 		{
 			get { return myRoots; }
+		}
+
+		public IList<NewsService> NewsServices
+		{
+			get { return myNewsServices; }
+		}
+
+		public IList<Story> Stories
+		{
+			get { return myStories; }
 		}
 
 		public Symbol Find(string name)

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,15 +25,17 @@ using Assert = Xunit.Assert;
 namespace Avalanche.Tests
 {
 	/// <summary>
-	/// The FS kit signed in to the stand-in data server of stubs/Servers, with the context that the
-	/// program gives its undo buffer at start-up (the kit and the study templates). Data table
-	/// windows opened on it show the bars of MarketData.txt.
+	/// The FS kit signed in to the stand-in data server of stubs/Servers, its searches served by the
+	/// stand-in directory services, with the context that the program gives its undo buffer at
+	/// start-up (the kit and the study templates). Data table windows opened on it show the bars of
+	/// MarketData.txt.
 	/// </summary>
 	public class StandInFsKit : IDisposable
 	{
 		public readonly MarketData Data = MarketData.Load(MarketData.DefaultPath);
 		public readonly QuantumKit Kit;
 		private readonly DataServer myServer;
+		private readonly XmlRpcServer myDirectory;
 		private readonly IDictionary mySavedContext = UndoBuffer.Get.GetImbuedContext();
 
 		public StandInFsKit()
@@ -44,7 +47,12 @@ namespace Avalanche.Tests
 			if (!File.Exists(studies))
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Studies.xml"), studies);
 			myServer = new DataServer(Data, IPAddress.Loopback, 0);
-			Kit = new QuantumKit("127.0.0.1", myServer.Port, "demo", "demo");
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			myDirectory = new XmlRpcServer("127.0.0.1", new int[] { port }, new DirectoryServices(Data, new Dictionary<string, string[]>()).Methods);
+			Kit = new QuantumKit("demo", "demo", "127.0.0.1", myServer.Port, "127.0.0.1", port, "127.0.0.1", port, "127.0.0.1", port, "127.0.0.1", port, null);
 			PumpUntil(() => Kit.IsConnected());
 			Hashtable context = new Hashtable();
 			context[typeof(Kit)] = Kit;
@@ -87,6 +95,7 @@ namespace Avalanche.Tests
 			UndoBuffer.Get.ImbueContext(mySavedContext);
 			Kit.Dispose();
 			myServer.Dispose();
+			myDirectory.Dispose();
 		}
 	}
 

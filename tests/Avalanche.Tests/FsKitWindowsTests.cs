@@ -1,0 +1,162 @@
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using DalleZo.Avalanche;
+using DalleZo.Avalanche.BlackScholes;
+using DalleZo.Avalanche.FlashQuotes;
+using DalleZo.Avalanche.Grid;
+using DalleZo.Avalanche.News;
+using DalleZo.Avalanche.OptionBoard;
+using DalleZo.Avalanche.PlugIn;
+using DalleZo.Avalanche.RecordSuite;
+using DalleZo.Avalanche.SymbolChoice;
+using DalleZo.Avalanche.TimeAndSales;
+using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.FixedPages;
+using Xunit;
+using Assert = Xunit.Assert;
+using Record = DalleZo.Avalanche.RecordSuite.Record;
+
+namespace Avalanche.Tests
+{
+	/// <summary>
+	/// Windows of the FS kit's searches, quotes, history and news against the stand-in servers, on
+	/// the data of MarketData.txt.
+	/// </summary>
+	[Collection("Stand-in FS kit")]
+	public class FsKitWindowsTests
+	{
+		private readonly StandInFsKit myFs;
+
+		public FsKitWindowsTests(StandInFsKit fs)
+		{
+			myFs = fs;
+		}
+
+		private static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+		}
+
+		private static void Settle(StatusSource search)
+		{
+			StandInFsKit.PumpUntil(() => search.StatusCode != StatusCode.Downloading);
+		}
+
+		[Fact]
+		public void SymbolChoiceFindsASymbolByNameAndTheCrudeOilFuturesByDescription()
+		{
+			LiveSymbolSearch byName = myFs.Kit.GetSymbolSearchFor('I', "IBM", false);
+			Settle(byName);
+			Assert.Equal(new[] { "IBM" }, byName.Hits.Select(c => c.Symbol));
+
+			LiveSymbolSearch byDescription = myFs.Kit.GetSymbolSearchFor('D', "crude", false);
+			Settle(byDescription);
+			SymbolCategory futures = byDescription.Hits.Single(c => c.SymbolType.TypeCode == SymbolType.Future.TypeCode);
+			LiveSymbolList contracts = futures.GetSymbols(true);
+			Settle(contracts);
+			Assert.Equal(new[] { "CLH27", "CLM27" }, contracts.Hits.Select(h => h.Symbol));
+		}
+
+		[Fact]
+		public void FlashQuotesOfARootPairTheCallsAndPutsOfItsOptionsByStrike()
+		{
+			FlashQuotesForm form = new FlashQuotesForm(myFs.Kit, InstrumentInfoDownloader.Get(myFs.Kit, new SRootOrSymbolSet { Root = "CL" }));
+			GridControl grid = Field<GridControl>(form, "myGrid");
+			StandInFsKit.PumpUntil(() => grid.Rows.Count == 2 && Cell(grid, 1, 4) == "4.28");
+			// The underlyer, month, the call's bid, ask and last, the strike, the put's bid, ask and last.
+			Assert.Equal(new[] { "CLM27", "May 2027", "7.08", "7.12", "7.10", "60", "3.63", "3.67", "3.65" },
+				new[] { 0, 1, 2, 3, 4, 7, 8, 9, 10 }.Select(c => Cell(grid, 0, c)));
+			Assert.Equal("65", Cell(grid, 1, 7));
+			form.Dispose();
+		}
+
+		private static string Cell(GridControl grid, int row, int column)
+		{
+			return ((IFlashQuotesInstrument)grid.Rows[row].ExtId).GetCellContentAsString(grid.Columns[column].ExtId);
+		}
+
+		[Fact]
+		public void OptionBoardListsTheCallsAndPutsOfAFutureWithTheirPrices()
+		{
+			OptionBoardForm form = new OptionBoardForm(OptionBoardTemplate.Instance, myFs.Kit);
+			form.Show();
+			form.SetSearchExpression("CLM27");
+			OBDisplayControl display = (OBDisplayControl)form.Controls.Find("OBDisplayControl", true)[0];
+			StandInFsKit.PumpUntil(() => display.DisplayState == EDisplayState.Full && display.Grid.GetPrintSnapshot().GetLength(0) == 2);
+			StandInFsKit.PumpUntil(() => display.Grid.GetPrintSnapshot()[1, 8].Text == "5.83");
+
+			Assert.Equal(new[] { "CLM27", "63.45" }, display.UnderlyerGrid.GetPrintSnapshot().Take(2).Select(c => c.Text));
+			PrintCell[,] rows = display.Grid.GetPrintSnapshot();
+			// Days to expiration, the call's last, the strike, the put's last.
+			Assert.Equal(new[] { "154", "7.10", "60.00", "3.65" }, new[] { 0, 6, 7, 8 }.Select(c => rows[0, c].Text));
+			Assert.Equal("65.00", rows[1, 7].Text);
+			form.Dispose();
+		}
+
+		[Fact]
+		public void VolumeOfAQuoteIsRead()
+		{
+			Record ibm = myFs.Kit.GetRecordFor(new SymbolName("IBM"));
+			ibm.ReadField(StandardRecordFields.LAST);
+			StandInFsKit.PumpUntil(() => ibm.StatusCode == StatusCode.Ok);
+			Assert.Equal(4198010L, ibm.ReadField(StandardRecordFields.VOLUME));
+			ibm.DecrementRefCount();
+		}
+
+		[Fact]
+		public void OptionCalculatorFilledFromAnOptionSymbolComputesItsGreeks()
+		{
+			RecordAnalyticsManager.Instance.BaseKit = myFs.Kit;
+			RecordAnalyticsManager.Instance.AddTemplateInstances(new ArrayList { new BlackScholesAnalyticsTemplate() });
+			BlackScholesCalculatorDialog dialog = new BlackScholesCalculatorDialog();
+			dialog.SetSymbol("CLM27C60");
+			StandInFsKit.PumpUntil(() => !double.IsNaN(dialog.Output.Delta.SafeValue));
+			// 7.10 paid for the 60 call on the future at 63.45, 154 days before expiration.
+			Assert.Equal(0.3293, dialog.Output.ImpVol.SafeValue, 4);
+			Assert.Equal(0.6383, dialog.Output.Delta.SafeValue, 4);
+			dialog.Dispose();
+		}
+
+		[Fact]
+		public void TimeAndSalesListsTheBidsAsksAndTradesOfASymbol()
+		{
+			TimeAndSalesForm form = (TimeAndSalesForm)TimeAndSalesTemplate.Instance.NewForm(myFs.Kit);
+			new TimeAndSalesForm.OnSetSymbol("IBM").Do(form);
+			object symbol = Field<object>(form, "mySymbol");
+			TimeSeries series = (TimeSeries)symbol.GetType().GetMethod("GetTimeSeries").Invoke(symbol, null);
+			StandInFsKit.PumpUntil(() => series.StatusCode == StatusCode.Ok && !series.GetSmallerOrEqualIterator(series.LastTime).IsAtHead());
+			TimeSeriesField[] fields = (TimeSeriesField[])typeof(TimeAndSalesForm).GetField("ourFields", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
+			// The last minute's trade, with the ask and the bid just before it.
+			TimeSeriesIterator it = series.GetSmallerOrEqualIterator(series.LastTime);
+			foreach (object[] row in new[] { new object[] { BidAskSettleOrTrade.Trade, 209.29, 8155 },
+				new object[] { BidAskSettleOrTrade.Ask, 209.31, 36 }, new object[] { BidAskSettleOrTrade.Bid, 209.27, 40 } })
+			{
+				Assert.Equal(row[0], it.ReadField(fields[4]));
+				Assert.Equal((double)row[1], it.ReadDoubleField(fields[5]), 6);
+				Assert.Equal(row[2], it.ReadIntField(fields[6]));
+				it.Decrement();
+			}
+			series.DecrementRefCount();
+			form.Dispose();
+		}
+
+		[Fact]
+		public void FixedPagesOfferTheirServiceAndShowAPage()
+		{
+			FixedPagesDataSource pages = new FixedPagesDataSource(myFs.Kit);
+			pages.Init();
+			StandInFsKit.PumpUntil(() => pages.Services.Length > 0);
+			Assert.Equal(new[] { "WSN Fixed Pages" }, pages.Services);
+
+			pages.SetServiceAndPageID("WSN", 101);
+			StandInFsKit.PumpUntil(() => pages.CurrentStory != null);
+			// The body is asked for as the page is shown; it comes with the story.
+			((NewsFacet)myFs.Kit).GetNewsBodyFor(pages.CurrentStory);
+			StandInFsKit.PumpUntil(() => pages.CurrentStory.Body != null);
+			Assert.Contains("CLH27     65.11   68.54   65.11   68.03   162852", FpParser.ConvertToHtmlBody(pages.CurrentStory.Body.Text));
+			pages.Dispose();
+		}
+	}
+}
