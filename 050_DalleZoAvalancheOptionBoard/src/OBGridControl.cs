@@ -1419,6 +1419,25 @@ namespace DalleZo.Avalanche.OptionBoard
           } // for i in rows
       }
 
+      /// <summary>
+      /// The constructor measures on the control, which makes its window before its parent's. Mono
+      /// leaves such a window outside the parent's when the control is hidden as the parent's window
+      /// is made, and it never shows; so under Mono it is dropped then, to be made again inside.
+      /// </summary>
+      protected override void OnParentChanged(EventArgs e)
+      {
+          base.OnParentChanged(e);
+          if (Parent != null && !Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
+              Parent.HandleCreated += OnParentHandleCreated;
+      }
+
+      private void OnParentHandleCreated(object sender, EventArgs e)
+      {
+          ((Control)sender).HandleCreated -= OnParentHandleCreated;
+          if (IsHandleCreated)
+              DestroyHandle();
+      }
+
       protected override void OnVisibleChanged(EventArgs e)
       {
           base.OnVisibleChanged(e);

@@ -325,6 +325,25 @@ namespace DalleZo.Avalanche.OptionBoard
 			Invalidate();
 		}
 		
+		/// <summary>
+		/// The constructor measures on the control, which makes its window before its parent's. Mono
+		/// leaves such a window outside the parent's when the control is hidden as the parent's window
+		/// is made, and it never shows; so under Mono it is dropped then, to be made again inside.
+		/// </summary>
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			if (Parent != null && !Parent.IsHandleCreated && Type.GetType("Mono.Runtime") != null)
+				Parent.HandleCreated += OnParentHandleCreated;
+		}
+
+		private void OnParentHandleCreated(object sender, EventArgs e)
+		{
+			((Control)sender).HandleCreated -= OnParentHandleCreated;
+			if (IsHandleCreated)
+				DestroyHandle();
+		}
+
 		int CalcRowHeight()
 		{
 			// The row height is the height of one measured line of the current font plus 4 pixels,

@@ -1,6 +1,7 @@
 // Part of the stand-in servers (stubs/Servers), which stand in for the FS kit's market-data server,
 // its XML-RPC directory services and the entitlement server: the data they all serve, read from
-// MarketData.txt (accounts, search roots, symbols, bid and ask, daily and one-minute bars).
+// MarketData.txt (accounts, search roots, symbols, bid and ask, daily and one-minute bars, news
+// services and stories, fixed pages).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -47,6 +48,8 @@ namespace StandInServers
 			public int Volume;
 			public int OpenInterest;
 			public int Ticks;
+			/// <summary>Of a bid and ask record: 1 a trade, 2 a bid, 4 an ask.</summary>
+			public int Flags;
 		}
 
 		public class Symbol
@@ -89,11 +92,35 @@ namespace StandInServers
 			}
 		}
 
+		/// <summary>
+		/// A news service; one whose kind is "pages" holds fixed pages, a story a page.
+		/// </summary>
+		public class NewsService
+		{
+			public string Name;
+			public string Description;
+			public bool HoldsPages;
+		}
+
+		public class Story
+		{
+			public ulong Id;
+			public NewsService Service;
+			public uint Number;
+			public DateTime Time;
+			public string Category;
+			public string Symbol;
+			public string Headline;
+			public string Text;
+		}
+
 		#endregion
 
 		private readonly List<Account> myAccounts = new List<Account>();
 		private readonly List<Root> myRoots = new List<Root>();
 		private readonly List<Symbol> mySymbols = new List<Symbol>();
+		private readonly List<NewsService> myNewsServices = new List<NewsService>();
+		private readonly List<Story> myStories = new List<Story>();
 
 		/// <summary>
 		/// The folder of the servers' assembly (where it was loaded from, not a shadow copy).
@@ -174,6 +201,15 @@ namespace StandInServers
 					Symbol m = Known(f[1]);
 					m.Minutes.Add(new Bar { Time = DateTime.ParseExact(f[2], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture), Open = Price(f[3], m.Decimals), High = Price(f[4], m.Decimals), Low = Price(f[5], m.Decimals), Close = Price(f[6], m.Decimals), Volume = Int(f[7]), Ticks = Int(f[8]) });
 					break;
+				case "newsservice":
+					myNewsServices.Add(new NewsService { Name = f[1], Description = f[2], HoldsPages = f[3] == "pages" });
+					break;
+				case "story":
+					// The text runs to the end of the line, commas and all; "|" starts a new line.
+					myStories.Add(new Story { Id = ulong.Parse(f[1], CultureInfo.InvariantCulture), Service = myNewsServices.First(n => n.Name == f[2]),
+						Number = uint.Parse(f[3], CultureInfo.InvariantCulture), Time = DateTime.ParseExact(f[4], "yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+						Category = f[5], Symbol = f[6], Headline = f[7], Text = string.Join(",", f.Skip(8)).Replace("|", "\n") });
+					break;
 				default:
 					throw new InvalidDataException("unknown record " + f[0]);
 			}
@@ -215,6 +251,16 @@ namespace StandInServers
 		public IList<Root> Roots
 		{
 			get { return myRoots; }
+		}
+
+		public IList<NewsService> NewsServices
+		{
+			get { return myNewsServices; }
+		}
+
+		public IList<Story> Stories
+		{
+			get { return myStories; }
 		}
 
 		/// <summary>
@@ -285,7 +331,8 @@ namespace StandInServers
 		/// The symbol's bars in the aggregation the data server's requests name: "d" daily, "w"
 		/// weekly (dated on the week's Friday), "m" monthly (dated on the 1st), "iN" N-minute bars
 		/// (dated at their start, counted from the session's open), "t" ticks (one a minute bar, at
-		/// its close), "b" bid and ask records (none are held). Null for any other name.
+		/// its close), "b" bid, ask and trade records (a minute bar's close as a trade, a bid and an
+		/// ask around it at the quote's spread and sizes, just before). Null for any other name.
 		/// </summary>
 		public static List<Bar> GetBars(Symbol s, string aggregation)
 		{
@@ -305,7 +352,11 @@ namespace StandInServers
 				case 't':
 					return s.Minutes.Select(m => new Bar { Time = m.Time.AddSeconds(59), Close = m.Close, Volume = m.Volume }).ToList();
 				case 'b':
-					return new List<Bar>();
+					int spread = s.Ask - s.Bid;
+					return s.Minutes.SelectMany(m => new Bar[] {
+						new Bar { Time = m.Time.AddSeconds(57), Close = m.Close - spread / 2, Volume = s.BidSize, Flags = 2 },
+						new Bar { Time = m.Time.AddSeconds(58), Close = m.Close - spread / 2 + spread, Volume = s.AskSize, Flags = 4 },
+						new Bar { Time = m.Time.AddSeconds(59), Close = m.Close, Volume = m.Volume, Flags = 1 } }).ToList();
 				default:
 					return null;
 			}

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -46,11 +47,11 @@ namespace Avalanche.Tests
 			if (!File.Exists(studies))
 				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Studies.xml"), studies);
 			myServer = new DataServer(Data, IPAddress.Loopback, 0);
-			System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
 			int port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
-			myDirectory = new XmlRpcServer("127.0.0.1", new[] { port }, new DirectoryServices(Data, new Dictionary<string, string[]>()).Methods);
+			myDirectory = new XmlRpcServer("127.0.0.1", new int[] { port }, new DirectoryServices(Data, new Dictionary<string, string[]>()).Methods);
 			Kit = new QuantumKit("demo", "demo", "127.0.0.1", myServer.Port, "127.0.0.1", port, "127.0.0.1", port, "127.0.0.1", port, "127.0.0.1", port, null);
 			PumpUntil(() => Kit.IsConnected());
 			Hashtable context = new Hashtable();
