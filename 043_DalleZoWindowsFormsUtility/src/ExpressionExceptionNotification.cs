@@ -51,7 +51,7 @@ namespace DalleZo.Windows.Forms.Utility
 		/// <param name="y">Y coordinate for menu position.</param>
 		public void Show(Control control, int x, int y)
 		{
-			ContextMenu menu = new ContextMenu();
+			ContextMenu menu = new HintMenu();
 			MenuItem menuItem = new MenuItem();
 			menu.MenuItems.Add(menuItem);
 			menuItem.OwnerDraw = true;
@@ -73,7 +73,7 @@ namespace DalleZo.Windows.Forms.Utility
 		/// <param name = "ctrl">Control to show the menu on.</param>
 		public void Show(int x, int y, int width, Control ctrl)
 		{
-			ContextMenu menu = new ContextMenu();
+			ContextMenu menu = new HintMenu();
 			MenuItem menuItem = new MenuItem();
 			menu.MenuItems.Add(menuItem);
 			menuItem.OwnerDraw = true;
@@ -146,6 +146,18 @@ namespace DalleZo.Windows.Forms.Utility
 		{
 			// One point larger than the menu font.
 			return new Font("Lucida Console", MenuFont.Instance.SizeInPoints + 1);
+		}
+
+		/// <summary>
+		/// The hint's menu. Return closes it, as Windows closes a menu with no item selected on
+		/// Return; Mono's menu stays open then, and closes on Escape.
+		/// </summary>
+		class HintMenu : ContextMenu
+		{
+			protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+			{
+				return base.ProcessCmdKey(ref msg, keyData == Keys.Return ? Keys.Escape : keyData);
+			}
 		}
 	}
 }

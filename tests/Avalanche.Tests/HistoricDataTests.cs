@@ -84,6 +84,26 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void TheDataTableOfAFormulaShowsTheFormulasValues()
+		{
+			HistoricDataForm form = myKit.OpenDataTable("=IBM*2", "Daily");
+			try
+			{
+				string[] rows = Copy(form, dialog =>
+				{
+					dialog.RangeOption = SHistoricDataProps.RangeOption.LastRecords;
+					dialog.udLastRecords.Value = 1;
+				});
+				// IBM's last day doubled, field by field.
+				Assert.Equal(new string[] { "12/11/2026\t412.64\t422.76\t411.34\t418.58" }, rows);
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
 		public void TheDataTableExportsItsLastBarsToACommaDelimitedFile()
 		{
 			// The program keeps its export folder, and Mono's file dialog its recent files, in the

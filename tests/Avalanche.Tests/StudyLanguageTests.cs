@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.TimeSeriesSuite.StudyLanguage;
 using DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite;
@@ -138,6 +139,35 @@ namespace Avalanche.Tests
 				double mean = returns.Average();
 				double expected = Math.Sqrt(returns.Sum(r => (r - mean) * (r - mean)) / (returns.Length - 1) * 252) * 100;
 				Assert.Equal(expected, hv[0], 8);
+			}
+		}
+
+		[Fact]
+		public void TheTemplateEditorRefusesAnEmptyShortNameWithItsMessage()
+		{
+			StudyTemplate5 template = SomeStudyTemplates.CreateMovingAverageTemplate();
+			using (StudyTemplateEditor editor = new StudyTemplateEditor(template))
+			{
+				TextBox shortName = Dialogs.Descendants(editor).OfType<TextBox>().Single(t => t.Name == "myShortName");
+				ErrorProvider errors = (ErrorProvider)typeof(StudyTemplateEditor).GetField("myErrorProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+				int answers = 0;
+				string error = null;
+				// OK with an empty short name; then, in the editor still open, Cancel.
+				Dialogs.Answering(() => editor.ShowDialog(), dialog =>
+				{
+					if (answers++ == 0)
+					{
+						shortName.Text = "";
+						Dialogs.Descendants(editor).OfType<Button>().Single(b => b.Name == "myOkButton").PerformClick();
+					}
+					else if (error == null)
+					{
+						error = errors.GetError(shortName);
+						Dialogs.Descendants(editor).OfType<Button>().Single(b => b.Name == "myCancelButton").PerformClick();
+					}
+				});
+				Assert.Equal("Short name cannot be an empty string.", error);
+				Assert.Equal("MA", template.ShortName);
 			}
 		}
 	}

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace UtilityLibrary.WinControls
@@ -28,6 +29,17 @@ namespace UtilityLibrary.WinControls
 			{
 				myHost.Size = ClientSize;
 			}
+		}
+
+		/// <summary>
+		/// Mono makes a shown drop-down the keyboard capture, so the keys typed in the box that
+		/// owns the list would all go to the list; off Windows the capture is let go.
+		/// </summary>
+		protected override void OnOpened(EventArgs e)
+		{
+			base.OnOpened(e);
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				typeof(ToolStrip).GetProperty("KeyboardActive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, false, null);
 		}
 	}
 }

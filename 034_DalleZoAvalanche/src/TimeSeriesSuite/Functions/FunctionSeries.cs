@@ -13,7 +13,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Functions
 	/// Combines one or more input series, point by point, through a compute function. Each input
 	/// contributes its own list of fields.
 	/// </summary>
-	public class FunctionSeries : CompositeSeries
+	public class FunctionSeries : CompositeSeries, TimeSeries
 	{
 		private TimeSeriesField[ ][ ] myInputFields;
 		private TimeSeriesField[ ] myOutputFields;

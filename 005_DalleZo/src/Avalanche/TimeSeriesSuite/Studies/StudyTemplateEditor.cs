@@ -563,6 +563,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 			// myOkButton
 			// 
 			this.myOkButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			// Mono raises the closing events as soon as a button sets the dialog's result, before
+			// myOkButton_Click has checked the edit; off Windows that handler sets the result.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				this.myOkButton.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.myOkButton.Location = new System.Drawing.Point(440, 16);
 			this.myOkButton.Name = "myOkButton";
 			this.myOkButton.Size = new System.Drawing.Size(96, 23);
@@ -1485,6 +1489,14 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 			finally
 			{
 				AppDomain.Unload(tempAD);
+				// Off Windows the OK button sets no result (see InitializeComponent): the form closes
+				// here once every check has passed, and a failed check has no close to cancel.
+				if(myOkButton.DialogResult == DialogResult.None)
+				{
+					if(!myRefuseNextClose)
+						DialogResult = DialogResult.OK;
+					myRefuseNextClose = false;
+				}
 			}
 		}
 
