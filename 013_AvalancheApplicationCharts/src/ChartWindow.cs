@@ -1286,7 +1286,9 @@ namespace Avalanche.Application.Charts {
 			UpdateGoToLastTimeEnablement(chart);
 			myZoomOutButton.Enabled = chart.ZoomingManager.CanZoomOut;
 
-			LayerObject owner = LayerObjectFinder.GetMainLayerObject(selected, false);
+			// The finder takes no time scale and no empty selection: a dragged time axis and a
+			// deleted pane leave those selected.
+			LayerObject owner = selected == null || selected is TimeScale ? null : LayerObjectFinder.GetMainLayerObject(selected, false);
 			PlotOwner plotOwner = owner as PlotOwner;
 			myPlotStyleButton.Enabled = plotOwner != null && plotOwner.CompatiblePlotStyles.Length > 1;
 
@@ -1360,7 +1362,7 @@ namespace Avalanche.Application.Charts {
 		/// </summary>
 		private static LayerObject GetChangeTarget(DalleZo.Avalanche.Charts.Chart chart) {
 			object selected = chart.SelectionManager.SelectedObject;
-			if (selected == null) {
+			if (selected == null || selected is TimeScale) {
 				return null;
 			}
 			LayerObject target = LayerObjectFinder.GetMainLayerObject(selected, false);

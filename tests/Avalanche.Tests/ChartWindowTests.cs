@@ -141,5 +141,29 @@ namespace Avalanche.Tests
 					reloaded.Dispose();
 			}
 		}
+
+		[Fact]
+		public void TheTimeAxisSelectsAndAnAddedPaneDeletes()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				Chart chart = window.Chart.Chart;
+				// Dragging the time axis with the selection tool selects it.
+				chart.SelectionManager.SelectedObject = chart.TimeScale;
+				// Add > Add to New Pane of SPX, then the toolbar's Delete on that pane.
+				((LorleZo.ToolbarAutoCompleteTextBoxProxy)typeof(ChartWindow).GetField("mySymbolEntryField", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Text = "SPX";
+				Dialogs.Click(window, "OnAddToNewPane");
+				Assert.Equal(2, chart.Panes.Count);
+				chart.SelectionManager.SelectedObject = ((Pane)chart.Panes[1]).LayerGroup;
+				Dialogs.Click(window, "OnDeleteButtonClicked");
+				Assert.Equal(1, chart.Panes.Count);
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
 	}
 }
