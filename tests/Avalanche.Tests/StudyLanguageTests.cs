@@ -152,9 +152,12 @@ namespace Avalanche.Tests
 				ErrorProvider errors = (ErrorProvider)typeof(StudyTemplateEditor).GetField("myErrorProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
 				int answers = 0;
 				string error = null;
-				// OK with an empty short name; then, in the editor still open, Cancel.
-				Dialogs.Answering(() => editor.ShowDialog(), dialog =>
+				// OK with an empty short name; then, in the editor still open, Cancel. (Under Mono a
+				// modal loop now and then ends before the first answer; the editor is shown again then.)
+				Dialogs.Answering(() => { for (int i = 0; i < 3 && answers == 0; i++) editor.ShowDialog(); }, dialog =>
 				{
+					if (dialog != editor)
+						return;
 					if (answers++ == 0)
 					{
 						shortName.Text = "";
