@@ -180,7 +180,9 @@ namespace DetailedQuotes
 			{
 				return prices;
 			}
-			if (it == null)
+			// The iterator is at the series' head, where no field reads, while the bars load and
+			// once it has stepped back past the first bar.
+			if (it == null || it.IsAtHead())
 				return prices;
 			do
 			{
@@ -188,7 +190,7 @@ namespace DetailedQuotes
 				if (Value.IsDefined(close))
 					prices.Add(close);
 			}
-			while (prices.Count < barCount && it.Decrement());
+			while (prices.Count < barCount && it.Decrement() && !it.IsAtHead());
 			prices.Reverse();
 			return prices;
 		}

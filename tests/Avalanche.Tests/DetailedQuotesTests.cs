@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RecordSuite;
@@ -64,6 +65,39 @@ namespace Avalanche.Tests
 			form.DataSource.CurrentSymbol = null;
 			Assert.Null(form.DataSource[0].RecordValueAsString);
 			form.Dispose();
+		}
+	}
+
+	[Collection("Stand-in FS kit")]
+	public class DetailedQuotesChartTests
+	{
+		private readonly StandInFsKit myKit;
+
+		public DetailedQuotesChartTests(StandInFsKit kit)
+		{
+			myKit = kit;
+		}
+
+		[Fact]
+		public void ThePriceChartGetsTheClosesOfTheSymbolsBars()
+		{
+			MessageQueuePoster.Init();
+			DetailedQuotesForm form = (DetailedQuotesForm)DetailedQuotesTemplate.Instance.NewForm(myKit.Kit);
+			UndoBuffer.Get.AddTopObject(form);
+			form.ReceiveSymbolLink("IBM");
+			try
+			{
+				// As the chart paints it: no closes while the bars load, then the closes of all of
+				// IBM's 64 days in MarketData.txt, fewer than the 100 the chart asks for.
+				List<double> prices = null;
+				StandInFsKit.PumpUntil(() => (prices = form.DataSource.Symbol.GetPrices(100).ToList()).Count > 0);
+				Assert.Equal(64, prices.Count);
+				Assert.Equal(209.29, prices.Last());
+			}
+			finally
+			{
+				form.Dispose();
+			}
 		}
 	}
 }
