@@ -970,30 +970,32 @@ namespace Avalanche.Application.Charts {
 		}
 
 		/// <summary>
-		/// The chart menu is rebuilt on each popup, so that its entries follow the selection.
+		/// The chart menu is rebuilt on each popup, so that its entries follow the selection. The
+		/// item that pops up is filled: under Mono the main menu of a maximized window is a copy.
 		/// </summary>
 		private void OnViewMenuPopup(object sender, EventArgs e) {
 			UpdateToolbarAndMenuEnablements();
-			myViewMenuItem.MenuItems.Clear();
-			myViewMenuItem.MenuItems.Add(myPropertiesMenuItem);
-			myViewMenuItem.MenuItems.Add(myBringToFrontMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineWidthMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineStyleMenuItem);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(myStudyMenu);
-			myViewMenuItem.MenuItems.Add(new MenuItemWithErrorHandling("Edit Studies...", new EventHandler(OnEditStudies)));
-			myViewMenuItem.MenuItems.Add(mySeasonalMenu);
-			myViewMenuItem.MenuItems.Add(myTimeTemplatesMenuItem);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(CreateTrackingOptionsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowTabsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowChartHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(CreateApplyTemplateMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateSaveAsTemplateMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateManageTemplatesMenuItem());
+			MenuItem menu = (MenuItem) sender;
+			menu.MenuItems.Clear();
+			menu.MenuItems.Add(myPropertiesMenuItem);
+			menu.MenuItems.Add(myBringToFrontMenuItem);
+			menu.MenuItems.Add(myChangeLineWidthMenuItem);
+			menu.MenuItems.Add(myChangeLineStyleMenuItem);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(myStudyMenu);
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Edit Studies...", new EventHandler(OnEditStudies)));
+			menu.MenuItems.Add(mySeasonalMenu);
+			menu.MenuItems.Add(myTimeTemplatesMenuItem);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(CreateTrackingOptionsMenuItem());
+			menu.MenuItems.Add(CreateShowTabsMenuItem());
+			menu.MenuItems.Add(CreateShowChartHeadersMenuItem());
+			menu.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
+			menu.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(CreateApplyTemplateMenuItem());
+			menu.MenuItems.Add(CreateSaveAsTemplateMenuItem());
+			menu.MenuItems.Add(CreateManageTemplatesMenuItem());
 		}
 
 		public override MenuItem[] TopLevelMenuItems {

@@ -165,5 +165,23 @@ namespace Avalanche.Tests
 				window.Dispose();
 			}
 		}
+
+		[Fact]
+		public void TheChartMenuFillsTheCopyThatAMaximizedWindowShows()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				// Under Mono the main menu of a maximized window is a copy, with its own Chart item.
+				MenuItem shown = window.TopLevelMenuItems[0].CloneMenu();
+				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shown, new object[] { EventArgs.Empty });
+				Assert.Contains("Edit Studies...", shown.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
 	}
 }
