@@ -40,7 +40,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		IWeatherMapFacet,
         TimeSeriesSnapshotFacet,
 		DalleZo.Utility.SymbolValidityCheckerFactory,
-		SymbolContainmentFacet
+		SymbolContainmentFacet,
+		DalleZo.Avalanche.VWAPCalc.VWAPCalcFacet,
+		DalleZo.Avalanche.MarketDepth.MarketDepthFacet,
+		IFuturesChainFacet,
+		IOptionChainFacet
 	{
 		#region Construction and destruction.
 
@@ -922,7 +926,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveSymbolSearch GetSymbolSearchFor(char searchType, string query, bool hideSessions)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumSymbolSearch(searchType, query);
+			return new QuantumSymbolSearch(this, myRouteMap, searchType, query);
 		}
 
 		public string[] GetAdditionalSearchDesignators()
@@ -940,13 +944,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveInstrumentSearch GetInstrumentSearchFor(string query)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumInstrumentSearch();
+			return new QuantumInstrumentSearch(this, myRouteMap, query);
 		}
 
 		public LiveFuturesSearch GetFuturesSearchFor(string root)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumFuturesSearch(root);
+			return new QuantumFuturesSearch(this, myRouteMap, root);
 		}
 
 		#region Helper classes for the above.
@@ -1111,7 +1115,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		public LiveOptionChainSearch GetOptionChainSearchFor(string query)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
-			return new DummyQuantumOptionChainSearch();
+			return new QuantumOptionChainSearch(this, myRouteMap, query);
 		}
 
 		class DummyQuantumOptionChainSearch: RefCountedStatusSource, LiveOptionChainSearch
@@ -2101,6 +2105,37 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             return QuantumSeriesSnapshotFacet.GetTail(serverConnection, symbol, aggregation, count);
         }
         #endregion
+
+		#region IFuturesChainFacet and IOptionChainFacet members.
+
+		public IFuturesChain GetFuturesChainFor(string root)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumFuturesChain(this, root);
+		}
+
+		public IOptionChain GetOptionChainFor(string root)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumOptionChain(this, root);
+		}
+		#endregion
+
+		#region VWAPCalcFacet and MarketDepthFacet members.
+
+		public DalleZo.Avalanche.VWAPCalc.IVWAPCalc GetVWAPCalcFor(SymbolName symbol, DateTime from, DateTime to,
+			double minPrice, double maxPrice, int minSize, int maxSize)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumVWAPCalc(this, symbol, from, to, minPrice, maxPrice, minSize, maxSize);
+		}
+
+		public DalleZo.Avalanche.MarketDepth.IMarketDepth GetMarketDepthFor(SymbolName symbol)
+		{
+			Param.Check(MessageQueuePoster.IsPostingThread);
+			return new QuantumMarketDepth(this, symbol);
+		}
+		#endregion
 
 		#region SymbolValidityCheckerFactory members.
 

@@ -41,21 +41,27 @@ namespace AvalancheUI
 		}
 
 		/// <summary>
-		/// A template that is gone, refuses the kit or makes no form (having told the user why, as
-		/// the weather map does before its map list arrives) creates nothing, and nothing is
-		/// recorded.
+		/// A template that is gone or makes no form (having told the user why, as the weather map
+		/// does before its map list arrives) creates nothing, and nothing is recorded. The menu
+		/// asks the template's CanCreateForm before this runs, so it is not asked again here.
 		/// </summary>
 		public UndoAction PerformUserAction()
 		{
 			FormTemplate template = PlugInManager.Instance.FindFormTemplate(myTemplateMoniker);
-			if (template == null || !template.CanCreateForm(myKit))
+			if (template == null)
 				return null;
 			AvalancheForm form = template.NewForm(myKit);
 			if (form == null)
 				return null;
 			if (form.Template == null)
 				form.Template = template;
-			Window window = new Window(form, myKit, FitInto(myWindowBounds, myMdiClientBounds));
+			// A form designed with a fixed border (a dialog such as the VWAP calculator) keeps its
+			// designed size.
+			Rectangle bounds = myWindowBounds;
+			System.Windows.Forms.Form f = form as System.Windows.Forms.Form;
+			if (f != null && f.FormBorderStyle != System.Windows.Forms.FormBorderStyle.Sizable && f.FormBorderStyle != System.Windows.Forms.FormBorderStyle.SizableToolWindow)
+				bounds.Size = f.Size;
+			Window window = new Window(form, myKit, FitInto(bounds, myMdiClientBounds));
 			myWorkspace.Windows.Add(window);
 			InitializeForm(form);
 			if (window.Form != null)
