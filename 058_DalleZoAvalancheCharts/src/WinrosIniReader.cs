@@ -9,9 +9,18 @@ namespace DalleZo.Avalanche.Charts
       [DllImport("kernel32.dll", CharSet=CharSet.Ansi)]
       static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, byte[] returnedString, int nSize, string lpFileName);
 
+      /// <summary>
+      /// The folder of the data files (ExpChains.tab ...). Off Windows, where there is no winros.ini,
+      /// it is the program's own folder, where the build puts them.
+      /// </summary>
       public static string FilePath
       {
-         get { return Read("FilePath"); }
+         get
+         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+               return AppDomain.CurrentDomain.BaseDirectory;
+            return Read("FilePath");
+         }
       }
 
       public static string Read(string key)

@@ -77,5 +77,38 @@ namespace Avalanche.Tests
 				window.Dispose();
 			}
 		}
+
+		[Fact]
+		public void AStaticForwardCurvePutsItsContractsAtTheirExpiries()
+		{
+			PlugInManager.Instance.InitLists();
+			UndoBuffer.Get.RegisterObjectKeyMapping("Kit", myFs.Kit);
+			ForwardCurvesWindow window = (ForwardCurvesWindow)ForwardCurvesTemplate.Instance.NewForm(myFs.Kit);
+			UndoBuffer.Get.AddTopObject(window);
+			try
+			{
+				// The curve typed into the symbol box, then Add > Add to New Pane.
+				((LorleZo.ToolbarAutoCompleteTextBoxProxy)typeof(ForwardCurvesWindow).GetField("mySymbolEntryField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).Text = "={CLH27,CLM27}";
+				Dialogs.Click(window, "OnAddToNewPane");
+
+				ForwardCurveLayerObject curve = window.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
+					.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).SelectMany(l => l.LayerObjects.OfType<ForwardCurveLayerObject>()).Single();
+				ChartDataSourceProxy source = curve.GetImbuedIdentity();
+				TimeSeries series = source.GetTimeSeries();
+				List<DateTime> times = new List<DateTime>();
+				StandInFsKit.PumpUntil(() => !series.GetSmallerOrEqualIterator(series.LastTime).IsAtHead());
+				for (TimeSeriesIterator it = series.GetSmallerOrEqualIterator(series.LastTime); !it.IsAtHead(); it.Decrement())
+					times.Insert(0, it.Time);
+				// The expiries of ExpChains.tab, not the 15th of the contract month that stands in
+				// for an expiry the file does not list.
+				Assert.Equal(new DateTime[] { new DateTime(2027, 2, 22), new DateTime(2027, 5, 19) }, times.Select(t => t.Date));
+				series.DecrementRefCount();
+				source.DecrementRefCount();
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
 	}
 }

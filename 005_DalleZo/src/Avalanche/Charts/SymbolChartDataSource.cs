@@ -66,6 +66,7 @@ namespace DalleZo.Avalanche.Charts
 				case KindOfName.ShortAsEntered:
 				case KindOfName.LongAsEntered:
 				case KindOfName.SingleLineAbsolute:
+				case KindOfName.Raw:
 					return mySymbol.Value;
 
 				case KindOfName.ShortAsDisplayed:
