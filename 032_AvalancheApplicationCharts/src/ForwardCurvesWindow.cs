@@ -866,26 +866,28 @@ namespace Avalanche.Application.Charts
 		}
 
 		/// <summary>
-		/// The chart menu is rebuilt on each popup, so that its entries follow the selection.
+		/// The chart menu is rebuilt on each popup, so that its entries follow the selection. The
+		/// item that pops up is filled: under Mono the main menu of a maximized window is a copy.
 		/// </summary>
 		private void OnViewMenuPopup(object sender, EventArgs e)
 		{
 			UpdateToolbarAndMenuEnablements();
-			myViewMenuItem.MenuItems.Clear();
-			myViewMenuItem.MenuItems.Add(myPropertiesMenuItem);
-			myViewMenuItem.MenuItems.Add(myBringToFrontMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineWidthMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineStyleMenuItem);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(myForwardCurveMenu);
-			myViewMenuItem.MenuItems.Add(myStudyMenu);
-			myViewMenuItem.MenuItems.Add(mySeasonalMenu);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(CreateTrackingOptionsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowTabsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowChartHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
+			MenuItem menu = (MenuItem)sender;
+			menu.MenuItems.Clear();
+			menu.MenuItems.Add(myPropertiesMenuItem);
+			menu.MenuItems.Add(myBringToFrontMenuItem);
+			menu.MenuItems.Add(myChangeLineWidthMenuItem);
+			menu.MenuItems.Add(myChangeLineStyleMenuItem);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(myForwardCurveMenu);
+			menu.MenuItems.Add(myStudyMenu);
+			menu.MenuItems.Add(mySeasonalMenu);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(CreateTrackingOptionsMenuItem());
+			menu.MenuItems.Add(CreateShowTabsMenuItem());
+			menu.MenuItems.Add(CreateShowChartHeadersMenuItem());
+			menu.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
+			menu.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
 		}
 
 		public override MenuItem[] TopLevelMenuItems
@@ -1212,7 +1214,9 @@ namespace Avalanche.Application.Charts
 			myDeleteButton.Enabled = CanDelete(selected);
 			myBringToFrontButton.Enabled = CanBringToFront(selected);
 
-			LayerObject owner = LayerObjectFinder.GetMainLayerObject(selected, false);
+			// The finder takes no time scale and no empty selection: a dragged time axis and a
+			// deleted pane leave those selected.
+			LayerObject owner = selected == null || selected is TimeScale ? null : LayerObjectFinder.GetMainLayerObject(selected, false);
 			PlotOwner plotOwner = owner as PlotOwner;
 			myPlotStyleButton.Enabled = plotOwner != null && plotOwner.CompatiblePlotStyles.Length > 1;
 
@@ -1276,7 +1280,7 @@ namespace Avalanche.Application.Charts
 		private static LayerObject GetChangeTarget(Chart chart)
 		{
 			object selected = chart.SelectionManager.SelectedObject;
-			if (selected == null)
+			if (selected == null || selected is TimeScale)
 				return null;
 			LayerObject target = LayerObjectFinder.GetMainLayerObject(selected, false);
 			return target is ChartDataSourceProvider ? target : null;
