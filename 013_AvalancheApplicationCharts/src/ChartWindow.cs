@@ -970,30 +970,32 @@ namespace Avalanche.Application.Charts {
 		}
 
 		/// <summary>
-		/// The chart menu is rebuilt on each popup, so that its entries follow the selection.
+		/// The chart menu is rebuilt on each popup, so that its entries follow the selection. The
+		/// item that pops up is filled: under Mono the main menu of a maximized window is a copy.
 		/// </summary>
 		private void OnViewMenuPopup(object sender, EventArgs e) {
 			UpdateToolbarAndMenuEnablements();
-			myViewMenuItem.MenuItems.Clear();
-			myViewMenuItem.MenuItems.Add(myPropertiesMenuItem);
-			myViewMenuItem.MenuItems.Add(myBringToFrontMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineWidthMenuItem);
-			myViewMenuItem.MenuItems.Add(myChangeLineStyleMenuItem);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(myStudyMenu);
-			myViewMenuItem.MenuItems.Add(new MenuItemWithErrorHandling("Edit Studies...", new EventHandler(OnEditStudies)));
-			myViewMenuItem.MenuItems.Add(mySeasonalMenu);
-			myViewMenuItem.MenuItems.Add(myTimeTemplatesMenuItem);
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(CreateTrackingOptionsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowTabsMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowChartHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
-			myViewMenuItem.MenuItems.Add(new MenuItem("-"));
-			myViewMenuItem.MenuItems.Add(CreateApplyTemplateMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateSaveAsTemplateMenuItem());
-			myViewMenuItem.MenuItems.Add(CreateManageTemplatesMenuItem());
+			MenuItem menu = (MenuItem) sender;
+			menu.MenuItems.Clear();
+			menu.MenuItems.Add(myPropertiesMenuItem);
+			menu.MenuItems.Add(myBringToFrontMenuItem);
+			menu.MenuItems.Add(myChangeLineWidthMenuItem);
+			menu.MenuItems.Add(myChangeLineStyleMenuItem);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(myStudyMenu);
+			menu.MenuItems.Add(new MenuItemWithErrorHandling("Edit Studies...", new EventHandler(OnEditStudies)));
+			menu.MenuItems.Add(mySeasonalMenu);
+			menu.MenuItems.Add(myTimeTemplatesMenuItem);
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(CreateTrackingOptionsMenuItem());
+			menu.MenuItems.Add(CreateShowTabsMenuItem());
+			menu.MenuItems.Add(CreateShowChartHeadersMenuItem());
+			menu.MenuItems.Add(CreateAbbreviateHeadersMenuItem());
+			menu.MenuItems.Add(CreateShowSymbolDescriptionsMenuItem());
+			menu.MenuItems.Add(new MenuItem("-"));
+			menu.MenuItems.Add(CreateApplyTemplateMenuItem());
+			menu.MenuItems.Add(CreateSaveAsTemplateMenuItem());
+			menu.MenuItems.Add(CreateManageTemplatesMenuItem());
 		}
 
 		public override MenuItem[] TopLevelMenuItems {
@@ -1286,7 +1288,9 @@ namespace Avalanche.Application.Charts {
 			UpdateGoToLastTimeEnablement(chart);
 			myZoomOutButton.Enabled = chart.ZoomingManager.CanZoomOut;
 
-			LayerObject owner = LayerObjectFinder.GetMainLayerObject(selected, false);
+			// The finder takes no time scale and no empty selection: a dragged time axis and a
+			// deleted pane leave those selected.
+			LayerObject owner = selected == null || selected is TimeScale ? null : LayerObjectFinder.GetMainLayerObject(selected, false);
 			PlotOwner plotOwner = owner as PlotOwner;
 			myPlotStyleButton.Enabled = plotOwner != null && plotOwner.CompatiblePlotStyles.Length > 1;
 
@@ -1360,7 +1364,7 @@ namespace Avalanche.Application.Charts {
 		/// </summary>
 		private static LayerObject GetChangeTarget(DalleZo.Avalanche.Charts.Chart chart) {
 			object selected = chart.SelectionManager.SelectedObject;
-			if (selected == null) {
+			if (selected == null || selected is TimeScale) {
 				return null;
 			}
 			LayerObject target = LayerObjectFinder.GetMainLayerObject(selected, false);
