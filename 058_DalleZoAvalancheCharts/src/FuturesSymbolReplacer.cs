@@ -29,8 +29,22 @@ namespace DalleZo.Avalanche.Charts
       public static string GetSymbol(string symbol)
       {
          // Expands any short year to four digits first, then re-encodes it, so the result uses the
-         // current short or long form.
-         return GetSymbolNameInAppropriateForm(GetSymbolNameAlwaysIn4DigitsForm(symbol));
+         // current short or long form. A name without a space ("CLH27") is given back without one.
+         string spaced = WithSpace(symbol);
+         string result = GetSymbolNameInAppropriateForm(GetSymbolNameAlwaysIn4DigitsForm(spaced));
+         return spaced == symbol ? result : result.Remove(result.IndexOf(' '), 1);
+      }
+
+      /// <summary>
+      /// Puts the space after the root of a future or option named without one, as the FS kit's
+      /// are ("CLH27" gives "CL H27"), the form the patterns below and ExpChains.tab's keys take;
+      /// other names are returned as they are.
+      /// </summary>
+      private static string WithSpace(string symbolName)
+      {
+         string root, bareRoot, callOrPut, strike, month, year;
+         int monthInt, yearInt;
+         return symbolName.IndexOf(' ') < 0 && CommonSymbolNameSegmenter.ProcessSymbolName(symbolName, out root, out bareRoot, out callOrPut, out strike, out month, out year, out monthInt, out yearInt) ? symbolName.Insert(bareRoot.Length, " ") : symbolName;
       }
 
 
@@ -152,6 +166,7 @@ namespace DalleZo.Avalanche.Charts
 
 		public static DateTime GetExpDateFor(string symbolName)
 		{
+         symbolName = WithSpace(symbolName);
          // Matching patterns require the name in single quotes, so unquoted input is wrapped
          // first.
          string symbolNameInQuotes = symbolName.StartsWith("'")? symbolName : "'"+symbolName+"'";

@@ -87,9 +87,22 @@ namespace Avalanche.Tests
 			UndoBuffer.Get.AddTopObject(window);
 			try
 			{
-				// The curve typed into the symbol box, then Add > Add to New Pane.
-				((LorleZo.ToolbarAutoCompleteTextBoxProxy)typeof(ForwardCurvesWindow).GetField("mySymbolEntryField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).Text = "={CLH27,CLM27}";
-				Dialogs.Click(window, "OnAddToNewPane");
+				// Add Forward Curve, its Static tab: the FS kit's CLH27 and CLM27 added, at the current
+				// prices.
+				Dialogs.Answering(() => Dialogs.Click(window, "OnAddForwardCurve"), dialog =>
+				{
+					if (dialog is ForwardCurveWizard)
+					{
+						Dialogs.Descendants(dialog).OfType<TabControl>().Single().SelectedIndex = 1;
+						foreach (string contract in new[] { "CLH27", "CLM27" })
+						{
+							Dialogs.Descendants(dialog).Single(c => c.Name == "SymbolOrRangeText").Text = contract;
+							Dialogs.Click(dialog, "AddButton_Click");
+						}
+						Dialogs.Descendants(dialog).OfType<Button>().Single(b => b.Text == "Real Time").PerformClick();
+						dialog.DialogResult = DialogResult.OK;
+					}
+				});
 
 				ForwardCurveLayerObject curve = window.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
 					.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).SelectMany(l => l.LayerObjects.OfType<ForwardCurveLayerObject>()).Single();
