@@ -387,6 +387,10 @@ namespace DalleZo.Avalanche.Charts {
 			// btnOk
 			// 
 			this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
+			// Mono raises the closing events as soon as a button sets the dialog's result, before
+			// btnOk_Click has checked the curve; off Windows that handler sets the result.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				this.btnOk.DialogResult = System.Windows.Forms.DialogResult.None;
 			this.btnOk.Location = new System.Drawing.Point(408, 360);
 			this.btnOk.Name = "btnOk";
 			this.btnOk.Size = new System.Drawing.Size(75, 23);
