@@ -132,15 +132,17 @@ namespace DalleZo.Avalanche.OptionSource
 	  }
     /// <summary>
     /// Equality looks only at RangeType, so two descriptions with different names but the same type
-    /// compare equal. A null operand throws, because RangeType is read on both sides.
+    /// compare equal. A null operand equals only null, as the callers' null checks expect.
     /// </summary>
     public static bool operator == (RangeDescription rd1, RangeDescription rd2)
     {
+      if ((object)rd1 == null || (object)rd2 == null)
+        return (object)rd1 == (object)rd2;
       return rd1.RangeType == rd2.RangeType;
     }
     public static bool operator != (RangeDescription rd1, RangeDescription rd2)
     {
-      return rd1.RangeType != rd2.RangeType;
+      return !(rd1 == rd2);
     }
     /// <summary>
     /// The hash is based on the reference while == is based on RangeType, so equal instances can

@@ -36,6 +36,7 @@ namespace Crownwood.Magic.Controls
 		private bool myShrinkPagesToFit = true;
 		private bool myPageDragEnabled;
 		private bool myHideTabsAlways;
+		private Size myShownItemSize;
 		private int myDragFrom = -1;
 		private bool myMoving;
 		private TextBox myEditBox;
@@ -170,17 +171,23 @@ namespace Crownwood.Magic.Controls
 		}
 
 		/// <summary>
-		/// Hides the tab strip, leaving only the selected page's area.
+		/// Hides the tab strip, leaving only the selected page's area. Shown again, the tabs take
+		/// back the size they had: Mono reads a set ItemSize of Size.Empty as tabs of no height,
+		/// where WinForms on Windows sizes them itself.
 		/// </summary>
 		public bool HideTabsAlways
 		{
 			get { return myHideTabsAlways; }
 			set
 			{
+				if (value == myHideTabsAlways)
+					return;
+				if (value)
+					myShownItemSize = ItemSize;
 				myHideTabsAlways = value;
 				Appearance = value ? TabAppearance.FlatButtons : TabAppearance.Normal;
 				SizeMode = value ? TabSizeMode.Fixed : TabSizeMode.Normal;
-				ItemSize = value ? new Size(0, 1) : Size.Empty;
+				ItemSize = value ? new Size(0, 1) : myShownItemSize;
 				Invalidate();
 			}
 		}

@@ -8,6 +8,7 @@ using DalleZo.Avalanche.OptionSourceAnalytics;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
+using DalleZo.Utility.Undo;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -104,6 +105,32 @@ namespace Avalanche.Tests
 				Assert.Equal(-3 * call.Delta.DoubleValue + 2 * put.Delta.DoubleValue + 1, total.Delta.DoubleValue, 6);
 				Assert.Equal(-3 * (Last("CLM27C65") - 2), total.TotalProfit.AsDouble, 3);
 				Assert.False(set.IsZeroQuantity);
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AnalyzeGivesTheProfitOfAPositionOverTheFuturesPrice()
+		{
+			OSForm form;
+			IOSRecordSet set = Open("CL", out form);
+			try
+			{
+				OSOptionRecord call = set.AllOptions.First(o => o.Symbol == "CLM27C65");
+				Assert.True(call.UpdateFormattedFieldValue(OSFields.Qty, "1"));
+				OSControl control = form.OSControls[0];
+				UndoBuffer.Get.AddTopObject(form);
+				control.ShowTest = true;
+
+				// Today's line is at no profit at the future's price, where the call was bought; the
+				// last, at expiry, is the call's payoff less its price.
+				OSPointSeries[] lines = control.TestControl.OSCalculator.Result;
+				OSPoint atMarket = lines[0].Points.OrderBy(p => Math.Abs(p.X.AsPrice.AsDouble - Last("CLM27"))).First();
+				Assert.Equal(0, atMarket.Y.Profit, 1);
+				Assert.All(lines.Last().Points, p => Assert.Equal(Math.Max(p.X.AsPrice.AsDouble - 65, 0) - Last("CLM27C65"), p.Y.Profit, 6));
 			}
 			finally
 			{
