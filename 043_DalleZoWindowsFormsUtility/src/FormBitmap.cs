@@ -20,10 +20,11 @@ namespace DalleZo.Windows.Forms.Utility
       Bitmap winBitmap = new Bitmap(c.Width, c.Height, graph);
       graph.Dispose();
 
-      // Without Win32 (Mono on Linux) there is no WM_PRINT: the control draws itself instead.
+      // Without Win32 (Mono on Linux) there is no WM_PRINT, and DrawToBitmap paints the control
+      // alone: the control and its visible children draw themselves, each at its client origin.
       if (Environment.OSVersion.Platform != PlatformID.Win32NT)
       {
-        c.DrawToBitmap(winBitmap, new Rectangle(0, 0, c.Width, c.Height));
+        DrawWithChildren(c, winBitmap, c.Parent == null ? c.Location : c.Parent.PointToScreen(c.Location));
         return winBitmap;
       }
 
@@ -41,6 +42,21 @@ namespace DalleZo.Windows.Forms.Utility
       
       // Return bitmap
       return winBitmap;
+    }
+
+    /// <summary>
+    /// Paints the control's client area where it lies from origin (a screen point), then its
+    /// visible children from the bottom of the z-order up.
+    /// </summary>
+    private static void DrawWithChildren(Control c, Bitmap bitmap, Point origin)
+    {
+      Point at = c.PointToScreen(Point.Empty);
+      c.DrawToBitmap(bitmap, new Rectangle(at.X - origin.X, at.Y - origin.Y, c.ClientSize.Width, c.ClientSize.Height));
+      for (int i = c.Controls.Count - 1; i >= 0; i--)
+      {
+        if (c.Controls[i].Visible)
+          DrawWithChildren(c.Controls[i], bitmap, origin);
+      }
     }
 
     public static Bitmap GetWholeWindow(Control form)

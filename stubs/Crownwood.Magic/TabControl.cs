@@ -57,7 +57,33 @@ namespace Crownwood.Magic.Controls
 		public new TabPage SelectedTab
 		{
 			get { return (TabPage)base.SelectedTab; }
-			set { base.SelectedTab = value; }
+			set { SelectedIndex = myPages.IndexOf(value); }
+		}
+
+		/// <summary>
+		/// The WinForms strip raises no SelectedIndexChanged for a selection made before its handle
+		/// exists; SelectionChanged is raised for it here, as for any other.
+		/// </summary>
+		public new int SelectedIndex
+		{
+			get { return base.SelectedIndex; }
+			set
+			{
+				bool unseen = !IsHandleCreated && value != base.SelectedIndex;
+				base.SelectedIndex = value;
+				if (unseen)
+					OnSelectedIndexChanged(EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// The first page is selected as it is added, with or without a handle.
+		/// </summary>
+		protected override void OnControlAdded(ControlEventArgs e)
+		{
+			base.OnControlAdded(e);
+			if (SelectedIndex < 0)
+				SelectedIndex = 0;
 		}
 
 		/// <summary>

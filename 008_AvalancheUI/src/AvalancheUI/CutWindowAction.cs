@@ -46,7 +46,7 @@ namespace AvalancheUI
 			{
 				// The clipboard is set before the window is removed, so a clipboard failure leaves
 				// the workspace untouched.
-				ClipboardWrapper.SetDataObject(windowData, true);
+				ClipboardWrapper.SetDataObject(new DataObject(typeof(SerializedWindowData).FullName, windowData), true);
 				workspace.Windows.Remove(myWindow);
 				myWindow.Dispose();
 				return new UndoCutWindowAction(workspace, packagedWindow);

@@ -388,6 +388,10 @@ namespace AvalancheUI {
                 window.Form.Hide();
                 window.Form.Parent = null;
                 window.Form.MdiParent = null;
+                // Mono raises no MdiChildActivate when the active child leaves, so the toolbars
+                // would keep the closed form.
+                if (window.Form == myActiveChildForm as Form)
+                    OnMdiChildActivate(EventArgs.Empty);
             }
         }
 

@@ -234,7 +234,7 @@ namespace AvalancheUI
 
 			try
 			{
-				ClipboardWrapper.SetDataObject(serializedWindow, true);
+				ClipboardWrapper.SetDataObject(new DataObject(typeof(SerializedWindowData).FullName, serializedWindow), true);
 			}
 			catch (ClipboardException)
 			{

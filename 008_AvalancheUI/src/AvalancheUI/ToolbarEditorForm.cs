@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DalleZo.Avalanche.Toolbars;
 using DalleZo.Utility;
+using DalleZo.Utility.Undo;
 
 namespace AvalancheUI
 {
@@ -127,16 +128,18 @@ namespace AvalancheUI
 			if (SelectedToolbar == null || myAvailableListBox.SelectedItem == null)
 				return;
 			int index = myItemsListBox.SelectedIndex >= 0 ? myItemsListBox.SelectedIndex + 1 : myItemsListBox.Items.Count;
+			ToolbarsData oldData = myToolbarManager.ToolbarsData;
 			myToolbarManager.InsertToolbarItem((string)myAvailableListBox.SelectedItem, SelectedToolbar, index);
-			Changed();
+			Changed(oldData, SelectedToolbar);
 		}
 
 		private void OnRemoveItem(object sender, EventArgs e)
 		{
 			if (SelectedToolbar == null || myItemsListBox.SelectedIndex < 0)
 				return;
+			ToolbarsData oldData = myToolbarManager.ToolbarsData;
 			myToolbarManager.RemoveToolbarItem(SelectedToolbar, myItemsListBox.SelectedIndex);
-			Changed();
+			Changed(oldData, SelectedToolbar);
 		}
 
 		private void OnNewToolbar(object sender, EventArgs e)
@@ -144,9 +147,9 @@ namespace AvalancheUI
 			string name = "";
 			if (InputBox.Execute(Text, "Name of the new toolbar:", ref name, this) && IsNewName(name))
 			{
+				ToolbarsData oldData = myToolbarManager.ToolbarsData;
 				myToolbarManager.AddCustomToolbar(name.Trim());
-				myToolbarManager.ShowSlot(name.Trim());
-				FillToolbars(name.Trim());
+				Changed(oldData, name.Trim());
 			}
 		}
 
@@ -156,9 +159,9 @@ namespace AvalancheUI
 			string name = oldName;
 			if (oldName != null && InputBox.Execute(Text, "New name of the toolbar:", ref name, this) && IsNewName(name))
 			{
+				ToolbarsData oldData = myToolbarManager.ToolbarsData;
 				myToolbarManager.RenameCustomToolbar(oldName, name.Trim());
-				myToolbarManager.ShowSlot(name.Trim());
-				FillToolbars(name.Trim());
+				Changed(oldData, name.Trim());
 			}
 		}
 
@@ -166,15 +169,17 @@ namespace AvalancheUI
 		{
 			if (SelectedToolbar != null)
 			{
+				ToolbarsData oldData = myToolbarManager.ToolbarsData;
 				myToolbarManager.RemoveCustomToolbar(SelectedToolbar);
-				FillToolbars(null);
+				Changed(oldData, null);
 			}
 		}
 
 		private void OnReset(object sender, EventArgs e)
 		{
+			ToolbarsData oldData = myToolbarManager.ToolbarsData;
 			myToolbarManager.ResetToolbars();
-			Changed();
+			Changed(oldData, SelectedToolbar);
 		}
 
 		private bool IsNewName(string name)
@@ -189,10 +194,16 @@ namespace AvalancheUI
 			return true;
 		}
 
-		private void Changed()
+		/// <summary>
+		/// The edit made on the manager is taken back and made again as an undoable customization,
+		/// which rebuilds the changed toolbars and shows new ones.
+		/// </summary>
+		private void Changed(ToolbarsData oldData, string select)
 		{
-			myToolbarManager.UpdateAllSlots();
-			FillToolbars(SelectedToolbar);
+			ToolbarsData newData = myToolbarManager.ToolbarsData;
+			myToolbarManager.ToolbarsData = oldData;
+			UndoBuffer.Get.Execute(new ToolbarCustomizedAction(myToolbarManager, oldData, newData));
+			FillToolbars(select);
 		}
 	}
 }

@@ -401,7 +401,9 @@ public delegate void WindowLinkRequested(Window window, string link);
             try
             {
                 form.CallOnClosed();
-                if (f != null)
+                // Under Mono an MDI child's OnClosed already disposes it; a second Dispose would
+                // run the form's own cleanup again over its disposed controls.
+                if (f != null && !f.IsDisposed)
                 {
                     f.Activated -= new EventHandler(OnFormActivated);
                     f.FormClosing -= new FormClosingEventHandler(OnFormClosing);
@@ -611,6 +613,7 @@ public delegate void WindowLinkRequested(Window window, string link);
             bool sizable = myDesignedBorderStyle == FormBorderStyle.Sizable || myDesignedBorderStyle == FormBorderStyle.SizableToolWindow;
             bool block = myBlockWindowPlacement;
             myBlockWindowPlacement = true;
+            Rectangle bounds = f.Bounds;
             try
             {
                 switch (myFormTitleBarStyle)
@@ -621,7 +624,9 @@ public delegate void WindowLinkRequested(Window window, string link);
                         f.Text = Caption;
                         break;
                     case FormTitleBarStyle.Hidden:
-                        f.FormBorderStyle = myDesignedBorderStyle;
+                        // Mono draws a caption on every bordered MDI child, even one without text
+                        // or control box: there the border goes with it.
+                        f.FormBorderStyle = Environment.OSVersion.Platform == PlatformID.Win32NT ? myDesignedBorderStyle : FormBorderStyle.None;
                         f.ControlBox = false;
                         f.Text = "";
                         break;
@@ -631,6 +636,9 @@ public delegate void WindowLinkRequested(Window window, string link);
                         f.Text = Caption;
                         break;
                 }
+                // Mono sizes the window anew for its new border: it keeps its place and size.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT && f.WindowState == FormWindowState.Normal)
+                    f.Bounds = bounds;
             }
             finally
             {
@@ -709,7 +717,12 @@ public delegate void WindowLinkRequested(Window window, string link);
             if (myIsDisposing || e.CloseReason != CloseReason.UserClosing || UserClosingWindow == null)
                 return;
             e.Cancel = true;
-            UserClosingWindow(this);
+            // Mono's caption close button repaints the form after it asks to close, so there the
+            // window is removed once the click is done.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                UserClosingWindow(this);
+            else
+                ((Form)sender).BeginInvoke(UserClosingWindow, this);
         }
 
         #endregion
