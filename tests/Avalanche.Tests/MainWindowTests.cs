@@ -1,11 +1,17 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Avalanche.Application.Charts;
 using AvalancheUI;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.HistoricData;
+using DalleZo.Avalanche.OptionSource;
+using DalleZo.Avalanche.PlugIn;
+using DalleZo.Windows.Forms.Utility;
+using LorleZo;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -164,6 +170,143 @@ namespace Avalanche.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void DeletedPageWithAChartComesBackOnUndo()
+		{
+			ProgramStartTests.RunProgram(nameof(DeletePageWithAChart));
+		}
+
+		private static void DeletePageWithAChart(MainForm main)
+		{
+			Workspace page = main.ActiveWorkspace;
+			Find(Field<MenuItem>(main, "myNewWindowMenuItem"), "Chart").PerformClick();
+			Dialogs.Click(main, "OnMyNewWorkspaceMenuItem_Click");
+			ShowPage(main, page);
+			Dialogs.Click(main, "OnMyDeleteWorkspaceMenuItem_Click");
+			Assert.DoesNotContain(page, ApplicationMain.Configuration.Workspaces.AsArray());
+
+			Dialogs.Click(main, "myUndoMenuItem_Click");
+			Workspace restored = ApplicationMain.Configuration.Workspaces.AsArray().First();
+			Assert.Equal(page.Name, restored.Name);
+			ShowPage(main, restored);
+			Assert.IsType<ChartWindow>(restored.Windows.AsArray().Single().Form);
+		}
+
+		[Fact]
+		public void CopiedWindowIsPastedWithItsSymbol()
+		{
+			ProgramStartTests.RunProgram(nameof(CopyAndPasteWindow));
+		}
+
+		private static void CopyAndPasteWindow(MainForm main)
+		{
+			new HistoricDataForm.OnSetSymbolAndAggregation("IBM", "Daily").Do(NewDataTable(main));
+			try
+			{
+				Dialogs.Click(main, "OnCopyWindow");
+				Dialogs.Click(main, "OnMyPasteMenuItem_Click");
+				Window[] windows = main.ActiveWorkspace.Windows.AsArray();
+				Assert.Equal(2, windows.Length);
+				Assert.Equal("IBM", Symbol((HistoricDataForm)windows[1].Form));
+			}
+			finally
+			{
+				// The next program started in this process must not ask this one's windows for
+				// the clipboard.
+				Clipboard.Clear();
+			}
+		}
+
+		[Fact]
+		public void HiddenTitleBarGivesItsRoomToTheWindowsContents()
+		{
+			ProgramStartTests.RunProgram(nameof(HideTitleBar));
+		}
+
+		private static void HideTitleBar(MainForm main)
+		{
+			HistoricDataForm table = NewDataTable(main);
+			Rectangle bounds = table.Bounds;
+			Size client = table.ClientSize;
+			Dialogs.Click(main, "OnHideTitleBar");
+			Assert.Equal(bounds, table.Bounds);
+			Assert.True(table.ClientSize.Height >= client.Height + SystemInformation.CaptionHeight);
+		}
+
+		[Fact]
+		public void ClosingTheActiveWindowHandsTheToolbarsToTheNext()
+		{
+			ProgramStartTests.RunProgram(nameof(CloseActiveWindow));
+		}
+
+		private static void CloseActiveWindow(MainForm main)
+		{
+			HistoricDataForm first = NewDataTable(main), second = NewDataTable(main);
+			Assert.Same(second, AvalancheFormBase.ActiveAvalancheForm);
+			// The window's close button.
+			second.Close();
+			StandInFsKit.PumpUntil(() => second.IsDisposed);
+			Assert.Same(first, AvalancheFormBase.ActiveAvalancheForm);
+		}
+
+		[Fact]
+		public void ItemAddedInTheToolbarEditorShowsOnTheToolbar()
+		{
+			ProgramStartTests.RunProgram(nameof(CustomizeToolbar));
+		}
+
+		private static Toolbar Shown(MainForm main, string slot)
+		{
+			return Dialogs.Descendants(main).OfType<Toolbar>().Single(t => t.Text == slot);
+		}
+
+		private static void CustomizeToolbar(MainForm main)
+		{
+			int items = Shown(main, "Quick Start").Controls.Count;
+			Dialogs.Answering(() => Dialogs.Click(main, "OnCustomizeToolbar"), dialog =>
+			{
+				Field<ListBox>(dialog, "myAvailableListBox").SelectedItem = "UndoButton";
+				Dialogs.Click(dialog, "OnAddItem");
+				dialog.Close();
+			});
+			Assert.True(Shown(main, "Quick Start").Controls.Count > items);
+		}
+
+		[Fact]
+		public void WindowImageShowsTheWindowsGrid()
+		{
+			ProgramStartTests.RunProgram(nameof(WindowImage));
+		}
+
+		private static void WindowImage(MainForm main)
+		{
+			HistoricDataForm table = NewDataTable(main);
+			using (Bitmap image = FormBitmap.GetClientArea(table))
+			{
+				Assert.Equal(table.ClientSize, image.Size);
+				int colours = Enumerable.Range(0, image.Width / 4).SelectMany(x => Enumerable.Range(0, image.Height / 4)
+					.Select(y => image.GetPixel(x * 4, y * 4))).Distinct().Count();
+				Assert.True(colours > 2);
+			}
+		}
+
+		[Fact]
+		public void SymbolEnteredOnTheFirstOptionSourceTabSearchesThere()
+		{
+			ProgramStartTests.RunProgram(nameof(OptionSourceFirstTab));
+		}
+
+		private static void OptionSourceFirstTab(MainForm main)
+		{
+			Find(Field<MenuItem>(main, "myNewWindowMenuItem"), "OptionSource").PerformClick();
+			OSForm form = (OSForm)main.ActiveWorkspace.ActiveWindow.Form;
+			ToolbarTextBoxProxy symbolEntry = Field<ToolbarTextBoxProxy>(Field<OSToolbar>(form, "myToolbar"), "tbSymbolEntry");
+			symbolEntry.Text = "IBM";
+			// Return in the toolbar's symbol box.
+			typeof(ToolbarTextBoxProxy).GetMethod("OnEnterKeyPressed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(symbolEntry, new object[] { null, EventArgs.Empty });
+			Assert.Equal("IBM", ((OSDataSource)form.ActiveDataSource).SrchQuery);
 		}
 	}
 }
