@@ -24,7 +24,7 @@ namespace DalleZo.Windows.Forms.Utility
       // alone: the control and its visible children draw themselves, each at its client origin.
       if (Environment.OSVersion.Platform != PlatformID.Win32NT)
       {
-        DrawWithChildren(c, winBitmap, c.Parent == null ? c.Location : c.Parent.PointToScreen(c.Location));
+        DrawWithChildren(c, winBitmap, c.Parent == null ? c.Location : c.Parent.PointToScreen(c.Location), new Rectangle(Point.Empty, winBitmap.Size));
         return winBitmap;
       }
 
@@ -45,17 +45,23 @@ namespace DalleZo.Windows.Forms.Utility
     }
 
     /// <summary>
-    /// Paints the control's client area where it lies from origin (a screen point), then its
-    /// visible children from the bottom of the z-order up.
+    /// Paints the control's client area where it lies from origin (a screen point), cut at the
+    /// right and bottom of its parent's (clip), then its visible children from the bottom of the
+    /// z-order up.
     /// </summary>
-    private static void DrawWithChildren(Control c, Bitmap bitmap, Point origin)
+    private static void DrawWithChildren(Control c, Bitmap bitmap, Point origin, Rectangle clip)
     {
       Point at = c.PointToScreen(Point.Empty);
-      c.DrawToBitmap(bitmap, new Rectangle(at.X - origin.X, at.Y - origin.Y, c.ClientSize.Width, c.ClientSize.Height));
+      Rectangle area = new Rectangle(at.X - origin.X, at.Y - origin.Y, c.ClientSize.Width, c.ClientSize.Height);
+      area.Width = Math.Min(area.Width, clip.Right - area.X);
+      area.Height = Math.Min(area.Height, clip.Bottom - area.Y);
+      if (area.Width <= 0 || area.Height <= 0)
+        return;
+      c.DrawToBitmap(bitmap, area);
       for (int i = c.Controls.Count - 1; i >= 0; i--)
       {
         if (c.Controls[i].Visible)
-          DrawWithChildren(c.Controls[i], bitmap, origin);
+          DrawWithChildren(c.Controls[i], bitmap, origin, area);
       }
     }
 

@@ -371,6 +371,7 @@ public delegate void WindowLinkRequested(Window window, string link);
                 myDesignedBorderStyle = f.FormBorderStyle;
                 f.Activated += new EventHandler(OnFormActivated);
                 f.FormClosing += new FormClosingEventHandler(OnFormClosing);
+                f.ParentChanged += new EventHandler(OnFormParentChanged);
                 f.StartPosition = FormStartPosition.Manual;
             }
             UpdateFormTitlebarStyle();
@@ -407,6 +408,7 @@ public delegate void WindowLinkRequested(Window window, string link);
                 {
                     f.Activated -= new EventHandler(OnFormActivated);
                     f.FormClosing -= new FormClosingEventHandler(OnFormClosing);
+                    f.ParentChanged -= new EventHandler(OnFormParentChanged);
                     f.Hide();
                     f.MdiParent = null;
                     f.Dispose();
@@ -625,8 +627,10 @@ public delegate void WindowLinkRequested(Window window, string link);
                         break;
                     case FormTitleBarStyle.Hidden:
                         // Mono draws a caption on every bordered MDI child, even one without text
-                        // or control box: there the border goes with it.
-                        f.FormBorderStyle = Environment.OSVersion.Platform == PlatformID.Win32NT ? myDesignedBorderStyle : FormBorderStyle.None;
+                        // or control box: there the border goes with it while the form is in its
+                        // MDI client, and comes back as it leaves, before Mono's MDI handling
+                        // lets go of it.
+                        f.FormBorderStyle = Environment.OSVersion.Platform == PlatformID.Win32NT || f.Parent == null ? myDesignedBorderStyle : FormBorderStyle.None;
                         f.ControlBox = false;
                         f.Text = "";
                         break;
@@ -644,6 +648,12 @@ public delegate void WindowLinkRequested(Window window, string link);
             {
                 myBlockWindowPlacement = block;
             }
+        }
+
+        private void OnFormParentChanged(object sender, EventArgs e)
+        {
+            if (myFormTitleBarStyle == FormTitleBarStyle.Hidden)
+                UpdateFormTitlebarStyle();
         }
 
         #endregion
