@@ -14,6 +14,7 @@ using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
+using DalleZo.Avalanche.Toolbars;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using Xunit;
@@ -181,6 +182,33 @@ namespace Avalanche.Tests
 			finally
 			{
 				window.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AChartOpenedAfterANewStudyTemplateTakesAndLeavesTheToolbars()
+		{
+			StudyTemplateCollection templates = (StudyTemplateCollection)typeof(ChartsTemplate).GetField("myStudyTemplates", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			using (Form main = new Form())
+			using (ToolbarManager toolbars = new ToolbarManager(main))
+			{
+				// As at start-up, then a template added in Chart > Edit Studies.
+				toolbars.DefineToolbars(new CommonToolbarItemsDefiner());
+				toolbars.DefineToolbars(ChartsTemplate.Instance);
+				StudyTemplate5 template = SomeStudyTemplates.CreateMovingAverageTemplate();
+				template.LongName = "Second Moving Average";
+				templates.Add(template);
+				try
+				{
+					ChartWindow window = (ChartWindow)new ChartsTemplate().NewForm(myKit.Kit);
+					toolbars.Activate(window);
+					toolbars.Deactivate(window);
+					window.Dispose();
+				}
+				finally
+				{
+					templates.Remove(template);
+				}
 			}
 		}
 	}

@@ -314,6 +314,22 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ClickedWindowGetsTheToolbars()
+		{
+			ProgramStartTests.RunProgram(nameof(ClickWindow));
+		}
+
+		private static void ClickWindow(MainForm main)
+		{
+			HistoricDataForm first = NewDataTable(main), second = NewDataTable(main);
+			Assert.Same(second, AvalancheFormBase.ActiveAvalancheForm);
+			// What a click on the window's title bar does in Mono's MDI client.
+			MdiClient client = (MdiClient)first.Parent;
+			client.GetType().GetMethod("ActivateChild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { first });
+			Assert.Same(first, AvalancheFormBase.ActiveAvalancheForm);
+		}
+
+		[Fact]
 		public void ItemAddedInTheToolbarEditorShowsOnTheToolbar()
 		{
 			ProgramStartTests.RunProgram(nameof(CustomizeToolbar));

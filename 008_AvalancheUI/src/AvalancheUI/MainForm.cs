@@ -349,6 +349,10 @@ namespace AvalancheUI {
                 if (control is MdiClient) {
                     myClientArea = control as MdiClient;
                     myClientArea.Paint += new PaintEventHandler(OnPaintMdiClient);
+                    // Mono raises no MdiChildActivate when the user clicks another child; it brings
+                    // that child to the front, which lays the client area out.
+                    if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                        myClientArea.Layout += delegate { if (ActiveMdiChild != myActiveChildForm as Form) OnMdiChildActivate(EventArgs.Empty); };
                     break;
                 }
             }

@@ -242,8 +242,8 @@ namespace DalleZo.Avalanche.Toolbars
         #region Interacting with toolbar proxies
 
         /// <summary>
-        /// Every proxy name must be a registered button; otherwise the controller lookup returns
-        /// null and the call throws.
+        /// Every proxy name must be a button that a definer registered or still defines; otherwise
+        /// the controller lookup returns null and the call throws.
         /// </summary>
         public void Activate(IToolbarSource source)
         {
@@ -273,11 +273,41 @@ namespace DalleZo.Avalanche.Toolbars
         {
             IToolbarItemController controller = null;
             ToolbarItemInfo itemInfo = (ToolbarItemInfo)myToolbarItemInfos[itemName];
+            if (itemInfo == null)
+            {
+                itemInfo = DefineNewToolbarItem(itemName);
+            }
             if (itemInfo != null)
             {
                 controller = itemInfo.Controller;
             }
             return controller;
+        }
+
+        /// <summary>
+        /// A button its definer added after start-up, such as the one of a new study template, is
+        /// registered the first time a window hands in its proxy.
+        /// </summary>
+        private ToolbarItemInfo DefineNewToolbarItem(string itemName)
+        {
+            foreach (ToolbarItemGroupInfo knownGroupInfo in GetToolbarItemGroupInfos())
+            {
+                IToolbarDefiner toolbarDefiner = knownGroupInfo.Definer;
+                foreach (ToolbarItemGroupInfo groupInfo in toolbarDefiner.DefinedToolbarItemGroups())
+                {
+                    foreach (ToolbarItemInfo itemInfo in groupInfo.ItemInfos)
+                    {
+                        if (itemInfo.Name == itemName)
+                        {
+                            itemInfo.Controller = toolbarDefiner.CreateToolbarItemController(itemName);
+                            itemInfo.GroupInfo = (ToolbarItemGroupInfo)myToolbarItemGroupInfos[groupInfo.Name];
+                            myToolbarItemInfos[itemName] = itemInfo;
+                            return itemInfo;
+                        }
+                    }
+                }
+            }
+            return null;
         }
 
         #endregion
