@@ -31,6 +31,21 @@ namespace Avalanche.Tests
 			myFs = fs;
 		}
 
+		/// <summary>
+		/// Pumps until the curve has a point for each of its two contracts, whose prices come one by one.
+		/// </summary>
+		private static void PumpUntilBothContracts(TimeSeries series)
+		{
+			StandInFsKit.PumpUntil(() =>
+			{
+				TimeSeriesIterator last = series.GetSmallerOrEqualIterator(series.LastTime);
+				if (last.IsAtHead())
+					return false;
+				last.Decrement();
+				return !last.IsAtHead();
+			});
+		}
+
 		[Fact]
 		public void AForwardCurveShowsTheLastPricesOfARootsContractsByExpiry()
 		{
@@ -59,7 +74,7 @@ namespace Avalanche.Tests
 				// One point a contract, by expiry, at its last price.
 				List<double> closes = new List<double>();
 				List<DateTime> times = new List<DateTime>();
-				StandInFsKit.PumpUntil(() => !series.GetSmallerOrEqualIterator(series.LastTime).IsAtHead());
+				PumpUntilBothContracts(series);
 				for (TimeSeriesIterator it = series.GetSmallerOrEqualIterator(series.LastTime); !it.IsAtHead(); it.Decrement())
 				{
 					closes.Insert(0, it.ReadDoubleField(StandardFields.Close));
@@ -109,7 +124,7 @@ namespace Avalanche.Tests
 				ChartDataSourceProxy source = curve.GetImbuedIdentity();
 				TimeSeries series = source.GetTimeSeries();
 				List<DateTime> times = new List<DateTime>();
-				StandInFsKit.PumpUntil(() => !series.GetSmallerOrEqualIterator(series.LastTime).IsAtHead());
+				PumpUntilBothContracts(series);
 				for (TimeSeriesIterator it = series.GetSmallerOrEqualIterator(series.LastTime); !it.IsAtHead(); it.Decrement())
 					times.Insert(0, it.Time);
 				// The expiries of ExpChains.tab, not the 15th of the contract month that stands in
