@@ -616,8 +616,8 @@ namespace Avalanche.Application.News
 				case NEWS_SERVICE_COMBO_BOX:
 					return new ToolbarTextComboBoxController(name);
 				case STORY_NUMBER_TEXT_BOX:
+					return new ToolbarTextBoxController(name);
 				case CATEGORY_COMBO_BOX:
-					// The story-number box is a text box but is given the combo-tree controller.
 					return new ToolbarComboTreeController(name);
 				case KEYWORD_GO_BUTTON:
 				case STORY_NUMBER_GO_BUTTON:
