@@ -111,7 +111,8 @@ namespace StandInServers
 
 		/// <summary>
 		/// (..., "fs TEXT", "by_id" or "by_description"): the categories (roots) whose name or a
-		/// symbol's name starts with the text, or whose description holds it.
+		/// symbol's name starts with the text, or whose description holds it. A category matches
+		/// exactly when one of its symbols is named as the text, and so as its root (see QueryDetails).
 		/// </summary>
 		private string[] QueryCategory(object[] p)
 		{
@@ -121,7 +122,7 @@ namespace StandInServers
 					? r.Description.ToUpperInvariant().Contains(text)
 					: r.Name.StartsWith(text) || SymbolsOf(r).Any(s => s.Name.ToUpperInvariant().StartsWith(text))))
 				.Select(r => new string[] { "quid", RootQuid(r), "desc", r.Description, "symbol", r.Name, "exchange", r.Exchange,
-					"type", r.Type, "source", r.Exchange, "match", r.Name == text ? "1" : "0" }));
+					"type", r.Type, "source", r.Exchange, "match", r.Name == text && SymbolsOf(r).Any(s => s.Name == text) ? "1" : "0" }));
 		}
 
 		/// <summary>

@@ -44,18 +44,20 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
-		public void SymbolChoiceFindsASymbolByNameAndTheCrudeOilFuturesByDescription()
+		public void SymbolChoiceFindsASymbolByNameAndTheCrudeOilFuturesByDescriptionAndByRoot()
 		{
 			LiveSymbolSearch byName = myFs.Kit.GetSymbolSearchFor('I', "IBM", false);
 			Settle(byName);
 			Assert.Equal(new[] { "IBM" }, byName.Hits.Select(c => c.Symbol));
 
-			LiveSymbolSearch byDescription = myFs.Kit.GetSymbolSearchFor('D', "crude", false);
-			Settle(byDescription);
-			SymbolCategory futures = byDescription.Hits.Single(c => c.SymbolType.TypeCode == SymbolType.Future.TypeCode);
-			LiveSymbolList contracts = futures.GetSymbols(true);
-			Settle(contracts);
-			Assert.Equal(new[] { "CLH27", "CLM27" }, contracts.Hits.Select(h => h.Symbol));
+			foreach (LiveSymbolSearch search in new[] { myFs.Kit.GetSymbolSearchFor('D', "crude", false), myFs.Kit.GetSymbolSearchFor('I', "CL", false) })
+			{
+				Settle(search);
+				SymbolCategory futures = search.Hits.Single(c => c.SymbolType.TypeCode == SymbolType.Future.TypeCode);
+				LiveSymbolList contracts = futures.GetSymbols(true);
+				Settle(contracts);
+				Assert.Equal(new[] { "CLH27", "CLM27" }, contracts.Hits.Select(h => h.Symbol));
+			}
 		}
 
 		[Fact]
