@@ -95,7 +95,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         {
             get
             {
-                return mySymbols[symbolName];
+                ExtDataSymbolBase rv;
+                mySymbols.TryGetValue(symbolName, out rv);
+                return rv;
             }
         }
 
@@ -193,7 +195,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         }
 
         /// <summary>
-        /// Throws if the name is no longer present, whereas IsReplaced returns false in that case.
+        /// A name no longer present counts as changed, whereas IsReplaced returns false in that case.
         /// </summary>
         public bool IsChanged(ExtDataSymbolBase sym)           // Возвращает признак того что символ изменился
         {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ExtDataKitSuite;
+using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -139,6 +140,15 @@ namespace Avalanche.Tests
 
 			symbol.Options.DateFormat = "no such format";
 			Assert.Throws<FormatException>(() => ExtDataParser.Parse(symbol));
+		}
+
+		[Fact]
+		public void AnUnknownSymbolsSeriesSaysItIsNotFound()
+		{
+			TimeSeries series = new ExtDataKit().GetTimeSeriesFor(new SymbolName("NOSUCH"), new SimpleTimeSeriesProperties(Aggregation.Daily));
+			Assert.Equal(StatusCode.Error, series.StatusCode);
+			Assert.Equal("Symbol 'NOSUCH' not found", series.StatusDescription.ToString());
+			series.DecrementRefCount();
 		}
 
 		[Fact]
