@@ -42,6 +42,25 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void TheGridRedrawsForANewSymbol()
+		{
+			FuturesTestKit kit = new FuturesTestKit();
+			kit.Add("IBM").Set(StandardRecordFields.LAST, new Price(120.5));
+			kit.Add("SPX").Set(StandardRecordFields.LAST, new Price(4500));
+			DetailedQuotesForm form = Open(kit, "IBM");
+			form.Show();
+			System.Windows.Forms.Application.DoEvents();
+			DetailedQuotesGrid grid = (DetailedQuotesGrid)((System.Windows.Forms.SplitContainer)form.DetailQuoteDisplayControl.Controls[0]).Panel2.Controls[0];
+			bool invalidated = false;
+			grid.Invalidated += (sender, e) => invalidated = true;
+
+			form.ReceiveSymbolLink("SPX");
+			Assert.True(invalidated);
+			Assert.Equal("4500.00", Field(form, StandardRecordFields.LAST).RecordValueAsString);
+			form.Dispose();
+		}
+
+		[Fact]
 		public void ValuesAreShownByTypeAndALayoutIsPickedByInstrumentType()
 		{
 			FuturesTestKit kit = new FuturesTestKit();
