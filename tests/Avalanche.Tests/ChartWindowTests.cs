@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.ExtDataKitSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
@@ -178,6 +179,27 @@ namespace Avalanche.Tests
 				MenuItem shown = window.TopLevelMenuItems[0].CloneMenu();
 				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(shown, new object[] { EventArgs.Empty });
 				Assert.Contains("Edit Studies...", shown.MenuItems.Cast<MenuItem>().Select(m => m.Text));
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AnUnknownExternalSymbolsChartSaysItIsNotFound()
+		{
+			ChartWindow window = (ChartWindow)new ChartsTemplate().NewForm(new ExtDataKit());
+			try
+			{
+				UndoBuffer.Get.AddTopObject(window);
+				window.Show();
+				new ChartWindow.OnSetSymbolAndAggregation("NOSUCH", "Daily").Do(window);
+				ChartDataSourceLayerObject symbol = LayerObjects(window).OfType<ChartDataSourceLayerObject>().Single();
+				FieldInfo cell = typeof(ChartDataSourceLayerObject).GetField("myStatusCell", BindingFlags.NonPublic | BindingFlags.Instance);
+				StandInFsKit.PumpUntil(() => cell.GetValue(symbol) != null);
+				// The red square's tip, which the symbol's series was already in error for when the square was made.
+				Assert.Equal("Symbol 'NOSUCH' not found", ((StatusCell)cell.GetValue(symbol)).ToolTipText);
 			}
 			finally
 			{

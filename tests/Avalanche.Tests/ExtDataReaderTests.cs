@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ExtDataKitSuite;
-using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -140,15 +139,6 @@ namespace Avalanche.Tests
 
 			symbol.Options.DateFormat = "no such format";
 			Assert.Throws<FormatException>(() => ExtDataParser.Parse(symbol));
-		}
-
-		[Fact]
-		public void AnUnknownSymbolsSeriesSaysItIsNotFound()
-		{
-			TimeSeries series = new ExtDataKit().GetTimeSeriesFor(new SymbolName("NOSUCH"), new SimpleTimeSeriesProperties(Aggregation.Daily));
-			Assert.Equal(StatusCode.Error, series.StatusCode);
-			Assert.Equal("Symbol 'NOSUCH' not found", series.StatusDescription.ToString());
-			series.DecrementRefCount();
 		}
 
 		[Fact]

@@ -398,6 +398,7 @@ namespace DalleZo.Avalanche.Charts
             myStatusCell = new StatusCell(NewHost(), myStatus, GetBackgroundPainter,
                                         GetVisualObject, GetHeaderFont);
             myHeader.AddCell(myStatusCell);
+            UpdateStatusToolTip();
 
             mySymbolNameCell = new SimpleHeaderCell(NewHost(), GetHeaderText, GetHeaderCellForeground,
                                                     GetBackgroundPainter, GetVisualObject, GetHeaderFont);

@@ -176,6 +176,8 @@ namespace DalleZo.Avalanche.Charts {
                 if (value != "") {
                     if (myToolTip == null) {
                         myToolTip = new ToolTip();
+                        // Mono shows a tip only while its own form is Form.ActiveForm, which an MDI child never is.
+                        myToolTip.ShowAlways = Environment.OSVersion.Platform != PlatformID.Win32NT;
                     }
                     myToolTip.SetToolTip(this, value);
                 } else {
