@@ -181,8 +181,8 @@ namespace DetailedQuotes
 				}
 
 				currentSymbol = value;
-				// Listeners get a null name first; the new symbol reports its own name through
-				// Symbol_NameChanged.
+				// Listeners get a null name first; the new symbol then reports its own name, and
+				// later changes of it, through Symbol_NameChanged.
 				this.OnSymbolNameChanged(null);
 
 				if (value != null)
@@ -197,6 +197,7 @@ namespace DetailedQuotes
 						Symbol.RecordStatusChangedEvent += Symbol_RecordStatusChangedEvent;
 						Symbol.TimeSeriesStatusChangedEvent += Symbol_TimeSeriesStatusChangedEvent;
 						Symbol.TimeSeriesDataChangedEvent += Symbol_TimeSeriesDataChangedEvent;
+						Symbol.ReportName();
 					}
 					else
 					{

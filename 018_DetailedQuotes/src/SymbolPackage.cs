@@ -219,6 +219,15 @@ namespace DetailedQuotes
 				TimeSeriesDataChangedEvent(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Raises NameChanged for the name as it is now: a name that the kit knew before this
+		/// package was made, say from another window, reports no change.
+		/// </summary>
+		public void ReportName()
+		{
+			OnErgonomicNameChanged(myErgonomicName);
+		}
+
 		private void OnErgonomicNameChanged(ErgonomicName name)
 		{
 			if (NameChanged != null)

@@ -34,6 +34,8 @@ namespace Avalanche.Tests
 			DetailedQuotesForm form = Open(kit, "IBM");
 
 			Assert.Equal("IBM", form.DataSource.CurrentSymbol);
+			// A name the kit already knew, which no change reports.
+			Assert.Equal("Detailed Quotes - IBM", form.Caption);
 			Assert.Equal("120.50", Field(form, StandardRecordFields.LAST).RecordValueAsString);
 			Assert.Equal(-1.25, Field(form, StandardRecordFields.NET_CHANGE).RecordValueAsDouble);
 			ibm.Update(StandardRecordFields.LAST, new Price(121));
