@@ -112,7 +112,8 @@ namespace StandInServers
 		/// <summary>
 		/// (..., "fs TEXT", "by_id" or "by_description"): the categories (roots) whose name or a
 		/// symbol's name starts with the text, or whose description holds it. A category matches
-		/// exactly when one of its symbols is named as the text, and so as its root (see QueryDetails).
+		/// exactly when its root and one of its symbols are both named as the text, for QueryDetails
+		/// then keeps only the symbols named as the root.
 		/// </summary>
 		private string[] QueryCategory(object[] p)
 		{

@@ -236,15 +236,17 @@ namespace Avalanche.Tests
 				// The toolbar items as the main window builds them and joins them to the active window.
 				ToolbarItemManager toolbarItems = new ToolbarItemManager();
 				toolbarItems.DefineToolbarItems(NewsTemplate.Instance);
-				Form host = new Form();
-				foreach (string name in new[] { NewsTemplate.NEWS_SERVICE_COMBO_BOX, NewsTemplate.STORY_NUMBER_TEXT_BOX, NewsTemplate.STORY_NUMBER_GO_BUTTON })
-					host.Controls.AddRange(toolbarItems.CreateToolbarItem(name).Select(item => item.Control).ToArray());
-				toolbarItems.Activate(window);
-				host.Controls.OfType<ToolbarTextComboBox>().Single().SelectedItem = "PGB";
-				host.Controls.OfType<ToolbarTextBox>().Single().Text = "12";
-				ToolbarPushButton go = host.Controls.OfType<ToolbarPushButton>().Single();
-				Assert.True(go.Enabled);
-				go.FireClick();
+				using (Form host = new Form())
+				{
+					foreach (string name in new[] { NewsTemplate.NEWS_SERVICE_COMBO_BOX, NewsTemplate.STORY_NUMBER_TEXT_BOX, NewsTemplate.STORY_NUMBER_GO_BUTTON })
+						host.Controls.AddRange(toolbarItems.CreateToolbarItem(name).Select(item => item.Control).ToArray());
+					toolbarItems.Activate(window);
+					host.Controls.OfType<ToolbarTextComboBox>().Single().SelectedItem = "PGB";
+					host.Controls.OfType<ToolbarTextBox>().Single().Text = "12";
+					ToolbarPushButton go = host.Controls.OfType<ToolbarPushButton>().Single();
+					Assert.True(go.Enabled);
+					go.FireClick();
+				}
 				StandInFsKit.PumpUntil(() => Headlines(window).Length == 1);
 				Assert.Equal("Wheat exports fall", Headlines(window)[0]);
 
