@@ -39,8 +39,7 @@ namespace DalleZo.Avalanche.Alerts
 				myExpression = ExpressionConverter.UpdateExpression(myOriginalExpression, kit);
 
 				// Throttling is switched off only while the source is created and the previous
-				// settings are put back; if Create throws, the restore lines are skipped and both
-				// stay off.
+				// settings are put back, even if Create throws.
 				RecordFacet recordFacet = kit as RecordFacet;
 				// Both casts assume the kit implements RecordFacet and TimeSeriesFacet; otherwise
 				// the null dereference lands in the general catch as an expression error with
@@ -52,10 +51,15 @@ namespace DalleZo.Avalanche.Alerts
 				bool oldThrottleTimeSeriesUpdates = timeSeriesFacet.ThrottleTimeSeriesUpdates;
 				timeSeriesFacet.ThrottleTimeSeriesUpdates = false;
 
-				myRecordSource = RecordExpressionCreator.Create(myExpression, kit, functionCollection, true);
-
-				recordFacet.ThrottleRecordUpdates = oldThottleRecordUpdates;
-				timeSeriesFacet.ThrottleTimeSeriesUpdates = oldThrottleTimeSeriesUpdates;
+				try
+				{
+					myRecordSource = RecordExpressionCreator.Create(myExpression, kit, functionCollection, true);
+				}
+				finally
+				{
+					recordFacet.ThrottleRecordUpdates = oldThottleRecordUpdates;
+					timeSeriesFacet.ThrottleTimeSeriesUpdates = oldThrottleTimeSeriesUpdates;
+				}
 			}
 			catch (ExpressionException e)
 			{
@@ -237,6 +241,7 @@ namespace DalleZo.Avalanche.Alerts
 
 			if (myRecord != null)
 			{
+				myRecord.FieldsChangedEvent -= OnFieldsChanged;
 				myRecord.DecrementRefCount();
 				myRecord = null;
 			}
