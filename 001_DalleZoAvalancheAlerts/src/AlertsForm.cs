@@ -281,6 +281,7 @@ namespace DalleZo.Avalanche.Alerts
 			}
 			if( disposing )
 			{
+				AlertsManager.Instance.EntryEnablementChangedEvent -= new EntryEnablementChanged(OnEntryEnablementChanged);
 				AlertsTemplate.Instance.NotifyFormDisposed();
 
 				#region Component Designer generated code
