@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
+using System.Runtime.InteropServices;
 
 using UtilityLibrary.Old;
 
@@ -234,6 +235,9 @@ namespace DalleZo.Avalanche.Alerts
 		}
 		#endregion
 
+		[DllImport("gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
+
 		private	int	MeasureTextHeight(Graphics g, string text, Font font, int width)
 		{
 			// Without Win32 (Mono on Linux) there is no GDI DrawText: TextRenderer wraps the text
@@ -248,9 +252,11 @@ namespace DalleZo.Avalanche.Alerts
 			r.bottom = 0;
 
 			// The previous font is put back before the HDC is released.
-			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, font.ToHfont());
+			IntPtr	hfont = font.ToHfont();
+			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, hfont);
 			int	height = WindowsAPI.DrawText(hdc, text, -1, ref r, WindowsAPI.DrawTextFlags.DT_CALCRECT | WindowsAPI.DrawTextFlags.DT_WORDBREAK | WindowsAPI.DrawTextFlags.DT_NOPREFIX);
 			WindowsAPI.SelectObject(hdc, oldfont);
+			DeleteObject(hfont);
 			g.ReleaseHdc(hdc);
 			return height;
 		}
@@ -269,13 +275,15 @@ namespace DalleZo.Avalanche.Alerts
 			r.right = layoutRect.Right - 4;
 			r.bottom = layoutRect.Bottom;
 
-			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, font.ToHfont());
+			IntPtr	hfont = font.ToHfont();
+			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, hfont);
 			// GDI takes a COLORREF with red in the low byte, so the bytes are packed as
 			// 0x00BBGGRR.
 			WindowsAPI.SetTextColor(hdc, (int)color.R + ((int)color.G << 8) + ((int)color.B << 16));
 			WindowsAPI.SetBkMode(hdc, WindowsAPI.HDCBkMode.TRANSPARENT);
 			WindowsAPI.DrawText(hdc, text, -1, ref r, WindowsAPI.DrawTextFlags.DT_NOPREFIX | WindowsAPI.DrawTextFlags.DT_WORDBREAK);
 			WindowsAPI.SelectObject(hdc, oldfont);
+			DeleteObject(hfont);
 			g.ReleaseHdc(hdc);
 		}
 
@@ -396,6 +404,7 @@ namespace DalleZo.Avalanche.Alerts
 					accHeight += myItems[rindex].Height;
 					myItems[rindex].Visible = false;
 					--rindex;
+					++fittingitems;
 				}
 				if(myTopIndex > rindex + 1)
 					myTopIndex = rindex + 1;
