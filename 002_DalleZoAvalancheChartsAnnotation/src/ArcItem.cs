@@ -97,8 +97,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 				float left = arcData.X1;
 				float top = arcData.Y1;
-				float width = arcData.X2 - arcData.X1;
-				float height = arcData.Y2 - arcData.Y1;
+				float width = Math.Abs(arcData.X2 - arcData.X1);
+				float height = Math.Abs(arcData.Y2 - arcData.Y1);
 				// Start angle 0 sweeps the lower half, 180 the upper half.
 				int startAngle = arcData.DownwardArc ? 0 : 180;
 
@@ -125,8 +125,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				ArcVisualObjectData arcData = myDataSource.GetArcData(this, context);
 
 				float left = arcData.X1;
-				// Draw uses absolute extents while hit-testing does not, so a reversed arc can
-				// draw yet miss hits.
+				// Draw uses absolute extents, as hit-testing does, so a reversed arc is drawn
+				// where it is hit.
 				float width = Math.Abs(arcData.X2 - arcData.X1);
 				float top = arcData.Y1;
 				float height = Math.Abs(arcData.Y2 - arcData.Y1);
