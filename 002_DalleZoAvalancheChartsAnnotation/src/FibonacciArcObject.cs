@@ -376,7 +376,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
         public int Count
         {
-            get { return 8; }
+            get { return myControlPoints.Length; }
         }
 
         /// <summary>
