@@ -639,8 +639,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			get
 			{
 				FibonacciExtensionProperties props = new FibonacciExtensionProperties();
-				props.Percents = myPercentRates;
-				props.DisplayLines = myVisibleRetracements;
+				props.Percents = (double[])myPercentRates.Clone();
+				props.DisplayLines = (bool[])myVisibleRetracements.Clone();
 				props.LineColors = LineColors;
 				props.LineWidths = LineWidths;
 				props.ControlLine1Color = myControlLine1.Color;
