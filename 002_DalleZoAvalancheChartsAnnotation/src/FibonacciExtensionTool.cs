@@ -194,6 +194,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
                     var c = myLayer.GetLayerRenderingContext(g, layerGroup.Host.RenderingContext);
                     x3 = c.XTODateTime(args.X);
                     y3 = c.YToValue(args.Y);
+                    myObj.GetPoint(0).SetTo(x1, y1);
+                    myObj.GetPoint(1).SetTo(x2, y2);
+                    myObj.GetPoint(2).SetTo(x3, y3);
 
                     myLayer.Invalidate();
                     myObj.LayerProvider = null;
