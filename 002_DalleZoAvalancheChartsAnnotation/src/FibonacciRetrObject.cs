@@ -573,7 +573,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         }
 
         public int Count {
-            get { return 19; }
+            get { return myControlPoints.Length; }
         }
 
         public ControlPoint GetPoint(int Index) {
