@@ -557,6 +557,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				txtVerticalLineWidth.Focus();
 				isModelsNotValid = true;
 			}
+			float extendFactor = 0;
+			if (!float.TryParse(txtExtendRetracementWidth.Text, out extendFactor))
+			{
+				txtExtendRetracementWidth.Focus();
+				isModelsNotValid = true;
+			}
 			if (!isModelsNotValid)
 			{
 				UserAction actionCurrent = new FibonacciRetracementPropertiesAction(myOwner,
@@ -564,7 +570,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					colors,chkControlLineDisplay.Checked,clrControlLine.Color,int.Parse(txtControlLineWidth.Text),
 					chkVerticalLineDisplay.Checked,clrVerticalLine.Color,int.Parse(txtVerticalLineWidth.Text),
 					chkDisplayPercents.Checked,chkDisplayPrices.Checked,radExtendForever.Checked,
-					float.Parse(txtExtendRetracementWidth.Text));
+					extendFactor);
 				UserAction actionDefaults = null;
 				if (saveSettings.Checked)
 				{
@@ -574,7 +580,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 						chkControlLineDisplay.Checked,clrControlLine.Color,int.Parse(txtControlLineWidth.Text),
 						chkVerticalLineDisplay.Checked,clrVerticalLine.Color,int.Parse(txtVerticalLineWidth.Text),
 						chkDisplayPercents.Checked,chkDisplayPrices.Checked,radExtendForever.Checked,
-						float.Parse(txtExtendRetracementWidth.Text));
+						extendFactor);
 					// When defaults are also saved, both actions are wrapped in one composite undo
 					// step, so a single undo reverts the drawing and the defaults together.
 					// BeginCompositeAction must come before the first Execute, and
