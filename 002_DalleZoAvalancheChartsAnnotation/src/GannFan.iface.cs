@@ -21,13 +21,13 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	public class DefaultGannFanPropertiesAction : DoAndUndoUserAction
 	{
 		/// <summary>
-		/// The four default arrays are static, so every instance writes the same storage; the
-		/// constructor replaces them outright rather than holding per-instance state.
+		/// The four default arrays are held per instance, so each action keeps its own
+		/// defaults as set by its constructor.
 		/// </summary>
-		private static float[] myGannAngles;
-		private static bool[] myVisibleFanLines;
-		private static Color[] myLineColors;
-		private static int[] myLineWidths;
+		private float[] myGannAngles;
+		private bool[] myVisibleFanLines;
+		private Color[] myLineColors;
+		private int[] myLineWidths;
 
 		/// <summary>
 		/// Creates an instance of DefaultGannFanPropertiesAction
