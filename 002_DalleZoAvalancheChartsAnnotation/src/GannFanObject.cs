@@ -87,10 +87,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					myFanLines[i].Width				= existingLine.Width;
 					myFanLines[i].OffsetAngle		= existingLine.OffsetAngle;
 				}
-				// Angles and visibility are assigned by reference, so the copy shares these arrays
-				// with the source. A change to one fan also changes the other.
-				myGannAngles = other.Angles;
-				myVisibleFanLines = other.VisibleLines;
+				// Angles and visibility are copied, so the copy has its own arrays and a change to
+				// one fan leaves the other as it is.
+				myGannAngles = (float[])other.Angles.Clone();
+				myVisibleFanLines = (bool[])other.VisibleLines.Clone();
 				using(Graphics g = other.Layer.LayerGroup.Host.CreateGraphics())
 				{
 					LayerRenderingContext context = other.Layer.GetLayerRenderingContext(g, other.Layer.LayerGroup.Host.RenderingContext);
@@ -846,11 +846,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		/// </summary>
 		public virtual void  ApplyDefaut()
 		{
-			// The static default arrays are assigned by reference. Every fan given defaults shares
-			// them, so SetAngle or a visibility change alters the defaults and every other such
-			// fan.
-			myVisibleFanLines = ourVisibleFanLines;
-			myGannAngles = ourGannAngles;
+			// The static default arrays are copied, so each fan given defaults has its own arrays
+			// and SetAngle or a visibility change alters only that fan.
+			myVisibleFanLines = (bool[])ourVisibleFanLines.Clone();
+			myGannAngles = (float[])ourGannAngles.Clone();
 			for (int counter = 0; counter < myFanLines.Length; ++counter)
 			{
 				myFanLines[counter].Color = ourLineColors[counter];
@@ -898,8 +897,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		/// </summary>
 		private static void ResetSettings()
 		{
-			// Fresh arrays are created here, so fans that took the old defaults by reference keep
-			// them.
+			// Fresh arrays are created here. Fans already given defaults keep their own copies.
 			ourGannAngles = new float[] {82.5f, 75.0f, 71.25f, 63.75f, 45.0f, 26.25f, 18.75f, 15.0f, 7.5f};
 			ourVisibleFanLines = new bool[] {true, true, true, true, true, true, true, true, true};
 			ourLineColors = new Color[] {Color.Blue, Color.Blue, Color.Blue, Color.Blue, Color.Green,
