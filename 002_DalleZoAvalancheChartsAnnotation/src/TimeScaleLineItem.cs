@@ -96,6 +96,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					rightX = 0;
 					leftX = size.Width;
 				}
+				x1 = leftX;
+				x2 = rightX;
 			}
 			else if (isVertical)
 			{
@@ -106,6 +108,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					topY = 0;
 					bottomY = size.Height;
 				}
+				y1 = topY;
+				y2 = bottomY;
 			}
 			else
 			{
@@ -121,6 +125,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 				float topX = (float)Math.Round((topY - y1) / angle, 0);
 				float bottomX = (float)Math.Round((bottomY - y1) / angle, 0);
+				x2 = x1 + bottomX;
+				x1 = x1 + topX;
+				y1 = topY;
+				y2 = bottomY;
 			}
 		}
 
@@ -233,6 +241,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				using(Pen pen = new Pen(DrawBW ? Color.Black : this.Color))
 				{
 					if(myOffsetAngle != 0) y2 = y1 + (float)((y2 - y1)/Math.Tan(myOffsetAngle * Math.PI/180));
+					ay2 = y2;
 					GetDots(ref ax1, ref ax2, ref ay1, ref ay2, context.ClientSize);
 					// A selected line is drawn 1 px wider.
 					pen.Width = (float)(mySelected? myWidth + 1: myWidth);
