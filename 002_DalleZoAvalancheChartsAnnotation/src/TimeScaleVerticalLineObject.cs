@@ -39,8 +39,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
         }
 
         /// <summary>
-        /// Copy constructor: the copy gets its own anchor at the same point but always starts blue
-        /// with the line item's own dash style and width, not the source's or the defaults.
+        /// Copy constructor: the copy gets its own anchor at the same point and the source's color,
+        /// dash style and width.
         /// </summary>
         public TimeScaleVerticalLineObject(TimeScaleVerticalLineObject other)
         {
@@ -49,7 +49,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
             if (other != this)
             {
                 myControlPoint = new AnchorPoint(other.GetPoint(0));
-                myVerticalLine = new TimeScaleLineItem(this, System.Drawing.Color.Blue, this);
+                myVerticalLine = new TimeScaleLineItem(this, other.myVerticalLine.Color, this);
+                myVerticalLine.DashStyle = other.myVerticalLine.DashStyle;
+                myVerticalLine.Width = other.myVerticalLine.Width;
 
                 myOrnament = new TextualTimeScaleOrnament(new TextualTimeOrnamentDataProvider(GetOrnamentData));
             }
