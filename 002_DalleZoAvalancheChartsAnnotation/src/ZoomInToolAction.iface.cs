@@ -319,11 +319,13 @@ namespace DalleZo.Avalanche.Charts.Annotations
 						// 900-pixel client then gives a bar width of 30.
 						newWidth = Math.Abs(lc.DateTimeToXMid(startPointTime) - lc.DateTimeToXMid(endPointTime)) 
 							/ ts.AverageBarWidth;
-						// Integer division: a span under one bar makes newWidth zero and this
-						// division throws.
-						newBarWidth = lc.ClientSize.Width / newWidth;
+						// Integer division: a span under one bar makes newWidth zero, and then no
+						// zoom is done.
+						newBarWidth = newWidth > 0 ? lc.ClientSize.Width / newWidth : 0;
 					}
 
+					if (newBarWidth > 0)
+					{
 					UndoBuffer.Get.BeginCompositeAction("Zoom In");
 					UndoBuffer.Get.Execute(new PushZoomInDataAction(myChart,layerGroup, ts.ReferenceTime, ts.AverageBarWidth));
 					TimeScalePosition oldPos = new TimeScalePosition(ts);
@@ -334,6 +336,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					UndoBuffer.Get.Execute(new ChangeReferenceTimeAction(ts, oldPos, new TimeScalePosition(ts)));
 					UndoBuffer.Get.EndCompositeAction();
 					ts.UpdateWithDependants();
+					}
 				}
 			}
             // The rectangle is removed after every release, whether or not a zoom happened.
