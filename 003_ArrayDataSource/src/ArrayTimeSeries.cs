@@ -259,7 +259,7 @@ namespace ArrayDataSource
       get 
       {
         // We use the entity key and value types to build fields.
-        return this.fieldSeries.Select(item => new TimeSeriesField(item.Key, item.Value.GetType())).ToArray();
+        return this.fieldSeries.Select(item => new TimeSeriesField(item.Key, item.Value.GetType().GetGenericArguments()[0])).ToArray();
       }
     }
     #endregion
@@ -280,7 +280,7 @@ namespace ArrayDataSource
     {
       return new TimeSeriesDataInfo
       {
-        FirstBarTime = this.FirstTime,
+        FirstBarTime = this.HasFirstTime ? this.FirstTime : Value.UndefinedDateTime,
         LastBarTime = this.LastTime,
         IsExhausted = false
       };
