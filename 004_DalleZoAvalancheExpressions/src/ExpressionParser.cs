@@ -176,7 +176,7 @@ namespace DalleZo.Avalanche.Expressions
                 {
                     IdentifierToken optoken = ReadNextOperatorIdentifier();
                     Type rhs = ReadUnaryLogicalType();
-                    Function f = FindFunction(optoken.Value, result, rhs, optoken.Position);
+                    Function f = FindFunction(optoken.Value.ToUpper(CultureInfo.InvariantCulture), result, rhs, optoken.Position);
                     result = f.GetReturnType(); ;
                 }
                 return result;
@@ -217,7 +217,7 @@ namespace DalleZo.Avalanche.Expressions
                 {
                     IdentifierToken optoken = ReadNextOperatorIdentifier();
                     Type rhs = ReadComparisonType();
-                    Function f = FindFunction(optoken.Value, rhs, optoken.Position);
+                    Function f = FindFunction(optoken.Value.ToUpper(CultureInfo.InvariantCulture), rhs, optoken.Position);
 
                     rhs = f.GetReturnType();
                     return rhs;
@@ -619,6 +619,10 @@ namespace DalleZo.Avalanche.Expressions
                     }
 
                     ReadExpected(']');
+                    if (fn != null)
+                    {
+                        return fn.GetReturnType();
+                    }
                     // fn is still null only in the plain x[n] form, because the longer forms
                     // either set fn or have already thrown.
                     if (fn == null)
