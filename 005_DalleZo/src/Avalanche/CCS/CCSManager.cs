@@ -105,6 +105,8 @@ namespace DalleZo.Avalanche.CCS
 
 			myAddedFields = new RecordField[0];
 			myDatasets.Clear();
+			myExecutingRequests = null;
+			myPendingRequests.Clear();
 		}
 		public void SuspendUpdates()
 		{
