@@ -282,7 +282,6 @@ namespace DalleZo.Avalanche.Charts
 	                            && Array.IndexOf(fields, StandardFields.High) >= 0
 	                            && Array.IndexOf(fields, StandardFields.Low) >= 0
 	                            && Array.IndexOf(fields, StandardFields.Close) >= 0;
-				    myTimeSeries.FieldsChanged += OnTimeSeriesFieldsChanged;
 				    
 				    EventBinder.Bind(this, typeof(ChartDataSourceLayerObject));
 				}
