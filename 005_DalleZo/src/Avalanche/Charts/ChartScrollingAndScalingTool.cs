@@ -120,7 +120,7 @@ namespace DalleZo.Avalanche.Charts
                     bool goNext = layerGroup.FocusedObject == null;
                     VisualObject firstNotNullObject = null;
                     // Shift+Tab walks layers in ascending index order, the reverse of Tab's layer
-                    // order, with the same list order inside each layer.
+                    // order, and also reverses the list and object order inside each layer.
                     for (int i = 0; i < layerGroup.Layers.Count; i++)
                     {
                         Layer layer = layerGroup.GetLayer(i);
@@ -128,12 +128,12 @@ namespace DalleZo.Avalanche.Charts
 
                         for (int j = 0; j < 2; j++)
                         {
-                            curList = curList == layer.VisualObjects ? layer.VisualObjectsBelowGrid : layer.VisualObjects;
+                            curList = curList == layer.VisualObjectsBelowGrid ? layer.VisualObjects : layer.VisualObjectsBelowGrid;
                             if (!goNext)
                             {
                                 goNext = layerGroup.FocusedObject == null;
                             }
-                            for (int k = 0; k < curList.Count; k++)
+                            for (int k = curList.Count - 1; k >= 0; k--)
                             {
                                 VisualObject curObject = (VisualObject)curList[k];
                                 if (goNext)
