@@ -137,7 +137,11 @@ namespace DalleZo.Avalanche.Charts
 			}
 			set
 			{
+                if(null!=myChartColors)
+                    myChartColors.Changed-=this.OnChartColorsChanged;
                 myChartColors=value;
+                if(null!=myChartColors)
+                    myChartColors.Changed+=this.OnChartColorsChanged;
 			}
 		}
 
