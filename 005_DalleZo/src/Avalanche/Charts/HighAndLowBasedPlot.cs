@@ -138,7 +138,7 @@ namespace DalleZo.Avalanche.Charts
 				int barWidth = context.GetBarWidthForPainting(t);				
 				
 				// The hit window spans the bar's painted width plus the tolerance on both sides.
-				if (xT - halfToleranceX <= x && x < xT + barWidth + halfToleranceX)
+				if (xT - barWidth / 2 - halfToleranceX <= x && x <= xT + barWidth / 2 + halfToleranceX)
 				{
 					double high = it.ReadDoubleField(StandardFields.High);
 					double low = it.ReadDoubleField(StandardFields.Low);
