@@ -468,7 +468,7 @@ namespace DalleZo.Avalanche.Charts {
             ValueScale prevTop = TopLayer.ValueScale;
             myLayers.Remove(layer);
             myLayers.Insert(position, layer);
-            ValueScale newTop = layer.ValueScale;
+            ValueScale newTop = TopLayer.ValueScale;
 
             OnDataChanged();
             FireLayerGroupChanged();
@@ -1046,10 +1046,10 @@ namespace DalleZo.Avalanche.Charts {
             LayerGroupRenderingContext lgrc = new LayerGroupRenderingContext(g, context, this);
 
             foreach (TimeScaleObject tso in c) {
-                // ChartContext.ActiveTool() is called directly here, so this path needs an active
-                // tool whenever there are time scale objects.
+                // GetManipulatedObject returns null when no tool is active, so every time scale
+                // object is then drawn.
                 if (tso !=
-                    ChartContext.ActiveTool().GetManipulatedObject()) {
+                    GetManipulatedObject()) {
                     VisualObjectPaintMode paintMode = (SelectionManager.SelectedObject == tso) ?
                         VisualObjectPaintMode.Selected :
                         VisualObjectPaintMode.Normal;
