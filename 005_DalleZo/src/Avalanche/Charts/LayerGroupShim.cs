@@ -96,7 +96,7 @@ namespace DalleZo.Avalanche.Charts
 			mylayerGroup.KeyPress -= OnLayerGroupKeyPress ;
 			mylayerGroup.KeyUp -= OnLayerGroupKeyUp ;
 			
-			mylayerGroup.CanDrag = CanLayerGroupDrag ;
+			mylayerGroup.CanDrag = null ;
 			
 			mylayerGroup.DragStart -= OnLayerGroupDragStart ;
 			mylayerGroup.Drag -= OnLayerGroupDrag ;
@@ -105,9 +105,9 @@ namespace DalleZo.Avalanche.Charts
 			
 			mylayerGroup.FocusableAndSelectableChanged -= OnFocusOrSelectionChanged ;
 			
-			mylayerGroup.IsInputChar = IsLayerInputChar ;
+			mylayerGroup.IsInputChar = null ;
 			
-			mylayerGroup.IsInputKey = IsLayerInputKey ;
+			mylayerGroup.IsInputKey = null ;
 			mylayerGroup.ControlEnteredByTabOrShiftTab -= OnLayerGroupEnteredByTabOrShiftTab ;
 			
 			mylayerGroup.SystemDragStart -= OnLayerGroupSystemDragStart ;
