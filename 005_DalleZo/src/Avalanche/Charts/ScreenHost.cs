@@ -271,7 +271,7 @@ namespace DalleZo.Avalanche.Charts {
             else {
                 // With no handle, BeginInvoke is not possible; OnHandleCreated calls
                 // InvalidateLayout again later.
-                myInvalidateLayoutCount = 1;
+                myInvalidateLayoutCount = 0;
                 myInvalidateLatersToIgnore = 0;
             }
         }
