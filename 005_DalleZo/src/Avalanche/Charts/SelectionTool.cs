@@ -635,6 +635,21 @@ namespace DalleZo.Avalanche.Charts
 
 				myXn = myYn = 0;
 			}
+			else if (myMoveTimeScaleObject)
+			{
+				myMoveTimeScaleObject = false;
+				myIsDraggingCopy = false;
+
+				ControlPoints controlPoints = mySelectionManager.SelectedObject as ControlPoints;
+				controlPoints.SetEndDrag();
+
+				foreach (LayerGroup lg in layerGroup.ChartContext.LayerGroups)
+				{
+					lg.OnDataChanged();
+				}
+
+				myXn = myYn = 0;
+			}
 			base.OnDragInterrupted(layerGroup, args);
 		}
 
