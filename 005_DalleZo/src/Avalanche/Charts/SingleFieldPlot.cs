@@ -267,9 +267,12 @@ namespace DalleZo.Avalanche.Charts
 
       // Uses the screen rendering context, so the lookup always sees the on-screen visible range,
       // not a print or export range.
-      TimeScaleRenderingContext timeContext = timeScale.GetTimeScaleRenderingContext(context.CreateGraphics(timeScale), context);
       DateTime from, to;
-      GetVisibleDateRange(timeContext, context, out from, out to);
+      using (Graphics g = context.CreateGraphics(timeScale))
+      {
+        TimeScaleRenderingContext timeContext = timeScale.GetTimeScaleRenderingContext(g, context);
+        GetVisibleDateRange(timeContext, context, out from, out to);
+      }
 
       TimeSeriesValues values = GetLineData(from, to);
       // Only times inside the visible range are cached; a time outside it yields NaN even when the
@@ -490,9 +493,10 @@ namespace DalleZo.Avalanche.Charts
         // Expand cache if needed, on the right side.
         if (myValuesCache.To != to)
         {
-          // Same left edge: only the part after the old end is read. A narrower "to" just moves To
+          // Same left edge: only the part after the last cached item is read. A narrower "to" just moves To
           // and leaves extra items, which callers filter by time.
-          ExpandCache(myValuesCache.To, to);
+          int cachedCount = myValuesCache.Count;
+          ExpandCache(cachedCount > 0 ? myValuesCache[cachedCount - 1].Time : myValuesCache.To, to);
 
           myValuesCache.To = to;
         }
