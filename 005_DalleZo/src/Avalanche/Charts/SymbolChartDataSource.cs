@@ -16,6 +16,9 @@ namespace DalleZo.Avalanche.Charts
 		private SymbolName mySymbol;
 		private string myTimeTemplate;
 		private TimeTemplateEntry myTimeTemplateEntry;
+		private TimeSeriesProperties myUsedProperties;
+		private TimeSeriesProperties mySubscribedParent;
+		private SimpleTimeSeriesProperties mySubscribedProperties;
 
 	    #region External
 
@@ -38,6 +41,7 @@ namespace DalleZo.Avalanche.Charts
 			SymbolInfoFacet symbolInfoFacet = (SymbolInfoFacet)kit;
 
 			mySymbol = symbol;
+			myUsedProperties = properties;
 			myTimeTemplate = properties.TimeTemplate;
 			myTimeTemplateEntry = TimeTemplatesManager.Instance.GetEntryForTemplate(myTimeTemplate, properties.Aggregation);
 
@@ -52,6 +56,21 @@ namespace DalleZo.Avalanche.Charts
 			ergonomicName.DecrementRefCount();
 			liveFormatDef.DecrementRefCount();
 			timeZoneOffset.DecrementRefCount();
+		}
+
+		private void TrackSubscription(TimeSeriesProperties parent, SimpleTimeSeriesProperties newProperties)
+		{
+			if (myUsedProperties != newProperties)
+			{
+				parent.TimeSeriesPropertiesChangedEvent -= newProperties.OnParentTimeSeriesPropertiesChanged;
+				return;
+			}
+
+			if (mySubscribedProperties != null && mySubscribedProperties != newProperties)
+				mySubscribedParent.TimeSeriesPropertiesChangedEvent -= mySubscribedProperties.OnParentTimeSeriesPropertiesChanged;
+
+			mySubscribedParent = parent;
+			mySubscribedProperties = newProperties;
 		}
 
 		public SymbolName SymbolName
@@ -154,6 +173,7 @@ namespace DalleZo.Avalanche.Charts
 		{
 			// A set template overrides the caller's template while keeping its aggregation; the
 			// new properties follow later changes in the parent through the subscribed handler.
+			TimeSeriesProperties parentProperties = properties;
 			if (myTimeTemplate != null)
 			{
 				SimpleTimeSeriesProperties newProperties = new SimpleTimeSeriesProperties(properties.Aggregation, myTimeTemplate);
@@ -166,10 +186,13 @@ namespace DalleZo.Avalanche.Charts
 			}
 
 			ChangeSymbolTo(newSymbol, kit, properties);
+			if (properties != parentProperties)
+				TrackSubscription(parentProperties, (SimpleTimeSeriesProperties)properties);
 		}
 
 		public void SetTimeTemplate(string newTimeTemplate, Kit kit, TimeSeriesProperties properties)
 		{
+			TimeSeriesProperties parentProperties = properties;
 			if (newTimeTemplate != null)
 			{
 				SimpleTimeSeriesProperties newProperties = new SimpleTimeSeriesProperties(properties.Aggregation, newTimeTemplate);
@@ -181,6 +204,8 @@ namespace DalleZo.Avalanche.Charts
 			}
 
 			ChangeSymbolTo(mySymbol, kit, properties);
+			if (properties != parentProperties)
+				TrackSubscription(parentProperties, (SimpleTimeSeriesProperties)properties);
 		}
 
 	    #endregion External
