@@ -195,8 +195,8 @@ namespace DalleZo.Avalanche.Charts
 					myIsStretched = false;
 				}
 			}
-			// CommonInit has already run in the chained constructor, so TimeDisplayChanged gets a
-			// second subscription here.
+			// CommonInit has already run in the chained constructor; it drops the earlier
+			// TimeDisplayChanged subscription before adding, so only one remains.
 			CommonInit();
 		}
 
@@ -204,6 +204,7 @@ namespace DalleZo.Avalanche.Charts
 		private void CommonInit()
 		{
 			TabStop = true;
+			TimeDisplay.TimeDisplayChanged -= OnTimeDisplayChanged;
 			TimeDisplay.TimeDisplayChanged += OnTimeDisplayChanged;
 		}
 
@@ -673,6 +674,8 @@ namespace DalleZo.Avalanche.Charts
 			// GetHighestPriorityTimeZoneOffset reads TopObject alone.
 			if (tzo == myPriorityNodes.TopObject)
 			{
+				myCachedContext = null;
+				myCachedComputedScale = null;
 				Invalidate();
 				FireTimeScaleChanged();
 			}
