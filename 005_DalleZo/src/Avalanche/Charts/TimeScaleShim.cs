@@ -62,6 +62,38 @@ namespace DalleZo.Avalanche.Charts
 
 		public void Dispose ()
 		{
+			TimeScale ts = myScale ;
+			ts.Click -= OnTimeScaleClick ;
+			ts.ContextMenu -= OnTimeScaleContextMenu ;
+			ts.DoubleClick -= OnTimeScaleDoubleClick ;
+			ts.MouseEnter -= OnTimeScaleMouseEnter ;
+			ts.MouseDown -= OnTimeScaleMouseDown ;
+			ts.MouseUp -= OnTimeScaleMouseUp ;
+			ts.MouseMove -= OnTimeScaleMouseMove ;
+			ts.MouseHover -= OnTimeScaleMouseHover ;
+			ts.MouseWheel -= OnTimeScaleMouseWheel ;
+			ts.MouseLeave -= OnTimeScaleMouseLeave ;
+			
+			ts.KeyDown -= OnTimeScaleKeyDown ;
+			ts.KeyPress -= OnTimeScaleKeyPress ;
+			ts.KeyUp -= OnTimeScaleKeyUp ;
+			
+			ts.DragStart -= OnTimeScaleDragStart ;
+			ts.Drag -= OnTimeScaleDrag ;
+			ts.DragEnd -= OnTimeScaleDragEnd ;
+			ts.DragInterrupted -= OnTimeScaleDragInterrupted ;
+			
+			ts.SystemDragEnter -= OnTimeScaleSystemDragEnter ;
+			ts.SystemDragLeave -= OnTimeScaleSystemDragLeave ;
+			ts.SystemDragOver -= OnTimeScaleSystemDragOver ;
+			ts.SystemDragDrop -= OnTimeScaleSystemDragDrop ;
+			
+			ts.FocusableAndSelectableChanged -= OnFocusOrSelectionChanged ;
+			ts.ControlEnteredByTabOrShiftTab -= OnTimeScaleEnteredByTabOrShiftTab ;
+			// Only callbacks still pointing at this shim are cleared.
+			if (ts.CanDrag != null && ts.CanDrag.Target == this) ts.CanDrag = null ;
+			if (ts.IsInputChar != null && ts.IsInputChar.Target == this) ts.IsInputChar = null ;
+			if (ts.IsInputKey != null && ts.IsInputKey.Target == this) ts.IsInputKey = null ;
 		}
 		#endregion Constructors and Destructor
 		#region Properties
