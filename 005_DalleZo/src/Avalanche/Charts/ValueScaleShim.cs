@@ -90,7 +90,7 @@ namespace DalleZo.Avalanche.Charts
 			myscale.KeyPress -= OnValueScaleKeyPress ;
 			myscale.KeyUp -= OnValueScaleKeyUp ;
 			
-			myscale.CanDrag = CanValueScaleDrag ;
+			myscale.CanDrag = null ;
 			
 			myscale.DragStart -= OnValueScaleDragStart ;
 			myscale.Drag -= OnValueScaleDrag ;
@@ -107,9 +107,9 @@ namespace DalleZo.Avalanche.Charts
 			
 			myscale.FocusableAndSelectableChanged -= OnFocusOrSelectionChanged ;
 			
-			myscale.IsInputChar = IsValueScaleInputChar ;
+			myscale.IsInputChar = null ;
 			
-			myscale.IsInputKey = IsValueScaleInputKey ;
+			myscale.IsInputKey = null ;
 			myscale.ControlEnteredByTabOrShiftTab -= OnValueScaleEnteredByTabOrShiftTab ;
 			myscale.ValueScaleGenerationModificationRequested -= OnValueScaleGenerationModificationRequested ;
 		}
