@@ -193,7 +193,7 @@ namespace DalleZo.Avalanche
 
             // An empty set name makes the combo get a "(No Name)" entry that is selected for this
             // unsaved set.
-            FillColumnSetsCombo(inSet.Name);   // May fire Combo's change event.
+            FillColumnSetsCombo(myCollectionManager.Contains(inSet.Name) ? inSet.Name : "");   // May fire Combo's change event.
             itemListSelectionControl1.ClearAllItems();
             if (EnableEmptyColumn)
             {
@@ -255,6 +255,7 @@ namespace DalleZo.Avalanche
             cs.Name = colName;
             bool b = myCollectionManager.AddNewColumnSet(colName, cs);
             ClearModifiedMarks();
+            myIsDirty = false;
             // AddColumnSetToCombo skips names that are already listed, so the combo keeps one
             // entry per name.
             AddColumnSetToCombo(colName);
