@@ -18,9 +18,9 @@ namespace DalleZo.Avalanche
 		}
 		public override int GetHashCode()
 		{
-			// The hash uses the column name, not the field name used by Equals, so a subclass
-			// whose two names differ can hash equal columns differently.
-			return (this as IColumn).ColumnName.GetHashCode();
+			// The hash uses the field name, the same name used by Equals, so equal columns
+			// hash alike even when their display names differ.
+			return (this as IColumn).FieldName.GetHashCode();
 		}
 
 		public virtual string FieldName
