@@ -28,8 +28,8 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 		public CellKitPair(CellKit normal,CellKit selected)
 		{
 			// Cloned so the caller keeps ownership of the kits it passed in and may dispose them.
-			myNormal    = normal.Clone();
-			mySelected  = selected.Clone();
+			myNormal    = normal == null ? null: normal.Clone();
+			mySelected  = selected == null ? null: selected.Clone();
 		}
 
 		public CellKitPair(CellKitPair otherKitSet) : this(otherKitSet.Normal,otherKitSet.Selected)
