@@ -222,14 +222,14 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		}
 		public void ResizeFontToWidth(UniGraphics g, string txt, int width, bool enlargeFont) {
 			float ratio = CalcFitWidthFontResizeRatio(g, txt, width);
-			// The cap applies only when enlargeFont is true, so that flag actually prevents growth
-			// beyond the base size.
-			if (enlargeFont && ratio > 1) { ratio = 1; }
+			// The cap applies only when enlargeFont is false, so the font grows beyond the base
+			// size only when enlarging is requested.
+			if (!enlargeFont && ratio > 1) { ratio = 1; }
 			FontResizeRatio = ratio;
 		}
 		public void ResizeFontToWidth(UniGraphics g, string txt, string maxSufix, int width, bool enlargeFont) {
 			float ratio = CalcFitWidthFontResizeRatio(g, txt, maxSufix, width);
-			if (enlargeFont && ratio > 1) { ratio = 1; }
+			if (!enlargeFont && ratio > 1) { ratio = 1; }
 			FontResizeRatio = ratio;
 		}
 
