@@ -908,9 +908,10 @@ namespace DalleZo.Avalanche
 
 			// Read per machine. Only a DWORD of exactly 1 enables aggregations. A missing value
 			// gives 0, so they stay off.
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\DalleZo\\Workstation"))
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\DalleZo\\Workstation"))
 			{
-				returnValue = (int)key.GetValue("MonthlyBasedAggregations", 0);
+				if (key != null)
+					returnValue = (int)key.GetValue("MonthlyBasedAggregations", 0);
 			}
 
 			return returnValue == 1;
