@@ -65,7 +65,7 @@ namespace DalleZo.Avalanche {
 				XmlDocument doc = new XmlDocument();
 				doc.Load(configInfo.FullName);
 				
-				XmlNode root = doc.FirstChild;
+				XmlNode root = doc.DocumentElement;
 				if (root.Name.Equals("Enablements") && root.ChildNodes.Count > 0)
 				{
 					XmlNode node = root.ChildNodes[0];
