@@ -11,11 +11,21 @@ namespace DalleZo.Avalanche {
 		private Label laMsg;
 		private Button btnCancel;
 		private System.ComponentModel.Container components = null;
+		private AuthenticationHandler auth;
+		private bool forceLogin;
+		private bool systemCleanupOnError;
 
 		public EnablementsProgressDialog(EnablementsHandler handler, AuthenticationHandler auth, bool forceLogin, bool systemCleanupOnError) {
 			InitializeComponent();
-			// Authentication starts as soon as the form is built, so its callback may arrive
-			// before the dialog is shown.
+			this.auth = auth;
+			this.forceLogin = forceLogin;
+			this.systemCleanupOnError = systemCleanupOnError;
+		}
+
+		protected override void OnLoad(EventArgs e) {
+			base.OnLoad(e);
+			// Authentication starts once the dialog is being shown, so its callback arrives
+			// after the dialog is shown.
 			auth.AuthenticateAsync(OnAuthFinished, true, forceLogin, systemCleanupOnError);
 		}
 
