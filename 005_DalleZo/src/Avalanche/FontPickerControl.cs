@@ -894,6 +894,9 @@ namespace DalleZo.Avalanche
 		{
 			object[] sizes = new Object[comboBoxFontSize.Items.Count];
 			comboBoxFontSize.Items.CopyTo( sizes, 0 );
+			object selectedSize = comboBoxFontSize.SelectedItem;
+			bool doNotCreateFont = myDoNotCreateFont;
+			myDoNotCreateFont = true;
 
 			comboBoxFontSize.Items.Clear();
 			foreach( int size in sizes )
@@ -901,6 +904,9 @@ namespace DalleZo.Avalanche
 				if( minSize <= size && size <= maxSize )
 					comboBoxFontSize.Items.Add( size );
 			}
+			if( selectedSize != null && comboBoxFontSize.Items.Contains( selectedSize ) )
+				comboBoxFontSize.SelectedItem = selectedSize;
+			myDoNotCreateFont = doNotCreateFont;
 		}
 
 		protected override void OnResize( EventArgs e )
