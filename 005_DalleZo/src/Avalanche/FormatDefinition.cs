@@ -300,8 +300,12 @@ namespace DalleZo.Avalanche
 			else if(number == 0)
 				return 1;
 
-			// log10(number) gives the number in the form m*10^n where m is mantisa (in the range of [0,1]) and n is the number of digits - 1
-			int num_digits = (int)(Math.Log(number) / log10) + 1;
+			// count digits by repeated integer division by 10, which is exact for every value
+			int num_digits = 1;
+			while (number >= 10) {
+				number /= 10;
+				num_digits++;
+			}
 			return num_digits;
 		}
 
