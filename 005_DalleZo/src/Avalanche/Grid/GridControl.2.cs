@@ -122,7 +122,7 @@ namespace DalleZo.Avalanche.Grid
         }
         private void moveSelectedCellToRightEnd()
         {
-            setSelectedCell(mySelection.SelectedCell.RowIndex, myColumns.Count);
+            setSelectedCell(mySelection.SelectedCell.RowIndex, myColumns.Count - 1);
         }
         private void moveSelectedCellToTopLeft()
         {
