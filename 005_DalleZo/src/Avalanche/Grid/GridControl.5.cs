@@ -835,9 +835,10 @@ namespace DalleZo.Avalanche.Grid
 		{
 			base.OnDragOver (drgevent);
 
-			// OnDragEnter returns early when mySystemDnDHandler is null, but this line calls it
-			// without a check, so drag-over depends on the handler being set whenever a drag can
-			// enter.
+			// OnDragEnter returns early when mySystemDnDHandler is null, and drag-over does the
+			// same.
+			if (mySystemDnDHandler == null)
+				return;
 			if (!mySystemDnDHandler.OnSystemDragOver(drgevent))
 				return;
 
