@@ -457,15 +457,14 @@ namespace DalleZo.Avalanche.Grid
         }
 
         /// <summary>
-        /// The range checks here run to fromColIndex+colCnt(+offset), not minus one, so the block
-        /// must have one more valid column past its end than MoveRows needs.
+        /// The range checks cover the whole span that the block touches, as in MoveRows.
         /// </summary>
         public void MoveColumns(int fromColIndex, int colCnt, int offset)
         {
             if (offset > 0)
-                Param.check((IsColumnValid(fromColIndex) && IsColumnValid(fromColIndex + colCnt + offset)));
+                Param.check((IsColumnValid(fromColIndex) && IsColumnValid(fromColIndex + colCnt + offset - 1)));
             else
-                Param.check((IsColumnValid(fromColIndex + offset) && IsColumnValid(fromColIndex + colCnt)));
+                Param.check((IsColumnValid(fromColIndex + offset) && IsColumnValid(fromColIndex + colCnt - 1)));
 
             gridStructChangeStart();
             myColNtf.Disable();
@@ -648,6 +647,9 @@ namespace DalleZo.Avalanche.Grid
         /// </summary>
         public void ClearAllColumns()
         {
+            if (myColumns.Count == 0)
+                return;
+
             gridStructChangeStart();
             myColNtf.Disable();
             ClearColumns(0, myColumns.Count);
@@ -1334,12 +1336,14 @@ namespace DalleZo.Avalanche.Grid
 
         private void normalizeSelectedCell()
         {
-            // Starts from (0,0) and clamps it; it does not start from the current selected cell.
-            CellPosition cellPosition = new CellPosition(0,0);
+            // Starts from the current selected cell and clamps it.
+            CellPosition cellPosition = new CellPosition(mySelection.SelectedCell.RowIndex, mySelection.SelectedCell.ColumnIndex);
             cellPosition.ColumnIndex = Math.Min(cellPosition.ColumnIndex, myColumns.Count - 1);
             cellPosition.ColumnIndex = Math.Max(cellPosition.ColumnIndex, myBlockedColumnCount);
             cellPosition.RowIndex = Math.Min(cellPosition.RowIndex, myRows.Count - 1);
             cellPosition.RowIndex = Math.Max(cellPosition.RowIndex, 0);
+            if (IsCellValid(cellPosition.RowIndex, cellPosition.ColumnIndex))
+                mySelection.SelectedCell = cellPosition;
 
             // move to the selected cell
             if (cellPosition.ColumnIndex < firstScrollableColumnIndex() && myHScrollBar.Value > firstScrollableColumnIndex())
