@@ -175,8 +175,8 @@ namespace DalleZo.Avalanche.Grid
 
         GridControl myGrid;
         /// <summary>
-        /// Maps header text to column index; texts must be unique for Add, since Hashtable.Add
-        /// throws on a duplicate key.
+        /// Maps header text to column index; if texts are duplicated, the first occurrence
+        /// keeps the map entry.
         /// </summary>
         Hashtable myTextToIndexMap = new Hashtable();
 
@@ -197,7 +197,8 @@ namespace DalleZo.Avalanche.Grid
             List.Add(item);
             // Adding only appends, so the new index is the last position and the map needs no
             // rebuild.
-            myTextToIndexMap.Add(item.Text, List.Count - 1);
+            if (!myTextToIndexMap.Contains(item.Text))
+                myTextToIndexMap.Add(item.Text, List.Count - 1);
 
             if (myUpdateWidthPercents)
                 CalculatePercents();
@@ -264,9 +265,9 @@ namespace DalleZo.Avalanche.Grid
             int index = IndexFromText(item.Text);
             if (index >= 0)
             {
-                myTextToIndexMap.Remove(item.Text);
                 item.Text = newText;
-                myTextToIndexMap.Add(newText, index);
+                // The new text may already stand on another column, so the map is rebuilt.
+                recalcTextToIndexMap();
             }
         }
 
