@@ -264,6 +264,7 @@ namespace DalleZo.Avalanche.Grid {
 				// A fresh record is needed because the committed one is stored by reference and
 				// must not change further.
 				myCurrentSelection = new SelectionRecord();
+				myCurrentSelection.MultiSelect = true;
 				myCurrentSelection.SetRowRange( myTopLeftCell.RowIndex, myBottomRightCell.RowIndex );
 				myCurrentSelection.SetColumnRange( myTopLeftCell.ColumnIndex, myBottomRightCell.ColumnIndex );
 			}
