@@ -117,7 +117,7 @@ public class InPlaceEditCtrlWrapper : IInPlaceEditor, ISingleInstance
         string fullMessage = ea.Message + "\n\nPress Enter to Continue";
         ExpressionExceptionNotification n = new
                                             ExpressionExceptionNotification(
-        GetResult()[0],
+        (GetResult().Length > 0 ? GetResult()[0] : ""),
         ea.Column,
         fullMessage,
         AvalancheImages.Stop);
@@ -132,7 +132,7 @@ public class InPlaceEditCtrlWrapper : IInPlaceEditor, ISingleInstance
         string fullMessage = ea.Message + "\n\nPress Enter to Continue";
         ExpressionExceptionNotification n = new
                                             ExpressionExceptionNotification(
-        GetResult()[0],
+        (GetResult().Length > 0 ? GetResult()[0] : ""),
         ea.Column,
         fullMessage,
         (Image) null);
@@ -235,8 +235,7 @@ public class InPlaceEditCtrlWrapper : IInPlaceEditor, ISingleInstance
 
     public virtual string[] GetResult()
     {
-        // Empty text yields an empty array, so callers must check the length before indexing; the
-        // notifications index it directly.
+        // Empty text yields an empty array, so callers must check the length before indexing.
         if (myControl.Text.Length == 0)
         {
             return new string[0];
