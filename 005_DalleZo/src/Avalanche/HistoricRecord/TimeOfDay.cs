@@ -267,9 +267,9 @@ namespace DalleZo.Avalanche.HistoricRecord
 			{
 				if (minute == 0)
 				{
-					// An input of 24:00 is stored as 0 minutes, the same as 0:00, so it never
-					// comes back as IsMAX.
-					hour = 0;
+					// An input of 24:00 is stored as the end of day, so it comes back as IsMAX.
+					myTotMins = TimeRange.kOneDayInMins;
+					return true;
 				}
 				else 
 				{
