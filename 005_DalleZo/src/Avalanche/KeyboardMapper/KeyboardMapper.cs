@@ -122,8 +122,9 @@ namespace DalleZo.Avalanche.KeyboardMapper {
             }
 
             // Keys already bound to another action are taken over by this one. The old action's
-            // forward map still lists them, so a later clear of that action removes them from this
-            // one too.
+            // forward map still lists them, but a later clear of that action removes only the keys
+            // it still holds.
+            this.ClearKeysUp(actionName);
             this.myActionNameToKeyUpMap[actionName] = keys;
             foreach (Keys key in keys) {
                 this.myKeyUpToActionNameMap[key] = actionName;
@@ -135,7 +136,8 @@ namespace DalleZo.Avalanche.KeyboardMapper {
             Keys[] keys = this.myActionNameToKeyUpMap[actionName];
             if (keys != null) {
                 foreach (Keys key in keys) {
-                    this.myKeyUpToActionNameMap.Remove(key);
+                    if (this.myKeyUpToActionNameMap[key] == actionName)
+                        this.myKeyUpToActionNameMap.Remove(key);
                 }                    
             }
             this.myActionNameToKeyUpMap.Remove(actionName);
@@ -147,6 +149,7 @@ namespace DalleZo.Avalanche.KeyboardMapper {
                 return;
             }
 
+            this.ClearKeysDown(actionName);
             this.myActionNameToKeyDownMap[actionName] = keys;
             foreach (Keys key in keys) {
                 this.myKeyDownToActionNameMap[key] = actionName;
@@ -158,7 +161,8 @@ namespace DalleZo.Avalanche.KeyboardMapper {
             Keys[] keys = this.myActionNameToKeyDownMap[actionName];
             if (keys != null) {
                 foreach (Keys key in keys) {
-                    this.myKeyDownToActionNameMap.Remove(key);
+                    if (this.myKeyDownToActionNameMap[key] == actionName)
+                        this.myKeyDownToActionNameMap.Remove(key);
                 }                    
             }
             this.myActionNameToKeyDownMap.Remove(actionName);
@@ -170,6 +174,7 @@ namespace DalleZo.Avalanche.KeyboardMapper {
                 return;
             }
 
+            this.ClearChars(actionName);
             this.myActionNameToCharMap[actionName] = chrs;
             foreach (char chr in chrs) {
                 myCharToActionNameMap[chr] = actionName;
@@ -180,7 +185,8 @@ namespace DalleZo.Avalanche.KeyboardMapper {
             char[] chrs = this.myActionNameToCharMap[actionName];
             if (chrs != null) {
                 foreach (char chr in chrs) {
-                    this.myCharToActionNameMap.Remove(chr);
+                    if (this.myCharToActionNameMap[chr] == actionName)
+                        this.myCharToActionNameMap.Remove(chr);
                 }                    
             }
             this.myActionNameToCharMap.Remove(actionName);
@@ -192,6 +198,7 @@ namespace DalleZo.Avalanche.KeyboardMapper {
                 return;
             }
 
+            this.ClearKeysPress(actionName);
             this.myActionNameToKeyPressMap[actionName] = keys;
             foreach (Keys key in keys) {
                 this.myKeyPressToActionNameMap[key] = actionName;
@@ -203,7 +210,8 @@ namespace DalleZo.Avalanche.KeyboardMapper {
             Keys[] keys = this.myActionNameToKeyPressMap[actionName];
             if (keys != null) {
                 foreach (Keys key in keys) {
-                    this.myKeyPressToActionNameMap.Remove(key);
+                    if (this.myKeyPressToActionNameMap[key] == actionName)
+                        this.myKeyPressToActionNameMap.Remove(key);
                 }
             }
             this.myActionNameToKeyPressMap.Remove(actionName);
