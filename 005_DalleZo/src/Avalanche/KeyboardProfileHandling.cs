@@ -400,7 +400,7 @@ namespace DalleZo.Avalanche
 			try
 			{
 				// FileMode.Create truncates an existing file before serializing. A failure partway
-				// leaves a partial file, and the error is swallowed with no signal to the caller.
+				// leaves a partial file, and the error is passed on to the caller.
 				fs=new System.IO.FileStream(where,System.IO.FileMode.Create);
 				ser=new XmlSerializer(typeof(KeyboardProfile));
 				xtw=new System.Xml.XmlTextWriter(fs,System.Text.Encoding.UTF8);
@@ -412,7 +412,7 @@ namespace DalleZo.Avalanche
 			}
 			catch
 			{
-				return;
+				throw;
 			}
 			finally
 			{
