@@ -361,7 +361,7 @@ namespace StandInServers
 			{
 				if (s.PutOrCall.Length == 0)
 					return s.Name;
-				return string.Join("'", s.Root.Name, s.Root.Exchange, s.Type, s.Expiration.Year, "FGHJKMNQUVXZ"[s.Expiration.Month - 1], s.Name);
+				return string.Join("'", s.Root.Name, s.Root.Exchange, s.Type, s.Expiration.ToString("yyyyMMdd", CultureInfo.InvariantCulture), "FGHJKMNQUVXZ"[s.Expiration.Month - 1], s.Name);
 			}
 
 			private static int InstrumentTypeCode(string type)

@@ -385,7 +385,7 @@ namespace DalleZo.Avalanche.KitSupport
 					string[] fields = parser.Tokenize( '\'' );
 					if ( fields.Length >= 6 ) {
 						string dateYyyyyMmDd = fields[3];
-						year = int.Parse( dateYyyyyMmDd );
+						year = int.Parse( dateYyyyyMmDd ) / 10000;
 
 						monthLetter = fields[4];
 						// A letter not in MONTH_LETTERS leaves month as int.MinValue while the
@@ -454,7 +454,7 @@ namespace DalleZo.Avalanche.KitSupport
 			new RecordField[] { StandardRecordFields.NET_CHANGE, StandardRecordFields.LAST, StandardRecordFields.OPEN, StandardRecordFields.PREV_SETTLE },
 
 			new RecordField[] { StandardRecordFields.CONDITION_FLAG_DEBUG, StandardRecordFields.CONDITION_FLAG },
-			new RecordField[] { StandardRecordFields.NEW_SETTLE, StandardRecordFields.CONDITION_FLAG },
+			new RecordField[] { StandardRecordFields.NEW_SETTLE, StandardRecordFields.CONDITION_FLAG, StandardRecordFields.LAST },
 			new RecordField[] { StandardRecordFields.SETTLE_CHANGE, StandardRecordFields.PREV_SETTLE, StandardRecordFields.NEW_SETTLE },
 			new RecordField[] { StandardRecordFields.IS_FAST_MARKET, StandardRecordFields.CONDITION_FLAG },
 			new RecordField[] { StandardRecordFields.IS_SETTLE, StandardRecordFields.CONDITION_FLAG },
