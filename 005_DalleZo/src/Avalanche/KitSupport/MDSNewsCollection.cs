@@ -144,13 +144,12 @@ namespace DalleZo.Avalanche.KitSupport
 
 		public void ApplyUpdate(MDSNewsCollectionUpdate update) {
 			DalleZo.Utility.Param.Check(update != null);
-			// The initial update takes in the queued ones after its own items, then releases them.
+			// The initial update takes in the queued ones after its own items and releases them with its own.
 			// From then on, updates are applied at once.
 			if (update.IsInitial) {
 				myDelayUpdates = false;
 				if (myPendingUpdate != null) {
 					update.Append(myPendingUpdate);
-					ReleaseUpdate(myPendingUpdate);
 					myPendingUpdate = null;
 				}
 			}
@@ -200,11 +199,12 @@ namespace DalleZo.Avalanche.KitSupport
 					continue;
 				}
 
-				// Add may still decline an older story when the collection is full, yet it is
-				// reported and counted here.
-				myStories.Add(mdsstory);
-				uupdate.AddItem(mdsstory, NewsUpdateType.APPEND, id);
-				result++;
+				// Add may decline an older story when the collection is full; only accepted
+				// stories are reported and counted here.
+				if (myStories.Add(mdsstory)) {
+					uupdate.AddItem(mdsstory, NewsUpdateType.APPEND, id);
+					result++;
+				}
 			}
 
 			myStories.FireEndBurst();
