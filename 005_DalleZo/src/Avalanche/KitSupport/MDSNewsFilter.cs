@@ -327,7 +327,16 @@ namespace DalleZo.Avalanche.KitSupport
 
     public override int GetHashCode()
     {
-      return myMap.GetHashCode();
+      // Built from the keys only, since Equals ignores the collection id and value order.
+      int hash = 0;
+      foreach (object key in myMap.Keys)
+      {
+        if (!key.Equals(MDSNewsAttributes.COLLECTION_ID))
+        {
+          hash ^= key.GetHashCode();
+        }
+      }
+      return hash;
     }
 
     public static bool operator ==(MDSNewsFilter a, MDSNewsFilter b)
@@ -427,8 +436,8 @@ namespace DalleZo.Avalanche.KitSupport
           // ToString.
           if (attribute == StandardNewsAttributes.SEARCH_STRING)
           {
-            NewsSearchString search = values[0] as NewsSearchString;
-            strValues[i] = search.ToServerString();
+            NewsSearchString search = values[i] as NewsSearchString;
+            strValues[i] = search != null ? search.ToServerString() : values[i].ToString();
           }
           else
           {
