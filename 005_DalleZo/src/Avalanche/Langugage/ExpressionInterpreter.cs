@@ -404,7 +404,7 @@ namespace DalleZo.Avalanche.Langugage
 				lexer.advance();
 				if (text.IndexOf('.') != -1)
 				{
-					return Double.Parse(text);
+					return Double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				else
 				{
