@@ -141,6 +141,7 @@ namespace DalleZo.Avalanche {
 
 		private void Init(Kit[] kits) {
 			GetInterfaceHandlers();
+			myOnceImplementedInterfaces.Clear();
 			myKits = new Kit[kits.Length];
 			kits.CopyTo(myKits, 0);
 			myKitsInterfaces = new Hashtable[kits.Length];
