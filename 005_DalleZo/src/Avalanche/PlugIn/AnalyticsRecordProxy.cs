@@ -64,7 +64,7 @@ namespace DalleZo.Avalanche.PlugIn {
 
 			// The analytics are cloned rather than shared, because each proxy disposes its own
 			// analytics when cleared or disposed.
-			RecordAnalytics = other.RecordAnalytics.Clone();
+			RecordAnalytics = other.RecordAnalytics == null ? null : other.RecordAnalytics.Clone();
 		}
 
 
@@ -467,6 +467,10 @@ namespace DalleZo.Avalanche.PlugIn {
 		protected bool ConvertParameters(string[] strValues, out object[] objValues, out string errText) {
 			objValues = new object[strValues.Length];
 			ValueDomain[] domains = ParameterDomains;
+			if (strValues.Length > domains.Length) {
+				errText = "Too many parameters";
+				return false;
+			}
 			for (int ix = 0; ix < strValues.Length; ix++) {
 				if (!ConvertParameter(strValues[ix], domains[ix], out objValues[ix])) {
 					errText = "Invalid value " + strValues[ix] + " for parameter " + ParameterNames[ix];
