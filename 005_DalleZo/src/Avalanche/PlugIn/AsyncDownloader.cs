@@ -30,23 +30,50 @@ namespace DalleZo.Avalanche.PlugIn
 				// read returns 0.
 				myResponseStream.BeginRead(myBuffer, 0, ourBufferSize, new AsyncCallback(OnRead), null);
 			}
-			catch (WebException)
+			catch (WebException ex)
 			{
+				if (ex.Response != null)
+					ex.Response.Close();
+
 				if (DownloadCompleted != null)
 					DownloadCompleted(null);
 			}
 		}
 
+		private void FailRead()
+		{
+			myResponseStream.Close();
+			myIntermediateStream.Close();
+
+			if (DownloadCompleted != null)
+				DownloadCompleted(null);
+		}
+
 		private void OnRead(IAsyncResult ar)
 		{
-			int nBytes = myResponseStream.EndRead(ar);
-
-			if (nBytes > 0)
+			int nBytes;
+			try
 			{
-				myIntermediateStream.Write(myBuffer, 0, nBytes);
-				myResponseStream.BeginRead(myBuffer, 0, ourBufferSize, new AsyncCallback(OnRead), null);
+				nBytes = myResponseStream.EndRead(ar);
+
+				if (nBytes > 0)
+				{
+					myIntermediateStream.Write(myBuffer, 0, nBytes);
+					myResponseStream.BeginRead(myBuffer, 0, ourBufferSize, new AsyncCallback(OnRead), null);
+				}
 			}
-			else
+			catch (IOException)
+			{
+				FailRead();
+				return;
+			}
+			catch (WebException)
+			{
+				FailRead();
+				return;
+			}
+
+			if (nBytes <= 0)
 			{
 				myResponseStream.Close();
 				myIntermediateStream.Seek(0, SeekOrigin.Begin);
