@@ -121,7 +121,7 @@ namespace DalleZo.Avalanche.PlugIn {
 		/// </summary>
 		protected override void SetVisibleCore(bool makeVisible) {
 			try {
-				this.amIInSetVisibleCore = false;
+				this.amIInSetVisibleCore = true;
 				base.SetVisibleCore(makeVisible);
 			} catch {
 			} finally {
