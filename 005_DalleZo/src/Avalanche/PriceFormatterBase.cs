@@ -70,6 +70,8 @@ namespace DalleZo.Avalanche
           val = Parse_Classic( s );
         else
           val = Parse_Pretty( s );
+        if ( double.IsNaN( val ) )
+          return Price.UNDEFINED;
         return new Price( val );
         }
       catch
@@ -96,6 +98,8 @@ namespace DalleZo.Avalanche
           val = Parse_Classic( s );
         else
           val = Parse_Pretty( s );
+        if ( double.IsNaN( val ) )
+          return Price.UNDEFINED;
         return new Price( val );
         }
       catch
@@ -122,16 +126,16 @@ namespace DalleZo.Avalanche
 
     protected string Format_Decimal( double p, int numDecimals )
       {
-      double tempVal = AdjustedRound( p, numDecimals );
-      // A negative digit count prints the rounded value with default formatting instead of the
+      // A negative digit count prints the value with default formatting instead of the
       // fixed-point "f" form.
       if ( numDecimals < 0 )
-        return tempVal.ToString();
+        return p.ToString();
+      double tempVal = AdjustedRound( p, numDecimals );
       return tempVal.ToString( "f" + numDecimals.ToString() );
       }
 
     /// <summary>
-    /// Returns NaN instead of throwing. Parse then wraps NaN in a Price, not UNDEFINED.
+    /// Returns NaN instead of throwing. Parse then returns UNDEFINED for NaN.
     /// </summary>
     protected double Parse_Decimal( string s )
       {
