@@ -172,8 +172,9 @@ namespace DalleZo.Avalanche
       bool negative = ExtractSign( ref s );
 
       int ind1 = s.IndexOf( PRIM_SEPARATOR );
-      // Searches after the primary separator. With no primary separator it searches from index 0,
-      // and without "." the whole remainder is read as the secondary fraction.
+      // Searches after the primary separator. With no primary separator it searches from index 0.
+      // Without "." the remainder after the primary separator is read as the primary fraction,
+      // and with neither separator the whole string is read as the secondary fraction.
       int ind2 = s.IndexOf( SEC_SEPARATOR, ind1 + 1 );
       string intPartStr;
       if ( ind1 != -1 )
@@ -183,9 +184,11 @@ namespace DalleZo.Avalanche
       string primFracStr;
       if ( ind2 != -1 )
         primFracStr = s.Substring( ind1 + 1, ind2 - ind1 - 1 );
+      else if ( ind1 != -1 )
+        primFracStr = s.Substring( ind1 + 1 );
       else
         primFracStr = "0";
-      string secFracStr = s.Substring( ind2 + 1 );
+      string secFracStr = ( ind2 == -1 && ind1 != -1 ) ? "0" : s.Substring( ind2 + 1 );
 
       long intPart = long.Parse( intPartStr );
       long primFracPart = long.Parse( primFracStr );
