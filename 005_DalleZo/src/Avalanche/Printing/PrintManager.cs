@@ -691,8 +691,10 @@ namespace DalleZo.Avalanche.Printing
 			get
 			{
 				object oldTarget = Instance.Target;
+				object[] oldAllTargets = Instance.myAllTargets;
 				MenuItem[] rv = Instance.GetMenuItems(null, null);
 				Instance.Target = oldTarget;
+				Instance.myAllTargets = oldAllTargets;
 				return rv;
 			}
 		}
