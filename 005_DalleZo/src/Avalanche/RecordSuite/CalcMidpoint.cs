@@ -1,7 +1,7 @@
 namespace DalleZo.Avalanche.RecordSuite {
 	class CalcMidpoint : RecordFieldCalculator {
 		public CalcMidpoint() : base(
-			StandardRecordFields.RANGE,
+			StandardRecordFields.MIDPOINT,
 			StandardRecordFields.HIGH, StandardRecordFields.LOW) {
 		}
 
