@@ -358,11 +358,15 @@ namespace DalleZo.Avalanche.RecordSuite
 						}
 					}
 				
-					// An entry without a WSNAME is skipped. A WSNAME that matches no field makes
-					// FindByName return null, and the next line then throws.
+					// An entry without a WSNAME is skipped, as is one whose WSNAME matches no
+					// field.
 					if (info_wsName != null && info_wsName.Length > 0)
 					{
 						RecordField fld = FindByName(info_wsName);
+						if (null == fld)
+						{
+							continue;
+						}
 						// Tags missing from the entry leave their variable null, which clears any
 						// value set earlier.
 						fld.RtdName = info_rtdName;
@@ -447,7 +451,12 @@ namespace DalleZo.Avalanche.RecordSuite
 
 			foreach (RecordField fld in myFieldsByID.Values)
 			{
-				// Fields with no RTD name share the same key, so two of them make the build throw.
+				// Fields with no RTD name cannot be looked up by one, so they are left out.
+				if (null == fld.RtdName || fld.RtdName.Length == 0)
+				{
+					continue;
+				}
+
 				if (myFieldsByRtdName.Contains(fld.UpperRtdName))
 				{
 					throw new Exception("Field with RTD name " + fld.RtdName +
