@@ -106,6 +106,8 @@ namespace DalleZo.Avalanche.SharedSymbolsLists {
 
         reader.ReadLine(); // Skip the first line (<xml>)
         resultStr = reader.ReadToEnd();
+        reader.Close();
+        webResponse.Close();
       } catch (Exception) {
         if (stream != null) {
           stream.Close();
@@ -123,6 +125,9 @@ namespace DalleZo.Avalanche.SharedSymbolsLists {
     }
     
     private void OnWebRetry(Object sender, EventArgs e) {
+      if (myWebRequest != null) {
+        myWebRequest = (HttpWebRequest)WebRequest.Create(myWebRequest.RequestUri);
+      }
       ProcessWebRequest();
     }
     
