@@ -195,7 +195,13 @@ namespace DalleZo.Avalanche.SnapshotSupport
 
     private void deinitErgonomicNameLater()
     {
-      MessageQueuePoster.Post(new VoidFunction(deinitErgonomicName));
+      MessageQueuePoster.Post(new VoidFunction(deinitErgonomicNameIfSnapshot));
+    }
+
+    private void deinitErgonomicNameIfSnapshot()
+    {
+      if (myIsSnapshot)
+        deinitErgonomicName();
     }
 
     #endregion
