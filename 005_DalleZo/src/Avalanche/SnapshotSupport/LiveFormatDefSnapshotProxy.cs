@@ -187,7 +187,13 @@ namespace DalleZo.Avalanche.SnapshotSupport
 
     private void deinitLiveFormatDefLater()
     {
-      MessageQueuePoster.Post(new VoidFunction(deinitLiveFormatDef));
+      MessageQueuePoster.Post(new VoidFunction(deinitLiveFormatDefIfSnapshot));
+    }
+
+    private void deinitLiveFormatDefIfSnapshot()
+    {
+      if (myIsSnapshot)
+        deinitLiveFormatDef();
     }
 
     #endregion
