@@ -28,6 +28,7 @@ namespace DalleZo.Avalanche.SymbolChoice
 		private LiveInstrumentSearch	mySearch;
 		private string[]				myHits= new string[ 0 ];
 		private SearchedInstrument[]	myInstrumentHits= new SearchedInstrument[ 0 ];
+		private bool					myClosed= false;
 
 
 		public 
@@ -197,6 +198,10 @@ namespace DalleZo.Avalanche.SymbolChoice
 		private void
 		RestartSearch( )
 		{
+			if( myClosed )
+			{
+				return;
+			}
 			mySearch= myFacet.GetInstrumentSearchFor( myQuery );
 			ffSymbol.SetStatus( StatusCode.Downloading );
 			myToolTip.SetToolTip( ffSymbol, "" );
@@ -212,6 +217,7 @@ namespace DalleZo.Avalanche.SymbolChoice
 		{
 			// Cancels and releases only a search still in flight; completed or failed searches
 			// were already released.
+			myClosed= true;
 			if( mySearch!= null )
 			{
 				mySearch.StatusChangedEvent-= new StatusChanged( OnSearchStatusChanged );
