@@ -323,8 +323,6 @@ namespace DalleZo.Avalanche.SymbolChoice {
 				myWebClient.DownloadDataCompleted -= OnDownloadDataCompleted;
 				myWebClient.Dispose();
 			}
-			// Resets the retry count on every call, including retries from the completion handler.
-			myRetries = 0;
 			myWebClient = new WebClient();
 			myWebClient.DownloadDataCompleted += OnDownloadDataCompleted;
 			myExecutingOperation = feedback;
