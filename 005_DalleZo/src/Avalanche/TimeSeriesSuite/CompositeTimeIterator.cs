@@ -76,7 +76,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
 				// they are.
 				its[i] = myIterators[i].MakeCopy();
 			}
-			return new CompositeTimeIterator(its);
+			CompositeTimeIterator copy = new CompositeTimeIterator(its);
+			copy.myTime = myTime;
+			return copy;
 		}
 	}
 }
