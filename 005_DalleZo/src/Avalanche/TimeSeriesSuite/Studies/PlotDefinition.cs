@@ -89,6 +89,13 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 		public LineLikePlotDefinition()
 		{}
 
+		public LineLikePlotDefinition(LineLikePlotDefinition other)
+			: base(other)
+		{
+			myPenWidth = other.myPenWidth;
+			myPenDashStyle = other.myPenDashStyle;
+		}
+
 		public float PenWidth
 		{
 			get { return myPenWidth; }

@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
         {
             foreach (PlotDefinition def in other)
             {
-                this.Add(new PlotDefinition(def));
+                this.Add((PlotDefinition)Activator.CreateInstance(def.GetType(), def));
             }
         }
 
