@@ -22,6 +22,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
 		public override void SetInputRequirements()
 		{
+			InputFunctions = ConstructInputFunctions();
 			foreach(VectorFunction func in InputFunctions)
 			{
 				func.RequireHistory(this.ExternalHistory);
