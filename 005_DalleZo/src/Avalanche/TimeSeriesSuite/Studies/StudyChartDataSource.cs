@@ -659,6 +659,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 				source.DecrementRefCount ();
 			}
 			base.dispose ();
+			if (myStudyCodeDomain != null && myStudyCodeDomain != AppDomain.CurrentDomain) {
+				AppDomain.Unload (myStudyCodeDomain);
+				myStudyCodeDomain = null;
+			}
 		}
 
 		/// <summary>
