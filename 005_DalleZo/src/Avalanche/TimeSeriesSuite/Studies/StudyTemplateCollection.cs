@@ -113,7 +113,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
                     if (template != null)
                     {
-                        for (int i = 0; i < configuration.Fields.Count; i++ )
+                        for (int i = 0; i < configuration.Fields.Count && i < template.Fields.Count; i++ )
                         {
                             template.Fields[i].Value.InitFrom(configuration.Fields[i].Value);
                         }
