@@ -139,8 +139,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 
         public override int GetHashCode ()
         {
-            // we know that name is not null
-            return fieldClass.GetHashCode () * 1000 + fieldName.GetHashCode ();
+            // equality compares ids only, so the hash is taken from the id as well
+            return myId.GetHashCode ();
         }
         
         /// <summary>
