@@ -87,9 +87,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 			}
 			myNextSnapshot = myFacet.GetTail(mySnapshot.SymbolName, mySnapshot.Aggregation, myCount);
 			myNextSnapshot.StatusChangedEvent += OnStatusChangedEvent;
-			// Calling the handler with the new snapshot promotes it at once: the current snapshot
-			// is disposed and reads move to the new one.
-			OnStatusChangedEvent(myNextSnapshot);
+			// Subscribers are notified now; the current snapshot stays in use until the new one
+			// raises its own status change.
+			OnStatusChangedEvent(mySnapshot);
 		}
 
 		/// <summary>
@@ -115,7 +115,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 			}
 			myNextSnapshot = myFacet.GetRange(mySnapshot.SymbolName, mySnapshot.Aggregation, myFrom, myTo);
 			myNextSnapshot.StatusChangedEvent += OnStatusChangedEvent;
-			OnStatusChangedEvent(myNextSnapshot);
+			OnStatusChangedEvent(mySnapshot);
 		}
 		#region TimeSeriesSnapshot Member
 
