@@ -318,6 +318,14 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 				if(tit.IsAtHead())
 					break;
 				
+				if(it.Time > tit.Time)
+				{
+					result[o] = default(T);
+					it.Decrement();
+					o--;
+					continue;
+				}
+				
 				result[o] = (T)tit.ReadField(changedField);
 				
 				tit.Decrement();
