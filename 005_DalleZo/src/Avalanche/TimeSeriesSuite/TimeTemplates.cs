@@ -605,10 +605,12 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 								{
 									if (teInfo.ContainsKey("Sessions"))
 									{
-										// Any Sessions value other than "First", including
-										// "AllData", reads back as EASAllSessions.
+										// Any Sessions value other than "First" or
+										// "AllData" reads back as EASAllSessions.
 										if (teInfo["Sessions"] == "First")
 											autoSessions = EAutoSessions.EASFirstSession;
+										else if (teInfo["Sessions"] == "AllData")
+											autoSessions = EAutoSessions.EASAllData;
 										else
 											autoSessions = EAutoSessions.EASAllSessions;
 									}
@@ -630,7 +632,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 						}
 					}
 
-					IsInValidState = true;
+					IsInValidState = infosNode.Name == "TimeTemplates";
 				}
 				catch
 				{
