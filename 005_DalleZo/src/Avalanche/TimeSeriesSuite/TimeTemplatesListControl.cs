@@ -27,6 +27,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
+			myBoldFont = new Font(this.Font.Name, this.Font.Size, FontStyle.Bold);
 			this.SuspendLayout();
 			
 			myBackgroundPanel = new Panel();
