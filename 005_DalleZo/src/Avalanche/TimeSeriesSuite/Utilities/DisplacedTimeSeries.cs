@@ -45,9 +45,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Utilities
                 if (myInput.HasFirstTime)
                 {
                     TimeIterator it = myInput.GetSmallerOrEqualTimeIterator(myInput.FirstTime);
-                    // The first time moves in the opposite direction from LastTime and
+                    // The first time moves in the same direction as LastTime and
                     // GetDataInfo.
-                    MoveTimeIterator(it, -myDisplacement);
+                    MoveTimeIterator(it, myDisplacement);
                     return it.Time;
                 }
                 else
