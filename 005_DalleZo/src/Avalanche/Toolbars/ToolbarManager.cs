@@ -121,6 +121,7 @@ namespace DalleZo.Avalanche.Toolbars
             set
             {
                 myItemManager.UndefineToolbarItems(myCustomToolbarDefiner);
+                mySlotManager.UndefineSlotRange(myCustomToolbarDefiner.DefinedToolbarSlotNames());
                 mySlotManager.DefineSlotRange(value);
                 myCustomToolbarDefiner.RemoveAllToolbars();
                 myCustomToolbarDefiner.AddToolbarRange(value);
