@@ -441,8 +441,8 @@ namespace DalleZo.Avalanche.UniversalGDI
             SolidBrush b = new SolidBrush(trans); // semitransparent
 
             // Drawn through GDI+ even in GDI mode, since GDI cannot alpha-blend a fill; when an
-            // HDC is held the fill goes to that HDC, not the double buffer.
-            Graphics gtemp = GetTemporaryGraphics();
+            // HDC is held the fill goes to the double buffer if one exists, else to that HDC.
+            Graphics gtemp = (myCompatibleGdiDC != IntPtr.Zero) ? Graphics.FromHdc(myCompatibleGdiDC) : GetTemporaryGraphics();
             gtemp.FillRectangle(b, rect);
             ReleaseTemporaryGraphics(gtemp);
 
