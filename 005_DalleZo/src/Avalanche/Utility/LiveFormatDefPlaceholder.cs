@@ -45,8 +45,11 @@ namespace DalleZo.Avalanche.Utility
 		/// </summary>
 		protected virtual void OnDeserialization()
 		{
-			myInnerObject.IncrementRefCount();
-			SubscribeToEventsOnDeserialization();
+			if (myInnerObject != null)
+			{
+				myInnerObject.IncrementRefCount();
+				SubscribeToEventsOnDeserialization();
+			}
 		}
 		
 		void IDeserializationCallback.OnDeserialization(object sender)
