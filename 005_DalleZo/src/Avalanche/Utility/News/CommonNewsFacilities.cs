@@ -62,7 +62,7 @@ namespace DalleZo.Avalanche.Utility.News {
 		}
 
 		public override int GetHashCode() {
-			return ( myStrings == null ? 0 : myStrings.GetHashCode() ) + myIndicator.GetHashCode();
+			return ( myStrings == null ? 0 : myStrings.Length ) + myIndicator.GetHashCode();
 		}
 
 		public static bool operator == ( SimpleSearchString a, SimpleSearchString b ) {
@@ -417,9 +417,8 @@ namespace DalleZo.Avalanche.Utility.News {
 		}
 
 		public override int GetHashCode() {
-			return ( myName == null ? 0 : myName.GetHashCode() )
-				+ ( myDescription == null ? 0 : myDescription.GetHashCode() ) 
-				+ ( myCategories == null ? 0 : myCategories.GetHashCode() );
+			return ( myName == null ? 0 : myName.ToUpper().Trim().GetHashCode() )
+				+ ( myCategories == null ? 0 : myCategories.Length );
 		}
 
 		public static bool operator == ( StandardNewsService a, StandardNewsService b ) {
