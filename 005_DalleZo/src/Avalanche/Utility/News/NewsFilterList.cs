@@ -43,7 +43,7 @@ public NewsFilterInfo[] Filters {
 	get { return ((NewsFilterInfo[]) myFilters.ToArray(typeof(NewsFilterInfo))); }
 	// Replaces the whole contents; a null value throws, and items are not checked for null or
 	// duplicates the way Add checks them.
-	set { myFilters.Clear(); foreach (NewsFilterInfo o in value) { myFilters.Add(o); } }
+	set { myFilters.Clear(); foreach (NewsFilterInfo o in value) { myFilters.Add(o); } OnNewsFilterListChanged(); }
 }
 
 // add a NewsFilterInfo
@@ -53,6 +53,7 @@ public void Add(NewsFilterInfo info) {
 	// reference identity, so two infos with the same name are both accepted.
 	Param.Check(!myFilters.Contains(info));
 	myFilters.Add(info);
+	OnNewsFilterListChanged();
 }
 
 // remove a NewsFilterInfo
@@ -60,6 +61,7 @@ public void Remove(NewsFilterInfo info) {
 	Param.Check(info != null);
 	Param.Check(myFilters.Contains(info));
 	myFilters.Remove(info);
+	OnNewsFilterListChanged();
 }
 
 // Search for a filter by name (case insensitive)
@@ -89,6 +91,7 @@ public NewsFilterInfo this[string name] {
 		// The replacement goes to the end of the list, so setting by name changes the order of the
 		// filters.
 		myFilters.Add(value);
+		OnNewsFilterListChanged();
 	}
 }
 
