@@ -53,12 +53,13 @@ namespace DalleZo.Avalanche.Utility.News {
 			}
 			
 			/// <summary>
-			/// This returns the flag from the outermost Read0Level. Syntax errors are reported by
+			/// This returns true once the outermost Read0Level has consumed the whole input. Syntax errors are reported by
 			/// throwing ExpressionException, not by returning false.
 			/// </summary>
 			public bool IsSyntaxValid() {
 				bool foundCloseParen = Read0Level();
-				return foundCloseParen;
+				ThrowIfNotEof();
+				return true;
 			}
 
 			/// <summary>
