@@ -54,11 +54,13 @@ namespace DalleZo.Avalanche.Utility
 				if (SkipChar('.', false, false)) {
 					string fieldName = GetNameToken(false);
 					if (fieldName != null) {
+						pk.KeepPosition();
 						return (symbolName + '.' + fieldName);
 					}
 					return null;
 				}
 
+				pk.KeepPosition();
 				return symbolName;
 			}
 		}
