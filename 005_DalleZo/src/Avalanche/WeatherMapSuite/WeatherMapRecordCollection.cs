@@ -269,9 +269,10 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 		private void InfoDownloader_ContentChangedEvent(HttpDownloader source)
 		{
       // A null result leaves the previous filtered collection and the completed flag unchanged.
-      myFullInfoCollection = myInfoDownloader.GetDownloadedInfo();
-			if (myFullInfoCollection != null)
+      WeatherMapInfoCollection downloadedInfo = myInfoDownloader.GetDownloadedInfo();
+			if (downloadedInfo != null)
 			{
+        myFullInfoCollection = downloadedInfo;
         myEnabledInfoCollection = WeatherMapInfoUtility.GetEnabledCollection(myFullInfoCollection);
 				myInitCompleted = true;
 			}
