@@ -66,6 +66,7 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 				result = null;
 				myIsParsingError = true;
 				myParsingErrorText = "Parsing error: \n" + ex.Message;
+				Base_StatusChangedEvent(this);
 			}
 
 			ms.Close();
@@ -79,8 +80,8 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 		{
 			if(myAutoRetry)
 			{
-				// IsParsingError only changes when GetDownloadedInfo is called, so a parse failure
-				// triggers a retry at the next status change, not at once.
+				// IsParsingError only changes when GetDownloadedInfo is called, which calls this
+				// handler on a parse failure so the retry is scheduled at once.
 				if(IsError || IsParsingError)
 				{
 					if(myRetryTimer == null)
@@ -185,7 +186,9 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 				myImageErrorText = ex.Message;
 			}
 
-			ms.Close();
+			// The image needs its stream open for its lifetime; close it only on failure.
+			if(result == null)
+				ms.Close();
 			return result;
 		}
 
