@@ -70,6 +70,8 @@ namespace DataInspection
 			// append a "." if there isn't already on
 			if (prefix != string.Empty && !prefix.EndsWith("."))
 				prefix += ".";
+			if (eventData == null)
+				return null;
 			return eventData.Select(data => new ChangeEventData(data, prefix)).ToList();
 		}
 
@@ -157,7 +159,7 @@ namespace DataInspection
 			{
 				var dataInspection = myDataInspectionDict[key];
 				var dict = getDict(dataInspection);
-				var prefix = key == string.Empty ? string.Empty : key + ".";
+				var prefix = key == string.Empty || key.EndsWith(".") ? key : key + ".";
 				foreach (var subKey in dict.Keys)
 					result[prefix + subKey] = dict[subKey];
 			}
@@ -196,6 +198,7 @@ namespace DataInspection
 		public void Clear(bool fireEvent = true)
 		{
 			myDataInspectionDict.Clear();
+			myDataInspectionDict[""] = myRootDataInspection;
 			if (fireEvent)
 				FireChanged();
 		}
