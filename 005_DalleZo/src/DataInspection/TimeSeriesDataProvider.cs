@@ -24,6 +24,7 @@ namespace DataInspection
                 // Releasing first unhooks every handler on the previous series, so replacing the
                 // series never leaves stale subscriptions firing into this provider.
                 ReleaseTimeSeries();
+                myPreviousFirstTimeInBuffer = DateTime.MinValue;
                 myTimeSeries = value;
                 // The view is created over the new series and its ref count is dropped in
                 // ReleaseTimeSeries. Assigning null fails here, because the view and the
@@ -99,7 +100,7 @@ namespace DataInspection
 
             // Removing a delegate that was never added is a no-op for .NET events, so these lines
             // are harmless when a subscription is absent.
-            myTimeSeries.BarsInRangeChanged -= new BarsInRangeChanged(myTimeSeriesView_BarsInRangeChanged);
+            myTimeSeriesView.BarsInRangeChanged -= new BarsInRangeChanged(myTimeSeriesView_BarsInRangeChanged);
             myTimeSeries.FirstTimeChanged -= new FirstTimeChanged(myTimeSeries_FirstTimeChanged);
             myTimeSeries.LastTimeChanged -= new LastTimeChanged(myTimeSeries_LastTimeChanged);
             myTimeSeries.StatusChangedEvent -= new StatusChanged(myTimeSeries_StatusChangedEvent);
