@@ -20,9 +20,9 @@ namespace DalleZo.Utility
 			}
 			for( int i = 0; i < a1.Length; i++ )
 			{
-				// Uses reference equality, so equal but separate objects, including boxed values,
-				// compare unequal.
-				if( a1[i] != a2[i] )
+				// Uses object.Equals, so equal but separate objects, including boxed values,
+				// compare equal.
+				if( !object.Equals( a1[i], a2[i] ) )
 				{
 					return false;
 				}
