@@ -23,9 +23,8 @@ namespace DalleZo.Utility.Controls
 			get { return mySortingColumn; }
 			set
 			{
-				// The array is sized from the column count at first use and never resized, so
-				// columns added later can index past its end.
-				if ( mySortingOrder == null )
+				// The array is sized from the column count and resized whenever that count changes.
+				if ( mySortingOrder == null || mySortingOrder.Length != this.Columns.Count )
 					mySortingOrder = new int [this.Columns.Count];
 				mySortingColumn = value;
 				// The clicked column is compared first, then the other columns from left to right.
@@ -42,7 +41,7 @@ namespace DalleZo.Utility.Controls
 		{
 			ListViewItem itemX = x as ListViewItem;
 			ListViewItem itemY = y as ListViewItem;
-			if ( mySortingOrder == null )
+			if ( mySortingOrder == null || mySortingOrder.Length != this.Columns.Count )
 			{
 				mySortingOrder = new int [this.Columns.Count];
 				mySortingOrder[0] = mySortingColumn;
