@@ -250,7 +250,7 @@ namespace DalleZo.Utility.Controls
              		  } 
                         else 
                       {
-               	       strH.data=((ListViewItem)myItems[notify.Item.iItem]).SubItems[notify.Item.iSubItem].Text;
+               	       strH.data=(notify.Item.iSubItem<((ListViewItem)myItems[notify.Item.iItem]).SubItems.Count)?((ListViewItem)myItems[notify.Item.iItem]).SubItems[notify.Item.iSubItem].Text:"";
       		           Marshal.StructureToPtr(strH,notify.Item.pszText,false);
                       }
            		     m.Result=(IntPtr)0;
