@@ -510,8 +510,8 @@ namespace DalleZo.Utility
 			/// </summary>
 			public bool RemoveItem(object item){
 				bool isItem=Items.Contains(item);
-				if(isItem==false) return false;			
-				Items.Remove(item);
+				if(isItem==false && myDisabledItems.Contains(item)==false) return false;			
+				if(isItem==true) Items.Remove(item);
 				if(myFixedItems.Contains(item)) myFixedItems.Remove(item);
 				if(myDisabledItems.Contains(item)) myDisabledItems.Remove(item);
 					
