@@ -119,24 +119,28 @@ namespace DalleZo.Utility
 	{
 		static CentralEasyDisposer ourCentralDisposer = null;
 		static int ourCentralDisposerUseCnt = 0;
+		static readonly object ourCentralDisposerLock = new object();
 		bool myIsReleased = false;
 		DisposableRefCount myRefCounter = new DisposableRefCount();
 
 		~EasyDisposer()
 		{
-			// The finalizer runs on the finalizer thread and touches the shared statics with no
-			// locking.
+			// The finalizer runs on the finalizer thread and touches the shared statics under
+			// ourCentralDisposerLock.
 			ReleaseAll();
 		}
 
 		public EasyDisposer()
 		{
-			if ( ourCentralDisposer == null ){ 
-				ourCentralDisposer = new CentralEasyDisposer(); // turn it on.
+			lock (ourCentralDisposerLock)
+			{
+				if ( ourCentralDisposer == null ){ 
+					ourCentralDisposer = new CentralEasyDisposer(); // turn it on.
+				}
+				// Each instance adds one use of the central disposer, and ReleaseAll takes exactly one
+				// away. The myIsReleased flag stops a second Dispose from doing it again.
+				ourCentralDisposerUseCnt ++;
 			}
-			// Each instance adds one use of the central disposer, and ReleaseAll takes exactly one
-			// away. The myIsReleased flag stops a second Dispose from doing it again.
-			ourCentralDisposerUseCnt ++;
 		}
 
 		public void Dispose()
@@ -223,9 +227,12 @@ namespace DalleZo.Utility
 					ourCentralDisposer.Release(resources[i]);
 
 				myRefCounter.Clear();
-				if ((--ourCentralDisposerUseCnt) == 0){
-					ourCentralDisposer.Dispose(); 
-					ourCentralDisposer = null; 
+				lock (ourCentralDisposerLock)
+				{
+					if ((--ourCentralDisposerUseCnt) == 0){
+						ourCentralDisposer.Dispose(); 
+						ourCentralDisposer = null; 
+					}
 				}
 
 				myIsReleased = true;
