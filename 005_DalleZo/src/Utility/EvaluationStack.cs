@@ -59,7 +59,7 @@ namespace DalleZo.Utility
 
         /// <summary>
         /// Applies operators down to the nearest open bracket and removes that bracket; false means
-        /// no open bracket was found.
+        /// no open bracket was found or an operator could not be applied.
         /// </summary>
         public bool CloseBracket()
         {
@@ -70,9 +70,9 @@ namespace DalleZo.Utility
                 if (curOp is OpenBracketOperator)
                     return true;
 
-                // The result of Apply is not checked here, unlike in AddOperator and
-                // PrepareResult.
-                curOp.Apply(myArgumentStack);
+                // As in AddOperator and PrepareResult, a failed Apply makes the caller get false.
+                if (!curOp.Apply(myArgumentStack))
+                    return false;
             }
             return false;
         }
