@@ -31,6 +31,7 @@ namespace DalleZo.Utility
 		public void InitMultiChoice(MultiChoiceListContentBase content, int[] initSelected)
 		{
 			myContent = content;
+			base.ListViewItemSorter = null;
 			base.Items.Clear();
 			base.Columns.Clear();
 			for (int i = 0; i < content.ColumnCount; i++)
