@@ -61,7 +61,7 @@ namespace DalleZo.Utility
 
         protected RefCountedImpl(int forcedRefCount)
         {
-            myRefCount = 1;
+            myRefCount = forcedRefCount;
         }
 
         /// <summary>
