@@ -138,9 +138,9 @@ namespace DalleZo.Utility.Serialization {
 
 		public override ISerializationSurrogate GetSurrogate(Type type, StreamingContext context, out ISurrogateSelector selector) {
 			Param.NotNull(type, context);
-			// Only the delegate serialization holder gets annotated; every other type, arrays
-			// included, passes straight down the chain.
-			if (type.IsArray || type.FullName == "System.UnitySerializationHolder" || type.FullName != "System.DelegateSerializationHolder") {
+			// Arrays and the runtime's unity and delegate serialization holders are not
+			// annotated; they pass straight down the chain.
+			if (type.IsArray || type.FullName == "System.UnitySerializationHolder" || type.FullName == "System.DelegateSerializationHolder") {
 				if (GetNextSelector() != null) {
 					return GetNextSelector().GetSurrogate(type, context, out selector);
 				}
