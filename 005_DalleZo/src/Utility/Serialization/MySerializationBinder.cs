@@ -19,14 +19,14 @@ namespace DalleZo.Utility.Serialization
 		public MySerializationBinder() : base() {}
 
 		/// <summary>
-		/// Needs an exact match of full assembly name, version included, and type name among loaded
+		/// Needs a match of the simple assembly name, version ignored, and type name among loaded
 		/// assemblies; otherwise it returns null.
 		/// </summary>
 		public override Type BindToType(string assemblyName, string typeName)
 		{
 			foreach(Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
-				if (a.FullName == assemblyName)
+				if (a.GetName().Name == assemblyName.Split(',')[0].Trim())
 				{
 					foreach(Type t in a.GetTypes())
 					{
