@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Security;
 using System.Text;
 using System.Xml;
 
@@ -429,11 +430,11 @@ namespace DalleZo.Utility.Undo
 				{
 					StreamWriter fileAppender = new StreamWriter(myIncrementalRecordingFile.Open(
 						FileMode.Append, FileAccess.Write ), System.Text.Encoding.UTF8);
-					// The name is joined into the tag as raw text, so quotes or angle brackets in
-					// it end up unescaped in the file.
+					// The name is escaped before it is joined into the tag, so quotes or angle
+					// brackets in it stay valid in the file.
 					if ( compositeActionName != null && compositeActionName.Trim() != "" )
 						fileAppender.WriteLine(
-							"<CompositeAction name = \"" + compositeActionName + "\">" );
+							"<CompositeAction name = \"" + SecurityElement.Escape(compositeActionName) + "\">" );
 					else fileAppender.WriteLine(
 							 "<CompositeAction>");
 					fileAppender.Close();
@@ -461,7 +462,7 @@ namespace DalleZo.Utility.Undo
 					// A given name is written as text just before the closing tag; ReadFromXml
 					// picks that text up and uses it in place of the opening name.
 					if ( compositeActionNameGiven )
-						fileAppender.Write(compositeActionName);
+						fileAppender.Write(SecurityElement.Escape(compositeActionName));
 
 					fileAppender.WriteLine("</CompositeAction>");
 
@@ -512,12 +513,13 @@ namespace DalleZo.Utility.Undo
 					if ( recordedAction != null )
 					{
 						// A cancellation is folded into the action before it by renaming that
-						// action. The cast fails if the previous entry is not a user action, and
+						// action. A cancellation after any other kind of entry is dropped, and
 						// indexing fails if the cancellation comes first.
 						if ( recordedAction is RecordedActionCancellation )
 						{
-							RecordedUserAction recordedActionUpdated = (RecordedUserAction) myRecordedActionsList[myRecordedActionsList.Count - 1];
-							recordedActionUpdated.MarkAsCancelled();
+							RecordedUserAction recordedActionUpdated = myRecordedActionsList[myRecordedActionsList.Count - 1] as RecordedUserAction;
+							if ( recordedActionUpdated != null )
+								recordedActionUpdated.MarkAsCancelled();
 						}
 						else
 							myRecordedActionsList.Add(recordedAction);
@@ -815,9 +817,9 @@ namespace DalleZo.Utility.Undo
 		public static RecordedAction ReadFromXml(XmlReader xmlReader)
 		{
 			Param.Check(xmlReader.NodeType == XmlNodeType.Element);
-			// Every element must carry an attribute, normally the name. The opening
-			// CompositeAction tag written without a name fails this check.
-			Param.Check(xmlReader.HasAttributes);
+			// Every element must carry an attribute, normally the name, except an opening
+			// CompositeAction tag written without a name.
+			Param.Check(xmlReader.HasAttributes || xmlReader.Name == GetElementName(typeof(RecordedCompositeAction)));
 			string element = xmlReader.Name;
 			Type actionType = GetActionType(element);
 			string actionPackageName = xmlReader[AttributeNameForActionName];
