@@ -33,6 +33,9 @@ namespace DalleZo.Utility.Undo
 				undos[i] = myActions[i].PerformUserAction();
 			}
 
+			// Actions that produced no undo are left out of the group.
+			undos = Array.FindAll( undos, delegate( UndoAction undo ) { return undo != null; } );
+
 			// Undos are reversed so the last action performed is undone first.
 			Array.Reverse( undos );
 
