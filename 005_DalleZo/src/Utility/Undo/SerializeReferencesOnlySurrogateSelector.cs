@@ -128,10 +128,9 @@ namespace DalleZo.Utility.Undo {
 						string s = info.GetString(fieldName);
 						v = myPathManager.Resolve(ObjectPath.Parse(s));
 					} else if (a2.Length != 0) {
-						// Reading with GetString relies on the stored value converting to a
-						// string, including the 0 written for null.
-						string k = info.GetString(fieldName);
-						v = KeyToPersistentObject(k);
+						// A string value is a key; the 0 written for null is read back as null.
+						string k = info.GetValue(fieldName, typeof(object)) as string;
+						v = k != null ? KeyToPersistentObject(k) : null;
 					} else v = info.GetValue(fieldName, f.FieldType);	// defensive
 					f.SetValue(obj, v);
 				}
