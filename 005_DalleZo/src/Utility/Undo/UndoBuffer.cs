@@ -444,8 +444,8 @@ namespace DalleZo.Utility.Undo {
 					} else
 						throw;
 				}
-				// If a swallowed exception left ud null, it still reaches this point; the undo
-				// must return its redo action.
+				// A swallowed exception leaves ud null; there is then no redo action to store.
+				if (ud == null) return;
 				s = Serialize(ud);
 				myRedoActions.Add(new PackagedAction(s, ud.GetActionName()));
 				if (UndoActionExecuted != null) UndoActionExecuted(this, ua);
@@ -479,6 +479,7 @@ namespace DalleZo.Utility.Undo {
 					} else
 						throw;
 				}
+				if (ud == null) return;
 				s = Serialize(ud);
 				myUndoActions.Add(new PackagedAction(s, ud.GetActionName()));
 				if (RedoActionExecuted != null) RedoActionExecuted(this, ua);
