@@ -101,7 +101,7 @@ namespace DalleZo.Utility
 
             public object Current
             {
-                get { return myUnderlying.Current; }
+                get { return Entry; }
             }
 
             public bool MoveNext()
