@@ -32,10 +32,23 @@ namespace AvalancheResources
 			else
 			{
 				// The stream is closed after the image is created from it.
-				Image image = Image.FromStream(s);
+				Image image = Image.FromStream(CopyToMemory(s));
 				s.Close();
 				return image;
 			}
+		}
+		
+		private static MemoryStream CopyToMemory(Stream s)
+		{
+			MemoryStream ms = new MemoryStream();
+			byte[] buffer = new byte[4096];
+			int read;
+			while ((read = s.Read(buffer, 0, buffer.Length)) > 0)
+			{
+				ms.Write(buffer, 0, read);
+			}
+			ms.Position = 0;
+			return ms;
 		}
 		
 		/// <summary>
@@ -87,7 +100,7 @@ namespace AvalancheResources
 			}
 			else
 			{
-				Bitmap bitmap = new Bitmap(s);
+				Bitmap bitmap = new Bitmap(CopyToMemory(s));
 				s.Close();
 				return bitmap;
 			}
