@@ -70,7 +70,10 @@ namespace AvalancheResources
 
 				penKey = (PenKey) info.GetValue("Pen", typeof(PenKey));
 
-				myPenRecord = PenRecordCollection.Instance.GetRecord(penKey);
+				lock (PenRecordCollection.Instance)
+				{
+					myPenRecord = PenRecordCollection.Instance.GetRecord(penKey);
+				}
 			}
 			else
 			{
@@ -86,7 +89,10 @@ namespace AvalancheResources
 		{
 			if (myPenRecord != null)
 			{
-				PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+				lock (PenRecordCollection.Instance)
+				{
+					PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+				}
 				myPenRecord = null;
 			}
 		}
@@ -97,7 +103,10 @@ namespace AvalancheResources
 		{
 			if (myPenRecord != null)
 			{
-				PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+				lock (PenRecordCollection.Instance)
+				{
+					PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+				}
 				myPenRecord = null;
 			}
 		}
@@ -143,7 +152,10 @@ namespace AvalancheResources
 				{
 					if (myPenRecord != null)
 					{
-						PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+						lock (PenRecordCollection.Instance)
+						{
+							PenRecordCollection.Instance.ReleaseRecord(myPenRecord);
+						}
 					}
 					myPenRecord = null;
 				}
@@ -221,10 +233,13 @@ namespace AvalancheResources
 		{
 			PenRecord oldRecord;
 			oldRecord = myPenRecord;
-			myPenRecord = PenRecordCollection.Instance.GetRecord(key);
-			if (oldRecord != null)
+			lock (PenRecordCollection.Instance)
 			{
-				PenRecordCollection.Instance.ReleaseRecord(oldRecord);
+				myPenRecord = PenRecordCollection.Instance.GetRecord(key);
+				if (oldRecord != null)
+				{
+					PenRecordCollection.Instance.ReleaseRecord(oldRecord);
+				}
 			}
 		}
 
