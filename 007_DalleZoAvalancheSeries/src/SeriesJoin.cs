@@ -42,6 +42,11 @@ namespace DalleZo.Avalanche.Series
 			{
 				DateTime	dt1=it1.Time;
 				DateTime	dt2=it2.Time;
+				procBar(dt, it1, it2);
+				cnt++;
+				if(dt1<=dt2 && !it1.Increment()) break;
+				if(dt2<=dt1 && !it2.Increment()) break;
+				dt=it1.Time<it2.Time ? it2.Time : it1.Time;
 			}
 
 			return cnt;
