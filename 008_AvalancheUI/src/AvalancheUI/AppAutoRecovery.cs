@@ -112,7 +112,7 @@ namespace AvalancheUI
 
             // Session numbers follow the count of existing ItemRoot values, so a new session takes
             // the next free number, e.g. two roots stored gives session 3. If a lower root was
-            // deleted, the new number can equal one still present and its value is overwritten.
+            // deleted, the number is raised until no root with that number is present.
             myCurrentSessionNr = GetCountOfRecoverySessions() + 1;
             myTotalSessionCountOfRecovery = 0;
 			// create the new root item for this session
@@ -122,6 +122,10 @@ namespace AvalancheUI
 			// crash.
 			using(RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(myRegistryRoot + @"\" + myRegistryRecoveryName))
 			{
+				while(registryKey.GetValue(currentItemRootName) != null)
+				{
+					currentItemRootName = myBaseRootItemName + (++myCurrentSessionNr);
+				}
 				registryKey.SetValue(currentItemRootName,myWorkspaceName);
 			}
 			StartRecoverySession();
@@ -439,9 +443,9 @@ namespace AvalancheUI
 					{
 						for(int i=0;i<valNames.Length;i++) 
 						{
-							// Prefix matching also accepts items of sessions whose number starts
-							// with this one, e.g. root 1 matches Recovery12Item0.
-							if(valNames[i].StartsWith(myBaseRecoveryItemName+wkspaceFound.RootNr))
+							// The prefix includes "Item", so only items of this exact session
+							// number match.
+							if(valNames[i].StartsWith(myBaseRecoveryItemName+wkspaceFound.RootNr+"Item"))
 							{
 								// myItemKeys keeps only the last myHistoryDepth keys, in the same
 								// slot order PerformAutorecovery uses, while itemArray gathers
