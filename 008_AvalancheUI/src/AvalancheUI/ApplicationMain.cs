@@ -1083,8 +1083,12 @@ namespace AvalancheUI {
                     AppAutoRecovery.Instance.StartAutorecoverySession(myFilename);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MessageBox.Show(CompanyInfo.ProductName + " was unable to save workspace " + fileName
+                    + ". The error message received is:\n\n" + ExceptionFormatter.Format(e),
+                    CompanyInfo.FullProductName);
+                throw;
             }
         }
         public static string FileName
@@ -1936,7 +1940,14 @@ namespace AvalancheUI {
             {
                 return OnFileSaveAs();
             }
-            SaveConfigurationToFile(FileName);
+            try
+            {
+                SaveConfigurationToFile(FileName);
+            }
+            catch
+            {
+                return false;
+            }
             return true;
         }
 
@@ -1972,7 +1983,14 @@ namespace AvalancheUI {
                 string folder = Path.GetDirectoryName(dialog.FileName);
                 // The samples folder is never remembered as the default workspace folder.
                 DefaultWorkspaceFolder = (folder != GetUserDefaultSamplesWorkspaceFolder()) ? folder : DefaultWorkspaceFolder;
-                SaveConfigurationToFile(dialog.FileName);
+                try
+                {
+                    SaveConfigurationToFile(dialog.FileName);
+                }
+                catch
+                {
+                    return false;
+                }
                 return true;
             }
             return false;
