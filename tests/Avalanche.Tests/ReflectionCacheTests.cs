@@ -75,9 +75,6 @@ namespace Avalanche.Tests
 					.SetValue(ReflectionCache.Instance, new[] { typeof(AvalancheApp).Assembly });
 				int result = 1;
 				Dialogs.Answering(() => result = AvalancheApp.Main(new[] { "/RMGEN" }), dialog => dialog.Close());
-				// Main ends here holding the start-up mutex, which its process's end lets go; Mono
-				// shares it with the later tests' starts in this process, so it is let go here.
-				System.Threading.Mutex.OpenExisting("10C1139E-F80E-48d6-A7CD-CA1E39251874").ReleaseMutex();
 				return result;
 			}
 		}

@@ -504,6 +504,7 @@ namespace AvalancheUI
                     {
                         MessageBox.Show(parsedArgs.ParsingMessage, "Program arguments error");
                     }
+                    applicationStartupMutex.ReleaseMutex();
                     return -2;
                 }
 
@@ -527,6 +528,7 @@ namespace AvalancheUI
                         MessageBox.Show(
                             "Workstation was unable to obtain a listening port on this computer." +
                             "\n\n" + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                        applicationStartupMutex.ReleaseMutex();
                         return -1;
                     }
                 }
@@ -538,6 +540,7 @@ namespace AvalancheUI
                 if (parsedArgs.switchedNativeImages || parsedArgs.switchedSilentNativeImages)
                 {
                     GenerateNativeImages(parsedArgs.switchedSilentNativeImages);
+                    applicationStartupMutex.ReleaseMutex();
                     return 0;
                 }
 
@@ -556,6 +559,10 @@ namespace AvalancheUI
 
                         MessageBox.Show(s, "Error initializing (recreating) reflection cache");
                         return -3;
+                    }
+                    finally
+                    {
+                        applicationStartupMutex.ReleaseMutex();
                     }
                 }
 
@@ -581,6 +588,7 @@ namespace AvalancheUI
                     else
                     {
                         ActivateOtherInstance(parsedArgs.switchedDDE, parsedArgs.userSuppliedCLWorkspace, parsedArgs.Argv, port);
+                        applicationStartupMutex.ReleaseMutex();
                     }
                 }
                 return 0;
