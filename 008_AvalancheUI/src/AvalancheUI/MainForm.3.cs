@@ -46,9 +46,10 @@ namespace AvalancheUI {
 
 	  private bool IsRunningOnCitrix {
       get {
-	      // CreateSubKey opens the key, or creates it when it is missing. A missing "Citrix" value
-	      // reads as 0, which means not Citrix.
-	      using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(ApplicationMainBase.RegistryKeyName)) {
+	      // OpenSubKey opens the key for reading only. A missing key, or a missing "Citrix" value,
+	      // means not Citrix.
+	      using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(ApplicationMainBase.RegistryKeyName)) {
+	        if (regKey == null) return false;
 	        int citrixValue = (int) regKey.GetValue("Citrix", 0);
 	        return citrixValue != 0;
 	      }
@@ -224,12 +225,15 @@ namespace AvalancheUI {
 			sfd.OverwritePrompt = true;
 			sfd.Title = "Save Page As";
 			sfd.ValidateNames = true;
-			// Only '/', '\\', ':' and ';' are replaced here. Other characters in the page name go
-			// to the dialog as they are.
+			// '/', '\\', ':', ';' and any other character not valid in a file name are replaced
+			// here. Other characters in the page name go to the dialog as they are.
 			string fileName = myCurrentWorkspace.Name.Replace('/', '-');
 			fileName = fileName.Replace('\\', '-');
 			fileName = fileName.Replace(':', '-');
 			fileName = fileName.Replace(';', '-');
+			foreach (char invalidChar in Path.GetInvalidFileNameChars()) {
+				fileName = fileName.Replace(invalidChar, '-');
+			}
 			sfd.FileName = ExportFilePath(fileName);
 			DialogResult rc = sfd.ShowDialog(this);
 			if (rc == DialogResult.OK) {
