@@ -248,9 +248,9 @@ namespace AvalancheUI
 		}
 		private int ReloadWindowsByTemplateMoniker(string moniker)
 		{
-			// This early exit looks only at the active workspace. If the active workspace has no
-			// windows, windows in other workspaces are not reloaded either.
-			if (ActiveWorkspace == null || ActiveWorkspace.Windows.Count == 0)
+			// This early exit looks only at whether there is an active workspace. Windows in every
+			// non-suspended workspace are reloaded below, even if the active workspace has none.
+			if (ActiveWorkspace == null)
 				return 0;
 
 			int count = 0;
