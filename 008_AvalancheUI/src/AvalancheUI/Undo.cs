@@ -140,7 +140,7 @@ namespace AvalancheUI
                 workspace.WakeUp();
 				myConfiguration.Workspaces.Insert(myInsertIndex, workspace);
 				
-				for(int i=0;i<myActiveIndices.Length;i++)
+				for(int i=0;i<myActiveIndices.Length && i<ApplicationMain.MainForms.Count;i++)
 				{
 					ApplicationMain.MainForms[i].ActiveWorkspaceIndex =myActiveIndices[i];
 				}
