@@ -847,8 +847,8 @@ delegate void AutoSuspendParamsChanged();
                             badVector = true;
                     }
                     // The reported depths can skip values or fall outside 0..Count-1. Sorting by
-                    // the raw value and taking the original positions in that order gives a dense
-                    // vector. Two windows that report the same depth would make SortedList.Add
+                    // the raw value and giving each original position its rank in that order gives
+                    // a dense vector. Two windows that report the same depth would make SortedList.Add
                     // throw.
                     if (badVector)
                     {
@@ -857,7 +857,8 @@ delegate void AutoSuspendParamsChanged();
                         SortedList vectorCleanup = new SortedList();
                         for (int n = 0; n < permutationVector.Length; n++)
                             vectorCleanup.Add(permutationVector[n], n);
-                        vectorCleanup.Values.CopyTo(permutationVector, 0);
+                        for (int r = 0; r < vectorCleanup.Count; r++)
+                            permutationVector[(int)vectorCleanup.GetByIndex(r)] = r;
                     }
                     // Each slot of newOrder must be filled exactly once. A vector with a repeated
                     // index would leave a null slot and drop a window.
