@@ -21,19 +21,19 @@ namespace AvalancheUI {
 		}
 		public static bool AreUpdatesAllowed {
 			get {
-				// CreateSubKey under LocalMachine needs write access and creates the key if it is
-				// absent. A missing value defaults to updates allowed. A value that is not a DWORD
+				// The key under LocalMachine is opened read-only. A missing key or value defaults
+				// to updates allowed. A value that is not a DWORD
 				// makes the cast throw.
-				using(Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\DalleZo\\Workstation")) {
-					int updates=(int)key.GetValue("Updates",1);
+				using(Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\DalleZo\\Workstation")) {
+					int updates=key==null?1:(int)key.GetValue("Updates",1);
 					return updates!=0 && !IsRunningOnCitrix;
 				}
 			}
 		}
 		private static bool IsRunningOnCitrix {
 			get {
-				using(Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\DalleZo\\Workstation")) {
-					int citrix=(int)key.GetValue("Citrix",0);
+				using(Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\DalleZo\\Workstation")) {
+					int citrix=key==null?0:(int)key.GetValue("Citrix",0);
 					return citrix==0?false:true;
 				}
 			}
@@ -55,7 +55,7 @@ namespace AvalancheUI {
 			if(!fi.Exists) return;
 			// The command line repeats the agent path, followed by the build version and the
 			// launch reason.
-			string cmdLine=agentFn+" -bn "+AvalancheVersionInfo.VersionString+" "+option;
+			string cmdLine="\""+agentFn+"\" -bn "+AvalancheVersionInfo.VersionString+" "+option;
 			ProcessStarter.RunProgramOnSameDesktopAs(parent,agentFn,cmdLine);
 		}
 	}
