@@ -208,7 +208,7 @@ namespace DalleZo.Avalanche.DDE
 			{
 				if(myOwner.Enabled == DdeEnablements.Enabled)
 				{
-					return myLinkData.Value;
+					return (myLinkData!=null)?myLinkData.Value:null;
 				}
 				else if(myOwner.Enabled == DdeEnablements.Disabled)
 				{
@@ -422,6 +422,10 @@ namespace DalleZo.Avalanche.DDE
                     {
                         val = (long)this.Value;
                     }
+                    else if (t.Equals(typeof(float)))
+                    {
+                        val = (float)this.Value;
+                    }
                     else if (t.Equals(typeof(TGreek)))
                     {
                         val = (double)(TGreek)this.Value;
@@ -508,7 +512,7 @@ namespace DalleZo.Avalanche.DDE
 					strVal=this.Value.ToString();
 			}
 			else 
-				if (((StatusSource)myLinkData).StatusCode == StatusCode.DOWNLOADING)
+				if ((myLinkData!=null)&&(((StatusSource)myLinkData).StatusCode == StatusCode.DOWNLOADING))
 					return "Waiting...";
 				else 
 					return "";
