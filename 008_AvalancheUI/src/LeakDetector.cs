@@ -45,7 +45,13 @@ public class LeakDetector
     {
         if (searchedObject == null) return;
 
-        Type objType = obj.GetType();
+        if (ReferenceEquals(searchedObject, obj))
+        {
+            Console.WriteLine("Object found, reachable from a static field: " + obj.GetType().FullName);
+            return;
+        }
+
+        Type objType = searchedObject.GetType();
         if (objType.IsPrimitive || objType == typeof(string)) return;
 
         // avoid circular references
@@ -68,7 +74,7 @@ public class LeakDetector
 
             foreach (FieldInfo field in fields)
             {
-                Find(obj, field.GetValue(obj), generator);
+                Find(obj, field.GetValue(searchedObject), generator);
             }
 
             // get also the inherited fields
