@@ -160,15 +160,15 @@ namespace DalleZo.Avalanche.Utility
         {
             get
             {
-                // TimeZoneOffset and myValueInfo are not checked for null here. A link with no
-                // value info fails here, unlike Value and StatusCode.
+                // A link with no value info formats with a null time zone offset and format
+                // definition.
                 TimeZoneOffset localOffset = TimeZoneOffset;
 
                 return RecordValueFormatter.Format(
                     myField,
                     myRecord,
                     localOffset,
-                    myValueInfo.LiveFormatDef,
+                    LiveFormatDef,
                     TimeDisplay.DefaultShowDates,
                     TimeDisplay.DefaultTimeDisplayZone);
             }
@@ -362,8 +362,9 @@ namespace DalleZo.Avalanche.Utility
             if (IsSnapshot)
             {
                 myRecord.Refresh();
-                // In snapshot mode myValueInfo is assumed to be non-null.
-                myValueInfo.Refresh();
+                // An external record link may have no value info to refresh.
+                if (myValueInfo != null)
+                    myValueInfo.Refresh();
             }
         }
 
