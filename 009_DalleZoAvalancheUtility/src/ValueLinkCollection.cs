@@ -300,6 +300,7 @@ namespace DalleZo.Avalanche.Utility {
 				}
 			if(ltSource.IsLastTimeAvailable) {
 				myCombinedLastTime=ltSource.LastTime;
+				myCombinedTimeZoneOffset=ltSource.LastTimeZoneOffset;
 				}
 			else {
 				myCombinedLastTime=UndefinedDateTime;
