@@ -125,6 +125,7 @@ namespace DalleZo.Avalanche.Utility
 				// An out-of-range rate or a lookup failure is reported as an error rather than
 				// thrown to the chain's subscribers.
 				myIsError = true;
+				myIsReady = false;
 				myProcessedString = null;
 			}
 		}
