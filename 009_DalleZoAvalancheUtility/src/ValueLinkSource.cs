@@ -49,7 +49,7 @@ namespace DalleZo.Avalanche.Utility {
         /// <returns></returns>
         public static bool IsPredefinedValueLinkPrefix(string linkStr) {
             foreach (string s in P_ALL) {
-                if (s.ToUpper() == linkStr.ToUpper()) {
+                if (linkStr.ToUpper().StartsWith(s.ToUpper(), StringComparison.Ordinal)) {
                     return true;
                 }
             }
