@@ -252,12 +252,12 @@ namespace DalleZo.Avalanche.BlackScholes
 				{
 					// 0.3989422804 is 1/sqrt(2*pi), the standard normal density factor; dividing
 					// by 365 turns an annual theta into a per-day value regardless of DPY.
-					result = Math.Exp(-time * dividend) * (underlier * volatility / (2 * Math.Sqrt(time)) * SafeExp(-d1 * d1 / 2) * 0.3989422804
+					result = (Math.Exp(-time * dividend) * underlier * volatility / (2 * Math.Sqrt(time)) * SafeExp(-d1 * d1 / 2) * 0.3989422804
 					   - Math.Exp(-time * dividend) * underlier * dividend * (Nor(d1) - 1) + Math.Exp(-time * interest) * strike * interest * (Nor(d2) - 1)) / 365;
 				}
 				else
 				{
-					result = Math.Exp(-time * dividend) * (underlier * volatility / (2 * Math.Sqrt(time)) * SafeExp(-d1 * d1 / 2) * 0.3989422804
+					result = (Math.Exp(-time * dividend) * underlier * volatility / (2 * Math.Sqrt(time)) * SafeExp(-d1 * d1 / 2) * 0.3989422804
 					  - Math.Exp(-time * dividend) * underlier * dividend * Nor(d1) + Math.Exp(-time * interest) * strike * interest * Nor(d2)) / 365;
 				}
 			}
