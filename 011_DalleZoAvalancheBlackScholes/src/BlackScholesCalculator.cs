@@ -129,7 +129,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			// DTE, price and premium are set back to their current values, and the
 			// prior-settlement volatility left in the record feeds the theoretical premium and Th*
 			// Greeks.
-			rec.DTE = UseTradingDays ? (int)Input.Option.DTE_TD.SafeValue : (int)Input.Option.DTE.SafeValue;
+			rec.DTE = UseTradingDays ? (int)System.Math.Round( Input.Option.DTE_TD.SafeValue ) : (int)System.Math.Round( Input.Option.DTE.SafeValue );
 			rec.UnderlierPrice = Input.Underlying.Price.SafeValue;
 			rec.Premium = Input.Option.Premium.SafeValue;
 			rec.PrepareCalculation();
