@@ -49,6 +49,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			: base( other )
 		{
 			this.Template.DefaultAnalyticsParametersChanged += OnDefaultParamsChanged;
+			myUseDefaultParams = other.myUseDefaultParams;
 
 			// Only the rates and the non-trading-days flag are copied from the other record;
 			// option and underlying data are left to the base-field and underlying-field events.
