@@ -787,7 +787,8 @@ namespace Avalanche.Application.Charts {
 						valueScale.IsLocked,
 						valueScale.FormatDef);
 
-					vssd.ShowDialog(myOwner);
+					if (vssd.ShowDialog(myOwner) != DialogResult.OK)
+						return;
 
 					// When autoscale stays on, nothing is recorded, because the range read from
 					// the dialog would differ from curRange anyway and would create a spurious
