@@ -116,7 +116,7 @@ namespace Avalanche.Application.Charts
 				{
 					// Passing true asks Windows Forms to keep the data on the clipboard after the
 					// application exits.
-					Clipboard.SetDataObject(dataObject, true);
+					ClipboardWrapper.SetDataObject(dataObject, true);
 					return true;
 				}
 				catch (ClipboardException)
@@ -1003,7 +1003,7 @@ namespace Avalanche.Application.Charts
 				// Go to the new page
 				bool selectionChangeSuspended = myForm.myTabSelectionChangesSuspended;
 				myForm.myTabSelectionChangesSuspended = true;
-				myForm.myTabs.SelectedIndex = myIndex;
+				myForm.myTabs.SelectedIndex = myIndex >= 0 ? myIndex : myForm.myTabs.TabPages.Count - 1;
 				myForm.SelectTabPage(myForm.myTabs.SelectedIndex, myPrevTabIndex);
 				myForm.SetSelectionTool(chartControl);
 				myForm.SetProperties(properties);
@@ -1028,8 +1028,9 @@ namespace Avalanche.Application.Charts
 				// The control is fetched before its page is removed, because the page index no
 				// longer refers to it afterwards. It is disposed only after the menu updates that
 				// take its Chart have run.
-				ChartControl chartControlToDelete = ((ChartTabPage)(myForm.myTabs.TabPages[myIndex])).ChartControl;
-				myForm.myTabs.TabPages.RemoveAt(myIndex);
+				int pageIndex = myIndex >= 0 ? myIndex : myForm.myTabs.TabPages.Count - 1;
+				ChartControl chartControlToDelete = ((ChartTabPage)(myForm.myTabs.TabPages[pageIndex])).ChartControl;
+				myForm.myTabs.TabPages.RemoveAt(pageIndex);
 				// The page is looked up through SelectedIndex after the removal, so it reflects
 				// the tab that is active once the page is gone.
 				ChartControl chartControlInUse = ((ChartTabPage)(myForm.myTabs.TabPages[myForm.myTabs.SelectedIndex])).ChartControl;
