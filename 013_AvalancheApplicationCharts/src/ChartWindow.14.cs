@@ -254,7 +254,10 @@ namespace Avalanche.Application.Charts {
             string encodedImage = info.GetString ("PreviewImage");
             // The preview image is never null after deserialization.
             MemoryStream imageStream = new MemoryStream (Convert.FromBase64String (encodedImage));
-            myPreviewImage = new Bitmap (imageStream);
+            using (Bitmap loadedImage = new Bitmap (imageStream))
+            {
+                myPreviewImage = new Bitmap (loadedImage);
+            }
             imageStream.Close ();
         }
 
