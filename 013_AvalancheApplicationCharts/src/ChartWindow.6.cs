@@ -313,6 +313,8 @@ namespace Avalanche.Application.Charts
       ChartsProperties props = new ChartsProperties();
       props.GetFromChartColors(myChartControl.ChartColors);
       props.ShowingTabs = ShowingTabs;
+      props.ShowSymbolDescriptions = myChartControl.Chart.ShowSymbolDescriptions;
+      props.SimpleStudyHeaders = myChartControl.Chart.AbbreviateHeaderText;
       // The enum name is recovered from the item caption, so captions must stay equal to
       // OrnamentType names. Enum.Parse throws on any other text.
       props.UserEnteredObjectOrnamentType = (OrnamentType)Enum.Parse(typeof(OrnamentType), ((MenuItem)sender).Text);
