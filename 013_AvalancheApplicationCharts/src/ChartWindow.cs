@@ -581,7 +581,7 @@ namespace Avalanche.Application.Charts {
 
 			myKbdMapper.DefineAction(ourKeyBindingList[2], new KeyboardShortcutHandler(this.BringToTopObjectAction));
 
-			// This handler is not removed in Dispose, so the static mapper keeps a reference to
+			// This handler is removed in Dispose; until then the static mapper keeps a reference to
 			// the window.
 			KeyboardContextMapper.Instance.RefreshKeyboardMap += new RefreshKeyboardMapEvent(this.RefreshKeys);
 		}
@@ -683,11 +683,13 @@ namespace Avalanche.Application.Charts {
 		}
 		private static void LoadSettings(System.Runtime.Serialization.IFormatter formatter, System.IO.Stream stream) {
 			HierarchicalReadAdapter ra = new HierarchicalReadAdapter(formatter,stream);
-			// The loaded bindings are replaced right away by ResetSettings, so the defaults are
-			// what remain after loading.
+			// The loaded bindings are kept; ResetSettings supplies the defaults only when nothing
+			// was loaded.
 			ourKeyBindingList =(KeyboardActionRecord[])(object)ra.Deserialize();
 
-			ResetSettings();
+			if (ourKeyBindingList==null) {
+				ResetSettings();
+			}
 		}
 
 		private static void ResetSettings() {
@@ -753,6 +755,7 @@ namespace Avalanche.Application.Charts {
 
 				// Remove timescheetemplate listener
 				TimeTemplatesManager.Instance.TimeTemplatesChanged -= OnTimeTemplatesChanged;
+				KeyboardContextMapper.Instance.RefreshKeyboardMap -= new RefreshKeyboardMapEvent(this.RefreshKeys);
 
 				CleanupTabControl();
 			}
