@@ -1236,16 +1236,19 @@ namespace DataExport
 		}
 
 		/// <summary>
-		/// Raises the event only when the code differs from myLastFiredStatusCode. That field keeps
-		/// its RequestFailed initial value because nothing here assigns it, so
-		/// FireStatus(RequestFailed) never notifies listeners. Callers should still poll StatusCode
-		/// for the real state.
+		/// Raises the event only when the code differs from myLastFiredStatusCode. That field is
+		/// updated with every new code, whether or not a listener is attached. Callers should still
+		/// poll StatusCode for the real state.
 		/// </summary>
 		void FireStatus(StatusCode statusCode)
 		{
-			if(myStatusChanged != null && statusCode != myLastFiredStatusCode)
+			if(statusCode != myLastFiredStatusCode)
 			{
-				myStatusChanged(this);
+				myLastFiredStatusCode = statusCode;
+				if(myStatusChanged != null)
+				{
+					myStatusChanged(this);
+				}
 			}
 		}
 
