@@ -549,8 +549,11 @@ namespace DataExport {
 			if (TimeDisplayZone != other.TimeDisplayZone) return false;
 
 			if (IsLastRecordFirst != other.IsLastRecordFirst) return false;
-			// WriteHeader, ExportEmpty, LegacyAspect, LegacyConvert32to16 and Name take no part in
-			// the comparison.
+			// Name takes no part in the comparison.
+			if (WriteHeader != other.WriteHeader) return false;
+			if (ExportEmpty != other.ExportEmpty) return false;
+			if (LegacyAspect != other.LegacyAspect) return false;
+			if (LegacyConvert32to16 != other.LegacyConvert32to16) return false;
 			if (ExpiredContracts != other.ExpiredContracts) return false;
 			
 			if (Aspects.Length != other.Aspects.Length) return false;
