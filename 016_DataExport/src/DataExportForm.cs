@@ -786,6 +786,7 @@ namespace DataExport
 			this.chkExportEmptyData.Size = new System.Drawing.Size(128, 24);
 			this.chkExportEmptyData.TabIndex = 18;
 			this.chkExportEmptyData.Text = "Export Empty Data";
+			this.chkExportEmptyData.CheckedChanged += new System.EventHandler(this.OnExportEmptyDataChanged);
 			// 
 			// lblExportFormatFileExtension
 			// 
@@ -1920,6 +1921,11 @@ namespace DataExport
 		}
 
 		private void OnWriteHeaderChanged(object sender, System.EventArgs e)
+		{
+			OnAnythingChanged();
+		}
+
+		private void OnExportEmptyDataChanged(object sender, System.EventArgs e)
 		{
 			OnAnythingChanged();
 		}
