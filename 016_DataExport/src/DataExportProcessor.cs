@@ -30,7 +30,7 @@ namespace DataExport
 			// directory.
 			string path = Path.GetDirectoryName(logFilePath);
 
-			if (!Directory.Exists(path))
+			if (!String.IsNullOrEmpty(path) && !Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
