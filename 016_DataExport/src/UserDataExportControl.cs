@@ -357,6 +357,7 @@ namespace DataExport
 		{
             // Enabling the pages lets the user tick individual items.
             this.tabPageExpressionShortcuts.Enabled = this.tabPageExternalData.Enabled = this.tabPageTimeTemplates.Enabled = this.cbFilterData.Checked;
+            this.Filter = this.cbFilterData.Checked;
 		}
 	}
 }
