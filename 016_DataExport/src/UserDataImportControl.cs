@@ -117,6 +117,9 @@ namespace DataExport
     public UserDataImportControl()
     {
       InitializeComponent();
+      myImportExpressionShortcuts = cbImportExpressionShortcuts.Checked;
+      myImportExternalDataConfig = cbImportExternalDataConfig.Checked;
+      myImportTimeTemplates = cbImportTimeTemplates.Checked;
     }
 
     private void btnChange_Click(object sender, EventArgs e)
