@@ -231,10 +231,12 @@ namespace DataExport
             }
             catch (ZipException)
             {
+                RollBack();
                 MessageBox.Show("Import failed. Selected file is not valid import file", "Error");
             }
             catch (Exception)
             {
+                RollBack();
                 MessageBox.Show("Import failed", "Error");
             }
             finally
