@@ -95,6 +95,7 @@ namespace DDELib
 			if (myItemPtr != IntPtr.Zero)
 			{
 				win32.DDEML.DdeFreeStringHandle(this.myDDEHandle, myItemPtr);
+				myItemPtr = IntPtr.Zero;
 				myDDEHandle=0;
 			}
 		}
