@@ -313,6 +313,17 @@ namespace DDELib
 			DDEML.DdeQueryString(myDDEHandle, hsz2, _wndName, _wndName.Capacity, myWINNEUTRAL);
 
 		}
+
+		private string GetExecuteString(IntPtr hData)
+		{
+			int size;
+			IntPtr p = DDEML.DdeAccessData(hData, out size);
+			if (p == IntPtr.Zero) return string.Empty;
+			string s = DDEML.ISUNICODE ? Marshal.PtrToStringUni(p, size / 2) : Marshal.PtrToStringAnsi(p, size);
+			DDEML.DdeUnaccessData(hData);
+			int end = s.IndexOf('\0');
+			return end >= 0 ? s.Substring(0, end) : s;
+		}
 		
 		/// <summary>
 		/// DDEML calls this on the thread that called DdeInitialize. hsz1 is the topic. hsz2 is the
@@ -395,8 +406,7 @@ namespace DDELib
 					OnHotLinkStop(clipFormat, hconv, Topic, Server);
 					break;
 				case DDEML.XTYP_EXECUTE:
-					DDEML.DdeQueryString(myDDEHandle, hdata, _wndName, _wndName.Capacity, myWINNEUTRAL);
-					OnExecute(hconv, Topic, _wndName.ToString(), ref status);
+					OnExecute(hconv, Topic, GetExecuteString(hdata), ref status);
 					// The handler's status is returned as the transaction result. The default 0
 					// signals that the command was not processed.
 					pRetData = (IntPtr) status;

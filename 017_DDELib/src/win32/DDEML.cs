@@ -85,6 +85,7 @@ namespace win32
 		private static readonly Hashtable ourStrings = new Hashtable();     // handle -> StringEntry
 		private static readonly Hashtable ourStringHandles = new Hashtable(StringComparer.OrdinalIgnoreCase); // name -> handle
 		private static readonly Hashtable ourDataHandles = new Hashtable(); // handle -> format
+		private static readonly Hashtable ourDataSizes = new Hashtable();   // handle -> size in bytes
 		private static int ourNextInstance = 0;
 		private static int ourNextString = 0xC000;
 		#endregion // Fields
@@ -298,8 +299,31 @@ namespace win32
 			lock (ourLock)
 			{
 				ourDataHandles[handle] = wFmt;
+				ourDataSizes[handle] = cb;
 			}
 			return handle;
+		}
+
+		/// <summary>
+		/// The first byte of a data handle's block and its size in bytes; an unknown handle gives
+		/// IntPtr.Zero and a size of 0.
+		/// </summary>
+		public static IntPtr DdeAccessData(IntPtr hData, out int pcbDataSize)
+		{
+			lock (ourLock)
+			{
+				object size = ourDataSizes[hData];
+				pcbDataSize = size == null ? 0 : (int)size;
+				return size == null ? IntPtr.Zero : hData;
+			}
+		}
+
+		public static bool DdeUnaccessData(IntPtr hData)
+		{
+			lock (ourLock)
+			{
+				return ourDataSizes.ContainsKey(hData);
+			}
 		}
 
 		/// <summary>
