@@ -93,10 +93,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 myFanLines[i].Width = li.Width;
                 myFanLines[i].OffsetAngle = li.OffsetAngle;
             }
-            // The angle and visibility arrays are shared with the source object, not copied, so
-            // SetAngle or SetFanLineVisible on either object also changes the other's array.
-            myGannAngles = other.Angles;
-            myVisibleFanLines = other.VisibleLines;
+            // The angle and visibility arrays are copied, so SetAngle or SetFanLineVisible on one
+            // object leaves the other's as it is.
+            myGannAngles = (float[])other.Angles.Clone();
+            myVisibleFanLines = (bool[])other.VisibleLines.Clone();
 
             // The rendering context is fetched and discarded; the source object must be connected
             // to a layer, or this line throws.
@@ -594,10 +594,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
         #region default settings
         public virtual void ApplyDefaut()
         {
-            // Angles and visibility are shared by reference with the defaults; colours and widths
-            // are copied per line.
-            myVisibleFanLines = ourVisibleFanLines;
-            myGannAngles = ourGannAngles;
+            // Angles and visibility are copied from the defaults, as colours and widths are per
+            // line, so a change to this fan leaves the defaults as they are.
+            myVisibleFanLines = (bool[])ourVisibleFanLines.Clone();
+            myGannAngles = (float[])ourGannAngles.Clone();
             for( int i=0; i<myFanLines.Length; i++ )
             {
                 myFanLines[i].Color = ourLineColors[i];
@@ -631,8 +631,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
         private static void ResetSettings()
         {
-            // New arrays are built instead of changing the old ones, since objects may still share
-            // the old arrays through ApplyDefaut.
+            // New arrays are built instead of changing the old ones.
             ourGannAngles
                 = new float[] { 82.5f, 75, 71.25f, 63.75f, 45, 26.25f, 18.75f, 15, 7.5f };
             ourVisibleFanLines
