@@ -84,6 +84,8 @@ namespace DalleZo.Avalanche.Alerts
 
 			if( disposing )
 			{
+				if( myStringHistory != null )
+					myStringHistory.Changed -= new StringHistoryChangedEventHandler(OnStringHistory_Changed);
 				myStringHistory = null;
 				destroyAutoCompleteObject();
 				if(components != null)
