@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.CompilerServices;
 using System.Drawing;
 
 namespace AvalancheResources {
@@ -69,6 +70,9 @@ namespace AvalancheResources {
     internal class BrushRecordCollection : DictionaryBase {
         private static BrushRecordCollection ourBrushRecordCollection;
 
+        // Holders release records from the finalizer thread too, so getting and releasing
+        // take the collection's lock, as PenHolder does.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public BrushRecord GetRecord(Color c) {
             // Alpha is part of the key, so the same RGB with a different alpha gets its own
             // record.
@@ -82,6 +86,7 @@ namespace AvalancheResources {
             rec.myRefCount++;
             return rec;
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ReleaseRecord(BrushRecord rec) {
             // A record whose count is already zero, or that was already removed, is left alone, so
             // an extra release does nothing.

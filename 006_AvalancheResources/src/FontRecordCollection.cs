@@ -1,10 +1,14 @@
 using System.Collections;
+using System.Runtime.CompilerServices;
 
 namespace AvalancheResources {
     /// <summary>
     /// Maps a FontKey's text form to its shared record, so equal keys share one font.
     /// </summary>
     internal class FontRecordCollection:DictionaryBase {
+        // Holders release records from the finalizer thread too, so getting and releasing
+        // take the collection's lock, as PenHolder does.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public FontRecord GetRecord(FontKey key) {
             // The key text comes from ToString, so two keys that print the same way share one
             // record.
@@ -18,6 +22,7 @@ namespace AvalancheResources {
             rec.myRefCount++;
             return rec;
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ReleaseRecord(FontRecord rec) {
             // Releasing a record whose count is already zero does nothing, so it is never removed
             // or disposed twice.
