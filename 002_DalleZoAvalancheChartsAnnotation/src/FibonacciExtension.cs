@@ -625,7 +625,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					// settings differ from the current defaults.
 					bool DefaultPropChanged = dlg.SetAsDefaults && newProps != currDefaults;
 					if(PropsChanged || DefaultPropChanged)
-						UndoBuffer.Get.Execute(new ChangeFibonacciExtensionProperties(this, oldProps, newProps, PropsChanged, DefaultPropChanged));
+						UndoBuffer.Get.Execute(new ChangeFibonacciExtensionProperties(this, newProps, newProps, PropsChanged, DefaultPropChanged));
 				}
 			}
 
