@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Globalization;
 using System.Reflection;
+using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Annotations;
@@ -10,6 +11,7 @@ using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility.ReflectionCache;
 using DalleZo.Utility.Serialization;
+using DalleZo.Utility.Undo;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -108,6 +110,41 @@ namespace Avalanche.Tests
 						Assert.Equal(expected[i], double.Parse(levels[i].Value, CultureInfo.CurrentCulture), 6);
 					}
 					layer.RemoveLayerObject(retracement);
+				}
+			}
+		}
+
+		[Fact]
+		public void FibonacciPropertiesAreUndoneAndABlankFactorIsRefused()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				Layer layer = control.Chart.AppendNewPane();
+				FibonacciExtension extension = new FibonacciExtension();
+				layer.AddLayerObject(extension);
+				double oldPercent = extension.GetRetracementFactor(1);
+				FibonacciExtensionProperties changed = extension.Properties;
+				changed.Percents = new double[] { 0, 40, 50, 61.8, 100, 161.8, 33.3, 66.6 };
+				changed.DisplayLines = new bool[] { true, true, true, true, true, true, true, true };
+
+				// Undo puts back the levels the extension had before the change.
+				UndoAction undo = new ChangeFibonacciExtensionProperties(extension, changed, FibonacciExtension.DefaultProperties, true, false).PerformUserAction();
+				Assert.Equal(40, extension.GetRetracementFactor(1));
+				Assert.True(extension.GetVisibleState(5));
+				undo.PerformUndoAction();
+				Assert.Equal(oldPercent, extension.GetRetracementFactor(1));
+				Assert.False(extension.GetVisibleState(5));
+
+				// A blank extension factor keeps the retracement dialog open instead of failing.
+				FibonacciRetrObject retracement = new FibonacciRetrObject();
+				layer.AddLayerObject(retracement);
+				using (FibonacciRetracementPropDlg dialog = new FibonacciRetracementPropDlg(retracement))
+				{
+					BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+					((TextBox)typeof(FibonacciRetracementPropDlg).GetField("txtExtendRetracementWidth", hidden).GetValue(dialog)).Text = "";
+					dialog.DialogResult = DialogResult.OK;
+					typeof(FibonacciRetracementPropDlg).GetMethod("btnOK_Click", hidden).Invoke(dialog, new object[] { null, EventArgs.Empty });
+					Assert.Equal(DialogResult.None, dialog.DialogResult);
 				}
 			}
 		}
