@@ -866,9 +866,7 @@ namespace Avalanche.Application.Charts
                 dataObject.SetData(DEFormats.DETimeScaleObjectFormat, infoObj);
                 try
                 {
-                    // Unlike the other handlers, this one calls Clipboard directly instead of
-                    // ClipboardWrapper, so only a ClipboardException is caught here.
-                    Clipboard.SetDataObject(dataObject, true);
+                    ClipboardWrapper.SetDataObject(dataObject, true);
                     return true;
                 }
                 catch (ClipboardException)
