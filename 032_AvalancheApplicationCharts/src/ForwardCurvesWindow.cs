@@ -663,6 +663,7 @@ namespace Avalanche.Application.Charts
 				myChartControl.Chart.ChartToolChanged         -= new ChartToolChanged(ChartToolChange);
 				myChartControl.Chart.SelectionManager.SelectionChanged -= new SelectionChanged(OnSelectionChanged);
 				myTabs.SelectionChanged       -= new EventHandler(OnTabsSelectionChanged);
+				KeyboardContextMapper.Instance.RefreshKeyboardMap -= new RefreshKeyboardMapEvent(RefreshKeys);
 
 				// Panes only delete the objects their context menus created - since Chart+ContextMenus are
 				// DomObjects, they will never be explicitly disposed by the underlying mechanics.  This loop
