@@ -135,6 +135,7 @@ namespace DDELib
 				// Only frees when a handle exists. It clears the instance handle and the item
 				// list, so the topic must be attached again before use.
 				win32.DDEML.DdeFreeStringHandle(this.myDDEHandle, myTopicPtr);
+				myTopicPtr = IntPtr.Zero;
 				myDDEHandle=0;
 				TopicItems.Clear();
 			}
