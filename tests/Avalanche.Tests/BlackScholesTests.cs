@@ -37,6 +37,14 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ThetaWithADividendDiscountsEachTermOnce()
+		{
+			// S = K = 100, r = 5%, a 3% dividend, volatility 20%, one year: the daily decay.
+			Assert.Equal(0.0122918, BaseBSCalculator.Theta(100, 100, 0.2, 1, 0.05, 0.03, false, 1), 6);
+			Assert.Equal(0.0072375, BaseBSCalculator.Theta(100, 100, 0.2, 1, 0.05, 0.03, true, 1), 6);
+		}
+
+		[Fact]
 		public void ImpliedVolatilitySolvesBackToItsInput()
 		{
 			foreach (bool put in new[] { false, true })
