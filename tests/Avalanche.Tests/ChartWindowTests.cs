@@ -169,6 +169,28 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ANewTabIsAddedSelectedAndUndone()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				// New Tab from the tab strip's menu, then Undo.
+				Crownwood.Magic.Controls.TabControl tabs = (Crownwood.Magic.Controls.TabControl)typeof(ChartWindow).GetField("myTabs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+				Dialogs.Click(window, "OnNewTab");
+				Assert.Equal(2, tabs.TabPages.Count);
+				Assert.Equal(1, tabs.SelectedIndex);
+				UndoBuffer.Get.Undo();
+				Assert.Equal(1, tabs.TabPages.Count);
+				Assert.Equal(0, tabs.SelectedIndex);
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		[Fact]
 		public void TheChartMenuFillsTheCopyThatAMaximizedWindowShows()
 		{
 			DateTime last;
