@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using AvalancheUI;
@@ -40,6 +41,41 @@ namespace Avalanche.Tests
 			Assert.True(copy.IsEqual(template));
 			copy.Entries.RemoveAt(1);
 			Assert.False(copy.IsEqual(template));
+		}
+
+		[Fact]
+		public void ExportedTimeTemplatesFollowTheFilter()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "TimeTemplateTests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string empty = Path.Combine(folder, "empty.xml");
+			File.WriteAllText(empty, "<TimeTemplates/>");
+			try
+			{
+				TimeTemplatesCollection templates = new TimeTemplatesCollection();
+				templates.Add(new TimeTemplate("Day Session"));
+				string file = Path.Combine(folder, "templates.xml");
+				File.WriteAllText(file, templates.Xml);
+				TimeTemplatesManager.Instance.LoadTemplatesData(file);
+
+				// Export User Data: Use Filter, then Uncheck All on the time templates page.
+				string archive = Path.Combine(folder, "userdata.zip");
+				using (UserDataExportForm form = new UserDataExportForm(false, false, true))
+				{
+					Dialogs.Descendants(form).OfType<CheckBox>().Single(c => c.Name == "cbFilterData").Checked = true;
+					TimeTemplatesControl page = Dialogs.Descendants(form).OfType<TimeTemplatesControl>().Single();
+					typeof(TimeTemplatesControl).GetMethod("btnUncheckAll_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+					Assert.True(form.Export(archive));
+				}
+				using (ZipFile zip = new ZipFile(archive))
+				using (StreamReader entry = new StreamReader(zip.GetInputStream(zip.GetEntry(UserDataExportForm.TIME_TEMPLATES_ENTRY))))
+					Assert.DoesNotContain("Day Session", entry.ReadToEnd());
+			}
+			finally
+			{
+				TimeTemplatesManager.Instance.LoadTemplatesData(empty);
+				Directory.Delete(folder, true);
+			}
 		}
 
 		[Fact]
