@@ -9,6 +9,7 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Annotations;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
+using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.ReflectionCache;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
@@ -80,6 +81,35 @@ namespace Avalanche.Tests
 				Assert.Equal(200f, scale.ValueToY(10, logarithmic));
 				Assert.Equal(100.0, scale.YToValue(100, logarithmic), 6);
 			}
+		}
+
+		[Fact]
+		public void ScalingGoesFromAutoscaleToALockedRangeAndBackByUndo()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				ValueScale scale = control.Chart.AppendNewPane().ValueScale;
+				Assert.True(scale.Autoscale);
+				DalleZo.Utility.Undo.UndoAction undo = new ChangeValueScaleScaling(scale, true, new DalleZo.Utility.DoubleRange(), false, false,
+					false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
+				Assert.False(scale.Autoscale);
+				Assert.True(scale.IsLocked);
+				undo.PerformUndoAction();
+				Assert.True(scale.Autoscale);
+				Assert.False(scale.IsLocked);
+			}
+		}
+
+		[Fact]
+		public void ClosingAChartLeavesASharedTimeZoneToItsOtherHolders()
+		{
+			SimpleTimeZoneOffset shared = new SimpleTimeZoneOffset(TimeSpan.FromHours(-5));
+			using (ChartControl control = new ChartControl())
+			{
+				control.Chart.TimeScale.AddTimeZoneOffset(shared, VisualObjectPriority.Symbol);
+				Assert.Equal(2, shared.RefCount);
+			}
+			Assert.Equal(1, shared.RefCount);
 		}
 
 		[Fact]
