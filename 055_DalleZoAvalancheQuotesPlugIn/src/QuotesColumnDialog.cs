@@ -263,6 +263,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			// The new entry is added without marks and then selected, so later button states refer
 			// to it.
 			ClearModifiedMarks();
+			myIsDirty = false;
 			AddColumnSetToCombo(colName);
 			SelectColumnSetInCombo(colName);
 			return ret;
