@@ -149,6 +149,7 @@ namespace DalleZo.Avalanche.OptionSource
 			bool res = myCollectionManager.AddNewColumnSet(colName, theCollection);
 
 			ClearModifiedMarks();
+			myIsDirty = false;
 
 			AddColumnSetToCombo(colName);
 			SelectColumnSetInCombo(colName);
