@@ -65,5 +65,19 @@ namespace Avalanche.Tests
 			Assert.Equal("Down", mapper.GetKeyDownActionName(Keys.Down));
 			Assert.Single(mapper.ReadAll());
 		}
+
+		[Fact]
+		public void RebindingFreesTheKeysAnActionGivesUpButNotOnesAnotherActionTook()
+		{
+			KeyboardMapper mapper = new KeyboardMapper();
+			mapper.Add(new KeyboardActionRecord("Up", null, new Keys[] { Keys.W, Keys.K }, null));
+			mapper.Add(new KeyboardActionRecord("Down", null, new Keys[] { Keys.Down }, null));
+
+			mapper.Change(new KeyboardActionRecord("Down", null, new Keys[] { Keys.Down, Keys.W }, null));
+			mapper.Change(new KeyboardActionRecord("Up", null, new Keys[] { Keys.I }, null));
+			Assert.False(mapper.ContainsKeyDown(Keys.K));
+			Assert.Equal("Down", mapper.GetKeyDownActionName(Keys.W));
+			Assert.Equal("Up", mapper.GetKeyDownActionName(Keys.I));
+		}
 	}
 }
