@@ -45,7 +45,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				doc.XmlResolver = null;
 				doc.Load(fi.FullName);
 
-				XmlNode directory = doc.FirstChild;
+				XmlNode directory = doc.DocumentElement;
 				if (directory.Name.Equals("Directory"))
 				{
 					foreach (XmlNode enablement_node in directory.ChildNodes)
