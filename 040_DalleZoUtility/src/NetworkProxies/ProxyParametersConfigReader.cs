@@ -43,9 +43,8 @@ namespace DalleZo.Utility.NetworkProxies {
 				// With no resolver, external DTDs and entities are not fetched while loading.
 				doc.XmlResolver = null;
 				doc.Load(parsFile.FullName);
-				// The first child must be the root element; a leading XML declaration makes this
-				// check fail, and then nothing is read but true is still returned.
-				XmlNode chiefNode = doc.FirstChild;
+				// The root element is read, after any leading XML declaration.
+				XmlNode chiefNode = doc.DocumentElement;
 				if (chiefNode.Name.Equals("ProxyConfig")) {
 					foreach (XmlNode node in chiefNode.ChildNodes) {
 						if (node.Name == "SocksProxy") {
