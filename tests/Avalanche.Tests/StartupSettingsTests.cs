@@ -83,5 +83,31 @@ namespace Avalanche.Tests
 					File.Delete(file);
 			}
 		}
+
+		[Fact]
+		public void SettingFilesThatBeginWithAnXmlDeclarationAreRead()
+		{
+			string exeFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+			string enablementsFile = Path.Combine(exeFolder, "StartupSettingsTests.Enablements.xml");
+			string directoryFile = Path.Combine(exeFolder, "StartupSettingsTests.Directory.xml");
+			const string declaration = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n";
+			try
+			{
+				File.WriteAllText(enablementsFile, declaration + "<Enablements><parameters address=\"127.0.0.1\" port=\"8701\"/></Enablements>");
+				File.WriteAllText(directoryFile, declaration + "<Directory><quantum address=\"127.0.0.1\" port=\"8702\"/></Directory>");
+
+				EnablementsParametersConfigReader enablements = new EnablementsParametersConfigReader(Path.GetFileName(enablementsFile));
+				Assert.True(enablements.ReadParameters());
+				Assert.Equal("127.0.0.1", enablements.ServerAddress);
+				QuantumParametersConfigReader directory = new QuantumParametersConfigReader(Path.GetFileName(directoryFile));
+				Assert.True(directory.ReadParameters());
+				Assert.Equal(8702, directory.GetParameters("quantum").ServerPort);
+			}
+			finally
+			{
+				File.Delete(enablementsFile);
+				File.Delete(directoryFile);
+			}
+		}
 	}
 }
