@@ -42,6 +42,7 @@ namespace Avalanche.Tests
 			Assert.Equal("101'16.2", quarters.Format(101 + 16.5 / 32, ValueDisplayFormat.Pretty));
 			Assert.Equal("101162", quarters.Format(101 + 16.5 / 32, ValueDisplayFormat.Classic));
 			Assert.Equal(101 + 16.5 / 32, (double)quarters.ParsePrice("101'16.2"), 6);
+			Assert.Equal(101.5, (double)quarters.ParsePrice("101'16"), 6);
 			FormatDefinition notes = FormatDefinition.Create(0, 32, 4, 1, false, true);
 			Assert.Equal("101 16+", notes.Format(101 + 16.5 / 32, ValueDisplayFormat.Pretty));
 			Assert.Equal("101 16", notes.Format(101.5, ValueDisplayFormat.Pretty));
