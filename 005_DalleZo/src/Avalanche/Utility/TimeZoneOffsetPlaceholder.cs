@@ -42,8 +42,11 @@ namespace DalleZo.Avalanche.Utility
 		/// </summary>
 		protected virtual void OnDeserialization()
 		{
-			myInnerObject.IncrementRefCount();
-			SubscribeToEventsOnDeserialization();
+			if (myInnerObject != null)
+			{
+				myInnerObject.IncrementRefCount();
+				SubscribeToEventsOnDeserialization();
+			}
 		}
 		
 		void IDeserializationCallback.OnDeserialization(object sender)
