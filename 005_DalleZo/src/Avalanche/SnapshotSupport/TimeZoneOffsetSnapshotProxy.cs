@@ -160,7 +160,13 @@ namespace DalleZo.Avalanche.SnapshotSupport
 
     private void deinitTimeZoneOffsetLater()
     {
-      MessageQueuePoster.Post(new VoidFunction(deinitTimeZoneOffset));
+      MessageQueuePoster.Post(new VoidFunction(deinitTimeZoneOffsetIfSnapshot));
+    }
+
+    private void deinitTimeZoneOffsetIfSnapshot()
+    {
+      if (myIsSnapshot)
+        deinitTimeZoneOffset();
     }
 
     private void OnTimeZoneOffset_TimeZoneOffsetChanged(TimeZoneOffset n)
