@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -140,6 +142,19 @@ namespace Avalanche.Tests
 				double expected = Math.Sqrt(returns.Sum(r => (r - mean) * (r - mean)) / (returns.Length - 1) * 252) * 100;
 				Assert.Equal(expected, hv[0], 8);
 			}
+		}
+
+		[Fact]
+		public void ACopiedLinePlotKeepsItsWidthAndDashStyle()
+		{
+			// The template editor edits such a copy, and its OK copies it back into the template.
+			PlotDefinitionCollection plots = new PlotDefinitionCollection();
+			plots.Add(new LineLikePlotDefinition("Plot1", "MA (InputField, Period)", PlotType.Line, Color.Red, 3, DashStyle.Dot));
+			LineLikePlotDefinition copy = Assert.IsType<LineLikePlotDefinition>(new PlotDefinitionCollection(plots)[0]);
+			Assert.NotSame(plots[0], copy);
+			Assert.Equal("PLOT1", copy.Name);
+			Assert.Equal(3, copy.PenWidth);
+			Assert.Equal(DashStyle.Dot, copy.PenDashStyle);
 		}
 
 		[Fact]
