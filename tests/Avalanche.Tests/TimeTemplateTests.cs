@@ -79,6 +79,25 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void SavedTimeTemplatesReadBackTheirSessionsAndRefuseAWrongRoot()
+		{
+			TimeTemplatesCollection templates = new TimeTemplatesCollection();
+			TimeTemplate template = new TimeTemplate("All Data");
+			template.Entries.Add(new TimeTemplateEntry(0, 5, false, 570, 960, false, EAutoSessions.EASAllData));
+			template.Entries.Add(new TimeTemplateEntry(5, 200, true, 510, 975, false, EAutoSessions.EASFirstSession));
+			templates.Add(template);
+
+			TimeTemplatesCollection read = new TimeTemplatesCollection(templates.Xml);
+			Assert.True(read.IsInValidState);
+			Assert.Equal(new[] { EAutoSessions.EASAllData, EAutoSessions.EASFirstSession },
+				read[0].Entries.Cast<TimeTemplateEntry>().Select(e => e.AutoSessions).ToArray());
+
+			// A file of another kind is no valid templates file, so start-up falls back to the
+			// program's own.
+			Assert.False(new TimeTemplatesCollection("<Workspace/>").IsInValidState);
+		}
+
+		[Fact]
 		public void ImportedTimeTemplatesAreReadAtTheNextStart()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "TimeTemplateTests-" + Guid.NewGuid().ToString("N"));
