@@ -52,6 +52,57 @@ namespace Avalanche.Tests
 			}
 		}
 
+		/// <summary>
+		/// Sets a counter; made without a kit, so its [AppDomainLifetime] field is null.
+		/// </summary>
+		[Serializable]
+		private class SetAction : UserAction, UndoAction
+		{
+			[SerializeReferenceOnly] private Counter myTarget;
+			[AppDomainLifetime] private object myKit;
+			private int myValue;
+
+			public SetAction(Counter target, int value)
+			{
+				myTarget = target;
+				myValue = value;
+			}
+
+			public string GetActionName()
+			{
+				return "Set " + myValue;
+			}
+
+			public UndoAction PerformUserAction()
+			{
+				int old = myTarget.Value;
+				myTarget.Value = myValue;
+				return new SetAction(myTarget, old);
+			}
+
+			public UserAction PerformUndoAction()
+			{
+				return (UserAction)PerformUserAction();
+			}
+		}
+
+		/// <summary>
+		/// Changes nothing, so it gives no undo step.
+		/// </summary>
+		[Serializable]
+		private class NoChangeAction : UserAction
+		{
+			public string GetActionName()
+			{
+				return "No change";
+			}
+
+			public UndoAction PerformUserAction()
+			{
+				return null;
+			}
+		}
+
 		[Fact]
 		public void ExecuteUndoRedoAndClearWorkOnTheLiveObjects()
 		{
@@ -91,6 +142,35 @@ namespace Avalanche.Tests
 			Assert.False(buffer.CanUndo());
 			Assert.False(buffer.CanRedo());
 			Assert.Equal(1, cleared);
+		}
+
+		[Fact]
+		public void AStepWithoutAKitIsUndone()
+		{
+			UndoBuffer buffer = new UndoBuffer();
+			Board board = new Board();
+			buffer.AddTopObject(board);
+
+			buffer.Execute(new SetAction(board.First, 7));
+			buffer.Undo();
+			Assert.Equal(0, board.First.Value);
+		}
+
+		[Fact]
+		public void ACompositeStepWithAPartThatChangesNothingIsUndoneAsOne()
+		{
+			UndoBuffer buffer = new UndoBuffer();
+			Board board = new Board();
+			buffer.AddTopObject(board);
+
+			buffer.Execute(new CompositeAction2(new UserAction[] { new AddAction(board.First, 4), new NoChangeAction(), new AddAction(board.Second, 2) }, "Change"));
+			Assert.Equal("Change", buffer.GetTopUndoActionName());
+			buffer.Undo();
+			Assert.Equal(0, board.First.Value);
+			Assert.Equal(0, board.Second.Value);
+			buffer.Redo();
+			Assert.Equal(4, board.First.Value);
+			Assert.Equal(2, board.Second.Value);
 		}
 	}
 }
