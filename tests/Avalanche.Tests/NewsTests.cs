@@ -12,10 +12,12 @@ using System.Threading;
 using System.Windows.Forms;
 using Avalanche.Application.News;
 using AvalancheUI;
+using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.QuantumKitSuite;
 using DalleZo.Avalanche.Toolbars;
+using DalleZo.Avalanche.Utility.News;
 using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
@@ -270,6 +272,8 @@ namespace Avalanche.Tests
 				Assert.Equal("Corn crop rises", Headlines(window)[0]);
 				Assert.Equal("CORN", keyword.Text);
 				Assert.Contains("corn", NewsTemplate.Instance.KeywordHistory.CompleteHistory);
+				// A query with an unmatched ')' is refused before it reaches the server.
+				Assert.Throws<ExpressionException>(() => new UniversalSearchString("corn)"));
 
 				ToolbarComboTreeProxy category = Proxy<ToolbarComboTreeProxy>(window, NewsTemplate.CATEGORY_COMBO_BOX);
 				category.Text = "Oilseeds";
