@@ -59,8 +59,11 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 		/// </summary>
 		protected virtual void OnDeserialization()
 		{
-			myInner.IncrementRefCount();
-			SubscribeToEventsOnDeserialization();
+			if (myInner != null)
+			{
+				myInner.IncrementRefCount();
+				SubscribeToEventsOnDeserialization();
+			}
 		}
 		
 		void IDeserializationCallback.OnDeserialization(object sender)
