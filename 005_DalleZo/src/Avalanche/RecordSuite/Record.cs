@@ -48,8 +48,11 @@ namespace DalleZo.Avalanche.RecordSuite
 		{
 			// Serialization restores the inner record without the proxy's reference or its event
 			// bindings, so both are re-established here.
-			myInnerObject.IncrementRefCount();
-			SubscribeToEventsOnDeserialization();
+			if (myInnerObject != null)
+			{
+				myInnerObject.IncrementRefCount();
+				SubscribeToEventsOnDeserialization();
+			}
 		}
 
         void IDeserializationCallback.OnDeserialization(object sender)
