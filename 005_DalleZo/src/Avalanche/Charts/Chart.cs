@@ -1517,7 +1517,8 @@ namespace DalleZo.Avalanche.Charts
 		private void OnIdleTimerTick(object sender, EventArgs e)
 		{
 			// Auto-scroll only applies to intraday charts already scrolled away from the latest
-			// time; -1 offset or daily-and-above aggregation resets the count.
+			// time (offset -1, a fixed reference time); any other offset or a daily-and-above
+			// aggregation resets the count.
 			if (myTimeScale.RightMarginOffset != -1 ||
 				myTimeSeriesProperties.Aggregation.IsDailyOrGreater)
 			{
