@@ -91,6 +91,20 @@ namespace Avalanche.Tests
 				try
 				{
 					Assert.Equal(0, ((Rmgen)domain.CreateInstanceAndUnwrap(typeof(Rmgen).Assembly.FullName, typeof(Rmgen).FullName)).Run());
+					// The start-up mutex is let go, so that a later start gets it at once.
+					bool free = false;
+					System.Threading.Thread later = new System.Threading.Thread(() =>
+					{
+						using (System.Threading.Mutex mutex = new System.Threading.Mutex(false, "10C1139E-F80E-48d6-A7CD-CA1E39251874"))
+						{
+							free = mutex.WaitOne(0);
+							if (free)
+								mutex.ReleaseMutex();
+						}
+					});
+					later.Start();
+					later.Join();
+					Assert.True(free, "the start-up mutex is still held after /RMGEN");
 				}
 				finally
 				{
