@@ -154,6 +154,11 @@ namespace Avalanche.Tests
 			string file = Path.Combine(Path.GetTempPath(), "avalanche-" + Guid.NewGuid().ToString("N") + ".fsw");
 			try
 			{
+				// A save into a missing folder fails with its message and keeps the changes unsaved.
+				ApplicationMain.FileName = Path.Combine(file, "missing.fsw");
+				Dialogs.Answering(() => Assert.False(ApplicationMain.SaveConfiguration()), dialog => dialog.Close());
+				Assert.True(ApplicationMain.Modified);
+
 				ApplicationMain.FileName = file;
 				Assert.True(ApplicationMain.SaveConfiguration());
 				Assert.False(ApplicationMain.Modified);
