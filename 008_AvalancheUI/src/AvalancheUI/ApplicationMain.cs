@@ -178,6 +178,7 @@ namespace AvalancheUI {
             catch (Exception e)
             {
                 MessageBox.Show("Error initializing reflection cache:\n" + e.Message);
+                applicationStartupMutex.ReleaseMutex();
                 return;
             }
 
@@ -212,6 +213,7 @@ namespace AvalancheUI {
 
                 if (!InitializeKit(parsedArgs))
                 {
+                    applicationStartupMutex.ReleaseMutex();
                     return;
                 }
 
