@@ -107,6 +107,17 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AnOptionsYearIsReadFromTheExpirationDateInItsQualifiedName()
+		{
+			// The qualified name carries the expiration date (yyyyMMdd), in May 2027.
+			Record option = myFs.Kit.GetRecordFor(new SymbolName("CLM27C60"));
+			option.ReadField(StandardRecordFields.LAST);
+			StandInFsKit.PumpUntil(() => option.StatusCode == StatusCode.Ok);
+			Assert.Equal(2027, option.ReadField(StandardRecordFields.OPTION_YEAR));
+			option.DecrementRefCount();
+		}
+
+		[Fact]
 		public void OptionCalculatorFilledFromAnOptionSymbolComputesItsGreeks()
 		{
 			RecordAnalyticsManager.Instance.BaseKit = myFs.Kit;
