@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 using UtilityLibrary.Old;
 
@@ -235,9 +234,6 @@ namespace DalleZo.Avalanche.Alerts
 		}
 		#endregion
 
-		[DllImport("gdi32.dll")]
-		private static extern bool DeleteObject(IntPtr hObject);
-
 		private	int	MeasureTextHeight(Graphics g, string text, Font font, int width)
 		{
 			// Without Win32 (Mono on Linux) there is no GDI DrawText: TextRenderer wraps the text
@@ -256,7 +252,7 @@ namespace DalleZo.Avalanche.Alerts
 			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, hfont);
 			int	height = WindowsAPI.DrawText(hdc, text, -1, ref r, WindowsAPI.DrawTextFlags.DT_CALCRECT | WindowsAPI.DrawTextFlags.DT_WORDBREAK | WindowsAPI.DrawTextFlags.DT_NOPREFIX);
 			WindowsAPI.SelectObject(hdc, oldfont);
-			DeleteObject(hfont);
+			DalleZo.Avalanche.GDI.GdiAPI.DeleteObject(hfont);
 			g.ReleaseHdc(hdc);
 			return height;
 		}
@@ -283,7 +279,7 @@ namespace DalleZo.Avalanche.Alerts
 			WindowsAPI.SetBkMode(hdc, WindowsAPI.HDCBkMode.TRANSPARENT);
 			WindowsAPI.DrawText(hdc, text, -1, ref r, WindowsAPI.DrawTextFlags.DT_NOPREFIX | WindowsAPI.DrawTextFlags.DT_WORDBREAK);
 			WindowsAPI.SelectObject(hdc, oldfont);
-			DeleteObject(hfont);
+			DalleZo.Avalanche.GDI.GdiAPI.DeleteObject(hfont);
 			g.ReleaseHdc(hdc);
 		}
 
