@@ -25,9 +25,8 @@ namespace DetailedQuotes.Actions
     {
       myDetailedQuotesForm = form;
       this.newValue = newValue;
-      // The value restored on undo is read from EditMode, not from ShowToolTip, so undo sets
-      // ShowToolTip to whatever EditMode was at construction.
-      oldValue = form.EditMode;
+      // The value restored on undo is the ShowToolTip setting at construction.
+      oldValue = form.ShowToolTip;
     }
 
     #region UndoAction Members
