@@ -1041,7 +1041,7 @@ namespace DetailedQuotes {
         // Returns:
         //     true if we have data to print, false otherwise
         public bool HasDataToPrint(WSPrintFlags wsPrintFlags) {
-            return true;
+            return DataSource.Symbol != null;
         }
 
         // Summary:
@@ -1100,7 +1100,7 @@ namespace DetailedQuotes {
                         // because y grows downward.
                         Point newPoint = new Point(
                             e.MarginBounds.X + priceIndex * (chartWidth - 2) / (prices.Count - 1) + 1,      //remove two pixels because of the border, then add 1 to leave some space at the left border
-                            e.MarginBounds.Y + (int)((chartHeight - 3) * (1 -(prices[priceIndex] - priceMin) / (priceMax - priceMin))) + 1   //remove 3 pixel for top border, and bottom border because origin is at top
+                            e.MarginBounds.Y + (int)((chartHeight - 3) * (1 - (priceMax > priceMin ? (prices[priceIndex] - priceMin) / (priceMax - priceMin) : 0.5))) + 1   //remove 3 pixel for top border, and bottom border because origin is at top
                         );
                         points.Add(newPoint);
                     }
@@ -1122,7 +1122,7 @@ namespace DetailedQuotes {
                 // The change line shows "net : percent" only when both values exist. Otherwise it
                 // is left blank.
                 string change = string.IsNullOrEmpty(netChange) || string.IsNullOrEmpty(percentChange) ? string.Empty : String.Format("{0} : {1}", netChange, percentChange);
-                e.Graphics.DrawString(String.Format("Symbol name: {0}", DataSource.Symbol.ErgonomicName), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y));
+                e.Graphics.DrawString(String.Format("Symbol name: {0}", DataSource.Symbol != null ? DataSource.Symbol.ErgonomicName : String.Empty), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y));
                 e.Graphics.DrawString(String.Format("Last: {0}", last), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + lineHeight));
                 e.Graphics.DrawString("Change: " + change, nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + 2 * lineHeight));
                 e.Graphics.DrawString(String.Format("Trade time: {0}", tradeTime), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + 3 * lineHeight));
@@ -1285,6 +1285,11 @@ namespace DetailedQuotes {
             fields.Sort((a, b) => a.Index.CompareTo(b.Index));
             snapshotFieldNames = fields.Select(f => f.GetRecordDisplayName(myProperties.ShowShortFieldNames)).ToList();
             snapshotFieldValues = fields.Select(f => f.RecordValueAsString).ToList();
+            // A window with no symbol prints its field list without the symbol's header values.
+            if (DataSource.Symbol == null) {
+                tradeTime = last = netChange = percentChange = String.Empty;
+                return;
+            }
 
             DateTime tradeTimeValue = (DateTime)DataSource.Symbol.ReadField(StandardRecordFields.LAST_TIME);
             tradeTime = Value.IsDefined(tradeTimeValue) ? tradeTimeValue.ToString() : String.Empty;
