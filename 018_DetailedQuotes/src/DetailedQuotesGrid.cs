@@ -517,6 +517,8 @@ namespace DetailedQuotes
                 if (maxHeight != 0)
                 {
                     myCellHeight = maxHeight + Properties.CellPadding * 2;
+                    font.Dispose();
+                    gr.Dispose();
                     return myCellHeight != prevCH;
                 }
                 font.Dispose();
