@@ -89,7 +89,9 @@ namespace DetailedQuotes
                     arrFields = lFields.ToArray();
                     
                     List<int> arrInd = arrIndices.ToList();
-                    arrInd.RemoveAt(inx);
+                    int slot = inx;
+                    inx = arrInd[slot];
+                    arrInd.RemoveAt(slot);
                     // Each remaining index greater than the removed position drops by one, which
                     // closes the gap. Example: fields [LAST, BID_ASK, VOLUME] with indices [0, 1,
                     // 2] give inx 1. The result is fields [LAST, VOLUME] with indices [0, 1].
@@ -192,7 +194,9 @@ namespace DetailedQuotes
                     arrFields = lFields.ToArray();
 
                     List<int> arrInd = arrIndices.ToList();
-                    arrInd.RemoveAt(inx);
+                    int slot = inx;
+                    inx = arrInd[slot];
+                    arrInd.RemoveAt(slot);
                     // Same shift as for Futures. Example: indices [0, 1, 2, 3] with inx 2 become
                     // [0, 1, 2].
                     arrIndices = arrInd.Select(i => i > inx ? --i : i).ToArray();
