@@ -9,6 +9,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 	{
 		private ArrayList myItems;
 		private string myUnderlyingFilter;
+		private string myUserUnderlyingFilter;
 		private string myOptionSymbolFilter;
 		private string myMYFilter;
 		private ESSSymbolSegmenter myOptionSymbolSegmenter;
@@ -66,6 +67,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				else
 					xvalue = null;
 				myUnderlyingFilter = xvalue;
+				myUserUnderlyingFilter = xvalue;
 				InvalidateCache();
 			}
 		}
@@ -200,6 +202,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			if (myItems == null)
 			{
 				myItems = new ArrayList();
+				myUnderlyingFilter = myUserUnderlyingFilter;
+				myMYFilter = null;
 				i = 0;
 				if (0 < myInner.Count)
 				{
