@@ -51,6 +51,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		{
 			myRetryTimer.Stop();
 			myRetryTimer.Dispose();
+			deinitAutoRefresh();
+			deinitRefresh();
 			// Teardown of the download is posted to the message queue rather than run inline.
 			MessageQueuePoster.Post(new VoidFunction(deinitChainDownload));
 			myIsCompleted = false;
