@@ -116,7 +116,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			// call returns -1.
 			if (b1 != b2) // not equal, CALL and PUT to the end
 			{
-				int ret = -1;
+				int ret = 1;
 				if (!b1)
 					ret = -ret;
 				return ret;
