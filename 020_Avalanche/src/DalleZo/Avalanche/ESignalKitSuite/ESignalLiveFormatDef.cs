@@ -312,7 +312,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
                         formatDesc = "FL8";
                     } else if (basecode == "z") {
                         formatDesc = "FL9";
-                    } else if ("bcdeABCDEIMNOPWXYZ".IndexOf(basecode) >= 0) {
+                    } else if ("abcdeABCDEIMNOPWXYZ".IndexOf(basecode) >= 0) {
                         formatDesc = "FL0";
                     } else {
                         break;
