@@ -314,10 +314,10 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 				}
 				else {
 					this.myTime = this.myTime + TimeSpan.FromMinutes( 1.0 );
-				}
 
-				// Off-tick times always stay on whole minutes.
-				DalleZo.Utility.Time.TruncateToMinutePrecision( ref this.myTime );
+					// Off-tick times always stay on whole minutes.
+					DalleZo.Utility.Time.TruncateToMinutePrecision( ref this.myTime );
+				}
 			}
 		}
 
@@ -453,7 +453,7 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 				myIterator = null;
 			}
 
-			if( myTimeSeries.GaplessIntraday && mySeriesLeft <= myTime && myTime <= mySeriesRight) {
+			if( myTimeSeries.GaplessIntraday && mySeriesLeft <= myTime && myTime < mySeriesRight) {
 				if( myTime >= mySeriesLeft && myIterator == null ) {
 					myIterator = myTimeSeries.GetSmallerOrEqualIterator( myTime );
 				}
