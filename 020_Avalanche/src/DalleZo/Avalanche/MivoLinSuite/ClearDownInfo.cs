@@ -109,6 +109,9 @@ namespace DalleZo.Avalanche.MivoLinSuite
 
             // Finds the latest clear-down at or before the current weekly minute. If there is
             // none, i ends at -1 and the last clear-down of the previous week is used instead.
+            if (myClearDownMinutes.Length == 0) {
+                return false;
+            }
             for (i = myClearDownMinutes.Length-1; i >= 0; i--) {
                 if (myClearDownMinutes[i] <= curTimeInMins) {
                     break;
