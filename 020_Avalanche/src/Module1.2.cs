@@ -28,7 +28,7 @@ internal partial class Module1 {
       // Rounds the first start down to a multiple of the bar size. For example, with a start of
       // 1000 and 60-minute bars, this gives 960.
       startingMinuteOfWeek = (startingMinuteOfWeek - (startingMinuteOfWeek % intradayMinutes));
-      TimeSeriesSuite.CanonicalSession firstSession = new TimeSeriesSuite.CanonicalSession((array[0].StartingMinuteOfWeek - startingMinuteOfWeek), (array[0].Length + startingMinuteOfWeek), array[0].SessionNumber);
+      TimeSeriesSuite.CanonicalSession firstSession = new TimeSeriesSuite.CanonicalSession(startingMinuteOfWeek, (array[0].Length + (array[0].StartingMinuteOfWeek - startingMinuteOfWeek)), array[0].SessionNumber);
       array[0] = firstSession;
       // 10080 is the number of minutes in a week (7 * 1440). The last session is stretched to end
       // exactly at the week boundary, so its length becomes 10080 minus its start.
@@ -549,16 +549,17 @@ internal partial class Module1 {
       *((sbyte*)a) = 0;
     }
     /// <summary>
-    /// Same layout and reset rule as the narrow string storage above.
+    /// Same layout as the narrow string storage above, but with two-byte characters: the inline
+    /// buffer holds 8 of them, so a capacity of 8 or more means a heap buffer.
     /// </summary>
     internal unsafe static void ClearWideStringStorage(global::std.WideStringStorage* a)
     {
       int* _Ptr = (int*)((byte*)a + 20);
-      if ((16u <= ((uint)(*_Ptr))))
+      if ((8u <= ((uint)(*_Ptr))))
       {
         delete((void*)(*(int*)a));
       }
-      *_Ptr = 15;
+      *_Ptr = 7;
       *((int*)((byte*)a + 16)) = 0;
       *((sbyte*)a) = 0;
     }
