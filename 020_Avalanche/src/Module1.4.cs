@@ -273,7 +273,7 @@ internal partial class Module1
 	// Helper Function
 	internal unsafe static int GetStartTime(VWAPCalculation.VWAPTicSubOptions* a)
 	{
-		return -1;
+		return *(int*)((long)((ulong)a) + 4L);
 	}
 	
 	// Helper Function
