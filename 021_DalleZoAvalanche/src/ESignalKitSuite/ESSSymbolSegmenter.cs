@@ -154,7 +154,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				if (myYearChar.Length == 4)
 					return Int32.Parse(myYearChar);
 
-				// A short year is read within the current decade, or the next one if it is already
+				// A one-digit year is read within the current decade, or the next one if it is already
 				// past. In 2024, "5" gives 2025 and "3" gives 2033. Only the last digit of the
 				// year is used as the pivot.
 				DateTime t = DateTime.UtcNow;
@@ -163,6 +163,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				int yPref = y-yTail;
 
 				int f = Int32.Parse(myYearChar);
+				// A two-digit year is read within the current century.
+				if (myYearChar.Length == 2) return y - y%100 + f;
 				int yFut = (f >= yTail) ? f : f+10;
 
 				return yPref+yFut;
