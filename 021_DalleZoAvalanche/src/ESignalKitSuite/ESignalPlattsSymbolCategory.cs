@@ -98,6 +98,7 @@ internal class ESignalLivePlattsSymbolList : RefCountedStatusSource, LiveSymbolL
 	private ESignalSymbolSearchFacet myParentFacet;
 	private LiveSymbolSearch mySymbolSearch;
 	private SearchedSymbol[] myHits;
+	private LiveSymbolList myNestedList;
 
 	public ESignalLivePlattsSymbolList(ESignalSymbolSearchFacet parentFacet, string code, bool unexpiredOnly)
 		: base(StatusCode.DataNotAvailable, new SimpleStatusDescription("Downloading"))
@@ -118,6 +119,11 @@ internal class ESignalLivePlattsSymbolList : RefCountedStatusSource, LiveSymbolL
 	}
 
 	protected override void dispose() {
+		if (myNestedList != null) {
+			myNestedList.StatusChangedEvent -= OnNestedListStatusChanged;
+			myNestedList.DecrementRefCount();
+			myNestedList = null;
+		}
 		if (mySymbolSearch != null) {
 			// Cancel before dropping the reference so a pending search does not raise status
 			// events into a disposed list.
@@ -138,11 +144,24 @@ internal class ESignalLivePlattsSymbolList : RefCountedStatusSource, LiveSymbolL
 			// Only the first matching category is used; an empty or null result gives an empty
 			// array, never null, once OK.
 			if (hits != null && hits.Length > 0) {
-				myHits = hits[0].GetSymbols(true).Hits;
+				if (myNestedList == null) {
+					myNestedList = hits[0].GetSymbols(true);
+					myNestedList.StatusChangedEvent += OnNestedListStatusChanged;
+				}
+				// The nested list may still be downloading; the status is set once it reports OK.
+				OnNestedListStatusChanged(null);
+				return;
 			} else {
 				myHits = new SearchedSymbol[0];
 			}
 
+			SetStatus(StatusCode.OK, new SimpleStatusDescription("Ok"));
+		}
+	}
+
+	private void OnNestedListStatusChanged(StatusSource source) {
+		if (myNestedList != null && myNestedList.StatusCode == StatusCode.OK) {
+			myHits = myNestedList.Hits ?? new SearchedSymbol[0];
 			SetStatus(StatusCode.OK, new SimpleStatusDescription("Ok"));
 		}
 	}
