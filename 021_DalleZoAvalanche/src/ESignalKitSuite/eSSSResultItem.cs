@@ -49,8 +49,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				FuturesMonth		= fss.ExpMonth;
 				FuturesYear			= fss.ExpYear;
 			}
-			// Compares the whole input line, not just the symbol, against the search text.
-			IsExactMatch	= s.ToUpper() == srchString.ToUpper();
+			// Compares the symbol against the search text.
+			IsExactMatch	= Symbol.ToUpper() == srchString.ToUpper();
 		}
         //------------------------------------------------------------------------------
         public static bool IsValidCreationString(string s)
