@@ -198,8 +198,8 @@ namespace DalleZo.Avalanche.MivoLinSuite
             myStart = start;
             myRows = rows;
             myIsCompleted = false;
-            // Bootstrapping runs in stages. Without facets, this handler only starts the facets
-            // query and returns. It gets no myQuery and no completion event of its own.
+            // Bootstrapping runs in stages. Without facets, this handler starts the facets query
+            // or joins one in flight, and returns. Its own query runs once the filter tree is built.
             if (SymbolLookupQuery.Facets == null)
             {
                 if (ourInitialFacetsQuery == null)
@@ -207,6 +207,10 @@ namespace DalleZo.Avalanche.MivoLinSuite
                     ourInitialFacetsQuery = new SymbolLookupQuery(true);
                     ourInitialFacetsQuery.LookupComplete += ourInitialFacetsQuery_LookupComplete;
                     ourInitialFacetsQuery.Submit();
+                }
+                else
+                {
+                    ourInitialFacetsQuery.LookupComplete += ourInitialFacetsQuery_LookupComplete;
                 }
                 return;
             }
@@ -253,15 +257,23 @@ namespace DalleZo.Avalanche.MivoLinSuite
 
         void ourInitialFacetsQuery_LookupComplete()
         {
+            if (ourInitialFacetsQuery == null) return;
             ourInitialFacetsQuery.LookupComplete -= ourInitialFacetsQuery_LookupComplete;
 
             // If the facets fetch failed, the chain stops here and the initial query is never
-            // started.
-            if (SymbolLookupQuery.Facets == null) return;
+            // started. A later handler fetches the facets again.
+            if (SymbolLookupQuery.Facets == null) { ourInitialFacetsQuery = null; return; }
 
-            ourInitialQuery = new SymbolLookupQuery("", "", 0, 0, true);
-            ourInitialQuery.LookupComplete += ourInitialQuery_LookupComplete;
-            ourInitialQuery.Submit();
+            if (ourInitialQuery == null)
+            {
+                ourInitialQuery = new SymbolLookupQuery("", "", 0, 0, true);
+                ourInitialQuery.LookupComplete += ourInitialQuery_LookupComplete;
+                ourInitialQuery.Submit();
+            }
+            else
+            {
+                ourInitialQuery.LookupComplete += ourInitialQuery_LookupComplete;
+            }
         }
 
         /// <summary>
@@ -271,8 +283,9 @@ namespace DalleZo.Avalanche.MivoLinSuite
         /// </summary>
         void ourInitialQuery_LookupComplete()
         {
+            if (ourInitialQuery == null) return;
             ourInitialQuery.LookupComplete -= ourInitialQuery_LookupComplete;
-            if (ourInitialQuery.Groups == null) return;
+            if (ourInitialQuery.Groups == null) { ourInitialQuery = null; return; }
 
             // Only the first completing handler builds the static filter lists. Others that joined
             // the same query skip this step.
@@ -567,11 +580,10 @@ namespace DalleZo.Avalanche.MivoLinSuite
                     sb.Append(myQuery.Offset + (i++)).Append("|" + symres.Symbol).Append("|" + symres.SymType).Append("|" + symres.Exchange).Append("|" + symres.Name).Append("\n");
                 }
 
-                // When the service reply already holds every match, "*" ends the data and local
-                // matches are not appended.
-                if (i >= myQuery.TotalFound)
+                // Local matches follow the last service row, so they are appended only once the
+                // service data is exhausted, and "*" then ends the data.
+                if (myQuery.Offset + i < myQuery.TotalFound)
                 {
-                    sb.Append("*\n");
                     return;
                 }
             }
@@ -592,6 +604,7 @@ namespace DalleZo.Avalanche.MivoLinSuite
                     sb.Append((myQuery == null ? 0 : myQuery.Offset) + (i++)).Append("|" + mr.Name).Append("|Shortcut").Append("|" + mr.Category).Append("|" + mr.Description).Append("\n");
                 }
             }
+            if (myQuery != null) sb.Append("*\n");
         }
 
         public void AddInitialFilterLines(StringBuilder sb)
