@@ -77,6 +77,10 @@ namespace DalleZo.Avalanche.MivoLinSuite
                 myQuery.LookupComplete += OnLookupComplete;
                 myQuery.Submit();
             }
+            else
+            {
+                myQuery = null;
+            }
         }
 
         private void OnLookupComplete()
