@@ -290,7 +290,7 @@ namespace DalleZo.Avalanche.MivoLinSuite
             }
              
 
-            SLExchangeManager.SLExchangeGroup[] exgrps = null;
+            SLExchangeManager.SLExchangeGroup[] exgrps = new SLExchangeManager.SLExchangeGroup[0];
 
             List<SLGroup> sgrps = new List<SLGroup> ();
             string[] typenew = SymbolLookupHandler.InitialTypes;
@@ -403,8 +403,8 @@ namespace DalleZo.Avalanche.MivoLinSuite
                 {
                     int totexchcnt = 0;
                     // Every branch that reaches this point assigns exgrps except one: a reply
-                    // whose groups lack an exchange facet leaves it null, and this loop would
-                    // throw.
+                    // whose groups lack an exchange facet leaves it empty, and no exchange
+                    // groups are added.
                     foreach (SLExchangeManager.SLExchangeGroup exgrp in exgrps)
                     {
                         ProcessExchangeGroup(exgrp, tn, isInitial);
@@ -504,8 +504,8 @@ namespace DalleZo.Avalanche.MivoLinSuite
                         {
                             // The first tree built from an initial reply is cached on the handler.
                             // A later form, and the Reset button, clone it instead of waiting for
-                            // another initial lookup. Clearing filters uses it without a null
-                            // check, so Reset assumes the initial lookup has completed.
+                            // another initial lookup. Reset leaves the tree as it is until the
+                            // initial lookup has completed.
                             SymbolLookupHandler.InitialTreeNode = mytvCategories.Nodes[0].Clone() as TreeNode;
                             myCurrentApplyItem = new SLStackItem ("", (TreeNode) mytvCategories.Nodes[0].Clone (), myNodesToCheck);
                         }
@@ -778,6 +778,7 @@ namespace DalleZo.Avalanche.MivoLinSuite
             ffSearch.SetStatus(StatusCode.READY);
             myTooltip.SetToolTip(ffSearch, "");
             txtSearch.Text = "";
+            if (SymbolLookupHandler.InitialTreeNode == null) return;
             mytvCategories.BeginUpdate();
             mytvCategories.Nodes.Clear();
             mytvCategories.Nodes.Add((TreeNode)SymbolLookupHandler.InitialTreeNode.Clone());
