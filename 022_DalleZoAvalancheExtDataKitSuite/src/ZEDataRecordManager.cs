@@ -261,10 +261,10 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				Dictionary<RecordField, object> fields = new Dictionary<RecordField, object>();
 				int last = lastRow(data);
 				if (last >= 0)
-					for (int col = 0; col < mappings.Count && col < data.values.GetLength(1); col++)
+					for (int col = 0; col < mappings.Count && col < data.values[last].Length; col++)
 					{
 						string name = mappings[col].Observation.FSName;
-						fields[new RecordField(name, name, typeof(string))] = data.values[last, col].ToString(CultureInfo.InvariantCulture);
+						fields[new RecordField(name, name, typeof(string))] = data.values[last][col].ToString(CultureInfo.InvariantCulture);
 					}
 				record.SetFields(fields, mappings);
 				record.SetStatus(StatusCode.Ok, new ZEStatusDescription("OK"));
@@ -291,14 +291,14 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				}
 				List<ZEObservationMapping> mappings = mappingsOf(symbol).ToList();
 				Dictionary<DateTime, Dictionary<TimeSeriesField, object>> rows = new Dictionary<DateTime, Dictionary<TimeSeriesField, object>>();
-				for (int row = 0; data.rowLabels != null && row < data.rowLabels.Length && row < data.values.GetLength(0); row++)
+				for (int row = 0; data.rowLabels != null && row < data.rowLabels.Length && row < data.values.Length; row++)
 				{
 					DateTime time;
 					if (!DateTime.TryParse(data.rowLabels[row], CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 						continue;
 					Dictionary<TimeSeriesField, object> values = new Dictionary<TimeSeriesField, object>();
-					for (int col = 0; col < mappings.Count && col < data.values.GetLength(1); col++)
-						values[rawTimeSeriesField(mappings[col].Observation.FSName)] = data.values[row, col].ToString(CultureInfo.InvariantCulture);
+					for (int col = 0; col < mappings.Count && col < data.values[row].Length; col++)
+						values[rawTimeSeriesField(mappings[col].Observation.FSName)] = data.values[row][col].ToString(CultureInfo.InvariantCulture);
 					rows[time] = values;
 				}
 				series.IsExhausted = true;
@@ -309,7 +309,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
 		private static int lastRow(mainData data)
 		{
-			return data.values == null ? -1 : data.values.GetLength(0) - 1;
+			return data.values == null ? -1 : data.values.Length - 1;
 		}
 
 		#endregion

@@ -34,7 +34,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite.DataDirectService {
         
         /// <remarks/>
         [System.Xml.Serialization.XmlArrayItemAttribute(IsNullable=false)]
-        public double[,] values;
+        public double[][] values;
     }
     
     public partial class labelValue : object {
