@@ -516,7 +516,10 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                     // A symbol that was missing at creation time is picked up as soon as the
                     // repository contains it.
                     if (source.Contains(mySymbol))
+                    {
+                        Deinit();
                         this.Init();
+                    }
                 }
                 else
                 {
