@@ -438,9 +438,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             }
             set
             {
-                // The maps are not rebuilt here, so Find and Contains keep answering for the
-                // previous columns.
+                // The maps are rebuilt before validation, as in the constructor.
                 myCols = (ExtDataColumn[])value.Clone();
+                createMaps();
                 checkValidity();
             }
         }
