@@ -42,12 +42,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         string line = reader.ReadLine();
         while (line != null)
         {
-          // Trimming strips leading and trailing tabs as well, so a tab separator loses empty edge
-          // fields.
-          line = line.Trim();
-          if (line.Length > 0)
+          // With a tab separator only spaces are trimmed, so empty edge fields are kept.
+          string trimmed = line.Trim();
+          if (trimmed.Length > 0)
           {
-            builder.AddLine(lineIndex, splitLine(line));
+            builder.AddLine(lineIndex, splitLine(mySeparator == '\t' ? line.Trim(' ') : trimmed));
           }
           lineIndex++; line = reader.ReadLine();
         }
