@@ -588,8 +588,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             if (IsTick)
             {
                 DateTime lastTime = Value.UndefinedDateTime;
-                foreach (ExtDataRecord_Tick rec in myRecords)
-                    lastTime = rec.AdjustTickTime(lastTime);
+                foreach (IExtDataRecord r in myRecords)
+                {
+                    ExtDataRecord_Tick rec = r as ExtDataRecord_Tick;
+                    if (rec != null) lastTime = rec.AdjustTickTime(lastTime);
+                }
             }
         }
 
