@@ -46,7 +46,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		public ExtDataParsingOptions Options
 		{
 			get { return myOptions; }
-			set { myOptions = value; }
+			set { myOptions = value; myFormatDef = null; }
 		}
 
 		public string DisplayFormat
@@ -62,6 +62,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			set
 			{
 				myDisplayFormat = value;
+				myFormatDef = null;
 			}
 		}
 
@@ -198,7 +199,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			get
 			{
 				// Built lazily from DisplayFormat and cached until the next Read; setting
-				// DisplayFormat directly does not clear the cache.
+				// DisplayFormat or Options also clears the cache.
 				if (myFormatDef == null) myFormatDef = ExtDataParser.GetFormatDefFor(DisplayFormat);
 				return myFormatDef;
 			}
