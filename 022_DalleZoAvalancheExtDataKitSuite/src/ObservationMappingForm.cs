@@ -107,7 +107,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             cbDesiredFields.Location = new System.Drawing.Point(302, 31);
             cbDesiredFields.Name = "cbDesiredFields";
             cbDesiredFields.Size = new System.Drawing.Size(196, 21);
-            cbDesiredFields.Sorted = true;
+            cbDesiredFields.Sorted = false;
             cbDesiredFields.TabIndex = 9;
             // 
             // dgvObservations
@@ -269,11 +269,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 //changed the selected observation to another one
                 //we need to see what the context browser has to offer in this situation
                 List<String> vals;
-                // Looks up the observation's own type, so only fields whose needed type equals it
+                // Looks up the observation's needed type, so only fields whose needed type equals it
                 // are offered.
-                if (myFields.TryGetValue(SelectedMapping.Observation.ObservationType, out vals))
+                if (myFields.TryGetValue(GetNeededType(SelectedMapping.Observation.ObservationType), out vals))
                 {
-                    cbDesiredFields.DataSource = vals;
+                    cbDesiredFields.DataSource = vals.OrderBy(v => v).ToList();
                     cbDesiredFields.SelectedItem = SelectedMapping.FieldName;
                 }
             }
