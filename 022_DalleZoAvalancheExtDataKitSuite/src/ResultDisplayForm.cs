@@ -49,7 +49,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			// The Profile element is expected as the second top-level node, after one leading node
 			// such as a declaration; otherwise nothing is shown.
 			XmlNode root = doc.FirstChild.NextSibling;
-			if (root.Name != "Profile")
+			if (root == null || root.Name != "Profile")
 				return;
 
 			Dictionary<int, ZEAttributeDataSource> attrList =
