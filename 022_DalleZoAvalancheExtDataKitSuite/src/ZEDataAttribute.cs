@@ -95,8 +95,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
         }
         public override int GetHashCode() {
             // Hashes Name joined with the value Names, e.g. "A" with "b","c" gives "Abc", so
-            // attributes that are Equal hash alike. Throws when AttributeValues is null or empty.
-            return (Name + AttributeValues.Select(a => a.Name).Aggregate((a, b) => a + b)).GetHashCode();
+            // attributes that are Equal hash alike. A null or empty AttributeValues hashes Name alone.
+            return (Name + (AttributeValues == null ? string.Empty : AttributeValues.Select(a => a.Name).Aggregate(string.Empty, (a, b) => a + b))).GetHashCode();
         }
     }
 
