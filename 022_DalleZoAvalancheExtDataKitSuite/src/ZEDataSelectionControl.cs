@@ -293,6 +293,14 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				if (requestsCount == 0)
 				{
 					var info = IntersectInfomation(myMappings.Values.Select(o => o.Observation.DataInformation));
+					if (myEditSymbol != null && myEditSymbol.ObservationMapping.Count > 0)
+					{
+						var editObservation = myEditSymbol.ObservationMapping.First();
+						if (editObservation.Observation != null && editObservation.Observation.DataInformation != null)
+						{
+							cbAggregationMethod.SelectedItem = editObservation.Observation.DataInformation.ObservationAggregarion;
+						}
+					}
 					SetObservationAggregation();
 					SetInformation(info);
 					if (mapping.Observation.DataInformation.Numerator != null)
@@ -314,8 +322,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			}
 			else
 			{
-				// On error the panel stays disabled.
-				EnableZEControls(false);
+				// On error the reply is no longer pending and the panel is enabled again.
+				requestsCount--;
+				EnableZEControls(true);
 			}
 		}
 
