@@ -61,6 +61,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             // Starts at the last bar at or before the requested time; the current offset is saved
             // so that later growth of the series can be measured against it.
             myIndex = myTimeSeries.TimeSeriesRecordCollection.GetIndexForEqualOrLesserDate(dateTime);
+            if (myIndex == 0 && myTimeSeries.TimeSeriesRecordCollection.Count > 0 &&
+                myTimeSeries.TimeSeriesRecordCollection[0].GetDateTime() > dateTime)
+            {
+                myIndex = -1;
+            }
             myInitialOffset = myTimeSeries.IndexOffset;
         }
 
