@@ -83,8 +83,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
             return (myObservation.Key == om.Observation.Key && myFieldName == om.myFieldName);
         }
         public override int GetHashCode(){
-            // Throws when Observation or FieldName is null.
-            return myObservation.Key.GetHashCode() + myFieldName.GetHashCode();
+            // Throws when Observation is null.
+            return myObservation.Key.GetHashCode() + (myFieldName == null ? 0 : myFieldName.GetHashCode());
         }
     }
 }
