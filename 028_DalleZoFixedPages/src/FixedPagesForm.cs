@@ -181,6 +181,9 @@ namespace DalleZo.FixedPages
 				GC.SuppressFinalize(this);
 			}
 			if( disposing ) {
+				FpThemeRecordCollection.Instance.ThemeApply -= new FpThemeRecordCollection.ApplyToEventHandler(OnThemeApply);
+				FpThemeRecordCollection.Instance.ThemeChanged -= new FpThemeDelegate(OnThemeChanged);
+				FpThemeRecordCollection.Instance.ThemeDeleted -= new FpThemeDelegate(OnThemeDeleted);
 				if(myDataSource!=null) {
 					myDataSource.Dispose();
 					myDataSource = null;
@@ -718,7 +721,7 @@ namespace DalleZo.FixedPages
 					if(s.StartsWith(myDataSource.CurrentServiceName)) {
 						// The combo is kept in line with the page reached by Back. This runs only
 						// when an entry starts with the current service name.
-						myServiceCombo.SelectedItem = myDataSource.CurrentServiceName;
+						myServiceCombo.SelectedItem = s;
 						myPageNumberCombo.Text = myDataSource.CurrentFixedPageID;
 						break;
 					}
@@ -734,7 +737,7 @@ namespace DalleZo.FixedPages
 				foreach(string s in myServiceCombo.Items) {
 					if(s.StartsWith(myDataSource.CurrentServiceName)) {
 						// Same combo update as GoBack, for the page reached by Forward.
-						myServiceCombo.SelectedItem = myDataSource.CurrentServiceName;
+						myServiceCombo.SelectedItem = s;
 						myPageNumberCombo.Text = myDataSource.CurrentFixedPageID;
 						break;
 					}
@@ -759,13 +762,11 @@ namespace DalleZo.FixedPages
 		protected override void SetVisibleCore(bool becomeVisible) {
 			// The browser is detached only on a change from visible to hidden. It is attached
 			// again only when the window has a handle and is an MDI child.
-			if(Visible) {
-				if(!becomeVisible) {
-					myFixedPagesDisplayControl.DetachBrowser();
-				}
-				else if( IsHandleCreated && MdiParent != null ) {
-					myFixedPagesDisplayControl.AttachBrowser();
-				}
+			if(Visible && !becomeVisible) {
+				myFixedPagesDisplayControl.DetachBrowser();
+			}
+			else if( becomeVisible && IsHandleCreated && MdiParent != null ) {
+				myFixedPagesDisplayControl.AttachBrowser();
 			}
 			base.SetVisibleCore( becomeVisible );
 		}
