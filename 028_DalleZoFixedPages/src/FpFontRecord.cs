@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Drawing;
+using System.Globalization;
 
 namespace DalleZo.FixedPages
 {
@@ -185,7 +186,7 @@ namespace DalleZo.FixedPages
 			// names with spaces go out unquoted.
 			return
 				"font-family:" +	myFamilyName +
-					";font-size:" +	myFontSize.ToString() +
+					";font-size:" +	myFontSize.ToString(CultureInfo.InvariantCulture) +
 					"pt;font-weight:" +	(myIsBold?"bold":"normal") +
 					";font-style:" +	(myIsItalic?"italic":"normal") + ";";
 		}
@@ -200,7 +201,7 @@ namespace DalleZo.FixedPages
 		{
 			return
 				(familyName? "font-family:" + myFamilyName + ";": "") +
-				(fontSize? "font-size:" + myFontSize.ToString() + "pt;": "") +
+				(fontSize? "font-size:" + myFontSize.ToString(CultureInfo.InvariantCulture) + "pt;": "") +
 				(fontWeight? "font-weight:" + (myIsBold?"bold":"normal") + ";": "") +
 				(fontStyle? "font-style:" + (myIsItalic?"italic":"normal") + ";": "");
 		}
