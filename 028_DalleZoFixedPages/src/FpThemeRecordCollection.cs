@@ -107,8 +107,8 @@ namespace DalleZo.FixedPages
 		}
 
 		/// <summary>
-		/// The indexer has already saved the theme and raised ThemeAdded, so the save and the event
-		/// happen twice.
+		/// The theme is stored directly rather than through the indexer, so the save and the event
+		/// happen once.
 		/// </summary>
 		public bool AddNewTheme(string themeName, FpThemeRecord theme)
 		{
@@ -118,7 +118,7 @@ namespace DalleZo.FixedPages
 			}
 
 			theme.Name = themeName;
-			this[themeName] = theme;
+			myThemeRecords[themeName] = theme;
 			SaveTheme(theme);
 
 			OnThemeAdded(themeName);
@@ -127,8 +127,8 @@ namespace DalleZo.FixedPages
 		}
 
 		/// <summary>
-		/// The indexer has already saved the theme and raised ThemeChanged, so the save and the
-		/// event happen twice.
+		/// The theme is stored directly rather than through the indexer, so the save and the event
+		/// happen once.
 		/// </summary>
 		public bool UpdateTheme(string themeName, FpThemeRecord theme)
 		{
@@ -138,7 +138,7 @@ namespace DalleZo.FixedPages
 			}
 
 			theme.Name = themeName;
-			this[themeName] = theme;
+			myThemeRecords[themeName] = theme;
 			SaveTheme(theme);
 
 			OnThemeChanged(themeName);
@@ -200,6 +200,8 @@ namespace DalleZo.FixedPages
 		/// </summary>
 		protected void Load()
 		{
+			createThemeDir();
+
 			if (File.Exists(OptionsFileName))
 			{
 				myOptions.LoadFromFile(OptionsFileName);
