@@ -15,7 +15,7 @@ namespace DalleZo.FixedPages
             string stopMe = "</FixedPage>";
             int posStopMe = xml.IndexOf(stopMe);
             int endPos = posStopMe + stopMe.Length;
-            string xmlFixed = xml.Length > endPos ? xml.Substring(0, endPos) : xml;
+            string xmlFixed = posStopMe >= 0 && xml.Length > endPos ? xml.Substring(0, endPos) : xml;
 
             XmlDocument doc = new XmlDocument();
             doc.PreserveWhitespace = true;
