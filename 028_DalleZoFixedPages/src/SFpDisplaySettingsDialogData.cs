@@ -139,6 +139,7 @@ namespace DalleZo.FixedPages
         public SFpDisplaySettingsDialogData Clone()
         {
             SFpDisplaySettingsDialogData clone = new SFpDisplaySettingsDialogData();
+            clone.Name = this.Name;
             clone.PlainTextFont = this.PlainTextFont.Clone();
             clone.PlainTextFgColor = this.PlainTextFgColor;
             clone.PlainTextBgColor = this.PlainTextBgColor;
