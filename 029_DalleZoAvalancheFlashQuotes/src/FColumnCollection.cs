@@ -111,7 +111,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 			foreach (object o in List)
 			{
 				textCol = (SFColumn) o;
-				if(textCol.Fld.Name == colName && textCol.GroupId == groupId)
+				if(textCol.Fld != null && textCol.Fld.Name == colName && textCol.GroupId == groupId)
 				{
 					col = textCol;
 					return true;
