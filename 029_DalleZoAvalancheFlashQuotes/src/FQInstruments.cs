@@ -156,8 +156,8 @@ namespace DalleZo.Avalanche.FlashQuotes {
 		}
 
 		public string QuickSerialize() {
-			// The underlyer is always written, with no null check, unlike the call and put.
-			string	sUnder = myUnderInstrument.Symbol;
+			// The underlyer is written as an empty field when missing, like the call and put.
+			string	sUnder = (myUnderInstrument == null) ? "" : myUnderInstrument.Symbol;
 
 			string	sInstr0 = (myInstrument0 == null) ? "" : myInstrument0.Symbol;
 			string	sInstr1 = (myInstrument1 == null) ? "" : myInstrument1.Symbol;
