@@ -95,6 +95,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 			myGrid.MouseDown += new MouseEventHandler (gridMouseDownHandler);      
       
       grid.ResumeGridStructure();
+      QuickAutoSizeAllColumns();
       ResumeUndo();
       // The baseline snapshot is taken only after construction finishes, so the first undo diff
       // compares against the fully built state.
@@ -134,6 +135,7 @@ namespace DalleZo.Avalanche.FlashQuotes
       {
         oldSubscription.Dispose();
       }
+      QuickAutoSizeAllColumns();
 		  // Unlike the other overloads, this one does not call SetSumRow. Any sum row comes from
 		  // the deserialized rows and relinkSumInstrument.
 		  myBlockSumInstrumentUpdates = false;
@@ -172,6 +174,7 @@ namespace DalleZo.Avalanche.FlashQuotes
       ApplySnapshot(snapshot);
       myBlockSumInstrumentUpdates = false;
       SetSumRow();
+      QuickAutoSizeAllColumns();
 
       if (oldSubscription != null)
       {
@@ -258,6 +261,8 @@ namespace DalleZo.Avalanche.FlashQuotes
             
       myGrid.ResumeGridStructure();
       ResumeUndo();      
+      
+      QuickAutoSizeAllColumns();
       
       // A null actionName rebuilds the grid without recording an undo step.
       if (actionName != null)
@@ -828,13 +833,16 @@ namespace DalleZo.Avalanche.FlashQuotes
 
         SetColumns(newCollection);
 				SetSumRow();
-        // While an outer caller holds the grid structure suspended, this returns without resizing.
-        QuickAutoSizeAllColumns();      
       }
       
       myGrid.ResumeGridStructure();
       ResumeUndo();
       SubmitUndo("Change columns");
+      
+      if (valid)
+      {
+        QuickAutoSizeAllColumns();
+      }
       
       if (h != null)
       {

@@ -149,6 +149,7 @@ namespace DalleZo.Avalanche.FlashQuotes
             myGrid.SuspendGridStructure();
             myDataSource.Construct(myKit, myGrid, infoDownloader.Result);
             myGrid.ResumeGridStructure();
+            myDataSource.BestFitColumns();
             setActiveState();
         }
         
@@ -175,6 +176,7 @@ namespace DalleZo.Avalanche.FlashQuotes
             myGrid.SuspendGridStructure();
             myDataSource.Construct(myKit, myGrid, infoDownloader.Result);
             myGrid.ResumeGridStructure();
+            myDataSource.BestFitColumns();
             setActiveState();
         }
         
