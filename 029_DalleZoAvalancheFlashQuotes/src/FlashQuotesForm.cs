@@ -86,9 +86,9 @@ namespace DalleZo.Avalanche.FlashQuotes
             bool constructed = (bool)adapter.Deserialize();
             if (constructed)
             {
-                // A data source that was already built restores itself straight from the stream,
+                // A data source that was already built restores itself from the adapter's stream,
                 // so no downloader is created and the grid is shown at once.
-                myDataSource.Construct(myKit, myGrid, formatter, stream);
+                myDataSource.Construct(myKit, myGrid, adapter.Formatter, adapter.ReadStream);
                 setActiveState();
                 return;
             }
