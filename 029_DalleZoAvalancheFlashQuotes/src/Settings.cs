@@ -554,16 +554,15 @@ namespace DalleZo.Avalanche.FlashQuotes
 
 		/// <summary>
 		/// Each setter clones, so the copy owns separate Font objects and disposing either record
-		/// leaves the other intact. Fonts still null in the source make the setter's NotNull check
-		/// fail.
+		/// leaves the other intact. Fonts still null in the source stay null in the copy.
 		/// </summary>
 		public FontRecord	Clone()
 		{
 			FontRecord	self = new FontRecord();
-			self.Alternate = Alternate;
-			self.Default = Default;
-			self.Total = Total;
-			self.Header = Header;
+			if (Alternate != null) self.Alternate = Alternate;
+			if (Default != null) self.Default = Default;
+			if (Total != null) self.Total = Total;
+			if (Header != null) self.Header = Header;
 			return self;
 		}
 
@@ -757,10 +756,10 @@ namespace DalleZo.Avalanche.FlashQuotes
 		public	BorderKitRecord	Clone()
 		{
 			BorderKitRecord	clone = new BorderKitRecord();
-			clone.Alternate = this.Alternate;
-			clone.Default = this.Default;
-			clone.Total = this.Total;
-			clone.Header = this.Header;
+			if (this.Alternate != null) clone.Alternate = this.Alternate;
+			if (this.Default != null) clone.Default = this.Default;
+			if (this.Total != null) clone.Total = this.Total;
+			if (this.Header != null) clone.Header = this.Header;
 			return clone;
 		}
 
