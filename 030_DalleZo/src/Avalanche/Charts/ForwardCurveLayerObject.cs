@@ -570,6 +570,12 @@ namespace DalleZo.Avalanche.Charts {
 					ArrayList dataPointInfoList = new ArrayList();
 					bool first = true;
 					foreach (TimeSeriesField field in new TimeSeriesField[] { StandardFields.Open, StandardFields.High, StandardFields.Low, StandardFields.Close }) {
+						valueStr = "n/a";
+						if (Array.IndexOf(myTimeSeries.Fields, field) != -1) {
+							iter = myTimeSeries.GetSmallerOrEqualIterator(t);
+							if (!iter.IsAtHead() && iter.Time == t)
+								valueStr = myFormatDef.FormatDef.Format(iter.ReadDoubleField(field));
+						}
 						if (extls != null) {
 							// The source can redirect which time values are read from. The value
 							// is then re-read at that time, and still only on an exact match.
