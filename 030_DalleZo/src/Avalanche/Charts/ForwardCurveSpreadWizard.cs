@@ -1370,6 +1370,7 @@ namespace DalleZo.Avalanche.Charts
 			SymbolOrRangeText.Text = "";
 
 			EoxAllContractsCheckBox.Checked = true;
+			EoxNumContractsBox.Maximum = 84;
 			EoxNumContractsBox.Value = 84;
 
 			TypeCombo1.SelectedIndex = 0;
