@@ -51,6 +51,7 @@ namespace DalleZo.Avalanche.Charts
             {
                 DateTime expDate = (DateTime) expDateList[i];
                 Record record = (Record)recordList[i];
+                string symbolName = (String) symbolNames[i];
                 int insertionPoint = i - 1;
                 while (insertionPoint >= 0)
                 {
@@ -60,6 +61,7 @@ namespace DalleZo.Avalanche.Charts
                     }
                     myExpDateArray[insertionPoint + 1] = myExpDateArray[insertionPoint];
                     myRecordArray[insertionPoint + 1] = myRecordArray[insertionPoint];
+                    mySymbolNames[insertionPoint + 1] = mySymbolNames[insertionPoint];
                     insertionPoint--;
                 }
                 // A duplicate expiry is pushed 10 days later so the two bars do not share one
@@ -73,6 +75,7 @@ namespace DalleZo.Avalanche.Charts
 
                 myExpDateArray[insertionPoint + 1] = expDate;
                 myRecordArray[insertionPoint + 1] = record;
+                mySymbolNames[insertionPoint + 1] = symbolName;
             }
             // Status is replayed only after sorting, so each record is found at its final rank.
             // Records that are already Ok load their values here, and myStatusCode is computed for
