@@ -54,6 +54,7 @@ namespace DalleZo.Avalanche.Charts
             {
                 DateTime expDate = (DateTime)expDateList[i];
                 Record record = (Record)recordList[i];
+                string symbolName = (string)symbolNames[i];
                 int j;
                 for (j = i - 1; j >= 0; --j)
                 {
@@ -63,11 +64,13 @@ namespace DalleZo.Avalanche.Charts
                         break;
                     myExpDateArray[j + 1] = myExpDateArray[j];
                     myRecordArray[j + 1] = myRecordArray[j];
+                    mySymbolNames[j + 1] = mySymbolNames[j];
                 }
                 if (j >= 0 && myExpDateArray[j] == expDate)
                     expDate = expDate.AddDays(10);
                 myExpDateArray[j + 1] = expDate;
                 myRecordArray[j + 1] = record;
+                mySymbolNames[j + 1] = symbolName;
             }
             // This runs only after sorting, so the handler sees final indices. It loads any quote
             // that is already Ok and computes the first overall status. Calling it earlier would
