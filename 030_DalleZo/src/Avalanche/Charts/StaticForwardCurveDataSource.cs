@@ -186,8 +186,8 @@ namespace DalleZo.Avalanche.Charts
                 RecreateErgonomicName();
             }
 
-            // A settings change rebuilds with fullCreate true. This is only valid on an instance
-            // built with fullCreate, because a clone-only instance has a null myInputs.
+            // A settings change rebuilds with fullCreate only when myInputs exists, because a
+            // clone-only instance has a null myInputs.
             myTimeSeriesProperties.TimeSeriesPropertiesChangedEvent
                     += OnTimeSeriesPropertiesChangedEvent;
 
@@ -220,7 +220,7 @@ namespace DalleZo.Avalanche.Charts
         /// <param name="prop">the object changed</param>
         private void OnTimeSeriesPropertiesChangedEvent(TimeSeriesProperties prop)
         {
-            CommonReinit(true);
+            CommonReinit(myInputs != null);
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace DalleZo.Avalanche.Charts
                 if (atDate.HasReferenceTimeRolled(rightNow))
                 {
                     atDate.ResetReferenceTime(rightNow);
-                    CommonReinit(true);
+                    CommonReinit(myInputs != null);
                 }
         }
 
@@ -547,8 +547,23 @@ namespace DalleZo.Avalanche.Charts
 						TimeZoneOffset tzo = myInputs[0].GetTimeZoneOffset();
 						myTimeZoneOffset.SetTimeZoneOffset(tzo);
 						tzo.DecrementRefCount();
-						// The records and series collected above are passed to the new curve, so
-						// they are not released here. Only the fallback path releases them.
+						for (int i = 0; i < allExpirationDates.Count; ++ i)
+						{
+							if (DateTime.Compare((DateTime) allExpirationDates[i],
+									myAtDate.DateTime) < 0 && !myAtDate.DateTime.Equals(DateTime.MaxValue))
+							{
+								if (myInputTimeSeriesProperties.Aggregation == Aggregation.Daily)
+								{
+									((Record) allHistoricRecords[i]).DecrementRefCount();
+								}
+								else
+								{
+									((TimeSeries) allTimeSeries[i]).DecrementRefCount();
+								}
+							}
+						}
+						// The records and series passed to the new curve are not released here.
+						// Those of contracts left out are released just above.
 						return;
 					}
 				}
