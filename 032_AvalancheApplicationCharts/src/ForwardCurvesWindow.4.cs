@@ -424,7 +424,7 @@ namespace Avalanche.Application.Charts
                 // This wizard is disposed in the finally block instead of a using block, which
                 // amounts to the same thing. Unlike the forward-curve branch, there is no
                 // ExpressionException handler here. A failing expression in this branch therefore
-                // leaves the method before EndCompositeAction runs.
+                // leaves the method, after EndCompositeAction has run.
                 ForwardCurveSpreadWizard wizard = new ForwardCurveSpreadWizard();
                 try
                 {
@@ -432,6 +432,8 @@ namespace Avalanche.Application.Charts
                     if (wizard.ShowDialog(this) == DialogResult.OK)
                     {
                         UndoBuffer.Get.BeginCompositeAction("Modify " + settings.Name);
+                        try
+                        {
                         expression = null;
                         ForwardCurvesSpreadGenerationSettings newSettings = wizard.GenerationSettings;
                         string[] newSettingsExpressions = newSettings.Expressions;
@@ -497,8 +499,12 @@ namespace Avalanche.Application.Charts
 
                         UndoBuffer.Get.Execute(
                             new ChangeGenerationSettings(myChartControl.Chart, targetLayer, settings, newSettings));
-                        // Here EndCompositeAction is only reached when every step above succeeded.
-                        UndoBuffer.Get.EndCompositeAction();
+                        }
+                        finally
+                        {
+                            // EndCompositeAction runs whether or not every step above succeeded.
+                            UndoBuffer.Get.EndCompositeAction();
+                        }
                     }
                 }
                 finally
