@@ -587,7 +587,8 @@ namespace Avalanche.Application.Charts
                     tsp = newTsp;
                 }
 
-                imbuedSource.DecrementRefCount();
+                if (imbuedSource != null)
+                    imbuedSource.DecrementRefCount();
                 ic.DecrementRefCount();
             }
 
