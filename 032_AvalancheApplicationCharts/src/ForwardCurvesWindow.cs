@@ -312,7 +312,7 @@ namespace Avalanche.Application.Charts
 
 			// enable/disable bold font determination
 			// the check for null prevents the catestrophic circular condition when avalanche main forwards this event to all plug-in controls
-			if (Font != null || myChangeButton.Font != null || myAddButton.Font != null)
+			if (Font != null && myChangeButton.Font != null && myAddButton.Font != null)
 			{
 				if (myChangeButton.Font.Bold != myChangeButton.Enabled || myChangeButton.Font != Font)
 					myChangeButton.Font = new Font(Font, myChangeButton.Enabled ? FontStyle.Bold : FontStyle.Regular);
