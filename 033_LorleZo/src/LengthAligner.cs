@@ -613,10 +613,8 @@ namespace LorleZo
             // do actual moving
             IAlignableLength item = myItems[srcIndex];
             myItems.RemoveAt(srcIndex);
-            // After RemoveAt, every index above srcIndex has moved down by one, so dstIndex is
-            // reduced to match. For 5 items with srcIndex 1 and dstIndex 3, the item ends up at
-            // index 2.
-            if (dstIndex > srcIndex) dstIndex--;
+            // After RemoveAt, inserting at dstIndex places the item exactly at dstIndex. For 5
+            // items with srcIndex 1 and dstIndex 3, the item ends up at index 3.
             myItems.Insert(dstIndex, item);
 
             // align again
@@ -753,7 +751,7 @@ namespace LorleZo
                     // If there a unused remainder... solve it from the set item.
                     if (adjustedDeltaLength != 0)
                     {
-                        item.Length -= adjustedDeltaLength;
+                        item.Length += adjustedDeltaLength;
                         NormalizeLength(item);
                     }
                 }
@@ -955,7 +953,7 @@ namespace LorleZo
                     int totalLength = myLength - SumLengths;
                     // The gaps go only between items. With a single item there are no gaps, and it
                     // sits at 0 just as with Near.
-                    int segmentCount = Count - 1;
+                    int segmentCount = Math.Max(Count - 1, 0);
                     int[] segmentLengths =
                         SplitLengthToSegments(totalLength, segmentCount);
                     int tempW = 0;
@@ -1331,12 +1329,12 @@ namespace LorleZo
                 if (deltaSpace != 0) isNormalized = true;
             }
 
-            // If an item has been normalized, align again.
-            if (isNormalized)
+            // If an item has been normalized, or AutoFit may refit the items, align again.
+            if (isNormalized || AutoFit)
             {
                 DoAlign();
-                OnAlignDefinitionChanged();
             }
+            OnAlignDefinitionChanged();
         }
 
         #endregion
