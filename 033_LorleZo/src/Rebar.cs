@@ -250,6 +250,7 @@ namespace LorleZo
 				foreach (Toolbar toolbar in line)
 				{
 					toolbar.DisplayStyleChanged -= Toolbar_DisplayStyleChanged;
+					toolbar.Parent = null;
 				}
 				line.Clear();
 			}
@@ -500,10 +501,11 @@ namespace LorleZo
 				orgLine.Remove(source);
 				source.Parent = null;
 				source.DisplayStyleChanged -= Toolbar_DisplayStyleChanged;
-				// orgLine is removed even if it still holds other toolbars. In practice that
-				// cannot happen, because a toolbar that is not alone on its line was already given
-				// a new line above.
-				myLines.Remove(orgLine);
+				// orgLine is removed only once it holds no other toolbars.
+				if (orgLine.Count == 0)
+				{
+					myLines.Remove(orgLine);
+				}
 
 				// The docking manager takes over the toolbar, for example by floating it or
 				// docking it in another rebar.
@@ -576,7 +578,7 @@ namespace LorleZo
 			ToolbarLine oldLine = LineFromToolbar(toolbar);
 			if (oldLine != null)
 			{
-				oldLine.Remove(toolbar);
+				Remove(toolbar);
 			}
 			Insert(info.LineNo, toolbar, info.Position, info.Length);
 		}
