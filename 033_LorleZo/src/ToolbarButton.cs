@@ -817,7 +817,7 @@ namespace LorleZo
 		}
 		private void showButtons()
 		{
-			Rectangle ctrlRectInScreen = RectangleToScreen(Bounds);
+			Rectangle ctrlRectInScreen = RectangleToScreen(ClientRectangle);
 
 			ShowWindow sw = new ShowWindow(AllButtons, ctrlRectInScreen);
 			sw.Show();
