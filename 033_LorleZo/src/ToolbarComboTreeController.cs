@@ -173,30 +173,47 @@ namespace LorleZo
         }
 
         /// <summary>
-        /// The same TreeNode instance is added to each copy.
+        /// The same TreeNode instance is added to each distinct node list of the copies.
         /// </summary>
         internal void Nodes_Add(TreeNode node)
         {
-            foreach (ToolbarComboTree c in Items)
+            foreach (List<TreeNode> nodes in DistinctNodeLists())
             {
-                c.Nodes.Add(node);
+                nodes.Add(node);
             }
         }
 
         internal void Nodes_AddRange(TreeNode[] nodes)
         {
-            foreach (ToolbarComboTree c in Items)
+            foreach (List<TreeNode> list in DistinctNodeLists())
             {
-                c.Nodes.AddRange(nodes);
+                list.AddRange(nodes);
             }
         }
 
         internal void Nodes_Insert(int index, TreeNode node)
         {
+            foreach (List<TreeNode> nodes in DistinctNodeLists())
+            {
+                nodes.Insert(index, node);
+            }
+        }
+
+        /// <summary>
+        /// The copies' node lists, each once: copies given one list through Nodes share it, so it
+        /// is changed only once.
+        /// </summary>
+        private List<List<TreeNode>> DistinctNodeLists()
+        {
+            List<List<TreeNode>> lists = new List<List<TreeNode>>();
             foreach (ToolbarComboTree c in Items)
             {
-                c.Nodes.Insert(index, node);
+                if (!lists.Contains(c.Nodes))
+                {
+                    lists.Add(c.Nodes);
+                }
             }
+            return lists;
         }
 
         #endregion
