@@ -86,6 +86,7 @@ namespace LorleZo
 
             // just mark that operations like MouseUp can work now
             myIsInitialized = true;
+            SaveLocation();
         }
 
         protected override void Dispose(bool disposing)
