@@ -366,9 +366,14 @@ namespace LorleZo {
 			EliminateOverlapping();
 			AdjustToolbarLengths();
 			int minimalLength = MinimalLength;
-			if (minimalLength > lineLength) {
+			Toolbar lastTb = (Count == 0) ? null : this[Count - 1];
+			int requiredLength = (lastTb == null) ? minimalLength : Math.Max(minimalLength, lastTb.Position + lastTb.MinimalLength);
+			if (requiredLength > lineLength) {
 				// cannot fit...
-				int decreaseBy = minimalLength - lineLength;
+				if (lastTb != null && lastTb.Length < lastTb.MinimalLength) {
+					lastTb.Length = lastTb.MinimalLength;
+				}
+				int decreaseBy = requiredLength - lineLength;
 				return DecreaseTotalLengthBy(ref decreaseBy);
 			}
 			return true;
