@@ -130,6 +130,7 @@ public class ToolbarNumericUpDown : NumericUpDown, IToolbarItem {
 		if(myController != null) {
 			myController.RemoveItem(this);
 			}
+		base.Dispose(disposing);
 		}
 	public IToolbarItemController Controller {
 		get {return myController;}
