@@ -258,7 +258,7 @@ namespace LorleZo {
 			ToolbarDockingManager.ToolbarLocationInfo location = 
 				myDockingManager.GetToolbarLocationInfo(toolbar);
 
-			return new ToolbarSlotInfo(toolbar.Name, location,
+			return new ToolbarSlotInfo(toolbar.Text, location,
 				toolbar.DisplayStyle);
 		}
 
