@@ -60,10 +60,9 @@ namespace LorleZo
 		}
 		protected override void Dispose( bool disposing )
 		{
-			if (myController != null)
+			if (disposing && myController != null)
 			{
-				// The item detaches from its controller on every Dispose call, including
-				// finalization.
+				// The item detaches from its controller on explicit Dispose calls only.
 				myController.RemoveItem(this);
 			}
 			base.Dispose(disposing);
