@@ -27,8 +27,8 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		private double						myConstant;
 
 		/// <summary>
-		/// Not serialized, so after deserialization this stays null until OnFieldsChanged runs;
-		/// OnDeserialization here does not rebuild it.
+		/// Not serialized, so after deserialization it is rebuilt by OnDeserialization, which also
+		/// attaches the FieldsChanged handler again.
 		/// </summary>
 		[NonSerialized]
 		private TimeSeriesField[]			myOperandFields;
@@ -264,6 +264,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			// Object construction does not run on deserialization, so the operand reference taken
 			// in the constructor is taken again here to balance dispose.
 			myOperand.IncrementRefCount();
+			myOperandFields = new TimeSeriesField[] { myOperand.GetField() };
+			if (myOperand.GetField() == StandardFields.DefaultDoubleField) {
+				TimeSeries t = myOperand.ChartDataSource.GetTimeSeries();
+				t.FieldsChanged += new FieldsChanged(OnFieldsChanged);
+				OnFieldsChanged(t);
+				t.DecrementRefCount();
+			}
 		}
 	}
 
