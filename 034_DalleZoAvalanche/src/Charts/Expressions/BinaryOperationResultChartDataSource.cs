@@ -33,7 +33,6 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			myOperator = (char) info.GetValue ("myOperator", typeof (char));
 			myComputeFunction = (TimeSeriesComputeFunction) info.GetValue ("myComputeFunction", typeof (object));
 			myLiveFormatDef = new SimpleLiveFormatDef (FormatDefinition.Create (2, 1, 1), default (StatusCode));
-			DetermineOperandFields ();
 		}
 
 		private void DetermineOperandFields () {
@@ -49,7 +48,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 				}
 				// Only default-field operands are subscribed to FieldsChanged, since a fixed field
 				// cannot change its field set. The series reference is released at once; the
-				// subscription outlives it.
+				// subscription is removed in dispose.
 				TimeSeries timeSeries = myOperand1.ChartDataSource.GetTimeSeries ();
 				timeSeries.FieldsChanged += OnFieldsChanged;
 				timeSeries.DecrementRefCount ();
@@ -239,6 +238,16 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 		/// </summary>
 		protected override void dispose () {
 			base.dispose ();
+			if (myOperand1.GetField () == StandardFields.DefaultDoubleField) {
+				TimeSeries timeSeries = myOperand1.ChartDataSource.GetTimeSeries ();
+				timeSeries.FieldsChanged -= OnFieldsChanged;
+				timeSeries.DecrementRefCount ();
+			}
+			if (myOperand2.GetField () == StandardFields.DefaultDoubleField) {
+				TimeSeries timeSeries = myOperand2.ChartDataSource.GetTimeSeries ();
+				timeSeries.FieldsChanged -= OnFieldsChanged;
+				timeSeries.DecrementRefCount ();
+			}
 			myOperand1.DecrementRefCount ();
 			myOperand2.DecrementRefCount ();
 			myLiveFormatDef.DecrementRefCount ();
@@ -259,6 +268,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			base.OnDeserialization ();
 			myOperand1.IncrementRefCount ();
 			myOperand2.IncrementRefCount ();
+			DetermineOperandFields ();
 		}
 
 		private ChartDataSourceAndField myOperand1;
