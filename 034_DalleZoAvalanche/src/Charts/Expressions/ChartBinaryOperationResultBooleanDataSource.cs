@@ -257,9 +257,9 @@ namespace DalleZo.Avalanche.Charts.Expressions
         {
             if (source == myOperandSeries1)
                 mySeries1Valid = false;
-            else if (source == myOperandSeries2)
+            if (source == myOperandSeries2)
                 mySeries2Valid = false;
-            else
+            else if (source != myOperandSeries1)
                 Param.Check(false, "Invalid TimeSeries in InvalidateSource");
             // Recalculation is posted rather than run inline, so several changes arriving together
             // all leave their flags cleared before the work is done.
