@@ -284,6 +284,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 										{
 											ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(childs[i], timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 											ccds.ReplaceDataSource(childs[i], aggregationSource);
+											aggregationSource.DecrementRefCount();
 										}
 										else
 										{
