@@ -71,7 +71,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         public double ReadDoubleField(TimeSeriesField field) => myValue;
 
         public TimeSeriesIterator MakeCopy() =>
-            new ConstDoubleTimeSeriesIterator(myValue, myDate, myTimeSeriesProperties);
+            new ConstDoubleTimeSeriesIterator(myValue, myTimeIterator.Time, myTimeSeriesProperties);
         #endregion
     }
 }
