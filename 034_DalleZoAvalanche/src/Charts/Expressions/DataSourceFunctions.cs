@@ -1006,6 +1006,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
             var res = new ChartBinaryOperationResultBooleanDataSource3(o, r, "INTERSECT", IntersectFunction.Instance, ParameterPosition.Right);
             res.ErgonomicNameAsFunction = true;
             o.DecrementRefCount();
+            r.DecrementRefCount();
             return res;
         }
 
@@ -1015,6 +1016,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
             var res = new ChartBinaryOperationResultBooleanDataSource3(o, r, "INTERSECT", IntersectFunction.Instance, ParameterPosition.Left);
             res.ErgonomicNameAsFunction = true;
             o.DecrementRefCount();
+            r.DecrementRefCount();
             return res;
         }
 
