@@ -140,7 +140,6 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			mySessions = DEFAULT_TRADING_SESSIONS;
 			mySource.IncrementRefCount();
 			myTimeSeriesProperties = tsp;
-			myTimeSeriesProperties.TimeSeriesPropertiesChangedEvent += OnTimeSeriesPropertiesChanged;
 			// Regrouping is done only for special intraday handling of Intraday
 			// with more than 1 minute per bar; otherwise myInterval stays 0 and the series passes
 			// through.
@@ -258,8 +257,11 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				// it stands.
 				if ( !( from == DateTime.MinValue && to == DateTime.MaxValue ) )
 				{
-					DateTime from2, dt;
-					GetBarTimes( from, out from2, out dt );
+					DateTime from2 = from, dt;
+					if ( from != DateTime.MinValue )
+					{
+						GetBarTimes( from, out from2, out dt );
+					}
 					if ( BarsInRangeChanged != null )
 					{
 						BarsInRangeChanged( this, from2, to, changedField );
