@@ -185,6 +185,12 @@ internal class FormatDefOverrideChartDataSource : ArithmeticResultChartDataSourc
 		// The base is disposed first, then the input, the format and the optional cached series
 		// are released.
 		base.dispose();
+		if(myInput.GetField() == StandardFields.DefaultDoubleField)
+		{
+			TimeSeries ts = myInput.ChartDataSource.GetTimeSeries();
+			ts.FieldsChanged -= OnFieldsChanged;
+			ts.DecrementRefCount();
+		}
 		myInput.DecrementRefCount();
 		myLiveFormatDef.DecrementRefCount();
 		if(myTimeSeries != null)
@@ -200,6 +206,14 @@ internal class FormatDefOverrideChartDataSource : ArithmeticResultChartDataSourc
 	{
 		base.OnDeserialization();
 		myInput.IncrementRefCount();
+		myOperandFields = new TimeSeriesField[] { myInput.GetField() };
+		if(myInput.GetField() == StandardFields.DefaultDoubleField)
+		{
+			TimeSeries ts = myInput.ChartDataSource.GetTimeSeries();
+			ts.FieldsChanged += OnFieldsChanged;
+			ts.DecrementRefCount();
+			OnFieldsChanged(ts);
+		}
 	}
 
 	private ChartDataSourceAndField myInput;
