@@ -147,6 +147,11 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			{
 				if (myResolver.ExpiredSymbols.Length > 0)
 				{
+					if (myHelperRecord != null)
+					{
+						myHelperRecord.FieldsChangedEvent -= new FieldsChangedDelegate(OnHelperRecordFieldsChanged);
+						myHelperRecord.DecrementRefCount();
+					}
 					myHelperRecord = new SeasonAverageHelperRecord(myKit, myResolver.ExpiredSymbols);
 					myHelperRecord.FieldsChangedEvent += new FieldsChangedDelegate(OnHelperRecordFieldsChanged);
 					if (myHelperRecord.StatusCode == StatusCode.Normal)
@@ -192,7 +197,10 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			}
 
 			// Without expired contracts, only one group is averaged. When no active symbols exist,
-			// the expired ones are used. Both arrays empty would index -1 and throw.
+			// the expired ones are used. With both arrays empty there is nothing to average.
+			if (myResolver.ActiveSymbols.Length == 0 && myResolver.ExpiredSymbols.Length == 0)
+				return;
+
 			string expression = "=(";
 			if (myResolver.ActiveSymbols.Length == 0)
 			{
@@ -219,8 +227,10 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
 			FunctionCollection exprFunctions = ChartDataSourceCreator.GetLayerObjectExpressionFunctions(myKit, myTimeSeriesProperties);
 
-			// The expression source stays owned here and is released in dispose. The series
-			// obtained from it is handed to the proxy and is not released on this path.
+			// The expression source stays owned here and is released in dispose or when replaced. The series
+			// obtained from it is handed to the proxy, which holds its own reference.
+			if (myExpressionDataSource != null)
+				myExpressionDataSource.DecrementRefCount();
 			myExpressionDataSource = ChartDataSourceCreator.Create(exprFunctions, expression, myKit, myTimeSeriesProperties, true);
 			TimeSeries ts = myExpressionDataSource.GetTimeSeries();
 
@@ -228,6 +238,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				myTimeSeries = new SeasonAverageTimeSeriesProxy(this, myKit, myTimeSeriesProperties);
 
 			myTimeSeries.SetInnerTimeSeries(ts);
+			ts.DecrementRefCount();
 
 
 			if (myErgonomicName == null) myErgonomicName = new SimpleErgonomicName("", "");
@@ -264,7 +275,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			// The helper record's LAST is used as a constant standing for the expired contracts.
 			// The divisor counts expired plus active symbols, so the constant is assumed to be the
 			// sum over the expired ones.
-			string expression = "=(" + ((double)(Price)myHelperRecord.ReadField(StandardRecordFields.LAST)).ToString();
+			string expression = "=(" + ((double)(Price)myHelperRecord.ReadField(StandardRecordFields.LAST)).ToString(CultureInfo.InvariantCulture);
 
 			if (myResolver.ActiveSymbols.Length > 0)
 			{
