@@ -102,8 +102,10 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 		protected override void dispose() {
 			// Children are detached from the composite status before their reference counts are
 			// released.
+			myStatus.StatusChangedEvent -= OnCompositeStatusChanged;
 			myStatus.RemoveAll();
             for (int i=0;i<myRecords.Length;i++) {
+                myRecords[i].FieldsChangedEvent -= OnRecordFieldsChangedEvent;
                 myRecords[i].DecrementRefCount();
             }
             // An empty array keeps later field-change callbacks from touching released records.
@@ -164,6 +166,9 @@ namespace DalleZo.Avalanche.Charts.Expressions {
         }
 
         private void OnCompositeStatusChanged(StatusSource source) {
+            if (myStatus.StatusCode == StatusCode.Ok) {
+                OnRecordFieldsChangedEvent(this, GetFields());
+            }
             SetStatus(myStatus.StatusCode, myStatus.StatusDescription);
         }
     }
