@@ -9,15 +9,15 @@ using ETSF = DalleZo.Avalanche.Charts.Expressions.ExtendedFunction;
 namespace DalleZo.Avalanche.Charts.Expressions {
     public class TestSymbolWithAnalyticsValidityChecker : SymbolValidityChecker {
         /// <summary>
-        /// The empty alternative before % and @ makes the prefix optional, and with no ^ anchor
-        /// only the end of the string must match.
+        /// The empty alternative before % and @ makes the prefix optional, and the pattern
+        /// must match the whole string.
         /// </summary>
-        private const string regex = @"(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\])?$";
+        private const string regex = @"^(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\])?$";
         /// <summary>
         /// Like regex, but a "[" without its closing "]" is accepted, for symbols still being
         /// typed.
         /// </summary>
-        private const string regexIncomplete = @"(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\]?)?$";
+        private const string regexIncomplete = @"^(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\]?)?$";
 
         public bool IsValidSymbol(string s) {
             bool ret = System.Text.RegularExpressions.Regex.IsMatch(s, regex);
