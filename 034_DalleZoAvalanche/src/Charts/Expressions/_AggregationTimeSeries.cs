@@ -102,7 +102,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
         // Only when the built range now reaches back to the bar holding the source point at t is
         // there a bar to sit on; otherwise myPos stays negative.
-        if (myTimeSeries.Bars.Count > 0 && myTimeSeries.Bars[0].Start >= sourceBarStart)
+        if (myTimeSeries.Bars.Count > 0 && myTimeSeries.Bars[0].Start <= sourceBarStart)
         {
           myPos = myTimeSeries.FindBarIndex(t);
           myCurrentBar = myTimeSeries.Bars[myPos];
@@ -356,6 +356,11 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
     public TimeSeriesIterator MakeCopy()
     {
+      if (myLastKnownFirstTime != (myTimeSeries.Bars.Count == 0 ? DateTime.MinValue : myTimeSeries.Bars[0].Start))
+      {
+        myPos = myCurrentBar == null ? -1 : myTimeSeries.FindBarIndex(myCurrentBar.Start);
+        myLastKnownFirstTime = myTimeSeries.Bars.Count == 0 ? DateTime.MinValue : myTimeSeries.Bars[0].Start;
+      }
       return new ExpressionAggregationTimeSeriesIterator(myTimeSeries, myPos);
     }
   }
