@@ -192,8 +192,18 @@ namespace DalleZo.Avalanche.ExpressionFunctions
             {
                 string updated = ExpressionConverter.UpdateExpression(expanded, myKit);
 
-                // The rename warning returns before any data source is built, so a renamed chart
-                // expression is not checked any further here.
+                // we use daily aggregation to get around any possible issues with specific aggregations and usages
+                //
+                SimpleTimeSeriesProperties tsprops = new SimpleTimeSeriesProperties(Aggregation.Daily);
+
+                FunctionCollection fc = ChartDataSourceCreator.GetLayerObjectExpressionFunctions(myKit, tsprops);
+
+                // The updated text is used here, so a rewritten expression is checked in its
+                // current form.
+                ds = ChartDataSourceCreator.Create(fc, updated, myKit, tsprops, false);
+                ds.DecrementRefCount(); // pointlessly incrementing and decrementing. doesn't matter anyway
+
+                // The rename warning is returned only after the data source has been built.
                 if (updated != expanded)
                 {
                     string beautOldExp = beautifySingleSymbolExpression(expanded);
@@ -209,17 +219,6 @@ namespace DalleZo.Avalanche.ExpressionFunctions
 
                     return InputValidationResult.Warning(message);
                 }
-
-                // we use daily aggregation to get around any possible issues with specific aggregations and usages
-                //
-                SimpleTimeSeriesProperties tsprops = new SimpleTimeSeriesProperties(Aggregation.Daily);
-
-                FunctionCollection fc = ChartDataSourceCreator.GetLayerObjectExpressionFunctions(myKit, tsprops);
-
-                // The expanded text is used here, not the updated one. That is safe only because
-                // any rewrite has already returned above.
-                ds = ChartDataSourceCreator.Create(fc, expanded, myKit, tsprops, false);
-                ds.DecrementRefCount(); // pointlessly incrementing and decrementing. doesn't matter anyway
 
                 return InputValidationResult.Ok;
             } catch(ExpressionException exc)
