@@ -186,6 +186,7 @@ namespace DalleZo.Avalanche.Expressions
 			if (myOneBangRecord != null)
 			{
 				myOneBangRecord.FieldsChangedEvent -= OnOneBangRecordFieldsChanged;
+				myOneBangRecord.StatusChangedEvent -= OnOneBangRecordStatusChanged;
 				myOneBangRecord.DecrementRefCount();
 				myOneBangRecord = null;
 			}
