@@ -273,9 +273,9 @@ namespace DalleZo.Avalanche.ExtendedFunctionsCommon
 						// one way to give error message at design time..cant be done otherwise
 						if (checker != null)
 						{
-							// Starts at index 1, so the first symbol is never checked against the
+							// Starts at index 0, so every symbol is checked against the
 							// checker.
-							for (i = 1; i < slist.Length; i++)
+							for (i = 0; i < slist.Length; i++)
 							{
 								if (!IsValidSymbol(slist[i], checker))
 								{
