@@ -51,7 +51,7 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
         
         myStatus. StatusChangedEvent += new StatusChanged (OnCompositeStatusChanged);
         // Events from the inner records may have arrived, and been ignored, before this handler
-        // was attached. If everything is already Ok, the cache is filled once here, because no
+        // was attached. If everything is already Ok, the cache is filled here, because no
         // later status change would trigger it.
         if (myStatus.StatusCode== StatusCode .Ok) 
         {   OnRecordFieldsChangedEvent (null, null); OnCompositeStatusChanged (myStatus); }
@@ -95,7 +95,10 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
     {
         myStatus.RemoveAll ();
         for (int i=0; i< myRecords.Length; i++)
+        {
+            myRecords[i].FieldsChangedEvent -= new FieldsChangedDelegate (OnRecordFieldsChangedEvent);
             ((DalleZo.Utility .RefCounted) myRecords[i]).DecrementRefCount ();
+        }
         myRecords = new Record [0];
     }
     
@@ -182,7 +185,10 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
     }
     
     private void OnCompositeStatusChanged (StatusSource source)
-    {   SetStatus (myStatus.StatusCode, myStatus.StatusDescription); }
+    {
+        if (myStatus.StatusCode == StatusCode.Ok) OnRecordFieldsChangedEvent (null, null);
+        SetStatus (myStatus.StatusCode, myStatus.StatusDescription);
+    }
 }
 
 /// <summary>
@@ -207,8 +213,11 @@ internal class SeasonAverageRecordProxy : RefCountedImpl, Record, System.Runtime
     {
         // The inner reference survives serialization, but the event wiring does not, so the count
         // is raised again and the handlers are rebound after the object is restored.
-        myInnerObject.IncrementRefCount ();
-        SubscribeToEventsOnDeserialization ();
+        if (myInnerObject != null)
+        {
+            myInnerObject.IncrementRefCount ();
+            SubscribeToEventsOnDeserialization ();
+        }
     }
     
     void System.Runtime.Serialization.IDeserializationCallback.OnDeserialization (Object sender)
@@ -286,20 +295,20 @@ internal class SeasonAverageRecordProxy : RefCountedImpl, Record, System.Runtime
 
 	public bool Initialized
 	{
-		get { return myInnerObject.Initialized; }
+		get { return myInnerObject != null && myInnerObject.Initialized; }
 	}
 
 	public bool IsSnapshot
 	{
 		get 
-        { return myInnerObject.IsSnapshot; }
+        { return myInnerObject != null && myInnerObject.IsSnapshot; }
 
         set
-        { myInnerObject.IsSnapshot = value; }
+        { if (myInnerObject != null) myInnerObject.IsSnapshot = value; }
     }
 	
     public void Refresh ()
-    { myInnerObject.Refresh (); }
+    { if (myInnerObject != null) myInnerObject.Refresh (); }
 
 	public StatusCode StatusCode
 	{
