@@ -74,15 +74,15 @@ namespace DalleZo.Avalanche.RecordFunctions
         [DalleZo.Utility.ListensToAttribute("myRecord", "FieldsChangedEvent")]
         public void OnFieldsChanged(DalleZo.Avalanche.RecordSuite.Record record, DalleZo.Avalanche.RecordSuite.RecordField[] changedFields)
         {
-            // Changes to other fields are dropped, and the inner record's changed-field list is
-            // forwarded unchanged, not remapped to LAST.
+            // Changes to other fields are dropped, and a change to the wrapped field is reported
+            // as a change to LAST.
             if (!(FieldsChangedEvent == null))
             {
                 foreach (DalleZo.Avalanche.RecordSuite.RecordField changedField in changedFields)
                 {
                     if (((object)changedField).Equals((object)myRecordField))
                     {
-                        FieldsChangedEvent((DalleZo.Avalanche.RecordSuite.Record)this, changedFields);
+                        FieldsChangedEvent((DalleZo.Avalanche.RecordSuite.Record)this, new DalleZo.Avalanche.RecordSuite.RecordField[] { DalleZo.Avalanche.RecordSuite.StandardRecordFields.LAST });
                         break;
                     }
                 }
