@@ -194,6 +194,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                      name);
             }
             SetToolTipText();
+            SetStatus(StatusCode.Ok, myResolver.StatusDescription);
         }
 
         // ──────────────────────────────────────────────────────────────────
