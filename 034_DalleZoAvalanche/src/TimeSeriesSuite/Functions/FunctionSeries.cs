@@ -201,7 +201,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Functions
 			{
 				for (int i = 0; i < myInputFields[index].Length; ++i)
 				{
-					if (changedField == myInputFields[index][i])
+					if (changedField == myInputFields[index][i] ||
+						(myInputFields[index][i] == StandardFields.DefaultDoubleField &&
+						changedField == source.DefaultField))
 					{
 						base.OnBarsInRangeChanged(source, from, to, changedField);
 						return;
