@@ -218,6 +218,7 @@ namespace DalleZo.Footprint {
         System.GC.SuppressFinalize(this);        
       }
       if( disposing ) {
+        UnsubscribeFromACEvents();
         ClearUpSubscriptionsIfAny();
         if (components != null) {
           components.Dispose();
@@ -362,7 +363,7 @@ namespace DalleZo.Footprint {
     
     private void OnSymbolEntryTextChangedByUser(Object sender, EventArgs e) {
       // Queries go to autocomplete only when a search mode is on; the results handler is hooked
-      // once and unhooked when Enter is pressed.
+      // once and unhooked when a symbol is set or the window is disposed.
       if (SymbolsAutoComplete.Instance.CurrentSearchMode > 0) {
         if (!mySubscribedToACEvents) {
           SymbolsAutoComplete.Instance.AutoCompleteSearchDone +=new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
@@ -440,7 +441,15 @@ namespace DalleZo.Footprint {
     }        
     
     
+    private void UnsubscribeFromACEvents() {
+      if (mySubscribedToACEvents) {
+        SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
+        mySubscribedToACEvents = false;
+      }
+    }
+
     private void SetSymbol (SymbolName symbol) {
+      UnsubscribeFromACEvents();
       if (symbol != mySymbol) {
          UndoBuffer.Get.Execute(new ChangeSymbolAction(this, symbol));
       }                
@@ -485,10 +494,8 @@ namespace DalleZo.Footprint {
       // Price step per tick is the minimum move over ticks per point; for example a minimum move
       // of 1 with 4 ticks per point gives 0.25.
       myFootprint.PriceIncrement = (float)fd.MinimumMove / (float)fd.TicksPerPoint;
-      // This resets the footprint to 2 ticks whatever the chosen aggregation is, so a record that
-      // becomes ready after a symbol change shows 2-tick bars while the combo keeps the user's
-      // choice.
-      myFootprint.SetFootprintType(DalmeVex.Footprint.enumFootprintType.enumFootprintType_Ticks, 2);
+      // The footprint type follows the chosen aggregation, so it matches the combo.
+      myFootprint.SetFootprintType(myAggregation.Tp == FootprintAggregationType.Tick ? DalmeVex.Footprint.enumFootprintType.enumFootprintType_Ticks : DalmeVex.Footprint.enumFootprintType.enumFootprintType_Intraday, myAggregation.Count);
     }
     
     private void OnRecordChanged(Record record, RecordField[] changedFields) {
@@ -497,6 +504,9 @@ namespace DalleZo.Footprint {
     }
     
     private void OnRecordChangedLater(Record record, RecordField[] changedFields) {
+      if (record != myRecord) {
+        return;
+      }
       
       // The first change after a symbol switch may only mark the record ready; that update sets
       // the price increment and is not fed as a trade, so no trade is drawn until the next change.
