@@ -62,8 +62,10 @@ namespace DalleZo.MultiKitHandlers
 			if (t <= ourLoadedESignalFileTime) 
 				return;
 			//
-			ourLoadedESignalFileTime = t;
 			StringCollection esSymbols = LoadKnownESignalSymbols();
+			if (esSymbols == null)
+				return;
+			ourLoadedESignalFileTime = t;
 			//
 			lock(typeof(ForcedESignalSymbolList)) //Later we may use a ReaderWriterLock
 			{
@@ -75,7 +77,7 @@ namespace DalleZo.MultiKitHandlers
 		private static StringCollection LoadKnownESignalSymbols()
 		{
 			StringCollection list = new StringCollection();
-			// A read failure yields a partial or empty list that replaces the current one.
+			// A read failure yields null so the current list is kept.
 			try
 			{
 				StreamReader reader = new StreamReader(ourESignalSymbolListFileName);
@@ -93,7 +95,7 @@ namespace DalleZo.MultiKitHandlers
 				}
 				reader.Close();
 			}
-			catch {}
+			catch { return null; }
 			//
 			return list;
 		}
