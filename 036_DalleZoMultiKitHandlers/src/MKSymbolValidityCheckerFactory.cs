@@ -155,7 +155,7 @@ namespace DalleZo.MultiKitHandlers
 			// A prefix that matches no kit is not stripped: "zz@x" stays whole and is checked
 			// against all kits.
 			myKit = null;
-			mySymbolName = str;
+			mySymbolName = SymbolNameEncoder.DecodePart(str);
 		}
 
 		public Kit Kit
