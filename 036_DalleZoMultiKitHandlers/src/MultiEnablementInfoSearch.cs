@@ -62,6 +62,8 @@ namespace DalleZo.MultiKitHandlers {
             }
             mySearches = (LiveEnablementInfoSearch[])sources.ToArray(typeof(LiveEnablementInfoSearch));
             myStatus.StatusChangedEvent += new StatusChanged(OnStatusChanged);
+            if (myStatus.StatusCode != StatusCode.Pending)
+                SetStatus(myStatus.StatusCode, myStatus.StatusDescription);
         }
 
         public EnablementInfo[] Hits {
@@ -82,13 +84,12 @@ namespace DalleZo.MultiKitHandlers {
               if (hit.ID.StartsWith(".")) {
                 string refid = hit.ID.Substring(1);
                 foreach(EnablementInfo hit2 in accumulator)
-                  if (hit2.ID == refid)
+                  if (hit2.ID == refid && !srefs.Contains(accumulator.IndexOf(hit2)))
                     srefs.Add (accumulator.IndexOf(hit2));
               }
               
             // Indices are sorted and removed from the highest down so earlier removals do not
-            // shift later ones. A hit referenced twice puts the same index in twice, and the
-            // second removal then takes out its neighbour.
+            // shift later ones. A hit referenced twice has its index listed only once.
             srefs.Sort();
             for (int i = srefs.Count-1; i >= 0; --i)
               accumulator.RemoveAt ((int)srefs[i]);
