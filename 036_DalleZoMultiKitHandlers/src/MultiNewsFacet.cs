@@ -499,11 +499,19 @@ namespace DalleZo.MultiKitHandlers
 
 			myStories.CollectionEvent -= new SortedNewsCollection.SortedNewsCollectionEventHandler(OnStoriesCollectionEvent);
 			myStories.Clear();
+			myCompositeStatus.StatusChangedEvent -= new StatusChanged(myCompositeStatus_StatusChangedEvent);
 
 			foreach (NewsCollection nc in myCollections)
 			{
 				if (nc != null)
+				{
+					nc.ExtensionStarted -= new ExtendableEventHandler(this.MultiNewsCollection_ExtensionStarted);
+					nc.ExtensionFinished -= new ExtendableEventHandler(this.MultiNewsCollection_ExtensionFinished);
+					nc.NewsCollectionEvent -= new NewsCollectionEventHandler(this.MultiNewsCollection_NewsCollectionEvent);
+					nc.newsCollectionChangedEvent -= new NewsCollectionChangedDelegate(this.MultiNewsCollection_newsCollectionChangedEvent);
+					nc.LockedStoryDiscardedEvent -= new NewsCollectionStoryEventHandler(this.MultiNewsCollection_LockedStoryDiscardedEvent);
 					nc.DecrementRefCount();
+				}
 			}
 			// The array is replaced with an empty one, so members that loop over the feeds
 			// afterwards simply find nothing.
