@@ -96,9 +96,11 @@ namespace DalleZo.MultiKitHandlers {
 			for (int i = 0; i < kits.Length; ++i) {
 		   	mySearches[i] = (kits[i]).GetSymbolSearchFor(searchType, searchExpression, hideSessions);
 		   	// Each search is started before it is subscribed, so a change raised during creation
-		   	// is not seen here. The next change of any search triggers the merge.
+		   	// is not seen here. The merge is tried once after all are subscribed, and again on
+		   	// each later change of any search.
 		   	mySearches[i].StatusChangedEvent += new StatusChanged(OnStatusChanged);
 		   	}
+			OnStatusChanged(null);
 		}
 
 		public void CancelSearch() {
