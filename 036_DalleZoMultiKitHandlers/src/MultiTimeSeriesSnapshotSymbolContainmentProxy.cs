@@ -84,6 +84,10 @@ namespace DalleZo.MultiKitHandlers
 					ConnectEvents();
 					OnInnerObjectStatusChanged(null);
 				}
+				else
+				{
+					SetStatus(StatusCode.Error, new SimpleStatusDescription("Symbol does not belong to any kit"));
+				}
 			}
 			else
 			{
