@@ -48,6 +48,8 @@ namespace DalleZo.MultiKitHandlers
 
         ConnectEvents();
       }
+      else
+        SetStatus(StatusCode.Bad, new SimpleStatusDescription("Symbol does not belong to any kit"));
     }
 
     #region TimeSeries implementation
