@@ -177,6 +177,8 @@ namespace DalleZo.MultiKitHandlers
 						SymbolContainmentFacet askKit = myParent.KitsToAsk[myAskingIndex] as SymbolContainmentFacet;
 						mySBT = askKit.SymbolBelongsTo(mySymbolName);
 						mySBT.StatusChangedEvent += new StatusChanged(OnSBTStatusChanged);
+						if (mySBT.StatusCode == StatusCode.Ready)
+							OnSBTStatusChanged(mySBT);
 					}
 					else
 					{
@@ -227,6 +229,8 @@ namespace DalleZo.MultiKitHandlers
 			
 			mySBT = askKit.SymbolBelongsTo(mySymbolName);
 			mySBT.StatusChangedEvent += new StatusChanged(OnSBTStatusChanged);
+			if (mySBT.StatusCode == StatusCode.Ready)
+				OnSBTStatusChanged(mySBT);
 		}
 		
 		//
