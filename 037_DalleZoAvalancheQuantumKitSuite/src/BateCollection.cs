@@ -160,12 +160,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         }
 
         /// <summary>
-        /// When the removed range ends exactly at Length, nothing is removed. For example, length
-        /// 10 with start 7 and count 3 leaves all 10 events.
+        /// When the removed range ends exactly at Length, the last events are trimmed. For example,
+        /// length 10 with start 7 and count 3 leaves 7 events.
         /// </summary>
         public void RemoveBatesRange(int start, int count)
         {
-            if (count == 0 || myArrayLength == start + count)
+            if (count == 0)
             {
                 return;
             }
