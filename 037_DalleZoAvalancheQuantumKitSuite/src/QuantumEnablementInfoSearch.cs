@@ -296,6 +296,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
         XmlDocument xmldoc = new XmlDocument();
         xmldoc.PreserveWhitespace = false;
+        xmldoc.XmlResolver = null;
 
         try
         {
@@ -330,6 +331,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
         MessageQueuePoster.Post(new VoidFunctionObjectParams(this.OnSyncSetStatus), StatusCode.DONE,
           new SimpleStatusDescription(StatusCode.DONE));
+        myAsr = null;
+      }
+      else
+      {
+        MessageQueuePoster.Post(new VoidFunctionObjectParams(this.OnSyncSetStatus), StatusCode.DONE,
+          new SimpleStatusDescription("Query yielded no results"));
         myAsr = null;
       }
     }
@@ -400,6 +407,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
           new SimpleStatusDescription(StatusCode.DONE));
         myAsr = null;
       }
+      else
+      {
+        MessageQueuePoster.Post(new VoidFunctionObjectParams(this.OnSyncSetStatus), StatusCode.DONE,
+          new SimpleStatusDescription("Query yielded no results"));
+        myAsr = null;
+      }
     }
     
     void ParseUserRightsXmlResult(XmlDocument doc, ArrayList hits)
@@ -414,9 +427,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             if (child.Attributes.GetNamedItem("id") != null)
               qid = child.Attributes.GetNamedItem("id").Value;
 
-            string description = child.Attributes.GetNamedItem("description").Value;
+            string description = "";
+            if (child.Attributes.GetNamedItem("description") != null)
+              description = child.Attributes.GetNamedItem("description").Value;
 
-            string enablement = child.Attributes.GetNamedItem("enablement").Value;
+            string enablement = "";
+            if (child.Attributes.GetNamedItem("enablement") != null)
+              enablement = child.Attributes.GetNamedItem("enablement").Value;
 
             hits.Add(new QuantumEnablementInfo(qid.Trim(), description.Trim(), enablement.Trim()));
           }
