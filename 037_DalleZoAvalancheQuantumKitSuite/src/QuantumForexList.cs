@@ -256,8 +256,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
             // process the result
             myHits = new SearchedForex[0];
-            // An empty reply array leaves myHits empty and posts no status, so the list stays
-            // PENDING.
+            // An empty reply array leaves myHits empty and completes with no results.
             if (thisResult.Length > 0)
             {
                 // The service reports failures as a text reply starting with "error:" in any case,
@@ -322,6 +321,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 myHits = ff;
 
                 MessageQueuePoster.Post(new VoidFunctionObjectParams(OnSyncSetStatus), StatusCode.COMPLETE, new SimpleStatusDescription(StatusCode.COMPLETE));
+                myAsr = null;
+            }
+            else
+            {
+                MessageQueuePoster.Post(new VoidFunctionObjectParams(OnSyncSetStatus),
+                    StatusCode.COMPLETE, new SimpleStatusDescription("Query yielded no results"));
                 myAsr = null;
             }
         }
