@@ -1876,6 +1876,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 				if(myKit.myNewsInfo != null) myKit.myNewsInfo.OnServerConnectionEstablished();
                 if (myKit.myNewsBodyProvider != null) myKit.myNewsBodyProvider.OnServerConnectionEstablished();
+				myKit.SetFirstConnectionAttemptCompleteFlag();
 			}
 
 			public void OnSocketActivity(ServerConnection connection)
@@ -1913,6 +1914,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 				if(myKit.myNewsInfo != null) myKit.myNewsInfo.OnServerConnectionTerminated();
                 if (myKit.myNewsBodyProvider != null) myKit.myNewsBodyProvider.OnServerConnectionTerminated();
+				myKit.SetFirstConnectionAttemptCompleteFlag();
 
                 // A deliberate disconnect, bad credentials and a login from elsewhere end the
                 // connection for good. Any other cause starts a new connection at once.
@@ -1956,6 +1958,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
                     tracker.OnConnectionAttemptFailed(e);
 				}
+				myKit.SetFirstConnectionAttemptCompleteFlag();
 			}
 		}
 
