@@ -97,8 +97,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				for(int y = 0; y < yearsNumber; y++)
 				{
 					myYears[y] = QuantumReader.ReadInt32(inStream);
-					int toClear = QuantumReader.ReadInt32(inStream);
 					int toSet = QuantumReader.ReadInt32(inStream);
+					int toClear = QuantumReader.ReadInt32(inStream);
 			
 					for(int m = 0; m < 12; m++)
 						myHolidays[y,m] = 0;
