@@ -23,6 +23,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// reference.
         /// </summary>
         private QuantumSymbolList mySymbolListSnapshot;
+        private bool mySymbolListUnexpiredOnly;
         private QuantumForexList myForexListSnapshot;
         private QuantumKit myKit;
         private RouteMap myRouteMap;
@@ -128,11 +129,16 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// <see cref="SymbolCategory.GetSymbols">
         public LiveSymbolList GetSymbols(bool unexpiredOnly)
         {
-            if (mySymbolListSnapshot == null)
+            if (mySymbolListSnapshot == null || mySymbolListUnexpiredOnly != unexpiredOnly)
             {
-                // The list is built once; later calls reuse it even if unexpiredOnly differs from
-                // the first call.
+                // The list is built once per unexpiredOnly value; a call with a different value
+                // replaces the cached list.
+                if (mySymbolListSnapshot != null)
+                {
+                    mySymbolListSnapshot.DecrementRefCount();
+                }
                 mySymbolListSnapshot = new QuantumSymbolList(myKit, myRouteMap, this, unexpiredOnly, myExactMatch);
+                mySymbolListUnexpiredOnly = unexpiredOnly;
             }
             mySymbolListSnapshot.IncrementRefCount();
 
