@@ -256,7 +256,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			
 			if (strings.Length == 0)
 			{
-				// An empty reply returns without posting any status and without clearing myAsr.
+				// An empty reply counts as a query with no results.
+				MessageQueuePoster.Post(new VoidFunctionObjectParams(OnSyncSetStatus),
+					StatusCode.SUCCEED, new SimpleStatusDescription("Query yielded no results"));
+				myAsr = null;
 				return;
 			}
 			
@@ -331,9 +334,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		/// </summary>
 		private void ParseDetailsSearchXmlResult(XmlDocument doc, ArrayList hits)
 		{
-			// Only a first node named "items" is parsed. Any other root, or a leading XML
-			// declaration, yields no hits.
-			XmlNode root = doc.FirstChild;			
+			// Only a root element named "items" is parsed. Any other root yields no hits.
+			XmlNode root = doc.DocumentElement;			
 			if(root.Name.Equals("items"))
 			{			
 				foreach (XmlNode item in root.ChildNodes)
