@@ -218,8 +218,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                         // The exchange search uses the user-rights port on the same host as the
                         // symbol search route.
                         userRightsInfoService.Url = "http://" + myRoutes.Route + ":" + myKit.UserRightsParameters.ServerPort;
-                        // The user-rights username is sent with the symbol-search password.
-                        myAsr = userRightsInfoService.BeginQueryUserRights(myUserRightsUsername, PasswordEncoder.EncodePassword(myPassword), "SID:" + EnablementsHandler.Instance.SessionID, "fs roots " + myQuery, new AsyncCallback(Requestcb), userRightsInfoService);
+                        // The user-rights username is sent with the user-rights password.
+                        myAsr = userRightsInfoService.BeginQueryUserRights(myUserRightsUsername, PasswordEncoder.EncodePassword(myUserRightsPassword), "SID:" + EnablementsHandler.Instance.SessionID, "fs roots " + myQuery, new AsyncCallback(Requestcb), userRightsInfoService);
                     }
                     else
                     {
@@ -314,8 +314,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
             // process the result
             myHits = new SymbolCategory[0];
-            // An empty reply array leaves Hits empty and posts no status, so the search stays
-            // PENDING.
+            // An empty reply array leaves Hits empty and completes the search with no results.
             if (thisResult.Length > 0)
             {
                 if (thisResult[0].ToLower().StartsWith("error:"))
@@ -381,6 +380,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 {
                 }
 
+                myAsr = null;
+            }
+            else
+            {
+                MessageQueuePoster.Post(new VoidFunctionObjectParams(OnSyncSetStatus),
+                    StatusCode.COMPLETE, new SimpleStatusDescription("Query yielded no results"));
                 myAsr = null;
             }
         }
