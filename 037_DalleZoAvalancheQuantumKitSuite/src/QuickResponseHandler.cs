@@ -44,11 +44,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			try
 			{
 				// Any exception during parsing, including a truncated stream, goes to the error
-				// delegate instead of the caller.
+				// delegate, when one is set, instead of the caller.
 				myFunction(inStream);
 			}
 			catch (Exception e)
 			{
+				if (myErrorFunction == null)
+					throw;
 				myErrorFunction(e);
 			}
 		}
