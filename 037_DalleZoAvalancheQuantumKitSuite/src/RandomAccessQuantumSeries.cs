@@ -84,7 +84,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite {
             if (val is double)
                 return (long) (double) val;
             else
-                return (long) val;
+                return Convert.ToInt64(val);
         }
 
         public double ReadDoubleFieldAt(int index, TimeSeriesField field) {
