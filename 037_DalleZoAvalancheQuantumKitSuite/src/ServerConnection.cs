@@ -780,7 +780,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
             private void OnConnectCompleted(IAsyncResult result)
             {
-                Trace.WriteLine("Connected to " + mySocket.RemoteEndPoint.ToString());
+                if (mySocket.Connected)
+                {
+                    Trace.WriteLine("Connected to " + mySocket.RemoteEndPoint.ToString());
+                }
                 MessageQueuePoster.Post(new AsyncCallback(OnAsyncOperationCompletedOnMainThread), new object[] { result });
             }
 
