@@ -296,9 +296,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		/// \return None.
 		public void RemoveTCOHLCVOisRange(int start, int count)
 		{
-			// A zero count, or a range ending exactly at the last bar, returns without changing
-			// the collection.
-			if (count == 0 || myArrayLength == start + count)
+			// A zero count returns without changing the collection.
+			if (count == 0)
 			{
 				return;
 			}
