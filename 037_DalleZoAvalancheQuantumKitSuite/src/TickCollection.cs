@@ -144,12 +144,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         }
 
         /// <summary>
-        /// Returns early, with nothing removed, when the range reaches the end. For example, length
-        /// 10 with start 7 and count 3 does nothing.
+        /// Returns early, with nothing removed, when count is 0. For example, length 10 with
+        /// start 7 and count 3 leaves length 7.
         /// </summary>
         public void RemoveTicksRange(int start, int count)
         {
-            if (count == 0 || myArrayLength == start + count)
+            if (count == 0)
             {
                 return;
             }
