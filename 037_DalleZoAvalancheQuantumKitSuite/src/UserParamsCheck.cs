@@ -66,7 +66,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					Trace.WriteLine("(test service " + service + ") Exception: " + ex.Message);
 				DialogResult = DialogResult.No;
 				myStatusMsg = "You entered an invalid Server Address";
-				Close();
+				myStatus = false;
+				MessageQueuePoster.Post(new VoidFunction(OnPostStatus));
 			}
 		}
 
