@@ -799,7 +799,7 @@ namespace DalleZo.Serialization.CleanXml
 			}
 			finally
 			{
-				xmlTextWriter.Close();
+				xmlTextWriter.Flush();
 			}
 		}
 
