@@ -275,7 +275,7 @@ namespace DalleZo.Avalanche.SymbolSubstitutionSuite
 			string expr = ExpressionConverter.UpdateExpression(macroExpansion, myKit);
 			// Returning early on an unchanged expression keeps the current data sources and
 			// placeholder contents untouched.
-			if (myExpandedMacro == expr)
+			if (myExpandedMacro == expr && !myIsError)
 				return; // no need to rebuild
 
 			myExpandedMacro = expr;
