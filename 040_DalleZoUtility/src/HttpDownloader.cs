@@ -253,16 +253,15 @@ namespace DalleZo.Utility
 			bool isPosted = false;
 			if (res)
 			{
+				// Reset under the lock, together with the busy test above, so two callers
+				// cannot both post.
+				myNotBusyEvent.Reset();
+				myIsDownloading = true;
 				isPosted = LimitedThreadPool.Instance.QueueUserWorkItem(new WaitCallback(ThreadProc));
-				if (isPosted)
+				if (!isPosted)
 				{
-					// Reset under the lock, together with the busy test above, so two callers
-					// cannot both post.
-					myNotBusyEvent.Reset();
-					myIsDownloading = true;
-				}
-				else
-				{
+					myIsDownloading = false;
+					myNotBusyEvent.Set();
 					myIsError = true;
 					myLastErrorText = "Internal Error : Error posting work item to thread pool";
 				}
@@ -303,6 +302,8 @@ namespace DalleZo.Utility
 			catch (Exception)
 // ReSharper restore EmptyGeneralCatchClause
 			{
+				myIsDownloading = false;
+				myNotBusyEvent.Set();
 			}
 		}
 
@@ -448,7 +449,16 @@ namespace DalleZo.Utility
 					myResponse = myRequest.GetResponse();
 					myResponseStream = myResponse.GetResponseStream();
 
-					image = Image.FromStream(myResponseStream);
+					MemoryStream imageStream = new MemoryStream();
+					byte[] imageBuffer = new byte[5 * 1024];
+					int nRead;
+					while ((nRead = myResponseStream.Read(imageBuffer, 0, imageBuffer.Length)) > 0)
+					{
+						imageStream.Write(imageBuffer, 0, nRead);
+					}
+					imageStream.Position = 0;
+
+					image = Image.FromStream(imageStream);
 				}
 				catch (Exception ex)
 				{
