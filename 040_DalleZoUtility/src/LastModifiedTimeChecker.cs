@@ -84,7 +84,7 @@ namespace DalleZo.Utility
 				if (myResponse.Headers["Last-modified"] != null)
 				{
 					myLastModifiedTime = DateTime.Parse(myResponse.Headers["Last-modified"],
-						null, DateTimeStyles.None);
+						CultureInfo.InvariantCulture, DateTimeStyles.None);
 				}
 				else
 				{
