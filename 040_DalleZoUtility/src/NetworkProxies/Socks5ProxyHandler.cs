@@ -130,6 +130,7 @@ namespace DalleZo.Utility.NetworkProxies {
             myStep = S5PStates.SendCredentialsNegotiation;
             myErrorMessage = "No Errors";
             myDestinationIP = destinationIP;
+            myDestinationAddress = null;
             myDestinationPort = destinationPort;
             return true;
         }
