@@ -341,8 +341,13 @@ namespace DalleZo.Utility.Serialization
 
         private void SerializeNamedValues(NamedValues nvs)
         {
+            SerializeNamedValues(nvs, nvs.Name);
+        }
+
+        private void SerializeNamedValues(NamedValues nvs, string elementName)
+        {
             string[] names = nvs.Names;
-            WriteItemStart(nvs.Name, false, null);
+            WriteItemStart(elementName, false, null);
             myXmlWriter.WriteAttributeString("namedList", "true");
             foreach (string name in names)
             {
@@ -1086,7 +1091,7 @@ namespace DalleZo.Utility.Serialization
 
                 if (t == typeof(NamedValues))
                 {
-                    SerializeNamedValues(graph as NamedValues);
+                    SerializeNamedValues(graph as NamedValues, name);
                 }
                 else if (t == this.GetType())
                 {
@@ -1218,6 +1223,8 @@ namespace DalleZo.Utility.Serialization
 
             Type t = list.GetType();
             MethodInfo addMethod = t.GetMethod("Add", new Type[] { typeof(object) });
+            if (addMethod == null)
+                addMethod = typeof(IList).GetMethod("Add");
 
             if (addMethod != null)
             {
@@ -1235,7 +1242,12 @@ namespace DalleZo.Utility.Serialization
             ConstructorInfo constructor = t.GetConstructor(Type.EmptyTypes);
             object instance = constructor.Invoke(null);
             IList list = instance as IList;
+            bool isOnParentStack = TypeHasAttribute(t, typeof(SerializeAsIList));
+            if (isOnParentStack)
+                myParentStack.Add(list);
             PopulateIList(list);
+            if (isOnParentStack)
+                myParentStack.RemoveAt(myParentStack.Count - 1);
             return list;
         }
 
@@ -1266,6 +1278,8 @@ namespace DalleZo.Utility.Serialization
 
             Type t = dict.GetType();
             MethodInfo addMethod = t.GetMethod("Add", new Type[] { typeof(object), typeof(object) });
+            if (addMethod == null)
+                addMethod = typeof(IDictionary).GetMethod("Add");
 
             if (addMethod != null)
             {
@@ -1483,12 +1497,12 @@ namespace DalleZo.Utility.Serialization
                     Type fieldValType =
                         (fieldVal == null) ? field.FieldType : fieldVal.GetType();
 
-                    if (FieldHasAttribute(field, typeof(SerializeAsIList)))
+                    if (fieldVal != null && FieldHasAttribute(field, typeof(SerializeAsIList)))
                     {
                         IList list = fieldVal as IList;
                         EmitIList(list, fieldName, false, fieldValType);
                     }
-                    else if (FieldHasAttribute(field, typeof(SerializeAsIDictionary)))
+                    else if (fieldVal != null && FieldHasAttribute(field, typeof(SerializeAsIDictionary)))
                     {
                         IDictionary dict = fieldVal as IDictionary;
                         EmitIDictionary(dict, fieldName, false, fieldValType);
