@@ -29,7 +29,14 @@ namespace DalleZo.Utility
 			try
 			{
 				myRequest = WebRequest.Create(myUrl);
-				myAsr = myRequest.BeginGetResponse(new AsyncCallback(DownloaderCallback), this);
+				lock (myAsrLock)
+				{
+					IAsyncResult asr = myRequest.BeginGetResponse(new AsyncCallback(DownloaderCallback), this);
+					if (!asr.CompletedSynchronously)
+					{
+						myAsr = asr;
+					}
+				}
 
 				return true;
 			}
@@ -113,7 +120,7 @@ namespace DalleZo.Utility
 				{
 					string lmHeader = myResponse.Headers["Last-modified"];
 					myLastModifiedTime = DateTime.Parse(myResponse.Headers["Last-modified"],
-						null, DateTimeStyles.None);
+						CultureInfo.InvariantCulture, DateTimeStyles.None);
 				}
 
 				Stream s = myResponse.GetResponseStream();
@@ -141,7 +148,10 @@ namespace DalleZo.Utility
 				myResponse = null;
 			}
 
-			myAsr = null;
+			lock (myAsrLock)
+			{
+				myAsr = null;
+			}
 
 			// Posted, not called directly, so handlers run on the thread that drains the message
 			// queue.
@@ -209,6 +219,7 @@ namespace DalleZo.Utility
 
 		private string myUrl;
 		private IAsyncResult myAsr;
+		private readonly object myAsrLock = new object();
 		private WebRequest myRequest;
 		private WebResponse myResponse;
 		private string myDownloadedText;
