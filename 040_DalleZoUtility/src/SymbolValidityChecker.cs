@@ -359,6 +359,7 @@ namespace DalleZo.Utility {
                                 isValidSymbolBeginning = false;
                                 return;
                             }
+                            inAnalytics      = false;
                             analyticsClosing = true;
                         } else
                         if (SymbolNameEncoder.Special.IndexOf(ch) >= 0) {
