@@ -200,7 +200,7 @@ namespace DalleZo.Utility {
 				PenType type = (PenType) Enum.Parse(typeof (PenType), XmlUtils.ReadAttributeOnlyElement (reader, "PenType"));
 				// Only the type element is written for these pen types, so nothing follows; the
 				// pen comes back as null.
-				if (type == PenType.TextureFill || type == PenType.LinearGradient || type == PenType.PathGradient)
+				if (type == PenType.TextureFill || type == PenType.LinearGradient || type == PenType.PathGradient || type == PenType.HatchFill)
 					return null;
 				
 				Color color = ReadColorElement (reader, "Color");
@@ -223,7 +223,7 @@ namespace DalleZo.Utility {
 			using (new XmlWriteBlock (writer, name)) {
 				
 				XmlUtils.WriteAttributeOnlyElement (writer, "PenType", pen.PenType.ToString (CultureInfo.InvariantCulture));
-				if (pen.PenType != PenType.TextureFill && pen.PenType != PenType.LinearGradient && pen.PenType != PenType.PathGradient) {
+				if (pen.PenType != PenType.TextureFill && pen.PenType != PenType.LinearGradient && pen.PenType != PenType.PathGradient && pen.PenType != PenType.HatchFill) {
 					WriteColorElement (writer, "Color", pen.Color);
 					// The defaults, width 1 and solid dash, are left out; the reader fills them
 					// back in.
