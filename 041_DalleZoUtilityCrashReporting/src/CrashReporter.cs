@@ -82,12 +82,15 @@ namespace DalleZo.Utility.CrashReporting
 			// continuing to throw exceptions while we're trying to report a crash.
 
 
-			if (myInsideReporting)
-				return false;
+			lock (this)
+			{
+				if (myInsideReporting)
+					return false;
 
-			// Set the flag before signalling, so any exception raised while this report is in
-			// progress returns false at once instead of queuing a second report.
-			myInsideReporting = true;
+				// Set the flag before signalling, so any exception raised while this report is in
+				// progress returns false at once instead of queuing a second report.
+				myInsideReporting = true;
+			}
 			myReportingObject = reportingObject;
 			myReportEvent.Set();
 			// Block the caller until the reporter thread has shown the dialog and finished any
@@ -121,30 +124,31 @@ namespace DalleZo.Utility.CrashReporting
             configTree = GetConfigTree();
             assemblies = GetAssemblies();
 
-            myStringBuilder.Length = 0;
-            myStringBuilder.Append("Operating System: " + GetOSVersion() + "\n");
-            myStringBuilder.Append("Application Version: " + GetVersionString() + "\n\n");
-            myStringBuilder.Append(exceptionType + ": " + exceptionMessage + "\n\n");
+            strBuilder.Length = 0;
+            strBuilder.Append("Operating System: " + GetOSVersion() + "\n");
+            strBuilder.Append("Application Version: " + GetVersionString() + "\n\n");
+            strBuilder.Append(exceptionType + ": " + exceptionMessage + "\n\n");
 
-            myStringBuilder.Append("Stack Trace:\n");
+            strBuilder.Append("Stack Trace:\n");
             for (int i = 0; i < stackTrace.Length; i++)
-                myStringBuilder.Append(stackTrace[i] + "\n");
-            myStringBuilder.Append("\nGUI Configuration:\n");
+                strBuilder.Append(stackTrace[i] + "\n");
+            strBuilder.Append("\nGUI Configuration:\n");
             for (int i = 0; i < configTree.Length; i++)
-                myStringBuilder.Append(configTree[i] + "\n");
-            myStringBuilder.Append("\nLoaded Assemblies:\n");
+                strBuilder.Append(configTree[i] + "\n");
+            strBuilder.Append("\nLoaded Assemblies:\n");
             for (int i = 0; i < assemblies.Length; i++)
-                myStringBuilder.Append(assemblies[i] + "\n");
-            myStringBuilder.Append("\nVirtual Memory Size: " + vmsize.ToString());
-            myStringBuilder.Append("\nGC Allocated Memory Size: " + gcmemsize.ToString());
-            myStringBuilder.Append("\nGDI Handles: " + gdihandles.ToString());
-            myStringBuilder.Append("\nUser GUI Handles: " + userguihandles.ToString());
-            myStringBuilder.Append("\n\nUsername: " + myUsername + "\n");
-            myStringBuilder.Append("\nGUID: " + myGUID + "\n");
+                strBuilder.Append(assemblies[i] + "\n");
+            strBuilder.Append("\nVirtual Memory Size: " + vmsize.ToString());
+            strBuilder.Append("\nGC Allocated Memory Size: " + gcmemsize.ToString());
+            strBuilder.Append("\nGDI Handles: " + gdihandles.ToString());
+            strBuilder.Append("\nUser GUI Handles: " + userguihandles.ToString());
+            strBuilder.Append("\n\nUsername: " + myUsername + "\n");
+            strBuilder.Append("\nGUID: " + myGUID + "\n");
 
-            myPreviewDialog.ReportText = myStringBuilder.ToString();
+            CrashReportPreviewDialog previewDialog = new CrashReportPreviewDialog();
+            previewDialog.ReportText = strBuilder.ToString();
 
-            ProblemDialog.PreviewDialog = this.myPreviewDialog;
+            ProblemDialog.PreviewDialog = previewDialog;
 		    if (ProblemDialog.ShowDialog() == DialogResult.Yes)
                 SendReport("problem",
                     exceptionType,
