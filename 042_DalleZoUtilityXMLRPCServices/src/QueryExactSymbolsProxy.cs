@@ -9,7 +9,7 @@ namespace DalleZo.Utility.XMLRPC.Services
 	public class QueryExactSymbolsProxy: XmlRpcClientProtocol
 	{
 		[XmlRpcMethod("is_exact_symbol")]
-		public string[] QueryExactSymbols(string username,string password,string sessionID,string[] symbols)
+		public string[] QueryExactSymbols(string username,string password,string sessionID,params string[] symbols)
 		{
 			// The three credential fields come first and the symbols follow. With two symbols the
 			// list holds 5 entries, and with an empty array only the three fields are sent. A null
