@@ -119,6 +119,7 @@ namespace DalleZo.Windows.Forms.Utility
         {
             if (myInTimer_Tick) return;
             myInTimer_Tick = true;
+            try {
 
             int msFromLastTime = getCurrentMsDifference(true);
 
@@ -136,7 +137,9 @@ namespace DalleZo.Windows.Forms.Utility
                     timer.OnTick(msFromLastTime);
             }
 
-            myInTimer_Tick = false;
+            } finally {
+                myInTimer_Tick = false;
+            }
         }
 
         #region Static Members
@@ -165,12 +168,12 @@ namespace DalleZo.Windows.Forms.Utility
         
         public CommonTimer(int intervalMs)
         {
-            myIntervalMs = intervalMs;
+            myIntervalMs = Math.Max(intervalMs, 1);
         }
 
         public CommonTimer(int intervalMs, EventHandler eventHandler)
         {
-            myIntervalMs = intervalMs;
+            myIntervalMs = Math.Max(intervalMs, 1);
             myEventHandler = eventHandler;
         }
 
