@@ -243,8 +243,8 @@ namespace DalleZo.Windows.Forms.Utility
             int optimalWidth = optimalCellWidth * maxCellsPerRow;
             int minWidth = optimalCellWidth * minCellsPerRow;
 
-            // With MaxFormSize left as Size.Empty, the width is 0, this branch is taken, and
-            // cellWidth becomes 0.
+            // With MaxFormSize left as Size.Empty, the width is 0 and is treated as no limit.
+            if (maxFormWidth <= 0) maxFormWidth = int.MaxValue;
             if (minWidth > maxFormWidth) {
                  cellsPerRow = minCellsPerRow;
                  cellWidth = maxFormWidth/cellsPerRow;
@@ -267,9 +267,9 @@ namespace DalleZo.Windows.Forms.Utility
             int cellCount = Controls.Count;
 
             // There are never more columns than buttons. For example, 3 names with 10 allowed
-            // columns gives a 3x1 grid. With no names, colCount is 0 and the division below
-            // throws.
-            int colCount = Math.Min(cellsPerRow, cellCount);
+            // columns gives a 3x1 grid. With no names, colCount is kept at 1 and the grid is
+            // empty.
+            int colCount = Math.Max(1, Math.Min(cellsPerRow, cellCount));
             // Rounding-up division: 12 cells in 5 columns gives 3 rows.
             int rowCount = (cellCount + colCount - 1) / colCount;
 
@@ -399,6 +399,7 @@ namespace DalleZo.Windows.Forms.Utility
             }
             set {
                 //контроль диапазона
+                if (CellCount == 0) return;
                 int newIndex;
                 // The index is kept within [0, CellCount-1], so the arrow keys never wrap.
                 if (value < 0) {
