@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 namespace DalmeVex
 {
@@ -29,7 +30,7 @@ namespace DalmeVex
 				outputStream.WriteLine("{0},{1},{2},{3}", 
 					Enum.GetName(typeof(enumTradeClassification), this.TradeType), 
 					this.TimeStamp.ToString(),
-					this.Price.ToString(),this.Quantity.ToString());
+					this.Price.ToString(CultureInfo.InvariantCulture),this.Quantity.ToString());
 			}
 		}
 		/// <summary>
@@ -54,7 +55,7 @@ namespace DalmeVex
 						// The match ignores case, so "bid" and "BID" both parse.
 						newItem.TradeType = (enumTradeClassification)Enum.Parse(typeof(enumTradeClassification), splitArray[0], true);
 						newItem.TimeStamp = DateTime.Parse(splitArray[1]);
-						newItem.Price     = float.Parse(splitArray[2]);
+						newItem.Price     = float.Parse(splitArray[2], CultureInfo.InvariantCulture);
 						newItem.Quantity  = int.Parse(splitArray[3]);
 					} 
 					catch(FormatException)
