@@ -305,6 +305,7 @@ namespace DalmeVex
 							}
 							catch
 							{
+								nextItem = null;
 							}
 						}
 
