@@ -25,7 +25,7 @@ namespace DalmeVex
 				// fields. ReadLine slices at these same offsets, so widths must change in both
 				// places together.
 				outputStream.WriteLine("{0,25}{1,10}{2,10}{3,10}{4,10}{5,10}{6,10}", 
-					this.TimeStamp.ToString("dd/MM/yyyy HH:mm:ss:fff"),
+					this.TimeStamp.ToString("dd/MM/yyyy HH:mm:ss:fff", System.Globalization.CultureInfo.InvariantCulture),
 					this.BidPrice.ToString(),
 					this.AskPrice.ToString(),
 					this.BidQuantity.ToString(),
