@@ -72,6 +72,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 					myDataSource.StatusChangedEvent -= new StatusChanged(OnStatusChanged);
 					myDataSource = null;
 				}
+				myHeader.ColumnsChanged -= new ColumnsChangedType(OnColumnsChanged);
 				if(components != null) {
 					components.Dispose();
 				}
@@ -520,6 +521,7 @@ namespace DalleZo.Avalanche.MarketDepth {
 			// Gridlines go in a second pass so no later column's background paints over them: a
 			// vertical line at each column's right edge and a bottom line along the row.
 			left = 0;
+			if (myShowGridlines)
 			for (int j = 0;j < items.Length;j++)
 			{
 				g.DrawLine(myGridlinesPen,left+items[j].Width-1,0,left+items[j].Width-1,Height);
