@@ -61,6 +61,8 @@ namespace DalleZo.Avalanche.MarketDepth {
 		/// showing.
 		/// </summary>
 		protected override void dispose() {
+			myLevel1DataSource.SymbolNameChanged -= new Level1QuoteNameChangedType(OnSymbolNameChanged);
+			myLevel1DataSource.StatusChangedEvent -= new StatusChanged(OnL1StatusChangedEvent);
 			if (myMD != null) {
 				myMD.MarketDepthUpdatedEvent -= new MarketDepthUpdated(OnMarketDepthUpdated);
 				myMD.DecrementRefCount();
