@@ -114,6 +114,7 @@ namespace DalleZo.Avalanche.MarketDepth
 				else
 					myRowsCount = Math.Max(myBids.Length, myAsks.Length);
 				myTopRow = 0;
+				CalculateScroller();
 				this.Invalidate();
 			}
 		}
@@ -497,7 +498,8 @@ namespace DalleZo.Avalanche.MarketDepth
 				}
 				// In dome view the bid and ask histograms share one Size column, so both brushes
 				// get the same origin and width.
-				if (bidSizeOrigin != -1 && bidSizeWidth > 0 && (bidSizeOrigin != myHBidOrigin || bidSizeWidth != myHBidWidth))
+				if (bidSizeOrigin != -1 && bidSizeWidth > 0 && (bidSizeOrigin != myHBidOrigin || bidSizeWidth != myHBidWidth
+					|| bidSizeOrigin != myHAskOrigin || bidSizeWidth != myHAskWidth))
 				{
 					myHBidOrigin = bidSizeOrigin;
 					myHBidWidth = bidSizeWidth;
