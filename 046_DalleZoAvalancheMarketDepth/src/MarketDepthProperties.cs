@@ -222,9 +222,13 @@ namespace DalleZo.Avalanche.MarketDepth
 			
 			props.L2SFields					= new MDTFields[L2SFields.Length];
 			Array.Copy(L2SFields, props.L2SFields, L2SFields.Length);
+			props.L2SVisibilities			= new bool[L2SVisibilities.Length];
+			Array.Copy(L2SVisibilities, props.L2SVisibilities, L2SVisibilities.Length);
 			
 			props.L2DFields					= new MDTFields[L2DFields.Length];
 			Array.Copy(L2DFields, props.L2DFields, L2DFields.Length);
+			props.L2DVisibilities			= new bool[L2DVisibilities.Length];
+			Array.Copy(L2DVisibilities, props.L2DVisibilities, L2DVisibilities.Length);
 
 			// This runs after both Level 2 field arrays are copied, because the widths are sized
 			// and chosen from them.
@@ -279,6 +283,13 @@ namespace DalleZo.Avalanche.MarketDepth
 				if (other.LevelColors.Length											!= LevelColors.Length) return false;
 			for(int i = 0; i < LevelColors.Length; i++)
 				if (other.LevelColors[i]		!= this.LevelColors[i])						return false;
+			if (!SameArray(other.L1QWidths, L1QWidths))										return false;
+			if (!SameArray(other.L2SFields, L2SFields))										return false;
+			if (!SameArray(other.L2SVisibilities, L2SVisibilities))							return false;
+			if (!SameArray(other.L2SWidths, L2SWidths))										return false;
+			if (!SameArray(other.L2DFields, L2DFields))										return false;
+			if (!SameArray(other.L2DVisibilities, L2DVisibilities))							return false;
+			if (!SameArray(other.L2DWidths, L2DWidths))										return false;
 			
 			if (other.ShowPriceMarkers			!= this.ShowPriceMarkers)					return false;
 			if (other.ShowSizeMarkers			!= this.ShowSizeMarkers)					return false;
@@ -289,6 +300,14 @@ namespace DalleZo.Avalanche.MarketDepth
 			if (other.ShowBidHistogram			!= this.ShowBidHistogram)					return false;
 			if (other.ShowAskHistogram			!= this.ShowAskHistogram)					return false;
 
+			return true;
+		}
+
+		private static bool SameArray(Array a, Array b)
+		{
+			if (a.Length != b.Length) return false;
+			for(int i = 0; i < a.Length; i++)
+				if (!object.Equals(a.GetValue(i), b.GetValue(i))) return false;
 			return true;
 		}
 		#endregion
