@@ -861,11 +861,12 @@ namespace DalleZo.Avalanche.MarketProfile
 
 		/// <summary>
 		/// Installed only when a non-null delegate was set. It calls the field as it stands at the
-		/// time of the call.
+		/// time of the call, and does nothing once the field was set back to null.
 		/// </summary>
 		private void OnSetDisplayCursor(bool b)
 		{
-			mySetDisplayCursorDelegate(b);
+			if (mySetDisplayCursorDelegate != null)
+				mySetDisplayCursorDelegate(b);
 		}
 
 		#region Component Designer generated code
