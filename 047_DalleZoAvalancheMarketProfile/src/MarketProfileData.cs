@@ -209,9 +209,11 @@ namespace DalleZo.Avalanche.MarketProfile {
 			}
 			ShowHorizontalAxis = info.GetBoolean("ShowHorizontalAxis");
 			ShowVerticalAxis = info.GetBoolean("ShowVerticalAxis");
-			// Loaded settings always end with DisplayVolume false, whatever value was saved.
+			// DisplayVolume is read from version 4 data; earlier data keeps the default value.
 			if (version >= 2) {
-				DisplayVolume = false;
+				if (version >= 4) {
+					DisplayVolume = info.GetBoolean("DisplayVolume");
+				}
 				DisplayCursor = info.GetBoolean("DisplayCursor");
 				DisplayTPO = info.GetBoolean("DisplayTPO");
 				IBBars = info.GetInt32("IBBars");
