@@ -1245,9 +1245,9 @@ namespace DalleZo.Avalanche.MarketProfile
 
 					if (!newData.IsEqual(oldData))
 					{
-						// Each form gets the same newData instance, so all the forms end up
-						// sharing one properties object.
-						UserAction action1 = GetApplyPropertiesToWindowAction(marketProfileForm, newData);
+						// Each form gets its own copy of newData, so no two forms share one
+						// properties object.
+						UserAction action1 = GetApplyPropertiesToWindowAction(marketProfileForm, newData.Clone());
 						compositeAction.AddUserAction(action1);
 						needWindowAction = true;
 					}
