@@ -209,7 +209,7 @@ namespace Avalanche.Application.News {
 		}
 
 		private void RenderBodyText() {
-			if (myDocument == null) {
+			if (myDocument == null || myDocument.body == null) {
 				return;
 			}
 			myDocument.body.style.border = "none";
