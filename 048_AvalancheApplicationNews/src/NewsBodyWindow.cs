@@ -472,12 +472,12 @@ namespace Avalanche.Application.News
 		}
 		
 		/// <summary>
-		/// The browser is detached on hiding and attached on showing, and only when the window is
-		/// already visible with a handle and an MDI parent.
+		/// The browser is detached on hiding a visible window, and attached on showing when the
+		/// window has a handle and an MDI parent.
 		/// </summary>
 		protected override void SetVisibleCore(bool becomeVisible)
 		{
-			if (this.Visible)
+			if (this.Visible || becomeVisible)
 			{
 				if (!becomeVisible)
 				{
@@ -716,7 +716,7 @@ namespace Avalanche.Application.News
 				
 				// The headline is written only when the body does not already begin with it, to
 				// avoid printing it twice.
-				if ( !myStory.Body.Text.StartsWith( headline.Trim() ) )
+				if ( !myBodyControl.GetText().StartsWith( headline.Trim() ) )
 				    sw.WriteLine( headline + "\r\n" );
 				    
 				sw.WriteLine( myBodyControl.GetText() );
