@@ -1696,7 +1696,7 @@ namespace Avalanche.Application.News
                         dlg.ShowDialog(this);
     			    }
     			}
-    			else if (Char.IsLetter(e.KeyChar))
+    			else if (Char.IsLetter(e.KeyChar) && myNewsCollection != null)
     			{
                     using (SearchOptionsDialog dlg = new SearchOptionsDialog(
                         myNewsServerInfo, myNewsCollection.Filter, myNewsFacet, myForm, myNewsProperties, e.KeyChar))
