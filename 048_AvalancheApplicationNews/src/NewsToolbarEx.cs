@@ -352,11 +352,12 @@ namespace Avalanche.Application.News
                 e.Handled = true;
                 // With no story number or no service there is nothing to load, so Enter just does
                 // nothing.
-                if (StoryNumber <= 0 || Service == "")
+                UInt32 storyNumber;
+                if (!UInt32.TryParse(myStoryNumberTextBox.Text, out storyNumber) || storyNumber <= 0 || Service == "")
                 {
                     return;
                 }
-                myNewsPanel.OnNewServiceAndStoryNumber(Service, StoryNumber);
+                myNewsPanel.OnNewServiceAndStoryNumber(Service, storyNumber);
             }
 		}
 
@@ -426,9 +427,9 @@ namespace Avalanche.Application.News
 
 		private void OnStoryNumberTextBox_TextChanged(object sender, EventArgs e)
 		{
-			// This condition does not exclude the placeholder text, unlike the service handler
-			// above.
+			// Like the service handler above, this condition excludes the placeholder text.
 			myStoryNumberGoButton.Enabled = myStoryNumberTextBox.Text.Length > 0 &&
+				myStoryNumberTextBox.Text != STORY_NUMBER_INITIAL_STRING &&
 				(string) myServiceCombo.SelectedItem != "" &&
 				(string) myServiceCombo.SelectedItem != SERVICE_INITIAL_STRING;
         }
