@@ -835,6 +835,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                 // null, so the startup timer tries again.
                 if (udl == null)
                 {
+                    ts.DecrementRefCount();
                     return;
                 }
 
@@ -882,6 +883,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
                 // Every second the timer forces a recalculation and replots, so updates are
                 // throttled to the timer instead of following each change event.
+                if (throttlingTimer != null)
+                    throttlingTimer.Enabled = false;
                 throttlingTimer = new CommonTimer(RecalculateInterval, new EventHandler(throttlingTimerFired));
                 throttlingTimer.Enabled = true;
             }
@@ -915,6 +918,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                             plot.Clear();
                             plot.Append(createEmptyPlot());
                         }
+                        ts.DecrementRefCount();
                     }
                 }
                 else if (series.HistImpVols != null && series.HistImpVols.Count > 0 && !double.IsNaN(series.HistImpVols[series.HistImpVols.Count - 1]))
