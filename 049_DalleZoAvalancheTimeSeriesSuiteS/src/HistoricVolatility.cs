@@ -141,6 +141,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
 			private void UpdateTP()
 			{
+				if (myChartDataSource == null) return;
 				UpdateTP(myTimeSeriesProperties.Aggregation, myTimeSeries.GetSessions());
 			}
 
