@@ -293,6 +293,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
             double sum_y = 0.0;
             double sum_x_sqr = 0.0;
             int numBars = 0;
+            DateTime to = from;
             // Reads c bars forward from the start of the window; x is numbered only over bars with
             // a defined value.
             for (int i = 1; i <= c; ++i)
@@ -306,19 +307,19 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                     sum_y += y;
                     sum_x_sqr += ((double)numBars * numBars);
                 }
+                to = it.Time;
                 it.Increment();
             }
 
-            // Every bar in the window was undefined, so there is nothing to fit.
-            if (numBars == 0)
+            // Fewer than two bars in the window have a defined value, so there is no line to fit.
+            if (numBars < 2)
             {
                 lineData.Visible = false;
                 return lineData;
             }
 
             // Least-squares slope over x = 1..numBars, the position among defined bars only, so
-            // undefined values do not leave gaps. With exactly one defined bar the denominator is
-            // zero (1*1 - 1*1), so b is NaN or infinite. Example: y = 2, 4, 6 gives sum_x=6,
+            // undefined values do not leave gaps. Example: y = 2, 4, 6 gives sum_x=6,
             // sum_x_sqr=14, sum_y=12, sum_xy=28, so b = (84-72)/(42-36) = 2.
             double b = (numBars * sum_xy - sum_x * sum_y) / (numBars * sum_x_sqr - sum_x * sum_x);
             // Intercept so the line passes through the mean point; for the example above a = (12 -
@@ -326,9 +327,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
             double a = (sum_y - b * sum_x) / numBars;
             double price1 = a + b * 1.0;
             double price2 = a + b * numBars;
-            // After the loop the iterator has been incremented once past the last bar read, so T2
-            // is the time of the position it now rests on, not necessarily the last bar.
-            DateTime to = it.Time;
+            // T2 is the time of the last bar read in the window.
 
             lineData.Visible = true;
             lineData.T1 = from;
@@ -529,7 +528,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
         private void OnInputErgonomicNameChanged(ErgonomicName n)
         {
             // Only the header shows the input name, so it alone is refreshed.
-            myHeaderCell.OnCellChanged();
+            if (myHeaderCell != null)
+            {
+                myHeaderCell.OnCellChanged();
+            }
         }
 
         private string GetHeaderText()
