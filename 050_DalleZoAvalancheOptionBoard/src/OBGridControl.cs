@@ -1493,7 +1493,7 @@ namespace DalleZo.Avalanche.OptionBoard
                   break;
               case Keys.Home:
                   myTopRow = 0;
-                  myCurrentCell.Y = 0;
+                  myCurrentCell = new Point(myCurrentCell == EMPTYORG ? 0 : myCurrentCell.X, 0);
                   break;
               case Keys.End:
                   myTopRow = myDisplayDataSources.Count - myDisplayRows + 1;
@@ -1590,6 +1590,10 @@ namespace DalleZo.Avalanche.OptionBoard
                   {
                       // A page is the number of whole rows that fit, Height / myRowHeight. The
                       // partial row is not counted, unlike myDisplayRows.
+                      if (myCurrentCell == EMPTYORG)
+                      {
+                          myCurrentCell = new Point(0, myTopRow);
+                      }
                       myCurrentCell.Y -= Height / myRowHeight;
                       if (myCurrentCell.Y < 0)
                       {
@@ -1609,6 +1613,10 @@ namespace DalleZo.Avalanche.OptionBoard
                   }
                   else
                   {
+                      if (myCurrentCell == EMPTYORG)
+                      {
+                          myCurrentCell = new Point(0, myTopRow);
+                      }
                       myCurrentCell.Y += Height / myRowHeight;
                       if (myCurrentCell.Y >= myDisplayDataSources.Count)
                       {
@@ -1686,8 +1694,8 @@ namespace DalleZo.Avalanche.OptionBoard
       #region mouse
 
       /// <summary>
-      /// This clamps rows past the end to the last row, for drag selection. The column loop assumes
-      /// x lies within the total column width.
+      /// This clamps rows past the end to the last row, and x past the last column to the last
+      /// column, for drag selection.
       /// </summary>
       private Point CellFromXY(int x, int y)
       {
@@ -1699,7 +1707,7 @@ namespace DalleZo.Avalanche.OptionBoard
           HeaderItem[] headerCols = myHeader.LeafColumns;
           int column = 0;
           int offset = 0;
-          while (offset + headerCols[column].Width < x)
+          while (column < headerCols.Length - 1 && offset + headerCols[column].Width < x)
           {
               offset += headerCols[column++].Width;
           }
@@ -1707,8 +1715,8 @@ namespace DalleZo.Avalanche.OptionBoard
       }
 
       /// <summary>
-      /// Unlike CellFromXY, this returns EMPTYORG below the last row, so a click on empty space
-      /// clears the selection.
+      /// Unlike CellFromXY, this returns EMPTYORG below the last row or right of the last column,
+      /// so a click on empty space clears the selection.
       /// </summary>
       private Point CellFromXYWithCheck(int x, int y)
       {
@@ -1720,9 +1728,13 @@ namespace DalleZo.Avalanche.OptionBoard
           HeaderItem[] headerCols = myHeader.LeafColumns;
           int column = 0;
           int offset = 0;
-          while (offset + headerCols[column].Width < x)
+          while (column < headerCols.Length && offset + headerCols[column].Width < x)
           {
               offset += headerCols[column++].Width;
+          }
+          if (column >= headerCols.Length)
+          {
+              return EMPTYORG;
           }
           return new Point(column, row);
       }
