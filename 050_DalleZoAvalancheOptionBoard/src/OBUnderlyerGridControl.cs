@@ -416,8 +416,12 @@ namespace DalleZo.Avalanche.OptionBoard
 			System.Drawing.Graphics	g = e.Graphics;
             // If the source has not finished initializing, this paint only starts initialization
             // and draws nothing; the source is expected to raise a change event that invalidates
-            // the control again. The data source must be set before the first paint, since it is
-            // dereferenced here before any null check.
+            // the control again. With no data source set, only the background is drawn.
+            if (myDataSource == null)
+            {
+                g.FillRectangle(SystemBrushes.Control, 0, 0, Width, Height);
+                return;
+            }
             bool bDataSourceInitialized = myDataSource.IsInitialized;
             if (!bDataSourceInitialized)
             {
