@@ -322,7 +322,8 @@ namespace DalleZo.Avalanche.OptionBoard {
                 if(myRecord == null) {
                     return false;
                 }
-                return (bool)myRecord.ReadField(StandardRecordFields.IS_BIDASKLESSCURRENT);
+                Object x = myRecord.ReadField(StandardRecordFields.IS_BIDASKLESSCURRENT);
+                return x is bool && (bool)x;
             }
         }
 
