@@ -432,15 +432,15 @@ namespace DalleZo.Avalanche.OptionSource
 		protected void SerializeVisualObjects( IFormatter formatter, Stream stream )
 		{
 			NamedValues visualObjects = new NamedValues( "VisualObjects" );
-			// The count includes every visual object, but only IChartTool objects get a
-			// "VisualObject{i}" entry, so on load the count can exceed the entries written.
-			visualObjects["VisualObjectsCount"] = (int) myVisualObjectManager.GetVisualObjects( true ).Count;
+			// Only IChartTool objects get a "VisualObject{i}" entry, and the count is the number
+			// of entries written.
 			int i = 0;
 			foreach ( IVisualObject visualObject in myVisualObjectManager.GetVisualObjects( true ) )
 			{
 				if ( visualObject is IChartTool )
 					visualObjects[string.Format( "VisualObject{0}", i++ )] = ChartToolFactory.ChartToolToString( ( IChartTool ) visualObject );
 			}
+			visualObjects["VisualObjectsCount"] = i;
 			formatter.Serialize( stream, visualObjects );
 		}
 
