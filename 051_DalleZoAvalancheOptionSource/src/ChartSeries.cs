@@ -103,6 +103,10 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 // first, change the datasource
                 myDataSource = value;
+
+                // invalidate the start/end indexes
+                myStartIndex = -1;
+                myEndIndex = -1;
                 
                 // then fill the min/max values again
                 FindMinMaxValues();
@@ -403,8 +407,8 @@ namespace DalleZo.Avalanche.OptionSource
                         {
                             // On an exact tie the end point wins, because the comparison is
                             // strict.
-                            if (Math.Abs(xValue - Math.Abs(pds[start_idx].x))
-                                < (Math.Abs(Math.Abs(pds[end_idx].x) - xValue)))
+                            if (Math.Abs(xValue - pds[start_idx].x)
+                                < (Math.Abs(pds[end_idx].x - xValue)))
                             {
                                 result = pds[start_idx];
                             }
