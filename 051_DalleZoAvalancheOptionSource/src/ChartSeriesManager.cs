@@ -48,7 +48,10 @@ namespace DalleZo.Avalanche.OptionSource
 				// Every series is rebuilt for the new provider, so colours are assigned again from
 				// the start.
 				ClearDataSources();
-				AddDataSources();
+				if (myDataProvider != null)
+				{
+					AddDataSources();
+				}
 			}
 		}
 
@@ -234,8 +237,7 @@ namespace DalleZo.Avalanche.OptionSource
 				{
 					// Breaks right after removing, since going on with foreach over a changed
 					// ArrayList would throw.
-					mySeries.Remove(header);
-					DisposeHeader(header);
+					RemoveSeriesHeader(header);
 					OnDataChanged();
 					break;
 				}
