@@ -532,7 +532,7 @@ namespace DalleZo.Avalanche.OptionSource
         }
 
         /// <summary>
-        /// Transposes Y coordinate to value
+        /// Transposes Y coordinate, measured up from the bottom of the Y axis, to value
         /// </summary>
         /// <param name="y">Coordinate</param>
         /// <returns></returns>
@@ -754,13 +754,13 @@ namespace DalleZo.Avalanche.OptionSource
         {
             get
             {
-                return myXMargin;
+                return myXMargin == int.MinValue ? base.XMargin : myXMargin;
             }
         }
 
         public override int YMargin
         {
-            get { return myYMargin; }
+            get { return myYMargin == int.MinValue ? base.YMargin : myYMargin; }
         }
 
         public override Size ParentSize
@@ -929,10 +929,10 @@ namespace DalleZo.Avalanche.OptionSource
         }
 
         /// <summary>
-        /// Hides the base method rather than overriding it; calls made inside ScreenMeasures still
-        /// reach the base version.
+        /// Overrides the base method, so calls made inside ScreenMeasures reach this empty version
+        /// and leave control sizes untouched.
         /// </summary>
-        protected new virtual void AutoFixScalesSizes(Size textSize)
+        protected override void AutoFixScalesSizes(Size textSize)
         {
 
         }
