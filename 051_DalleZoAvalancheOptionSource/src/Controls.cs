@@ -110,7 +110,7 @@ namespace DalleZo.Avalanche.OptionSource
                     return;
 
                 myMaximum = value;
-                CheckMinMaxValues();
+                ClampAndNotify();
             }
         }
 
@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.OptionSource
                     return;
 
                 myMinimum = value;
-                CheckMinMaxValues();
+                ClampAndNotify();
             }
         }
 
@@ -199,6 +199,18 @@ namespace DalleZo.Avalanche.OptionSource
                 throw new ArgumentOutOfRangeException("Value must be between Minimum and Maximum price.");
 
             Value = myValue;
+        }
+
+        private void ClampAndNotify()
+        {
+            double before = myValue.AsDouble;
+            CheckMinMaxValues();
+            if (myValue.AsDouble == before)
+                return;
+
+            FormatValue(true);
+            if (OnValueChangedEvent != null)
+                OnValueChangedEvent(this, new EventArgs());
         }
 
         private void FormatValue(bool unconditional)
@@ -316,6 +328,7 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 e.Handled = true;
                 ParsePrice();
+                OnKeyPress(e);
             }
             else if ((int)e.KeyChar == 27)
             {
