@@ -221,9 +221,8 @@ namespace DalleZo.Avalanche.OptionSource {
 				if (Contains(DefaultColumnSetName)) {
 					return this[myDefaultColumnSetName];
 				} 
-				// Falls back to a set keyed "Futures"; the built-in sets are named differently, so
-				// this can be null.
-				return this["Futures"];
+				// Falls back to the built-in "Default Columns" set, as the constructor does.
+				return this[OSColumnCollectionFactory.CreateDefaultCollection().Name];
 			}
 		}
 
