@@ -415,6 +415,10 @@ namespace DalleZo.Avalanche.OptionSource
 		void setShowTest(bool value, int gridHeight)
 		{
 			mySavedGridHeight = gridHeight;
+			if (value && myShowTest && gridHeight != 0)
+			{
+				myGrid.Height = gridHeight;
+			}
 			setShowTest(value);
 		}
 
@@ -497,11 +501,12 @@ namespace DalleZo.Avalanche.OptionSource
 			{
 				// With symbol entry active, letters, digits and punctuation become upper-case key
 				// events for the entry box, and the grid never sees them.
-				if (Char.IsLetterOrDigit((char)e.KeyCode) || Char.IsPunctuation((char)e.KeyCode))
+				char symbolChar = keyToSymbolChar(e.KeyCode);
+				if (symbolChar != '\0')
 				{
 					// Captured by symbol entry box when it gets the focus.
 					e.Handled = true;
-					OnGridAlNumPressed(Char.ToUpper((char)e.KeyCode));
+					OnGridAlNumPressed(Char.ToUpper(symbolChar));
 					return;
 				}
 
@@ -522,6 +527,28 @@ namespace DalleZo.Avalanche.OptionSource
 			{
 				myDataSource.PreviewKey(e);
 			}
+		}
+
+		private static char keyToSymbolChar(Keys key)
+		{
+			if ((key >= Keys.A && key <= Keys.Z) || (key >= Keys.D0 && key <= Keys.D9))
+				return (char)key;
+			if (key >= Keys.NumPad0 && key <= Keys.NumPad9)
+				return (char)('0' + (key - Keys.NumPad0));
+			switch (key)
+			{
+				case Keys.OemPeriod:
+				case Keys.Decimal:
+					return '.';
+				case Keys.Oemcomma:
+					return ',';
+				case Keys.OemMinus:
+				case Keys.Subtract:
+					return '-';
+				case Keys.Divide:
+					return '/';
+			}
+			return '\0';
 		}
 
 		#region SS Test Controls
