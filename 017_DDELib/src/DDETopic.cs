@@ -116,6 +116,7 @@ namespace DDELib
 				myTopicPtr = inPtr;
 				// The old items belonged to the previous topic, so they are dropped.
 				TopicItems.Clear();
+				TopicItems.DDEHAndle=this.myDDEHandle;
 				// DdeQueryString writes at most the buffer capacity, so names longer than 254
 				// characters come back cut short.
 				StringBuilder str = new StringBuilder(255);
