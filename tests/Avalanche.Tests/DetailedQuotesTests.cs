@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using DalleZo.Avalanche;
+using DalleZo.Avalanche.Printing;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Utility;
 using DalleZo.Utility.Undo;
@@ -86,6 +90,42 @@ namespace Avalanche.Tests
 			form.DataSource.CurrentSymbol = null;
 			Assert.Null(form.DataSource[0].RecordValueAsString);
 			form.Dispose();
+		}
+
+		[Fact]
+		public void AWindowWithoutASymbolPrintsItsFields()
+		{
+			MessageQueuePoster.Init();
+			DetailedQuotesForm form = (DetailedQuotesForm)DetailedQuotesTemplate.Instance.NewForm(new FuturesTestKit());
+			// As the print manager runs it: the snapshot, then the pages.
+			form.CreateSnapshot(new WSPrintFlags());
+			form.BeginPrint(new WSPrintEventArgs());
+			using (Bitmap page = new Bitmap(850, 1100))
+			using (Graphics g = Graphics.FromImage(page))
+			{
+				WSPrintPageEventArgs e = new WSPrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
+				form.PrintPage(e);
+				Assert.False(e.HasMorePages);
+			}
+			form.DropSnapshot();
+			form.Dispose();
+		}
+
+		[Fact]
+		public void ASavedLayoutLosesTheRetiredBidAskColumnWherePositionsAreUnordered()
+		{
+			InstrumentTypeSpecificFieldCollection saved = InstrumentTypeSpecificFieldCollection.CreateDefault();
+			// Reordered by the user: the bid/ask column is at the last position but saved first.
+			saved.Futures = new Dictionary<int, string> { { 2, StandardRecordFields.BID_ASK.Name }, { 0, "Last" }, { 1, "Volume" } };
+			BinaryFormatter formatter = new BinaryFormatter();
+			MemoryStream stream = new MemoryStream();
+			formatter.Serialize(stream, saved);
+			stream.Position = 0;
+
+			InstrumentTypeSpecificFieldCollection loaded = (InstrumentTypeSpecificFieldCollection)formatter.Deserialize(stream);
+			Assert.Equal("Last", loaded.Futures[0]);
+			Assert.Equal("Volume", loaded.Futures[1]);
+			Assert.Equal(2, loaded.Futures.Count);
 		}
 	}
 
