@@ -913,9 +913,9 @@ namespace DetailedQuotes
                         g.DrawString(cds.RecordValueAsString, font, textBrush, new Rectangle(new Point(xc + Properties.CellPadding, yc + Properties.CellPadding), new Size(colWidth - 2 * Properties.CellPadding, myCellHeight - 2 * Properties.CellPadding)), new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center });
                     else
                         g.DrawString(cds.RecordValueAsString, font, textBrush, new Rectangle(new Point( xc + Properties.CellPadding + labelShift, yc + Properties.CellPadding), new Size(colWidth - 2 * Properties.CellPadding - labelShift, myCellHeight - 2 * Properties.CellPadding)), new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center });
-                    font.Dispose();
                     textBrush.Dispose();
                 }
+                font.Dispose();
             }
         }
 
