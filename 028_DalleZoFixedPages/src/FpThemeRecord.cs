@@ -310,7 +310,7 @@ namespace DalleZo.FixedPages
 
 			// The line height follows the Heading2 font size, for example 10 gives "line-height:
 			// 10pt".
-			fp_NoHeaderFontStyle += myHeading2.Font.FontSize.ToString() + "pt";
+			fp_NoHeaderFontStyle += myHeading2.Font.FontSize.ToString(System.Globalization.CultureInfo.InvariantCulture) + "pt";
 
 			string s = "<style type=\"text/css\">\n";
 			s += myNormalText.GetCssString("body", true, true, true, FpStyleExtra.Padding_0000, FpStyleExtra.Margin_0000) + "\n"; ;
