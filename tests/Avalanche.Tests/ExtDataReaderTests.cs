@@ -43,6 +43,10 @@ namespace Avalanche.Tests
 			Assert.Equal(2, reader.MaxColIndex);
 
 			Assert.Equal(',', ExtDataReader_Text.DiscoverSeparator(write("mixed.dat", "\na;b,c\n")));
+
+			// With tabs, empty fields at the edges keep their columns.
+			ExtDataReader_Text tabs = new ExtDataReader_Text(write("tabs.txt", "\t10\t\n"), '\t', true);
+			Assert.Equal(new[] { "", "10", "" }, tabs.Rows[0].ReadAsStringArray());
 		}
 
 		[Fact]
