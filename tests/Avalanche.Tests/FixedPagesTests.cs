@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DalleZo.FixedPages;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -28,6 +29,30 @@ namespace Avalanche.Tests
 
 			string damaged = "<EncodedFixedPage encoding=\"deflate-base64\">////</EncodedFixedPage>";
 			Assert.Contains("Error in encoded fixed page", FpParser.ConvertToHtmlBody(damaged));
+		}
+
+		[Fact]
+		public void ThemesStartOnAFreshMachineAndAnAddedThemeIsAnnouncedOnce()
+		{
+			string savedAppData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			string appData = Path.Combine(Path.GetTempPath(), "avalanche-themes-" + Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+			try
+			{
+				FpThemeRecordCollection themes = new FpThemeRecordCollection();
+				Assert.Equal("Default", themes.DefaultTheme.Name);
+
+				int added = 0;
+				themes.ThemeAdded += delegate { added++; };
+				Assert.True(themes.AddNewTheme("Night", themes.DefaultTheme.Clone()));
+				Assert.Equal(1, added);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", savedAppData);
+				if (Directory.Exists(appData))
+					Directory.Delete(appData, true);
+			}
 		}
 	}
 }
