@@ -51,12 +51,14 @@ public class HistoricForwardCurveTimeSeries: RefCountedImpl, TimeSeries, Forward
         {
             DateTime expDate = (DateTime)expDateList[i];
             TimeSeries ts = (TimeSeries)timeSeriesList[i];
+            string symbolName = (string)symbolNames[i];
             int j = i - 1;
             while (j >= 0)
             {
                 if (myExpDateArray[j].CompareTo(expDate) <= 0) break;
                 myExpDateArray[j + 1] = myExpDateArray[j];
                 myTimeSeriesArray[j + 1] = myTimeSeriesArray[j];
+                mySymbolNames[j + 1] = mySymbolNames[j];
                 j--;
             }
             // A second contract with the same expiry is moved 10 days later, so no two points
@@ -66,6 +68,7 @@ public class HistoricForwardCurveTimeSeries: RefCountedImpl, TimeSeries, Forward
             if (j >= 0 && myExpDateArray[j] == expDate) expDate = expDate.AddDays(10);
             myExpDateArray[j + 1] = expDate;
             myTimeSeriesArray[j + 1] = ts;
+            mySymbolNames[j + 1] = symbolName;
         }
         // Runs once the arrays are sorted, so each contract's index matches its expiry slot.
         // Contracts that are already Ok get their values read and their present flag set now,
