@@ -591,7 +591,8 @@ namespace Avalanche.Application.Charts
                         tsProps.TimeSeriesPropertiesChangedEvent += stsp.OnParentTimeSeriesPropertiesChanged;
                         tsProps = stsp;
                     }
-                    cds.DecrementRefCount();
+                    if (cds != null)
+                        cds.DecrementRefCount();
                 }
             }
             // Every path, custom template or not, is wrapped in the expression proxy, so the
