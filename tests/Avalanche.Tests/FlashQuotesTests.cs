@@ -143,5 +143,30 @@ namespace Avalanche.Tests
 			Assert.Equal(white, Background(form, 0, "Low"));
 			form.Dispose();
 		}
+
+		private static int[] Widths(GridControl grid)
+		{
+			int[] widths = new int[grid.Columns.Count];
+			for (int c = 0; c < widths.Length; c++)
+				widths[c] = grid.Columns[c].Width;
+			return widths;
+		}
+
+		[Fact]
+		public void ABoardOpensWithItsColumnsFittedToTheirContent()
+		{
+			// Quotes still downloading when the board is chosen, and quotes already in.
+			foreach (bool downloading in new[] { true, false })
+			{
+				FuturesTestKit kit = new FuturesTestKit();
+				FlashQuotesForm form = Open(kit, downloading, Add(kit, "CLF9", InstrumentType.FUTURE, 70.12));
+				GridControl grid = Get<GridControl>(form, "myGrid");
+				FlashQuotesDataSource source = Get<FlashQuotesDataSource>(form, "myDataSource");
+				int[] opened = Widths(grid);
+				source.BestFitColumns();
+				Assert.Equal(Widths(grid), opened);
+				form.Dispose();
+			}
+		}
 	}
 }
