@@ -37,8 +37,8 @@ namespace LorleZo
         protected override void Dispose(bool disposing)
         {
             // Unregisters from the controller first so that its event handlers no longer point at
-            // this disposed box.
-            if (myController != null)
+            // this disposed box; finalization leaves the controller alone.
+            if (disposing && myController != null)
             {
                 myController.RemoveItem(this);
             }
