@@ -127,7 +127,7 @@ public class ToolbarNumericUpDown : NumericUpDown, IToolbarItem {
 	/// Leaves its controller on dispose so the controller stops holding it and its handlers.
 	/// </summary>
 	protected override void  Dispose(bool disposing) {
-		if(myController != null) {
+		if(disposing && myController != null) {
 			myController.RemoveItem(this);
 			}
 		base.Dispose(disposing);
