@@ -78,7 +78,7 @@ namespace LorleZo
 
 			// Removes itself from its controller so the controller stops holding and updating a
 			// disposed item.
-			if (myController != null) myController.RemoveItem(this);
+			if (disposing && myController != null) myController.RemoveItem(this);
 
 			base.Dispose(disposing);
 		}
