@@ -87,9 +87,11 @@ namespace DalleZo.MultiKitHandlers
 					// Copies the inner status right away, since its current status came before the
 					// event was wired.
 					OnInnerObjectStatusChanged(null);
-					// If the resolver was resolved but to no kit, nothing is created and the
-					// status is left as it was.
 					ConnectEvents();
+				}
+				else
+				{
+					SetStatus(StatusCode.Error, new SimpleStatusDescription("Symbol does not belong to any kit"));
 				}
 			}
 			else
