@@ -155,7 +155,7 @@ namespace DalleZo.MultiKitHandlers
 			myKits = kits;
 			mySymbolResolver = MultiSymbolResolver.Instance.GetResolverFor(symbolName);
 
-			// A resolved result with no kit leaves status untouched and no inner record, so fields
+			// A resolved result with no kit gives an Error status and no inner record, so fields
 			// read as undefined.
 			if (mySymbolResolver.Resolved)
 			{
@@ -175,6 +175,7 @@ namespace DalleZo.MultiKitHandlers
 					myInnerObject.FieldsChangedEvent += new FieldsChangedDelegate(this.OnInnerObjectFieldsChanged);
 					return;
 				}
+				SetStatus(DalleZo.Avalanche.StatusCode.ERROR, new SimpleStatusDescription("Symbol does not belong to any kit"));
 			}
 			else
 			{
@@ -214,6 +215,7 @@ namespace DalleZo.MultiKitHandlers
 					myInnerObject.FieldsChangedEvent += new FieldsChangedDelegate(this.OnInnerObjectFieldsChanged);
 					return;
 				}
+				SetStatus(DalleZo.Avalanche.StatusCode.ERROR, new SimpleStatusDescription("Symbol does not belong to any kit"));
 			}
 			else
 			{
