@@ -756,6 +756,8 @@ namespace Avalanche.Application.Charts {
 				// Remove timescheetemplate listener
 				TimeTemplatesManager.Instance.TimeTemplatesChanged -= OnTimeTemplatesChanged;
 				KeyboardContextMapper.Instance.RefreshKeyboardMap -= new RefreshKeyboardMapEvent(this.RefreshKeys);
+				if (mySubscribedToACEvents)
+					DalleZo.Avalanche.SymbolChoice.SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new DalleZo.Avalanche.SymbolChoice.SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
 
 				CleanupTabControl();
 			}
