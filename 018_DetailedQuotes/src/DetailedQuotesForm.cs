@@ -32,6 +32,9 @@ namespace DetailedQuotes {
         private System.ComponentModel.IContainer components;
 
         protected override void Dispose(bool disposing) {
+            if (disposing && mySubscribedToACEvents) {
+                SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= OnAutoCompleteSearchDone;
+            }
             if (disposing && this.components != null) {
                 this.components.Dispose();
             }
@@ -568,7 +571,7 @@ namespace DetailedQuotes {
             // value above zero.
             if (SymbolsAutoComplete.Instance.CurrentSearchMode > 0) {
                 // The flag keeps the search-done handler from being attached more than once. It is
-                // detached on Escape and when a symbol is committed.
+                // detached on Escape, when a symbol is committed and when the form is disposed.
                 if (!mySubscribedToACEvents) {
                     SymbolsAutoComplete.Instance.AutoCompleteSearchDone += OnAutoCompleteSearchDone;
                     mySubscribedToACEvents = true;
