@@ -657,6 +657,8 @@ namespace Avalanche.Application.Charts
 				// Caption handlers and the caption name are released first, while myChartControl
 				// is still valid.
 				CleanupCaptionEventsAndData();
+				if (mySubscribedToACEvents)
+					DalleZo.Avalanche.SymbolChoice.SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new DalleZo.Avalanche.SymbolChoice.SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
 
 				// Stop listening for events
 				myChartControl.Chart.ChartChanged             -= new ChartChanged(OnChartChanged);
