@@ -317,6 +317,8 @@ namespace DalleZo.Avalanche.HistoricData
 				// Removing the form from the registry keeps ApplyPropertiesToAll away from
 				// disposed forms.
 				AllForms.Remove(this);
+				if (mySubscribedToACEvents)
+					SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
 				if (mySymbol != null)
 					mySymbol.Dispose();
 				if(components != null)
@@ -599,7 +601,7 @@ namespace DalleZo.Avalanche.HistoricData
 			if (SymbolsAutoComplete.Instance.CurrentSearchMode > 0)
 			{
 				// The form subscribes at most once. The flag is cleared whenever the handler is
-				// removed, on Escape or on commit.
+				// removed, on Escape, on commit or on dispose.
 				if (!mySubscribedToACEvents)
 				{
 					SymbolsAutoComplete.Instance.AutoCompleteSearchDone += new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
