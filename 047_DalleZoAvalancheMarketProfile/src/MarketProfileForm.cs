@@ -558,6 +558,8 @@ namespace DalleZo.Avalanche.MarketProfile
 			if (disposing)
 			{
 				if (mySymbol != null) mySymbol.Dispose();
+				if (mySubscribedToACEvents)
+					SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
 				// Menu items and myProps belong to this form and are released along with it.
 				foreach (MenuItem item in myTopLevelMenuItems) item.Dispose();
 				myProps.Dispose();
@@ -687,7 +689,7 @@ namespace DalleZo.Avalanche.MarketProfile
 		private void OnSymbolEntryTextChangedByUser(object sender, EventArgs e)
 		{
 			// A search mode of zero turns autocomplete off, so no query is sent. The subscription
-			// is added only once and is removed on Escape or when a symbol is committed.
+			// is added only once and is removed on Escape, when a symbol is committed or on dispose.
 			if (SymbolsAutoComplete.Instance.CurrentSearchMode > 0)
 			{
 				if (!mySubscribedToACEvents)
