@@ -430,6 +430,8 @@ namespace DalleZo.Avalanche.TimeAndSales
             if (disposing)
             {
                 AllForms.Remove(this);
+                if (mySubscribedToACEvents)
+                    SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
                 if (mySymbol != null)
                     mySymbol.Dispose();
                 if (myTimeTemplate != null)
@@ -595,7 +597,7 @@ namespace DalleZo.Avalanche.TimeAndSales
 
         /// <summary>
         /// Queries go to auto-complete only when a search mode is on. The result handler is
-        /// attached once, and it is detached again on Esc or when a symbol is committed.
+        /// attached once, and it is detached again on Esc, when a symbol is committed or on dispose.
         /// </summary>
         private void OnSymbolEntryTextChangedByUser(object sender, EventArgs e)
         {
