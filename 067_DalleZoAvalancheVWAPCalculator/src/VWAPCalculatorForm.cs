@@ -195,6 +195,8 @@ namespace DalleZo.Avalanche.VWAPCalculator
 			{
 				VWAPCalculatorTemplate.Instance.NotifyFormDisposed();
 				ToolbarBuilder.SymbolHistory.Changed -= new LorleZo.StringHistoryChangedEventHandler(this.SymbolHistory_Changed);
+				if (mySubscribedToACEvents)
+					SymbolsAutoComplete.Instance.AutoCompleteSearchDone -= new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(this.OnAutoCompleteSearchDone);
 				if (components != null)
 				{
 					components.Dispose();
