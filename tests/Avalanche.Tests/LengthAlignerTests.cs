@@ -65,5 +65,32 @@ namespace Avalanche.Tests
 			Assert.Equal(new[] { 50, 40, 110 }, new[] { a.Length, b.Length, grow.Length });
 			Assert.Same(grow, aligner.ItemAtPosition(150));
 		}
+
+		[Fact]
+		public void ItemsMoveToTheRequestedIndexAndKeepTheAlignerLength()
+		{
+			Item a = new Item(10, 50, false);
+			Item b = new Item(10, 50, false);
+			Item c = new Item(10, 50, false);
+			LengthAligner aligner = new LengthAligner(150);
+			aligner.AutoFit = true;
+			aligner.Add(a);
+			aligner.Add(b);
+			aligner.Add(c);
+
+			Assert.True(aligner.MoveBy(a, 1));
+			Assert.Equal(new[] { 1, 0, 2 }, new[] { aligner.IndexOf(a), aligner.IndexOf(b), aligner.IndexOf(c) });
+
+			// The last item has no following items to take its growth, so it keeps its length.
+			Assert.True(aligner.SetLength(c, 80));
+			Assert.Equal(new[] { 50, 50, 50 }, new[] { a.Length, b.Length, c.Length });
+
+			// Justify over the gaps of an aligner whose last item was removed.
+			aligner.Alignment = EAlignment.Justify;
+			aligner.Remove(a);
+			aligner.Remove(b);
+			aligner.Remove(c);
+			Assert.Equal(0, aligner.Count);
+		}
 	}
 }
