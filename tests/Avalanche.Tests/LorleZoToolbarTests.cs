@@ -50,6 +50,7 @@ namespace Avalanche.Tests
 				ToolbarSlotInfo[] saved = slots.GetSlotInfos();
 				Assert.Single(saved);
 				Assert.Equal("Main", saved[0].Name);
+				Assert.Equal("Main", slots.GetSlotInfo("Main").Name);
 
 				// Without a source the slot falls back to an empty placeholder toolbar.
 				slots.Deactivate(source);
@@ -114,6 +115,35 @@ namespace Avalanche.Tests
 				// Removing the only toolbar of a line drops the line.
 				rebar.Remove(third);
 				Assert.Equal(24, rebar.Height);
+			}
+		}
+
+		[Fact]
+		public void RebarKeepsItsToolbarsWithinItsLinesWhenTheyMoveOrTheRebarNarrows()
+		{
+			using (Rebar rebar = new Rebar())
+			{
+				rebar.Dock = DockStyle.Top;
+				rebar.Width = 300;
+				Toolbar first = CreateToolbar("first", 100);
+				Toolbar second = CreateToolbar("second", 100);
+				Toolbar third = CreateToolbar("third", 100);
+				rebar.Add(first);
+				rebar.Add(second);
+				rebar.Add(third);
+
+				// The only toolbar of the second line moves to a new line: no empty line is left.
+				rebar.SetToolbarLocationInfo(third, new Rebar.ToolbarLocationInfo(2, 0, 111));
+				Assert.Equal(1, rebar.GetToolbarLocationInfo(third).LineNo);
+				Assert.Equal(48, rebar.Height);
+
+				// A narrower rebar pulls the second toolbar back inside its line.
+				rebar.Width = 100;
+				Assert.InRange(second.Length, second.MinimalLength, 100);
+				Assert.InRange(second.Position + second.Length, 0, 100);
+
+				rebar.Clear();
+				Assert.Null(first.Parent);
 			}
 		}
 
