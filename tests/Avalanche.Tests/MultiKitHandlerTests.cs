@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.Utility;
 using DalleZo.Utility.ReflectionCache;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace Avalanche.Tests
 	public class MultiKitHandlerTests
 	{
 		// A data kit as the multi-kit sees it: a prefix, a futures search and a connection state.
-		private class TestKit : Kit, FuturesSearchFacet, IConnectionStatus
+		private class TestKit : Kit, FuturesSearchFacet, SymbolSearchFacet, IConnectionStatus
 		{
 			private readonly string myPrefix;
 			private EConnectionStatus myStatus = EConnectionStatus.Connected;
@@ -36,6 +37,22 @@ namespace Avalanche.Tests
 				return null;
 			}
 
+			// A search answered at once, as from cached results.
+			public LiveSymbolSearch GetSymbolSearchFor(char searchType, string query, bool hideSessions)
+			{
+				return new FinishedSearch();
+			}
+
+			public string[] GetAdditionalSearchDesignators()
+			{
+				return new string[0];
+			}
+
+			public AdditionalSearch GetAdditionalSearch(string designator)
+			{
+				return null;
+			}
+
 			public EConnectionStatus ConnectionStatus
 			{
 				get { return myStatus; }
@@ -58,6 +75,16 @@ namespace Avalanche.Tests
 			}
 
 			public event ConnectionStatusChangedEvent ConnectionStatusChanged;
+		}
+
+		private class FinishedSearch : RefCountedStatusSource, LiveSymbolSearch
+		{
+			public SymbolCategory[] Hits { get { return new SymbolCategory[0]; } }
+			public bool ForForex { get { return false; } }
+			public bool ByExchange { get { return false; } }
+			public bool ByDescription { get { return false; } }
+			public void CancelSearch() { }
+			protected override void dispose() { }
 		}
 
 		/// <summary>
@@ -115,6 +142,16 @@ namespace Avalanche.Tests
 			Assert.Equal(EConnectionStatus.NotConnected, status.ConnectionStatus);
 			es.ConnectionStatus = EConnectionStatus.Error;
 			Assert.Equal(EConnectionStatus.Error, status.ConnectionStatus);
+		}
+
+		[Fact]
+		public void ASearchOfAllKitsWhoseSearchesFinishedAtOnceIsMerged()
+		{
+			ReflectionCache.Instance.GetRCItems(new HandlerScan());
+			object multiKit = MultiKitCreator.Create(new Kit[] { new TestKit("FS"), new TestKit("ES") });
+
+			LiveSymbolSearch search = ((SymbolSearchFacet)multiKit).GetSymbolSearchFor('S', "IBM", false);
+			Assert.Equal(StatusCode.Ok, search.StatusCode);
 		}
 	}
 }
