@@ -156,6 +156,20 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void FootprintKeepsTheChosenAggregationOnceItsRecordIsReady()
+		{
+			DalleZo.Footprint.FootprintWindow form = (DalleZo.Footprint.FootprintWindow)DalleZo.Footprint.FootprintTemplate.Instance.NewForm(myFs.Kit);
+			BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+			typeof(DalleZo.Footprint.FootprintWindow).GetMethod("SetAggregationImpl", flags).Invoke(form,
+				new object[] { DalleZo.Footprint.FootprintWindow.FootprintAggregation.Parse("5 ticks") });
+			typeof(DalleZo.Footprint.FootprintWindow).GetMethod("SetSymbolImpl", flags).Invoke(form, new object[] { new SymbolName("IBM") });
+			StandInFsKit.PumpUntil(() => Field<bool>(form, "myIsRecordInitialized"));
+
+			Assert.Equal(5, Field<DalmeVex.Footprint>(form, "myFootprint").TickInterval);
+			form.Dispose();
+		}
+
+		[Fact]
 		public void FixedPagesOfferTheirServiceAndShowAPage()
 		{
 			FixedPagesDataSource pages = new FixedPagesDataSource(myFs.Kit);
