@@ -71,7 +71,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 						StandardFields.High, StandardFields.Low, StandardFields.Close };
 				}
 				// The series is fetched only to attach the handler, so its reference is given back
-				// at once; the subscription outlives the released reference.
+				// at once; the subscription is removed in dispose.
 				TimeSeries t = myOperand.ChartDataSource.GetTimeSeries();
 				t.FieldsChanged += new FieldsChanged(OnFieldsChanged);
 				t.DecrementRefCount();
@@ -237,6 +237,11 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		protected override void dispose()
 		{
 			base.dispose();
+			if (myOperand.GetField() == StandardFields.DefaultDoubleField) {
+				TimeSeries t = myOperand.ChartDataSource.GetTimeSeries();
+				t.FieldsChanged -= new FieldsChanged(OnFieldsChanged);
+				t.DecrementRefCount();
+			}
 			// Null when GetTimeSeries was never called.
 			if (myTimeSeries != null) {
 				myTimeSeries.DecrementRefCount();
