@@ -134,5 +134,18 @@ namespace Avalanche.Tests
 			Assert.False(condition.ReadCurrentValue());
 			condition.DecrementRefCount();
 		}
+
+		[Fact]
+		public void ConditionOnAFieldOtherThanLastFollowsThatField()
+		{
+			MessageQueuePoster.Init();
+			QuoteKit kit = new QuoteKit();
+			BooleanDataSource condition = RecordExpressionCreator.CreateBooleanDataSource("=IBM.OPEN > 100", kit, true);
+			kit["IBM"].Set(StandardRecordFields.OPEN, 104);
+			Assert.True(condition.ReadCurrentValue());
+			kit["IBM"].Set(StandardRecordFields.OPEN, 99);
+			Assert.False(condition.ReadCurrentValue());
+			condition.DecrementRefCount();
+		}
 	}
 }
