@@ -94,5 +94,25 @@ namespace Avalanche.Tests
 				MacroManager.Instance.Delete(macro);
 			}
 		}
+
+		[Fact]
+		public void AMacroUsedInAnotherKeepsItsOwnPrecedence()
+		{
+			MacroRecord spread = new MacroRecord("SPRD", "=CL - NG", "", "");
+			MacroRecord twice = new MacroRecord("TWICE", "=2 * SPRD", "", "");
+			MacroManager.Instance.Add(spread);
+			MacroManager.Instance.Add(twice);
+			try
+			{
+				SSProxyKitHolder.BaseKit = new BaseKit();
+				ErgonomicName name = ((SymbolInfoFacet)SSProxyKitHolder.Kit).GetErgonomicNameFor(new SymbolName("TWICE"));
+				Assert.Equal("{=2 * (CL - NG)}", name.LongName);
+			}
+			finally
+			{
+				MacroManager.Instance.Delete(twice);
+				MacroManager.Instance.Delete(spread);
+			}
+		}
 	}
 }
