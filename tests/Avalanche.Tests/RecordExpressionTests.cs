@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.BooleanExpressions;
+using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.Expressions;
+using DalleZo.Avalanche.ExtendedFunctionsCommon;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.RecordFunctions;
 using DalleZo.Avalanche.RecordSuite;
@@ -146,6 +148,15 @@ namespace Avalanche.Tests
 			kit["IBM"].Set(StandardRecordFields.OPEN, 99);
 			Assert.False(condition.ReadCurrentValue());
 			condition.DecrementRefCount();
+		}
+
+		[Fact]
+		public void EverySymbolOfAnAverageIsChecked()
+		{
+			SymbolValidityChecker checker = new TestSymbolWithAnalyticsValidityChecker();
+			Assert.Equal(new string[] { "IBM", "MSFT" }, EFCommon.ParseRawString("ibm, msft", new InputPosition(1, 1), checker, EFCommon.EERFParamTypes.EERFPTSYMList));
+			ExpressionException e = Assert.Throws<ExpressionException>(() => EFCommon.ParseRawString("1X, IBM", new InputPosition(1, 1), checker, EFCommon.EERFParamTypes.EERFPTSYMList));
+			Assert.Contains("#1", e.Message);
 		}
 	}
 }
