@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
+using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.ExtDataKitSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
@@ -98,6 +99,29 @@ namespace Avalanche.Tests
 			{
 				window.Dispose();
 			}
+		}
+
+		[Fact]
+		public void AnExpressionRegroupsItsMinutesIntoTheChartsBars()
+		{
+			// As for an expression of several symbols on a 5-minute chart: the expression is read
+			// in minutes and regrouped into 5-minute bars.
+			ExpressionTimeSeriesPropertiesProxy properties = new ExpressionTimeSeriesPropertiesProxy(new SimpleTimeSeriesProperties(Aggregation.Intraday5min));
+			properties.SpecialIntradayHandling = true;
+			SymbolChartDataSource ibm = new SymbolChartDataSource(new SymbolName("IBM"), properties, myKit.Kit);
+			TimeSeries minutes = ibm.GetTimeSeries();
+			StandInFsKit.PumpUntil(() => minutes.StatusCode == StatusCode.Ok && !minutes.GetSmallerOrEqualIterator(minutes.LastTime).IsAtHead());
+			ExpressionAggregationTimeSeries bars = new ExpressionAggregationTimeSeries(minutes, properties);
+
+			TimeSeriesIterator it = bars.GetSmallerOrEqualIterator(new DateTime(2026, 12, 11, 20, 32, 0));
+			Assert.False(it.IsAtHead());
+			Assert.Equal(new DateTime(2026, 12, 11, 20, 30, 0), it.Time);
+			// The bar of 20:30 to 20:35 holds the minutes 20:30 to 20:34.
+			Assert.Equal(new double[] { 211.13, 211.13, 210.41, 210.56 }, new double[] { it.ReadDoubleField(StandardFields.Open),
+				it.ReadDoubleField(StandardFields.High), it.ReadDoubleField(StandardFields.Low), it.ReadDoubleField(StandardFields.Close) });
+			bars.DecrementRefCount();
+			minutes.DecrementRefCount();
+			ibm.DecrementRefCount();
 		}
 
 		[Fact]
