@@ -340,9 +340,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// <returns>set of items</returns>
         private void ParseForexDetailsSearchXmlResult(XmlDocument doc, ArrayList hits)
         {
-            // Only the first child is checked; a reply that begins with an XML declaration or a
-            // comment yields no hits.
-            XmlNode root = doc.FirstChild;
+            // Only the root element is checked; it must be named "items".
+            XmlNode root = doc.DocumentElement;
 
             if (root.Name.Equals("items"))
             {
