@@ -404,9 +404,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// <returns>set of items</returns>
         private void ParseCategorySearchXmlResult(XmlDocument doc, ArrayList hits)
         {
-            // Only the first child is checked; a leading XML declaration or comment yields no
-            // hits.
-            XmlNode root = doc.FirstChild;
+            // Only the root element is checked; it must be named "items".
+            XmlNode root = doc.DocumentElement;
             if (root.Name.Equals("items"))
             {
                 foreach (XmlNode dataNode in root.ChildNodes)
