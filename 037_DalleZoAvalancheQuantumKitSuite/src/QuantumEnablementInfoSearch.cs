@@ -417,7 +417,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
     
     void ParseUserRightsXmlResult(XmlDocument doc, ArrayList hits)
     {
-      XmlNode node = doc.FirstChild;
+      XmlNode node = doc.DocumentElement;
       if (node.Name.Equals("items"))
         foreach(XmlNode child in node.ChildNodes)
         {
