@@ -250,7 +250,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 		void ParseOptionchainSearchXmlResult(System.Xml.XmlDocument doc, ArrayList hits)
 		{
-			System.Xml.XmlNode optionchainsearch_node = doc.FirstChild;
+			System.Xml.XmlNode optionchainsearch_node = doc.DocumentElement;
 
 			if (optionchainsearch_node.Name.Equals("option-chain"))
 			{
