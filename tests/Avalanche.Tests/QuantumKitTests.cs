@@ -211,5 +211,23 @@ namespace Avalanche.Tests
 				}
 			}
 		}
+
+		// A merged history chunk drops the stored bars it overlaps from the front, one at a time
+		// (RemoveBarsRange(0, 1)) until none is left in the overlap, so the last one goes too.
+		[Fact]
+		public void TheLastStoredTickBateOrBarIsRemoved()
+		{
+			TickCollection ticks = new TickCollection(4);
+			ticks.InsertTicksFront(new Tick[1]);
+			ticks.RemoveTicksRange(0, 1);
+			BateCollection bates = new BateCollection(4);
+			bates.InsertBatesFront(new BATE[1]);
+			bates.RemoveBatesRange(0, 1);
+			OHLCVOiCollection bars = new OHLCVOiCollection(4);
+			bars.InsertOHLCVOisFront(new OHLCVOi[1]);
+			bars.RemoveOHLCVOisRange(0, 1);
+
+			Assert.Equal(new[] { 0, 0, 0 }, new[] { ticks.Length, bates.Length, bars.Length });
+		}
 	}
 }
