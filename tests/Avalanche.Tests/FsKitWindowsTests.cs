@@ -1,9 +1,14 @@
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.BlackScholes;
 using DalleZo.Avalanche.FlashQuotes;
+using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.News;
 using DalleZo.Avalanche.OptionBoard;
@@ -13,6 +18,7 @@ using DalleZo.Avalanche.SymbolChoice;
 using DalleZo.Avalanche.TimeAndSales;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.FixedPages;
+using StandInServers;
 using Xunit;
 using Assert = Xunit.Assert;
 using Record = DalleZo.Avalanche.RecordSuite.Record;
@@ -57,6 +63,38 @@ namespace Avalanche.Tests
 				LiveSymbolList contracts = futures.GetSymbols(true);
 				Settle(contracts);
 				Assert.Equal(new[] { "CLH27", "CLM27" }, contracts.Hits.Select(h => h.Symbol));
+			}
+		}
+
+		// A symbol search service that finds nothing may answer an empty array, and its XML may
+		// begin with a declaration; the search finishes either way.
+		[Fact]
+		public void ASymbolSearchFinishesOnAnEmptyReplyAndReadsAReplyWithAnXmlDeclaration()
+		{
+			Dictionary<string, Func<object[], object>> methods = new Dictionary<string, Func<object[], object>>();
+			methods["query_category_items_by_symbolsearchtext"] = p => (string)p[3] == "fs NONE" ? new string[0] : new string[] {
+				"<?xml version=\"1.0\"?><items><item quid=\"KO:equity\" desc=\"Coca-Cola\" symbol=\"KO\" exchange=\"NYSE\" type=\"equity\" source=\"NYSE\" match=\"1\"/></items>" };
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			ServiceParameters saved = myFs.Kit.SymbolSearchParameters;
+			using (new XmlRpcServer("127.0.0.1", new[] { port }, methods))
+			{
+				myFs.Kit.SymbolSearchParameters = new ServiceParameters("127.0.0.1", port, "demo", "demo");
+				try
+				{
+					LiveSymbolSearch none = myFs.Kit.GetSymbolSearchFor('I', "NONE", false);
+					LiveSymbolSearch ko = myFs.Kit.GetSymbolSearchFor('I', "KO", false);
+					Settle(none);
+					Settle(ko);
+					Assert.Empty(none.Hits);
+					Assert.Equal(new[] { "KO" }, ko.Hits.Select(c => c.Symbol));
+				}
+				finally
+				{
+					myFs.Kit.SymbolSearchParameters = saved;
+				}
 			}
 		}
 
