@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using DalleZo.Utility.Serialization;
 using Xunit;
@@ -57,6 +58,53 @@ namespace Avalanche.Tests
 			Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), color.ToArgb());
 			Assert.True(visible);
 			Assert.Null(nothing);
+		}
+
+		[Serializable]
+		private class Order
+		{
+			public string Symbol;
+			public Book Book;
+		}
+
+		[Serializable]
+		[SerializeAsIList]
+		private class Orders : CollectionBase
+		{
+			public void Add(Order order) { List.Add(order); }
+		}
+
+		[Serializable]
+		private class Book
+		{
+			public Orders Orders = new Orders();
+			[SerializeAsIList] public ArrayList Notes;
+			public NamedValues Settings = new NamedValues("settings");
+		}
+
+		[Fact]
+		public void CollectionFieldsComeBackWithTheirItemsBackReferencesAndNulls()
+		{
+			Book book = new Book();
+			book.Orders.Add(new Order { Symbol = "IBM", Book = book });
+			book.Settings.Add("Depth", 10);
+
+			HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+			writer.BeginWrite();
+			writer.Serialize(book, "Book");
+			writer.EndWrite();
+
+			HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+			reader.BeginRead(writer.ContentAsXml);
+			Book back = (Book)reader.Deserialize();
+			reader.EndRead();
+
+			// A list whose only Add takes its item type, and an item that refers to its owner.
+			Order order = Assert.IsType<Order>(Assert.Single(back.Orders));
+			Assert.Equal("IBM", order.Symbol);
+			Assert.Same(back, order.Book);
+			Assert.Null(back.Notes);
+			Assert.Equal(10, back.Settings["Depth"]);
 		}
 	}
 }
