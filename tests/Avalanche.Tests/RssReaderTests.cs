@@ -1,4 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.RssReader;
 using DalleZo.Utility;
@@ -36,6 +40,58 @@ namespace Avalanche.Tests
 			Assert.Equal(new DateTime(2002, 9, 7, 0, 0, 1), DateTimeExt.Parse("2002-09-07T00:00:01Z").ToUniversalTime());
 			Assert.Equal(new DateTime(2002, 9, 7, 5, 0, 1), DateTimeExt.Parse("Sat, 07 Sep 2002 00:00:01 EST").ToUniversalTime());
 			Assert.Throws<FormatException>(() => DateTimeExt.Parse("soon"));
+		}
+
+		[Fact]
+		public void AFeedHandlerThatThrowsLeavesTheDownloaderFreeToRefreshAndClose()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/feed";
+			probe.Stop();
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add(url + "/");
+			listener.Start();
+			Thread server = new Thread(delegate()
+			{
+				byte[] body = Encoding.UTF8.GetBytes(FEED);
+				while (listener.IsListening)
+				{
+					HttpListenerContext ctx;
+					try { ctx = listener.GetContext(); } catch (Exception) { return; }
+					ctx.Response.ContentLength64 = body.Length;
+					if (ctx.Request.HttpMethod != "HEAD")
+						ctx.Response.OutputStream.Write(body, 0, body.Length);
+					ctx.Response.Close();
+				}
+			});
+			server.IsBackground = true;
+			server.Start();
+			try
+			{
+				HttpDownloader downloader = new HttpDownloader(url + "/", null);
+				int calls = 0;
+				// The first listener to hear of the download fails, as a closed window would.
+				downloader.StatusChangedEvent += delegate
+				{
+					if (Interlocked.Increment(ref calls) == 1)
+						throw new ObjectDisposedException("RssForm");
+				};
+				for (int i = 0; i < 200 && calls < 2; i++)
+				{
+					downloader.Refresh();
+					Thread.Sleep(50);
+				}
+				Assert.Equal(2, calls);
+				Thread closing = new Thread(downloader.Dispose);
+				closing.IsBackground = true;
+				closing.Start();
+				Assert.True(closing.Join(10000), "Dispose did not return");
+			}
+			finally
+			{
+				listener.Close();
+			}
 		}
 	}
 }
