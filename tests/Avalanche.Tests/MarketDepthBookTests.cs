@@ -5,6 +5,7 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.MarketDepth;
 using DalleZo.Avalanche.Utility;
+using DalleZo.Windows.Forms.Utility;
 using StandInServers;
 using Xunit;
 
@@ -154,6 +155,27 @@ namespace Avalanche.Tests
 			Assert.Equal(level(spx.Bid, spx.BidSize), Describe(rows[0]));
 			Assert.Equal(level(spx.Ask, spx.AskSize), Describe(rows[1]));
 			form.Dispose();
+		}
+
+		[Fact]
+		public void AThrottleTimerStillTicksAfterAnotherTimersHandlerThrew()
+		{
+			// Only this thread's ticks count: the shared ticker may also run on a thread that pumps.
+			System.Threading.Thread me = System.Threading.Thread.CurrentThread;
+			int ticks = 0;
+			CommonTimer failing = new CommonTimer(1, delegate { if (System.Threading.Thread.CurrentThread == me) throw new InvalidOperationException(); });
+			CommonTimer throttle = new CommonTimer(1, delegate { if (System.Threading.Thread.CurrentThread == me) ticks++; });
+			failing.Start();
+			throttle.Start();
+			MethodInfo tick = typeof(CommonTimerTicker).GetMethod("Timer_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+			System.Threading.Thread.Sleep(5);
+			Assert.Throws<TargetInvocationException>(() => tick.Invoke(CommonTimerTicker.Instance, new object[] { null, EventArgs.Empty }));
+			failing.Stop();
+			ticks = 0;
+			System.Threading.Thread.Sleep(5);
+			tick.Invoke(CommonTimerTicker.Instance, new object[] { null, EventArgs.Empty });
+			throttle.Stop();
+			Assert.Equal(1, ticks);
 		}
 	}
 }
