@@ -24,7 +24,14 @@ namespace DalleZo.Utility
 			{
 				myRequest = WebRequest.Create(myUrl);
 				myRequest.Method = "HEAD";
-				myAsr = myRequest.BeginGetResponse(new AsyncCallback(CheckerCallback), this);
+				lock (myAsrLock)
+				{
+					IAsyncResult asr = myRequest.BeginGetResponse(new AsyncCallback(CheckerCallback), this);
+					if (!asr.CompletedSynchronously)
+					{
+						myAsr = asr;
+					}
+				}
 
 				return true;
 			}
@@ -110,7 +117,10 @@ namespace DalleZo.Utility
 				myResponse = null;
 			}
 
-			myAsr = null;
+			lock (myAsrLock)
+			{
+				myAsr = null;
+			}
 
 			// Handlers run through MessageQueuePoster, not on the callback thread.
 			MessageQueuePoster.Post(new VoidFunction(OnCheckerEvent));
@@ -118,6 +128,7 @@ namespace DalleZo.Utility
 
 		private string myUrl;
 		private IAsyncResult myAsr;
+		private readonly object myAsrLock = new object();
 		private WebRequest myRequest;
 		private WebResponse myResponse;
 		private string myErrorMessage;
