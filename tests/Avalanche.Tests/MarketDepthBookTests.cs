@@ -158,6 +158,29 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ANewTabKeepsTheColumnsHiddenInTheSettingsMadeTheDefault()
+		{
+			MarketDepthProperties defaults = MarketDepthTemplate.DefaultProperties;
+			MarketDepthForm form = (MarketDepthForm)MarketDepthTemplate.Instance.NewForm(myFs.Kit);
+			try
+			{
+				// The user hides the Time column, takes these settings for new tabs and opens one.
+				PageData first = form.ActivePage;
+				new HideColumnAction(form, 3).PerformUserAction();
+				new MarketDepthTemplate.ChangeDefaultPropertiesForNewTabs(first.Properties).PerformUserAction();
+				new CreateNewTabPageAction(form).PerformUserAction();
+				Assert.NotSame(first, form.ActivePage);
+				Assert.False(form.ActivePage.DisplayControl.L2BidHeader.IsColumnVisible(3));
+				Assert.True(form.ActivePage.DisplayControl.L2BidHeader.IsColumnVisible(2));
+			}
+			finally
+			{
+				MarketDepthTemplate.DefaultProperties = defaults;
+				form.Dispose();
+			}
+		}
+
+		[Fact]
 		public void AThrottleTimerStillTicksAfterAnotherTimersHandlerThrew()
 		{
 			// Only this thread's ticks count: the shared ticker may also run on a thread that pumps.
