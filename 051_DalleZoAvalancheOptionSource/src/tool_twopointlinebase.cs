@@ -668,7 +668,7 @@ namespace DalleZo.Avalanche.OptionSource
 					// Outside the drawn span the value stays "n/a".
 					if (cursorModelX >= left.X && cursorModelX <= right.X)
 					{
-						double yvalue = myChartContext.Measures.YToValue(left.Y + (right.Y - left.Y) / (right.X - left.X) * (cursorModelX - left.X));
+						double yvalue = myChartContext.Measures.YToValue(myChartContext.YAxis.ClientSize.Height - (left.Y + (right.Y - left.Y) / (right.X - left.X) * (cursorModelX - left.X)));
 						value = myChartContext.YAxis.AxisSettings.ValueFormatter.Format(yvalue);
 					}
 				}
