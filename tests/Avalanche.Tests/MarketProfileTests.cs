@@ -115,8 +115,9 @@ namespace Avalanche.Tests
 			Assert.True(MarketProfileTemplate.DefaultMarketProfileData.TextFont.GetHeight() > 0);
 			MarketProfileTemplate.Instance.ResetTemplateData();
 
-			// Settings saved before the colours (no version) keep the default colours, and volume
-			// is never shown on load; settings of version 3 still carry their additional settings.
+			// Settings saved before the colours (no version) keep the default colours; settings
+			// saved now load as saved, volume included; those of version 3 still carry their
+			// additional settings.
 			SerializationInfo old = new SerializationInfo(typeof(MarketProfileData), new FormatterConverter());
 			old.AddValue("FontName", "Arial");
 			old.AddValue("FontSize", 9f);
@@ -140,8 +141,7 @@ namespace Avalanche.Tests
 			SerializationInfo saved = new SerializationInfo(typeof(MarketProfileData), new FormatterConverter());
 			current.GetObjectData(saved, new StreamingContext());
 			MarketProfileData loaded = new MarketProfileData(saved, new StreamingContext());
-			Assert.False(loaded.DisplayVolume);
-			loaded.DisplayVolume = true;
+			Assert.True(loaded.DisplayVolume);
 			Assert.True(loaded.IsEqual(current));
 			SerializationInfo v3 = new SerializationInfo(typeof(MarketProfileData), new FormatterConverter());
 			foreach (SerializationEntry entry in saved)
