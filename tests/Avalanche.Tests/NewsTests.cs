@@ -244,8 +244,13 @@ namespace Avalanche.Tests
 						host.Controls.AddRange(toolbarItems.CreateToolbarItem(name).Select(item => item.Control).ToArray());
 					toolbarItems.Activate(window);
 					host.Controls.OfType<ToolbarTextComboBox>().Single().SelectedItem = "PGB";
-					host.Controls.OfType<ToolbarTextBox>().Single().Text = "12";
+					ToolbarTextBox story = host.Controls.OfType<ToolbarTextBox>().Single();
 					ToolbarPushButton go = host.Controls.OfType<ToolbarPushButton>().Single();
+					// The story box's placeholder is no story number, so Go stays off while it shows.
+					story.Text = "12";
+					story.Text = NewsToolbarEx.STORY_NUMBER_INITIAL_STRING;
+					Assert.False(go.Enabled);
+					story.Text = "12";
 					Assert.True(go.Enabled);
 					go.FireClick();
 				}
