@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.OptionSource;
@@ -131,6 +132,24 @@ namespace Avalanche.Tests
 				OSPoint atMarket = lines[0].Points.OrderBy(p => Math.Abs(p.X.AsPrice.AsDouble - Last("CLM27"))).First();
 				Assert.Equal(0, atMarket.Y.Profit, 1);
 				Assert.All(lines.Last().Points, p => Assert.Equal(Math.Max(p.X.AsPrice.AsDouble - 65, 0) - Last("CLM27C65"), p.Y.Profit, 6));
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
+		public void KeysTypedBeforeASearchGoToTheSymbolEntryAsTheirCharacters()
+		{
+			OSForm form = (OSForm)OSFormTemplate.Instance.NewForm(myFs.Kit);
+			try
+			{
+				string typed = "";
+				form.OSControls[0].OnAlNumPressed += key => typed += key;
+				foreach (Keys key in new[] { Keys.C, Keys.L, Keys.NumPad1, Keys.D2, Keys.OemPeriod, Keys.F5, Keys.Left })
+					form.OSControls[0].PreviewKey(new KeyEventArgs(key));
+				Assert.Equal("CL12.", typed);
 			}
 			finally
 			{
