@@ -50,8 +50,9 @@ namespace DalleZo.Avalanche.FlashQuotes
 		}
 		public InstrumentSet Download(string dialogCaption, Control dlgParentControl)
 		{
-			// Not-downloaded and OK instruments both count as done, so this is true whenever no
-			// instrument is in error. For example, 3 not downloaded, 0 errors and 5 OK gives 8 of
+			// CountStatuses gives the OK, busy and error counts in that order, so notDownloaded and
+			// statusOk below hold the OK and error counts: OK and failed instruments count as done,
+			// and this is true once none is busy. For example, 0 busy, 3 errors and 5 OK gives 8 of
 			// 8, and no dialog is shown.
 			if (IsDownloaded())
 			{
@@ -222,7 +223,8 @@ namespace DalleZo.Avalanche.FlashQuotes
 				int statusOk;
 				instrumentSet.CountStatuses(out notDownloaded, out statusOk, out errorCount);
 
-				// In this branch Ignore returns the set as it is.
+				// notDownloaded holds the OK count here too: with no instrument OK, none could be
+				// downloaded. In this branch Ignore returns the set as it is.
 				if (notDownloaded == 0)
 				{
 					string msg = "Instruments (" + 
