@@ -215,8 +215,9 @@ namespace DalleZo.Avalanche.Charts
 
 						CommonSymbolNameSegmenter.ProcessSymbolName(item.Symbol, out prefix, out lend, out year, out month, out root, out exch, out beginAt, out endAt);
 
-						// Only contracts whose month code appears in the decoded month set are
-						// kept. Those with no month code are always skipped.
+						// The outs follow ProcessSymbolName's order (root, bare root, call or put, strike,
+						// month, year), so "root" receives the month code. Only contracts whose month code
+						// appears in the decoded month set are kept. Those with no month code are always skipped.
 						if (root == null || root.Trim() == "" || decodedMonths.IndexOf(root) < 0)
 						{
 							continue;
