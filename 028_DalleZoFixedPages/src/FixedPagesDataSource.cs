@@ -12,8 +12,9 @@ namespace DalleZo.FixedPages
 	/// <summary>
 	/// Fetches fixed pages from the news kit. A fixed page is the collection of stories of one
 	/// service and page number (story number); its stories are the page's sub-pages, browsed with
-	/// next and previous. Pages visited are kept for back and forward, and the page numbers typed
-	/// for each service are kept as that service's history.
+	/// next and previous. Pages visited are kept for back and forward, each with a reference to its
+	/// collection so that its stories are there at once, and the page numbers typed for each service
+	/// are kept as that service's history.
 	/// </summary>
 	public class FixedPagesDataSource : IDisposable
 	{
@@ -57,6 +58,7 @@ namespace DalleZo.FixedPages
 			if (myServerInfo != null)
 				myServerInfo.newsInfoReceivedEvent -= new NewsInfoReceivedDelegate(OnNewsInfoReceived);
 			releaseCollection();
+			releaseVisited(0);
 		}
 
 		/// <summary>
@@ -158,21 +160,26 @@ namespace DalleZo.FixedPages
 		/// </summary>
 		public void SetServiceAndPageID(string serviceName, uint pageID)
 		{
-			if (myVisitedIndex < myVisited.Count - 1)
-				myVisited.RemoveRange(myVisitedIndex + 1, myVisited.Count - myVisitedIndex - 1);
-			myVisited.Add(new object[] { serviceName.Trim().ToUpper(), pageID });
+			releaseVisited(myVisitedIndex + 1);
+			object[] page = new object[] { serviceName.Trim().ToUpper(), pageID, null };
+			myVisited.Add(page);
 			myVisitedIndex = myVisited.Count - 1;
 			GetStringHistoryFor(serviceName).SetMRUItem(pageID.ToString());
 			load(serviceName, pageID);
+			myCollection.IncrementRefCount();
+			page[2] = myCollection;
 		}
 
+		/// <summary>
+		/// Moves to the page visited before; true when that page's story is shown at once.
+		/// </summary>
 		public bool GoBack()
 		{
 			if (!HasPageBack)
 				return false;
 			myVisitedIndex--;
 			loadVisited();
-			return true;
+			return myCurrentStory != null;
 		}
 
 		public bool GoForward()
@@ -181,7 +188,7 @@ namespace DalleZo.FixedPages
 				return false;
 			myVisitedIndex++;
 			loadVisited();
-			return true;
+			return myCurrentStory != null;
 		}
 
 		public bool GoToNextPage()
@@ -223,6 +230,8 @@ namespace DalleZo.FixedPages
 				showFirstStory();
 			else
 				fireMessage("Requesting page " + myServiceName + " " + myPageID + "...");
+			// A page visited before keeps its collection, whose status is already known.
+			OnCollectionStatusChanged(myCollection);
 		}
 
 		private void releaseCollection()
@@ -233,6 +242,13 @@ namespace DalleZo.FixedPages
 			myCollection.StatusChangedEvent -= new StatusChanged(OnCollectionStatusChanged);
 			myCollection.DecrementRefCount();
 			myCollection = null;
+		}
+
+		private void releaseVisited(int from)
+		{
+			for (int i = from; i < myVisited.Count; i++)
+				((NewsCollection)((object[])myVisited[i])[2]).DecrementRefCount();
+			myVisited.RemoveRange(from, myVisited.Count - from);
 		}
 
 		private bool showStoryAt(int position)
