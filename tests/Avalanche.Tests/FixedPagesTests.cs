@@ -1,13 +1,58 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using DalleZo.FixedPages;
+using DalleZo.Utility.Undo;
+using LorleZo;
 using Xunit;
 using Assert = Xunit.Assert;
 
 namespace Avalanche.Tests
 {
+	[Collection("Stand-in FS kit")]
 	public class FixedPagesTests
 	{
+		private readonly StandInFsKit myFs;
+
+		public FixedPagesTests(StandInFsKit fs)
+		{
+			myFs = fs;
+		}
+
+		private static ToolbarTextComboBoxProxy Combo(FixedPagesForm form, string name)
+		{
+			return (ToolbarTextComboBoxProxy)typeof(FixedPagesForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+		}
+
+		// Back and Forward show the visited page, its caption and its number at once.
+		[Fact]
+		public void BackAndForwardAfterTwoPagesShowTheVisitedPage()
+		{
+			FixedPagesForm form = (FixedPagesForm)FixedPagesTemplate.Instance.NewForm(myFs.Kit);
+			UndoBuffer.Get.AddTopObject(form);
+			ToolbarTextComboBoxProxy service = Combo(form, "myServiceCombo"), page = Combo(form, "myPageNumberCombo");
+			StandInFsKit.PumpUntil(() => service.Items.Count > 1);
+			service.Text = "WSN Fixed Pages";
+			foreach (string number in new[] { "100", "101" })
+			{
+				page.Text = number;
+				Dialogs.Click(form, "OnGoButtonClick");
+				StandInFsKit.PumpUntil(() => form.Caption.StartsWith("Fixed Pages WSN " + number + " "));
+			}
+			Label header = Dialogs.Descendants(form).OfType<Label>().Single();
+
+			Dialogs.Click(form, "OnBackButtonClick");
+			Assert.StartsWith("Fixed Pages WSN 100 ", form.Caption);
+			Assert.StartsWith("Page index", header.Text);
+			Assert.Equal("100", page.Text);
+			Dialogs.Click(form, "OnForwardButtonClick");
+			Assert.StartsWith("Fixed Pages WSN 101 ", form.Caption);
+			Assert.StartsWith("Energy closing prices", header.Text);
+			form.Dispose();
+		}
+
 		[Fact]
 		public void EncodedPagesRoundTripAndDecodeBeforeConversion()
 		{
