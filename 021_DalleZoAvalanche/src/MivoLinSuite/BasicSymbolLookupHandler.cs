@@ -219,16 +219,7 @@ namespace DalleZo.Avalanche.MivoLinSuite
                 // The facets are known but the filter tree is not built yet. This handler either
                 // starts the initial query or joins one already in flight, and its own query runs
                 // from ourInitialQuery_LookupComplete.
-                if (ourInitialQuery == null)
-                {
-                    ourInitialQuery = new SymbolLookupQuery("", "", 0, 0, true);
-                    ourInitialQuery.LookupComplete += ourInitialQuery_LookupComplete;
-                    ourInitialQuery.Submit();
-                }
-                else
-                {
-                    ourInitialQuery.LookupComplete += ourInitialQuery_LookupComplete;
-                }
+                StartOrJoinInitialQuery();
                 return;
             }
             else if (myInputQuery == "" && myInputFilter == "" && myRows == 0)
@@ -264,6 +255,15 @@ namespace DalleZo.Avalanche.MivoLinSuite
             // started. A later handler fetches the facets again.
             if (SymbolLookupQuery.Facets == null) { ourInitialFacetsQuery = null; return; }
 
+            StartOrJoinInitialQuery();
+        }
+
+        /// <summary>
+        /// Starts the initial query, or joins the one already in flight. This handler's own query
+        /// runs from ourInitialQuery_LookupComplete.
+        /// </summary>
+        void StartOrJoinInitialQuery()
+        {
             if (ourInitialQuery == null)
             {
                 ourInitialQuery = new SymbolLookupQuery("", "", 0, 0, true);
