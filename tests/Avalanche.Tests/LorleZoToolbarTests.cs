@@ -18,6 +18,17 @@ namespace Avalanche.Tests
 			return toolbar;
 		}
 
+		/// <summary>A 300-pixel top rebar holding three toolbars of one 100-pixel item each.</summary>
+		private static Toolbar[] AddThreeToolbars(Rebar rebar)
+		{
+			rebar.Dock = DockStyle.Top;
+			rebar.Width = 300;
+			Toolbar[] toolbars = { CreateToolbar("first", 100), CreateToolbar("second", 100), CreateToolbar("third", 100) };
+			foreach (Toolbar toolbar in toolbars)
+				rebar.Add(toolbar);
+			return toolbars;
+		}
+
 		private class SingleToolbarSource : IToolbarSource
 		{
 			public readonly Toolbar Toolbar = CreateToolbar("source toolbar", 60);
@@ -74,14 +85,8 @@ namespace Avalanche.Tests
 			using (Rebar rebar = new Rebar())
 			using (Rebar restored = new Rebar())
 			{
-				rebar.Dock = DockStyle.Top;
-				rebar.Width = 300;
-				Toolbar first = CreateToolbar("first", 100);
-				Toolbar second = CreateToolbar("second", 100);
-				Toolbar third = CreateToolbar("third", 100);
-				rebar.Add(first);
-				rebar.Add(second);
-				rebar.Add(third);
+				Toolbar[] toolbars = AddThreeToolbars(rebar);
+				Toolbar first = toolbars[0], second = toolbars[1], third = toolbars[2];
 
 				// Header 8 + item 100 + item spacing 1 + end 2.
 				Assert.Equal(111, first.OptimalLength);
@@ -123,14 +128,8 @@ namespace Avalanche.Tests
 		{
 			using (Rebar rebar = new Rebar())
 			{
-				rebar.Dock = DockStyle.Top;
-				rebar.Width = 300;
-				Toolbar first = CreateToolbar("first", 100);
-				Toolbar second = CreateToolbar("second", 100);
-				Toolbar third = CreateToolbar("third", 100);
-				rebar.Add(first);
-				rebar.Add(second);
-				rebar.Add(third);
+				Toolbar[] toolbars = AddThreeToolbars(rebar);
+				Toolbar first = toolbars[0], second = toolbars[1], third = toolbars[2];
 
 				// The only toolbar of the second line moves to a new line: no empty line is left.
 				rebar.SetToolbarLocationInfo(third, new Rebar.ToolbarLocationInfo(2, 0, 111));
