@@ -343,10 +343,14 @@ namespace DalleZo.Footprint {
     private void SetAggregationImpl (FootprintAggregation ag) {
       // Changing the type also resets the control, so bars built under the old grouping are
       // cleared.
-      myFootprint.SetFootprintType(ag.Tp == FootprintAggregationType.Tick ? DalmeVex.Footprint.enumFootprintType.enumFootprintType_Ticks : DalmeVex.Footprint.enumFootprintType.enumFootprintType_Intraday, ag.Count);
+      SetFootprintType(ag);
       myFootprintCtrl.Reset();
       myAggregation = ag;
       myAggregationCombo.Text = ag.ToString();
+    }
+
+    private void SetFootprintType (FootprintAggregation ag) {
+      myFootprint.SetFootprintType(ag.Tp == FootprintAggregationType.Tick ? DalmeVex.Footprint.enumFootprintType.enumFootprintType_Ticks : DalmeVex.Footprint.enumFootprintType.enumFootprintType_Intraday, ag.Count);
     }
 
     
@@ -397,10 +401,6 @@ namespace DalleZo.Footprint {
     }
 
     private void OnSymbolEntryEnterPressed(Object sender, EventArgs e) {      
-      if (mySubscribedToACEvents) {
-        SymbolsAutoComplete.Instance.AutoCompleteSearchDone -=new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
-        mySubscribedToACEvents = false;
-      }
       mySymbolEntryTextBox.SetMRUItem(mySymbolEntryTextBox.Text);
       SetSymbol(new SymbolName (mySymbolEntryTextBox.Text));
     }              
@@ -495,7 +495,7 @@ namespace DalleZo.Footprint {
       // of 1 with 4 ticks per point gives 0.25.
       myFootprint.PriceIncrement = (float)fd.MinimumMove / (float)fd.TicksPerPoint;
       // The footprint type follows the chosen aggregation, so it matches the combo.
-      myFootprint.SetFootprintType(myAggregation.Tp == FootprintAggregationType.Tick ? DalmeVex.Footprint.enumFootprintType.enumFootprintType_Ticks : DalmeVex.Footprint.enumFootprintType.enumFootprintType_Intraday, myAggregation.Count);
+      SetFootprintType(myAggregation);
     }
     
     private void OnRecordChanged(Record record, RecordField[] changedFields) {
