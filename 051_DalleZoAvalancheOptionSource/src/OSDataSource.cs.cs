@@ -2445,9 +2445,11 @@ namespace DalleZo.Avalanche.OptionSource
 						for(int i = 0; i < myGrid.Columns.Count; i++)
 						{
 							GridColumnHeader		grch			= myGrid.Columns[i];
+							// Empty columns have no SOSColumn and keep their text.
+							if(grch.ExtId == null)
+								continue;
 							SOSColumn				oscol			= (SOSColumn) grch.ExtId;
-							// Assumes every column has an SOSColumn with a field. An empty column
-							// throws here.
+							// Every other column is assumed to have an SOSColumn with a field.
 							grch.Text						= myAbbreviatedColumnHeaders ? oscol.fld.AbbreviatedCaption : oscol.fld.Caption;
 						}
 						myGrid.ResumeGridStructure();
@@ -2827,10 +2829,20 @@ namespace DalleZo.Avalanche.OptionSource
 
 		//	Export
 
+		private static string quoteField(string value, string delimiter)
+			{
+				if(value == null)
+					return "";
+
+				if(value.Contains(delimiter) || value.Contains("\"") || value.Contains("\r") || value.Contains("\n"))
+					return "\"" + value.Replace("\"", "\"\"") + "\"";
+
+				return value;
+			}
+
 		public string	ExportAsText(string delimiter)
 			{
-				// Values are written unquoted, so a value that contains the delimiter shifts the
-				// columns.
+				// A value that contains the delimiter, a quote or a line break is written quoted.
 				StringBuilder	contentBuilder		= new StringBuilder();
 
 				//	column headers
@@ -2842,7 +2854,7 @@ namespace DalleZo.Avalanche.OptionSource
 					if(ci > 0)
 						contentBuilder.Append(delimiter);
 
-					contentBuilder.Append(header);
+					contentBuilder.Append(quoteField(header, delimiter));
 				}
 
 				//	content
@@ -2864,7 +2876,7 @@ namespace DalleZo.Avalanche.OptionSource
 							contentBuilder.Append(delimiter);
 
 						CellPosition cell			= new CellPosition(rowi, coli);
-						string cellContent			= ReadCellAsString(cell);
+						string cellContent			= quoteField(ReadCellAsString(cell), delimiter);
 
 						contentBuilder.Append(cellContent);
 					}
@@ -3933,9 +3945,9 @@ namespace DalleZo.Avalanche.OptionSource
 
 				int[] sortedSelRowIndices	= myGrid.GetSelectedRows(false).SortedArray;
 
-				// Indexes the first entry, so the context menu expects at least one selected row.
-				bool coversFirstRow			= sortedSelRowIndices[0] == 0;
-				bool coversLastRow			= sortedSelRowIndices[sortedSelRowIndices.Length - 1] == myGrid.Rows.Count - 1;
+				// With no selected row, neither the first nor the last row counts as covered.
+				bool coversFirstRow			= sortedSelRowIndices.Length > 0 && sortedSelRowIndices[0] == 0;
+				bool coversLastRow			= sortedSelRowIndices.Length > 0 && sortedSelRowIndices[sortedSelRowIndices.Length - 1] == myGrid.Rows.Count - 1;
 
 				bool hasUdDteRows			= getSelectedRecordsWithUserDefinedDte().Length > 0;
 				bool hasUdStrikeRows		= getSelectedRecordsWithUserDefinedStrike().Length > 0;
@@ -4814,7 +4826,6 @@ namespace DalleZo.Avalanche.OptionSource
 				if(UserValuationDate != controlParams.UserValuationDate)
 				{
 					UserValuationDate			= controlParams.UserValuationDate;
-					return;
 				}
 
 				// A new query rebuilds the set, which already includes the other options, so
