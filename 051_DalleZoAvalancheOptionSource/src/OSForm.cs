@@ -392,9 +392,9 @@ namespace DalleZo.Avalanche.OptionSource
 					bool isOptionWorks = (bool)adapter.DeserializeIfNodeName(
 							"IsOptionWorks", false);
 					if (isOptionWorks)
-						loadOptionWorksTab(formatter, stream);
+						loadOptionWorksTab(adapter.Formatter, adapter.ReadStream);
 					else if (isSummaryTab)
-						loadSummaryTab(formatter, stream);
+						loadSummaryTab(adapter.Formatter, adapter.ReadStream);
 					else
 						loadTab(adapter.Formatter, adapter.ReadStream);
 				}
