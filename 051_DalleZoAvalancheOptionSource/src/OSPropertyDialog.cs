@@ -307,10 +307,14 @@ namespace DalleZo.Avalanche.OptionSource
                     components.Dispose();
                 }
             }
-			// The shared theme collection is released on every dispose path, including a finalizer
-			// call, to match the GetInstance in the constructor; it must come before base.Dispose
+			// The shared theme collection is released once, on an explicit dispose only, to match
+			// the GetInstance in the constructor; it must come before base.Dispose
 			// so the release happens even if the base call throws.
-			ThemeRecordCollection.ReleaseInstance();
+			if (disposing && myThemes != null)
+			{
+				ThemeRecordCollection.ReleaseInstance();
+				myThemes = null;
+			}
 			base.Dispose(disposing);
 		}
 
