@@ -121,7 +121,7 @@ namespace DalleZo.Avalanche.OptionSource
 				// a second Add or a stray Remove.
 				if ( myIsSelected == value ) return;
 				myIsSelected = value;
-				GUIProxy.RowHeaderChanged();
+				if ( GUIProxy != null ) GUIProxy.RowHeaderChanged();
 				var grandTotalRow = myParent.GrandTotalRow;
 				if ( grandTotalRow != null )
 				{
