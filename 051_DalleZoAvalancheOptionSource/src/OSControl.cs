@@ -529,7 +529,7 @@ namespace DalleZo.Avalanche.OptionSource
 			}
 		}
 
-		private static char keyToSymbolChar(Keys key)
+		internal static char keyToSymbolChar(Keys key)
 		{
 			if ((key >= Keys.A && key <= Keys.Z) || (key >= Keys.D0 && key <= Keys.D9))
 				return (char)key;

@@ -367,10 +367,11 @@ namespace DalleZo.Avalanche.OptionSource
 			// characters and consumed, instead of reaching the grid.
 			if (myDataSource.IsInSymbolEntryMode)
 			{
-				if ( Char.IsLetterOrDigit( (char)e.KeyCode) || Char.IsPunctuation( (char)e.KeyCode))
+				char symbolChar = OSControl.keyToSymbolChar(e.KeyCode);
+				if ( symbolChar != '\0')
 				{
 					e.Handled = true;
-					OnGridAlNumPressed( Char.ToUpper((char)e.KeyCode));
+					OnGridAlNumPressed( Char.ToUpper(symbolChar));
 					return;
 				}
 			}
