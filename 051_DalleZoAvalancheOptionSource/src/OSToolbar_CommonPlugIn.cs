@@ -218,7 +218,9 @@ namespace DalleZo.Avalanche.OptionSource
 			initOptSelModeCombo(c);
 			initValuationDatePicker(c);
 
+			myApplyControlParamsEnabled = false;
 			RefreshControlParams(c);
+			myApplyControlParamsEnabled = true;
 
 			c.TestControlAvailabilityEvent += new VoidFunctionBool(OnTestControlAvailabilityChanged);
 			c.TestControlVisibilityEvent += new VoidFunctionBool(OnTestControlVisibilityChanged);
@@ -420,9 +422,9 @@ namespace DalleZo.Avalanche.OptionSource
 
 		void initColumnsCombo(System.Windows.Forms.Control osControl)
 		{
-			// Every init helper lowers myApplyControlParamsEnabled, so when one calls another (as
-			// AttachOS does) the flag is already true again after the first returns; the later
-			// assignments in the caller then do run ApplyControlParams.
+			// Every init helper lowers myApplyControlParamsEnabled and raises it again when it
+			// returns, so AttachOS, which fills more toolbar items after calling them, lowers the
+			// flag around those itself.
 			myApplyControlParamsEnabled = false;
 
 			if (!mySkipInitColumnsCombo)
