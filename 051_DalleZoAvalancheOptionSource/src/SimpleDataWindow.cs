@@ -203,7 +203,7 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 // When there is less room below the panel than above it, the bottom edge stays
                 // fixed and the panel grows upward.
-                if (Parent.ClientSize.Height - this.Bottom < Top)
+                if (Parent != null && Parent.ClientSize.Height - this.Bottom < Top)
                 {
                     Bounds = new Rectangle(this.Left, this.Bottom - r.Height, r.Width, r.Height);
                 }
@@ -331,7 +331,7 @@ namespace DalleZo.Avalanche.OptionSource
 		/// </summary>
 		private void MakeSureWeFitInParent()
 		{
-			if (Parent.Width <= 0 && Parent.Height <= 0)
+			if (Parent == null || (Parent.Width <= 0 && Parent.Height <= 0))
 			{
 				return;
 			}
