@@ -1086,7 +1086,7 @@ namespace DalleZo.Avalanche.OptionSource {
 					new EventHandler(OnMenuCalcProperties), EOSPropertiesPage.CalculationProperies);
 				MenuItem exportDetails = new MenuItem("Export calculation details", new EventHandler(OnMenuCalculationDetails));
 				items.Add(calcSettings);
-				if (OSCalculator.CanExport())
+				if (OSCalculator != null && OSCalculator.CanExport())
 					items.Add(exportDetails);
 			}
 
