@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.OptionSource
           if (currentPos.RowIndex > 0 && currentPos.RowIndex < Rows.Count)
           {
             currentPos.RowIndex = Math.Min(currentPos.RowIndex, myDataProvider.RowCount);
-            currentPos.ColumnIndex = Math.Min(currentPos.ColumnIndex, myDataProvider.ColCount);
+            currentPos.ColumnIndex = Math.Min(currentPos.ColumnIndex, myDataProvider.ColCount - 1);
             SelectedCell = currentPos;
           }
         }
@@ -336,7 +336,7 @@ namespace DalleZo.Avalanche.OptionSource
         {
           myGridProperties.Dispose();
           myGridProperties = gp.Clone();
-          gp.SetToGrid(this);
+          myGridProperties.SetToGrid(this);
         }
         // The shared defaults change only when the user ticks the box and the new properties
         // differ from the current defaults.
