@@ -55,7 +55,7 @@ namespace DalleZo.Avalanche.OptionSource
         private System.Windows.Forms.TextBox textBox1;
         private System.Windows.Forms.Button button1;
         private System.Windows.Forms.ToolTip myTooltip;
-        private System.ComponentModel.Container components = null;
+        private System.ComponentModel.Container components = new System.ComponentModel.Container();
 
         private Kit myKit ;
         private string[] myResult = new string[] { };
