@@ -159,16 +159,16 @@ namespace DalleZo.Avalanche.OptionSource
 		}
 
 		/// <summary>
-		/// Works through the setters, so each border kit is cloned. A record whose slots are still
-		/// null would fail the null check here.
+		/// Works through the setters, so each border kit is cloned. Slots that are still null stay
+		/// null in the clone.
 		/// </summary>
 		public BorderKitRecord Clone()
 		{
 			BorderKitRecord clone = new BorderKitRecord();
-			clone.Alternate = this.Alternate;
-			clone.Default = this.Default;
-			clone.Title = this.Title;
-			clone.Header = this.Header;
+			if (this.Alternate != null) clone.Alternate = this.Alternate;
+			if (this.Default != null) clone.Default = this.Default;
+			if (this.Title != null) clone.Title = this.Title;
+			if (this.Header != null) clone.Header = this.Header;
 			return clone;
 		}
 
