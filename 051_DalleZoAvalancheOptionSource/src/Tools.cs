@@ -114,9 +114,11 @@ namespace DalleZo.Avalanche.OptionSource
 			if (toolStrAll.Length != 2)
 				return null;
 				
-			// Type.GetType returns null for an unknown name, and CreateChartTool would then fail
-			// on the null type.
-			return CreateChartTool (Type.GetType (toolStrAll [0]), toolStrAll [1], chartContext, cancelThisTool, setActiveTool);
+			// Type.GetType returns null for an unknown name, and then null is returned.
+			Type toolType = Type.GetType (toolStrAll [0]);
+			if (toolType == null)
+				return null;
+			return CreateChartTool (toolType, toolStrAll [1], chartContext, cancelThisTool, setActiveTool);
 		}
 		
 		public static string ChartToolToString (IChartTool chartTool) {
@@ -207,10 +209,10 @@ namespace DalleZo.Avalanche.OptionSource
 
 		private double NewDiscreteValue (double refValue, double minStep, double newValue) {
 			double shift = newValue - refValue;
-			double add = minStep * (shift < 0 ? -1 : 1);
+			double add = minStep;
 
-			// Snaps to the nearest multiple of minStep from refValue, rounding half away from
-			// zero. With refValue 0, minStep 0.5 and newValue 1.3, shift/minStep floors to 2, and
+			// Snaps to the nearest multiple of minStep from refValue, rounding half upward.
+			// With refValue 0, minStep 0.5 and newValue 1.3, shift/minStep floors to 2, and
 			// (1.3+0.25)/0.5 also floors to 3? No: 1.55/0.5 = 3.1 floors to 3, so the result is
 			// 1.5. For 1.2, 1.45/0.5 floors to 2, giving 1.0.
 			if (Math.Floor (shift / minStep) != Math.Floor ((shift + add / 2) / minStep)) {
