@@ -43,8 +43,8 @@ namespace DalleZo.Avalanche.OptionSource {
 				myVisualObjects.Remove(obj);
 			}
 			
-			// The object is disposed even when it stays in the list as a permanent object.
-			if (obj is IDisposable) {
+			// The object is disposed only when it is taken out of the list.
+			if (obj is IDisposable && (removePermanentObjects || !(obj is IPermanentObject))) {
 				((IDisposable) obj).Dispose();
 			}
 			
@@ -88,8 +88,9 @@ namespace DalleZo.Avalanche.OptionSource {
 				RemoveVisualObject((IVisualObject) myVisualObjects[i], removePermanentObjects);
 			}
 			
-			// The flag is cleared here, and no redraw follows from the bulk removal itself.
+			// The flag is cleared here, and one redraw follows the bulk removal.
 			myInternalRemove = false;
+			myChartContext.InvalidateContext();
 		}
 
 		//---------------------------------------------------------------------
