@@ -204,7 +204,7 @@ namespace DalleZo.Avalanche.OptionSource {
 				add(ref OSValues.vPrice, rec.PositionPrice, 1);
 				add(ref OSValues.vValue, rec.TheoreticalPrice, 1);
 				add(ref OSValues.vSinglePL, rec.SingleProfit, 1);
-				add(ref OSValues.vTotalPL, rec.SingleProfit, 1);
+				add(ref OSValues.vTotalPL, rec.TotalProfit, 1);
 				add(ref OSValues.vDelta, rec.Delta, 1);
 				add(ref OSValues.vGamma, rec.Gamma, 1);
 				TGreek g;
