@@ -43,6 +43,7 @@ namespace DalleZo.Avalanche.OptionSource
         private ChangedHandler ChangedEvent;
 
         private IOSRecordSet myRecordSet;
+        private OSInstrumentSource myRecordSource;
         private OSTimeSeriesMultiReader myReader;
         private double myInterestRate;
         private double myDividendRate;
@@ -83,6 +84,7 @@ namespace DalleZo.Avalanche.OptionSource
 
         public void Dispose()
         {
+            myRecordSource.OSOptionsChanged -= new OSInstrumentSourceEventHandler(RecordSource_OSOptionsChanged);
             Clear();
         }
 
@@ -118,8 +120,8 @@ namespace DalleZo.Avalanche.OptionSource
         /// </summary>
         public void Clear()
         {
-            // Disposing the reader leaves myReader null; other members that use it assume it still
-            // exists.
+            // Disposing the reader leaves myReader null; other members that use it must check for
+            // that.
             if (myReader != null)
             {
                 myReader.Dispose();
@@ -315,7 +317,7 @@ namespace DalleZo.Avalanche.OptionSource
 
         internal bool isReadyFor(DateTime d, double underPrice)
         {
-            if (d == DateTime.MinValue || Value.IsUndefined(underPrice))
+            if (myReader == null || d == DateTime.MinValue || Value.IsUndefined(underPrice))
                 return false;
 
             var putSymbol = myRecordSet.FindFirstPutSymbolBelow(underPrice, string.Empty);
@@ -335,7 +337,7 @@ namespace DalleZo.Avalanche.OptionSource
         /// </summary>
         public double CalculateSingle(DateTime d, double underPrice, out string put, out double putStrike, out double putClose, out string call, out double callStrike, out double callClose, out bool exhausted)
         {
-            if (d == DateTime.MinValue || Value.IsUndefined(underPrice))
+            if (myReader == null || d == DateTime.MinValue || Value.IsUndefined(underPrice))
             {
                 exhausted = false;
                 return CalculateSingleReturnEmpty(out put, out putStrike, out putClose, out call, out callStrike, out callClose);
@@ -504,7 +506,8 @@ namespace DalleZo.Avalanche.OptionSource
 
         private void linkEvents()
         {
-            myRecordSet.RecordSource.OSOptionsChanged += new OSInstrumentSourceEventHandler(RecordSource_OSOptionsChanged);
+            myRecordSource = myRecordSet.RecordSource;
+            myRecordSource.OSOptionsChanged += new OSInstrumentSourceEventHandler(RecordSource_OSOptionsChanged);
 
             myReader.Changed += this.myReader_Changed;
             myReader.TimeSeriesReaderCreated += new OSTimeSeriesMultiReader.TimeSeriesReaderCreatedHandler(myReader_TimeSeriesReaderCreated);
@@ -546,7 +549,7 @@ namespace DalleZo.Avalanche.OptionSource
         {
             get
             {
-                return myReader.DownloadingReaderCount;
+                return myReader == null ? 0 : myReader.DownloadingReaderCount;
             }
         }
 
@@ -578,7 +581,7 @@ namespace DalleZo.Avalanche.OptionSource
         {
             get { return myAggregation; }
             // Kept in sync with the inner reader so both report the same aggregation.
-            set { myAggregation = value; myReader.Aggregation = value; }
+            set { myAggregation = value; if (myReader != null) myReader.Aggregation = value; }
         }
 
         internal void DisposeSymbol(string symbol)
