@@ -190,7 +190,7 @@ namespace DalleZo.Avalanche.OptionSource
             myHistImpVolCalc = new OSHistImpVolCalc(osRecordSet);
             myHistImpVolCalc.Changed += myHistImpVolCalc_Changed;
             ForceRecalculate = false;
-            Input.SetDefaults();
+            myCurInput.SetDefaults();
             myHistImpVolCalc.StatusSourceCreated += new OSHistImpVolCalc.StatusSourceCreatedHandler(myHistImpVolCalc_StatusSourceCreated);
             myHistImpVolCalc.StatusSourceDisposed += new OSHistImpVolCalc.StatusSourceDisposedHandler(myHistImpVolCalc_StatusSourceDisposed);
             CreateDataInspection();
@@ -250,6 +250,7 @@ namespace DalleZo.Avalanche.OptionSource
             myHistImpVolCalc = new OSHistImpVolCalc(osRecordSet);
             myHistImpVolCalc.Changed += myHistImpVolCalc_Changed;
             ForceRecalculate = false;
+            CreateDataInspection();
             Input = inputParams;
         }
 
@@ -652,12 +653,12 @@ namespace DalleZo.Avalanche.OptionSource
             double hivs = myHistImpVolCalc.CalculateSingle(lastSeriesTime, newClose, 
                 out putSymbol,out putStrike, out putClose, out callSymbol, out callStrike, out callClose, out p_expired);
             // A NaN result keeps the previous implied volatility for the last bar.
-            if (!double.IsNaN(hivs))
+            if (!double.IsNaN(hivs) && myCurSeries.HistImpVols.Count > 0)
                 myCurSeries.HistImpVols[myCurSeries.HistImpVols.Count - 1] = hivs;
             UpdateCalculationPoint(lastSeriesTime, newClose, putSymbol, putStrike, putClose,
                 callSymbol, callStrike, callClose,
                 myCurSeries.HistVols[myCurSeries.HistVols.Count-1],
-                myCurSeries.HistImpVols[myCurSeries.HistImpVols.Count-1], p_expired);
+                myCurSeries.HistImpVols.Count > 0 ? myCurSeries.HistImpVols[myCurSeries.HistImpVols.Count-1] : double.NaN, p_expired);
 
             // The last-bar symbols are reset to exactly the put and call used for this bar.
             myHistImpVolCalc.LastBarSymbols.Clear();
