@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Xml;
+using System.Globalization;
 using DalleZo.Utility; // SymbolNameEncoder
 using DalleZo.Utility.Serialization; // NamedValues
 using DalleZo.Avalanche.OptionSourceAnalytics; // OSTheoreticalPriceMode
@@ -208,11 +209,11 @@ namespace DalleZo.Avalanche.OptionSource {
           CurRow.UpdateMode=cellValue;
           return true;
         } else if (colName.Equals("Qty", StringComparison.InvariantCultureIgnoreCase)) {
-          return int.TryParse(cellValue, out CurRow.Qty);
+          return int.TryParse(cellValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out CurRow.Qty);
         } else if (colName.Equals("Price", StringComparison.InvariantCultureIgnoreCase)) {
-          return double.TryParse(cellValue, out CurRow.Price);
+          return double.TryParse(cellValue, NumberStyles.Float, CultureInfo.InvariantCulture, out CurRow.Price);
         } else if (colName.Equals("Strike", StringComparison.InvariantCultureIgnoreCase)) {
-          return double.TryParse(cellValue, out CurRow.Strike);
+          return double.TryParse(cellValue, NumberStyles.Float, CultureInfo.InvariantCulture, out CurRow.Strike);
         }
         return false;
       } // AddCell()
@@ -256,11 +257,10 @@ namespace DalleZo.Avalanche.OptionSource {
           } else if (col.IsUpdateMode()) {
             row.UpdateMode=OSTheoreticalPriceMode.Find(cell).Id;
           } else if (col.IsPrice()) {
-            // If parsing fails, TryParse sets Price to 0, not NaN, so the bad value is then sent
-            // as a real price.
-            double.TryParse(cell, out row.Price);
+            // If parsing fails, Price is reset to NaN so the value is left out as not set.
+            if (!double.TryParse(cell, out row.Price)) row.Price=double.NaN;
           } else if (col.IsStrike()) {
-            double.TryParse(cell, out row.Strike);
+            if (!double.TryParse(cell, out row.Strike)) row.Strike=double.NaN;
           }
         }
         // Lines without a symbol are dropped without any error.
