@@ -610,7 +610,7 @@ namespace DalleZo.Avalanche.OptionSource
 
             if (fld == OSFields.USD_Change)
             {
-                TCurrency val = (!useSnapshotData) ? myTotalChange_USD : mySShotTotalChange_USD;
+                TCurrency val = (!useSnapshotData) ? TotalChange_USD : mySShotTotalChange_USD;
                 return FormatFieldValue(fld, val);
             }
 
