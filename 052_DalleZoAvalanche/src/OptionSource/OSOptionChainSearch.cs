@@ -240,6 +240,9 @@ namespace DalleZo.Avalanche.OptionSource
     {
   
       DeinitIOptionChainFacet() ;
+      myRootMYs = null ;
+      myRootUnderlyings = null ;
+      myRootFutures = null ;
 
       // Initialize the futures chain
       string searchRoot = extractRoot(srchQry) ;
