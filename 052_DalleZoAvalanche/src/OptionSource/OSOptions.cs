@@ -163,8 +163,7 @@ namespace DalleZo.Avalanche.OptionSource {
 
     
     /// <summary>
-    /// Compares the settings a user can see. The HistVol settings are left out, so UpdateFrom skips
-    /// copying when only those differ.
+    /// Compares the settings a user can see, including the HistVol settings.
     /// </summary>
     public bool IsEqualTo(OSOptions other) {
       if (MYColumnFormat!=other.MYColumnFormat) return false;
@@ -185,6 +184,9 @@ namespace DalleZo.Avalanche.OptionSource {
       if (ThetaMultiplier!=other.ThetaMultiplier) return false;
       if (TotalPriceFormat!=other.TotalPriceFormat) return false;
       if (TheoreticalPriceMode!=other.TheoreticalPriceMode) return false;
+      if (HistVolDays!=other.HistVolDays) return false;
+      if (HistVolCentered!=other.HistVolCentered) return false;
+      if (HistVolIncludeIncomplete!=other.HistVolIncludeIncomplete) return false;
 
       return true;
     } // IsEqualTo()
@@ -275,7 +277,7 @@ namespace DalleZo.Avalanche.OptionSource {
     } // SetValues()
 
     /// <summary>
-    /// Unlike IsEqualTo, this also compares the HistVol settings. The selection and format objects
+    /// Like IsEqualTo, this also compares the HistVol settings. The selection and format objects
     /// are compared by name or id.
     /// </summary>
     public bool Equals(OSOptions other) {
