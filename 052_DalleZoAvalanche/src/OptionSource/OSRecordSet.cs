@@ -116,6 +116,7 @@ namespace DalleZo.Avalanche.OptionSource
             }
             if (totalRecordInfo != null)
             {
+                deinitInstruments();
                 myTotalRecord = new OSTotalRecord(myRecordSource, totalRecordInfo, myValueLinkStringCreator);
                 myTotalRecord.PositionQuantityChanged += OnPositionQuantityChanged;
                 myTotalRecord.DataChanged += OnTotalRecord_DataChanged;
@@ -755,6 +756,10 @@ namespace DalleZo.Avalanche.OptionSource
             myTotalRecord = newTotal;
             myTotalRecord.DataChanged += new OSRecordEventHandler(OnTotalRecord_DataChanged);
             myTotalRecord.PositionQuantityChanged += OnPositionQuantityChanged;
+            if (IsUserValuationDate)
+            {
+                propagateValuationDate(myUserValuationDate);
+            }
         }
 
         private void deinitInstruments()
