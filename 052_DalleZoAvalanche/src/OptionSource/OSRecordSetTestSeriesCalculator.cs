@@ -155,7 +155,8 @@ public class OSRecordSetTestSeriesCalculator : IOSSumCalculator, IDisposable {
 			return;
 		myResult.Clear();
 		Price myfp;
-		// Assumes a record set is present; with none this throws.
+		// With no record set present the result stays empty.
+		if (myRecordSet != null)
 		foreach (IOSRecord rec in myRecordSet.Records)
 			if (rec.IsActive) {
 				myfp = updateFuturesPriceFor(FuturesPrice, rec);
