@@ -36,6 +36,7 @@ namespace DalleZo.Avalanche.OptionSource
 
 		public void Dispose()
 		{
+			deinitHVCalc();
 			ClearRecordSet();
 		}
 
@@ -871,8 +872,10 @@ namespace DalleZo.Avalanche.OptionSource
 		private OSPointSeries[] calcHistory()
 		{
 			List<OSPointSeries> list = new List<OSPointSeries>();
-			// myHVCalc is dereferenced here, but initHVCalc returns without creating it when there
-			// is no record set or first underlier.
+			// initHVCalc returns without creating myHVCalc when there is no record set or first
+			// underlier, and there is then nothing to calculate.
+			if (myHVCalc == null)
+				return null;
 			OSHistoricalVolatility.SSeries sSeries = myHVCalc.Series;
 			string symbol = myHVCalc.Input.Symbol;
 			int period = myHVCalc.Input.HistVolPeriod;
