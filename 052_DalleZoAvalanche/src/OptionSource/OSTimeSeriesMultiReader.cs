@@ -149,7 +149,7 @@ namespace DalleZo.Avalanche.OptionSource
 
         /// <summary>
         /// Disposes and forgets a reader without raising TimeSeriesReaderDisposed. Its Changed
-        /// handler and inspection entry are left as they are.
+        /// handler and inspection entry are removed as well.
         /// </summary>
         public void DisposeSymbol(string symbol)
         {
@@ -158,6 +158,8 @@ namespace DalleZo.Avalanche.OptionSource
             OSTimeSeriesReader rd = myReaders[symbol];
             if (rd == null)
                 return;
+            myDataInspection.Remove(rd, false);
+            unlinkEvents(rd);
             rd.Dispose();
             myReaders.Remove(symbol);
         }
