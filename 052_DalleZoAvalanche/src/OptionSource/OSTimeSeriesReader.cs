@@ -45,13 +45,15 @@ namespace DalleZo.Avalanche.OptionSource
 		{
 			mySymbol = symbolName;
 			myTimeSeries = getTimeSeries(kit, mySymbol, aggregation);
-			myTimeSeriesView = new DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesView(myTimeSeries);
+			if (myTimeSeries != null)
+				myTimeSeriesView = new DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesView(myTimeSeries);
 			myRecord = initRecord ? getRecord(kit, symbolName) : null;
 			myAggregation = aggregation;
 
-			// The view exists by this point, and TouchDate needs it. Events are linked only
-			// afterwards, so this first pull raises no Changed from the handlers.
-			TouchDate(DalleZo.Utility.Date.Today);
+			// TouchDate needs the view, which exists when the kit gave a series. Events are
+			// linked only afterwards, so this first pull raises no Changed from the handlers.
+			if (myTimeSeriesView != null)
+				TouchDate(DalleZo.Utility.Date.Today);
 
 			linkEvents();
 		}
@@ -65,6 +67,8 @@ namespace DalleZo.Avalanche.OptionSource
 			mySymbol = other.mySymbol;
 
 			myTimeSeries = other.myTimeSeries;
+			if (myTimeSeries != null)
+				myTimeSeriesView = new DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesView(myTimeSeries);
 			myRecord = other.myRecord;
 
 			if (myTimeSeries != null)
