@@ -149,9 +149,9 @@ namespace DalleZo.Avalanche.OptionSource
             if (fromIndex >= myParts.Length)
                 return "";
 
-            // Joins from fromIndex but leaves out the last part; with parts "a;b;c;d" and
-            // fromIndex 1 the result is "b;c".
-            return string.Join(";", myParts, fromIndex, myParts.Length - fromIndex - 1);
+            // Joins from fromIndex through the last part; with parts "a;b;c;d" and
+            // fromIndex 1 the result is "b;c;d".
+            return string.Join(";", myParts, fromIndex, myParts.Length - fromIndex);
         }
 
         private string[] myParts;
