@@ -31,8 +31,7 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
 
 
         /// <summary>
-        /// Soft comparison on every field except Vega, which is not compared. A change only in Vega
-        /// therefore counts as no change.
+        /// Soft comparison on every field.
         /// </summary>
         public bool IsEqualTo(OSACalcResult other)
         {
@@ -41,6 +40,7 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
             BaseOSACalculator.SoftEquals(this.Delta, other.Delta) &&
             BaseOSACalculator.SoftEquals(this.Gamma, other.Gamma) &&
             BaseOSACalculator.SoftEquals(this.Theta, other.Theta) &&
+            BaseOSACalculator.SoftEquals(this.Vega, other.Vega) &&
             BaseOSACalculator.SoftEquals(this.Rho, other.Rho) &&
             BaseOSACalculator.SoftEquals(this.SinglePL, other.SinglePL) &&
             BaseOSACalculator.SoftEquals(this.TotalPL, other.TotalPL) &&
