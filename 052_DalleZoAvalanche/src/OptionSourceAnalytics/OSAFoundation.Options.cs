@@ -216,7 +216,7 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
         }
         else if(fld== OSFields.USD_Theta)
         {
-          return Result.Theta;
+          return Result.USD_Theta;
         }
         else if(fld== OSFields.USD_Vega)
         {
