@@ -339,6 +339,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 
 			if (myRecord != null)
 			{
+				myRecord.FieldsChangedEvent -= new FieldsChangedDelegate(OnFieldsChanged);
 				myRecord.DecrementRefCount();
 				myRecord = null;
 			}
@@ -390,7 +391,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 			{ 
 				// Expanded expression text wins only when the parent asks for expanded names;
 				// otherwise the short name is used, and the raw symbol is the fallback.
-				if ((myRecord != null) && myParent.ShowExpandedSymbolNames && 
+				if ((myRecord != null) && (myParent != null) && myParent.ShowExpandedSymbolNames && 
 					(Boolean)myRecord.ReadField(SSRecordFields.IsExpandedExpression)) 
 					return  (string)myRecord.ReadField(SSRecordFields.ExpandedExpression);
                 
