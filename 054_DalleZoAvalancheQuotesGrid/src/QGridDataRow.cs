@@ -205,9 +205,12 @@ namespace DalleZo.Avalanche.QuotesGrid
                     cur++;
                 }
             }
-            // GetKey throws when the row decoded to no cells.
-            myMaxCellIndex = (int)myCells.GetKey(myCells.Count - 1);
-            myMinCellIndex = (int)myCells.GetKey(0);
+            // A row that decoded to no cells keeps the empty sentinel bounds.
+            if (myCells.Count > 0)
+            {
+                myMaxCellIndex = (int)myCells.GetKey(myCells.Count - 1);
+                myMinCellIndex = (int)myCells.GetKey(0);
+            }
         }
 
         /// <summary>
