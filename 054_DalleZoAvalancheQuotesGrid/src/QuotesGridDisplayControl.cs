@@ -864,7 +864,7 @@ namespace DalleZo.Avalanche.QuotesGrid
             }
             else if (e.Button == MouseButtons.Right)
             {
-                if (!IsCellInSelection(xyCell.Y, xyCell.X) && xyCell != myCurrentCell)
+                if (xyCell != EMPTYORG && !IsCellInSelection(xyCell.Y, xyCell.X) && xyCell != myCurrentCell)
                 {
                     myCurrentCell = xyCell;
                     mySelectionOrigin = EMPTYORG;
