@@ -1735,6 +1735,7 @@ namespace DalleZo.Avalanche.QuotesGrid
 
 				if (recordDataSource is SymbolBoundRecordDataSource)
 				{
+					recordDataSource.DecrementRefCount();
 					return new DESymbolInfo(symbolName, symbolName, symbolName);
 				}
 
