@@ -225,9 +225,9 @@ namespace DalleZo.Avalanche.QuotesGrid{
 				OnButtonClicked(mySearchButton, new System.EventArgs());
 				return true;
 			}
-			k &= Keys.KeyCode;
-			if(myTextBox.IsControlKey(k) && KeyHandler != null){
-				KeyHandler(k);
+			Keys code = k & Keys.KeyCode;
+			if(myTextBox.IsControlKey(code) && KeyHandler != null){
+				KeyHandler(code);
 				return true;
 			} else{
 				return base.ProcessDialogKey (k);
