@@ -145,10 +145,12 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 				string newName = QColumnCollectionFactory.ChangedName(name);
 				if (newName != null)
 				{
-					// A file with the new name already in the directory makes File.Move throw,
-					// which escapes the constructor.
+					// A file already carrying the new name is kept, and the old-named file is left
+					// in place. A name that differs only in case is the same file on Windows, which
+					// File.Move renames.
 					string newFile = ColumnsDirectory + @"\" + newName + "." + ColumnsExtension;
-					File.Move(file, newFile);
+					try { File.Move(file, newFile); }
+					catch (IOException) { }
 				}
 			}
 		}
@@ -263,7 +265,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 					return this[myDefaultColumnSetName];
 
 				// default to what we can only assume to be available..
-				return this["Futures"];
+				return this[QColumnCollectionFactory.CreateFuturesCollection().Name];
 			}
 		}
 
