@@ -447,6 +447,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			QControl qc = myQControls[index] as QControl;
 			myQControls.RemoveAt(index);
 			myAligner.RemoveAt(index);
+			if (myActiveControlIndex >= myQControls.Count) myActiveControlIndex = myQControls.Count - 1;
 			if (myVSplitters.Count > 0)
 			{
 				// Mirrors the insert rule: removing control 0 drops splitter 0, otherwise the
@@ -604,6 +605,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 				myQControlSet.insertQControlAt(myInsertionIndex);
 				// The inserted control becomes active; undo removes it at the same index and
 				// restores the earlier selection.
+				myQControlSet.myActiveControlIndex = -1;
 				myQControlSet.ActiveQControlIndex = myInsertionIndex;
 				return this;
 			}
@@ -611,6 +613,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			public UserAction PerformUndoAction()
 			{
 				myQControlSet.removeQControlAt(myInsertionIndex);
+				myQControlSet.myActiveControlIndex = -1;
 				myQControlSet.ActiveQControlIndex = myPrevSelectedIndex;
 				return this;
 			}
@@ -772,8 +775,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		{
 			double[] savedWeights		= myAligner.Weights;
 
-			// Here no inner action is executed inside the composite, so undo has no stored widths
-			// for this change.
+			// The inner action is executed inside the composite, so undo restores the saved
+			// weights for this change.
 			UndoBuffer.Get.BeginCompositeAction("Auto Size All Splits");
 			myAligner.Lengths			= getQControlOptimalWidths();
 			// Setting TotalLength after the optimal lengths makes the aligner fit them to the
@@ -785,6 +788,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			{
 				qc.DataSource.BestFitColumns();
 			}
+			UndoBuffer.Get.Execute(new ChangeSplitWidthsAction(this, "Auto Size All Splits (inner)",  savedWeights, null, myAligner.Lengths));
 			UndoBuffer.Get.EndCompositeAction();
 		}
 
