@@ -748,8 +748,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		public void ChooseAndInsertSymbols(string useSymbol, bool overwrite)
 		{
 			SPositionInfo posInfo = myGrid.SelectedCellPositionInfo;
-			// Both coordinates use gridX as this code stands.
-			Point formPoint = new Point(posInfo.gridX, posInfo.gridX);
+			// The chooser opens at the grid position of the selected cell.
+			Point formPoint = new Point(posInfo.gridX, posInfo.gridY);
 
 			SymbolName initSymbol = (useSymbol!=null) ? new SymbolName(useSymbol) : new SymbolName("");
 			// An empty result means the chooser was dismissed and nothing changes.
