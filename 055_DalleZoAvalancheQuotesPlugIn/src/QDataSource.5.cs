@@ -322,6 +322,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 
                     if (rds is SymbolBoundRecordDataSource) {
                         // If this is a SymbolBoundRecordDataSource.
+                        rds.DecrementRefCount();
                         return new DalleZo.Avalanche.DataExchange.DESymbolInfo(expr, expr, expr);
                     } else if (rds is ChartDataSourceBasedRecordDataSource) {
                         // If this is a ChartDataSourceBasedRecordDataSource,
@@ -872,7 +873,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
         public string[] GetSymbolsForSSL() {
             List<string> res = new List<string>();
 
-            for (int i = 0 ; i < ((GridControl)myGrid).Rows.Count ; i++) {
+            for (int i = (mySSL != null ? 1 : 0) ; i < ((GridControl)myGrid).Rows.Count ; i++) {
                 IQRow row = (IQRow)((GridControl)myGrid).Rows[i].ExtId;
 
                 if (row == null) {
