@@ -138,7 +138,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			}
 			catch(Exception e)
 			{
-				ExpressionConverter.UpdateExpression(expression, kit);
+				if(myExpression == null) myExpression = expression;
 
 				// An invalid row keeps the exception message as cell text and tooltip; the record
 				// fields stay null, so callers test this flag first.
