@@ -470,7 +470,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		{
 			if (myLengths != null && myLengths.Length > 0)
 			{
-				int total = calcSpacingLength() + this.calcSumLength();
+				int total = myNearSpacing + (myLengths.Length - 1) * myMidSpacing + myFarSpacing + this.calcSumLength();
 				return total;
 			}
 			return 0;
