@@ -39,10 +39,10 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 		public void Serialize(IFormatter formatter, System.IO.Stream stream)
 		{
-			// Only myText is written under the name "Input", and the deserializing constructor
+			// Only myInput is written under the name "Input", and the deserializing constructor
 			// passes that value back to init as the chain input.
 			DalleZo.Utility.Serialization.NamedValue input =
-				new DalleZo.Utility.Serialization.NamedValue("Input", myText);
+				new DalleZo.Utility.Serialization.NamedValue("Input", myInput);
 			formatter.Serialize(stream, input);
 		}
 
@@ -427,9 +427,9 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		}
 		public bool ShouldRemoveAfterIPE(bool isCanceled)
 		{
-			// A canceled in-place edit removes the row only if it never got any text. A row whose
-			// status text has been set survives the cancel.
-			return (isCanceled && myText.Trim().Length == 0 ); 
+			// A canceled in-place edit removes the row only if it never got any input. A row whose
+			// chain input has been set survives the cancel.
+			return (isCanceled && myInput.Trim().Length == 0 ); 
 		}
 		public bool SetEditText(object extColId, string editCtx)
 		{
