@@ -725,6 +725,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 				if (InputBox.Confirm("Save changes to column set " + newName + "?", ""))
 				{
 					SaveExistingColumnSet(newName);
+					SelectColumnSetInCombo(newName);
 				}
 			}
 			else
