@@ -244,6 +244,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 			myInstrumentDirLow.Default.Dispose(); myInstrumentDirLow.Alternate.Dispose();
 			myInstrumentFlashHigh.Default.Dispose(); myInstrumentFlashHigh.Alternate.Dispose();
 			myInstrumentFlashLow.Default.Dispose(); myInstrumentFlashLow.Alternate.Dispose();
+			myExpression.Default.Dispose(); myExpression.Alternate.Dispose();
 		}
 		/// <summary>
 		/// The struct arrives as a copy, so only its kit references are read; nothing is written
