@@ -112,6 +112,7 @@ namespace DalleZo.Avalanche.RssReader
 			myCatById[cat.Id] = cat;
 			if (isRemove)
 				myCatByName.Remove(conflict.Name);
+			myCatByName.Remove(curr.Name);
 			myCatByName.Add(cat.Name, cat);
 			fireChanged();
 		}
