@@ -322,6 +322,8 @@ namespace DalleZo.Avalanche.RssReader
 					return;
 				myLink = value;
 				RssFolder.Drop(cacheFileName);
+				ReadCache();
+				myShouldWriteCache = false;
 				initDownloader(true);
 				fireChanged();
 			}
