@@ -160,7 +160,7 @@ namespace DalleZo.Avalanche.RssReader
             if (categoryName == RssCategory.Unassigned.Name) {
                 ArrayList selAL = new ArrayList();
                 foreach (RssChannel ch in myChannelAL) {
-                    if (ch.UdfCategoryId == 0) {
+                    if (ch.UdfCategoryId == 0 || ch.UdfCategoryId == RssCategory.Unassigned.Id) {
                         selAL.Add(ch);
                     }
                 }
