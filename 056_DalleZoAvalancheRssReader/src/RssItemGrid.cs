@@ -43,6 +43,8 @@ namespace DalleZo.Avalanche.RssReader
 					myRssManager.Changed -= new RssManager.ChangedDelegate(myRssManager_Changed);
 					myRssManager = null;
 					}
+				if (myThemeCollection != null)
+					deinitThemes();
 				}
 			base.Dispose(disposing);
 			}
@@ -911,7 +913,10 @@ namespace DalleZo.Avalanche.RssReader
 			int index = SelectedColumn;
 			RssItemColumn col = RssItemColumn.FindByName(colName);
 			GridColumnHeader grColHeader = new GridColumnHeader(col, col.Name, col.HorAlignment, 100);
-			base.Columns.AddAt(SelectedColumn, grColHeader);
+			if (IsColumnValid(index))
+				base.Columns.AddAt(index, grColHeader);
+			else
+				base.AppendColumn(grColHeader);
 			base.InvalidateAll();
 			}
 
