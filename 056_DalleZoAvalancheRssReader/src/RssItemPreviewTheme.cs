@@ -88,8 +88,8 @@ namespace DalleZo.Avalanche.RssReader
 		private string getTitleHtmlSegment(string title, string pageLink)
 		{
 			return (pageLink != null && pageLink.Length > 0) ? 
-				"<h2><a href=\"" + htmlString(pageLink) + "\">" + htmlString(title) + "</a></h2>" :
-				"<h2>" + htmlString(title) + "</h2>";
+				"<h2 class=headline><a href=\"" + htmlString(pageLink) + "\">" + htmlString(title) + "</a></h2>" :
+				"<h2 class=headline>" + htmlString(title) + "</h2>";
 		}
 		private string getDateHtmlSegment(string date)
 		{
