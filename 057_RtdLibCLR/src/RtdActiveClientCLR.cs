@@ -25,7 +25,7 @@ private Object myLockingObject;
 public RtdActiveClientCLR(string sid, string name, bool isPublisher)
 {
   myClient= new RtdClientCLR(sid, name, isPublisher, true);
-  myEventInvokeControl= null;
+  myEventInvokeControl= ourDefaultEventInvokeControl;
   myLockingObject= new Object();
   myWorkerThreadStopRequested= false;
   myWorkerThread= new Thread(this.workerThreadLoop);
