@@ -114,7 +114,23 @@ namespace DalleZo.Avalanche.Charts
                      if(parts.Length == 3)
                      {
                         // Dates are read as month/day/year.
-                        DateTime expDate = new DateTime(Int32.Parse(parts[2].Trim()), Int32.Parse(parts[0].Trim()), Int32.Parse(parts[1].Trim()));
+                        DateTime expDate;
+                        try
+                        {
+                           expDate = new DateTime(Int32.Parse(parts[2].Trim()), Int32.Parse(parts[0].Trim()), Int32.Parse(parts[1].Trim()));
+                        }
+                        catch (FormatException)
+                        {
+                           continue;
+                        }
+                        catch (OverflowException)
+                        {
+                           continue;
+                        }
+                        catch (ArgumentOutOfRangeException)
+                        {
+                           continue;
+                        }
                         ourMap[symbol] = expDate;
 
                         int idxSpace = symbol.IndexOf(' ');
