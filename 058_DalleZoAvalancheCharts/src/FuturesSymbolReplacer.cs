@@ -262,7 +262,7 @@ namespace DalleZo.Avalanche.Charts
          else
          {
             // Heuristic
-            if(contractYear >= 2018)
+            if(contractYear >= 2018 && (contractYear > now.Year || (contractYear == now.Year && expiryMonth >= now.Month)))
                return twoDigitContractYearStr;
             else if(contractYear > now.Year || (contractYear == now.Year && expiryMonth >= now.Month))
                return oneDigitContractYearStr;
