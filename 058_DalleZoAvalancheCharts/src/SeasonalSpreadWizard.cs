@@ -963,7 +963,7 @@ namespace DalleZo.Avalanche.Charts {
 
 				// Both multipliers are parsed even when the override is unchecked. The "1.00"
 				// defaults always pass.
-				double.Parse( MultiplierText1.Text, CultureInfo.InvariantCulture );
+				double.Parse( MultiplierText1.Text, NumberStyles.Float, CultureInfo.InvariantCulture );
 			}
 			catch( Exception ) {
 				ReportError( "Invalid multiplier", MultiplierText1 );
@@ -972,7 +972,7 @@ namespace DalleZo.Avalanche.Charts {
 			}
 			try {
 
-				double.Parse( MultiplierText2.Text, CultureInfo.InvariantCulture );
+				double.Parse( MultiplierText2.Text, NumberStyles.Float, CultureInfo.InvariantCulture );
 			}
 			catch( Exception ) {
 				ReportError( "Invalid multiplier", MultiplierText2 );
