@@ -115,9 +115,9 @@ namespace DalleZo.Avalanche.SpreadMatrix {
                 symbol, out head1, out head2, out head3, out head4,
                 out monthS, out yearS, out month, out year))
             {
-                // Month 0 would also pass this check, and the DateTime constructor throws for it.
+                // Month 0 is excluded here, since the DateTime constructor throws for it.
                 // Only parsed values from 1 to 12 give a valid date.
-                if (month >= 0 && year >= 0) {
+                if (month >= 1 && month <= 12 && year >= 1) {
                     return new DateTime(year, month, 1).ToString("MMM\nyyyy");
                 } else {
                     return symbol;
@@ -139,7 +139,7 @@ namespace DalleZo.Avalanche.SpreadMatrix {
                 symbol, out head1, out head2, out head3, out head4,
                 out monthS, out yearS, out month, out year))
             {
-                if (month >= 0 && year >= 0) {
+                if (month >= 1 && month <= 12 && year >= 1) {
                     return new DateTime(year, month, 1).ToString("MMM yyyy");
                 } else {
                     return symbol;
@@ -194,10 +194,11 @@ namespace DalleZo.Avalanche.SpreadMatrix {
         public Boolean IsValidCell(Int32 x, Int32 y) {
             // No cell is valid while the matrix data is absent, for example after Dispose.
             if (myData == null) return false;
-            // The bounds come from the chain's current counts, not from the stored array. The two
+            // The bounds come from both the chain's current counts and the stored array. The two
             // can differ until the next rebuild.
             if (x < 0 || x >= XCount) return false;
             if (y < 0 || y >= YCount) return false;
+            if (x >= myData.Values.GetLength(0) || y >= myData.Values.GetLength(1)) return false;
             return true;
         }
         /// <summary>
