@@ -96,8 +96,11 @@ namespace DalleZo.Avalanche.SpreadMatrix
 		}
 		public bool Add(string fldList)
 		{
-			// Unlike the other overload, this one does not save to file.
-			return myDefs.Add(new SMCellDef(fldList));
+			// Like the other overload, this one saves to file.
+			if (!myDefs.Add(new SMCellDef(fldList)))
+				return false;
+
+			return Save();
 		}
 
 		public bool CanDrop(SMCellDef cc)
