@@ -1222,11 +1222,14 @@ public class SpreadMatrixDataSource : IDisposable,
 
     private void restoreThemeFromString(string s) {
         myGrid.SuspendGridStructure();
-        HierarchicalXmlFormatter serializer = new HierarchicalXmlFormatter();
-        serializer.BeginRead(s);
-        deserializeTheme(serializer, serializer.ReadStream);
-        serializer.EndRead();
-        myGrid.ResumeGridStructure();
+        try {
+            HierarchicalXmlFormatter serializer = new HierarchicalXmlFormatter();
+            serializer.BeginRead(s);
+            deserializeTheme(serializer, serializer.ReadStream);
+            serializer.EndRead();
+        } finally {
+            myGrid.ResumeGridStructure();
+        }
     }
 
     public string ThemeAsString {
