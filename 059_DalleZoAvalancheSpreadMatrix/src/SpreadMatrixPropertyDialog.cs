@@ -1440,7 +1440,10 @@ namespace DalleZo.Avalanche.SpreadMatrix
         private void cmenuApplyToActiveForm(object sender, System.EventArgs e)
         {
             if (!VerifyDialogData())
+            {
+                this.DialogResult = System.Windows.Forms.DialogResult.None;
                 return;
+            }
 
             actionApplyToCurrentForm();
 
