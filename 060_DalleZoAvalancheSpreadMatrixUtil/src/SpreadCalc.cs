@@ -4,7 +4,7 @@ using DalleZo.Avalanche.RecordSuite;
 
 namespace DalleZo.Avalanche.SpreadMatrixUtil {
     /// <summary>
-    /// Builds spread field values from the spread record and, once a leg record is ready, derives
+    /// Builds spread field values from the spread record and, once both leg records are ready, derives
     /// settle values from the two legs.
     /// </summary>
     internal class SpreadCalc {
@@ -36,7 +36,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
             if (!isReady(mySpread)) return Value.GetUndefinedFor(fld.FieldType);
 
             // For "legs"
-            if (isReady(myFut1) || isReady(myFut2)) {
+            if (isReady(myFut1) && isReady(myFut2)) {
                 if (fld == StandardRecordFields.PREV_SETTLE) return PrevSettle;
                 if (fld == StandardRecordFields.NEW_SETTLE) return NewSettle;
                 if (fld == StandardRecordFields.SETTLE_CHANGE) return SettleChange;
