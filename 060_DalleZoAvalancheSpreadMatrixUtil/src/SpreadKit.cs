@@ -191,7 +191,10 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 
 		public bool IsQuotesOnlySymbol(SymbolName s)
 		{
-			// Spread symbols and all others are always reported as not quotes-only.
+			if (!SpreadNameAnalyzer.IsSpreadName(s))
+				return myBaseSymbolInfoFacet.IsQuotesOnlySymbol(s);
+
+			// Spread symbols are always reported as not quotes-only.
 			return false;
 		}
 
