@@ -171,13 +171,13 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
                 // "CLH27:CLM27".
                 string fut = myChain.FutAt(0);
                 if (fut == null || fut.IndexOf(' ') >= 0) sb.Append(" ");
-                sb.Append(CalcMY1);
+                sb.Append(IsNameInverted ? CalcMY2 : CalcMY1);
                 if (!String.IsNullOrEmpty(myCode)) {
                     sb.Append(myCode);
                 }
                 sb.Append(":");
                 sb.Append(BareRoot);
-                sb.Append(CalcMY2);
+                sb.Append(IsNameInverted ? CalcMY1 : CalcMY2);
                 if (!String.IsNullOrEmpty(myExt)) {
                     sb.Append("-" + myExt);
                 }
@@ -291,18 +291,18 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
         }
 
         /// <summary>
-        /// Reads myMY1 directly, not MY1, so it ignores name inversion, unlike IsFwd1 and CalcMY1.
+        /// Reads MY1, so it follows name inversion, like IsFwd1 and CalcMY1.
         /// </summary>
         public Int32 FwdInt1 {
             get {
-                int n = getFwdInt(myMY1);
+                int n = getFwdInt(MY1);
                 return n;
             }
         }
 
         public Int32 FwdInt2 {
             get {
-                int n = getFwdInt(myMY2);
+                int n = getFwdInt(MY2);
                 return n;
             }
         }
