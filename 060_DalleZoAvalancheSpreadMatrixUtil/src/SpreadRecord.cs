@@ -118,11 +118,11 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 			// Same resolved symbol as last time means the current subscriptions are still correct,
 			// so nothing is torn down.
 			if (myLastInitSpreadSymbol == spreadSymbol) return;
-			myLastInitSpreadSymbol = spreadSymbol;
 
 			// Releases the previous spread, its legs and info objects before the new ones replace
 			// them, so each acquired reference is released once.
 			deinitSpread();
+			myLastInitSpreadSymbol = spreadSymbol;
 
 			SymbolName spreadSymName = new SymbolName(spreadSymbol);
 			mySpread = myRecordFacet.GetRecordFor(spreadSymName, IsSnapshot);
@@ -228,6 +228,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 			if (myFut1 != null)
 			{
 				myCalc.Fut1 = null;
+				myFut1.StatusChangedEvent -= myFut_StatusChangedEvent;
 				myFut1.FieldsChangedEvent -= myFut_FieldsChangedEvent;
 				myFut1.DecrementRefCount();
 				myFut1 = null;
@@ -236,6 +237,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 			if (myFut2 != null)
 			{
 				myCalc.Fut2 = null;
+				myFut2.StatusChangedEvent -= myFut_StatusChangedEvent;
 				myFut2.FieldsChangedEvent -= myFut_FieldsChangedEvent;
 				myFut2.DecrementRefCount();
 				myFut2 = null;
