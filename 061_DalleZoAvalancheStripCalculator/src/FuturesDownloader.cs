@@ -172,7 +172,7 @@ namespace DalleZo.Avalanche.StripCalculator
 
 		private void CheckingFinished()
 		{
-			if(myState != EFuturesDownloaderState.EFDSChecking)
+			if(myState != EFuturesDownloaderState.EFDSChecking || mySearch == null)
 				return;
 
 			myState = EFuturesDownloaderState.EFDSOK;
@@ -396,7 +396,7 @@ namespace DalleZo.Avalanche.StripCalculator
 
 		private void CheckingFinished()
 		{
-			if(myState != EFuturesDownloaderState.EFDSChecking)
+			if(myState != EFuturesDownloaderState.EFDSChecking || mySearch == null)
 				return;
 
 			myState = EFuturesDownloaderState.EFDSOK;
