@@ -705,14 +705,18 @@ namespace DalleZo.Avalanche.StripCalculator
 		private	void	restoreThemeFromString (string s)
 		{
 			myGrid.SuspendGridStructure ();
-
-			// Read theme string
-			HierarchicalXmlFormatter	formatter	= new HierarchicalXmlFormatter ();
-			formatter.BeginRead (s);
-			deserializeTheme (formatter, formatter.ReadStream);
-			formatter.EndRead ();
-
-			myGrid.ResumeGridStructure ();
+			try
+			{
+				// Read theme string
+				HierarchicalXmlFormatter	formatter	= new HierarchicalXmlFormatter ();
+				formatter.BeginRead (s);
+				deserializeTheme (formatter, formatter.ReadStream);
+				formatter.EndRead ();
+			}
+			finally
+			{
+				myGrid.ResumeGridStructure ();
+			}
 		}
 
 		public	string	ThemeAsString
