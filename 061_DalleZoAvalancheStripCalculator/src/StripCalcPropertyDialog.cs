@@ -1021,7 +1021,10 @@ namespace DalleZo.Avalanche.StripCalculator
 			comboBoxTheme.Items.Remove(name);
 
 			if(newIndex >= 0)
+			{
 				comboBoxTheme.SelectedIndex = System.Math.Min( oldIndex, comboBoxTheme.Items.Count-1 );
+				OnSelectedThemeChanged(SelectedThemeDisplayName);
+			}
 			
 			return true;
 		}
@@ -1295,7 +1298,10 @@ namespace DalleZo.Avalanche.StripCalculator
 			if(ThemeExists(newName))
 			{
 				if(InputBox.Confirm("Overwrite theme '" + newName + "'?", "Theme already exists"))
+				{
 					SaveExistingTheme(newName);
+					SelectThemeInCombo(newName);
+				}
 			}
 			else
 			{
@@ -1499,7 +1505,10 @@ namespace DalleZo.Avalanche.StripCalculator
 		private void cmenuApplyToActiveForm(object sender, System.EventArgs e)
 		{
 			if(!VerifyDialogData())
+			{
+				DialogResult = System.Windows.Forms.DialogResult.None;
 				return;
+			}
 			actionApplyToCurrentForm();
 			if(btnOK.Focused)
 				Close();
