@@ -192,9 +192,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 			if (Operator == "-") return i1 - i2;
 			if (Operator == "*") return i1 * i2;
 			if (Operator == "/") return i1 / i2;
-			// Integer power rounds by adding 0.5 and truncating: 2^3 gives 8, and 2^-1 gives
+			// Integer power rounds by adding 0.5 and taking the floor: 2^3 gives 8, and 2^-1 gives
 			// (int)1.0, which is 1.
-			if (Operator == "^") return (int)(Math.Pow(i1, i2) + .5f);
+			if (Operator == "^") return (int)Math.Floor(Math.Pow(i1, i2) + .5f);
 			// An unknown operator folds to 0.
 			return 0;
 		}
