@@ -127,9 +127,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 				ExpressionCompiler ec = new ExpressionCompiler(gen, identifierResolver, functionFinder, myVariableFinder, myEnumFinder, myTypeMap, myFunctionCallOrIndexedAccessDataMap, myExpressionToVariableLocation);
 				expr.Value.Visit(ec);
 
-				// The field is named after the with-identifier. Two with-expressions using the
-				// same name in one study would define duplicate field names.
-				FieldBuilder fieldBuilder = myTypeBuilder.DefineField(expr.Identifier, BoundVectorTypeTranslator.Translate(myTypeMap[expr.Value]), FieldAttributes.Private | FieldAttributes.InitOnly);
+				// The field is named after the with-identifier plus a counter, so two
+				// with-expressions using the same name in one study get distinct fields.
+				FieldBuilder fieldBuilder = myTypeBuilder.DefineField("With_" + expr.Identifier + "_" + myFieldCounter++, BoundVectorTypeTranslator.Translate(myTypeMap[expr.Value]), FieldAttributes.Private | FieldAttributes.InitOnly);
 				gen.Emit(OpCodes.Stfld, fieldBuilder);
 				myExpressionToVariableLocation[expr.Value] = new VariableLocation(fieldBuilder);
 				IdentifierResolver saved = identifierResolver;
