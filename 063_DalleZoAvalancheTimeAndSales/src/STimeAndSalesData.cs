@@ -26,14 +26,15 @@ namespace DalleZo.Avalanche.TimeAndSales
             {
                 Param.NotNull(value);
 
-                if (myTextFont != null)
-                {
-                    myTextFont.Dispose();
-                }
+                Font aOldFont = myTextFont;
                 // Each instance keeps its own Font built from the given name, size and style. The
                 // caller keeps ownership of the Font it passed in. The Font this instance held
                 // before is disposed here.
                 myTextFont = new Font(value.Name, value.Size, value.Style);
+                if (aOldFont != null)
+                {
+                    aOldFont.Dispose();
+                }
             }
         }
 
