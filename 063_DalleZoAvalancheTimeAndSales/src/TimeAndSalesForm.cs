@@ -253,7 +253,7 @@ namespace DalleZo.Avalanche.TimeAndSales
             if (!foundExgDateField)
             {
                 ArrayList allFieldsList = new ArrayList(mySerAllFields);
-                allFieldsList.Add(ourFields[ourExgDateFieldIndex]);
+                allFieldsList.Insert(ourExgDateFieldIndex, ourFields[ourExgDateFieldIndex]);
                 mySerAllFields = (TimeSeriesField[])allFieldsList.ToArray(typeof(TimeSeriesField));
 
                 ArrayList visibilitiesList = new ArrayList(mySerFieldVisibilities);
@@ -283,7 +283,7 @@ namespace DalleZo.Avalanche.TimeAndSales
             if (!foundExgTimeField)
             {
                 ArrayList allFieldsList = new ArrayList(mySerAllFields);
-                allFieldsList.Add(ourFields[ourExgTimeFieldIndex]);
+                allFieldsList.Insert(ourExgTimeFieldIndex, ourFields[ourExgTimeFieldIndex]);
                 mySerAllFields = (TimeSeriesField[])allFieldsList.ToArray(typeof(TimeSeriesField));
 
                 ArrayList visibilitiesList = new ArrayList(mySerFieldVisibilities);
@@ -1408,7 +1408,9 @@ namespace DalleZo.Avalanche.TimeAndSales
             MenuItem[] genericItems = AvalancheFormMenuItems.Get(this);
             ArrayList menuArray = new ArrayList();
             // A "Columns" entry is added only when a symbol is set.
-            menuArray.AddRange(new MenuItem[] { copyItem, new MenuItem("-"), pasteItem, new MenuItem("-"), filterMenu, sortMenu, columnsMenu });
+            menuArray.AddRange(new MenuItem[] { copyItem, new MenuItem("-"), pasteItem, new MenuItem("-"), filterMenu, sortMenu });
+            if (columnsMenu != null)
+                menuArray.Add(columnsMenu);
             if (genericItems.Length > 0)
             {
                 menuArray.Add(new MenuItem("-"));
