@@ -1018,6 +1018,11 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 		/// </summary>
 		private void DisposeOfDataIfNecessary()
 		{
+			if (myStatus != null)
+			{
+				myStatus.StatusChangedEvent -= OnStatusChanged;
+				myStatus = null;
+			}
 			if (myTimeSeries != null)
 			{
 				myTimeSeries.BarsInRangeChanged -= new BarsInRangeChanged(OnBarsInRangeChanged);
@@ -1025,13 +1030,17 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 				myTimeSeries.LastTimeChanged -= new LastTimeChanged(OnLastTimeChanged);
 				myTimeSeries.TimelineChanged -= new TimelineChanged(OnTimelineChanged);
 				myTimeSeries.TimelineIdentityChanged -= new TimelineIdentityChanged(OnTimelineIdentityChanged);
-				myFormatDef.FormatDefChanged -= new FormatDefChanged(OnFormatDefChanged);
-				myTZO.TimeZoneOffsetChanged -= new TimeZoneOffsetChanged(OnTimeZoneOffsetChanged);
+				if (myFormatDef != null)
+					myFormatDef.FormatDefChanged -= new FormatDefChanged(OnFormatDefChanged);
+				if (myTZO != null)
+					myTZO.TimeZoneOffsetChanged -= new TimeZoneOffsetChanged(OnTimeZoneOffsetChanged);
 				myTimeSeries.DecrementRefCount();
 				myTimeSeries = null;
-				myFormatDef.DecrementRefCount();
+				if (myFormatDef != null)
+					myFormatDef.DecrementRefCount();
 				myFormatDef = null;
-				myTZO.DecrementRefCount();
+				if (myTZO != null)
+					myTZO.DecrementRefCount();
 				myTZO = null;
 			}
 		}
