@@ -840,7 +840,7 @@ namespace     DalleZo.Avalanche.TimeSeriesGUIUtils
 			if(dataSource is ExpressionChartDataSource)
 				{
 				ChartDataSource inner = (dataSource as ExpressionChartDataSource).GetInnerDataSource();
-				if(inner is CompositeChartDataSource)
+				if(inner is CompositeChartDataSource && t != null)
 					{
 					SetHeaderItems(inner as CompositeChartDataSource, t);
 					inner.DecrementRefCount();
@@ -1105,8 +1105,7 @@ namespace     DalleZo.Avalanche.TimeSeriesGUIUtils
 		private void DragEnterHandler(object sender, DragEventArgs e)
 			{
 			// Sender-specific drag feedback is created only when an earlier handler has set a drop
-			// effect. The other drag handlers use the painter unconditionally and assume Enter
-			// created it.
+			// effect. The other drag handlers use the painter only when Enter has created it.
 			base.OnDragEnter(e);
 
 			if (e.Effect != DragDropEffects.None)
@@ -1119,22 +1118,31 @@ namespace     DalleZo.Avalanche.TimeSeriesGUIUtils
 		private void DragDropHandler(object sender, DragEventArgs e)
 			{
 			base.OnDragDrop(e);
-			myDNDPainter.Leave();
-			myDNDPainter.Dispose();
+			if (myDNDPainter != null)
+				{
+				myDNDPainter.Leave();
+				myDNDPainter.Dispose();
+				myDNDPainter = null;
+				}
 			}
 
 		private void DragOverHandler(object sender, DragEventArgs e)
 			{
 			base.OnDragOver(e);
-			myDNDPainter.Move(new Point(e.X, e.Y));
+			if (myDNDPainter != null)
+				myDNDPainter.Move(new Point(e.X, e.Y));
 			}
 
 		private void DragLeaveHandler(object sender, EventArgs e)
 			{
 			base.OnDragLeave(e);
 
-			myDNDPainter.Leave();
-			myDNDPainter.Dispose();
+			if (myDNDPainter != null)
+				{
+				myDNDPainter.Leave();
+				myDNDPainter.Dispose();
+				myDNDPainter = null;
+				}
 			}
 
 		private void myGrid_KeyDown(object sender, KeyEventArgs e)
