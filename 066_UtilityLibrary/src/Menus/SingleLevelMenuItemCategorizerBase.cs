@@ -45,6 +45,10 @@ namespace UtilityLibrary.Menus {
 			if (menuItem is CategorizedMenuItem) {
 				CategorizedMenuItem cmItem = (CategorizedMenuItem)menuItem;
 				string itemCategoryName = cmItem.GetCategoryName(myCategorization);
+				if (itemCategoryName == null) {
+					myUncategorizedMenuItems.Add(menuItem);
+					return;
+				}
 				// The category name is the Hashtable key, so a missing category (null) cannot be
 				// stored here.
 				if (!myCategorizedMenuItems.ContainsKey(itemCategoryName)) {
