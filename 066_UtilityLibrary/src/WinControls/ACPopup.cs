@@ -121,6 +121,11 @@ namespace UtilityLibrary.WinControls
 			myPopup.Show( parent, x, y);
 		}
 
+		public bool Contains( Control c )
+		{
+			return ( myPopup != null ) && ( c == myPopup || myPopup.Contains( c ) );
+		}
+
 		public void Hide()
 		{
 			myPopup.AutoClose = true;

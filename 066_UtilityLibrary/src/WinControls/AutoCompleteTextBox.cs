@@ -953,26 +953,42 @@ namespace UtilityLibrary.WinControls
 		{
 			if ( m.Msg == API.WM_NCLBUTTONDOWN )
 			{
-				HideDropDown();
+				if ( !IsPopupWindow( m.HWnd ) )
+					HideDropDown();
 			}
 			else if ( ( m.Msg == API.WM_LBUTTONDOWN ) || ( m.Msg == API.WM_RBUTTONDOWN ) )
 			{
-				// The click coordinates are relative to the window that received them, which is
-				// assumed to be the text box. They are mapped to this control to test whether the
+				// The click coordinates are relative to the window that received them. Clicks in
+				// the popup are left alone; others are mapped to this control to test whether the
 				// click fell outside it.
 				Point p = new Point( m.LParam.ToInt32() );
+				Control target = Control.FromHandle( m.HWnd );
 
-				p = myTextBox.PointToScreen( p );
-				p = this.PointToClient( p );
-
-				if ( p.X < 0 || p.Y < 0 || p.X > this.Width || p.Y > this.Height )
+				if ( target == null )
 				{
-					HideDropDown();
+					if ( !IsPopupWindow( m.HWnd ) )
+						HideDropDown();
+				}
+				else if ( !IsPopupWindow( m.HWnd ) )
+				{
+					p = target.PointToScreen( p );
+					p = this.PointToClient( p );
+
+					if ( p.X < 0 || p.Y < 0 || p.X > this.Width || p.Y > this.Height )
+					{
+						HideDropDown();
+					}
 				}
 			}
 
 			// Always returns false, so messages are only observed and never consumed.
 			return false;
+		}
+
+		private bool IsPopupWindow( IntPtr hWnd )
+		{
+			Control c = Control.FromChildHandle( hWnd );
+			return ( c != null ) && ( myACPopup != null ) && myACPopup.Contains( c );
 		}
 
 		#endregion
