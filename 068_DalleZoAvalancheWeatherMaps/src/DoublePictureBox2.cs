@@ -158,14 +158,16 @@ namespace DalleZo.Avalanche.WeatherMaps
 
 			bpMapSource = new Rectangle( 0, 0, topWidth, topHeight );      
 
-			// One bitmap is reused while the size stays the same. Unlike DoublePictureBox, the old
-			// content is not cleared, so transparent or undersized layers show the previous frame
-			// underneath.
+			// One bitmap is reused while the size stays the same. As in DoublePictureBox, the old
+			// content is cleared first, so transparent or undersized layers do not show the previous
+			// frame underneath.
 			Bitmap			image = getInnerBitmap( width, height );
 			using ( Graphics graphics = Graphics.FromImage( image ) )
 			{
 				try
 				{
+					graphics.Clear( Color.Transparent );
+
 					if ( hasTop )
 					{
 						graphics.DrawImage( myTopImage, destTopRect, bpMapSource,
