@@ -263,17 +263,23 @@ namespace DalleZo.Avalanche.WeatherMaps
             }
 
             myInInitMapDirect = true;
-            // A request for the map already shown is dropped without rebuilding. The comparison is
-            // case-sensitive, unlike the MapName setter.
-            if( myNextToInitMapName != myLastInitializedMapName )
+            try
             {
-                InitMapDirect( myNextToInitMapName );
+                // A request for the map already shown is dropped without rebuilding. The comparison is
+                // case-sensitive, unlike the MapName setter.
+                if( myNextToInitMapName != myLastInitializedMapName )
+                {
+                    InitMapDirect( myNextToInitMapName );
+                }
+                // Recorded even when InitMapDirect built nothing, for instance with no facet, so the
+                // same name is not retried.
+                myLastInitializedMapName = myNextToInitMapName;
             }
-            // Recorded even when InitMapDirect built nothing, for instance with no facet, so the
-            // same name is not retried.
-            myLastInitializedMapName = myNextToInitMapName;
-            myNextToInitMapName = null;
-            myInInitMapDirect = false;
+            finally
+            {
+                myNextToInitMapName = null;
+                myInInitMapDirect = false;
+            }
         }
 
         private void InitMapFlush()
@@ -317,9 +323,16 @@ namespace DalleZo.Avalanche.WeatherMaps
                 // must then be null together.
                 overlayImgs = myMapOverlays != null ? myMapOverlays.Images : null;
                 skipTopPixels = myMapOverlays != null ? myMapOverlays.SkipTopPixels : null;
-                // All overlays are shown here, hidden ones included; myHiddenOverlayNames is
-                // applied only when SetOverlayImages runs after a toggle or an overlay change.
-                myPictureBox.SetTopOverlays( overlayImgs, skipTopPixels );
+                // Overlays named in myHiddenOverlayNames are left out here, as after a toggle or an
+                // overlay change.
+                if( myMapOverlays != null )
+                {
+                    SetOverlayImages();
+                }
+                else
+                {
+                    myPictureBox.SetTopOverlays( overlayImgs, skipTopPixels );
+                }
 
                 this.FireImageChanged();
 
