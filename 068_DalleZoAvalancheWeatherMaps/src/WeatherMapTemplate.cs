@@ -83,7 +83,7 @@ namespace DalleZo.Avalanche.WeatherMaps
 				{
 					// A null default while the list is downloaded means the sorted map list was
 					// empty.
-					if ( ! myWeatherMapFacet.IsMapListDownloaded )
+					if ( myWeatherMapFacet != null && ! myWeatherMapFacet.IsMapListDownloaded )
 					{
 						MessageBox.Show( "Weather Map Info not received yet - Please try again later." );
 						return null;
