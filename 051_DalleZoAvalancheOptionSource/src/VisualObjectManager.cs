@@ -20,8 +20,9 @@ namespace DalleZo.Avalanche.OptionSource {
 
 		//---------------------------------------------------------------------
 		public void AddVisualObject(IVisualObject obj) {
-			// Adding a duplicate is ignored and does not trigger a redraw.
-			if (!myVisualObjects.Contains(obj)) {
+			// Adding null (a saved tool that could not be rebuilt) or a duplicate is ignored and does
+			// not trigger a redraw.
+			if (obj != null && !myVisualObjects.Contains(obj)) {
 				myVisualObjects.Add(obj);
 				
 				myChartContext.InvalidateContext();
