@@ -140,6 +140,28 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ANewValuationDateAndOptionSelectionAreAppliedTogether()
+		{
+			OSForm form;
+			IOSRecordSet set = Open("CL", out form);
+			try
+			{
+				UndoBuffer.Get.AddTopObject(form);
+				OSControlParams cp = form.OSControls[0].GetControlParams();
+				cp.UserValuationDate = Date.Today + 30;
+				cp.OptionSelectionMode = OSOptionSelectionMode.CallsOnly;
+				form.OSControls[0].ApplyControlParams(cp);
+
+				Assert.Equal(Date.Today + 30, form.OSControls[0].GetControlParams().UserValuationDate);
+				Assert.Equal(new[] { "CLM27C60", "CLM27C65" }, set.AllOptions.Select(o => o.Symbol).OrderBy(o => o).ToArray());
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
 		public void KeysTypedBeforeASearchGoToTheSymbolEntryAsTheirCharacters()
 		{
 			OSForm form = (OSForm)OSFormTemplate.Instance.NewForm(myFs.Kit);
