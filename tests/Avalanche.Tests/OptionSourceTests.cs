@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using DalleZo.Avalanche;
+using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.OptionSource;
 using DalleZo.Avalanche.OptionSourceAnalytics;
@@ -154,6 +155,27 @@ namespace Avalanche.Tests
 
 				Assert.Equal(Date.Today + 30, form.OSControls[0].GetControlParams().UserValuationDate);
 				Assert.Equal(new[] { "CLM27C60", "CLM27C65" }, set.AllOptions.Select(o => o.Symbol).OrderBy(o => o).ToArray());
+			}
+			finally
+			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AbbreviatedColumnNamesLeaveAnInsertedEmptyColumnBlank()
+		{
+			OSForm form;
+			Open("CL", out form);
+			try
+			{
+				UndoBuffer.Get.AddTopObject(form);
+				OSDataSource source = (OSDataSource)form.ActiveDataSource;
+				source.InsertEmptyColumn(1);
+				source.AbbreviatedColumnHeaders = true;
+
+				GridControl grid = form.OSControls[0].Grid;
+				Assert.Equal(new[] { "", "Qty", "Pr", "Upd" }, Enumerable.Range(1, 4).Select(i => grid.Columns[i].Text).ToArray());
 			}
 			finally
 			{
