@@ -911,7 +911,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
             get {
                 int c = 0;
 
-                for (int i = 0 ; i < ((GridControl)myGrid).Rows.Count ; i++) {
+                for (int i = (mySSL != null ? 1 : 0) ; i < ((GridControl)myGrid).Rows.Count ; i++) {
                     IQRow row = (IQRow)((GridControl)myGrid).Rows[i].ExtId;
 
                     // Empty rows count, matching the entries GetSymbolsForSSL would produce before
