@@ -952,7 +952,7 @@ namespace DalleZo.Avalanche.QuotesGrid
                 {
                     StopScrollTimer();
                     Point xyCell = CellFromXY(e.X, e.Y);
-                    if (myCurrentCell != xyCell)
+                    if (xyCell != EMPTYORG && myCurrentCell != xyCell)
                     {
                         myCurrentCell = xyCell;
                     }
