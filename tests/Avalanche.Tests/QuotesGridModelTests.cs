@@ -1,5 +1,7 @@
+using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.QuotesGrid;
+using DalleZo.Avalanche.RecordSuite;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -51,6 +53,22 @@ namespace Avalanche.Tests
 			Assert.Null(grid[3]);
 			Assert.Equal(0, grid.MaxRowIndex);
 			Assert.Equal(0, grid.MinColumnIndex);
+		}
+
+		[Fact]
+		public void ACellClearedWhileItsRecordLivesOnHearsNoMoreUpdates()
+		{
+			FuturesTestKit kit = new FuturesTestKit();
+			FuturesTestKit.Quote ibm = kit.Add("IBM");
+			QGridDataSource grid = new QGridDataSource(kit);
+			grid.InsertSymbols(0, 0, new string[] { "IBM", "IBM" });
+			string changed = "";
+			grid.DataChangedEvent += delegate(int row, int column, EChangeType type) { changed += column; };
+
+			// The other cell keeps the record alive; only it reports the next trade.
+			grid[0, 0] = null;
+			ibm.Update(StandardRecordFields.LAST, new Price(121));
+			Assert.Equal("1", changed);
 		}
 	}
 }
