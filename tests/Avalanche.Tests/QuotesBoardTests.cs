@@ -43,6 +43,8 @@ namespace Avalanche.Tests
 			Assert.Equal(new string[] { "IBM", "MSFT" }, board.GetSymbolsForSSL());
 			UndoBuffer.Get.Redo();
 			Assert.Equal(new string[] { "#Tech", "IBM", "MSFT" }, board.GetSymbolsForSSL());
+			// A chain whose root has no data stays a row, showing its status.
+			board.AppendInstrumentRange(new string[] { "*CL" });
 
 			HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
 			writer.BeginWrite();
@@ -56,6 +58,8 @@ namespace Avalanche.Tests
 			QuotesPlugInForm reloaded = (QuotesPlugInForm)QuotesPlugInFormTemplate.Instance.DeserializeForm(reader, reader.ReadStream);
 			reader.EndRead();
 			Assert.Equal(new string[] { "#Tech", "IBM", "MSFT" }, Board(reloaded).GetSymbolsForSSL());
+			IQRow chain = (IQRow)((QTabPage)reloaded.Controls[0].Controls[0]).QControlSet.ActiveQControl.Grid.Rows[3].ExtId;
+			Assert.Equal("*CL", chain.GetEditInfo(new SQColumn()).initEditCtx);
 
 			form.Dispose();
 			reloaded.Dispose();
