@@ -64,5 +64,23 @@ namespace Avalanche.Tests
 			form.Dispose();
 			reloaded.Dispose();
 		}
+
+		[Fact]
+		public void RemovingTheActiveLastOfThreeSplitsActivatesTheNewLastOne()
+		{
+			MessageQueuePoster.Init();
+			FuturesTestKit kit = new FuturesTestKit();
+			RecordAnalyticsManager.Instance.BaseKit = kit;
+			QuotesPlugInForm form = (QuotesPlugInForm)QuotesPlugInFormTemplate.Instance.NewForm(kit);
+			UndoBuffer.Get.AddTopObject(form);
+			QControlSet splits = ((QTabPage)form.Controls[0].Controls[0]).QControlSet;
+			splits.AppendQControl();
+			splits.AppendQControl();
+			Assert.Equal(2, splits.ActiveQControlIndex);
+
+			Assert.True(splits.RemoveQControlAt(2));
+			Assert.Same(splits.AllQControls[1], splits.ActiveQControl);
+			form.Dispose();
+		}
 	}
 }
