@@ -914,7 +914,10 @@ namespace DalleZo.Avalanche.SpreadMatrix
             int preRemovalReSelect = Math.Min(oldIndex, comboBoxTheme.Items.Count-2);
             comboBoxTheme.Items.Remove(displayName);
             if (preRemovalReSelect >= 0)
+            {
                 comboBoxTheme.SelectedIndex = System.Math.Min(oldIndex, comboBoxTheme.Items.Count-1);
+                OnSelectedThemeChanged(SelectedThemeDisplayName);
+            }
 
             return true;
         }
@@ -1244,6 +1247,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
                 if (DalleZo.Utility.InputBox.Confirm("Overwrite theme '" + themeName + "'?", "Theme already exists"))
                 {
                     SaveExistingTheme(themeName);
+                    SelectThemeInCombo(themeName);
                 }
             }
             else
