@@ -1,7 +1,13 @@
 using System;
+using System.Collections;
 using System.Globalization;
+using System.Linq;
+using System.Runtime.Serialization;
+using DalleZo.Avalanche.Grid;
+using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.StripCalculator;
+using DalleZo.Utility.Serialization;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -51,6 +57,40 @@ namespace Avalanche.Tests
 			Assert.Equal("Approximated with 1 (instead of 2) value", Cell(calc, 1, 5, out text));
 			Assert.Equal(myFs.Last("CLM27"), double.Parse(text, CultureInfo.InvariantCulture));
 			calc.Dispose();
+		}
+
+		[Fact]
+		public void AStripCalculatorSavedWithAnUnreadableThemeReopensFittingItsColumns()
+		{
+			RecordAnalyticsManager.Instance.BaseKit = myFs.Kit;
+			// A saved page whose theme can no longer be read: the window falls back to the default
+			// theme.
+			NamedValues saved = new NamedValues("Data");
+			saved.Add("Root", "CL");
+			saved.Add("ThemeAsString", "<Theme");
+			HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+			writer.BeginWrite();
+			writer.Serialize(writer.WriteStream, saved);
+			writer.EndWrite();
+			HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+			Hashtable context = new Hashtable();
+			context[typeof(Kit)] = myFs.Kit;
+			reader.Context = new StreamingContext(StreamingContextStates.All, context);
+			reader.BeginRead(writer.ContentAsXml);
+			StripCalcForm form = (StripCalcForm)new StripCalcTemplate().DeserializeForm(reader, reader.ReadStream);
+			reader.EndRead();
+			try
+			{
+				form.Show();
+				GridControl grid = form.Controls.OfType<GridControl>().Single();
+				// Its grid still lays out: the strips' columns are fitted to the window.
+				StandInFsKit.PumpUntil(() => grid.Rows.Count == 2 && grid.Columns.Widths.Sum() <= grid.ClientSize.Width);
+				Assert.False(grid.IsGridStructureSuspended);
+			}
+			finally
+			{
+				form.Dispose();
+			}
 		}
 	}
 }
