@@ -8,9 +8,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
 		public static int Pow(int i, int j)
 		{
-			// Adding 0.5 before truncating rounds a non-negative double result, so 10 to the power
-			// 2 gives 100 even if Math.Pow lands slightly below.
-			return (int)(0.5 + Math.Pow(i, j));
+			// Adding 0.5 and taking the floor rounds the double result, so 10 to the power 2 gives
+			// 100 even if Math.Pow lands slightly below, and -2 to the power 3 gives -8.
+			return (int)Math.Floor(0.5 + Math.Pow(i, j));
 		}
 		public static int ToInt(bool b)
 		{
