@@ -51,8 +51,12 @@ namespace UtilityLibrary.Menus {
 			if (menuItem is CategorizedMenuItem) {
 				CategorizedMenuItem cmItem = (CategorizedMenuItem)menuItem;
 				string itemCategoryName = cmItem.GetCategoryName(myCategorization);
-				// An item with no category for this categorization gets a null key, which the
-				// Hashtable rejects, so such items need a category before being added.
+				// An item with no category for this categorization would be a null key, which the
+				// Hashtable rejects, so it is listed with the uncategorized items.
+				if (itemCategoryName == null) {
+					myUncategorizedMenuItems.Add(menuItem);
+					return;
+				}
 				if (!myCategoryMenuItems.ContainsKey(itemCategoryName)) {
 					myCategoryMenuItems[itemCategoryName] = new CategorizedMenuItem(itemCategoryName);
 					myCategories.Add(itemCategoryName);
