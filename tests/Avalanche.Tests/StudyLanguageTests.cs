@@ -115,6 +115,15 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AnIntegerPowerWithANegativeResultRoundsToTheNearestInteger()
+		{
+			// a ^ 3 is computed when the study runs, (-2) ^ 3 is folded when it is compiled.
+			Type study = Compile("int Cube(int a) = a ^ 3\nint CubeOfMinusTwo() = (-2) ^ 3");
+			Assert.Equal(-8, study.GetMethod("Cube").Invoke(null, new object[] { -2 }));
+			Assert.Equal(-8, study.GetMethod("CubeOfMinusTwo").Invoke(null, null));
+		}
+
+		[Fact]
 		public void HistoricVolatilityIsTheAnnualisedDeviationOfTheLastLogReturns()
 		{
 			StudyTemplate5 template = HistoricVolatility.GetStudyTemplate();
