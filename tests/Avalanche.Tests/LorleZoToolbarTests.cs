@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using LorleZo;
+using UtilityLibrary.WinControls;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -168,6 +171,38 @@ namespace Avalanche.Tests
 
 			history.Capacity = 2;
 			Assert.Equal(new[] { "IBM", "INTC" }, history.CompleteHistory);
+		}
+
+		[Fact]
+		public void TheHistoryListStaysOpenForItsScrollBarAndClosesForAClickOnAnotherControl()
+		{
+			DalleZo.Utility.MessageQueuePoster.Init();
+			using (Form form = new Form())
+			{
+				AutoCompleteTextBox box = new AutoCompleteTextBox();
+				box.SetBounds(0, 0, 200, 20);
+				Button other = new Button();
+				other.SetBounds(0, 100, 80, 20);
+				form.Controls.AddRange(new Control[] { box, other });
+				form.Show();
+				box.LookupMode = 0;
+				box.MRUHistory = new[] { "IBM", "MSFT", "INTC", "AMD", "NVDA", "QCOM", "TXN", "HPQ", "DELL", "CSCO", "ORCL", "AAPL" };
+				// Opened as typing opens it; twelve entries get a scroll bar, as only ten rows show.
+				typeof(AutoCompleteTextBox).GetMethod("ShowDropDown", BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null).Invoke(box, null);
+				ACPopup popup = (ACPopup)typeof(AutoCompleteTextBox).GetField("myACPopup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+				ListBox list = ((LookupListControl)typeof(ACPopup).GetField("myLookupList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).ListBox;
+				Assert.True(popup.Visible);
+
+				// A press on the list's scroll bar (WM_NCLBUTTONDOWN, HTVSCROLL)
+				Message m = Message.Create(list.Handle, 0x00A1, (IntPtr)7, IntPtr.Zero);
+				box.PreFilterMessage(ref m);
+				Assert.True(popup.Visible);
+
+				// A press at (5, 5) in the button below the box (WM_LBUTTONDOWN)
+				m = Message.Create(other.Handle, 0x0201, IntPtr.Zero, (IntPtr)(5 | 5 << 16));
+				box.PreFilterMessage(ref m);
+				Assert.False(popup.Visible);
+			}
 		}
 	}
 }
