@@ -625,7 +625,10 @@ namespace DalleZo.Avalanche
             if (ColumnSetExists(colName))
             {
                 if (InputBox.Confirm("Save changes to column set " + colName + "?", ""))
+                {
                     SaveExistingColumnSet(colName);
+                    SelectColumnSetInCombo(colName);
+                }
             }
             else
             {
