@@ -372,7 +372,10 @@ Data.ZeroLine = chkZeroLine.Checked;
 			comboBoxTheme.Items.Remove(themeDisplayName);
 
 			if ( minValidIndex >= 0 )
+			{
 				comboBoxTheme.SelectedIndex = Math.Min(originalIndex, comboBoxTheme.Items.Count - 1);
+				OnSelectedThemeChanged(SelectedThemeDisplayName);
+			}
 
 		return true;
 		}
@@ -804,7 +807,10 @@ chkZeroLine.Checked = data.ZeroLine;
 			if ( ThemeExists(themeName) )
 			{
 				if ( DalleZo.Utility.InputBox.Confirm("Overwrite theme '" + themeName + "'?", "Theme already exists") )
+				{
 					SaveExistingTheme(themeName);
+					SelectThemeInCombo(themeName);
+				}
 			}
 			else
 			{

@@ -24,7 +24,10 @@ namespace DalleZo.Avalanche.OptionSource
 			// Every apply action first checks colors; declining the confirmation leaves the dialog
 			// open and nothing applied.
 			if(false == VerifyDialogData())
+			{
+				DialogResult = DialogResult.None;
 				return;
+			}
 			actionApplyToCurrentGrid();
 			// Only the menu item shown from the OK button closes the dialog, and only this path
 			// sets DialogResult.OK, so only it lets Execute return the edited theme.
