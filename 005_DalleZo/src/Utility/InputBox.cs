@@ -112,7 +112,11 @@ namespace DalleZo.Utility
 			{
 				dialog.Caption = title;
 				dialog.SetControls(new string[] { prompt }, new Control[] { input });
-				return dialog.ShowDialog(owner) == DialogResult.OK;
+				bool ok = dialog.ShowDialog(owner) == DialogResult.OK;
+				// The input leaves the dialog before it is disposed, so the caller can still read it
+				// (Mono empties a disposed combo box's text).
+				dialog.Controls.Remove(input);
+				return ok;
 			}
 		}
 
