@@ -93,5 +93,17 @@ namespace Avalanche.Tests
 				listener.Close();
 			}
 		}
+
+		[Fact]
+		public void ARenamedCategoryGivesUpItsOldName()
+		{
+			// Edit Category: Metals becomes Energy, then a new category is named Metals.
+			RssCategorySet categories = new RssCategorySet();
+			int id = categories.AddNew(new RssCategory(0, "Metals", ""));
+			categories.Update(new RssCategory(id, "Energy", ""));
+			Assert.Null(categories["Metals"]);
+			categories.AddNew(new RssCategory(0, "Metals", ""));
+			Assert.Equal(new[] { "Energy", "Metals" }, categories.GetCategoryNames(false, false));
+		}
 	}
 }
