@@ -215,6 +215,37 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ASeasonalFuturesSpreadNamesPastContractsByTheirFullYear()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				// Add Seasonal Spread: CL March less CL June, of 2020.
+				string[] expressions = null;
+				Dialogs.Answering(() => Dialogs.Click(window, "OnAddSeasonalSpread"), dialog =>
+				{
+					if (!(dialog is SeasonalSpreadWizard) || expressions != null)
+						return;
+					Func<string, Control> field = name => Dialogs.Descendants(dialog).Single(c => c.Name == name);
+					((RadioButton)field("FuturesSpreadRadioButton")).Checked = true;
+					field("RootText1").Text = field("RootText2").Text = "CL";
+					((ComboBox)field("ExpiryMonthCombo1")).SelectedIndex = 2;
+					((ComboBox)field("ExpiryMonthCombo2")).SelectedIndex = 5;
+					((ListBox)field("YearsList")).SelectedItem = 2020;
+					expressions = ((SeasonalSpreadWizard)dialog).Expressions;
+					dialog.DialogResult = DialogResult.Cancel;
+				});
+				// Expired contracts keep their four-digit year; "CL H20" would be read as 2120.
+				Assert.Equal(new[] { "=('CL H2020'-'CL M2020')[2020]" }, expressions);
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		[Fact]
 		public void TheChartMenuFillsTheCopyThatAMaximizedWindowShows()
 		{
 			DateTime last;
