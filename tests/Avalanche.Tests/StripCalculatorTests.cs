@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
+using System.Windows.Forms;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
@@ -90,6 +92,43 @@ namespace Avalanche.Tests
 			finally
 			{
 				form.Dispose();
+			}
+		}
+
+		[Fact]
+		public void SaveAsStoresTheTypedNameAndSelectsATakenThemeOnceOverwritten()
+		{
+			ThemeRecordCollection themes = ThemeRecordCollection.GetInstance();
+			StripCalcPropertyDialog dialog = new StripCalcPropertyDialog();
+			try
+			{
+				dialog.SetTheme(themes.DefaultTheme.Clone());
+				dialog.Show();
+				ComboBox combo = Dialogs.Descendants(dialog).OfType<ComboBox>().Single(c => c.Name == "comboBoxTheme");
+				MethodInfo saveAs = typeof(StripCalcPropertyDialog).GetMethod("actionSaveAs", BindingFlags.NonPublic | BindingFlags.Instance);
+				string typed = null;
+				// The name is typed into the Save As box; an overwrite is confirmed.
+				Action<Form> answer = box =>
+				{
+					ComboBox name = Dialogs.Descendants(box).OfType<ComboBox>().FirstOrDefault();
+					if (name != null)
+						name.Text = typed;
+					box.DialogResult = name != null ? DialogResult.OK : DialogResult.Yes;
+				};
+				foreach (string name in new[] { "Mine", "Mine 2", "Mine" })
+				{
+					typed = name;
+					Dialogs.Answering(() => saveAs.Invoke(dialog, null), answer);
+					Assert.True(themes.Contains(name));
+					Assert.Equal(name, combo.Text);
+				}
+			}
+			finally
+			{
+				dialog.Dispose();
+				themes.DeleteTheme("Mine");
+				themes.DeleteTheme("Mine 2");
+				ThemeRecordCollection.ReleaseInstance();
 			}
 		}
 	}
