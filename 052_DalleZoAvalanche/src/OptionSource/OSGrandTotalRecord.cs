@@ -94,7 +94,7 @@ namespace DalleZo.Avalanche.OptionSource {
 					return TotalAbsQuantity == 0 ? "" : (TotalQuantity.ToString() + " {" + TotalAbsQuantity.ToString() + "}");
 			}
 			if (fld == OSFields.USD_Change) {
-				TCurrency curr = useSnapshotData ? mySShotTotalChange_USD : myTotalChange_USD;
+				TCurrency curr = useSnapshotData ? mySShotTotalChange_USD : TotalChange_USD;
 				return FormatFieldValue(fld, curr);
 			}
 			return base.ReadFormattedFieldValue (fld, useSnapshotData);
