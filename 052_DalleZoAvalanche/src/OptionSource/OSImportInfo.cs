@@ -258,9 +258,9 @@ namespace DalleZo.Avalanche.OptionSource {
             row.UpdateMode=OSTheoreticalPriceMode.Find(cell).Id;
           } else if (col.IsPrice()) {
             // If parsing fails, Price is reset to NaN so the value is left out as not set.
-            if (!double.TryParse(cell, out row.Price)) row.Price=double.NaN;
+            if (!double.TryParse(cell, NumberStyles.Float, CultureInfo.InvariantCulture, out row.Price)) row.Price=double.NaN;
           } else if (col.IsStrike()) {
-            if (!double.TryParse(cell, out row.Strike)) row.Strike=double.NaN;
+            if (!double.TryParse(cell, NumberStyles.Float, CultureInfo.InvariantCulture, out row.Strike)) row.Strike=double.NaN;
           }
         }
         // Lines without a symbol are dropped without any error.
