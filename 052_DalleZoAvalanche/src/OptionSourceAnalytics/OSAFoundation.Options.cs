@@ -220,7 +220,7 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
         }
         else if(fld== OSFields.USD_Vega)
         {
-          return Result.Vega;
+          return Result.USD_Vega;
         }
       }
       else if(fld== RecordSuite.StandardRecordFields.SYMBOL)
