@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Grid;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.OptionSource;
 using DalleZo.Avalanche.OptionSourceAnalytics;
+using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
@@ -110,6 +114,43 @@ namespace Avalanche.Tests
 			}
 			finally
 			{
+				form.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ImportedPositionsTakeTheirPricesAndLeaveAnEmptyPriceUnset()
+		{
+			// A position file as the grid export writes it, imported on a machine with comma
+			// decimals: the call's price is 2.5, the put's price cell is empty.
+			string file = Path.Combine(Path.GetTempPath(), "positions-" + Guid.NewGuid().ToString("N") + ".csv");
+			File.WriteAllText(file, "Symbol,Qty,Price\r\nCLM27,,\r\nCLM27C65,-3,2.5\r\nCLM27P60,2,\r\n");
+			// The program hands its data kit to the analytics manager at start-up; the import finds
+			// the columns by their field names there.
+			RecordAnalyticsManager.Instance.BaseKit = myFs.Kit;
+			OSForm form = (OSForm)OSFormTemplate.Instance.NewForm(myFs.Kit);
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				OSImportInfo importInfo = new OSImportInfo();
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				Assert.True(importInfo.ImportFile(file));
+				Thread.CurrentThread.CurrentCulture = culture;
+				UndoBuffer.Get.AddTopObject(form);
+				form.ActionImportTab(importInfo);
+				IOSRecordSet set = ((OSDataSource)form.ActiveDataSource).RecordSet;
+				StandInFsKit.PumpUntil(() => set.IsError || set.IsReady && set.AllOptions != null);
+				OSOptionRecord call = set.AllOptions.First(o => o.Symbol == "CLM27C65");
+				OSOptionRecord put = set.AllOptions.First(o => o.Symbol == "CLM27P60");
+				Assert.Equal(-3, call.PositionQuantity);
+				Assert.Equal(2.5, call.PositionPrice.AsDouble, 6);
+				Assert.Equal(2, put.PositionQuantity);
+				Assert.True(put.PositionPrice.IsUndefined());
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+				File.Delete(file);
 				form.Dispose();
 			}
 		}
