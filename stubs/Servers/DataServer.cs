@@ -1,5 +1,5 @@
 // Part of the stand-in servers (stubs/Servers): stands in for the FS kit's market-data server, the
-// TCP server that 037's ServerConnection and QuantumAuthenticationHandler talk to. It signs users
+// TCP server that the Quantum kit's ServerConnection and QuantumAuthenticationHandler talk to. It signs users
 // in against MarketData.txt and answers quote (record) subscriptions, bar, tick and bid and ask
 // requests, news (services, stories, story texts and fixed pages) and keep-alive checks from the
 // data it holds; it grants no enablements.

@@ -1,5 +1,5 @@
 // Part of the stand-in servers (stubs/Servers): stands in for the FS kit's XML-RPC directory
-// services that the 042 proxies call (symbol search by text, category details and forex search,
+// services that the XML-RPC proxies call (symbol search by text, category details and forex search,
 // flash instrument search, option chains, exact-symbol checks, user rights, TIP number, data
 // server look-up and time), answering from MarketData.txt.
 using System;

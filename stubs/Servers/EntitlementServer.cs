@@ -1,6 +1,6 @@
 // Part of the stand-in servers (stubs/Servers): stands in for the entitlement (sign-in and
-// subscription) server that 005's EnablementsHandler reaches through the XML-RPC authentication
-// handler and 042's ESignalEntitlementsProxy. It signs the accounts of MarketData.txt in and
+// subscription) server that EnablementsHandler reaches through the XML-RPC authentication
+// handler and ESignalEntitlementsProxy. It signs the accounts of MarketData.txt in and
 // answers that nothing is paid for: no product codes. Only a test's own call of SetPaidCodes
 // changes that; no setting, argument or file does.
 using System;
