@@ -18,8 +18,7 @@ namespace AvalancheResources
 			{
 				thisAssembly = Assembly.GetAssembly(typeof(EmbeddedResourceLoader));
 			}
-			Stream s = thisAssembly.GetManifestResourceStream("AvalancheResources." + fileName);
-			return s;
+			return thisAssembly.GetManifestResourceStream("AvalancheResources." + fileName);
 		}
 		
 		internal static Image LoadImage(string fileName)
@@ -63,8 +62,7 @@ namespace AvalancheResources
 				string filePath = Path.Combine(path, fileName);
 				if (File.Exists(filePath))
 				{
-					Image image = Image.FromFile(filePath);
-					return image;
+					return Image.FromFile(filePath);
 				}
 			}
 			catch

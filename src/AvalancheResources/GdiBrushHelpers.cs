@@ -61,8 +61,7 @@ namespace AvalancheResources {
             lBrush.lbHatch=(uint) 0;
             // Zero is BS_SOLID, so every brush made here is a plain fill of one color.
             lBrush.lbStyle= (uint) 0;
-            IntPtr h= CreateBrushIndirect(ref lBrush);
-            return h;
+            return CreateBrushIndirect(ref lBrush);
         }
         private static void   disposeGdiBrush(IntPtr gdiBrush){
             // A zero handle means no brush was ever made, so there is nothing to delete.

@@ -18,8 +18,7 @@ namespace LorleZo {
 				thisAssembly = Assembly.GetAssembly( typeof ( EmbeddedResourceLoader ) );
 			}
 
-			Stream imageStream = thisAssembly.GetManifestResourceStream( assemblyDefaultNamespace + "." + fileName );
-			return imageStream;
+			return thisAssembly.GetManifestResourceStream( assemblyDefaultNamespace + "." + fileName );
 		}
 
 		/// <summary>

@@ -619,8 +619,7 @@ namespace LorleZo
 			}
 			// Only the coordinate along the line axis is used for the hit test within the line.
 			int inLinePos = (IsVertical) ? clientPt.Y : clientPt.X;
-			Toolbar result = line.HitTest(inLinePos);
-			return result;
+			return line.HitTest(inLinePos);
 		}
 
 		protected override void OnSizeChanged(EventArgs e)

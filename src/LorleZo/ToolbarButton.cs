@@ -583,8 +583,7 @@ namespace LorleZo
 			// Graphics paints the control.
 			using (Graphics g = Toolbar.GraphicsHost.CreateGraphics())
 			{
-				Size size = Measure(g);
-				return size;
+				return Measure(g);
 			}
 		}
 		/// <summary>

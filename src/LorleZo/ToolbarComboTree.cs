@@ -85,8 +85,7 @@ namespace LorleZo
                 int width = 28;
                 int height = 4;
 
-                Size s = new Size(width, height);
-                return s;
+                return new Size(width, height);
             }
         }
 
@@ -94,8 +93,7 @@ namespace LorleZo
         {
             Size textSize = Size.Ceiling(g.MeasureString(content, this.Font));
             Size otherSize = NonTextComboBoxSize;
-            Size s = new Size(textSize.Width + otherSize.Width, textSize.Height + otherSize.Height);
-            return s;
+            return new Size(textSize.Width + otherSize.Width, textSize.Height + otherSize.Height);
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace LorleZo
 
             int w = image.Width + IMAGE_HORIZONTAL_MARGIN * 2;
             int h = image.Height + IMAGE_VERTICAL_MARGIN * 2;
-            Size s = new Size(w, h);
-            return s;
+            return new Size(w, h);
         }
 
         /// <summary>
@@ -112,8 +111,7 @@ namespace LorleZo
 
             SizeF sf = g.MeasureString(text, font);
             // Rounded up so the text is never clipped, e.g. 40.2 x 13.1 becomes 41 x 14.
-            Size s = new Size((int)Math.Ceiling(sf.Width), (int)Math.Ceiling(sf.Height));
-            return s;
+            return new Size((int)Math.Ceiling(sf.Width), (int)Math.Ceiling(sf.Height));
         }
 
         /// <summary>
@@ -153,8 +151,7 @@ namespace LorleZo
             if(isDropDown == false)
             { return Size.Empty; }
 
-            Size s = new Size(DROPDOWN_ARROW_WIDTH, 4);
-            return s;
+            return new Size(DROPDOWN_ARROW_WIDTH, 4);
         }
 
         public static void DrawDropDownArrow(Graphics g, Rectangle r, EDrawState drawState, DrawStateColorSet colorSet)

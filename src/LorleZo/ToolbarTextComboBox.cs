@@ -146,8 +146,7 @@ namespace LorleZo
 			// Size.Ceiling rounds the measured text up so the text is never clipped.
 			Size textSize = Size.Ceiling(g.MeasureString(content, Font));
 			Size extraSize = NonTextComboBoxSize;
-			Size controlSize = new Size(textSize.Width + extraSize.Width, textSize.Height + extraSize.Height);
-			return controlSize;
+			return new Size(textSize.Width + extraSize.Width, textSize.Height + extraSize.Height);
 		}
 		/// <summary>
 		/// Calls <see cref="OptimalSizeForContent(Graphics, string)"/> to determine the

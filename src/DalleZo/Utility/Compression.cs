@@ -85,8 +85,7 @@ namespace DalleZo.Utility {
 			// convert string to UTF-8 byte array
 			byte[] bArray = Encoding.UTF8.GetBytes(s);
 			// UTF-8 here must match the decoding in DecompressString.
-			byte[] cArray = Compress(bArray);
-			return cArray;
+			return Compress(bArray);
 		}
 
 		[ParametersChecked]
@@ -99,8 +98,7 @@ namespace DalleZo.Utility {
 			}
 
 			byte[] ds = Decompress(buff);
-			string s = Encoding.UTF8.GetString(ds);
-			return s;
+			return Encoding.UTF8.GetString(ds);
 		}
 	}
 }

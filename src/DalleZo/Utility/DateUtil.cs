@@ -103,8 +103,7 @@ namespace DalleZo.Utility {
 		public static DayOfWeek GetWeekday (int encodedDate) {
 			// Day 0 is a Monday and DayOfWeek counts Sunday as 0, hence the +1: encoded 0 gives 1,
 			// Monday.
-			DayOfWeek weekday = (DayOfWeek) ((encodedDate + 1) % 7);
-			return weekday;
+			return (DayOfWeek) ((encodedDate + 1) % 7);
 		}
 		/// <summary>For testing, use alternative means to calcualte DOW</summary>
 		private static DayOfWeek testGetWeekday (int encodedDate) {

@@ -37,8 +37,7 @@ namespace DalleZo.Utility
 			}
 			// On exit top is bottom - 1, so this is the last index whose element is below the
 			// target, or bottom - 1 when none is.
-			int y = ( top < bottom ) ? top : bottom;
-			return y;
+			return ( top < bottom ) ? top : bottom;
 		}
 		
 		/// <summary> Returns with the result of the comparison of the element at index with the target. </summary>

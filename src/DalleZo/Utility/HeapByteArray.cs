@@ -185,8 +185,7 @@ namespace DalleZo.Utility {
 				p ++;
 			}
 			
-			int contentLength = composeInt(b);
-			return contentLength;
+			return composeInt(b);
 		}
 		#endregion
 

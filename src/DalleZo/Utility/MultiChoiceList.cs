@@ -92,8 +92,7 @@ namespace DalleZo.Utility
 
 		private int GetVisibleRowCount(IntPtr handle)
 		{
-			int numRows = WindowsAPI.SendMessage(handle, LVM_GETCOUNTPERPAGE, 0, 0);
-			return numRows;
+			return WindowsAPI.SendMessage(handle, LVM_GETCOUNTPERPAGE, 0, 0);
 		}
 
 		/// <summary>

@@ -115,8 +115,7 @@ namespace DalleZo.Utility {
             Param.NotNull(originalSymbolName);
             string upper = originalSymbolName.ToUpper(CultureInfo.InvariantCulture);
             string decoded = Decode(upper);
-            string encoded = Encode_Internal(decoded, false);
-            return encoded;
+            return Encode_Internal(decoded, false);
         }
 
         static string Encode_Internal(string symbolName, bool encodeAlways)

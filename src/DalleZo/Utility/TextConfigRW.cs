@@ -42,8 +42,7 @@ namespace DalleZo.Utility
                 // This is the per-user roaming application data folder, so settings follow the
                 // user and not the machine.
                 string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                string appDataFolder = Path.Combine(appData, "DalleZo Workstation Data");
-                return appDataFolder;
+                return Path.Combine(appData, "DalleZo Workstation Data");
             }
         }
 

@@ -35,8 +35,7 @@ namespace DalleZo.Serialization.CleanXml
 					{
 						Type t = (Type) myData[name.Substring(0, index)];
 						string fullName = t.FullName + name.Substring(index);
-						Type result = t.Assembly.GetType(fullName);
-						return result;
+						return t.Assembly.GetType(fullName);
 					}
 				}
 			}

@@ -360,8 +360,7 @@ namespace DalleZo.Utility.ReflectionCache
         {
             get
             {
-                string ret = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-                return ret;
+                return Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             }
         }
 
@@ -369,8 +368,7 @@ namespace DalleZo.Utility.ReflectionCache
         {
             get
             {
-                string ret = Path.Combine(ExecutableDirectory, "ReflectionManifest.xml");
-                return ret;
+                return Path.Combine(ExecutableDirectory, "ReflectionManifest.xml");
             }
         }
         #endregion //Property

@@ -258,16 +258,14 @@ namespace DalleZo.Utility.Serialization
         {
             Param.NotNull(s);
 
-            byte[] data = ourEncoding.GetBytes(s);
-            return data;
+            return ourEncoding.GetBytes(s);
         }
 
         public static string DecodeString(byte[] buff)
         {
             Param.NotNull(buff);
 
-            string result = ourEncoding.GetString(buff);
-            return result;
+            return ourEncoding.GetString(buff);
         }
 
         public override void Serialize(Stream serializationStream, Object graph)
@@ -1931,8 +1929,7 @@ namespace DalleZo.Utility.Serialization
             const BindingFlags flags =
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-            FieldInfo[] fields = t.GetFields(flags);
-            return fields;
+            return t.GetFields(flags);
         }
 
         #endregion Serialization helper methods

@@ -47,8 +47,7 @@ namespace DalleZo.Utility.Serialization
 
         public static ConstructorInfo GetISerializationConstructor(Type t)
         {
-            ConstructorInfo rtn = t.GetConstructor(SerializationHelpers.ISerializableConstructorSignature);
-            return rtn;
+            return t.GetConstructor(SerializationHelpers.ISerializableConstructorSignature);
         }
 
         public static FieldInfo[] GetFieldsThatContainAttribute(Type t, Type attributeType)

@@ -882,8 +882,7 @@ namespace DalleZo.Utility.Undo
 					&& constructorParameters[1].ParameterType == typeof(string))
 				{
 					object instance = constructor.Invoke(new object[]{actionPackageName, actionActualContent});
-					RecordedAction actionInstance = instance as RecordedAction;
-					return actionInstance;
+					return instance as RecordedAction;
 				}
 			}
 			return null;

@@ -25,8 +25,7 @@ namespace DalleZo.Utility.Undo
 
 			if ( myObjectToIdMap.Contains( obj ) )
 			{
-				ulong id = (ulong)myObjectToIdMap[ obj ];
-				return id;
+				return (ulong)myObjectToIdMap[ obj ];
 			}
 
 			ulong newId = nextFreeId();
@@ -38,8 +37,7 @@ namespace DalleZo.Utility.Undo
 
 		public object GetObject( ulong id )
 		{
-			object obj = myIdToObjectMap[ id ];
-			return obj;
+			return myIdToObjectMap[ id ];
 		}
 
 		public void RemoveObject( object obj )

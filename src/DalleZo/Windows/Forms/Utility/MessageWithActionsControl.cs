@@ -179,8 +179,7 @@ namespace DalleZo.Windows.Forms.Utility
         {
             int lineCount = getMsgLines().Length;
             int lineHeight = (int)Math.Ceiling((double)lblMessage.Font.GetHeight());
-            int optimalHeight = lineHeight * lineCount + 16;
-            return optimalHeight;
+            return lineHeight * lineCount + 16;
         }
 
         private string[] getMsgLines()
