@@ -185,7 +185,7 @@ namespace DalleZo.Utility
             if (mySymbolMatcher == null)
                 return null;
 
-            string inputExpr = myParser.PeekLiteral(mySymbolMatcher.MaxSymbolLenght, true);
+            string inputExpr = myParser.PeekLiteral(mySymbolMatcher.MaxSymbolLength, true);
 
             if (inputExpr == null)
                 return null;

@@ -127,7 +127,7 @@ namespace DalleZo.Utility
 		/// Bounds how far FindLongestMatch needs to look. A symbol longer than this can never be
 		/// matched.
 		/// </summary>
-		int MaxSymbolLenght
+		int MaxSymbolLength
 		{
 			get;
 		}

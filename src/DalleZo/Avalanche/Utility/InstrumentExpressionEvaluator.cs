@@ -36,7 +36,7 @@ namespace DalleZo.Avalanche.Utility
 		}
 
 		// ISymbolMatcher interface
-		int ISymbolMatcher.MaxSymbolLenght {
+		int ISymbolMatcher.MaxSymbolLength {
 			// The matcher never looks for symbol text longer than 128 characters.
 			get { return 128; }
 		}

@@ -52,7 +52,7 @@ namespace DalleZo.Avalanche.Utility
 
 		//-------------------------------------------------------
 
-		int ISymbolMatcher.MaxSymbolLenght { get { return 128; } }
+		int ISymbolMatcher.MaxSymbolLength { get { return 128; } }
 
 		string ISymbolMatcher.FindLongestMatch(string fromStr)
 		{

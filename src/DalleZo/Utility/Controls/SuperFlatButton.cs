@@ -287,8 +287,8 @@ namespace DalleZo.Utility.Controls
             {
                 if (ClientRectangle.Contains(x, y))
                 {
-                    bool isSeperateDownArrowSection = myDropDownStyle == DalleZo.Utility.Controls.DropDownStyle.Separate;
-                    if (isSeperateDownArrowSection)
+                    bool isSeparateDownArrowSection = myDropDownStyle == DalleZo.Utility.Controls.DropDownStyle.Separate;
+                    if (isSeparateDownArrowSection)
                     {
                         // Matches the test in OnMouseUp so the highlighted part and the part
                         // clicked agree.

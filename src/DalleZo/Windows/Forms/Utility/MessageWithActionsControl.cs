@@ -96,7 +96,7 @@ namespace DalleZo.Windows.Forms.Utility
         public int OptimalWidth {
             get {
                 // An 8 px margin on the left, between message and actions, and on the right.
-                return 8 + getOptimalMsgWidht() + 8 + getMaxActionWidth() + 8;
+                return 8 + getOptimalMsgWidth() + 8 + getMaxActionWidth() + 8;
             }
         }
 
@@ -159,7 +159,7 @@ namespace DalleZo.Windows.Forms.Utility
             return totalHeight;
         }
 
-        private int getOptimalMsgWidht()
+        private int getOptimalMsgWidth()
         {
             int optimalWidth = 0;
             using (Graphics g = lblMessage.CreateGraphics())
