@@ -137,14 +137,13 @@ namespace DalleZo.Utility {
 			byte* p = (byte*)ptr;
 
 			byte[] b = splitInt(content.Length);
-			foreach(byte b1 in b) {
-				*p = b1;
+			foreach(byte lengthByte in b) {
+				*p = lengthByte;
 				p++;
 			}
 			
 			for(int n = 0; n < content.Length; n++) {
-				byte b1 = content[n];
-				*p = b1;
+				*p = content[n];
 				p ++;
 
 			}

@@ -37,8 +37,8 @@ namespace DalleZo.Utility.Controls {
 								}
 							}
 						}
-						using (Brush brush1 = new LinearGradientBrush(rect, colBorder, colSurface, LinearGradientMode.Vertical)) {
-							g.FillPath(brush1, path) ;
+						using (Brush brush = new LinearGradientBrush(rect, colBorder, colSurface, LinearGradientMode.Vertical)) {
+							g.FillPath(brush, path) ;
 						}
 						g.DrawPath(enabled ? SystemPens.ControlDarkDark : SystemPens.ControlDark, path) ;
 						
@@ -100,22 +100,21 @@ namespace DalleZo.Utility.Controls {
 							leftMargin += imgSize.Width + top + 2 ;
 						}
 						
-						Font font1 = font ;
                         {
-                            SizeF size1 = g.MeasureString(text, font1);
+                            SizeF textSize = g.MeasureString(text, font);
                             if (enabled)
                             {
-                                g.DrawString(text, font1, SystemBrushes.ControlText, leftMargin + (rect.Width - leftMargin - size1.Width - rightMargin) / 2f, (rect.Height - size1.Height) / 2f);
+                                g.DrawString(text, font, SystemBrushes.ControlText, leftMargin + (rect.Width - leftMargin - textSize.Width - rightMargin) / 2f, (rect.Height - textSize.Height) / 2f);
                             }
                             else
                             {
-                                ControlPaint.DrawStringDisabled(g, text, font1, SystemColors.Control, new RectangleF(leftMargin + (rect.Width - leftMargin - size1.Width - rightMargin) / 2f, (rect.Height - size1.Height) / 2f, size1.Width, size1.Height), StringFormat.GenericTypographic);
+                                ControlPaint.DrawStringDisabled(g, text, font, SystemColors.Control, new RectangleF(leftMargin + (rect.Width - leftMargin - textSize.Width - rightMargin) / 2f, (rect.Height - textSize.Height) / 2f, textSize.Width, textSize.Height), StringFormat.GenericTypographic);
                             }
                             if (focused)
                             {
-                                Rectangle rectangle1 = rect;
-                                rectangle1.Inflate(-2, -2);
-                                ControlPaint.DrawFocusRectangle(g, rectangle1);
+                                Rectangle focusRect = rect;
+                                focusRect.Inflate(-2, -2);
+                                ControlPaint.DrawFocusRectangle(g, focusRect);
                             }
                             path.Dispose();
                         }						
