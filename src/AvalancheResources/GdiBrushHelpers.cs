@@ -58,9 +58,9 @@ namespace AvalancheResources {
             LOGBRUSH lBrush=new LOGBRUSH();
             lBrush.lbColor=(uint) GdiColor(c);
             // With a solid style the hatch field is not read, so zero is a placeholder.
-            lBrush.lbHatch=(uint) 0;
+            lBrush.lbHatch=0;
             // Zero is BS_SOLID, so every brush made here is a plain fill of one color.
-            lBrush.lbStyle= (uint) 0;
+            lBrush.lbStyle= 0;
             return CreateBrushIndirect(ref lBrush);
         }
         private static void   disposeGdiBrush(IntPtr gdiBrush){

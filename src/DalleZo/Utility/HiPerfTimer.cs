@@ -62,7 +62,7 @@ namespace DalleZo.Utility
 
         public string Describe(bool roundedVal)
         {
-            return (roundedVal ? (System.Math.Round((double) DurationMs)).ToString() : DurationMs.ToString());
+            return (roundedVal ? (System.Math.Round(DurationMs)).ToString() : DurationMs.ToString());
         }
 
         public long Frequency
