@@ -11,7 +11,7 @@ namespace DradaLix {
     [ComImport()]
     [Guid("EE53F4C9-6E5B-4635-A8EC-506790884C1B")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeLibType(((short)4096))]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable)]
     public interface _DCQGTraderXCommon {
         
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]

@@ -10,7 +10,7 @@ namespace DradaLix {
     [ComImport()]
     [Guid("5B16CF12-E053-43E7-B875-F61D7F03856C")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeLibType(((short)4096))]
+    [TypeLibType(TypeLibTypeFlags.FDispatchable)]
     public interface _DCQGTraderXCommonEvents {
         
         /// <summary>

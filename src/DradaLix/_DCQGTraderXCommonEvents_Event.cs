@@ -8,7 +8,7 @@ namespace DradaLix {
     /// </summary>
     [ComVisible(false)]
     [ComEventInterface(typeof(_DCQGTraderXCommonEvents), typeof(_DCQGTraderXCommonEvents_EventProvider))]
-    [TypeLibType(((short)16))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
     public interface _DCQGTraderXCommonEvents_Event {
         
         event _DCQGTraderXCommonEvents_LogEventHandler Log;
