@@ -253,8 +253,7 @@ namespace DalleZo.Utility
         /// seconds set to zero.</summary>
         public static DateTime ToDateTime(Date d)
         {
-            // 864,000,000,000 is the number of ticks per day.
-            return new DateTime(d.myEncodedDate * 864000000000);
+            return new DateTime(d.myEncodedDate * Time.TICKS_PER_DAY);
         }
 
 
@@ -262,8 +261,7 @@ namespace DalleZo.Utility
         /// seconds set to zero.</summary>
         public DateTime ToDateTime()
         {
-            // 864,000,000,000 is the number of ticks per day.
-            return new DateTime(myEncodedDate * 864000000000);
+            return new DateTime(myEncodedDate * Time.TICKS_PER_DAY);
         }
 
         /// <summary>Returns a new Date object with the
@@ -272,8 +270,7 @@ namespace DalleZo.Utility
         [ParametersChecked]
         public static Date From(DateTime t)
         {
-            // 864,000,000,000 is the number of ticks per day.
-            return new Date((int)(t.Ticks / 864000000000L));
+            return new Date((int)(t.Ticks / Time.TICKS_PER_DAY));
         }
 
         /// <summary>Returns a new instance, given a
