@@ -72,8 +72,7 @@ namespace DalleZo.Utility
 				if (count == 0)
 					Dictionary.Remove(obj);
 				else{
-					object countObj = count;
-					Dictionary[obj] = countObj;
+					Dictionary[obj] = count;
 				}
 				return count;
 			}

@@ -178,7 +178,7 @@ namespace DalleZo.Windows.Forms.Utility
         private int getOptimalMsgHeight()
         {
             int lineCount = getMsgLines().Length;
-            int lineHeight = (int)Math.Ceiling((double)lblMessage.Font.GetHeight());
+            int lineHeight = (int)Math.Ceiling(lblMessage.Font.GetHeight());
             return lineHeight * lineCount + 16;
         }
 
