@@ -9,7 +9,7 @@ namespace DalleZo.Utility
 	/// <summary>
 	/// Utility class for reading XML documents.
 	/// </summary>
-	public class EasyXmlReader : IEasyXmlSymetricRW
+	public class EasyXmlReader : IEasyXmlSymmetricRW
 	{
 		#region Static helper methods
 
@@ -405,7 +405,7 @@ namespace DalleZo.Utility
 		/// <param name="nodeName"></param>
 		/// <param name="target"></param>
 		/// <returns></returns>
-		public bool EasyReadNode(string nodeName, IEasyXmlSymetricTarget target)
+		public bool EasyReadNode(string nodeName, IEasyXmlSymmetricTarget target)
 		{
 			Param.NotNull(nodeName, target);
 
@@ -697,7 +697,7 @@ namespace DalleZo.Utility
 		Stack myStack = new Stack();
 		#endregion
 
-		#region IEasyXmlSymetricRW members (covered by IEasyXmlReader)
+		#region IEasyXmlSymmetricRW members (covered by IEasyXmlReader)
 
 		/// <summary>
 		/// Serializes the value of the current node.
@@ -765,7 +765,7 @@ namespace DalleZo.Utility
 		/// </summary>
 		/// <param name="nodeName"></param>
 		/// <param name="target"></param>
-		public void RWNode(string nodeName, IEasyXmlSymetricTarget target)
+		public void RWNode(string nodeName, IEasyXmlSymmetricTarget target)
 		{
 			Param.NotEmpty(nodeName);
 			Param.NotNull(target);

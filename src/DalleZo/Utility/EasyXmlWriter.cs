@@ -9,7 +9,7 @@ namespace DalleZo.Utility
 	/// <summary>
 	/// Utility class for writing XML documents.
 	/// </summary>
-	public class EasyXmlWriter : IEasyXmlSymetricRW
+	public class EasyXmlWriter : IEasyXmlSymmetricRW
 	{
 		#region Construction
 
@@ -281,7 +281,7 @@ namespace DalleZo.Utility
 		/// <summary>
 		/// A very easy way in C# to write nodes from C# objects, providing
 		/// that they implement one of the EasyRW interfaces: IEasyXmlTarget or
-		/// IEasyXmlSymetricTarget.
+		/// IEasyXmlSymmetricTarget.
 		/// </summary>
 		/// <param name="nodeName"></param>
 		/// <param name="target"></param>
@@ -299,11 +299,11 @@ namespace DalleZo.Utility
 		/// <summary>
 		/// A very easy way in C# to write nodes from C# objects, providing
 		/// that they implement one of the EasyRW interfaces: IEasyXmlTarget or
-		/// IEasyXmlSymetricTarget.
+		/// IEasyXmlSymmetricTarget.
 		/// </summary>
 		/// <param name="nodeName"></param>
 		/// <param name="target"></param>
-		public void EasyWriteNode(string nodeName, IEasyXmlSymetricTarget target)
+		public void EasyWriteNode(string nodeName, IEasyXmlSymmetricTarget target)
 		{
 			Param.NotNull(nodeName, target);
 
@@ -353,7 +353,7 @@ namespace DalleZo.Utility
 		}
 		#endregion
 
-		#region IEasyXmlSymetricRW Members
+		#region IEasyXmlSymmetricRW Members
 
 		/// <summary>
 		/// Serializes the value of the current node.
@@ -420,7 +420,7 @@ namespace DalleZo.Utility
 		/// </summary>
 		/// <param name="nodeName"></param>
 		/// <param name="target"></param>
-		public void RWNode(string nodeName, IEasyXmlSymetricTarget target)
+		public void RWNode(string nodeName, IEasyXmlSymmetricTarget target)
 		{
 			Param.NotEmpty(nodeName);
 			Param.NotNull(target);

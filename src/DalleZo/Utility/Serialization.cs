@@ -14,15 +14,15 @@ namespace DalleZo.Utility
     /// <summary>
     /// A single method serves both reading and writing, so the two directions cannot drift apart.
     /// </summary>
-    public interface IEasyXmlSymetricTarget
+    public interface IEasyXmlSymmetricTarget
     {
-        void ReadOrWrite(IEasyXmlSymetricRW rw);
+        void ReadOrWrite(IEasyXmlSymmetricRW rw);
     }
 
     /// <summary>
     /// Values are passed by ref so that one call both reads into them and writes from them.
     /// </summary>
-    public interface IEasyXmlSymetricRW
+    public interface IEasyXmlSymmetricRW
     {
         void RWValue(ref string nodeValue);
         void RWValue(ref int nodeIntValue);
@@ -30,7 +30,7 @@ namespace DalleZo.Utility
         void RWNode(string nodeName, ref string nodeValue);
         void RWNode(string nodeName, ref int nodeIntValue);
         void RWNode(string nodeName, IEasyXmlTarget target);
-        void RWNode(string nodeName, IEasyXmlSymetricTarget target);
+        void RWNode(string nodeName, IEasyXmlSymmetricTarget target);
 
         void RWAttribute(string attrName, ref string attrValue);
         void RWAttribute(string attrName, ref int attrIntValue);

@@ -4,7 +4,7 @@ using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.RssReader
 {
-    public class RssCategory : IRssObject, IEasyXmlSymetricTarget
+    public class RssCategory : IRssObject, IEasyXmlSymmetricTarget
     {
         public const string XML_NAME = "category";
 
@@ -61,7 +61,7 @@ namespace DalleZo.Avalanche.RssReader
         }
 
         //------------------------------------------------------------------------
-        public void ReadOrWrite(IEasyXmlSymetricRW rw)
+        public void ReadOrWrite(IEasyXmlSymmetricRW rw)
         {
             rw.RWAttribute("id", ref myId);
             rw.RWAttribute("name", ref myName);

@@ -4,7 +4,7 @@ using System.Collections;
 using DalleZo.Utility;
 
 namespace DalleZo.Avalanche.RssReader {
-	public class SRssCloud : IEasyXmlSymetricTarget {
+	public class SRssCloud : IEasyXmlSymmetricTarget {
 		public const string XML_NAME = "cloud";
 
 		public string domain;
@@ -21,7 +21,7 @@ namespace DalleZo.Avalanche.RssReader {
 		/// One method both reads and writes, so the attribute set and order stay the same in both
 		/// directions.
 		/// </summary>
-		public void ReadOrWrite(IEasyXmlSymetricRW rw) {
+		public void ReadOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWAttribute("domain", ref domain);
 			rw.RWAttribute("port", ref port);
 			rw.RWAttribute("path", ref path);
@@ -51,7 +51,7 @@ namespace DalleZo.Avalanche.RssReader {
 		}
 	}
 
-	public class SRssImage : IEasyXmlSymetricTarget {
+	public class SRssImage : IEasyXmlSymmetricTarget {
 		public const string XML_NAME = "image";
 
 		public string url;
@@ -68,7 +68,7 @@ namespace DalleZo.Avalanche.RssReader {
 		/// Image fields are child elements, unlike cloud and enclosure, which use attributes. Width
 		/// and height stay strings, as in the feed.
 		/// </summary>
-		public void ReadOrWrite(IEasyXmlSymetricRW rw) {
+		public void ReadOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWNode("url", ref url);
 			rw.RWNode("title", ref title);
 			rw.RWNode("link", ref link);
@@ -91,7 +91,7 @@ namespace DalleZo.Avalanche.RssReader {
 		}
 	}
 
-	public class SRssTextInput : IEasyXmlSymetricTarget {
+	public class SRssTextInput : IEasyXmlSymmetricTarget {
 		public const string XML_NAME = "textInput";
 
 		public string title;
@@ -103,7 +103,7 @@ namespace DalleZo.Avalanche.RssReader {
 			ReadOrWrite(rd);
 		}
 
-		public void ReadOrWrite(IEasyXmlSymetricRW rw) {
+		public void ReadOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWNode("title", ref title);
 			rw.RWNode("description", ref description);
 			rw.RWNode("name", ref name);
@@ -242,7 +242,7 @@ namespace DalleZo.Avalanche.RssReader {
 		}
 	}
 
-	public class SRssEnclosure : IEasyXmlSymetricTarget {
+	public class SRssEnclosure : IEasyXmlSymmetricTarget {
 		public const string XML_NAME = "enclosure";
 
 		public string url;
@@ -253,7 +253,7 @@ namespace DalleZo.Avalanche.RssReader {
 			ReadOrWrite(rd);
 		}
 
-		public void ReadOrWrite(IEasyXmlSymetricRW rw) {
+		public void ReadOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWAttribute("url", ref url);
 			rw.RWAttribute("length", ref length);
 			rw.RWAttribute("type", ref type);
@@ -274,7 +274,7 @@ namespace DalleZo.Avalanche.RssReader {
 		}
 	}
 
-	public class SRssSource : IEasyXmlSymetricTarget {
+	public class SRssSource : IEasyXmlSymmetricTarget {
 		public const string XML_NAME = "source";
 
 		public string title;
@@ -287,7 +287,7 @@ namespace DalleZo.Avalanche.RssReader {
 		/// <summary>
 		/// The url is an attribute, and the title is the element's own text.
 		/// </summary>
-		public void ReadOrWrite(IEasyXmlSymetricRW rw) {
+		public void ReadOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWAttribute("url", ref url);
 			rw.RWValue(ref title);
 		}
@@ -339,7 +339,7 @@ namespace DalleZo.Avalanche.RssReader {
 			source = SRssSource.Parse(rd);
 		}
 
-		private void readOrWrite(IEasyXmlSymetricRW rw) {
+		private void readOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWNode("title", ref title);
 			rw.RWNode("link", ref link);
 			rw.RWNode("description", ref description);
@@ -482,7 +482,7 @@ namespace DalleZo.Avalanche.RssReader {
 			Read(rd, readItems);
 		}
 
-		private void readOrWrite(IEasyXmlSymetricRW rw) {
+		private void readOrWrite(IEasyXmlSymmetricRW rw) {
 			rw.RWNode("title", ref title);
 			rw.RWNode("link", ref link);
 			rw.RWNode("description", ref description);
