@@ -429,7 +429,7 @@ namespace AvalancheUI
                 return;
             }
 
-            DalleZo.Windows.Forms.Utility.EmaillImage.TakeSnapshotAndShowEmailWindow(this.ActiveWindow.Form, "Window", this.ActiveWindow.Caption, null);
+            DalleZo.Windows.Forms.Utility.EmailImage.TakeSnapshotAndShowEmailWindow(this.ActiveWindow.Form, "Window", this.ActiveWindow.Caption, null);
         }
 
         private static System.Windows.Forms.MenuItem[] GetFormMenuItems(DalleZo.Avalanche.PlugIn.AvalancheForm form)

@@ -713,7 +713,7 @@ namespace AvalancheUI {
             }
 
             public void OnEmailWindowImage(object sender, EventArgs e) {
-                DalleZo.Windows.Forms.Utility.EmaillImage.TakeSnapshotAndShowEmailWindow((Form)myForm, "Window", myForm.Caption, null);
+                DalleZo.Windows.Forms.Utility.EmailImage.TakeSnapshotAndShowEmailWindow((Form)myForm, "Window", myForm.Caption, null);
             }
         }
         #endregion

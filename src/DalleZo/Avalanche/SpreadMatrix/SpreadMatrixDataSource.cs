@@ -944,7 +944,7 @@ public class SpreadMatrixDataSource : IDisposable,
     }
 
     private void miEmailImage_Click(object sender, EventArgs e) {
-        EmaillImage.TakeSnapshotAndShowEmailWindow(myGrid, "SpreadMatrix", "Spread Matrix for " + myCalc.Root, null);
+        EmailImage.TakeSnapshotAndShowEmailWindow(myGrid, "SpreadMatrix", "Spread Matrix for " + myCalc.Root, null);
     }
 
     private MenuItem[] getCellDefMenuItems(SPositionInfo posInfo) {

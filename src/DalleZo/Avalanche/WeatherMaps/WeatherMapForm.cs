@@ -1144,7 +1144,7 @@ namespace DalleZo.Avalanche.WeatherMaps
 
         private void SendEmail_Click( object sender, EventArgs e )
         {
-            EmaillImage.TakeSnapshotAndShowEmailWindow( this, "WeatherMap", this.myMap.Name, null );
+            EmailImage.TakeSnapshotAndShowEmailWindow( this, "WeatherMap", this.myMap.Name, null );
         }
 
         #endregion Email

@@ -18,7 +18,7 @@ namespace DalleZo.Windows.Forms.Utility
 	/// attachment name provided along with an extension of '.png', and is saved in a temporary location. The email window is supposed to
 	/// be displayed so that the end user can send the email as desired with all default behaviours intact.
 	/// </remarks>
-	public class EmaillImage
+	public class EmailImage
 	{
 		/// <summary>
 		/// Shows the email window, on a separate thread, with the given image attached.
@@ -52,12 +52,12 @@ namespace DalleZo.Windows.Forms.Utility
 		/// <remarks>
 		/// This snapshot is taken as a static bitmap of the control immediately. Further changes to the control after the snapshot
 		/// is taken will not be rendered.
-		/// This function calls EmaillImage.ShowEmailWindow after taking the snapshot.
+		/// This function calls EmailImage.ShowEmailWindow after taking the snapshot.
 		/// </remarks>
 		public static void TakeSnapshotAndShowEmailWindow(Control control, string attachmentFileNameWithoutExtension, string subject, string body)
 		{
 			Param.NotNull(control);
-			EmaillImage.ShowEmailWindow(FormBitmap.GetClientArea(control), attachmentFileNameWithoutExtension, subject, body);
+			EmailImage.ShowEmailWindow(FormBitmap.GetClientArea(control), attachmentFileNameWithoutExtension, subject, body);
 		}
 
 		/// <summary>
