@@ -650,14 +650,14 @@ namespace LorleZo
             int middleIndex = Math.Max(index1, index2);
             IAlignableLength itemSrc =
                 (index1 == srcIndex) ? item1 : item2;
-            IAlignableLength itemMidle =
+            IAlignableLength itemMiddle =
                 (index1 == middleIndex) ? item1 : item2;
             // The higher index is removed first so that srcIndex still points at the right
             // element. Inserting at srcIndex first then makes middleIndex valid again. For indexes
             // 1 and 3 in [a,b,c,d], the result is [a,d,c,b].
             myItems.RemoveAt(middleIndex);
             myItems.RemoveAt(srcIndex);
-            myItems.Insert(srcIndex, itemMidle);
+            myItems.Insert(srcIndex, itemMiddle);
             myItems.Insert(middleIndex, itemSrc);
 
             // align again
@@ -1250,10 +1250,10 @@ namespace LorleZo
 
         private bool IsValidItem(IAlignableLength item)
         {
-            bool validLowerBoeder = (0 <= item.MinimalLength);
+            bool validLowerBorder = (0 <= item.MinimalLength);
             bool validUpperBound = (item.OptimalLength < int.MaxValue);
             bool validBounds = (item.MinimalLength <= item.OptimalLength);
-            return validLowerBoeder && validUpperBound && validBounds;
+            return validLowerBorder && validUpperBound && validBounds;
         }
 
         private bool IsFixedItem(IAlignableLength item)
@@ -1298,16 +1298,16 @@ namespace LorleZo
                 // Check to see if AlignDefinition has changed
                 int min = MinimalLength;
                 int opt = OptimalLength;
-                bool isImited = IsLimited;
+                bool isLimited = IsLimited;
                 if (min != mySavedMinimalLength ||
                     opt != mySavedOptimalLength ||
-                    isImited != mySavedIsLimited)
+                    isLimited != mySavedIsLimited)
                 {
                     // Only if length aligner properties were modified since last
                     // saved, save the aligner's new lengths.
                     mySavedMinimalLength = min;
                     mySavedOptimalLength = opt;
-                    mySavedIsLimited = isImited;
+                    mySavedIsLimited = isLimited;
                     // The event is raised only when one of the three values has really changed
                     // since the last report.
                     AlignDefinitionChanged(this, null);

@@ -8,7 +8,7 @@ using DalleZo.Utility;
 /// A <b>Toolbar</b> numeric up-down display controller.
 /// </summary>
 public class ToolbarUpDownController : ToolbarControlController {
-	public ToolbarUpDownController(string nameame) : base(nameame) {
+	public ToolbarUpDownController(string name) : base(name) {
 		}
 
 	// IToolbarItemController Members

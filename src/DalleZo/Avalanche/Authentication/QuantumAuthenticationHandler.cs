@@ -181,7 +181,7 @@ namespace DalleZo.Avalanche.Authentication
 							myReader = new BinaryReader(proxyStream);
 							myWriter = new BinaryWriter(new BufferedStream(proxyStream));
 
-							while (myNetworkProxy.HasSometingToSend())
+							while (myNetworkProxy.HasSomethingToSend())
 							{
 								myWriter.Write(myNetworkProxy.GetNextMessage());
 								myWriter.Flush();

@@ -1374,7 +1374,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                     {
                         // The handshake can take several rounds. Each message sent is followed by
                         // reading another reply of the handler's stated length.
-                        if (connection.myNetworkProxy.HasSometingToSend())
+                        if (connection.myNetworkProxy.HasSomethingToSend())
                         {
                             connection.SendAsynchronously(connection.myNetworkProxy.GetNextMessage());
                             return new ReadProxyMessageState(myParentState, connection.myNetworkProxy.GetProcessMessageLength());

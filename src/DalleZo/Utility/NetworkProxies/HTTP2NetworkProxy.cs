@@ -159,7 +159,7 @@ namespace DalleZo.Utility.NetworkProxies
 			}
 			NetworkStream stream = server.GetStream();
 			BinaryReader reader = new BinaryReader(stream);
-			while (proxy.HasSometingToSend())
+			while (proxy.HasSomethingToSend())
 			{
 				byte[] message = proxy.GetNextMessage();
 				stream.Write(message, 0, message.Length);

@@ -19,12 +19,12 @@ namespace DalleZo.Utility.NetworkProxies
         string ProxyPassword { get; }
 
         /// <summary>
-        /// Handshake loop: send while HasSometingToSend is true, and feed replies to
+        /// Handshake loop: send while HasSomethingToSend is true, and feed replies to
         /// ProcessReceived until Connected is true.
         /// </summary>
         byte[] GetNextMessage();
         int GetProcessMessageLength();
-        bool HasSometingToSend();
+        bool HasSomethingToSend();
         bool ProcessReceived(byte[] rcvdmsg);
 
         bool Connected { get; }

@@ -242,7 +242,7 @@ namespace DalleZo.Utility.NetworkProxies {
             }
             return 0;
         }
-        public bool HasSometingToSend() {
+        public bool HasSomethingToSend() {
             return myStep != S5PStates.NotInitialized &&
                 myStep != S5PStates.Connected &&
                 myStep != S5PStates.Error;

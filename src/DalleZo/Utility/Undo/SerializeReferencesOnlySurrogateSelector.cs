@@ -96,7 +96,7 @@ namespace DalleZo.Utility.Undo {
 						info.AddValue(fieldName, myPathManager.GetObjectPath((DomObject)v).ToString());
 					} else if (a2.Length != 0) {
 						if (v != null) {
-							info.AddValue(fieldName, PersistenObjectToKey(v));
+							info.AddValue(fieldName, PersistentObjectToKey(v));
 						} else {
 							// A null reference is written as the ulong 0, while a set one is
 							// written as a string key.
@@ -138,7 +138,7 @@ namespace DalleZo.Utility.Undo {
 			return obj;
 		}
 
-		private string PersistenObjectToKey(object o) {
+		private string PersistentObjectToKey(object o) {
 			return myPersistentObjects.GetKey(o);
 		}
 

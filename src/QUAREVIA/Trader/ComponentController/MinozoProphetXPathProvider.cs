@@ -15,7 +15,7 @@ namespace QUAREVIA.Trader.ComponentController
         /// <summary>
         /// Path to ProphetX registry key.
         /// </summary>
-        private const string REG_KEY_ВЕТ_PROPHETX = @"Software\MINOZO\ProphetX";
+        private const string REG_KEY_PROPHETX = @"Software\MINOZO\ProphetX";
 
         /// <summary>
         /// ProphetX directory registry value.
@@ -33,11 +33,11 @@ namespace QUAREVIA.Trader.ComponentController
         {
             // The key may be missing, in which case OpenSubKey returns null and the assembly path
             // is used instead.
-            using (RegistryKey propheXRegKey = Registry.CurrentUser.OpenSubKey(REG_KEY_ВЕТ_PROPHETX))
+            using (RegistryKey prophetXRegKey = Registry.CurrentUser.OpenSubKey(REG_KEY_PROPHETX))
             {
                 // The assembly path is also the fallback when the key exists but has no
                 // ProphetXDir value; both paths get the same suffix appended.
-                _logAndSettingsFolder = Path.Combine(propheXRegKey == null ? Configuration.GetAssemblyPath() : propheXRegKey.GetValue(REG_VALUE_PROPHETX_DIR, Configuration.GetAssemblyPath()).ToString(),
+                _logAndSettingsFolder = Path.Combine(prophetXRegKey == null ? Configuration.GetAssemblyPath() : prophetXRegKey.GetValue(REG_VALUE_PROPHETX_DIR, Configuration.GetAssemblyPath()).ToString(),
                                                    CQGT_DNT_PATH_SUFFIX);
             }
         }

@@ -8,7 +8,7 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 	/// </summary>
 	public static class TextHelper
 	{
-		public static StringAlignment TranslateAligment(HorizontalAlignment alignment)
+		public static StringAlignment TranslateAlignment(HorizontalAlignment alignment)
 		{
 			switch (alignment)
 			{

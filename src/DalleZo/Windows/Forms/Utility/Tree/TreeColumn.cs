@@ -131,7 +131,7 @@ namespace DalleZo.Windows.Forms.Utility.Tree
 		public void Draw(Graphics gr, Rectangle bounds, Font font)
 		{
 			// Adding an extra space at the end of the string so that the header text doesn't look left bound.
-			_headerFormat.Alignment = TextHelper.TranslateAligment(this.TextAlign);
+			_headerFormat.Alignment = TextHelper.TranslateAlignment(this.TextAlign);
 			gr.DrawString(this.Header + " ", font, SystemBrushes.WindowText, bounds, _headerFormat);
 		}
 
