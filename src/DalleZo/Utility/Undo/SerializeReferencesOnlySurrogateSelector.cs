@@ -53,11 +53,11 @@ namespace DalleZo.Utility.Undo {
 			mi.CopyTo(fi, 0);
 			foreach (FieldInfo f in fi) {
 				DalleZo.Utility.Serialization.SerializationHelpers.GetFieldNameForSerialization(f);
-				object[] a1 = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
-				object[] a2 = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
+				object[] referenceOnlyAttributes = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
+				object[] lifetimeAttributes = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
 				// Precedence: (!onlyAppDomain && refOnly) || appDomain, so AppDomainLifetime
 				// fields count in both modes.
-				if (!this.myHandleOnlyAppDomainLifetimeObjects && a1.Length != 0 || a2.Length != 0) return true;
+				if (!this.myHandleOnlyAppDomainLifetimeObjects && referenceOnlyAttributes.Length != 0 || lifetimeAttributes.Length != 0) return true;
 			}
 			return false;
 		}
@@ -87,14 +87,14 @@ namespace DalleZo.Utility.Undo {
 				mi.CopyTo(fi, 0);
 				foreach (FieldInfo f in fi) {
 					string fieldName = DalleZo.Utility.Serialization.SerializationHelpers.GetFieldNameForSerialization(f);
-					object[] a1 = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
-					object[] a2 = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
+					object[] referenceOnlyAttributes = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
+					object[] lifetimeAttributes = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
 					object v = f.GetValue(obj);
-					if (!myHandleOnlyAppDomainLifetimeObjects && a1.Length != 0) {
+					if (!myHandleOnlyAppDomainLifetimeObjects && referenceOnlyAttributes.Length != 0) {
 						// Written as its path text; a null value or an unreachable object depends
 						// on GetObjectPath.
 						info.AddValue(fieldName, myPathManager.GetObjectPath((DomObject)v).ToString());
-					} else if (a2.Length != 0) {
+					} else if (lifetimeAttributes.Length != 0) {
 						if (v != null) {
 							info.AddValue(fieldName, PersistentObjectToKey(v));
 						} else {
@@ -121,13 +121,13 @@ namespace DalleZo.Utility.Undo {
 				mi.CopyTo(fi, 0);
 				foreach (FieldInfo f in fi) {
 					string fieldName = DalleZo.Utility.Serialization.SerializationHelpers.GetFieldNameForSerialization(f);
-					object[] a1 = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
-					object[] a2 = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
+					object[] referenceOnlyAttributes = f.GetCustomAttributes(typeof(SerializeReferenceOnlyAttribute), false);
+					object[] lifetimeAttributes = f.GetCustomAttributes(typeof(AppDomainLifetimeAttribute), false);
 					object v = null;
-					if (!myHandleOnlyAppDomainLifetimeObjects && a1.Length != 0) {
+					if (!myHandleOnlyAppDomainLifetimeObjects && referenceOnlyAttributes.Length != 0) {
 						string s = info.GetString(fieldName);
 						v = myPathManager.Resolve(ObjectPath.Parse(s));
-					} else if (a2.Length != 0) {
+					} else if (lifetimeAttributes.Length != 0) {
 						// A string value is a key; the 0 written for null is read back as null.
 						string k = info.GetValue(fieldName, typeof(object)) as string;
 						v = k != null ? KeyToPersistentObject(k) : null;
