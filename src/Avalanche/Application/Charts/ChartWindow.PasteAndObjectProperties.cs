@@ -69,7 +69,7 @@ public partial class ChartWindow :
         SerializedSaveable layerSaved = ClipboardSupport.PackagedLayerInClipboard();
         UserAction action1 = new AddLayerAsOverlayAction(myChartControl.Chart, layerSaved, paneNumber, true);
 
-        //#0008125  If the blank layer is the only thing in this ValueScale, delete the ValueScale
+        // If the blank layer is the only thing in this ValueScale, delete the ValueScale
         if (layerGroupIsBlank) {
             Layer layer = (Layer)layerGroup.Layers[0];
             UserAction action2 = new DeleteValueScaleAndAssociatedLayersAction(myChartControl.Chart, layer.ValueScale);

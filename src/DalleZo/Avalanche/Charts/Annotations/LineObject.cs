@@ -475,7 +475,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 		#endregion
 
-		#region easystars.case 4428 & 972 implementationr
+		#region Start position and data info
 		public void SetStartPosition(DateTime dt, double Value)
 		{
 			myControlPoints[0].SetTo(dt, Value);

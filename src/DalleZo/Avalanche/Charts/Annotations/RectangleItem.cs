@@ -213,7 +213,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 }
             }
 
-            float SizeOfPoints = 4; //bug 2744 - 4 only(makes annotation 'edit' dashed-line rect) - other values(7) are too big
+            float SizeOfPoints = 4; //4 only(makes annotation 'edit' dashed-line rect) - other values(7) are too big
             if (focused && myForceSelected && myPointsVisible)
             {
                 using (SolidBrush brush = new SolidBrush(Color.FromArgb(170, Color.White)))
