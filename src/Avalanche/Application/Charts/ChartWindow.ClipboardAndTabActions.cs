@@ -43,10 +43,10 @@ namespace Avalanche.Application.Charts
 				try
 				{
 					Pane chartPane = myChart.GetPaneThatContains(myLayerGroup);
-					SerializedSaveable serialziedChartPane = SaveableSerializer.Serialize(chartPane);
+					SerializedSaveable serializedChartPane = SaveableSerializer.Serialize(chartPane);
 
 					DataObject dataObject = new DataObject();
-					dataObject.SetData(DEFormats.DEPaneFormat, serialziedChartPane);
+					dataObject.SetData(DEFormats.DEPaneFormat, serializedChartPane);
 					ClipboardWrapper.SetDataObject(dataObject, true);
 
 					// The compound-symbol format is added only when the group has symbol info; the

@@ -451,7 +451,7 @@ public partial class ChartWindow :
                     new Study.NotifyStudyOfChangedInputsAction(study, dataSourceAction, "Change Study Properties");
                 UndoBuffer.Get.Execute(inputsAction);
             }
-            foreach (Study.PropertyDefaultValueChanged changedProp in studyPropResult.GetAllDrfaultPropertyValueChanges()) {
+            foreach (Study.PropertyDefaultValueChanged changedProp in studyPropResult.GetAllDefaultPropertyValueChanges()) {
                 UserAction act = ChartsTemplate.GetChangeDefaultPropertyAction(changedProp);
                 // Each changed default goes into the same composite as the study change, so one
                 // undo step reverts both the study and the template defaults.
@@ -462,7 +462,7 @@ public partial class ChartWindow :
             // shows the final state on redo.
             UndoBuffer.Get.Execute(new UpdateSymbolTextBoxAction(this));
             // The undo name says whether defaults were changed as well.
-            UndoBuffer.Get.EndCompositeAction(studyPropResult.AreThereAnyDefaultProperyValueChanges()
+            UndoBuffer.Get.EndCompositeAction(studyPropResult.AreThereAnyDefaultPropertyValueChanges()
                                       ? "Change Study Properties and defaults" : "Change Study Properties");
         }
    }

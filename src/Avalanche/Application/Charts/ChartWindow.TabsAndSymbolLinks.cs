@@ -137,7 +137,7 @@ namespace Avalanche.Application.Charts
             ChartTabPage tab = new ChartTabPage(title);
             // Runs before the page is added, so the next GetNextTabTitle call already accounts for
             // this title.
-            AdjustNextTabTitleGreaterThanExistitngTabName(title);
+            AdjustNextTabTitleGreaterThanExistingTabName(title);
             tab.ChartControl = chartControl;
             myTabs.TabPages.Add(tab);
         }
@@ -145,7 +145,7 @@ namespace Avalanche.Application.Charts
         public void CreateAndInsertPageWithChartControl(String title, ChartControl chartControl, int pos)
         {
             ChartTabPage tab = new ChartTabPage(title);
-            AdjustNextTabTitleGreaterThanExistitngTabName(title);
+            AdjustNextTabTitleGreaterThanExistingTabName(title);
             tab.ChartControl = chartControl;
             myTabs.TabPages.Insert(pos, tab);
         }
@@ -160,7 +160,7 @@ namespace Avalanche.Application.Charts
         /// example, "Chart-7" with a counter of 3 sets it to 7, so the next generated title is
         /// "Chart-8". Substring(6) skips the six characters of "Chart-".
         /// </summary>
-        private void AdjustNextTabTitleGreaterThanExistitngTabName(String existingTitle)
+        private void AdjustNextTabTitleGreaterThanExistingTabName(String existingTitle)
         {
             if (existingTitle.StartsWith("Chart-"))
             {
@@ -424,15 +424,15 @@ namespace Avalanche.Application.Charts
             [AppDomainLifetime]
             protected Kit myKit;
 
-            public DoubleDataSourceStudyFactory(Kit kit, ChartDataSource input1, String inputProperyName1, 
+            public DoubleDataSourceStudyFactory(Kit kit, ChartDataSource input1, String inputPropertyName1, 
                 ChartDataSource input2,
-                String inputProperyName2, StudyCreator creator, ChartWindow chart, String description)
+                String inputPropertyName2, StudyCreator creator, ChartWindow chart, String description)
             {
                 myKit = kit;
                 myInput1 = input1;
-                myInputPropertyName1 = inputProperyName1;
+                myInputPropertyName1 = inputPropertyName1;
                 myInput2 = input2;
-                myInputPropertyName2 = inputProperyName2;
+                myInputPropertyName2 = inputPropertyName2;
                 myCreator = creator;
                 myChart = chart;
                 myUniqueName = creator.GetUniqueName();
@@ -462,10 +462,10 @@ namespace Avalanche.Application.Charts
         [Serializable]
         private class DoubleDataSourceStudyFactoryAction : DoubleDataSourceStudyFactory, ChartWindow.StudyFactoryAction, UserAction
         {
-            public DoubleDataSourceStudyFactoryAction(Kit kit, ChartDataSource input1, String inputProperyName1, 
+            public DoubleDataSourceStudyFactoryAction(Kit kit, ChartDataSource input1, String inputPropertyName1, 
                 ChartDataSource input2,
-                String inputProperyName2, StudyCreator creator, ChartWindow chart, String description) 
-                : base (kit, input1, inputProperyName1, input2, inputProperyName2, creator, chart, description)
+                String inputPropertyName2, StudyCreator creator, ChartWindow chart, String description) 
+                : base (kit, input1, inputPropertyName1, input2, inputPropertyName2, creator, chart, description)
             {
                 Param.Check(creator.GetPlacement() == StudyPlacement2.AllToSeparatePane);
             }

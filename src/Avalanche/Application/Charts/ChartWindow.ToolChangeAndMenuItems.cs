@@ -53,11 +53,11 @@ namespace Avalanche.Application.Charts
 			// non-tracking one. The myInStopPageWideTracking check keeps a window that is itself
 			// being stopped from calling back into the other windows, which would recurse across
 			// them.
-			bool isSwithingFromTrackingToNontracking = oldTool != null && !myInStopPageWideTracking 
+			bool isSwitchingFromTrackingToNontracking = oldTool != null && !myInStopPageWideTracking 
 					&& IsGlobalTracking(oldTool) && !IsGlobalTracking(newTool);
 			// Only sibling MDI children under the same Parent are reached, and hidden windows are
 			// skipped. A window with no Parent stops tracking in no other window.
-			if ( isSwithingFromTrackingToNontracking && Parent != null ) {
+			if ( isSwitchingFromTrackingToNontracking && Parent != null ) {
 				// stop tracking callout tool on all open chart windows; in case the child windows are open
 				foreach ( Control control in Parent.Controls ) {
 					ChartWindow win = control as ChartWindow;

@@ -216,7 +216,7 @@ namespace Avalanche.Application.Charts
 			// An empty result means the chooser was cancelled, and the field is left unchanged.
 			if (symbols.Length == 0) return;
 			mySymbolEntryField.Text = symbols[0];
-			OnSymbolEntryCommited();
+			OnSymbolEntryCommitted();
 		}
 
 		private void OnSymbolChangeCommitted(object sender, EventArgs e)
@@ -224,7 +224,7 @@ namespace Avalanche.Application.Charts
 			// The chosen list item replaces the typed text before committing, so the commit uses
 			// the full symbol.
 			mySymbolEntryField.Text = mySymbolEntryField.SelectedItem.ToString();
-			OnSymbolEntryCommited();
+			OnSymbolEntryCommitted();
 		}
 
 		private void OnAutoCompleteSearchDone(string keyword, int searchType,
@@ -247,7 +247,7 @@ namespace Avalanche.Application.Charts
 				// Marking the key handled keeps the text box from acting on the Enter or Escape
 				// itself.
 				args.Handled = true;
-				OnSymbolEntryCommited();
+				OnSymbolEntryCommitted();
 			}
 			else if (args.KeyChar == (char)27) // excape
 			{
@@ -289,7 +289,7 @@ namespace Avalanche.Application.Charts
 		/// A commit prefers changing the selected object; only when change is not enabled does it
 		/// add a new one, and with neither enabled the text is only stored in the recent list.
 		/// </summary>
-		private void OnSymbolEntryCommited()
+		private void OnSymbolEntryCommitted()
 		{
 			// unsubscribe from all symbol entered events
 			if (mySubscribedToACEvents)
@@ -413,7 +413,7 @@ namespace Avalanche.Application.Charts
 		}
 		private void OnSymbolEntryField_EnterKeyPressed(object sender, EventArgs e)
 		{
-			OnSymbolEntryCommited();
+			OnSymbolEntryCommitted();
 		}
 
 		private void OnAggregationEntered(object sender, EventArgs e)

@@ -207,9 +207,9 @@ namespace Avalanche.Application.Charts {
 						IFormatter binaryFormatter = new CleanXmlFormatter();
 
 						binaryFormatter.Binder = new IgnoreCaseAndAssemblyChangerSerializationBinder();
-						ISurrogateSelector nonSerialied = new NonSerializedEventsSurrogateSelector();
+						ISurrogateSelector nonSerialized = new NonSerializedEventsSurrogateSelector();
 						ISurrogateSelector surrogateSelector = new RefCountedSurrogateSelector();
-						surrogateSelector.ChainSelector(nonSerialied);
+						surrogateSelector.ChainSelector(nonSerialized);
 
 						binaryFormatter.SurrogateSelector = surrogateSelector;
 
@@ -264,9 +264,9 @@ namespace Avalanche.Application.Charts {
 						binaryFormatter.Binder = new IgnoreCaseAndAssemblyChangerSerializationBinder();
 					}
 
-					ISurrogateSelector nonSerialied = new NonSerializedEventsSurrogateSelector();
+					ISurrogateSelector nonSerialized = new NonSerializedEventsSurrogateSelector();
 					ISurrogateSelector surrogateSelector = new RefCountedSurrogateSelector();
-					surrogateSelector.ChainSelector(nonSerialied);
+					surrogateSelector.ChainSelector(nonSerialized);
 
 					binaryFormatter.SurrogateSelector = surrogateSelector;
 

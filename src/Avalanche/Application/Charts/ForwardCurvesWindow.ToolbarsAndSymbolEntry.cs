@@ -85,12 +85,12 @@ namespace Avalanche.Application.Charts {
 				}
 				// Default-value changes go through the charts template and join the same composite
 				// step.
-				foreach (Study.PropertyDefaultValueChanged changedDefault in studyPropertiesDialogResult.GetAllDrfaultPropertyValueChanges()) {
+				foreach (Study.PropertyDefaultValueChanged changedDefault in studyPropertiesDialogResult.GetAllDefaultPropertyValueChanges()) {
 					UserAction changeDefaultAction = ChartsTemplate.GetChangeDefaultPropertyAction(changedDefault);
 					UndoBuffer.Get.Execute(changeDefaultAction);
 				}
 				UndoBuffer.Get.Execute(new UpdateSymbolTextBoxAction(this));
-				UndoBuffer.Get.EndCompositeAction(studyPropertiesDialogResult.AreThereAnyDefaultProperyValueChanges() ?
+				UndoBuffer.Get.EndCompositeAction(studyPropertiesDialogResult.AreThereAnyDefaultPropertyValueChanges() ?
 					"Change Study Properties and defaults" : "Change Study Properties");
 			}
 		}
@@ -308,13 +308,13 @@ namespace Avalanche.Application.Charts {
             if (chosenSymbols.Length == 0)
                 return;
             mySymbolEntryField.Text = chosenSymbols[0];
-            OnSymbolEntryCommited();
+            OnSymbolEntryCommitted();
         }
 
 		private void OnSymbolChangeCommitted(object sender, EventArgs e) {
 			// The selected item must be a string, or the cast throws.
 			mySymbolEntryField.Text = (string)mySymbolEntryField.SelectedItem;
-			OnSymbolEntryCommited();
+			OnSymbolEntryCommitted();
 		}
 
 		private void OnAutoCompleteSearchDone(string keyword, int searchType, AutoCompleteSymbol[] symbols) {
@@ -336,7 +336,7 @@ namespace Avalanche.Application.Charts {
 				// Marking the key handled keeps the default Enter and Escape handling from running
 				// in the text box.
 				args.Handled = true;
-				OnSymbolEntryCommited();
+				OnSymbolEntryCommitted();
 			} else if (args.KeyChar == (char)(Keys.Escape)) {
 				// Escape returns focus to each saved control that is set and clears it. If several
 				// are set, the last one focused, myLGroup, keeps focus. Escape also stops
@@ -361,7 +361,7 @@ namespace Avalanche.Application.Charts {
 			}
 		}
 
-		private void OnSymbolEntryCommited() {
+		private void OnSymbolEntryCommitted() {
 			// Unsubscribe first so that search results arriving after the commit cannot replace
 			// the lookup list.
 			if (mySubscribedToACEvents) {
@@ -435,7 +435,7 @@ namespace Avalanche.Application.Charts {
 		}
 
 		private void OnSymbolEntryField_EnterKeyPressed(object sender, EventArgs e) {
-			OnSymbolEntryCommited();
+			OnSymbolEntryCommitted();
 		}
 
 		#region Handle ADD button and its DropDown

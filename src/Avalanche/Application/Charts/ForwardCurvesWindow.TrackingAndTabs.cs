@@ -364,7 +364,7 @@ namespace Avalanche.Application.Charts
 		public void  CreateAndAddPageWithChartControl(String title, ChartControl chartControl)
 		{
 			ChartTabPage page = new ChartTabPage(title);
-			AdjustNextTabTitleGreaterThanExistitngTabName(title);
+			AdjustNextTabTitleGreaterThanExistingTabName(title);
 			page.ChartControl = chartControl;
 			myTabs.TabPages.Add(page);
 		}
@@ -372,7 +372,7 @@ namespace Avalanche.Application.Charts
 		public void  CreateAndInsertPageWithChartControl(String title, ChartControl chartControl, int pos)
 		{
 			ChartTabPage page = new ChartTabPage(title);
-			AdjustNextTabTitleGreaterThanExistitngTabName(title);
+			AdjustNextTabTitleGreaterThanExistingTabName(title);
 			page.ChartControl = chartControl;
 			myTabs.TabPages.Insert(pos, page);
 		}
@@ -382,7 +382,7 @@ namespace Avalanche.Application.Charts
 			CreateAndAddPageWithChartControl(GetNextTabTitle(), chartControl);
 		}
 		
-		private void  AdjustNextTabTitleGreaterThanExistitngTabName(String existingTitle)
+		private void  AdjustNextTabTitleGreaterThanExistingTabName(String existingTitle)
 		{
 			// "Chart-" is six characters, so Substring(6) is the numeric suffix: "Chart-12" gives
 			// 12 and raises the counter to at least 12, so the next new tab is "Chart-13".

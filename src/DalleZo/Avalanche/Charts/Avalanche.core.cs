@@ -15,7 +15,7 @@ using UniGraphics = DalleZo.Avalanche.UniversalGDI.UniGraphics;
 namespace DalleZo.Avalanche.Charts {
     public delegate void KeyValueScaleHandler(ValueScale valueScale, KeyEventArgs e);
     public delegate void KeyPressValueScaleHandler(ValueScale valueScale, KeyPressEventArgs e);
-    public delegate void KeyTimeScaleHandler(TimeScale timeeScale, KeyEventArgs e);
+    public delegate void KeyTimeScaleHandler(TimeScale timeScale, KeyEventArgs e);
     public delegate void KeyPressTimeScaleHandler(TimeScale timeScale, KeyPressEventArgs e);
     public delegate void KeyLayerGroupHandler(LayerGroup layerGroup, KeyEventArgs e);
     public delegate void KeyPressLayerGroupHandler(LayerGroup layerGroup, KeyPressEventArgs e);

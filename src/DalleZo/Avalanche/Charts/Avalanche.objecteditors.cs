@@ -75,7 +75,7 @@ namespace DalleZo.Avalanche.Charts {
         DataPointInfo[] ToDataPointInfoArray(TimeSeriesField fld, string val, Color color, bool withHeader);
         bool HasTimeToTakeValuesFromOverride { get; }
         DateTime TimeToTakeValuesFromOverride { get; }
-        ExtendedTimeSeriesInfoAtTime AddSufix(string s);
+        ExtendedTimeSeriesInfoAtTime AddSuffix(string s);
         ExtendedTimeSeriesInfoAtTime AddPrefix(string s);
         /// <summary>
         /// Combines two infos with a one-character operator.

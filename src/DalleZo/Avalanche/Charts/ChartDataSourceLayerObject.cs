@@ -237,7 +237,7 @@ namespace DalleZo.Avalanche.Charts
 			        }
 			    }
 			    
-			    // This count is released in Dispose and in ImbueIdenity.
+			    // This count is released in Dispose and in ImbueIdentity.
 			    myImbuedIdentity.IncrementRefCount();
                 myDataSource = myImbuedIdentity.GetInner();
                 // The data source comes from the proxy, so the series, format, name and time zone
@@ -370,7 +370,7 @@ namespace DalleZo.Avalanche.Charts
         /// Releases the old proxy before taking the new one, then points the new proxy at this
         /// object's data source.
         /// </summary>
-        public void ImbueIdenity(ChartDataSourceProxy identity)
+        public void ImbueIdentity(ChartDataSourceProxy identity)
         {
             myImbuedIdentity.DecrementRefCount();
             myImbuedIdentity = identity;

@@ -13,6 +13,6 @@ namespace DalleZo.Avalanche.Charts
 		/// <summary>
 		/// Gives the object another identity, which is then pointed at the object's data source.
 		/// </summary>
-		void ImbueIdenity(ChartDataSourceProxy identity);
+		void ImbueIdentity(ChartDataSourceProxy identity);
 	}
 }

@@ -660,14 +660,14 @@ namespace DalleZo.Avalanche.Charts
         }
 
         /// <summary>
-        /// The parameter is spelled timeeScale here and in the next relay. It is the TimeScale that
+        /// The parameter, here and in the next relay, is the TimeScale that
         /// raised the event.
         /// </summary>
-        private void OnInnerKeyUpTimeScale(TimeScale timeeScale, KeyEventArgs e)
+        private void OnInnerKeyUpTimeScale(TimeScale timeScale, KeyEventArgs e)
         {
             if (this.myKeyUpTimeScale != null)
             {
-                this.myKeyUpTimeScale(timeeScale, e);
+                this.myKeyUpTimeScale(timeScale, e);
             }
         }
 
@@ -677,11 +677,11 @@ namespace DalleZo.Avalanche.Charts
             remove { this.myKeyDownTimeScale = (KeyTimeScaleHandler)System.Delegate.Remove(this.myKeyDownTimeScale, value); }
         }
 
-        private void OnInnerKeyDownTimeScale(TimeScale timeeScale, KeyEventArgs e)
+        private void OnInnerKeyDownTimeScale(TimeScale timeScale, KeyEventArgs e)
         {
             if (this.myKeyDownTimeScale != null)
             {
-                this.myKeyDownTimeScale(timeeScale, e);
+                this.myKeyDownTimeScale(timeScale, e);
             }
         }
 

@@ -339,12 +339,12 @@ namespace DalleZo.Avalanche.Charts
 
 				// Format and time zone come from the first kept contract. This branch is reached
 				// only when there is at least one contract, so the list is not empty.
-				ChartDataSource fisrtChartDataSource = (ChartDataSource)myInputsList[0];
-				LiveFormatDef def = fisrtChartDataSource.GetFormatDef();
+				ChartDataSource firstChartDataSource = (ChartDataSource)myInputsList[0];
+				LiveFormatDef def = firstChartDataSource.GetFormatDef();
 				myFormatDef.SetLiveFormatDef(def);
                 def.DecrementRefCount();
 
-				TimeZoneOffset tzOffset = fisrtChartDataSource.GetTimeZoneOffset();
+				TimeZoneOffset tzOffset = firstChartDataSource.GetTimeZoneOffset();
 				myTimeZoneOffset.SetTimeZoneOffset(tzOffset);
                 tzOffset.DecrementRefCount();
 				// Returning here skips the releases of the gathered series and records below.

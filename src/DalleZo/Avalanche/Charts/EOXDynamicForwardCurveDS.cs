@@ -506,7 +506,7 @@ namespace DalleZo.Avalanche.Charts
       }
     }
 
-    public ExtendedTimeSeriesInfoAtTime AddSufix(string s)
+    public ExtendedTimeSeriesInfoAtTime AddSuffix(string s)
     {
       if (SymbolName != "")
       {

@@ -117,7 +117,7 @@ namespace DalleZo.Avalanche.Charts
 			return sort( col );
 		}
 
-		public static System.Collections.ICollection GetBasisesOrMatkets( int typeIndex, string regionOrIso )
+		public static System.Collections.ICollection GetBasisesOrMarkets( int typeIndex, string regionOrIso )
 		{
 			System.Collections.ICollection col = ( typeIndex == 0 ) ? getBasises( regionOrIso ) : getMarkets( regionOrIso );
 			return sort( col );

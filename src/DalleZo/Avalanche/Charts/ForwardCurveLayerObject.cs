@@ -207,7 +207,7 @@ namespace DalleZo.Avalanche.Charts {
 		/// The old proxy is released before the new one is taken. The new proxy is then pointed at
 		/// this object's data source.
 		/// </summary>
-		public void ImbueIdenity(ChartDataSourceProxy identity) {
+		public void ImbueIdentity(ChartDataSourceProxy identity) {
 			myImbuedIdentity.DecrementRefCount();
 			myImbuedIdentity = identity;
 			myImbuedIdentity.IncrementRefCount();

@@ -1769,7 +1769,7 @@ namespace DalleZo.Avalanche.Charts
 				string regionOrIso = RegionCombo1.SelectedItem as string;
 				BasisCombo1.Items.Clear();
 
-				foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMatkets(index, regionOrIso))
+				foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMarkets(index, regionOrIso))
 					BasisCombo1.Items.Add(basisOrMarket);
 
 				BasisCombo1.SelectedIndex = 0;
@@ -1781,7 +1781,7 @@ namespace DalleZo.Avalanche.Charts
 				string regionOrIso = RegionCombo2.SelectedItem as string;
 				BasisCombo2.Items.Clear();
 
-				foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMatkets(index, regionOrIso))
+				foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMarkets(index, regionOrIso))
 					BasisCombo2.Items.Add(basisOrMarket);
 
 				BasisCombo2.SelectedIndex = 0;

@@ -1173,7 +1173,7 @@ namespace DalleZo.Avalanche.Charts {
             string regionOrIso = RegionCombo.SelectedItem as string;
 
             BasisCombo.Items.Clear();
-            foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMatkets(selected, regionOrIso))
+            foreach (string basisOrMarket in EoxGuiHelper.GetBasisesOrMarkets(selected, regionOrIso))
                 BasisCombo.Items.Add(basisOrMarket);
 
             // Fires EoxBasisOrMarketChanged, which recomputes whether Hours applies.

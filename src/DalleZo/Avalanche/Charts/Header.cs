@@ -15,7 +15,7 @@ namespace DalleZo.Avalanche.Charts {
 
             // The header's layout depends on its cells' preferred sizes, so changes in a child
             // trigger relayout here.
-            LayoutDependsOnChilderen=true;
+            LayoutDependsOnChildren=true;
         }
 
         public Color BorderColor {

@@ -209,7 +209,7 @@ namespace DalleZo.Avalanche.Charts {
 			myHost.RemoveChild(c.Host);
 		}
 
-		public bool LayoutDependsOnChilderen {
+		public bool LayoutDependsOnChildren {
 			get { return myLayoutDependsOnChildren; }
 			set { myLayoutDependsOnChildren = value; }
 		}
@@ -220,7 +220,7 @@ namespace DalleZo.Avalanche.Charts {
 		/// children, a call on C reaches B, and B's host is invalidated.
 		/// </summary>
 		public void InvalidateLayout() {
-			if (Parent != null && Parent.LayoutDependsOnChilderen) {
+			if (Parent != null && Parent.LayoutDependsOnChildren) {
 				Parent.InvalidateLayout();
 				return;
 			}

@@ -103,7 +103,7 @@ namespace DalleZo.Avalanche.Charts {
 
             TabStop = true;
             // Layers are added here without triggering per-layer header rearrangement.
-            LayoutDependsOnChilderen = true;
+            LayoutDependsOnChildren = true;
 
             SizeChanged += OnSizeChanged;
             TimeDisplay.TimeDisplayChanged += OnTimeDisplayChanged;

@@ -105,8 +105,8 @@ namespace DalleZo.Avalanche.Charts
 				// new provider. Both local proxies are then released, in keeping with the refcount
 				// note above.
 				ChartDataSourceProxy dummyId = new ChartDataSourceProxy();
-				otherProvider.ImbueIdenity(dummyId);
-				provider.ImbueIdenity(replaceeId);
+				otherProvider.ImbueIdentity(dummyId);
+				provider.ImbueIdentity(replaceeId);
 				
 				replaceeId.DecrementRefCount();
 				dummyId.DecrementRefCount();
@@ -243,8 +243,8 @@ namespace DalleZo.Avalanche.Charts
 					ChartDataSourceProxy replaceeId = provider.GetImbuedIdentity();
 
 					ChartDataSourceProxy dummyId = new ChartDataSourceProxy();
-					provider.ImbueIdenity(dummyId);
-					otherProvider.ImbueIdenity(replaceeId);
+					provider.ImbueIdentity(dummyId);
+					otherProvider.ImbueIdentity(replaceeId);
 
 					replaceeId.DecrementRefCount();
 					dummyId.DecrementRefCount();

@@ -260,7 +260,7 @@ namespace DalleZo.Avalanche.Charts {
 		/// The old identity is released before the new one is taken. The new proxy is then pointed
 		/// at this layer's own data source.
 		/// </summary>
-		public void ImbueIdenity(ChartDataSourceProxy identity) {
+		public void ImbueIdentity(ChartDataSourceProxy identity) {
 			myImbuedIdentity.DecrementRefCount();
 			myImbuedIdentity = identity;
 			myImbuedIdentity.IncrementRefCount();

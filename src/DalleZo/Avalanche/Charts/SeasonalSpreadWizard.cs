@@ -625,7 +625,7 @@ namespace DalleZo.Avalanche.Charts {
 			OverrideDefaultMultipliersCheckBox.Size = new System.Drawing.Size( 112, 24 );
 			OverrideDefaultMultipliersCheckBox.TabIndex = 31;
 			OverrideDefaultMultipliersCheckBox.Text = "Override Default";
-			OverrideDefaultMultipliersCheckBox.CheckedChanged += new EventHandler( OverrideDafaultMultipliersCheckedChanged );
+			OverrideDefaultMultipliersCheckBox.CheckedChanged += new EventHandler( OverrideDefaultMultipliersCheckedChanged );
 			//
 			// MultiplierText1
 			//
@@ -857,7 +857,7 @@ namespace DalleZo.Avalanche.Charts {
 			DateTimePickerTo.Value = new DateTime( min, 12, 31 );
 		}
 
-		private void OverrideDafaultMultipliersCheckedChanged(object sender, EventArgs e) {
+		private void OverrideDefaultMultipliersCheckedChanged(object sender, EventArgs e) {
 
 			bool
 				bOverrideMultipliers = OverrideDefaultMultipliersCheckBox.Checked;

@@ -328,21 +328,21 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
 
         public void Import(String xml, TimeTemplateResolverDelegate conflictResolver)
         {
-            TimeTemplatesCollection incommingTimeTemplates = new TimeTemplatesCollection(xml);
-            Import(incommingTimeTemplates, conflictResolver);
+            TimeTemplatesCollection incomingTimeTemplates = new TimeTemplatesCollection(xml);
+            Import(incomingTimeTemplates, conflictResolver);
         }
 
         public void Import(TimeTemplatesCollection timeTemplates, TimeTemplateResolverDelegate conflictResolver)
         {
             // ToDictionary throws if either collection holds two templates with the same name.
             Dictionary<string, TimeTemplate> localTimeTemplates = Enumerable.ToDictionary(myTimeTemplates.OfType<TimeTemplate>(), es => es.Name);
-            Dictionary<string, TimeTemplate> incommingTimeTemplates = Enumerable.ToDictionary(timeTemplates.OfType<TimeTemplate>(), tt => tt.Name);
+            Dictionary<string, TimeTemplate> incomingTimeTemplates = Enumerable.ToDictionary(timeTemplates.OfType<TimeTemplate>(), tt => tt.Name);
 
-            foreach (KeyValuePair<string, TimeTemplate> incommingNameTimeTemplatesPair in incommingTimeTemplates)
+            foreach (KeyValuePair<string, TimeTemplate> incomingNameTimeTemplatesPair in incomingTimeTemplates)
             {
-                if (localTimeTemplates.ContainsKey(incommingNameTimeTemplatesPair.Key))
+                if (localTimeTemplates.ContainsKey(incomingNameTimeTemplatesPair.Key))
                 {
-                    TimeTemplatesConflictSolution solution = conflictResolver(localTimeTemplates[incommingNameTimeTemplatesPair.Key], incommingNameTimeTemplatesPair.Value);
+                    TimeTemplatesConflictSolution solution = conflictResolver(localTimeTemplates[incomingNameTimeTemplatesPair.Key], incomingNameTimeTemplatesPair.Value);
 
                     switch (solution)
                     {
@@ -352,19 +352,19 @@ namespace DalleZo.Avalanche.TimeSeriesSuite
                         case TimeTemplatesConflictSolution.Cancel: return;
                         // The incoming object is added as passed to the resolver, alongside the
                         // local one.
-                        case TimeTemplatesConflictSolution.AddRenamed: myTimeTemplates.Add(incommingNameTimeTemplatesPair.Value); continue;
+                        case TimeTemplatesConflictSolution.AddRenamed: myTimeTemplates.Add(incomingNameTimeTemplatesPair.Value); continue;
                         case TimeTemplatesConflictSolution.Overwrite:
                             // The local instance is found through the dictionary built before the
                             // loop, so it is removed by reference.
-                            myTimeTemplates.Remove(localTimeTemplates[incommingNameTimeTemplatesPair.Key]);
-                            myTimeTemplates.Add(incommingNameTimeTemplatesPair.Value);
+                            myTimeTemplates.Remove(localTimeTemplates[incomingNameTimeTemplatesPair.Key]);
+                            myTimeTemplates.Add(incomingNameTimeTemplatesPair.Value);
                             continue;
                     }
                 }
                 else
                 {
                     // Names with no local match are added without asking the resolver.
-                    myTimeTemplates.Add(incommingNameTimeTemplatesPair.Value);
+                    myTimeTemplates.Add(incomingNameTimeTemplatesPair.Value);
                 }
             }
         }

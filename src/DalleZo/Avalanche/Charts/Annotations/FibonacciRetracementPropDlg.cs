@@ -665,7 +665,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		private bool DoCheckWidth(string val)
 		{
 			int width = 0;
-			bool isConversionFailded = false;
+			bool isConversionFailed = false;
 
 			try
 			{
@@ -676,12 +676,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			}
 			catch 
 			{
-				isConversionFailded = true;
+				isConversionFailed = true;
 			}
 
 			// The valid range is 1 to LineItem.MaxLineWidth inclusive. Every failure shows the
 			// same message box, and the caller decides where focus goes.
-			if (width < 1 || width > LineItem.MaxLineWidth || isConversionFailded)
+			if (width < 1 || width > LineItem.MaxLineWidth || isConversionFailed)
 			{
 				MessageBox.Show(this, "Line width must be between 1 and " + LineItem.MaxLineWidth.ToString() + ".", "Invalid Value", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 				return false;

@@ -51,7 +51,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
             public LineVisualObjectData GetData(LineItem vobj, LayerRenderingContext context)
             {
-                LineVisualObjectData retrunValue = new LineVisualObjectData();
+                LineVisualObjectData returnValue = new LineVisualObjectData();
                 ControlPoints c = (ControlPoints)vobj.Owner;
 
                 ControlPoint p1 = c.GetPoint(0);
@@ -67,9 +67,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 float my2 = (myPoint2 != 1 ? y2 + ((y1 - y2) * ((myPoint2 - 1) / 3.0f)) : y2);
                 // The last argument is true only for the first line, the one that ends exactly on
                 // the second control point.
-                retrunValue.SetData(x1, y1, x2, my2, true, myPoint2 == 1);
+                returnValue.SetData(x1, y1, x2, my2, true, myPoint2 == 1);
 
-                return retrunValue;
+                return returnValue;
             }
 
             public int ExtendForever

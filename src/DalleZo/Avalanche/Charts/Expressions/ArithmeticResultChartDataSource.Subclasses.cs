@@ -128,7 +128,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 					// * ".
 					return eitsiat.AddPrefix(myConstant.ToString(CultureInfo.InvariantCulture) + " " + myOperator + " ");
 				} else {
-					return eitsiat.AddSufix(" " + myOperator + " " + myConstant.ToString(CultureInfo.InvariantCulture));
+					return eitsiat.AddSuffix(" " + myOperator + " " + myConstant.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			return null;
@@ -141,7 +141,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				if (myParameterPosition == ParameterPosition.Left) {
 					return eitsiat.AddPrefix(myConstant.ToString(CultureInfo.InvariantCulture) + " " + myOperator + " ");
 				} else {
-					return eitsiat.AddSufix(" " + myOperator + " " + myConstant.ToString(CultureInfo.InvariantCulture));
+					return eitsiat.AddSuffix(" " + myOperator + " " + myConstant.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 			return null;

@@ -141,7 +141,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		}
 
 		/// <summary>
-		/// The base has no inputs, so GetSymbolDependancies gives an empty array unless a subclass
+		/// The base has no inputs, so GetSymbolDependencies gives an empty array unless a subclass
 		/// overrides this.
 		/// </summary>
 		public virtual ChartDataSource[] DependingOn
@@ -155,7 +155,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		/// <summary>
 		/// The symbols that this expression depends on.
 		/// </summary>
-		public String[] GetSymbolDependancies()
+		public String[] GetSymbolDependencies()
 		{
 			var sourcesToExamine = new List<ChartDataSource>(this.DependingOn);
 			var symbols = new List<String>();

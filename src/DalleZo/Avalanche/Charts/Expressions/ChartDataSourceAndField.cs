@@ -95,7 +95,7 @@ public class ChartDataSourceAndField : RefCountedImpl, IDeserializationCallback
 			{
 				// Non-default fields suffix the info with ".Name" so it matches the name returned
 				// by GetNameAsEntered.
-				return tsi.AddSufix("." + myField.Name);
+				return tsi.AddSuffix("." + myField.Name);
 			}
 		}
 		else
@@ -114,7 +114,7 @@ public class ChartDataSourceAndField : RefCountedImpl, IDeserializationCallback
 			}
 			else
 			{
-				return tsi.AddSufix("." + myField.Name);
+				return tsi.AddSuffix("." + myField.Name);
 			}
 		}
 		else

@@ -204,13 +204,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			// The type is checked before evaluation, so an unusable expression is rejected without
 			// building any data source.
 			Type t = ExpressionParser.GetExpressionType(s, symbolValidityChecker, collection);
-			bool isTypeOfInterrest = typeof(LayerObject   ).IsAssignableFrom(t) ||
+			bool isTypeOfInterest = typeof(LayerObject   ).IsAssignableFrom(t) ||
 									 typeof(SymbolToken   ).IsAssignableFrom(t) ||
 									 typeof(ChartDataSource).IsAssignableFrom(t) ||
 									 typeof(ChartDataSourceAndField).IsAssignableFrom(t) ||
 									 typeof(double        ).IsAssignableFrom(t) ||
 									 typeof(int           ).IsAssignableFrom(t);
-			if (!isTypeOfInterrest)
+			if (!isTypeOfInterest)
 			{
 				throw new ExpressionException("This expression evaluates to type " + t.Name + " that cannot be used here.",
 					new InputPosition(0, 0));
@@ -280,7 +280,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 										// A four-field arithmetic leaf is wrapped only when it
 										// depends on more than one symbol; any other leaf marks
 										// the whole tree for recalculation.
-										if (((ArithmeticResultChartDataSource)childs[i]).GetSymbolDependancies().Length > 1)
+										if (((ArithmeticResultChartDataSource)childs[i]).GetSymbolDependencies().Length > 1)
 										{
 											ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(childs[i], timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 											ccds.ReplaceDataSource(childs[i], aggregationSource);
@@ -356,7 +356,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 					}
 					else if (cds is ArithmeticResultChartDataSource
 						&& ((ArithmeticResultChartDataSource)cds).Fields.Length == 4 // Should maybe check if the type of resulting datasource is the same as the tag before continuing
-						&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependancies().Length > 1)
+						&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependencies().Length > 1)
 					{
 						ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(cds, timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 						// The wrapper holds its own reference, so the unwrapped source is
@@ -380,7 +380,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				if (timeSeriesProperties is ExpressionTimeSeriesPropertiesProxy
 					&& cds is ArithmeticResultChartDataSource
 					&& ((ArithmeticResultChartDataSource)cds).Fields.Length == 4 // Should maybe check if the type of resulting datasource is the same as the tag before continuing
-					&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependancies().Length > 1)
+					&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependencies().Length > 1)
 				{
 					ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(cds, timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 					cds.DecrementRefCount();
@@ -427,8 +427,8 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			SymbolValidityChecker symbolValidityChecker = SymbolValidityCheckerUtility.CreateFrom(kit as SymbolValidityCheckerFactory);
 			Type t = ExpressionParser.GetExpressionType(chartExpression, symbolValidityChecker, chartFunctions);
-			bool isTypeOfInterrest = typeof(bool).IsAssignableFrom(t) || typeof(BooleanDataSource).IsAssignableFrom(t);
-			if (!isTypeOfInterrest)
+			bool isTypeOfInterest = typeof(bool).IsAssignableFrom(t) || typeof(BooleanDataSource).IsAssignableFrom(t);
+			if (!isTypeOfInterest)
 			{
 				throw new ExpressionException("This expression evaluates to type " + t.Name + ". Expected a Boolean expression.", new InputPosition(0, 0));
 			}

@@ -139,7 +139,7 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 		if(tsi != null)
 		{
 			// A suffix is always added here, even for the default field, unlike GetNameAsEntered.
-			return tsi.AddSufix("." + myField.Name);
+			return tsi.AddSuffix("." + myField.Name);
 		}
 		else
 			return null;
@@ -151,7 +151,7 @@ public class ChartDataSourceWithFieldNameProxy : RefCountedImpl, ChartDataSource
 		ExtendedTimeSeriesInfoAtTime tsi = myDataSource.GetExtendedTimeSeriesInfoAtTime(d1, d, d2);
 		if(tsi != null)
 		{
-			return tsi.AddSufix("." + myField.Name);
+			return tsi.AddSuffix("." + myField.Name);
 		}
 		else
 			return null;

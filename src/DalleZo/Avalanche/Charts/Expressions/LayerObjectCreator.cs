@@ -43,7 +43,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				if (timeSeriesProperties is ExpressionTimeSeriesPropertiesProxy
 					&& cds is ArithmeticResultChartDataSource
 					&& ((ArithmeticResultChartDataSource)cds).Fields.Length == 4 // Should maybe check if the type of resulting datasource is the same as the tag before continuing
-					&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependancies().Length > 1)
+					&& ((ArithmeticResultChartDataSource)cds).GetSymbolDependencies().Length > 1)
 				{
 					ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(cds, timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 					cds.DecrementRefCount();
@@ -78,13 +78,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
 			SymbolValidityChecker symbolValidityChecker = SymbolValidityCheckerUtility.CreateFrom(kit as SymbolValidityCheckerFactory);
 			Type t = ExpressionParser.GetExpressionType(s, symbolValidityChecker, collection);
-			bool isTypeOfInterrest = typeof(LayerObject   ).IsAssignableFrom(t) ||
+			bool isTypeOfInterest = typeof(LayerObject   ).IsAssignableFrom(t) ||
 									 typeof(SymbolToken   ).IsAssignableFrom(t) ||
 									 typeof(ChartDataSource).IsAssignableFrom(t) ||
 									 typeof(ChartDataSourceAndField).IsAssignableFrom(t) ||
 									 typeof(double        ).IsAssignableFrom(t) ||
 									 typeof(int           ).IsAssignableFrom(t);
-			if (!isTypeOfInterrest)
+			if (!isTypeOfInterest)
 			{
 				throw new ExpressionException("This expression evaluates to type " + t.Name + ". That cannot be added to a chart.",
 					new InputPosition(0, 0));
@@ -160,7 +160,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				if (timeSeriesProperties is ExpressionTimeSeriesPropertiesProxy
 					&& theChartDataSource is ArithmeticResultChartDataSource
 					&& ((ArithmeticResultChartDataSource)theChartDataSource).Fields.Length == 4 // Should maybe check if the type of resulting datasource is the same as the tag before continuing
-					&& ((ArithmeticResultChartDataSource)theChartDataSource).GetSymbolDependancies().Length > 1)
+					&& ((ArithmeticResultChartDataSource)theChartDataSource).GetSymbolDependencies().Length > 1)
 				{
 					ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(theChartDataSource, timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
 					theChartDataSource.DecrementRefCount();

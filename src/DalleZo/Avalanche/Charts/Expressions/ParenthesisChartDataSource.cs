@@ -91,7 +91,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         {
             ExtendedTimeSeriesInfoAtTime etsi = myOperand.GetExtendedTimeSeriesInfoAtTime(d);
             if (etsi != null)
-                return etsi.AddPrefix("(").AddSufix(")");
+                return etsi.AddPrefix("(").AddSuffix(")");
             return null;
         }
 
@@ -99,7 +99,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         {
             ExtendedTimeSeriesInfoAtTime etsi = myOperand.GetExtendedTimeSeriesInfoAtTime(d1, d, d2);
             if (etsi != null)
-                return etsi.AddPrefix("(").AddSufix(")");
+                return etsi.AddPrefix("(").AddSuffix(")");
             return null;
         }
 

@@ -426,7 +426,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			}
 		}
 
-		public ExtendedTimeSeriesInfoAtTime AddSufix(string s)
+		public ExtendedTimeSeriesInfoAtTime AddSuffix(string s)
 		{
 			throw new NotSupportedException();
 		}

@@ -405,7 +405,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 		/// <summary>
 		/// Takes the given identity and points it at this study's source.
 		/// </summary>
-		public void ImbueIdenity(ChartDataSourceProxy identity)
+		public void ImbueIdentity(ChartDataSourceProxy identity)
 		{
 			myImbuedIdentity.DecrementRefCount();
 			myImbuedIdentity = identity;
@@ -896,12 +896,12 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 				get { return myHeldPropertyAction; }
 			}
 
-			public PropertyDefaultValueChanged[] GetAllDrfaultPropertyValueChanges()
+			public PropertyDefaultValueChanged[] GetAllDefaultPropertyValueChanges()
 			{
 				return myDefaultChanges;
 			}
 
-			public bool AreThereAnyDefaultProperyValueChanges()
+			public bool AreThereAnyDefaultPropertyValueChanges()
 			{
 				return myDefaultChanges.Length > 0;
 			}

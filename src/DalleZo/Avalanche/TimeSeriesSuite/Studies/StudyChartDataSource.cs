@@ -978,7 +978,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 		/// last recorded for that pair, so the largest history wins. For example, a pair recorded
 		/// at 10 is walked again only for a caller with 20 or more.
 		/// </summary>
-		void SetInputRequiements (VectorFunction function, Hashtable visitedPairs, System.Collections.Stack callStack) {
+		void SetInputRequirements (VectorFunction function, Hashtable visitedPairs, System.Collections.Stack callStack) {
 			function.SetInputRequirements ();
 			VectorFunction [] inputFunctions = function.InputFunctions;
 			if (callStack.Contains (function)) {
@@ -992,11 +992,11 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 					int localExtHist = (int) visitedPairs [pair];
 					if (localExtHist < function.ExternalHistory) {
 						visitedPairs [pair] = function.ExternalHistory;
-						SetInputRequiements (inputFunction, visitedPairs, callStack);
+						SetInputRequirements (inputFunction, visitedPairs, callStack);
 					}
 				} else {
 					visitedPairs [pair] = function.ExternalHistory;			
-					SetInputRequiements (inputFunction, visitedPairs, callStack);
+					SetInputRequirements (inputFunction, visitedPairs, callStack);
 				}
 			}
 			callStack.Pop ();

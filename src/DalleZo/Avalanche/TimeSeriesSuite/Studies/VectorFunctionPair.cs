@@ -183,10 +183,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
         public void Execute()
         {
-            SetInputRequiements(myVectorFunction.GetContainedValue() as VectorFunction, myVisitedPairs, myCallStack);
+            SetInputRequirements(myVectorFunction.GetContainedValue() as VectorFunction, myVisitedPairs, myCallStack);
         }
 
-        private void SetInputRequiements(VectorFunction function, Hashtable visitedPairs, Stack callStack)
+        private void SetInputRequirements(VectorFunction function, Hashtable visitedPairs, Stack callStack)
         {
             // This runs before the cycle check, so a function already on the call stack is still
             // updated; only the walk into its inputs is cut short.
@@ -212,13 +212,13 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                     if (lastrun < function.ExternalHistory)
                     {
                         visitedPairs[pair] = function.ExternalHistory;
-                        SetInputRequiements(input, visitedPairs, callStack);
+                        SetInputRequirements(input, visitedPairs, callStack);
                     }
                 }
                 else
                 {
                     visitedPairs[pair] = function.ExternalHistory;
-                    SetInputRequiements(input, visitedPairs, callStack);
+                    SetInputRequirements(input, visitedPairs, callStack);
                 }
             }
             callStack.Pop();
