@@ -36,7 +36,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
             FibonacciArcObject.ourDisplayControlLine = myDisplayControlLine;
             FibonacciArcObject.ourLineColor = myLineColor;
-            // The stored array itself becomes the default; new objects clone it in ApplyDefaut, so
+            // The stored array itself becomes the default; new objects clone it in ApplyDefault, so
             // this is not shared with them.
             FibonacciArcObject.ourPercentRates = myPercentRates;
 

@@ -8,7 +8,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 {
 	/// <summary>
 	/// Changes the default control-line settings shared by all speed arcs. Instances read these
-	/// statics only when ApplyDefaut runs, so arcs already drawn keep their settings.
+	/// statics only when ApplyDefault runs, so arcs already drawn keep their settings.
 	/// </summary>
 	[Serializable]
 	public class DefaultSpeedArcPropertyAction : DoAndUndoUserAction

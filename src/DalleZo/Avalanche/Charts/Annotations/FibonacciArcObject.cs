@@ -134,12 +134,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 myControlPoints[i] = new AnchorPoint(true);
             }
 
-            // CreateLines must run before ApplyDefaut, which writes to myControlLine.
+            // CreateLines must run before ApplyDefault, which writes to myControlLine.
             CreateLines();
 
-            // ApplyDefaut replaces myPercentRates with a copy of the defaults after the arcs
+            // ApplyDefault replaces myPercentRates with a copy of the defaults after the arcs
             // exist; that still works because each arc reads its percent from Percents by index.
-            ApplyDefaut();
+            ApplyDefault();
         }
         public FibonacciArcObject(RenderingContext renderingContext, Kit kit, TimeSeriesProperties timeSeriesProperties, XmlReader reader, IdToObjectMap sharedObjects)
         {
@@ -690,7 +690,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             return new DefaultFibonacciArcPropertyAction(showControlLine, lineColor, percents);
         }
 
-        public virtual void ApplyDefaut()
+        public virtual void ApplyDefault()
         {
             myShowControlLine = ourDisplayControlLine;
 

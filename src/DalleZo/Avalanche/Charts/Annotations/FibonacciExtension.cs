@@ -35,7 +35,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		private bool[] myVisibleRetracements = new bool[8];
 
 		/// <summary>
-		/// CreateLines must run before ApplyDefaut, because ApplyDefaut sets colours and widths on
+		/// CreateLines must run before ApplyDefault, because ApplyDefault sets colours and widths on
 		/// the line objects it creates.
 		/// </summary>
 		public FibonacciExtension() : base()
@@ -43,7 +43,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			myLayer = null;
 			CreateLines();
 
-			ApplyDefaut();
+			ApplyDefault();
 		}
 
 		private void CreateLines()
@@ -894,7 +894,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		/// <summary>
 		/// Applies the defaut.
 		/// </summary>		
-		public virtual void ApplyDefaut()
+		public virtual void ApplyDefault()
 		{
 			// The defaults are cloned so that editing this drawing's percents or visibility does
 			// not change the shared static defaults.

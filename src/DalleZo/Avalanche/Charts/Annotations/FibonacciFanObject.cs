@@ -51,8 +51,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			myLayer	= null;
 			CreateLines();
-			// CreateLines must run first, since ApplyDefaut writes into the lines it builds.
-			ApplyDefaut();
+			// CreateLines must run first, since ApplyDefault writes into the lines it builds.
+			ApplyDefault();
 		}
 		
 		// copy constructor
@@ -570,7 +570,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		internal static float[] ourPercentRates	= new float[] {38.2f,50.0f,61.8f};
 		internal static int ourWidth = 1;
 		internal static Color ourColor = Color.Green;
-		public virtual void ApplyDefaut()
+		public virtual void ApplyDefault()
 		{
 			myShowControlLine		= ourShowControlLine;
 			myControlLine.Color		= ourColor;

@@ -65,7 +65,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         bool myMoving = false;
 
         /// <summary>
-        /// Shared user defaults applied by ApplyDefaut. ResetSettings restores these same values,
+        /// Shared user defaults applied by ApplyDefault. ResetSettings restores these same values,
         /// so the two lists must be kept identical.
         /// </summary>
         internal static Double[] ourPercents = new Double[] { 0.0, 38.2, 50.0, 61.8, 100.0, 161.8, 33.3, 66.6 };
@@ -231,14 +231,14 @@ namespace DalleZo.Avalanche.Charts.Annotations
         }
 
         /// <summary>
-        /// Defaults are applied after CreateLines because ApplyDefaut writes colours and widths
+        /// Defaults are applied after CreateLines because ApplyDefault writes colours and widths
         /// into the line objects.
         /// </summary>
         public FibonacciRetrObject() {
             myLayer = null;
             CreateLines();
 
-            ApplyDefaut();
+            ApplyDefault();
         }
 
         private void CreateLines() {
@@ -997,7 +997,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         /// <summary>
         /// The arrays are cloned so that editing this object never changes the shared defaults.
         /// </summary>
-        public virtual void ApplyDefaut() {
+        public virtual void ApplyDefault() {
             myPercentRates = (Double[])ourPercents.Clone();
             myVisibleRetracements = (Boolean[])ourVisibleRetracements.Clone();
 

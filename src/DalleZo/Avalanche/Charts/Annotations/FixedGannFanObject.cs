@@ -67,9 +67,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
             myDownward = downward;
             myLayer = null;
             CreateLines();
-            // ApplyDefaut assigns the shared default arrays by reference, so until a properties
+            // ApplyDefault assigns the shared default arrays by reference, so until a properties
             // action replaces an entry these instances share storage with the defaults.
-            ApplyDefaut();
+            ApplyDefault();
         }
 
         public FixedGannFanObject( FixedGannFanObject other )
@@ -592,7 +592,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         #endregion DataPointInfoProvider
 
         #region default settings
-        public virtual void ApplyDefaut()
+        public virtual void ApplyDefault()
         {
             // Angles and visibility are copied from the defaults, as colours and widths are per
             // line, so a change to this fan leaves the defaults as they are.

@@ -54,11 +54,11 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		public GannFanObject()
 		{
 			myLayer = null;
-			// CreateLines must run before ApplyDefaut, because ApplyDefaut writes color and width
+			// CreateLines must run before ApplyDefault, because ApplyDefault writes color and width
 			// onto the lines it creates.
 			CreateLines();
 			//Get default colors
-			ApplyDefaut();
+			ApplyDefault();
 		}// ---	end of Constructor	---
 
 		/// <summary>
@@ -134,7 +134,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				Param.Check(block.GetAttribute("Version") == "1");
 
 				// Both arrays are still null here, because this constructor does not call
-				// ApplyDefaut. They are sized to the nine lines before reading.
+				// ApplyDefault. They are sized to the nine lines before reading.
 				if (myVisibleFanLines == null)
 				{
 					myVisibleFanLines = new bool[myFanLines.Length];
@@ -839,12 +839,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		}// ---	end of GetInfoFor	---
 		#endregion
 
-		#region ApplyDefaut
+		#region ApplyDefault
 
 		/// <summary>
 		/// Applys the defaults.
 		/// </summary>
-		public virtual void  ApplyDefaut()
+		public virtual void  ApplyDefault()
 		{
 			// The static default arrays are copied, so each fan given defaults has its own arrays
 			// and SetAngle or a visibility change alters only that fan.
@@ -855,7 +855,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				myFanLines[counter].Color = ourLineColors[counter];
 				myFanLines[counter].Width = ourLineWidths[counter];
 			}
-		}// ---	end of ApplyDefaut	---
+		}// ---	end of ApplyDefault	---
 		#endregion
 
 		#region Save And Load
@@ -885,7 +885,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			HierarchicalReadAdapter adapter	= new HierarchicalReadAdapter(formatter, stream);
 			// Loaded arrays are not length-checked. Anything shorter than nine entries makes
-			// ApplyDefaut and GetData index out of range.
+			// ApplyDefault and GetData index out of range.
 			ourGannAngles						= (float[])adapter.Deserialize();
 			ourVisibleFanLines					= (bool[])adapter.Deserialize();
 			ourLineColors						= (Color[])adapter.Deserialize();

@@ -54,9 +54,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			myControlPoints[0] = new AnchorPoint(true);
 			myControlPoints[1] = new AnchorPoint(true);
 			// The colour argument is not used; the line starts with the shared default colour, and
-			// ApplyDefaut then overwrites the style again.
+			// ApplyDefault then overwrites the style again.
 			myLine = new LineItem(this, ourColor, this);
-			ApplyDefaut();
+			ApplyDefault();
 		}
 
 		public LineObject(RenderingContext renderingContext, Kit kit, TimeSeriesProperties timeSeriesProperties, XmlReader reader, IdToObjectMap sharedObjects)
@@ -465,7 +465,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		}
 		#endregion
 
-		public virtual void ApplyDefaut()
+		public virtual void ApplyDefault()
 		{
 			myLine.DisplayEndPointPrices = ourDisplayEndPointPrices;
 			myLine.Extension = ourExtend;

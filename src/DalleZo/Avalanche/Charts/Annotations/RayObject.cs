@@ -34,9 +34,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			return "Ray";
 		}
 
-		public override void ApplyDefaut()
+		public override void ApplyDefault()
 		{
-			base.ApplyDefaut();
+			base.ApplyDefault();
 			myLine.Extension = LineExtension.ThroughPoint2;
 		}
 

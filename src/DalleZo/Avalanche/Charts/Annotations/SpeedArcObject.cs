@@ -36,7 +36,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	public class SpeedArcObject : FibonacciArcObject
 	{
 		/// <summary>
-		/// Defaults shared by every speed arc. The undo action, ApplyDefaut and the Save, Load and
+		/// Defaults shared by every speed arc. The undo action, ApplyDefault and the Save, Load and
 		/// Reset settings methods all read or write them.
 		/// </summary>
 		internal static bool			ourSpeedDisplayControlLine = false;
@@ -289,12 +289,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		/// <summary>
 		/// Applys the defaults.
 		/// </summary>
-		public override void ApplyDefaut()
+		public override void ApplyDefault()
 		{
 			// Only control-line visibility and color have defaults. Arc colors are left unchanged.
 			ShowControlLine			= ourSpeedDisplayControlLine;
 			ControlLine.Color		= ourSpeedControlLineColor;
-		}// ---	end of ApplyDefaut	---
+		}// ---	end of ApplyDefault	---
 		#endregion
 		#region Save And Load
 

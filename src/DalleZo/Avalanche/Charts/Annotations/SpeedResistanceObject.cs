@@ -99,7 +99,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         {
             myLayer = null;
             CreateLines();
-            this.ApplyDefaut();
+            this.ApplyDefault();
         }
 
         public SpeedResistanceObject(SpeedResistanceObject other)
@@ -560,7 +560,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         /// Takes the stored static defaults, so a change of defaults affects only objects created
         /// or reset afterwards.
         /// </summary>
-        public virtual void ApplyDefaut()
+        public virtual void ApplyDefault()
         {
             foreach (LineItem line in myResistanceLines)
             {
