@@ -194,30 +194,30 @@ namespace Avalanche.Application.Charts
 			// Old and new palettes are compared slot by slot, so both must hold the same number of
 			// entries.
 			Param.Check(oldaamp.Length == newaamp.Length);
-			ArrayList list1 = new ArrayList(oldaamp.Length);
-			ArrayList list2 = new ArrayList(oldaamp.Length);
-			// Only slots whose ARGB value changed are collected. list1/list2 (and list3/list4 for
+			ArrayList changedOldColors = new ArrayList(oldaamp.Length);
+			ArrayList changedNewColors = new ArrayList(oldaamp.Length);
+			// Only slots whose ARGB value changed are collected. The old and new lists (and the two for
 			// alternate colours) stay index-aligned as old/new pairs.
 			for (int i = 0; i < oldaamp.Length; ++i)
 			{
 				if (oldaamp[i].ToArgb() != newaamp[i].ToArgb())
 				{
-					list1.Add(oldaamp[i]);
-					list2.Add(newaamp[i]);
+					changedOldColors.Add(oldaamp[i]);
+					changedNewColors.Add(newaamp[i]);
 				}
 			}
 
 			Color[] oldaaamp = oldcp.AutoAssignAlternateColors;
 			Color[] newaaamp = newcp.AutoAssignAlternateColors;
 			Param.Check(oldaaamp.Length == newaaamp.Length);
-			ArrayList list3 = new ArrayList(oldaaamp.Length);
-			ArrayList list4 = new ArrayList(oldaaamp.Length);
+			ArrayList changedOldAlternateColors = new ArrayList(oldaaamp.Length);
+			ArrayList changedNewAlternateColors = new ArrayList(oldaaamp.Length);
 			for (int i = 0; i < oldaaamp.Length; ++i)
 			{
 				if (oldaaamp[i].ToArgb() != newaaamp[i].ToArgb())
 				{
-					list3.Add(oldaaamp[i]);
-					list4.Add(newaaamp[i]);
+					changedOldAlternateColors.Add(oldaaamp[i]);
+					changedNewAlternateColors.Add(newaaamp[i]);
 				}
 			}
 
@@ -246,25 +246,25 @@ namespace Avalanche.Application.Charts
 									Colored colored = (Colored) vo;
 									// A colour found in several changed slots adds one action per
 									// matching slot.
-									for (int j = 0; j < list1.Count; ++j)
+									for (int j = 0; j < changedOldColors.Count; ++j)
 									{
-										Color oldcolor = (Color)list1[j];
+										Color oldcolor = (Color)changedOldColors[j];
 										if (oldcolor.ToArgb() == colored.Color.ToArgb())
 										{
 											ca.AddUserAction(
-												new ChangeColorAction(colored, (Color)list2[j], oldcolor));
+												new ChangeColorAction(colored, (Color)changedNewColors[j], oldcolor));
 										}
 									}
 									if (vo is AlternateColored)
 									{
 										AlternateColored alt = (AlternateColored) vo;
-										for (int j = 0; j < list3.Count; ++j)
+										for (int j = 0; j < changedOldAlternateColors.Count; ++j)
 										{
-											Color oldcolor = (Color)list3[j];
+											Color oldcolor = (Color)changedOldAlternateColors[j];
 											if (oldcolor.ToArgb() == alt.AlternateColor.ToArgb())
 											{
 												ca.AddUserAction(
-													new ChangeAlternateColorAction(alt, (Color)list4[j], oldcolor));
+													new ChangeAlternateColorAction(alt, (Color)changedNewAlternateColors[j], oldcolor));
 											}
 										}
 									}

@@ -252,13 +252,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
 					{
 						// Check if we can make ExpressionAggregationChartDataSource objects from all 'leaves' of the 
 						// CompositeChartDataSource - otherwise the expression is calculated again with the original collection:
-						List<CompositeChartDataSource> list1 = new List<CompositeChartDataSource>(new CompositeChartDataSource[] { cds as CompositeChartDataSource }), list2;
+						List<CompositeChartDataSource> nextLevel = new List<CompositeChartDataSource>(new CompositeChartDataSource[] { cds as CompositeChartDataSource }), currentLevel;
 						bool cannotTransformAllCompositesLeaves = false;
-						while (list1.Count>0)
+						while (nextLevel.Count>0)
 						{
-							list2 = list1;
-							list1 = new List<CompositeChartDataSource>();
-							foreach (CompositeChartDataSource ccds in list2)
+							currentLevel = nextLevel;
+							nextLevel = new List<CompositeChartDataSource>();
+							foreach (CompositeChartDataSource ccds in currentLevel)
 							{
 								ChartDataSource[] childs = ccds.GetDataSources();
 								for (int i=0; i<2; i++)
@@ -267,9 +267,9 @@ namespace DalleZo.Avalanche.Charts.Expressions
 									// is released at once; the composite still holds its own
 									// reference.
 									childs[i].DecrementRefCount();
-									// If it is a Composite add it to list 1 for checking its childen
+									// If it is a Composite add it to nextLevel for checking its childen
 									if (childs[i] is CompositeChartDataSource)
-										list1.Add(childs[i] as CompositeChartDataSource);
+										nextLevel.Add(childs[i] as CompositeChartDataSource);
 									// Otherwise check if it is a ArithmeticResultChartDataSource with 4 fields and with symbol dependencies, and
 									// if so replace this DataSource in parent with a ExpressionAggregationChartDataSource made from this ChartDataSource,
 									// otherwise signal that composite tree is of wrong type
