@@ -3,7 +3,7 @@ namespace Avalanche.Application.Charts {
         private void OnLayerGroupSystemDragLeave(DalleZo.Avalanche.Charts.LayerGroup layerGroup, System.EventArgs args) {
             // The feedback painter is created on drag enter. It is torn down on leave or drop so
             // it never outlives the drag. It is set to null so a later enter starts fresh.
-            if ((object)myDNDFeedback != null) {
+            if (myDNDFeedback != null) {
                 myDNDFeedback.Leave();
                 myDNDFeedback.Dispose();
                 myDNDFeedback = null;
@@ -12,7 +12,7 @@ namespace Avalanche.Application.Charts {
         private void OnLayerGroupSystemDragDrop(DalleZo.Avalanche.Charts.LayerGroup layerGroup, System.Windows.Forms.DragEventArgs args) {
             // Feedback is removed before any action runs. An error dialog or a chart rebuild
             // during the drop should not leave the drag image painted.
-            if ((object)myDNDFeedback != null) {
+            if (myDNDFeedback != null) {
                 myDNDFeedback.Leave();
                 myDNDFeedback.Dispose();
                 myDNDFeedback = null;

@@ -465,8 +465,8 @@ namespace Avalanche.Application.Charts {
 				case DELETE_BUTTON: return ToolbarBuilder.CreateControlledPushButton(AvalancheImages.Delete, "Delete", "Delete selected object", ToolbarItemDisplayStyle.TextAndIcon);
 				case BRING_TO_FRONT_BUTTON: return ToolbarBuilder.CreateControlledPushButton(AvalancheImages.BringToFront, "Bring to Front", "Move object in front of other objects", ToolbarItemDisplayStyle.TextAndIcon);
 
-				case CURSOR_TRACK_BUTTON: return ToolbarBuilder.CreateControlledDropDownButton((Image) null, "Tracking...", "Change track style of cursor", ToolbarItemDisplayStyle.TextAndIcon);
-				case PLOT_STYLE_BUTTON: return ToolbarBuilder.CreateControlledDropDownButton((Image) null, "Plot Style...", "Change plot style", ToolbarItemDisplayStyle.TextAndIcon);
+				case CURSOR_TRACK_BUTTON: return ToolbarBuilder.CreateControlledDropDownButton(null, "Tracking...", "Change track style of cursor", ToolbarItemDisplayStyle.TextAndIcon);
+				case PLOT_STYLE_BUTTON: return ToolbarBuilder.CreateControlledDropDownButton(null, "Plot Style...", "Change plot style", ToolbarItemDisplayStyle.TextAndIcon);
 
 				case COLOR_PICKER:
 					ToolbarColorPicker colorPicker = ToolbarBuilder.CreateColorPicker();

@@ -227,7 +227,7 @@ namespace Avalanche.Application.Charts
 
 			for (int i = 0; i < ForwardCurvesWindow.myTabs.TabPages.Count; ++i)
 			{
-				ChartControl cc = (ChartControl) ((ChartTabPage) ForwardCurvesWindow.myTabs.TabPages[i]).ChartControl;
+				ChartControl cc = ((ChartTabPage) ForwardCurvesWindow.myTabs.TabPages[i]).ChartControl;
 				Chart c = cc.Chart;
 				foreach (Pane pane in c.Panes)
 				{
@@ -294,7 +294,7 @@ namespace Avalanche.Application.Charts
 			{
 				for (int i = 0; i < myTabs.TabPages.Count; ++i)
 				{
-					ChartControl cc = (ChartControl) ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
+					ChartControl cc = ((ChartTabPage) myTabs.TabPages[i]).ChartControl;
 					cp.SetToChartColors(cc.ChartColors);
                     // ShowingTabs belongs to the window, so setting it on every pass yields the
                     // same value each time.

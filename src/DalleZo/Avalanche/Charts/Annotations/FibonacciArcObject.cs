@@ -98,7 +98,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         /// </summary>
         internal static bool ourDisplayControlLine = false;
         internal static Color ourLineColor = Color.Green;
-        internal static double[] ourPercentRates = new double[] { (double)38.2, (double)50, (double)61.8 };
+        internal static double[] ourPercentRates = new double[] { 38.2, 50, 61.8 };
 
         private Layer myLayer;
 
@@ -113,7 +113,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         /// </summary>
         protected ArcItem[] myArcs = new ArcItem[3];
 
-        protected double[] myPercentRates = new double[] { (double)38.2, (double)50, (double)61.8 };
+        protected double[] myPercentRates = new double[] { 38.2, 50, 61.8 };
 
 
         /// <summary>
@@ -723,7 +723,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         {
             ourDisplayControlLine = false;
             ourLineColor = Color.Green;
-            ourPercentRates = new double[] { (double)38.2, (double)50, (double)61.8 };
+            ourPercentRates = new double[] { 38.2, 50, 61.8 };
         }
 
 
