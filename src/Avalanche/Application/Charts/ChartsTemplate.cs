@@ -374,8 +374,7 @@ namespace Avalanche.Application.Charts
 				fileDir.Create();
 			}
 
-			FileInfo fileInfo = new FileInfo(fileDir.FullName + "\\" + fileName);
-			return fileInfo;
+			return new FileInfo(fileDir.FullName + "\\" + fileName);
 		}
 
 		private class IgnoreCaseAndAssemblyChangerSerializationBinder : SerializationBinder
@@ -388,8 +387,7 @@ namespace Avalanche.Application.Charts
 				}
 
 				Assembly assembly = Assembly.Load(assemblyName);
-				Type returnedType = assembly.GetType(typeName, true, true);
-				return returnedType;
+				return assembly.GetType(typeName, true, true);
 			}
 		}
 
@@ -407,8 +405,7 @@ namespace Avalanche.Application.Charts
 				}
 
 				Assembly assembly = Assembly.Load(assemblyName);
-				Type returnedType = assembly.GetType(typeName, true, true);
-				return returnedType;
+				return assembly.GetType(typeName, true, true);
 			}
 		}
 

@@ -305,8 +305,7 @@ namespace Avalanche.Application.Charts {
 				dataDirectory.Create();
 			}
 
-			FileInfo file = new FileInfo(dataDirectory.FullName + '\\' + fileName);
-			return file;
+			return new FileInfo(dataDirectory.FullName + '\\' + fileName);
 		}
 
 		//-----------------------------------------------------------

@@ -464,8 +464,7 @@ namespace Avalanche.Application.Charts
 				controls[idx] = chartControl;
 			}
 
-			ChartTabData goo = new ChartTabData(myTabs.SelectedIndex, names, controls);
-			return goo;
+			return new ChartTabData(myTabs.SelectedIndex, names, controls);
 		}
 
 		public void Save(XmlWriter writer, ObjectToIdMap sharedObjects, ObjectPathManager pathManager)

@@ -87,8 +87,7 @@ namespace DalleZo.Avalanche.Charts
 				myChart.SetPaneProportions(myPaneProportions);
 
 				SaveableSerializer.FinishDeserializationOf(package);
-				UserAction undoAction = new DeletePaneAction(myChart, pane);
-				return undoAction;
+				return new DeletePaneAction(myChart, pane);
 			}
 		}
 	}

@@ -304,8 +304,7 @@ namespace DalleZo.Avalanche.Charts
 
 		private RectangleF[] GetDrawRects(Graphics g, LayerRenderingContext context) 
 		{
-  		RectangleF[] hittestRects = GetRects(context);
-			return hittestRects;
+			return GetRects(context);
 		}
 
 	}

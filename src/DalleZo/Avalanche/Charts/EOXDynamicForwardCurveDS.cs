@@ -358,8 +358,7 @@ namespace DalleZo.Avalanche.Charts
       int m = expDate.Month;
       int m0 = m - 1;
       m0 = (m0 + 1) % 12;
-      string mo = "FGHJKMNQUVXZ".Substring(m0, 1);
-      return mo;
+      return "FGHJKMNQUVXZ".Substring(m0, 1);
     }
 
     /// <summary>

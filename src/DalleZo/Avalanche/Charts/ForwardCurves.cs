@@ -905,8 +905,7 @@ namespace DalleZo.Avalanche.Charts
         private static string withoutQuotes(string s)
         {
             string quotedS = s.StartsWith("'") ? s : "'" + s + "'";
-            string strippedS = quotedS.Substring(1, quotedS.Length - 2);
-            return strippedS;
+            return quotedS.Substring(1, quotedS.Length - 2);
         }
 
         public static string GetRoot(string root)
@@ -914,8 +913,7 @@ namespace DalleZo.Avalanche.Charts
             // Drops the last four characters, which IsEox requires to be "-EOX"; with "'CLM-EOX'"
             // this gives "CLM". A string shorter than four characters throws.
             string parameter = withoutQuotes(root.ToUpper());
-            string fullRoot = parameter.Substring(0, parameter.Length - 4);
-            return fullRoot;
+            return parameter.Substring(0, parameter.Length - 4);
         }
 
         /// <summary>

@@ -358,8 +358,7 @@ namespace DalleZo.Avalanche.Charts
             Match match = regex.Match(symbolNameInQuotes);
             if(match.Success)
             {
-               string expanded = EvalFromExpiredToActiveOrExpired(match, regex==myRegexInvertedFull || regex==myRegexLMEFull);
-               return expanded;
+               return EvalFromExpiredToActiveOrExpired(match, regex==myRegexInvertedFull || regex==myRegexLMEFull);
             }
          }
 

@@ -570,8 +570,7 @@ namespace DalleZo.Avalanche.Charts
 
 				if ( !it.IsAtHead() )
 				{
-					double value = it.ReadDoubleField(readField);
-					return value;
+					return it.ReadDoubleField(readField);
 				}
 				else
 					return double.NaN;

@@ -555,8 +555,7 @@ namespace DalleZo.Avalanche.Charts
 		{
 			Param.Check(g != null);
 			SizeF stringSize = g.MeasureString("H", Font);
-			int tickHeight = stringSize.ToSize().Height;
-			return tickHeight;
+			return stringSize.ToSize().Height;
 		}
 		
 		//------------------------------------------------------------------------------

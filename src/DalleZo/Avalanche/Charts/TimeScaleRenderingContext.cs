@@ -336,8 +336,7 @@ namespace DalleZo.Avalanche.Charts {
             /// both lists.
             /// </summary>
             private DateTime GetTimelineTimeClosestToReferenceTime() {
-                DateTime result = myTimeline.GetSmallerOrEqualTimeIterator(myReferenceTime).Time;
-                return result;
+                return myTimeline.GetSmallerOrEqualTimeIterator(myReferenceTime).Time;
             }
 
             /// <summary>

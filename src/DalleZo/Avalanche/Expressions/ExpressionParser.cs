@@ -1164,8 +1164,7 @@ namespace DalleZo.Avalanche.Expressions
 
                     try
                     {
-                        DateTime result = new DateTime(year, month, day);
-                        return result;
+                        return new DateTime(year, month, day);
                     }
                     catch (Exception)
                     {

@@ -137,8 +137,7 @@ namespace DalleZo.Avalanche.Expressions
 				MacroRecord yMacro = y as MacroRecord;
 				String xName = xMacro.Name;
 				String yName = yMacro.Name;
-				int result = String.Compare(xName, yName);
-				return result;
+				return String.Compare(xName, yName);
 			}
 			#endregion
 		}

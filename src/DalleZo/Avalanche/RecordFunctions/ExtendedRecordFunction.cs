@@ -56,8 +56,7 @@ namespace DalleZo.Avalanche.RecordFunctions {
             // No checker is passed, so this parse skips symbol validation done earlier by
             // CheckParameters; position 1,1 is a placeholder start for any error it reports.
             string[] ps = Avalanche.ExtendedFunctionsCommon.EFCommon.ParseRawString((string)parameters[0], new InputPosition(1, 1), null, myParamTypes);
-            ExtendedRecordDataSource ds = new ExtendedRecordDataSource(myKit, myName, ps);
-            return ds;
+            return new ExtendedRecordDataSource(myKit, myName, ps);
         }
         /// <summary>
         /// Get the name of the function.

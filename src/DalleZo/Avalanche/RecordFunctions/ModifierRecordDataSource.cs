@@ -64,8 +64,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 		public override TimeZoneOffset GetTimeZoneOffset()
 		{
 			// Time zone and format are passed through unchanged from the operand.
-			TimeZoneOffset offset = myOperand.GetTimeZoneOffset();
-			return offset;
+			return myOperand.GetTimeZoneOffset();
 		}
 
 		/// <seealso cref="DalleZo.Avalanche.RecordSuite.RecordDataSource.GetFormatDef"/>

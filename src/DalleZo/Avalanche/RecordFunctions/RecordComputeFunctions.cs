@@ -128,8 +128,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
         public override TimeZoneOffset GetTimeZoneOffset()
         {
-            TimeZoneOffset offset = myInput.GetTimeZoneOffset();
-            return offset;
+            return myInput.GetTimeZoneOffset();
         }
 
         protected override void dispose()
@@ -343,8 +342,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
         public override LiveFormatDef GetFormatDef()
         {
-            LiveFormatDef def = myOperand.GetFormatDef();
-            return def;
+            return myOperand.GetFormatDef();
         }
 
         public override Record GetRecord()
@@ -418,8 +416,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
         public override LiveFormatDef GetFormatDef()
         {
-            LiveFormatDef def = myOperand.GetFormatDef();
-            return def;
+            return myOperand.GetFormatDef();
         }
 
         public override Record GetRecord()
@@ -490,8 +487,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
         public override LiveFormatDef GetFormatDef()
         {
-            LiveFormatDef def = myOperand.GetFormatDef();
-            return def;
+            return myOperand.GetFormatDef();
         }
 
         public override Record GetRecord()

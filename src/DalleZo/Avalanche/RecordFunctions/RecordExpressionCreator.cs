@@ -190,8 +190,7 @@ namespace DalleZo.Avalanche.RecordFunctions
 
             public bool IsValidSymbol(string s)
             {
-                bool valid = System.Text.RegularExpressions.Regex.IsMatch(s, regex);
-                return valid;
+                return System.Text.RegularExpressions.Regex.IsMatch(s, regex);
             }
 
             public bool IsValidSymbolBeginning(string s)
@@ -202,8 +201,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                 {
                     return true;
                 }
-                bool valid = System.Text.RegularExpressions.Regex.IsMatch(s, regexIncomplete);
-                return valid;
+                return System.Text.RegularExpressions.Regex.IsMatch(s, regexIncomplete);
             }
 
             #endregion

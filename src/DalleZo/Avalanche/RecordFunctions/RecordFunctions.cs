@@ -184,8 +184,7 @@ namespace DalleZo.Avalanche.RecordFunctions
         public BooleanConstantDataSource Convert(bool val)
         {
             // A constant holds no inputs, so there is nothing to release.
-            BooleanConstantDataSource result = new BooleanConstantDataSource(val);
-            return result;
+            return new BooleanConstantDataSource(val);
         }
 
         /// <summary>

@@ -320,8 +320,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         {
             DateTime dt = myControlPoint.GetDateTime();
             // The axis label uses white text on the line's color.
-            TextualTimeOrnamentData d = new TextualTimeOrnamentData(dt, Color.White, myVerticalLine.Color);
-            return d;
+            return new TextualTimeOrnamentData(dt, Color.White, myVerticalLine.Color);
 
         }
 

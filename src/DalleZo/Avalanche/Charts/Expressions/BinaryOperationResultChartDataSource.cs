@@ -199,8 +199,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			// The result always takes the first operand's time zone offset.
 			ChartDataSource cds = myOperand1.ChartDataSource;
 
-			TimeZoneOffset result = cds.GetTimeZoneOffset ();
-			return result;
+			return cds.GetTimeZoneOffset ();
 		}
 
 		public override LiveFormatDef GetFormatDef () {

@@ -180,8 +180,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
         [ImplicitConversion]
         public BooleanConstantDataSource Convert(Boolean val)
         {
-            var bcds = new BooleanConstantDataSource(val);
-            return bcds;
+            return new BooleanConstantDataSource(val);
         }
 
         [OverrideFunctionName(",")]

@@ -39,8 +39,7 @@ public class ExpressionMacros : SettingsHandler
 			string xstsDir = Path.Combine(appDataDir, "DalleZo Workstation Data");
 			// Resolves to a file named ExpShortcuts.xml in a "DalleZo Workstation Data" folder
 			// under the user's roaming application data.
-			string result = Path.Combine(xstsDir, "ExpShortcuts.xml");
-			return result;
+			return Path.Combine(xstsDir, "ExpShortcuts.xml");
 		}
 	}
 

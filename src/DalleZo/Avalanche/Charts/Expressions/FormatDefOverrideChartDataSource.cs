@@ -176,8 +176,7 @@ internal class FormatDefOverrideChartDataSource : ArithmeticResultChartDataSourc
 	public override TimeZoneOffset GetTimeZoneOffset()
 	{
 		ChartDataSource cs = myInput.ChartDataSource;
-		TimeZoneOffset tzo = cs.GetTimeZoneOffset();
-		return tzo;
+		return cs.GetTimeZoneOffset();
 	}
 
 	protected override void dispose()

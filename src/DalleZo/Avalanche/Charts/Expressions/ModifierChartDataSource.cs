@@ -101,15 +101,13 @@ namespace DalleZo.Avalanche.Charts.Expressions {
         public override TimeZoneOffset GetTimeZoneOffset()
         {
             ChartDataSource cds = myOperand.ChartDataSource;
-            TimeZoneOffset d = cds.GetTimeZoneOffset();
-            return d;
+            return cds.GetTimeZoneOffset();
         }
 
         public override LiveFormatDef GetFormatDef()
         {
             ChartDataSource cds = myOperand.ChartDataSource;
-            LiveFormatDef d = cds.GetFormatDef();
-            return d;
+            return cds.GetFormatDef();
         }
 
         /// <summary>

@@ -144,15 +144,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
         public override TimeZoneOffset GetTimeZoneOffset()
         {
             ChartDataSource op = myOperand.ChartDataSource;
-            TimeZoneOffset toff = op.GetTimeZoneOffset();
-            return toff;
+            return op.GetTimeZoneOffset();
         }
 
         public override LiveFormatDef GetFormatDef()
         {
             ChartDataSource op = myOperand.ChartDataSource;
-            LiveFormatDef lfd = op.GetFormatDef();
-            return lfd;
+            return op.GetFormatDef();
         }
 
         public override TimeSeries GetTimeSeries()

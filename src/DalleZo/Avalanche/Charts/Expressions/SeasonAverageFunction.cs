@@ -40,8 +40,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
             // length.
             string symbol = (parameters[0] as SymbolToken).Value;
             int seasonLength = (int)parameters[1];
-            SeasonAverageChartDataSource result = new SeasonAverageChartDataSource(myKit, myTimeSeriesProperties, symbol, seasonLength, mySeason, myIncludeExpired);
-            return result;
+            return new SeasonAverageChartDataSource(myKit, myTimeSeriesProperties, symbol, seasonLength, mySeason, myIncludeExpired);
         }
         public string GetName() {
             return myName;

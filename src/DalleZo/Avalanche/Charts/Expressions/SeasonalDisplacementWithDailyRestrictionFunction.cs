@@ -37,8 +37,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
             SeasonalChartDataSourceProxy newSrc = new SeasonalChartDataSourceProxy(cds, refYear);
             // The target year is read from the clock at call time, so the same formula shifts to a
             // different year after New Year.
-            DailyRestrictionChartDataSourceProxy result = new DailyRestrictionChartDataSourceProxy(newSrc, refYear, DateTime.Now.Year, firstMonth, lastMonth, firstDay, lastDay);
-            return result;
+            return new DailyRestrictionChartDataSourceProxy(newSrc, refYear, DateTime.Now.Year, firstMonth, lastMonth, firstDay, lastDay);
         }
         public string GetName() {
             return "#SDR";

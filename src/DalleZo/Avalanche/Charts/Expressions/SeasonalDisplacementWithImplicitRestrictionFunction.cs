@@ -30,8 +30,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 
 			SeasonalChartDataSourceProxy innerSeasonalCds = new SeasonalChartDataSourceProxy(cds, refYear); 
 			// Months 1 to 12 apply no month restriction, so only the year shift has effect.
-			RestrictionChartDataSourceProxy result = new RestrictionChartDataSourceProxy(innerSeasonalCds, refYear, DateTime.Now.Year, 1, 12);
-			return result;
+			return new RestrictionChartDataSourceProxy(innerSeasonalCds, refYear, DateTime.Now.Year, 1, 12);
 		}
 		public string GetName() {
 			// Shares the name "#SR" with the restricted form; the two are told apart by parameter

@@ -33,8 +33,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 
             SeasonalChartDataSourceProxy newSrc = new SeasonalChartDataSourceProxy(cds, refYear);
 			// The target year is the current calendar year when the call runs.
-			RestrictionChartDataSourceProxy result = new RestrictionChartDataSourceProxy(newSrc, refYear, DateTime.Now.Year, firstMonth, lastMonth);
-			return result;
+			return new RestrictionChartDataSourceProxy(newSrc, refYear, DateTime.Now.Year, firstMonth, lastMonth);
 		}
 		public string GetName() {
 			return "#SR";

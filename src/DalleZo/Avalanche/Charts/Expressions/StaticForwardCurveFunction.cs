@@ -52,8 +52,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
             string label = (string) parameters[4];
             bool autoUpdating = (bool) parameters[5];
 
-            StaticForwardCurveDataSource fcds = new StaticForwardCurveDataSource(myKit, myTimeSeriesProperties, symbols, offsets, dayValues, expirationDateForSymbols, label, autoUpdating);
-            return fcds;
+            return new StaticForwardCurveDataSource(myKit, myTimeSeriesProperties, symbols, offsets, dayValues, expirationDateForSymbols, label, autoUpdating);
         }
 
         public string GetName()
@@ -115,8 +114,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
             // Only the first character of the date conversion string is used; an empty string
             // throws from the array index.
-            StaticForwardCurveDataSource fcds = new StaticForwardCurveDataSource(myKit, myTimeSeriesProperties, symbols, offsets, bushelPrices, dateConversionLetter.ToCharArray()[0], priceChartStandardFieldOffset, label, autoUpdating);
-            return fcds;
+            return new StaticForwardCurveDataSource(myKit, myTimeSeriesProperties, symbols, offsets, bushelPrices, dateConversionLetter.ToCharArray()[0], priceChartStandardFieldOffset, label, autoUpdating);
         }
 
         public string GetName()

@@ -20,16 +20,14 @@ namespace DalleZo.Avalanche.Charts.Expressions {
         private const string regexIncomplete = @"^(|%|@)[a-zA-Z]+[a-zA-Z0-9;!_]*(\[[^\]]*\]?)?$";
 
         public bool IsValidSymbol(string s) {
-            bool ret = System.Text.RegularExpressions.Regex.IsMatch(s, regex);
-            return ret;
+            return System.Text.RegularExpressions.Regex.IsMatch(s, regex);
         }
 
 
         public bool IsValidSymbolBeginning(string s) {
             // A bare prefix is a valid start, though the pattern needs at least one letter.
             if (s == "%" || s == "@") return true;
-            bool ret = System.Text.RegularExpressions.Regex.IsMatch(s, regexIncomplete);
-            return ret;
+            return System.Text.RegularExpressions.Regex.IsMatch(s, regexIncomplete);
         }
     }
 }

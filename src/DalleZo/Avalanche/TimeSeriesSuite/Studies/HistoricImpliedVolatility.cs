@@ -1045,8 +1045,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
             protected override TimeSeries CreateTimeSeries(TimeSeries input)
             {
-                HIVTimeSeries result = new HIVTimeSeries(input, this);
-                return result;
+                return new HIVTimeSeries(input, this);
             }
 
             protected override bool IsDisplacementParam(System.Collections.IDictionaryEnumerator en)

@@ -960,8 +960,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 			MyGetDisplacement callDelegate = new MyGetDisplacement (myDisplacementExpression,
 				propArray, handle);
 			myStudyCodeDomain.DoCallBack (callDelegate.Execute);
-			int result = (int) handle.GetContainedValue ();
-			return result;
+			return (int) handle.GetContainedValue ();
 		}
 
 		/// <summary>

@@ -62,8 +62,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
 		public Size MeasureCell(SCellDrawInfo cdInfo)
 		{
-			Size contentSize = cdInfo.grid.DefaultCellKit.Measure(cdInfo.g, "x");
-			return contentSize;
+			return cdInfo.grid.DefaultCellKit.Measure(cdInfo.g, "x");
 		}
 
 		/// <summary>

@@ -401,8 +401,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
         StudyIterator CachingTimeSeriesIteratorSource.RecreateStudyIterator(TimeSeriesIterator inner)
         {
             myCacheIteratorsAreInvalid = true;
-            StudyIterator studyIterator = CreateStudyIterator(inner);
-            return studyIterator;
+            return CreateStudyIterator(inner);
         }
 
     #endregion

@@ -149,8 +149,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite {
 			if(expr.Parameters.Length == 1 && expr.Parameters[0] is ConstantInteger && ((ConstantInteger)expr.Parameters[0]).Value == 0 && 
 				(expr.Expression is Identifier && ((Identifier)expr.Expression).Name == "this")) {
 				// We will translate 'this(0)' into 'double.NaN'.
-				ConstantDouble newNaN = new ConstantDouble(double.NaN, expr.SourceLocation);
-				return newNaN;
+				return new ConstantDouble(double.NaN, expr.SourceLocation);
 			}
 			else {
 				Expression newPossiblyPrefixedFunctionExpr = expr.Expression.Visit(this);

@@ -359,8 +359,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite
 			{
 				if (lexer.TokenType == TokenType.Identifier)
 				{
-					string name = (string)lexer.ExtractTokenValue();
-					return name;
+					return (string)lexer.ExtractTokenValue();
 				}
 				else 
 				{
@@ -681,8 +680,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite
 				{
 					SourceLocation sl = SourceLocation;
 					lexer.ExtractTokenValue();
-					Identifier id = new Identifier("this", sl);
-					return id;
+					return new Identifier("this", sl);
 				} 
 				else if (lexer.TokenType == TokenType.Double)
 				{
