@@ -47,7 +47,7 @@ namespace Avalanche.Application.Charts
                 if (matching != null)
                 {
                     sortedRecentStudies.Add(matching);
-                    if (sortedRecentStudies.Count == 5) break;
+                    if (sortedRecentStudies.Count == RecentStudiesToDisplay) break;
                 }
             }
             sortedRecentStudies.Sort(new StudyFactoryComparer());

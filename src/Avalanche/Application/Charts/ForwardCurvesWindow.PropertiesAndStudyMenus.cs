@@ -353,7 +353,7 @@ namespace Avalanche.Application.Charts
 				if (foundsf != null)
 				{
 					alsf.Add(foundsf);
-					if (alsf.Count == 5)
+					if (alsf.Count == RecentStudiesToDisplay)
 						break;
 				}
 			}

@@ -243,10 +243,10 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
             }
           }
           if(rres.Length >= 2) {
-            // 10080 is the number of minutes in a week; the last session is cut where the first
+            // The last session is cut where the first
             // one starts again in the following week.
-            if(rres[rres.Length-1].StartingMinuteOfWeek + rres[rres.Length-1].Length >= 10080 + rres[0].StartingMinuteOfWeek) {
-              rres[rres.Length-1] = new CanonicalSession(rres[rres.Length-1].StartingMinuteOfWeek, rres[0].StartingMinuteOfWeek - rres[rres.Length-1].StartingMinuteOfWeek + 10080, rres[rres.Length-1].SessionNumber);
+            if(rres[rres.Length-1].StartingMinuteOfWeek + rres[rres.Length-1].Length >= CanonicalSession.MinutesInAWeek + rres[0].StartingMinuteOfWeek) {
+              rres[rres.Length-1] = new CanonicalSession(rres[rres.Length-1].StartingMinuteOfWeek, rres[0].StartingMinuteOfWeek - rres[rres.Length-1].StartingMinuteOfWeek + CanonicalSession.MinutesInAWeek, rres[rres.Length-1].SessionNumber);
             }
           }
           // Sessions cut down to zero length are removed.
