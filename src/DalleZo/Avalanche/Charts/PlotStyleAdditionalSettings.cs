@@ -63,8 +63,7 @@ namespace DalleZo.Avalanche.Charts {
 
     public AdditionalSettings this[PlotStyle key] {
       get {
-        Object obj = Dictionary[key];
-        return (AdditionalSettings)obj;
+        return (AdditionalSettings)Dictionary[key];
       }
       set {
         if (value == null) {
