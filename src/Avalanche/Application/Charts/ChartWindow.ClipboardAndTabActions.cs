@@ -243,18 +243,18 @@ namespace Avalanche.Application.Charts
 		/// clipboard to existing Layers in this Pane.  At most one LayerObject can be added.  Many
 		/// symbols can be added (after conversion to the Avalanche format).
 		/// </summary>
-		public class PastLayerObjectToLayerActionHandler
+		public class PasteLayerObjectToLayerActionHandler
 		{
 			readonly ChartWindow myChartWindow;
 			readonly Layer myLayer;
 
 			/// <summary>
-			/// Instantiate a PastLayerObjectToLayerActionHandler.
+			/// Instantiate a PasteLayerObjectToLayerActionHandler.
 			/// </summary>
 			/// <param name="chartWindow">The containing ChartWindow.</param>
 			/// <param name="layer">Paste a Symbol or a TimeSeries to this Layer if it is in Avalanche
 			/// format in the clipboard.</param>
-			public PastLayerObjectToLayerActionHandler(ChartWindow chartWindow, Layer layer)
+			public PasteLayerObjectToLayerActionHandler(ChartWindow chartWindow, Layer layer)
 			{
 				myChartWindow = chartWindow;
 				myLayer = layer;

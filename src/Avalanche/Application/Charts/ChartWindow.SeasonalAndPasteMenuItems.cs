@@ -457,7 +457,7 @@ namespace Avalanche.Application.Charts
 			}
 			else if (ClipboardSupport.IsLayerObjectInClipboard())
 			{
-				CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + ClipboardSupport.NameInClipboard() + " to Layer", new EventHandler(new PastLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
+				CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + ClipboardSupport.NameInClipboard() + " to Layer", new EventHandler(new PasteLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
 				pasteToLayerItem.Categorize(ChartContextMenuCategorization.Action, "Paste", ClipboardSupport.NameInClipboard() + " to Layer");
 				pasteToLayerItem.Categorize(ChartContextMenuCategorization.What, "Object");
 				pasteToLayerItem.Categorize(ChartContextMenuCategorization.Where, "Layer");
@@ -471,7 +471,7 @@ namespace Avalanche.Application.Charts
 				if ( clipboardNames.Count > 1 )
 				{
 					String itemToPaste = clipboardNames.Count + " symbols";
-					CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + itemToPaste + " to Layer", new EventHandler(new PastLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
+					CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + itemToPaste + " to Layer", new EventHandler(new PasteLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
 					pasteToLayerItem.Categorize(ChartContextMenuCategorization.Action, "Paste", itemToPaste + " to Layer");
 					pasteToLayerItem.Categorize(ChartContextMenuCategorization.What, "Object");
 					pasteToLayerItem.Categorize(ChartContextMenuCategorization.Where, "Layer");
@@ -480,7 +480,7 @@ namespace Avalanche.Application.Charts
 				else if ( clipboardNames.Count == 1 )
 				{
 					String itemToPaste = clipboardNames[0].ChartExpression;
-					CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + itemToPaste + " to Layer", new EventHandler(new PastLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
+					CategorizedMenuItem pasteToLayerItem = new CategorizedMenuItem("Paste " + itemToPaste + " to Layer", new EventHandler(new PasteLayerObjectToLayerActionHandler(this, layer).OnPasteLayerObjectToLayer));
 					// A single symbol is disabled when the layer's group already contains it.
 					pasteToLayerItem.Enabled = ! IsSymbolAlreadyInLayerGroup( layer.LayerGroup, itemToPaste );
 					pasteToLayerItem.Categorize(ChartContextMenuCategorization.Action, "Paste", itemToPaste + " to Layer");

@@ -260,30 +260,30 @@ namespace DalleZo.Avalanche.Charts.Expressions
 							nextLevel = new List<CompositeChartDataSource>();
 							foreach (CompositeChartDataSource ccds in currentLevel)
 							{
-								ChartDataSource[] childs = ccds.GetDataSources();
+								ChartDataSource[] children = ccds.GetDataSources();
 								for (int i=0; i<2; i++)
 								{
 									// GetDataSources hands out counted references, so each child
 									// is released at once; the composite still holds its own
 									// reference.
-									childs[i].DecrementRefCount();
+									children[i].DecrementRefCount();
 									// If it is a Composite add it to nextLevel for checking its childen
-									if (childs[i] is CompositeChartDataSource)
-										nextLevel.Add(childs[i] as CompositeChartDataSource);
+									if (children[i] is CompositeChartDataSource)
+										nextLevel.Add(children[i] as CompositeChartDataSource);
 									// Otherwise check if it is a ArithmeticResultChartDataSource with 4 fields and with symbol dependencies, and
 									// if so replace this DataSource in parent with a ExpressionAggregationChartDataSource made from this ChartDataSource,
 									// otherwise signal that composite tree is of wrong type
-									else if (childs[i] is ArithmeticResultChartDataSource
-										&& ((ArithmeticResultChartDataSource)childs[i]).Fields.Length == 4 // must have 4 fields....
+									else if (children[i] is ArithmeticResultChartDataSource
+										&& ((ArithmeticResultChartDataSource)children[i]).Fields.Length == 4 // must have 4 fields....
 										)
 									{
 										// A four-field arithmetic leaf is wrapped only when it
 										// depends on more than one symbol; any other leaf marks
 										// the whole tree for recalculation.
-										if (((ArithmeticResultChartDataSource)childs[i]).GetSymbolDependencies().Length > 1)
+										if (((ArithmeticResultChartDataSource)children[i]).GetSymbolDependencies().Length > 1)
 										{
-											ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(childs[i], timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
-											ccds.ReplaceDataSource(childs[i], aggregationSource);
+											ExpressionAggregationChartDataSource aggregationSource = new ExpressionAggregationChartDataSource(children[i], timeSeriesProperties as ExpressionTimeSeriesPropertiesProxy);
+											ccds.ReplaceDataSource(children[i], aggregationSource);
 											aggregationSource.DecrementRefCount();
 										}
 										else
