@@ -60,7 +60,6 @@ public partial class GridControl : Control
     //// the myGridStructTotalSuspend flag prevents
     //// InvalidateByGridStructChanged() and Invalidate* methods
     //// from being called when column indices are set during this DnD.
-    ///// SO Issue 91685
     myGridStructTotalSuspend = true;
     // The pointer is kept inside the header, so the drag cannot run off the control.
     ReturnMouseToClientRect(getHeaderRect());
@@ -246,8 +245,6 @@ public partial class GridControl : Control
     if (myRowDndInfo.isActive) return; // --->
     if (myInSelectionExtensionMode) return; // --->
 
-    // Hot Issue 99698
-
     SPositionInfo posInfo = GetPositionInfo(x,y);
     if (isColResizingPos(posInfo)) {
       Cursor = SafeCursor(ColumnResizingCursor);
@@ -359,7 +356,6 @@ public partial class GridControl : Control
   private void closeInPlaceEditorIfNeeded(Control ctrlWithFocus, bool isCanceled) {
     if (myInPlaceEditor == null) return; // --->
     
-    // Issue 180925
     if (!myInPlaceEditor.WantsToRemainActive(ctrlWithFocus)) myInPlaceEditor.Deactivate(isCanceled);
     }
 
@@ -415,7 +411,6 @@ public partial class GridControl : Control
 
   #region Control methods
 
-  // Hot Issue 89510
   protected override void OnLayout(LayoutEventArgs levent) {
     if (Disposing) return;
     base.OnLayout(levent);
@@ -438,14 +433,12 @@ public partial class GridControl : Control
     if (IsHandleCreated) DestroyHandle();
     }
 
-  // Hot Issue 89510
   protected override void OnVisibleChanged(EventArgs e) {
     if (Disposing) return;
     base.OnVisibleChanged(e);
     if (Visible) OnGridStructChanged();
     }
 
-  // Hot Issue 89510
   protected override void OnResize(EventArgs e) {
     // The grid counts as resized only when its width or the vertical scroll bar's visibility
     // changed. A height-only change is reported as false.
