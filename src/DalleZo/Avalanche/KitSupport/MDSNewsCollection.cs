@@ -102,43 +102,43 @@ namespace DalleZo.Avalanche.KitSupport
 
 		public event NewsCollectionChangedDelegate newsCollectionChangedEvent {
 			add {
-				NewsCollectionChangedDelegate newsCollectionChangedDelegate = myNewsCollectionChanged;
-				NewsCollectionChangedDelegate newsCollectionChangedDelegate2;
+				NewsCollectionChangedDelegate latestHandler = myNewsCollectionChanged;
+				NewsCollectionChangedDelegate oldHandler;
 				do {
-					newsCollectionChangedDelegate2 = newsCollectionChangedDelegate;
-					NewsCollectionChangedDelegate value2 = (NewsCollectionChangedDelegate)Delegate.Combine(newsCollectionChangedDelegate2, value);
-					newsCollectionChangedDelegate = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionChanged, value2, newsCollectionChangedDelegate2);
-				} while (newsCollectionChangedDelegate != newsCollectionChangedDelegate2);
+					oldHandler = latestHandler;
+					NewsCollectionChangedDelegate newHandler = (NewsCollectionChangedDelegate)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionChanged, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				NewsCollectionChangedDelegate newsCollectionChangedDelegate = myNewsCollectionChanged;
-				NewsCollectionChangedDelegate newsCollectionChangedDelegate2;
+				NewsCollectionChangedDelegate latestHandler = myNewsCollectionChanged;
+				NewsCollectionChangedDelegate oldHandler;
 				do {
-					newsCollectionChangedDelegate2 = newsCollectionChangedDelegate;
-					NewsCollectionChangedDelegate value2 = (NewsCollectionChangedDelegate)Delegate.Remove(newsCollectionChangedDelegate2, value);
-					newsCollectionChangedDelegate = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionChanged, value2, newsCollectionChangedDelegate2);
-				} while (newsCollectionChangedDelegate != newsCollectionChangedDelegate2);
+					oldHandler = latestHandler;
+					NewsCollectionChangedDelegate newHandler = (NewsCollectionChangedDelegate)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionChanged, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 
 		public event NewsCollectionEventHandler NewsCollectionEvent {
 			add {
-				NewsCollectionEventHandler newsCollectionEventHandler = myNewsCollectionEvent;
-				NewsCollectionEventHandler newsCollectionEventHandler2;
+				NewsCollectionEventHandler latestHandler = myNewsCollectionEvent;
+				NewsCollectionEventHandler oldHandler;
 				do {
-					newsCollectionEventHandler2 = newsCollectionEventHandler;
-					NewsCollectionEventHandler value2 = (NewsCollectionEventHandler)Delegate.Combine(newsCollectionEventHandler2, value);
-					newsCollectionEventHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionEvent, value2, newsCollectionEventHandler2);
-				} while (newsCollectionEventHandler != newsCollectionEventHandler2);
+					oldHandler = latestHandler;
+					NewsCollectionEventHandler newHandler = (NewsCollectionEventHandler)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionEvent, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				NewsCollectionEventHandler newsCollectionEventHandler = myNewsCollectionEvent;
-				NewsCollectionEventHandler newsCollectionEventHandler2;
+				NewsCollectionEventHandler latestHandler = myNewsCollectionEvent;
+				NewsCollectionEventHandler oldHandler;
 				do {
-					newsCollectionEventHandler2 = newsCollectionEventHandler;
-					NewsCollectionEventHandler value2 = (NewsCollectionEventHandler)Delegate.Remove(newsCollectionEventHandler2, value);
-					newsCollectionEventHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionEvent, value2, newsCollectionEventHandler2);
-				} while (newsCollectionEventHandler != newsCollectionEventHandler2);
+					oldHandler = latestHandler;
+					NewsCollectionEventHandler newHandler = (NewsCollectionEventHandler)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myNewsCollectionEvent, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 
@@ -286,22 +286,22 @@ namespace DalleZo.Avalanche.KitSupport
 
 		public event NewsCollectionStoryEventHandler LockedStoryDiscardedEvent {
 			add {
-				NewsCollectionStoryEventHandler newsCollectionStoryEventHandler = myLockedStoryDiscarded;
-				NewsCollectionStoryEventHandler newsCollectionStoryEventHandler2;
+				NewsCollectionStoryEventHandler latestHandler = myLockedStoryDiscarded;
+				NewsCollectionStoryEventHandler oldHandler;
 				do {
-					newsCollectionStoryEventHandler2 = newsCollectionStoryEventHandler;
-					NewsCollectionStoryEventHandler value2 = (NewsCollectionStoryEventHandler)Delegate.Combine(newsCollectionStoryEventHandler2, value);
-					newsCollectionStoryEventHandler = System.Threading.Interlocked.CompareExchange(ref myLockedStoryDiscarded, value2, newsCollectionStoryEventHandler2);
-				} while (newsCollectionStoryEventHandler != newsCollectionStoryEventHandler2);
+					oldHandler = latestHandler;
+					NewsCollectionStoryEventHandler newHandler = (NewsCollectionStoryEventHandler)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myLockedStoryDiscarded, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				NewsCollectionStoryEventHandler newsCollectionStoryEventHandler = myLockedStoryDiscarded;
-				NewsCollectionStoryEventHandler newsCollectionStoryEventHandler2;
+				NewsCollectionStoryEventHandler latestHandler = myLockedStoryDiscarded;
+				NewsCollectionStoryEventHandler oldHandler;
 				do {
-					newsCollectionStoryEventHandler2 = newsCollectionStoryEventHandler;
-					NewsCollectionStoryEventHandler value2 = (NewsCollectionStoryEventHandler)Delegate.Remove(newsCollectionStoryEventHandler2, value);
-					newsCollectionStoryEventHandler = System.Threading.Interlocked.CompareExchange(ref myLockedStoryDiscarded, value2, newsCollectionStoryEventHandler2);
-				} while (newsCollectionStoryEventHandler != newsCollectionStoryEventHandler2);
+					oldHandler = latestHandler;
+					NewsCollectionStoryEventHandler newHandler = (NewsCollectionStoryEventHandler)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myLockedStoryDiscarded, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 
@@ -314,23 +314,23 @@ namespace DalleZo.Avalanche.KitSupport
 		/// held.
 		/// </summary>
 		private int CalcOldestLockedStoryIndex() {
-			int num = -1;
+			int oldestIndex = -1;
 			NewsStoryID[] lockedStoryIDs = myStoryLocks.GetLockedStoryIDs();
 			foreach (NewsStoryID id in lockedStoryIDs) {
 				if (!myStories.Contains(id)) {
 					continue;
 				}
-				int num2 = myStories.IndexOfId(id);
-				if (num2 >= 0) {
-					if (num == -1) {
-						num = num2;
+				int index = myStories.IndexOfId(id);
+				if (index >= 0) {
+					if (oldestIndex == -1) {
+						oldestIndex = index;
 					}
 					else {
-						num = Math.Min(num, num2);
+						oldestIndex = Math.Min(oldestIndex, index);
 					}
 				}
 			}
-			return num;
+			return oldestIndex;
 		}
 
 		/// <summary>
@@ -338,11 +338,11 @@ namespace DalleZo.Avalanche.KitSupport
 		/// stories and a lowest locked index of 400, the count is 600.
 		/// </summary>
 		private int CalcLockedCount() {
-			int num = CalcOldestLockedStoryIndex();
-			if (num == -1) {
+			int oldestIndex = CalcOldestLockedStoryIndex();
+			if (oldestIndex == -1) {
 				return 0;
 			}
-			return Count - num;
+			return Count - oldestIndex;
 		}
 
 		/// <summary>
@@ -350,15 +350,15 @@ namespace DalleZo.Avalanche.KitSupport
 		/// Capacity. For example, 600 + 100 gives 700, and with a capacity of 500 it becomes 500.
 		/// </summary>
 		private int CalcReducedCount() {
-			int num = NON_REDUCABLE_COUNT;
-			int num2 = CalcLockedCount() + (int)ExtensionLength;
-			if (num < num2) {
-				num = num2;
+			int reducedCount = NON_REDUCABLE_COUNT;
+			int lockedAndExtensionCount = CalcLockedCount() + (int)ExtensionLength;
+			if (reducedCount < lockedAndExtensionCount) {
+				reducedCount = lockedAndExtensionCount;
 			}
-			if (num > Capacity) {
-				num = Capacity;
+			if (reducedCount > Capacity) {
+				reducedCount = Capacity;
 			}
-			return num;
+			return reducedCount;
 		}
 
 		private void ReduceStep() {
@@ -367,22 +367,22 @@ namespace DalleZo.Avalanche.KitSupport
 			if (IsExtending) {
 				return;
 			}
-			int num = CalcReducedCount();
-			if (Count <= num) {
+			int reducedCount = CalcReducedCount();
+			if (Count <= reducedCount) {
 				return;
 			}
-			int num2 = Count - num;
+			int removeCount = Count - reducedCount;
 			myStories.FireBeginBurst();
-			while (num2-- > 0) {
+			while (removeCount-- > 0) {
 				NewsStoryID oldestStoryID = OldestStory.ID;
 				if (oldestStoryID == null) {
 					break;
 				}
 				// The lock is checked before removal, because a locked story that is trimmed is
 				// unlocked entirely and reported to listeners.
-				bool flag = myStoryLocks.Contains(oldestStoryID);
+				bool wasLocked = myStoryLocks.Contains(oldestStoryID);
 				myStories.Remove(oldestStoryID);
-				if (flag) {
+				if (wasLocked) {
 					myStoryLocks.Remove(oldestStoryID);
 					if (myLockedStoryDiscarded != null) {
 						myLockedStoryDiscarded(this, oldestStoryID);
@@ -394,43 +394,43 @@ namespace DalleZo.Avalanche.KitSupport
 
 		public event ExtendableEventHandler ExtensionStarted {
 			add {
-				ExtendableEventHandler extendableEventHandler = myExtensionStarted;
-				ExtendableEventHandler extendableEventHandler2;
+				ExtendableEventHandler latestHandler = myExtensionStarted;
+				ExtendableEventHandler oldHandler;
 				do {
-					extendableEventHandler2 = extendableEventHandler;
-					ExtendableEventHandler value2 = (ExtendableEventHandler)Delegate.Combine(extendableEventHandler2, value);
-					extendableEventHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionStarted, value2, extendableEventHandler2);
-				} while (extendableEventHandler != extendableEventHandler2);
+					oldHandler = latestHandler;
+					ExtendableEventHandler newHandler = (ExtendableEventHandler)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionStarted, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				ExtendableEventHandler extendableEventHandler = myExtensionStarted;
-				ExtendableEventHandler extendableEventHandler2;
+				ExtendableEventHandler latestHandler = myExtensionStarted;
+				ExtendableEventHandler oldHandler;
 				do {
-					extendableEventHandler2 = extendableEventHandler;
-					ExtendableEventHandler value2 = (ExtendableEventHandler)Delegate.Remove(extendableEventHandler2, value);
-					extendableEventHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionStarted, value2, extendableEventHandler2);
-				} while (extendableEventHandler != extendableEventHandler2);
+					oldHandler = latestHandler;
+					ExtendableEventHandler newHandler = (ExtendableEventHandler)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionStarted, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 
 		public event ExtendableEventHandler ExtensionFinished {
 			add {
-				ExtendableEventHandler extendableEventHandler = myExtensionFinished;
-				ExtendableEventHandler extendableEventHandler2;
+				ExtendableEventHandler latestHandler = myExtensionFinished;
+				ExtendableEventHandler oldHandler;
 				do {
-					extendableEventHandler2 = extendableEventHandler;
-					ExtendableEventHandler value2 = (ExtendableEventHandler)Delegate.Combine(extendableEventHandler2, value);
-					extendableEventHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionFinished, value2, extendableEventHandler2);
-				} while (extendableEventHandler != extendableEventHandler2);
+					oldHandler = latestHandler;
+					ExtendableEventHandler newHandler = (ExtendableEventHandler)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionFinished, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				ExtendableEventHandler extendableEventHandler = myExtensionFinished;
-				ExtendableEventHandler extendableEventHandler2;
+				ExtendableEventHandler latestHandler = myExtensionFinished;
+				ExtendableEventHandler oldHandler;
 				do {
-					extendableEventHandler2 = extendableEventHandler;
-					ExtendableEventHandler value2 = (ExtendableEventHandler)Delegate.Remove(extendableEventHandler2, value);
-					extendableEventHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionFinished, value2, extendableEventHandler2);
-				} while (extendableEventHandler != extendableEventHandler2);
+					oldHandler = latestHandler;
+					ExtendableEventHandler newHandler = (ExtendableEventHandler)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myExtensionFinished, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 

@@ -18,11 +18,11 @@ namespace DalleZo.Avalanche.KitSupport
 			set {
 				// Values below 1 are raised to 1, so a capacity of 0 or a negative one still keeps
 				// one story.
-				int num = Math.Max(value, 1);
-				if (num == myCapacity) {
+				int newCapacity = Math.Max(value, 1);
+				if (newCapacity == myCapacity) {
 					return;
 				}
-				myCapacity = num;
+				myCapacity = newCapacity;
 				if (myCapacity >= Count) {
 					return;
 				}
@@ -71,17 +71,16 @@ namespace DalleZo.Avalanche.KitSupport
 			if (myIdMap.Contains(story.ID)) {
 				return false;
 			}
-			bool flag = false;
+			bool evictOldest = false;
 			// When full, a story that sorts after the oldest one evicts it. The eviction and the
 			// add share one burst.
 			if (Count == Capacity) {
-				bool flag2 = SortKey.Compare(story, OldestStory) < 0;
-				if (flag2) {
+				if (SortKey.Compare(story, OldestStory) < 0) {
 					return false;
 				}
-				flag = true;
+				evictOldest = true;
 			}
-			if (flag) {
+			if (evictOldest) {
 				FireBeginBurst();
 				Remove(OldestStory.ID);
 			}
@@ -92,7 +91,7 @@ namespace DalleZo.Avalanche.KitSupport
 			// back.
 			story.IncrementRefCount();
 			FireAfterAdd(story.ID);
-			if (flag) {
+			if (evictOldest) {
 				FireEndBurst();
 			}
 			return true;
@@ -118,11 +117,10 @@ namespace DalleZo.Avalanche.KitSupport
 				FireBeforeClear();
 				// A copy is taken before clearing so that each story's reference can still be
 				// released afterwards.
-				NewsStory[] array = AsArray();
+				NewsStory[] stories = AsArray();
 				myIdMap.Clear();
 				mySortMap.Clear();
-				NewsStory[] array2 = array;
-				foreach (NewsStory newsStory in array2) {
+				foreach (NewsStory newsStory in stories) {
 					newsStory.DecrementRefCount();
 				}
 				FireAfterClear();
@@ -171,31 +169,31 @@ namespace DalleZo.Avalanche.KitSupport
 		}
 
 		public NewsStory[] AsArray() {
-			NewsStory[] array = new NewsStory[Count];
-			mySortMap.Values.CopyTo(array, 0);
-			return array;
+			NewsStory[] stories = new NewsStory[Count];
+			mySortMap.Values.CopyTo(stories, 0);
+			return stories;
 		}
 
 		public event SortedNewsCollectionEventHandler CollectionEvent {
 			add {
-				SortedNewsCollectionEventHandler sortedNewsCollectionEventHandler = myCollectionEventHandler;
-				SortedNewsCollectionEventHandler sortedNewsCollectionEventHandler2;
+				SortedNewsCollectionEventHandler latestHandler = myCollectionEventHandler;
+				SortedNewsCollectionEventHandler oldHandler;
 				// This is a lock-free add: it retries until no other thread has swapped the
 				// handler between the read and the compare-exchange.
 				do {
-					sortedNewsCollectionEventHandler2 = sortedNewsCollectionEventHandler;
-					SortedNewsCollectionEventHandler value2 = (SortedNewsCollectionEventHandler)Delegate.Combine(sortedNewsCollectionEventHandler2, value);
-					sortedNewsCollectionEventHandler = System.Threading.Interlocked.CompareExchange(ref myCollectionEventHandler, value2, sortedNewsCollectionEventHandler2);
-				} while (sortedNewsCollectionEventHandler != sortedNewsCollectionEventHandler2);
+					oldHandler = latestHandler;
+					SortedNewsCollectionEventHandler newHandler = (SortedNewsCollectionEventHandler)Delegate.Combine(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myCollectionEventHandler, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 			remove {
-				SortedNewsCollectionEventHandler sortedNewsCollectionEventHandler = myCollectionEventHandler;
-				SortedNewsCollectionEventHandler sortedNewsCollectionEventHandler2;
+				SortedNewsCollectionEventHandler latestHandler = myCollectionEventHandler;
+				SortedNewsCollectionEventHandler oldHandler;
 				do {
-					sortedNewsCollectionEventHandler2 = sortedNewsCollectionEventHandler;
-					SortedNewsCollectionEventHandler value2 = (SortedNewsCollectionEventHandler)Delegate.Remove(sortedNewsCollectionEventHandler2, value);
-					sortedNewsCollectionEventHandler = System.Threading.Interlocked.CompareExchange(ref myCollectionEventHandler, value2, sortedNewsCollectionEventHandler2);
-				} while (sortedNewsCollectionEventHandler != sortedNewsCollectionEventHandler2);
+					oldHandler = latestHandler;
+					SortedNewsCollectionEventHandler newHandler = (SortedNewsCollectionEventHandler)Delegate.Remove(oldHandler, value);
+					latestHandler = System.Threading.Interlocked.CompareExchange(ref myCollectionEventHandler, newHandler, oldHandler);
+				} while (latestHandler != oldHandler);
 			}
 		}
 
@@ -242,9 +240,9 @@ namespace DalleZo.Avalanche.KitSupport
 		private int myFireBurstCounter;
 
 		public void FireBeginBurst() {
-			int num;
-			myFireBurstCounter = (num = myFireBurstCounter) + 1;
-			if (num == 0 && myCollectionEventHandler != null) {
+			int previousCount;
+			myFireBurstCounter = (previousCount = myFireBurstCounter) + 1;
+			if (previousCount == 0 && myCollectionEventHandler != null) {
 				myCollectionEventHandler(this, ENewsCollectionEventType.BEGIN_BURST_CHANGE, null);
 			}
 		}
@@ -273,11 +271,11 @@ namespace DalleZo.Avalanche.KitSupport
 
 			public int CompareTo(object obj) {
 				SortKey sortKey = obj as SortKey;
-				int num = myTime.CompareTo(sortKey.myTime);
-				if (num == 0) {
-					num = myId.CompareTo(sortKey.myId);
+				int result = myTime.CompareTo(sortKey.myTime);
+				if (result == 0) {
+					result = myId.CompareTo(sortKey.myId);
 				}
-				return num;
+				return result;
 			}
 
 			public static int Compare(NewsStory story1, NewsStory story2) {
