@@ -395,117 +395,117 @@ public virtual event RtdEvConnected EvConnected;
 /// The raise methods run on the thread chosen by the fire methods. With no handler attached,
 /// nothing happens.
 /// </summary>
-protected virtual void raise_EvConnected(RtdActiveClientCLR value0)
+protected virtual void raise_EvConnected(RtdActiveClientCLR source)
   {
-  if(EvConnected!=null) EvConnected(value0);
+  if(EvConnected!=null) EvConnected(source);
   }
 
 
 public virtual event RtdEvDisconnected EvDisconnected;
 
 
-protected virtual void raise_EvDisconnected(RtdActiveClientCLR value0, string value1)
+protected virtual void raise_EvDisconnected(RtdActiveClientCLR source, string reason)
   {
-  if(EvDisconnected!=null) EvDisconnected(value0, value1);
+  if(EvDisconnected!=null) EvDisconnected(source, reason);
   }
 
 
 public virtual event RtdEvValue EvValue;
 
 
-protected virtual void raise_EvValue(RtdActiveClientCLR value0, UInt32 value1, RtdVariantCLR value2)
+protected virtual void raise_EvValue(RtdActiveClientCLR source, UInt32 subsHandle, RtdVariantCLR value)
   {
-  if(EvValue!=null) EvValue(value0, value1, value2);
+  if(EvValue!=null) EvValue(source, subsHandle, value);
   }
 
 
 public virtual event RtdEvStatus EvStatus;
 
 
-protected virtual void raise_EvStatus(RtdActiveClientCLR value0, UInt32 value1, string value2)
+protected virtual void raise_EvStatus(RtdActiveClientCLR source, UInt32 subsHandle, string statusText)
   {
-  if(EvStatus!=null) EvStatus(value0, value1, value2);
+  if(EvStatus!=null) EvStatus(source, subsHandle, statusText);
   }
 
 
 public virtual event RtdEvError EvError;
 
 
-protected virtual void raise_EvError(RtdActiveClientCLR value0, UInt32 value1, string value2)
+protected virtual void raise_EvError(RtdActiveClientCLR source, UInt32 subsHandle, string errorText)
   {
-  if(EvError!=null) EvError(value0, value1, value2);
+  if(EvError!=null) EvError(source, subsHandle, errorText);
   }
 
 
 public virtual event RtdEvSubscribeRq EvSubscribeRq;
 
 
-protected virtual void raise_EvSubscribeRq(RtdActiveClientCLR value0, UInt32 value1, string value2)
+protected virtual void raise_EvSubscribeRq(RtdActiveClientCLR source, UInt32 subsHandle, string topic)
   {
-  if(EvSubscribeRq!=null) EvSubscribeRq(value0, value1, value2);
+  if(EvSubscribeRq!=null) EvSubscribeRq(source, subsHandle, topic);
   }
 
 
 public virtual event RtdEvUnsubscribeRq EvUnsubscribeRq;
 
 
-protected virtual void raise_EvUnsubscribeRq(RtdActiveClientCLR value0, UInt32 value1)
+protected virtual void raise_EvUnsubscribeRq(RtdActiveClientCLR source, UInt32 subsHandle)
   {
-  if(EvUnsubscribeRq!=null) EvUnsubscribeRq(value0, value1);
+  if(EvUnsubscribeRq!=null) EvUnsubscribeRq(source, subsHandle);
   }
 
 
 public virtual event RtdEvRefreshRq EvRefreshRq;
 
 
-protected virtual void raise_EvRefreshRq(RtdActiveClientCLR value0, UInt32[] value1)
+protected virtual void raise_EvRefreshRq(RtdActiveClientCLR source, UInt32[] subsHandleArray)
   {
-  if(EvRefreshRq!=null) EvRefreshRq(value0, value1);
+  if(EvRefreshRq!=null) EvRefreshRq(source, subsHandleArray);
   }
 
 
 public virtual event RtdEvUnsubscribeAllRq EvUnsubscribeAllRq;
 
 
-protected virtual void raise_EvUnsubscribeAllRq(RtdActiveClientCLR value0)
+protected virtual void raise_EvUnsubscribeAllRq(RtdActiveClientCLR source)
   {
-  if(EvUnsubscribeAllRq!=null) EvUnsubscribeAllRq(value0);
+  if(EvUnsubscribeAllRq!=null) EvUnsubscribeAllRq(source);
   }
 
 
 public virtual event RtdEvMonitorRp EvMonitorRp;
 
 
-protected virtual void raise_EvMonitorRp(RtdActiveClientCLR value0, UInt32 value1, UInt32 value2)
+protected virtual void raise_EvMonitorRp(RtdActiveClientCLR source, UInt32 topicCount, UInt32 clientCount)
   {
-  if(EvMonitorRp!=null) EvMonitorRp(value0, value1, value2);
+  if(EvMonitorRp!=null) EvMonitorRp(source, topicCount, clientCount);
   }
 
 
 public virtual event RtdEvTopicInsert EvTopicInsert;
 
 
-protected virtual void raise_EvTopicInsert(RtdActiveClientCLR value0, UInt32 value1, string value2)
+protected virtual void raise_EvTopicInsert(RtdActiveClientCLR source, UInt32 topicHandle, string topic)
   {
-  if(EvTopicInsert!=null) EvTopicInsert(value0, value1, value2);
+  if(EvTopicInsert!=null) EvTopicInsert(source, topicHandle, topic);
   }
 
 
 public virtual event RtdEvTopicRemove EvTopicRemove;
 
 
-protected virtual void raise_EvTopicRemove(RtdActiveClientCLR value0, UInt32 value1)
+protected virtual void raise_EvTopicRemove(RtdActiveClientCLR source, UInt32 topicHandle)
   {
-  if(EvTopicRemove!=null) EvTopicRemove(value0, value1);
+  if(EvTopicRemove!=null) EvTopicRemove(source, topicHandle);
   }
 
 
 public virtual event RtdEvTopicValue EvTopicValue;
 
 
-protected virtual void raise_EvTopicValue(RtdActiveClientCLR value0, UInt32 value1, RtdVariantCLR value2)
+protected virtual void raise_EvTopicValue(RtdActiveClientCLR source, UInt32 topicHandle, RtdVariantCLR value)
   {
-  if(EvTopicValue!=null) EvTopicValue(value0, value1, value2);
+  if(EvTopicValue!=null) EvTopicValue(source, topicHandle, value);
   }
 
 
@@ -513,18 +513,18 @@ public virtual event RtdEvClientConnect EvClientConnect;
 
 
 protected virtual void raise_EvClientConnect
-  (RtdActiveClientCLR value0, UInt16 value1, bool value2, bool value3, string value4, string value5)
+  (RtdActiveClientCLR source, UInt16 connHandle, bool isPublisher, bool isSubscriber, string clientID, string clientName)
   {
-  if(EvClientConnect!=null) EvClientConnect(value0, value1, value2, value3, value4, value5);
+  if(EvClientConnect!=null) EvClientConnect(source, connHandle, isPublisher, isSubscriber, clientID, clientName);
   }
 
 
 public virtual event RtdEvClientDisconnect EvClientDisconnect;
 
 
-protected virtual void raise_EvClientDisconnect(RtdActiveClientCLR value0, UInt16 value1, string value2)
+protected virtual void raise_EvClientDisconnect(RtdActiveClientCLR source, UInt16 connHandle, string reason)
   {
-  if(EvClientDisconnect!=null) EvClientDisconnect(value0, value1, value2);
+  if(EvClientDisconnect!=null) EvClientDisconnect(source, connHandle, reason);
   }
 
 

@@ -295,22 +295,22 @@ namespace DalleZo.Avalanche.KitSupport
         {
           continue;
         }
-        object[] value1 = myMap[key] as object[];
-        if (value1 == null)
+        object[] values = myMap[key] as object[];
+        if (values == null)
         {
           return false;
         }
-        object[] value2 = otherFilter.myMap[key] as object[];
-        if (value2 == null || value1.Length != value2.Length)
+        object[] otherValues = otherFilter.myMap[key] as object[];
+        if (otherValues == null || values.Length != otherValues.Length)
         {
           return false;
         }
-        foreach (object obj1 in value1)
+        foreach (object value in values)
         {
           bool found = false;
-          foreach (object obj2 in value2)
+          foreach (object otherValue in otherValues)
           {
-            if (obj2.Equals(obj1))
+            if (otherValue.Equals(value))
             {
               found = true;
               break;
