@@ -466,10 +466,10 @@ namespace Avalanche.Application.News
 				{
 					for (int i = 0; i < text.Length; ++i)
 					{
-						string text1 = text.Substring(0, text.Length - i - 1) + "...";
-						if (g.MeasureString(text1, font).Width <= width)
+						string truncated = text.Substring(0, text.Length - i - 1) + "...";
+						if (g.MeasureString(truncated, font).Width <= width)
 						{
-							return text1;
+							return truncated;
 						}
 					}
 					return String.Empty;

@@ -30,11 +30,11 @@ namespace DalleZo.Avalanche.KitSupport
 
 		public NewsUpdateItem[] Items {
 			get {
-				NewsUpdateItem[] array = new NewsUpdateItem[myUpdates.Count];
+				NewsUpdateItem[] items = new NewsUpdateItem[myUpdates.Count];
 				for (int i = 0; i < myUpdates.Count; i++) {
-					array[i] = myUpdates[i] as NewsUpdateItem;
+					items[i] = myUpdates[i] as NewsUpdateItem;
 				}
-				return array;
+				return items;
 			}
 		}
 

@@ -80,19 +80,18 @@ namespace DalleZo.Avalanche.KitSupport
     {
       IDictionary dictionary = (IDictionary)context.Context;
       myNewsFacet = (NewsFacet)(dictionary[typeof(Kit)]);
-      string str = info.GetString("storyString");
-      ParseString(str);
+      ParseString(info.GetString("storyString"));
     }
 
     public void GetObjectData(SerializationInfo info, StreamingContext context)
     {
       // Only the fields travel. The body, completeness, owner and subscribers are not serialized.
-      string str = this.ToString();
-      if (str == "[&]")
+      string storyString = this.ToString();
+      if (storyString == "[&]")
       {
-        str = this.ToString();
+        storyString = this.ToString();
       }
-      info.AddValue("storyString", str);
+      info.AddValue("storyString", storyString);
     }
 
     #endregion Serialization Support

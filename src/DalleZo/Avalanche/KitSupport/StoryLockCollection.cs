@@ -56,9 +56,9 @@ namespace DalleZo.Avalanche.KitSupport
 		}
 
 		public NewsStoryID[] GetLockedStoryIDs() {
-			NewsStoryID[] array = new NewsStoryID[Dictionary.Keys.Count];
-			Dictionary.Keys.CopyTo(array, 0);
-			return array;
+			NewsStoryID[] ids = new NewsStoryID[Dictionary.Keys.Count];
+			Dictionary.Keys.CopyTo(ids, 0);
+			return ids;
 		}
 
 		private uint GetLockCount(NewsStoryID id) {

@@ -65,13 +65,13 @@ namespace DalleZo.Avalanche.Utility
                 // Lock-free subscribe: the combined delegate is stored only if no other thread
                 // changed the field since it was read, otherwise the loop retries with the newer
                 // value.
-                ErgonomicNameChanged ov = myErgonomicNameChanged;
+                ErgonomicNameChanged latestHandler = myErgonomicNameChanged;
                 for (; ; )
                 {
-                    ErgonomicNameChanged c1 = ov;
-                    ErgonomicNameChanged c2 = (ErgonomicNameChanged)Delegate.Combine(c1, value);
-                    ov = Interlocked.CompareExchange<ErgonomicNameChanged>(ref myErgonomicNameChanged, c2, c1);
-                    if (ov == c1)
+                    ErgonomicNameChanged oldHandler = latestHandler;
+                    ErgonomicNameChanged newHandler = (ErgonomicNameChanged)Delegate.Combine(oldHandler, value);
+                    latestHandler = Interlocked.CompareExchange<ErgonomicNameChanged>(ref myErgonomicNameChanged, newHandler, oldHandler);
+                    if (latestHandler == oldHandler)
                         break;
                 }
             }
@@ -79,13 +79,13 @@ namespace DalleZo.Avalanche.Utility
             remove
             {
                 // Same compare-and-retry loop as add, using Delegate.Remove.
-                ErgonomicNameChanged ov = myErgonomicNameChanged;
+                ErgonomicNameChanged latestHandler = myErgonomicNameChanged;
                 for (; ; )
                 {
-                    ErgonomicNameChanged c1 = ov;
-                    ErgonomicNameChanged c2 = (ErgonomicNameChanged)Delegate.Remove(c1, value);
-                    ov = Interlocked.CompareExchange(ref myErgonomicNameChanged, c2, c1);
-                    if (ov == c1)
+                    ErgonomicNameChanged oldHandler = latestHandler;
+                    ErgonomicNameChanged newHandler = (ErgonomicNameChanged)Delegate.Remove(oldHandler, value);
+                    latestHandler = Interlocked.CompareExchange(ref myErgonomicNameChanged, newHandler, oldHandler);
+                    if (latestHandler == oldHandler)
                         break;
                 }
             }
