@@ -134,12 +134,12 @@ namespace DDELib
 				myDDEHandle = newDDEhandle;
 
 				// Names are read back into a 255-character buffer, so longer names are cut short.
-				System.Text.StringBuilder str = new System.Text.StringBuilder(255);
+				System.Text.StringBuilder name = new System.Text.StringBuilder(255);
 
 				win32.DDEML.DdeQueryString
-					(myDDEHandle, myItemPtr, str, str.Capacity, myWINNEUTRAL);
+					(myDDEHandle, myItemPtr, name, name.Capacity, myWINNEUTRAL);
 
-				myItemName = str.ToString();
+				myItemName = name.ToString();
 			}
 		}
 		#endregion

@@ -119,9 +119,9 @@ namespace DDELib
 				TopicItems.DDEHAndle=this.myDDEHandle;
 				// DdeQueryString writes at most the buffer capacity, so names longer than 254
 				// characters come back cut short.
-				StringBuilder str = new StringBuilder(255);
-				win32.DDEML.DdeQueryString(myDDEHandle, myTopicPtr, str, str.Capacity, myWINNEUTRAL);
-				myTopicName = str.ToString();
+				StringBuilder name = new StringBuilder(255);
+				win32.DDEML.DdeQueryString(myDDEHandle, myTopicPtr, name, name.Capacity, myWINNEUTRAL);
+				myTopicName = name.ToString();
 
 			}
 		}

@@ -142,10 +142,10 @@ namespace DalleZo.Avalanche
 
 				// If Deserialize throws, this stream is not closed, and the error only makes the
 				// method return false.
-				Stream str = new FileStream(OptionsFileName,FileMode.Open);
-				object obj = myFormatter.Deserialize(str);
-				str.Close();
-				str=null;
+				Stream stream = new FileStream(OptionsFileName,FileMode.Open);
+				object obj = myFormatter.Deserialize(stream);
+				stream.Close();
+				stream=null;
 				myDefaultColumnSetName=(string)obj;
 				return true;
 			}
@@ -158,10 +158,10 @@ namespace DalleZo.Avalanche
 		{
 			try
 			{
-				Stream str = new FileStream(OptionsFileName,FileMode.Create);
+				Stream stream = new FileStream(OptionsFileName,FileMode.Create);
 				string saved = myDefaultColumnSetName;
-				myFormatter.Serialize(str,saved);
-				str.Close();
+				myFormatter.Serialize(stream,saved);
+				stream.Close();
 				return true;
 			}
 			catch

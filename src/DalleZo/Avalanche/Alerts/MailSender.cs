@@ -201,9 +201,9 @@ namespace DalleZo.Avalanche.Alerts
 		private bool WriteToStream(string strLine)
 		{
 			// SMTP lines must end in CRLF.
-			string str = strLine + "\r\n";
+			string line = strLine + "\r\n";
 			// ASCII encoding turns any non-ASCII character into '?'.
-			byte[] smtpdata = Encoding.ASCII.GetBytes(str.ToCharArray()); 
+			byte[] smtpdata = Encoding.ASCII.GetBytes(line.ToCharArray()); 
 			try
 			{
 				myStream.Write(smtpdata, 0, smtpdata.Length); 
@@ -475,8 +475,8 @@ namespace DalleZo.Avalanche.Alerts
 			if(myAbort)
 				return false;
 			
-			string str = strLine + "\r\n";
-			byte[] smtpdata = Encoding.ASCII.GetBytes(str.ToCharArray()); 
+			string line = strLine + "\r\n";
+			byte[] smtpdata = Encoding.ASCII.GetBytes(line.ToCharArray()); 
 			try
 			{
 				myStream.Write(smtpdata, 0, smtpdata.Length); 

@@ -251,8 +251,7 @@ namespace DalleZo.Avalanche.PlugIn
 
         public RCItemInfo[] RCEnumerate()
         {
-            string str = GetType().Assembly.Location;
-            string path = Path.GetDirectoryName( str );
+            string path = Path.GetDirectoryName( GetType().Assembly.Location );
             DirectoryInfo di = new DirectoryInfo( path );
 
             ArrayList subclasses = new ArrayList();

@@ -160,9 +160,9 @@ namespace DalleZo.Avalanche.Toolbars
 		private static string[] RemoveStringRange(string[] source, string[] range)
 		{
 			ArrayList res = new ArrayList();
-			foreach (string str in source)
-				if (Array.IndexOf(range, str) < 0)
-					res.Add(str);
+			foreach (string item in source)
+				if (Array.IndexOf(range, item) < 0)
+					res.Add(item);
 			return (string[])res.ToArray(typeof(string));
 		}
 
@@ -173,9 +173,9 @@ namespace DalleZo.Avalanche.Toolbars
 		private static string[] AddStringRange(string[] source, string[] range)
 		{
 			ArrayList res = new ArrayList(source);
-			foreach (string str in range)
-				if (!res.Contains(str))
-					res.Add(str);
+			foreach (string item in range)
+				if (!res.Contains(item))
+					res.Add(item);
 			return (string[])res.ToArray(typeof(string));
 		}
 	}
