@@ -502,17 +502,17 @@ namespace AvalancheUI {
 
         protected override void WndProc(ref Message m) {
             EditorTracker.Instance.TrackWndProcMessage(ref m);
-            // Message 0x10 is WM_CLOSE; it is routed together with session-end messages to
+            // WM_CLOSE is routed together with session-end messages to
             // WmClose, so logging off or shutting down Windows goes through the same
             // close-window-or-app choice as the close button instead of the default close path.
-            if(m.Msg == 0x10 || m.Msg == WM_QUERYENDSESSION || m.Msg == WM_ENDSESSION) {
+            if(m.Msg == WM_CLOSE || m.Msg == WM_QUERYENDSESSION || m.Msg == WM_ENDSESSION) {
                 WmClose(ref m);
-            } else if(m.Msg == 0x232) {
+            } else if(m.Msg == WM_EXITSIZEMOVE) {
                 base.WndProc(ref m);
                 if(WindowState == FormWindowState.Normal) {
                     OnMainWindowSizeChangedByUser(this, myLastKnownBounds, this.Bounds);
                 }
-            } else if(m.Msg == 0x6) {
+            } else if(m.Msg == WM_ACTIVATE) {
                 if(!myIgnoreWMActivate) {
                     base.WndProc(ref m);
                 }
