@@ -50,7 +50,7 @@ namespace DalleZo.Avalanche
             set
             {
                 btnPickColor.BackColor = value;
-                btnPickColor.ForeColor = calcOpositeColor(value);
+                btnPickColor.ForeColor = calcOppositeColor(value);
                 // Fires on every assignment, including the constructor and an unchanged pick from
                 // the dialog.
                 OnColorChanged(new ColorChangedArgs(value));
@@ -163,10 +163,10 @@ namespace DalleZo.Avalanche
 		/// Picks black text on light backgrounds and white on dark; e.g. R+G+B 400 exceeds 382 and
 		/// gives black.
 		/// </summary>
-		private Color calcOpositeColor(Color fromColor)
+		private Color calcOppositeColor(Color fromColor)
 		{
 			// if sum of R,G,B is more than half of maximum value - using black
-			if ( (fromColor.R + fromColor.G + fromColor.B) > (int)(3 * 255 / 2))
+			if ( (fromColor.R + fromColor.G + fromColor.B) > (3 * 255 / 2))
 				return Color.Black;
 			return Color.White;
 
