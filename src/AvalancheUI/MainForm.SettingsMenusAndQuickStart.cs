@@ -375,7 +375,7 @@ namespace AvalancheUI
             {
                 // Built once per definer instance and then reused, so templates registered later
                 // are not picked up by this instance.
-                if (QUCIK_START_TOOLBAR_ITEM_INFOS == null)
+                if (QUICK_START_TOOLBAR_ITEM_INFOS == null)
                 {
                     FormTemplate[][] groups = MainForm.GetFormTemplateOrderedGroups();
                     ArrayList infos = new ArrayList();
@@ -397,12 +397,12 @@ namespace AvalancheUI
                             }
                         }
                     }
-                    QUCIK_START_TOOLBAR_ITEM_INFOS = (ToolbarItemInfo[])infos.ToArray(typeof(ToolbarItemInfo));
+                    QUICK_START_TOOLBAR_ITEM_INFOS = (ToolbarItemInfo[])infos.ToArray(typeof(ToolbarItemInfo));
                 }
-                return QUCIK_START_TOOLBAR_ITEM_INFOS;
+                return QUICK_START_TOOLBAR_ITEM_INFOS;
             }
 
-            private ToolbarItemInfo[] QUCIK_START_TOOLBAR_ITEM_INFOS = null;
+            private ToolbarItemInfo[] QUICK_START_TOOLBAR_ITEM_INFOS = null;
             private const string QUICK_START_PREFIX = "QuickStart.";
             public const string QUICK_START_TOOLBAR_NAME = "Quick Start";
 

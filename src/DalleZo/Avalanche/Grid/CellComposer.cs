@@ -144,7 +144,7 @@ namespace DalleZo.Avalanche.Grid
 		/// <summary> Returns the rectangle containing the column headers.</summary>
 		public Rectangle ColumnHeaderRectangle()
 			{
-			return new Rectangle(myColumns.PositionOffset, myRows.PositionOffset, myColumns.TotalLenght, myRows.HeaderLength);
+			return new Rectangle(myColumns.PositionOffset, myRows.PositionOffset, myColumns.TotalLength, myRows.HeaderLength);
 			}
 
 		/// <summary> Returns the rectangle containing the column header groups.
@@ -153,16 +153,16 @@ namespace DalleZo.Avalanche.Grid
 			{
 			if (ColumnHeaderGroupHeight == 0)
 				return Rectangle.Empty;
-			return new Rectangle(myColumns.PositionOffset, myRows.PositionOffset, myColumns.TotalLenght, ColumnHeaderGroupHeight);
+			return new Rectangle(myColumns.PositionOffset, myRows.PositionOffset, myColumns.TotalLength, ColumnHeaderGroupHeight);
 			}
 
 		public Rectangle RowRectangle(int rowIndex)
 			{
-			return new Rectangle(myColumns.PositionOffset, RowPosition(rowIndex), myColumns.TotalLenght, RowHeight(rowIndex));
+			return new Rectangle(myColumns.PositionOffset, RowPosition(rowIndex), myColumns.TotalLength, RowHeight(rowIndex));
 			}
 		public Rectangle ColumnRectangle(int colIndex)
 			{
-			return new Rectangle(ColumnPosition(colIndex), myRows.PositionOffset, ColumnWidth(colIndex), myRows.TotalLenght);
+			return new Rectangle(ColumnPosition(colIndex), myRows.PositionOffset, ColumnWidth(colIndex), myRows.TotalLength);
 			}
 
 		public Rectangle CellRectangle(int rowIndex, int colIndex)

@@ -119,7 +119,7 @@ namespace DalleZo.Avalanche.Grid
 			return (int)myLengths[iInternalIndex] ;
 		}
 
-		public int TotalLenght
+		public int TotalLength
 		{
 			// Position one past the last item gives the end; for example, header 20, lengths 30
 			// and 40, line width 1 gives 20 + 31 + 41 = 92.
@@ -171,7 +171,7 @@ namespace DalleZo.Avalanche.Grid
 				// Once the group grows too long, the last length is moved to a new group. A group
 				// never ends up empty, so a single length longer than groupLength still gets a
 				// group of its own.
-				if( bandComposer.Count > 1 && bandComposer.TotalLenght > groupLength )
+				if( bandComposer.Count > 1 && bandComposer.TotalLength > groupLength )
 				{
 					bandComposer.RemoveLast() ;
 					bandComposers.Add( bandComposer ) ;

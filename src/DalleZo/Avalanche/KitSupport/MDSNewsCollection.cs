@@ -14,7 +14,7 @@ namespace DalleZo.Avalanche.KitSupport
 		/// <summary>
 		/// Trimming never shrinks the collection below this count unless Capacity is smaller.
 		/// </summary>
-		private const int NON_REDUCABLE_COUNT = 300;
+		private const int NON_REDUCIBLE_COUNT = 300;
 		private NewsCollectionChangedDelegate myNewsCollectionChanged;
 		private NewsCollectionEventHandler myNewsCollectionEvent;
 		protected MDSNewsFilter myFilter;
@@ -350,7 +350,7 @@ namespace DalleZo.Avalanche.KitSupport
 		/// Capacity. For example, 600 + 100 gives 700, and with a capacity of 500 it becomes 500.
 		/// </summary>
 		private int CalcReducedCount() {
-			int reducedCount = NON_REDUCABLE_COUNT;
+			int reducedCount = NON_REDUCIBLE_COUNT;
 			int lockedAndExtensionCount = CalcLockedCount() + (int)ExtensionLength;
 			if (reducedCount < lockedAndExtensionCount) {
 				reducedCount = lockedAndExtensionCount;
