@@ -333,9 +333,7 @@ namespace AvalancheUI
 		{
 			get
 			{
-				var result = (myTotalSessionCountOfRecovery < myHistoryDepth? myTotalSessionCountOfRecovery : myHistoryDepth);
-
-				return result;
+				return (myTotalSessionCountOfRecovery < myHistoryDepth? myTotalSessionCountOfRecovery : myHistoryDepth);
 			}
 		}
 

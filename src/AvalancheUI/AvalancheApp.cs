@@ -775,9 +775,7 @@ namespace AvalancheUI
                 appDataDir.Create();
             }
 
-            FileInfo result = new FileInfo(appDataDir.FullName + '\\' + fileName);
-
-            return result;
+            return new FileInfo(appDataDir.FullName + '\\' + fileName);
         }
     }
 }

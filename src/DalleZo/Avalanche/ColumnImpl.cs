@@ -9,8 +9,7 @@ namespace DalleZo.Avalanche
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			bool result = obj != null && (obj is IColumn) && (obj as IColumn).FieldName == (this as IColumn).FieldName;
-			return result;
+			return obj != null && (obj is IColumn) && (obj as IColumn).FieldName == (this as IColumn).FieldName;
 		}
 		public override string ToString()
 		{

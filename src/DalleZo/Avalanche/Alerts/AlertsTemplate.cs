@@ -55,8 +55,7 @@ namespace DalleZo.Avalanche.Alerts
                 MenuItem[] menuItems3 = new MenuItem[] { menuItem1 };
                 MenuItem menuItem2 = new MenuItem("&View", menuItems3);
 
-                MenuItem[] ret = new MenuItem[] { menuItem2 };
-                return ret;
+                return new MenuItem[] { menuItem2 };
             }
         }
 

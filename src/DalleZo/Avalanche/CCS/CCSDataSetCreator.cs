@@ -171,8 +171,7 @@ namespace DalleZo.Avalanche.CCS
             // The batch is always a prefix of the queue, so removing that many from the front
             // removes exactly the returned records.
             myRecordsToUpdate.RemoveRange(0, resultList.Count);
-            CCSRecord[] recsRetArray = resultList.ToArray(typeof(CCSRecord)) as CCSRecord[];
-            return recsRetArray;
+            return resultList.ToArray(typeof(CCSRecord)) as CCSRecord[];
         }
 
         /// <summary>

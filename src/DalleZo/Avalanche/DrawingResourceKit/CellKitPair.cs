@@ -210,16 +210,14 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 			Size size2 = mySelected.Measure(g,txt);
 			// Width and height are each the larger of the two results, so a cell sized this way
 			// fits both styles.
-			Size result = new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
-			return result;
+			return new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
 		}
 
 		public Size Measure(UniGraphics g,string txt,string maxSufix)
 		{
 			Size size1 = myNormal.Measure(g,txt,maxSufix);
 			Size size2 = mySelected.Measure(g,txt,maxSufix);
-			Size result = new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
-			return result;
+			return new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
 		}
 
 		public void Draw(UniGraphics g, Rectangle drawRect, string txt,bool isSelected)

@@ -385,9 +385,7 @@ namespace DalleZo.Avalanche.Grid
 
       Rectangle gridRect = GetGridRectangle();
       // Both edges must be inside, unlike IsRowVisible, where one edge is enough.
-      bool res = ((gridRect.Top <= posInfo.Top) && (posInfo.Bottom <= gridRect.Bottom));
-
-      return res;
+      return ((gridRect.Top <= posInfo.Top) && (posInfo.Bottom <= gridRect.Bottom));
     }
 
     public bool IsCellVisible(int rowIndex, int colIndex)
@@ -700,8 +698,7 @@ namespace DalleZo.Avalanche.Grid
       // Grid lines are counted only between columns: n columns have n-1 lines.
       int vscrollWidth = myVGridLinesWidth * (colCount - 1);
       int scrollbarWidth = myVScrollBar.Visible ? myVScrollBar.Width : 0;
-      int res = rowHeaderWidth + columnsWidth + vscrollWidth + scrollbarWidth;
-      return res;
+      return rowHeaderWidth + columnsWidth + vscrollWidth + scrollbarWidth;
     }
 
     public int OptimalWidth

@@ -362,8 +362,7 @@ namespace DalleZo.Avalanche.Grid
       {
          using (UniGraphics g = new UniGraphics(this))
          {
-            Size sz = calcRowHeaderSize(g);
-            return sz;
+            return calcRowHeaderSize(g);
          }
       }
 
@@ -494,15 +493,13 @@ namespace DalleZo.Avalanche.Grid
       public Bookmark GetColumnBookmark(int colIndex)
       {
          Param.check(IsColumnValid(colIndex));
-         Bookmark bm = myColNtf.CreateBookmark(colIndex);
-         return bm;
+         return myColNtf.CreateBookmark(colIndex);
       }
 
       public Bookmark GetRowBookmark(int rowIndex)
       {
          Param.check(IsRowValid(rowIndex));
-         Bookmark bm = myRowNtf.CreateBookmark(rowIndex);
-         return bm;
+         return myRowNtf.CreateBookmark(rowIndex);
       }
 
       #endregion

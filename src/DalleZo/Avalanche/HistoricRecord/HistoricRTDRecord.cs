@@ -173,8 +173,7 @@ namespace DalleZo.Avalanche.HistoricRecord
 				}
 				// For example, a daily bar at midnight on the 10th is published as noon on the
 				// 10th.
-				DateTime dt = myBarTime + TimeSpan.FromHours(12.0);
-				return dt;
+				return myBarTime + TimeSpan.FromHours(12.0);
 			}
             else if (field == StandardRecordFields.DATE)
             {

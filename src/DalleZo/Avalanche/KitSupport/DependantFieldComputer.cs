@@ -196,8 +196,7 @@ namespace DalleZo.Avalanche.KitSupport
 				bool isFx = s != null && s.StartsWith( "FX" );
 				Price last = ( Price )r.ReadField( StandardRecordFields.LAST );
 				Price prev = ( Price )r.ReadField( isFx ? StandardRecordFields.OPEN : StandardRecordFields.PREV_SETTLE );
-				Price res = new Price(last.AsDouble - prev.AsDouble);
-				return res;
+				return new Price(last.AsDouble - prev.AsDouble);
 			}
 
 			if ( f == StandardRecordFields.CONDITION_FLAG_DEBUG ) {
@@ -239,8 +238,7 @@ namespace DalleZo.Avalanche.KitSupport
 				Price prevSettle = ( Price )r.ReadField( StandardRecordFields.PREV_SETTLE );
 				Price newSettle = ( Price )r.ReadField( StandardRecordFields.NEW_SETTLE );
 				if ( Value.IsDefined( prevSettle ) && Value.IsDefined( newSettle ) ) {
-					Price res = new Price(newSettle.AsDouble - prevSettle.AsDouble);
-					return res;
+					return new Price(newSettle.AsDouble - prevSettle.AsDouble);
 				}
 				return Price.UNDEFINED;
 			}
@@ -293,17 +291,13 @@ namespace DalleZo.Avalanche.KitSupport
 			if ( f == StandardRecordFields.MIDPOINT ) {
 				Price high = ( Price )r.ReadField( StandardRecordFields.HIGH );
 				Price low = ( Price )r.ReadField( StandardRecordFields.LOW );
-				Price res = new Price( (high.AsDouble + low.AsDouble) / 2.0 );
-
-				return res;
+				return new Price( (high.AsDouble + low.AsDouble) / 2.0 );
 			}
 
 			if ( f == StandardRecordFields.PREV_MIDPOINT ) {
 				Price prevHigh = ( Price )r.ReadField( StandardRecordFields.PREV_HIGH );
 				Price prevLow = ( Price )r.ReadField( StandardRecordFields.PREV_LOW );
-				Price res = new Price( (prevHigh.AsDouble + prevLow.AsDouble) / 2.0 );
-
-				return res;
+				return new Price( (prevHigh.AsDouble + prevLow.AsDouble) / 2.0 );
 			}
 
 			if ( f == StandardRecordFields.MIDPOINT_CHANGE ) {
@@ -311,9 +305,7 @@ namespace DalleZo.Avalanche.KitSupport
 				Price low = ( Price )r.ReadField( StandardRecordFields.LOW );
 				Price prevHigh = ( Price )r.ReadField( StandardRecordFields.PREV_HIGH );
 				Price prevLow = ( Price )r.ReadField( StandardRecordFields.PREV_LOW );
-				Price res = new Price( (high.AsDouble + low.AsDouble - prevHigh.AsDouble - prevLow.AsDouble) / 2.0 );
-
-				return res;
+				return new Price( (high.AsDouble + low.AsDouble - prevHigh.AsDouble - prevLow.AsDouble) / 2.0 );
 			}
 
 			if ( f == StandardRecordFields.PLATTS_INDEX_CHANGE ) {

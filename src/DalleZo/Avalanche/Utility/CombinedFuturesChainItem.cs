@@ -59,9 +59,7 @@ namespace DalleZo.Avalanche.Utility {
 		private string adjustSymbolName(string sym) {
 			// The normalized symbol gets the "ES@" prefix; SymbolNameForRoot returns it in that
 			// form.
-			string result="ES@"+SymbolNameEncoder.Normalize(sym);
-
-			return result;
+			return "ES@"+SymbolNameEncoder.Normalize(sym);
 			}
 
 		/// <summary>
