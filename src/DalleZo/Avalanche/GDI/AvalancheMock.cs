@@ -467,7 +467,7 @@ namespace DalleZo.Avalanche.KitSupport
     }
 }
 
-namespace DalleZo.Avalanche.Langugage
+namespace DalleZo.Avalanche.Language
 {
     /// <summary>
     /// argumentTypes and shouldCallerTryToDisposeOfArguments are parallel by index and must have

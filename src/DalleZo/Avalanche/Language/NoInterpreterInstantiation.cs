@@ -1,4 +1,4 @@
-namespace DalleZo.Avalanche.Langugage
+namespace DalleZo.Avalanche.Language
 {
 	/// <summary>
 	/// Marks a type that an expression given to the ExpressionInterpreter may not create with

@@ -6,7 +6,7 @@ using DalleZo.Utility;
 using DalleZo.Avalanche.KitSupport;
 #endregion
 
-namespace DalleZo.Avalanche.Langugage
+namespace DalleZo.Avalanche.Language
 {
 	/// <summary>
 	///  Class contains services to parse a string representing an expression and then execute it. The execution is

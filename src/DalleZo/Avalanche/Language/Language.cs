@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace DalleZo.Avalanche.Langugage
+namespace DalleZo.Avalanche.Language
 {
     public class Identifier
     {
