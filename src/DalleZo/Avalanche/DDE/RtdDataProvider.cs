@@ -5,7 +5,7 @@ namespace DalleZo.Avalanche.DDE
 {
 	/// <summary>
 	/// Plain stand-in for the provider that publishes live values to spreadsheet real-time-data
-	/// (RTD) clients. Publishing goes through the native RTD client library (057), which this
+	/// (RTD) clients. Publishing goes through the native RTD client library (RtdLib_CLR), which this
 	/// platform does not have and which stays out of the build; the provider keeps the kit it was
 	/// started with between InitInstance and DeinitInstance, and serves no topics.
 	/// </summary>
