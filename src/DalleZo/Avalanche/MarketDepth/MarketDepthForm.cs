@@ -19,7 +19,7 @@ namespace DalleZo.Avalanche.MarketDepth
 {
 	/// <summary>
 	/// The market depth window: one tab a symbol, each tab a PageData with its display control.
-	/// The undo actions of MarketDepthProperties.2.cs act through it on the active tab.
+	/// The undo actions of MarketDepthProperties.PageDataAndActions.cs act through it on the active tab.
 	/// </summary>
 	public class MarketDepthForm : AvalancheFormBase, DomObjectContainer
 	{
