@@ -547,21 +547,21 @@ namespace DetailedQuotes
         {
             if (xMin > xMax)
                 return;
-            int num, num2;
+            int screenMin, screenMax;
             Point point = PointToScreen(new Point(xMin, 0));
-            num = point.X;
+            screenMin = point.X;
             point = PointToScreen(new Point(xMax, 0));
-            num2 = point.X;
+            screenMax = point.X;
             point = Cursor.Position;
-            if (point.X < num)
+            if (point.X < screenMin)
             {
-                Cursor.Position = new Point(num, Cursor.Position.Y);
+                Cursor.Position = new Point(screenMin, Cursor.Position.Y);
             }
             else
             {
                 point = Cursor.Position;
-                if (point.X > num2)
-                    Cursor.Position = new Point(num2, Cursor.Position.Y);
+                if (point.X > screenMax)
+                    Cursor.Position = new Point(screenMax, Cursor.Position.Y);
             }
         }
 
@@ -569,22 +569,22 @@ namespace DetailedQuotes
         {
             if (yMin > yMax)
                 return;
-            int num, num2;
+            int screenMin, screenMax;
             Point point = PointToScreen(new Point(0, yMin));
-            num = point.Y;
+            screenMin = point.Y;
             point = PointToScreen(new Point(0, yMax));
-            num2 = point.Y;
+            screenMax = point.Y;
             point = Cursor.Position;
-            if (point.Y < num)
+            if (point.Y < screenMin)
             {
                 point = Cursor.Position;
-                Cursor.Position = new Point(point.X, num);
+                Cursor.Position = new Point(point.X, screenMin);
             }
             else
             {
                 point = Cursor.Position;
-                if (point.Y > num2)
-                    Cursor.Position = new Point(Cursor.Position.X, num2);
+                if (point.Y > screenMax)
+                    Cursor.Position = new Point(Cursor.Position.X, screenMax);
             }
         }
 

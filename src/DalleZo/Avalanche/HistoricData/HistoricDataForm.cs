@@ -1002,7 +1002,7 @@ namespace DalleZo.Avalanche.HistoricData
 					DateTime dt;
 
 					// The count-limited ranges, and "all" with a cap of 1,000,000 rows, stop after
-					// num rows or at the series head. The date range is handled by the other branch.
+					// maxRows rows or at the series head. The date range is handled by the other branch.
 					if (form.RangeOption == SHistoricDataProps.RangeOption.LastRecords || 
 						form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo || 
 						form.RangeOption == SHistoricDataProps.RangeOption.AllRecords)
@@ -1010,17 +1010,17 @@ namespace DalleZo.Avalanche.HistoricData
 						// number of rows
 
 						i					= 0;
-						int num;
+						int maxRows;
 						if (form.RangeOption == SHistoricDataProps.RangeOption.LastRecords)
-							num		= (int)form.udLastRecords.Value;
+							maxRows		= (int)form.udLastRecords.Value;
 						else if (form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo)
-							num		= (int)form.udRecordsUntil.Value;
+							maxRows		= (int)form.udRecordsUntil.Value;
 						else 
-							num		= 1000000;
+							maxRows		= 1000000;
 
 						TimeSeriesField[] fields	= myTimeSeriesDisplayControl.VisibleFields;
 						// Rows come out newest first because the iterator moves backwards.
-						for (; i < num && !it.IsAtHead(); i++)
+						for (; i < maxRows && !it.IsAtHead(); i++)
 						{
 							sb.Length	= 0;
 							for (j = 0; j < fields.Length; j++)
@@ -1409,16 +1409,16 @@ namespace DalleZo.Avalanche.HistoricData
 							// number of rows
 
 							i					= 0;
-							int num;
+							int maxRows;
 							if (form.RangeOption == SHistoricDataProps.RangeOption.LastRecords)
-								num		= (int)form.udLastRecords.Value;
+								maxRows		= (int)form.udLastRecords.Value;
 							else if (form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo)
-								num		= (int)form.udRecordsUntil.Value;
+								maxRows		= (int)form.udRecordsUntil.Value;
 							else 
-								num		= 1000000;
+								maxRows		= 1000000;
 
 							TimeSeriesField[] fields	= myTimeSeriesDisplayControl.VisibleFields;
-							for (; i < num && !it.IsAtHead(); i++)
+							for (; i < maxRows && !it.IsAtHead(); i++)
 							{
 								sb.Length	= 0;
 								for (j = 0; j < fields.Length; j++)

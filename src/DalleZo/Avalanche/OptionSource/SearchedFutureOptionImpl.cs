@@ -490,69 +490,69 @@ namespace DalleZo.Avalanche.OptionSource
         /// </summary>
         public int FindFirstIndexAbove(double price)
         {
-            int index1 = 0;
-            int index2 = myPairs.Count - 1;
+            int low = 0;
+            int high = myPairs.Count - 1;
 
             while (true)
             {
-                if (index1 > index2)
+                if (low > high)
                     return -1;
 
-                if (index1 == index2)
+                if (low == high)
                 {
-                    SearchedFutureOptionPair item = myPairs[index1];
+                    SearchedFutureOptionPair item = myPairs[low];
                     int cmpr = item.CompareToStrikePrice(price);
                     if (cmpr < 0)
                         return -1;
-                    return index1;
+                    return low;
                 }
 
-                int middle = (index1 + index2) / 2;
+                int middle = (low + high) / 2;
                 SearchedFutureOptionPair middleItem = myPairs[middle];
                 int midCompr = middleItem.CompareToStrikePrice(price);
                 if (midCompr == 0)
                     return middle;
 
                 if (midCompr < 0)
-                    index1 = middle + 1;
+                    low = middle + 1;
                 else
-                    index2 = middle;
+                    high = middle;
             }
         }
 
         /// <summary>
         /// Mirror search for the highest index whose strike is at or below price. Rounding the
-        /// middle up keeps the loop from stalling when index1 is set to middle.
+        /// middle up keeps the loop from stalling when low is set to middle.
         /// </summary>
         public int FindFirstIndexBelow(double price)
         {
-            int index1 = 0;
-            int index2 = myPairs.Count - 1;
+            int low = 0;
+            int high = myPairs.Count - 1;
 
             while (true)
             {
-                if (index1 > index2)
+                if (low > high)
                     return -1;
 
-                if (index1 == index2)
+                if (low == high)
                 {
-                    SearchedFutureOptionPair item = myPairs[index1];
+                    SearchedFutureOptionPair item = myPairs[low];
                     int cmpr = item.CompareToStrikePrice(price);
                     if (cmpr > 0)
                         return -1;
-                    return index1;
+                    return low;
                 }
 
-                int middle = (index1 + index2 + 1) / 2;
+                int middle = (low + high + 1) / 2;
                 SearchedFutureOptionPair middleItem = myPairs[middle];
                 int midCompr = middleItem.CompareToStrikePrice(price);
                 if (midCompr == 0)
                     return middle;
 
                 if (midCompr < 0)
-                    index1 = middle;
+                    low = middle;
                 else
-                    index2 = middle - 1;
+                    high = middle - 1;
             }
         }
 
@@ -568,9 +568,9 @@ namespace DalleZo.Avalanche.OptionSource
             var distance = 0;
             var found = startPut == string.Empty;
 
-            for (int index1 = FindFirstIndexBelow(price); index1 >= 0; index1--)
+            for (int index = FindFirstIndexBelow(price); index >= 0; index--)
             {
-                var put = myPairs[index1].Put;
+                var put = myPairs[index].Put;
 
                 if (put != null)
                 {
@@ -599,9 +599,9 @@ namespace DalleZo.Avalanche.OptionSource
             var found = startCall == string.Empty;
 
             // The index check also covers a -1 result from FindFirstIndexAbove.
-            for (int index1 = FindFirstIndexAbove(price); index1 >= 0 && index1 < myPairs.Count; index1++)
+            for (int index = FindFirstIndexAbove(price); index >= 0 && index < myPairs.Count; index++)
             {
-                var call = myPairs[index1].Call;
+                var call = myPairs[index].Call;
 
                 if (call != null)
                 {

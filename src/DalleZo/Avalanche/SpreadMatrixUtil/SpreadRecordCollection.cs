@@ -23,11 +23,11 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
 
 				if (myRecords.ContainsKey(key))
 				{
-					SpreadRecord record1 = myRecords[key];
+					SpreadRecord existing = myRecords[key];
 					// An existing record gets another reference instead of a second subscription
 					// to the same data.
-					record1.IncrementRefCount();
-					return record1;
+					existing.IncrementRefCount();
+					return existing;
 				}
 
 				SpreadRecord record = new SpreadRecord(this, baseKit, symbol, isSnapshot);
