@@ -530,7 +530,7 @@ namespace DalleZo.Avalanche.HistoricData
 			//  out from the streaming context.
 			if (mySymbol != null)
 			{
-				// do not serialize file paths, because of bugzilla issue 8808
+				// do not serialize file paths
 				if (mySymbol.ChartDataSource != null)
 					info.AddValue("Symbol", mySymbol.ChartDataSource.GetName(KindOfName.Full));
 				else
