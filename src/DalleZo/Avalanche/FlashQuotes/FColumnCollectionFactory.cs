@@ -253,7 +253,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 			c.Add(StandardRecordFields.SYMBOL);
 			// This column is given a caption but no RecordField, so it is added without a standard
 			// field behind it.
-			c.Add("Symbol Name", (RecordField)null);
+			c.Add("Symbol Name", null);
 			c.Add(StandardRecordFields.HIGH);
 			c.Add(StandardRecordFields.LOW);
 			c.Add(StandardRecordFields.MIDPOINT);
@@ -265,7 +265,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 			c.Add(StandardRecordFields.PREV_LOW);
 			// Like "Symbol Name", this column has a caption but no RecordField, so it has no
 			// standard field behind it.
-			c.Add("PrevIndex", (RecordField)null);
+			c.Add("PrevIndex", null);
 			return c;
 		}
 

@@ -742,7 +742,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		#region Symbol support
 		public void ChooseAndInsertSymbols()
 		{           
-			ChooseAndInsertSymbols((string)null, false);
+			ChooseAndInsertSymbols(null, false);
 		}
 
 		public void ChooseAndInsertSymbols(string useSymbol, bool overwrite)
