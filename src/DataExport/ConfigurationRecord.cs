@@ -274,8 +274,7 @@ namespace DataExport {
 			XmlNode node = xmlDoc.CreateNode (XmlNodeType.Element, "ClonedNode", "");
 
 			SaveToXmlNode (node, xmlDoc);
-			ConfigurationRecord clonedRecord = new ConfigurationRecord (node);
-			return clonedRecord;
+			return new ConfigurationRecord (node);
 		}
 		public void LoadFromXmlNode (XmlNode xmlNode) {
 			// The "name" attribute is required. If it is missing, the indexer returns null and

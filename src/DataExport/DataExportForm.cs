@@ -1768,8 +1768,7 @@ namespace DataExport
 		{
 			MenuItem mi0 = new MenuItem("Clear", new System.EventHandler(OnClearStatus));
 			MenuItem mi1 = new MenuItem("Copy", new System.EventHandler(OnCopyStatus));
-			ContextMenu contextMenu = new ContextMenu(new MenuItem[] { mi0, mi1 });
-			return contextMenu;
+			return new ContextMenu(new MenuItem[] { mi0, mi1 });
 		}
 
 		#region Export Event Handlers

@@ -438,8 +438,7 @@ namespace DataExport
 
 					case EPriceFormat.Formatted:
 
-						string s = snapshot.FormatDefinition.Format(d, ValueDisplayFormat.AllDigits);
-						return s;
+						return snapshot.FormatDefinition.Format(d, ValueDisplayFormat.AllDigits);
 
 					case EPriceFormat.Decimal:
 

@@ -310,8 +310,7 @@ namespace DataExport
 				IEnumerable<ExtDataSymbolBase> eds = this.externalDataConfigurationExportControl.ExternalDataSymbols;
 				// Serialises whatever the child returns, which is the ticked symbols only when
 				// Filter is set. This getter does not look at IsExportExternalData.
-				string xml = ExternalDataSymbolSerializer.GetXml(eds);
-				return xml;
+				return ExternalDataSymbolSerializer.GetXml(eds);
 			}
 		}
 

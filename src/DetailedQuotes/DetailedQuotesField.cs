@@ -103,8 +103,7 @@ namespace DetailedQuotes
 		/// </summary>
 		public DetailedQuotesField Clone()
 		{
-			DetailedQuotesField df = new DetailedQuotesField(Index, RecordField);
-			return df;
+			return new DetailedQuotesField(Index, RecordField);
 		}
 
 		/// <summary>

@@ -120,8 +120,7 @@ namespace DetailedQuotes
       IDictionary context = (IDictionary)formatter.Context.Context;
       Kit kit = (Kit)context[typeof(Kit)];
       System.Diagnostics.Debug.Assert(kit != null);
-      var form = new DetailedQuotesForm(kit, this, formatter, stream) { Icon = Icon };
-      return form;
+      return new DetailedQuotesForm(kit, this, formatter, stream) { Icon = Icon };
     }
 
     ///<summary>

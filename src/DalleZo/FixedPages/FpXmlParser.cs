@@ -135,8 +135,7 @@ namespace DalleZo.FixedPages
                 }
             }
 
-            string trimmedLine = sb.ToString().TrimEnd(' ');
-            return trimmedLine;
+            return sb.ToString().TrimEnd(' ');
         }
     }
 }

@@ -156,8 +156,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			double delta = Delta_Inner(underlier, strike, volatility, time, interest, dividend, put);
 			// The inner delta is forced to a non-positive value for puts and a non-negative value
 			// for calls, whatever sign it had.
-			double result = (put) ? -Math.Abs(delta) : Math.Abs(delta);
-			return result;
+			return (put) ? -Math.Abs(delta) : Math.Abs(delta);
 		}
 
 		/// <summary>
@@ -191,8 +190,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			}
 			double gamma = Gamma_Inner(underlier, strike, volatility, time, interest, dividend);
 			// Example: an exponent of 2 shows a raw gamma of 0.0137 as 1.37.
-			double result = gammaMultiplier * gamma;			
-			return result;
+			return gammaMultiplier * gamma;
 		}
 
 		/// <summary>

@@ -147,13 +147,11 @@ namespace DalleZo.Avalanche.BlackScholes
 		}
 		internal RecordField GetPremiumField(string fldName, Record baseRecord)
 		{
-			RecordField field = RecordAnalyticsManager.Instance.GetFieldByName( fldName );
-			return field;
+			return RecordAnalyticsManager.Instance.GetFieldByName( fldName );
 		}
 		internal RecordField GetFieldByName( string fldName )
 		{
-			RecordField field = RecordAnalyticsManager.Instance.GetFieldByName( fldName );
-			return field;
+			return RecordAnalyticsManager.Instance.GetFieldByName( fldName );
 		}
 		internal string GetProfessionalDefaultPremiumFldName( Record baseRecord )
 		{

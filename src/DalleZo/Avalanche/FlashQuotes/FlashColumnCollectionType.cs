@@ -317,8 +317,7 @@ namespace DalleZo.Avalanche.FlashQuotes
                 ids.Add(EQUITY);
 			if(HasUnknown())
 				ids.Add(UNKNOWN);
-			int[] returnValue = (int[])ids.ToArray(typeof(int));
-			return returnValue;
+			return (int[])ids.ToArray(typeof(int));
 		}
 
 		/// <summary>

@@ -987,8 +987,7 @@ namespace DalleZo.Avalanche.FlashQuotes
       // A negative strike keeps its 32-bit two's-complement pattern here, so it still yields a
       // distinct key.
       ulong part3 = ((ulong) mappedStrike & 0xFFFFFFFF);
-      ulong key = part1 + part2 + part3;      
-      return key;      
+      return part1 + part2 + part3;
     }
 
     public OptionInstrumentPair[] CreateOptionPairs (InstrumentInfo[] instrumentInfos)

@@ -557,8 +557,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 				return myInstrument.ShortErgonomicNameWithDelay;
 			else if(qCol.IsRecordField())
 			{
-				string res = ActiveInstrument.ReadFormattedFieldValue(qCol.Fld);
-				return res;
+				return ActiveInstrument.ReadFormattedFieldValue(qCol.Fld);
 			}
 			else if(qCol == SFColumn.MONTH_AND_YEAR)
 				return MonthAndYear;

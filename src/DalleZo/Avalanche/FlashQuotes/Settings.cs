@@ -680,8 +680,7 @@ namespace DalleZo.Avalanche.FlashQuotes
 			float			szValue = (float) formatter.Deserialize(stream);
 			FontStyle		style = (FontStyle) ((int) formatter.Deserialize(stream));
 
-			Font	font = new Font(nameValue, szValue, style);
-			return font;
+			return new Font(nameValue, szValue, style);
 		}
 
 		private				void		saveFont(IFormatter formatter, Stream stream, Font font)

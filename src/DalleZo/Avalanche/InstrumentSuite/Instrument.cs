@@ -128,8 +128,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 		/// </summary>
 		public Instrument Clone()
 		{
-			Instrument i = new Instrument(this);
-			return i;
+			return new Instrument(this);
 		}
 
 		/// <summary>
@@ -494,8 +493,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 					// Only the date part is shown once the time is shifted by its offset, so the
 					// shown date can differ from the stored one near midnight.
 					DateOrDateTime fixedDate = new DateOrDateTime(TimeDisplay.AdjustDateTime(dt.DateTime, GetOffsetFromUTC(dt.DateTime)));
-					string dateStr = Value.IsDefined(fixedDate.Date) ? fixedDate.Date.ToString() : string.Empty;
-					return dateStr;
+					return Value.IsDefined(fixedDate.Date) ? fixedDate.Date.ToString() : string.Empty;
 				}
 				else
 				{
@@ -620,8 +618,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 			else
 				result = myRecord.ReadField(StandardRecordFields.DELAY);
 			// A missing delay becomes int.MinValue, which the caller treats as undefined.
-			int delay = (result == null) ? int.MinValue : ((int)result);
-			return delay;
+			return (result == null) ? int.MinValue : ((int)result);
 		}
 
 		private string getDelaySufix(bool isFrozen)

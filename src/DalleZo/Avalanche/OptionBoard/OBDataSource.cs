@@ -67,8 +67,7 @@ namespace DalleZo.Avalanche.OptionBoard
 		/// <returns>New UnderlyerDataSource.</returns>
 		public OBUnderlyerDataSource CreateUnderlyerDataSource(string symbol)
 		{
-			OBUnderlyerDataSource underlyer = new OBUnderlyerDataSource(this, symbol);
-			return underlyer;
+			return new OBUnderlyerDataSource(this, symbol);
 		}
 
 		/// <summary>

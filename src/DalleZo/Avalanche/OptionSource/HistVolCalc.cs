@@ -145,8 +145,7 @@ namespace DalleZo.Avalanche.OptionSource {
 
 				// Prices 100 then 105 give ln(1.05), about 0.0488. A zero or negative price gives
 				// an infinity or NaN rather than an error.
-				double	result	= Math.Log(curPrice/prevPrice);
-				return result;
+				return Math.Log(curPrice/prevPrice);
 			}
 			static public IList<double> CalcList(IList<double> prices) {
 				PriceChgFactorCalc calc	= new PriceChgFactorCalc(prices);

@@ -65,8 +65,7 @@ namespace DalleZo.Avalanche.OptionSource {
 				string appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 				string fsWorksationDataDir =
                     Path.Combine(appDataDir, "DalleZo Workstation Data");
-				string columsDir = Path.Combine(fsWorksationDataDir, "Columns");
-				return columsDir;
+				return Path.Combine(fsWorksationDataDir, "Columns");
 			}
 		}
 

@@ -1150,8 +1150,7 @@ namespace DalleZo.Avalanche.OptionSource
 		{
 			// Only the first nine items get an & accelerator, so the digit keys 1 to 9 can pick
 			// them.
-			string ret = (index < 9 ? "&" : "") + (index + 1).ToString() + ". " + title;
-			return ret;
+			return (index < 9 ? "&" : "") + (index + 1).ToString() + ". " + title;
 		}
 
 		private void cmenuSelectTab(object sender, System.EventArgs e)

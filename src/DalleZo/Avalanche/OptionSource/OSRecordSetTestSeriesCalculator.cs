@@ -120,15 +120,13 @@ public class OSRecordSetTestSeriesCalculator : IOSSumCalculator, IDisposable {
 		Price fp = futures.TheoreticalPrice;
 		// Spread of this futures over the first underlier, e.g. 102.5 - 100.0 = 2.5; added to the
 		// scenario price keeps the spread fixed.
-		double delta = fp.AsDouble - myRecordSet.FirstUnderlier.TheoreticalPrice.AsDouble;
-		return delta;
+		return fp.AsDouble - myRecordSet.FirstUnderlier.TheoreticalPrice.AsDouble;
 	}
 	private Price updateFuturesPriceForFutures( Price mainUnderlierPrice, OSFuturesRecord fut )
 	{
 		double d = getFuturesPriceDelta(fut);
 		double newPrice = mainUnderlierPrice.AsDouble + d;
-		Price newPricePrice = new Price(newPrice);
-		return newPricePrice;
+		return new Price(newPrice);
 	}
 
 	private Price updateFuturesPriceForOption( Price mainUnderlierPrice, OSOptionRecord opt )

@@ -107,8 +107,7 @@ namespace DalleZo.Avalanche.OptionSource {
 			CellKitPair cp = myParent.ThemeKitCollection.GetDefault(cdInfo.rowIndex);
 			cp.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 			string text = getData(cdInfo.extColId);
-			Size csz = cp.Measure(cdInfo.g, text);
-			return csz;
+			return cp.Measure(cdInfo.g, text);
 		}
 
 		public void DrawCell(SCellDrawInfo cdInfo) {

@@ -201,8 +201,7 @@ namespace DalleZo.Avalanche.OptionSource
 			CellKitPair filler = myParent.ThemeKitCollection.GetTitle(cdInfo.rowIndex);
 			filler.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 			String text = getData(cdInfo.extColId);
-			Size size = filler.Measure(cdInfo.g, text);
-			return size;
+			return filler.Measure(cdInfo.g, text);
 		}
 
 		// IOSSummaryRow: IDrawableRow

@@ -796,8 +796,7 @@ namespace DalleZo.Avalanche.OptionSource
                         try
                         {
                             DateTime valDateDateTime = DateTime.Parse( valDateString );
-                            Date valDate = Date.From( valDateDateTime );
-                            return valDate;
+                            return Date.From( valDateDateTime );
                         }
                         catch
                         {

@@ -116,8 +116,7 @@ namespace DalleZo.Avalanche.OptionSource
 		{
 			int d = NDigits(val);
 			double m = Math.Pow(10, d - nDigits);
-			double unit = m * Math.Round(val / m);
-			return unit;
+			return m * Math.Round(val / m);
 		}
 
 		private static void CreateRange(double val, int nSteps, out double min, out double max, out double step)

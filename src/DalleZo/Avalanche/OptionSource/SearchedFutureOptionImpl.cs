@@ -134,8 +134,7 @@ namespace DalleZo.Avalanche.OptionSource
                 else
                     return rslt = 0;
 
-                int res = myOptSelMode.IsPutsFirst ? -rslt : rslt;
-                return res;
+                return myOptSelMode.IsPutsFirst ? -rslt : rslt;
             }
 
             public int compareStrike(SearchedOption a, SearchedOption b)

@@ -320,8 +320,7 @@ namespace DalleZo.Avalanche.OptionSource
                     rightcol = Math.Max(rightcol, (int) maxDateW);
                 }
 
-                Size r = new Size(Math.Max(maxX + 2 * margin, leftcol + colSpacing + rightcol + 2 * margin),  maxY + 2 * margin);
-                return r;
+                return new Size(Math.Max(maxX + 2 * margin, leftcol + colSpacing + rightcol + 2 * margin),  maxY + 2 * margin);
             }
         }
 

@@ -95,16 +95,14 @@ namespace DalleZo.Avalanche.OptionSource
 				string name = (string) o;
 				float emSize = (float) formatter.Deserialize(stream);
 				int style = (int) formatter.Deserialize(stream);
-				var uniFont = new UniFont(name, emSize, (FontStyle) style);
-				return uniFont;
+				return new UniFont(name, emSize, (FontStyle) style);
 			}
 			else
 			{
 				string familyName = namedValues.GetString("FamilyName");
 				float size = namedValues.GetFloat("Size");
 				var style = (FontStyle)namedValues["Style"];
-				var uniFont = new UniFont(familyName, size, style);
-				return uniFont;
+				return new UniFont(familyName, size, style);
 			}
 		}
 

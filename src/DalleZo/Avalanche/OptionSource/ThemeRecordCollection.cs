@@ -67,8 +67,7 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 string specialFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                 string dataDir = System.IO.Path.Combine(specialFolder, "DalleZo Workstation Data");
-                string themeDir = System.IO.Path.Combine(dataDir, "Themes");
-                return themeDir;
+                return System.IO.Path.Combine(dataDir, "Themes");
             }
         }
 

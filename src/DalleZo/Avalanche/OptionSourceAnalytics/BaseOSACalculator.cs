@@ -225,8 +225,7 @@ namespace DalleZo.Avalanche.OptionSourceAnalytics
         /// </summary>
         public static double GetCurrencyFactor(Instrument instrument)
         {
-            double ret = (double) instrument.ReadFieldValue(StandardRecordFields.POINT_VALUE);
-            return ret;
+            return (double) instrument.ReadFieldValue(StandardRecordFields.POINT_VALUE);
         }
 
         public static TCurrency CalcUSD_Change(Instrument instrument)

@@ -315,14 +315,12 @@ namespace DalleZo.Avalanche.QuotesGrid
 
         public string[] InvokeSingleSymbolSearch(Control parent, string searchExpr)
         {
-            string[] selSymbols = SymbolChoice.SymbolChoice.Choose(myKit, parent, new Point(0, 0), new SymbolName(searchExpr), false, false);
-            return selSymbols;
+            return SymbolChoice.SymbolChoice.Choose(myKit, parent, new Point(0, 0), new SymbolName(searchExpr), false, false);
         }
 
         public string[] InvokeMultiSymbolSearch(Control parent, string searchExpr)
         {
-            string[] selSymbols = SymbolChoice.SymbolChoice.Choose(myKit, parent, new Point(0, 0), new SymbolName(searchExpr), true, false);
-            return selSymbols;
+            return SymbolChoice.SymbolChoice.Choose(myKit, parent, new Point(0, 0), new SymbolName(searchExpr), true, false);
         }
 
         /// <summary>

@@ -87,8 +87,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			{
 				string appdata = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 				string path = Path.Combine(appdata, "DalleZo Workstation Data");
-				string colsDir = Path.Combine(path, "Columns");
-				return colsDir;
+				return Path.Combine(path, "Columns");
 			}
 		}
 

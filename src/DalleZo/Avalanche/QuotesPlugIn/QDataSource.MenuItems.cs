@@ -39,8 +39,7 @@ public partial class QDataSource :
     }/* private System.Windows.Forms.MenuItem[] getDeleteMenuItems */
 
     private System.Windows.Forms.MenuItem getDeleteMenuItem(DalleZo.Avalanche.Grid.SPositionInfo posInfo) {
-        System.Windows.Forms.MenuItem result = new System.Windows.Forms.MenuItem("&Delete", getDeleteMenuItems(posInfo));
-        return result;
+        return new System.Windows.Forms.MenuItem("&Delete", getDeleteMenuItems(posInfo));
     }/* private System.Windows.Forms.MenuItem getDeleteMenuItem */
 
     private bool appendDeleteMenuItems(System.Windows.Forms.MenuItem item, DalleZo.Avalanche.Grid.SPositionInfo posInfo) {
@@ -159,8 +158,7 @@ public partial class QDataSource :
     }/* private System.Windows.Forms.MenuItem getAutoSizeColumnMenuItem */
 
     private System.Windows.Forms.MenuItem getAutoSizeAllColumnsMenuItem(DalleZo.Avalanche.Grid.SPositionInfo posInfo) {
-        System.Windows.Forms.MenuItem result = new System.Windows.Forms.MenuItem("Best Fit", new EventHandler(this.cmenuAutoSizeAllColumns));
-        return result;
+        return new System.Windows.Forms.MenuItem("Best Fit", new EventHandler(this.cmenuAutoSizeAllColumns));
     }/* private System.Windows.Forms.MenuItem getAutoSizeAllColumnsMenuItem */
 
     private void cmenuAutoFitFont(object sender, System.EventArgs e) {

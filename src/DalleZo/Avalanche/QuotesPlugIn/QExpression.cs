@@ -587,8 +587,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		private string GetTimeAsString()
 		{
 			if(myIsInvalidExpression) return "***";
-			DateTime tmp = (DateTime)myRecord.ReadField(StandardRecordFields.LAST_TIME);
-			return TimeDisplay.Format(tmp, myTimeZoneOffset);
+			return TimeDisplay.Format((DateTime)myRecord.ReadField(StandardRecordFields.LAST_TIME), myTimeZoneOffset);
 		}
 
 		private bool IsExpandedExpression
@@ -596,8 +595,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			get
 			{
 				if(myRecord == null) return false;
-				bool isExpandedExpression = (bool)myRecord.ReadField(SSRecordFields.IsExpandedExpression);
-				return isExpandedExpression;
+				return (bool)myRecord.ReadField(SSRecordFields.IsExpandedExpression);
 			}
 		}
 

@@ -470,8 +470,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		{
 			if (myLengths != null && myLengths.Length > 0)
 			{
-				int total = myNearSpacing + (myLengths.Length - 1) * myMidSpacing + myFarSpacing + this.calcSumLength();
-				return total;
+				return myNearSpacing + (myLengths.Length - 1) * myMidSpacing + myFarSpacing + this.calcSumLength();
 			}
 			return 0;
 		}

@@ -89,8 +89,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			{
 				string cfgDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 				string fsBase = Path.Combine(cfgDir, "DalleZo Workstation Data");
-				string themeDir = Path.Combine(fsBase, "Themes");
-				return themeDir;
+				return Path.Combine(fsBase, "Themes");
 			}
 		}
 		

@@ -25,8 +25,7 @@ namespace DalleZo.Avalanche.RecordSuite
 		public object Read(RecordField fld)
 		{
 			// A field that was never set reads as null.
-			object result = myValuesByFldID[fld.ID];
-			return result;
+			return myValuesByFldID[fld.ID];
 		}
 
 		public object this[RecordField fld]

@@ -41,8 +41,7 @@ namespace DalleZo.Avalanche.RssReader
         /// </summary>
         public static string GetStyleString(string styleName, params string[] styleItems)
         {
-            var retVal = styleName + "{" + string.Join(" ", styleItems) + "}";
-            return retVal;
+            return styleName + "{" + string.Join(" ", styleItems) + "}";
         }
 
         /// <summary>
@@ -51,8 +50,7 @@ namespace DalleZo.Avalanche.RssReader
         /// </summary>
         public static string GetItemString(string label, string value)
         {
-            var retVal = label + ": " + value + ";";
-            return retVal;
+            return label + ": " + value + ";";
         }
 
         #endregion

@@ -24,8 +24,7 @@ namespace DalleZo.Avalanche.RssReader
 			{
 				thisAssembly = Assembly.GetAssembly(typeof(EmbeddedResourceLoader));
 			}
-			Stream s = thisAssembly.GetManifestResourceStream(assemblyDefaultNamespace + "." + fileName);
-			return s;
+			return thisAssembly.GetManifestResourceStream(assemblyDefaultNamespace + "." + fileName);
 		}
 		#endregion
 

@@ -259,8 +259,7 @@ namespace DalleZo.Avalanche.RssReader
         private string GenerateHtmlFile()
         {
             var html = myTheme.GetHtml(myEncoding, myTitle, myDescription, myPageLink, myImageLink, myDate);
-            var retVal = createTempFile(html);
-            return retVal;
+            return createTempFile(html);
         }
 
         #endregion
@@ -343,8 +342,7 @@ namespace DalleZo.Avalanche.RssReader
                 // The copy command is enabled only while a selection exists, so its status doubles
                 // as a selection test.
                 int iStatus = (int)(ieCtrl.QueryStatusWB(OLECMDID.OLECMDID_COPY));
-                bool bOriginalSourceView = ((iStatus & (int)OLECMDF.OLECMDF_ENABLED) != 0);
-                return bOriginalSourceView;
+                return ((iStatus & (int)OLECMDF.OLECMDF_ENABLED) != 0);
             }
         }
         #endregion

@@ -524,8 +524,7 @@ namespace DalleZo.Avalanche.RssReader
 						UriBuilder favIconURIBuilder = new UriBuilder("http", channelLink.Authority);
 						favIconURIBuilder.Path = "favicon.ico";
 						Uri favIconUri = favIconURIBuilder.Uri;
-						string faviconUrl = favIconUri.AbsoluteUri;
-						return faviconUrl;
+						return favIconUri.AbsoluteUri;
 					}
 					catch
 					{

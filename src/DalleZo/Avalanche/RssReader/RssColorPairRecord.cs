@@ -107,8 +107,7 @@ namespace DalleZo.Avalanche.RssReader
         public string GetCssStyleString(string styleName)
         {
             var c = this.GetCssItemString();
-            var retVal = CssStyleUtility.GetStyleString(styleName, c);
-            return retVal;
+            return CssStyleUtility.GetStyleString(styleName, c);
         }
 
         public string GetCssItemString()
@@ -120,8 +119,7 @@ namespace DalleZo.Avalanche.RssReader
         {
             // Declarations are concatenated without separators, e.g.
             // "color:Black;background:White;". Empty colours are left out.
-            var retVal = (foreColor ? myFg.GetCssItemString() : "") + (backColor ? myBg.GetCssItemString() : "");
-            return retVal;
+            return (foreColor ? myFg.GetCssItemString() : "") + (backColor ? myBg.GetCssItemString() : "");
         }
 
         #endregion

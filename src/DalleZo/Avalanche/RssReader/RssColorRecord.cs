@@ -141,14 +141,12 @@ namespace DalleZo.Avalanche.RssReader
         public string GetCssStyleString(string styleName)
         {
             var c = this.GetCssItemString();
-            var retVal = CssStyleUtility.GetStyleString(styleName, c);
-            return retVal;
+            return CssStyleUtility.GetStyleString(styleName, c);
         }
 
         public string GetCssItemString()
         {
-            string retVal = RssColorRecord.GetCssItemString(myColorLabel, myColor);
-            return retVal;
+            return RssColorRecord.GetCssItemString(myColorLabel, myColor);
         }
 
         private static string GetCssItemString(string label, Color c)
@@ -157,8 +155,7 @@ namespace DalleZo.Avalanche.RssReader
             // leave the CSS unchanged.
             if (label == null || label.Length == 0 || c.IsEmpty)
                 return "";
-            var retVal = label + ":" + ColorNameOrRgbString(c) + ";";
-            return retVal;
+            return label + ":" + ColorNameOrRgbString(c) + ";";
         }
         
         private static string ColorNameOrRgbString(Color c)
@@ -166,8 +163,7 @@ namespace DalleZo.Avalanche.RssReader
             if (c.IsKnownColor)
                 return c.Name;
             // E.g. a colour with R=10, G=20, B=30 gives "rgb(10,20,30)"; alpha is dropped.
-            var retVal = "rgb(" + c.R.ToString() + "," + c.G.ToString() + "," + c.B.ToString() + ")";
-            return retVal;
+            return "rgb(" + c.R.ToString() + "," + c.G.ToString() + "," + c.B.ToString() + ")";
         }
         #endregion
     }

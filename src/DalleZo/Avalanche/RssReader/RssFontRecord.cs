@@ -190,8 +190,7 @@ namespace DalleZo.Avalanche.RssReader
         public string GetCssStyleString(string styleName)
         {
             var c = GetCssItemString();
-            var retVal = CssStyleUtility.GetStyleString(styleName, c);
-            return retVal;
+            return CssStyleUtility.GetStyleString(styleName, c);
         }
 
         public string GetCssItemString()

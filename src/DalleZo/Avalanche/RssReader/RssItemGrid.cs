@@ -171,8 +171,7 @@ namespace DalleZo.Avalanche.RssReader
 			if (grRowHeader == null)
 				return null;
 			
-			RssItem rssItem = grRowHeader.ExtId as RssItem;
-			return rssItem;
+			return grRowHeader.ExtId as RssItem;
 			}
 
 		public string getCellText(SCellDrawInfo cdInfo)
@@ -472,8 +471,7 @@ namespace DalleZo.Avalanche.RssReader
 				list.Add(testItem);
 				}
 			
-			RssItem[] newTestItems = (RssItem[])list.ToArray(typeof(RssItem));
-			return newTestItems;
+			return (RssItem[])list.ToArray(typeof(RssItem));
 			}
 
 		private RssItem[] calcCurrentRows()
@@ -486,8 +484,7 @@ namespace DalleZo.Avalanche.RssReader
 			else
 				itemsForParent = myRssManager.GetItemsForCategory(RssCategory.All);
 
-			RssItem[] filteredItems = applyItemFilters(itemsForParent);
-			return filteredItems;
+			return applyItemFilters(itemsForParent);
 			}
 		
 		private IRssObject myParentRssObject = null;
@@ -539,8 +536,7 @@ namespace DalleZo.Avalanche.RssReader
 			{
 			if (this.SelectedRow >= 0 && SelectedRow < Rows.Count)
 				{
-				RssItem rssItem = this.Rows[SelectedRow].ExtId as RssItem;
-				return rssItem;
+				return this.Rows[SelectedRow].ExtId as RssItem;
 				}
 			
 			return null;
@@ -607,8 +603,7 @@ namespace DalleZo.Avalanche.RssReader
 				list.Add(mi);
 				}
 			
-			MenuItem[] miArr = (MenuItem[])list.ToArray(typeof(MenuItem));
-			return miArr;
+			return (MenuItem[])list.ToArray(typeof(MenuItem));
 			}
 
 		private string getSelectedColumnName()

@@ -95,8 +95,7 @@ namespace DalleZo.Avalanche.RssReader
          {
             // Null if EasyToolbarGroup has been replaced by a different group type, in which case
             // Toolbar throws.
-            RssToolbarGroup tg = EasyToolbarGroup as RssToolbarGroup;
-            return tg;
+            return EasyToolbarGroup as RssToolbarGroup;
          }
       }
 

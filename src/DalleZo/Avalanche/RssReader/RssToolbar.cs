@@ -87,8 +87,7 @@ namespace DalleZo.Avalanche.RssReader {
 		/// </summary>
 		public RssReaderForm ActiveRssForm {
 			get {
-				RssReaderForm myActiveRssForm = this.ActiveAvalancheForm as RssReaderForm;
-				return myActiveRssForm;
+				return this.ActiveAvalancheForm as RssReaderForm;
 			}
 		}
 

@@ -279,8 +279,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 			get
 			{
 				string[] names=FieldNames;
-				string aline=string.Join(",",names);
-				return aline;
+				return string.Join(",",names);
 			}
 			set
 			{

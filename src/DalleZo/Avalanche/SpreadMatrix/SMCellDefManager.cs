@@ -38,8 +38,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 			{
 				string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 				string fsDataDir = Path.Combine(appData, "DalleZo Workstation Data");
-				string columnsDir = Path.Combine(fsDataDir, "Columns");
-				return columnsDir;
+				return Path.Combine(fsDataDir, "Columns");
 			}
 		}
 

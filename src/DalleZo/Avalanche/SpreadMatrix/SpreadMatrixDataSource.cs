@@ -370,8 +370,7 @@ public class SpreadMatrixDataSource : IDisposable,
 
     private Size measureRowHeaderCell_Sym(SCellDrawInfo cdInfo) {
         CellKitPair sym_cellKit = myGrid.HeaderCellKit;
-        Size headerSize = sym_cellKit.Measure(cdInfo.g, getCellText(cdInfo));
-        return headerSize;
+        return sym_cellKit.Measure(cdInfo.g, getCellText(cdInfo));
     }
 
     private void drawRowHeaderCell_Sym(SCellDrawInfo cdInfo) {

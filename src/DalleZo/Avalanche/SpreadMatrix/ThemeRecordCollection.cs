@@ -97,8 +97,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 			{
                 string appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string fsdir = Path.Combine(appdata, "DalleZo Workstation Data");
-                string themeDir = Path.Combine(fsdir, "Themes");
-                return themeDir;
+                return Path.Combine(fsdir, "Themes");
 			}
 		}
 		private string ThemeExtension

@@ -117,8 +117,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
         {
             if (string.IsNullOrEmpty(sym) || string.IsNullOrEmpty(fldName))
                 return string.Empty;
-            string s = "=FSDDE|Quote!'fld:" + ddeSymFld(sym, fldName) + "'";
-            return s;
+            return "=FSDDE|Quote!'fld:" + ddeSymFld(sym, fldName) + "'";
         }
 
         public static string GetDdeLink(string sym, RecordField fld)
@@ -134,8 +133,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
                 return string.Empty;
             // The "rec:=" form asks the DDE server to evaluate the expression itself. The RTD
             // diff, by contrast, does the subtraction in the spreadsheet.
-            string s = "=FSDDE|Quote!'rec:=" + ddeSymFld(sym1, fldName) + "-" + ddeSymFld(sym2, fldName) + "'";
-            return s;
+            return "=FSDDE|Quote!'rec:=" + ddeSymFld(sym1, fldName) + "-" + ddeSymFld(sym2, fldName) + "'";
         }
 
         public static string GetDdeLinkDiff(string sym1, string sym2, RecordField fld)
@@ -149,8 +147,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
         {
             if (string.IsNullOrEmpty(sym1) || string.IsNullOrEmpty(sym2) || string.IsNullOrEmpty(fldName))
                 return string.Empty;
-            string s = "=FSDDE|Quote!'rec:=Max(" + ddeSymFld(sym1, fldName) + "," + ddeSymFld(sym2, fldName) + ")'";
-            return s;
+            return "=FSDDE|Quote!'rec:=Max(" + ddeSymFld(sym1, fldName) + "," + ddeSymFld(sym2, fldName) + ")'";
         }
 
         public static string GetDdeLinkMax(string sym1, string sym2, RecordField fld)

@@ -155,8 +155,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
 
             // With root "6E-FWD", source "H9" and destination "M9", this gives "6E H9:6EM9-FWD".
             // The root is repeated before the second leg.
-            string result = bareRoot + " " + s1 + ":" + bareRoot + s2 + rootExt;
-            return result;
+            return bareRoot + " " + s1 + ":" + bareRoot + s2 + rootExt;
         }
 
         public string SpreadForwardAt(int srcFutIndex, int dstFutIndex) {
@@ -190,8 +189,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
             string s2 = spreadInfo.IsNameInverted ? smySrc : smyDst;
 
             // Unlike SpreadAt, the bare root is not repeated before the second leg.
-            string result = bareRoot + " " + s1 + ":" + s2 + rootExt;
-            return result;
+            return bareRoot + " " + s1 + ":" + s2 + rootExt;
         }
 
         //

@@ -295,15 +295,13 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil {
         /// </summary>
         public Int32 FwdInt1 {
             get {
-                int n = getFwdInt(MY1);
-                return n;
+                return getFwdInt(MY1);
             }
         }
 
         public Int32 FwdInt2 {
             get {
-                int n = getFwdInt(MY2);
-                return n;
+                return getFwdInt(MY2);
             }
         }
 

@@ -594,8 +594,7 @@ namespace DalleZo.Avalanche.StripCalculator
 			if (formula != null && formula.Length > 0)
 			{
 				PopUpMenuManager	popupManager	= PopUpMenuManager.Instance;
-				MenuItem[]	items	= popupManager.GetMenuItemsForSingleRecordSource (this, formula);
-				return items;
+				return popupManager.GetMenuItemsForSingleRecordSource (this, formula);
 			}
 
 			return new MenuItem[0];

@@ -61,8 +61,7 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 		{
 			// The returned map holds one reference; the caller must dispose it to release it.
 			WeatherMapRecord mapRecord = myWeatherMapCollection.GetRecord(mapName);
-			WeatherMap mapFacet = new WeatherMap(mapRecord, this);
-			return mapFacet;
+			return new WeatherMap(mapRecord, this);
 		}
 
 		public string[] GetWeatherMapCategories(bool enabledOnly)

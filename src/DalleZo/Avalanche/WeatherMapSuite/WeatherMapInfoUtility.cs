@@ -24,8 +24,7 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 			doc.XmlResolver = null;
 			doc.Load(xr);
 
-			WeatherMapInfoCollection result = CreateInfoFromXmlDocument(doc);
-			return result;
+			return CreateInfoFromXmlDocument(doc);
 		}
 
 		/// <summary>

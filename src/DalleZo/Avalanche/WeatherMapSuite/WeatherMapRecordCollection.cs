@@ -223,8 +223,7 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 				myStatusText = "Downloading?";
 			}
 
-      bool updated = oldStatusCode != myStatusCode || oldStatusText != myStatusText;
-      return updated;
+      return oldStatusCode != myStatusCode || oldStatusText != myStatusText;
 		}
 
 		public StatusCode StatusCode

@@ -925,8 +925,7 @@ namespace DalleZo.Avalanche.WeatherMaps
             int width = s.Width;
             int left = 0;
             int top = s.Height - height;
-            Rectangle r = new Rectangle( left, top, width, height );
-            return r;
+            return new Rectangle( left, top, width, height );
         }
 
         private void CalcStatusRects( Graphics g, string text, out Rectangle bgRect, out Rectangle textRect )
