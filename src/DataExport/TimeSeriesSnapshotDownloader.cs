@@ -64,8 +64,8 @@ namespace DataExport
 			}
 			// A snapshot that is not Busy here has already finished, so it is handled as completed
 			// at once instead of waiting for an event.
-			if(((StatusSource)mySnapshots[index]).StatusCode == StatusCode.Busy){
-				((StatusSource)mySnapshots[index]).StatusChangedEvent+=new StatusChanged(Snapshot_StatusChangedEvent);
+			if(mySnapshots[index].StatusCode == StatusCode.Busy){
+				mySnapshots[index].StatusChangedEvent+=new StatusChanged(Snapshot_StatusChangedEvent);
 			} else {
 				Snapshot_StatusChangedEvent(mySnapshots[index]);
 			}
@@ -81,8 +81,8 @@ namespace DataExport
 				for(int i= 0; i < mySnapshots.Length; i++){
 					TimeSeriesSnapshot snapshot= mySnapshots[i];
 					if(snapshot != null){
-						((StatusSource)snapshot).StatusChangedEvent-=new StatusChanged(Snapshot_StatusChangedEvent);
-						((IDisposable)snapshot).Dispose();
+						snapshot.StatusChangedEvent-=new StatusChanged(Snapshot_StatusChangedEvent);
+						snapshot.Dispose();
 						mySnapshots[i]= null;
 					}
 				}

@@ -229,7 +229,7 @@ namespace DetailedQuotes
 					else if (RecordField.FieldType.Equals(typeof(char)))
 					{
 						// The char is checked for being defined through its integer code.
-						if(!DalleZo.Avalanche.Value.IsDefined((int)(char)data))
+						if(!DalleZo.Avalanche.Value.IsDefined((char)data))
 						{
 							RecordValueAsString = string.Empty;
 							RecordValueAsDouble = Double.NaN; 

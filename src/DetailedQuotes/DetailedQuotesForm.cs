@@ -1125,7 +1125,7 @@ namespace DetailedQuotes {
                 // The change line shows "net : percent" only when both values exist. Otherwise it
                 // is left blank.
                 string change = string.IsNullOrEmpty(netChange) || string.IsNullOrEmpty(percentChange) ? string.Empty : String.Format("{0} : {1}", netChange, percentChange);
-                e.Graphics.DrawString(String.Format("Symbol name: {0}", DataSource.Symbol != null ? DataSource.Symbol.ErgonomicName : String.Empty), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y));
+                e.Graphics.DrawString(String.Format("Symbol name: {0}", DataSource.Symbol != null ? DataSource.Symbol.ErgonomicName : String.Empty), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, e.MarginBounds.Y));
                 e.Graphics.DrawString(String.Format("Last: {0}", last), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + lineHeight));
                 e.Graphics.DrawString("Change: " + change, nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + 2 * lineHeight));
                 e.Graphics.DrawString(String.Format("Trade time: {0}", tradeTime), nonChartFont, Brushes.Black, new PointF((float)e.MarginBounds.X + chartWidth + spacing, (float)e.MarginBounds.Y + 3 * lineHeight));

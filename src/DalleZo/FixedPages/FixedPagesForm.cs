@@ -146,7 +146,7 @@ namespace DalleZo.FixedPages
 			haw.Serialize(myDataSource.CurrentServiceName, "Service");
 			// An empty page ID is written as 0, which the restoring constructor treats as "no
 			// page". A non-empty ID must parse as a uint or Serialize throws.
-			haw.Serialize(myDataSource.CurrentFixedPageID!="" ? uint.Parse(myDataSource.CurrentFixedPageID) : (uint)0, "PageID");
+			haw.Serialize(myDataSource.CurrentFixedPageID!="" ? uint.Parse(myDataSource.CurrentFixedPageID) : 0, "PageID");
 			haw.Serialize(base.ProxyKit.IsSnapshot_Default, "IsSnapshot");
 			haw.Flush();	
 		}

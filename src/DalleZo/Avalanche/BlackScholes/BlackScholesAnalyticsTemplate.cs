@@ -142,7 +142,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			string[] list = getAllPriceFieldNames( new string[]{} );
 			ValueDomain domain = new ValueDomain( typeof( string ),
 				"",
-				(object[])list );
+				list );
 			return domain;
 		}
 		internal RecordField GetPremiumField(string fldName, Record baseRecord)

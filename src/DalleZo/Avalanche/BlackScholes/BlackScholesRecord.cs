@@ -25,7 +25,7 @@ namespace DalleZo.Avalanche.BlackScholes
 		#region Constructors
 
 		public BlackScholesRecord(Record baseRecord,  BlackScholesAnalyticsTemplate parent )
-			: base( baseRecord,(RecordAnalyticsTemplate) parent )
+			: base( baseRecord,parent )
 		{
 			// Unsubscribed in Dispose; the template would otherwise keep this record alive and
 			// keep pushing default parameters into it.
@@ -104,8 +104,8 @@ namespace DalleZo.Avalanche.BlackScholes
 					{
 						myCalculator.Input.InterestRate.Option.ObjValue,
 						myCalculator.Input.InterestRate.Dividend.ObjValue,
-						(string)myOptionImpVolPriceFieldName,
-						(string)myUnderImpVolPriceFieldName 
+						myOptionImpVolPriceFieldName,
+						myUnderImpVolPriceFieldName 
 					};
 			}
 			set
@@ -410,7 +410,7 @@ namespace DalleZo.Avalanche.BlackScholes
 				if(n>100)
 					return dte-1;
 			}
-			return (int)(exp-d);
+			return exp-d;
 		}
 		/// <summary>
 		/// In trading days the previous settlement is always one day earlier.

@@ -1789,7 +1789,7 @@ namespace DalleZo.Avalanche.FlashQuotes
     
     public void BeginPrint(WSPrintEventArgs e)
     {      
-      myGrid.BeginPrint((PrintEventArgs)e);
+      myGrid.BeginPrint(e);
     }
 
     public void PrintPage(WSPrintPageEventArgs e)
@@ -1797,13 +1797,13 @@ namespace DalleZo.Avalanche.FlashQuotes
       // The flag is set only during the grid's page print, so row objects can tell printing apart
       // from screen drawing.
       myInPrintPage = true;
-      myGrid.PrintPage((PrintPageEventArgs)e);
+      myGrid.PrintPage(e);
       myInPrintPage = false;
     }
 
     public void EndPrint(WSPrintEventArgs e)
     {
-      myGrid.EndPrint((PrintEventArgs)e);      
+      myGrid.EndPrint(e);      
     }    
 
 		//-----members-----

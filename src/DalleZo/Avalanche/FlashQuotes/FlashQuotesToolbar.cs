@@ -21,8 +21,8 @@ namespace DalleZo.Avalanche.FlashQuotes
 			btnBestFit = new ToolbarButtonProxy("BestFitButton");
 			comboColumnSet = new ToolbarTextComboBoxProxy("FlashQuotesColumnSetComboBox");
 
-			((ToolbarControlProxy) btnNewRoot).Click += new EventHandler(OnNewRoot);
-			((ToolbarControlProxy) btnBestFit).Click += new EventHandler(OnBestFit);
+			btnNewRoot.Click += new EventHandler(OnNewRoot);
+			btnBestFit.Click += new EventHandler(OnBestFit);
 			comboColumnSet.SelectedValueChanged += new EventHandler(comboColumnSet_SelectedValueChanged);
 
 			proxies = new IToolbarItemProxy[] { btnNewRoot, btnBestFit, comboColumnSet };
@@ -37,9 +37,9 @@ namespace DalleZo.Avalanche.FlashQuotes
 		{
 			set
 			{
-				((ToolbarControlProxy) btnNewRoot).Enabled = value;
-				((ToolbarControlProxy) btnBestFit).Enabled = value;
-				((ToolbarControlProxy) comboColumnSet).Enabled = value;
+				btnNewRoot.Enabled = value;
+				btnBestFit.Enabled = value;
+				comboColumnSet.Enabled = value;
 			}
 		}
 

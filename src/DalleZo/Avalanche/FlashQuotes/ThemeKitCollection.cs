@@ -220,28 +220,28 @@ namespace DalleZo.Avalanche.FlashQuotes
 			//==
 
 			myInstrumentFlashZero.Default = myInstrumentDirZero.Default.Clone();
-			((TextKit)myInstrumentFlashZero.Default.Normal).ForeBrush = ((TextKit)myInstrumentDirZero.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashZero.Default.Normal).BackBrush = ((TextKit)myInstrumentDirZero.Default.Normal).ForeBrush;
+			myInstrumentFlashZero.Default.Normal.ForeBrush = myInstrumentDirZero.Default.Normal.BackBrush;
+			myInstrumentFlashZero.Default.Normal.BackBrush = myInstrumentDirZero.Default.Normal.ForeBrush;
 
 			myInstrumentFlashZero.Alternate = myInstrumentDirZero.Alternate.Clone();
-			((TextKit)myInstrumentFlashZero.Alternate.Normal).ForeBrush = ((TextKit)myInstrumentDirZero.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashZero.Alternate.Normal).BackBrush = ((TextKit)myInstrumentDirZero.Alternate.Normal).ForeBrush;
+			myInstrumentFlashZero.Alternate.Normal.ForeBrush = myInstrumentDirZero.Alternate.Normal.BackBrush;
+			myInstrumentFlashZero.Alternate.Normal.BackBrush = myInstrumentDirZero.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashUp.Default = myInstrumentDirUp.Default.Clone();
-			((TextKit)myInstrumentFlashUp.Default.Normal).ForeBrush = ((TextKit)myInstrumentDirUp.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashUp.Default.Normal).BackBrush = ((TextKit)myInstrumentDirUp.Default.Normal).ForeBrush;
+			myInstrumentFlashUp.Default.Normal.ForeBrush = myInstrumentDirUp.Default.Normal.BackBrush;
+			myInstrumentFlashUp.Default.Normal.BackBrush = myInstrumentDirUp.Default.Normal.ForeBrush;
 
 			myInstrumentFlashUp.Alternate = myInstrumentDirUp.Alternate.Clone();
-			((TextKit)myInstrumentFlashUp.Alternate.Normal).ForeBrush = ((TextKit)myInstrumentDirUp.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashUp.Alternate.Normal).BackBrush = ((TextKit)myInstrumentDirUp.Alternate.Normal).ForeBrush;
+			myInstrumentFlashUp.Alternate.Normal.ForeBrush = myInstrumentDirUp.Alternate.Normal.BackBrush;
+			myInstrumentFlashUp.Alternate.Normal.BackBrush = myInstrumentDirUp.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashDown.Default = myInstrumentDirDown.Default.Clone();
-			((TextKit)myInstrumentFlashDown.Default.Normal).ForeBrush = ((TextKit)myInstrumentDirDown.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashDown.Default.Normal).BackBrush = ((TextKit)myInstrumentDirDown.Default.Normal).ForeBrush;
+			myInstrumentFlashDown.Default.Normal.ForeBrush = myInstrumentDirDown.Default.Normal.BackBrush;
+			myInstrumentFlashDown.Default.Normal.BackBrush = myInstrumentDirDown.Default.Normal.ForeBrush;
 
 			myInstrumentFlashDown.Alternate = myInstrumentDirDown.Alternate.Clone();
-			((TextKit)myInstrumentFlashDown.Alternate.Normal).ForeBrush = ((TextKit)myInstrumentDirDown.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashDown.Alternate.Normal).BackBrush = ((TextKit)myInstrumentDirDown.Alternate.Normal).ForeBrush;
+			myInstrumentFlashDown.Alternate.Normal.ForeBrush = myInstrumentDirDown.Alternate.Normal.BackBrush;
+			myInstrumentFlashDown.Alternate.Normal.BackBrush = myInstrumentDirDown.Alternate.Normal.ForeBrush;
 
 			myInstrumentDirHigh.Default = myDefault.Default.Clone();
 			myInstrumentDirHigh.Default.ForeColor = myTheme.Direction.ChangeHigh;
@@ -254,20 +254,20 @@ namespace DalleZo.Avalanche.FlashQuotes
 			myInstrumentDirLow.Alternate.ForeColor = myTheme.Direction.ChangeLow;
 
 			myInstrumentFlashHigh.Default = myInstrumentDirHigh.Default.Clone();
-			((TextKit)myInstrumentFlashHigh.Default.Normal).ForeBrush = ((TextKit)myInstrumentDirHigh.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashHigh.Default.Normal).BackBrush = ((TextKit)myInstrumentDirHigh.Default.Normal).ForeBrush;
+			myInstrumentFlashHigh.Default.Normal.ForeBrush = myInstrumentDirHigh.Default.Normal.BackBrush;
+			myInstrumentFlashHigh.Default.Normal.BackBrush = myInstrumentDirHigh.Default.Normal.ForeBrush;
 
 			myInstrumentFlashHigh.Alternate = myInstrumentDirHigh.Alternate.Clone();
-			((TextKit)myInstrumentFlashHigh.Alternate.Normal).ForeBrush = ((TextKit)myInstrumentDirHigh.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashHigh.Alternate.Normal).BackBrush = ((TextKit)myInstrumentDirHigh.Alternate.Normal).ForeBrush;
+			myInstrumentFlashHigh.Alternate.Normal.ForeBrush = myInstrumentDirHigh.Alternate.Normal.BackBrush;
+			myInstrumentFlashHigh.Alternate.Normal.BackBrush = myInstrumentDirHigh.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashLow.Default = myInstrumentDirLow.Default.Clone();
-			((TextKit)myInstrumentFlashLow.Default.Normal).ForeBrush = ((TextKit)myInstrumentDirLow.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashLow.Default.Normal).BackBrush = ((TextKit)myInstrumentDirLow.Default.Normal).ForeBrush;
+			myInstrumentFlashLow.Default.Normal.ForeBrush = myInstrumentDirLow.Default.Normal.BackBrush;
+			myInstrumentFlashLow.Default.Normal.BackBrush = myInstrumentDirLow.Default.Normal.ForeBrush;
 
 			myInstrumentFlashLow.Alternate = myInstrumentDirLow.Alternate.Clone();
-			((TextKit)myInstrumentFlashLow.Alternate.Normal).ForeBrush = ((TextKit)myInstrumentDirLow.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashLow.Alternate.Normal).BackBrush = ((TextKit)myInstrumentDirLow.Alternate.Normal).ForeBrush;
+			myInstrumentFlashLow.Alternate.Normal.ForeBrush = myInstrumentDirLow.Alternate.Normal.BackBrush;
+			myInstrumentFlashLow.Alternate.Normal.BackBrush = myInstrumentDirLow.Alternate.Normal.ForeBrush;
 
 			// myExpression is built here but not disposed in Deinit, unlike the other kits.
 			myExpression.Default = myDefault.Default.Clone();

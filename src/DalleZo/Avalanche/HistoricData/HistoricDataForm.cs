@@ -1790,9 +1790,9 @@ namespace DalleZo.Avalanche.HistoricData
 				// Without fit-to-width, the printed table is capped at the window's width
 				// converted to printer units through the width of an "H". For example, a 600-pixel
 				// window, an on-screen "H" of 8 and a printed "H" of 12 give at most 900 units.
-				if (rect.Width > (double)this.Width/strszscr*strszreal)
+				if (rect.Width > this.Width/strszscr*strszreal)
 				{
-					rect.Width			= (int)((double)this.Width/strszscr*strszreal);
+					rect.Width			= (int)(this.Width/strszscr*strszreal);
 				}
 				scrg.Dispose();
 			}

@@ -652,7 +652,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 				if (!this.Frozen)
 					return myErgonomicName.LongName;
 				else
-					return (string)this.myCache.LongErgonomicName;
+					return this.myCache.LongErgonomicName;
 			}
 		}
 

@@ -120,7 +120,7 @@ namespace DalleZo.Avalanche.MarketDepth
 			{
 				if (props.L1QVisibilities[i])
 				{
-					DisplayField field = (DisplayField)props.L1QFields[i];
+					DisplayField field = props.L1QFields[i];
 					totalWidth += props.L1QWidths[i];
 					myLevel1QuoteHeader.Items.Add(new HeaderItem(field.DisplayName, MDLevel1QuoteDataSource.GetFieldAlignment(field), 
 						props.L1QWidths[i], field.RecordField));

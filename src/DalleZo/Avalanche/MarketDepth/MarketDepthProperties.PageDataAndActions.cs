@@ -450,7 +450,7 @@ namespace DalleZo.Avalanche.MarketDepth
 		/// </summary>
 		private void OnLevel1QuoteColumnMoved( int parentColumn, int fromIndex, int toIndex )
 		{
-			DisplayField _fld = (DisplayField)myProperties.L1QFields[fromIndex];
+			DisplayField _fld = myProperties.L1QFields[fromIndex];
 
 			myProperties.L1QFields.RemoveAt(fromIndex);
 			myProperties.L1QFields.AddAt(toIndex, _fld);

@@ -421,10 +421,10 @@ namespace DalleZo.Avalanche.MarketDepth
 			info.AddValue("L1QNewHLOnChange", this.L1QNewHLOnChange);
 			// The count is written before the QF keys so the reader knows how many numbered
 			// entries follow.
-			info.AddValue("L1QFieldsCount", (int)L1QFields.Count);
+			info.AddValue("L1QFieldsCount", L1QFields.Count);
 			for(int i = 0; i < L1QFields.Count; i++)
 			{
-				info.AddValue("QF" + i.ToString(), (DisplayField)L1QFields[i]);
+				info.AddValue("QF" + i.ToString(), L1QFields[i]);
 			}
 			info.AddValue("L1QVisibilities", this.L1QVisibilities);
 			info.AddValue("L1QWidths", this.L1QWidths);

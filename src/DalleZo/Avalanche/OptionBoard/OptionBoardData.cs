@@ -138,7 +138,7 @@ namespace DalleZo.Avalanche.OptionBoard {
 				// does not run on this path.
 				if(mySearch != null)
 				{
-					((StatusSource)mySearch).StatusChangedEvent -= OnSearchStatusChanged;
+					mySearch.StatusChangedEvent -= OnSearchStatusChanged;
 					mySearch.CancelSearch();  // if this is still pending - cancel it
 					mySearch.DecrementRefCount();
 					mySearch = null;
@@ -155,10 +155,10 @@ namespace DalleZo.Avalanche.OptionBoard {
 				
 				// The expression is stored encoded and decoded only for the lookup.
 				mySearch = facet.GetOptionChainSearchFor(DalleZo.Utility.SymbolNameEncoder.Decode(myExpression));
-				((StatusSource)mySearch).StatusChangedEvent += OnSearchStatusChanged;
+				mySearch.StatusChangedEvent += OnSearchStatusChanged;
 				// A search that is already up to date may not raise a status event, so the handler
 				// is invoked directly.
-				if(((StatusSource)mySearch).StatusCode == StatusCode.UpToDate)
+				if(mySearch.StatusCode == StatusCode.UpToDate)
 					OnSearchStatusChanged(mySearch);
 			}
 		}
@@ -294,7 +294,7 @@ namespace DalleZo.Avalanche.OptionBoard {
 			myDisplayControl.SetGridDataSources(new OBRowDataSource[]{});
 			if(mySearch!= null)
 			{
-				((StatusSource)mySearch).StatusChangedEvent -= OnSearchStatusChanged;
+				mySearch.StatusChangedEvent -= OnSearchStatusChanged;
 				mySearch.DecrementRefCount();
 				mySearch = null;
 			}
@@ -331,13 +331,13 @@ namespace DalleZo.Avalanche.OptionBoard {
 			// Events from a search that has since been replaced or released are dropped.
 			if(searchSource == null || searchSource != mySearch)
 				return;
-			((StatusSource)mySearch).StatusChangedEvent -= OnSearchStatusChanged;
+			mySearch.StatusChangedEvent -= OnSearchStatusChanged;
 			
 			
 			// Only an up-to-date search with at least one hit builds pages or rows; an up-to-date
 			// search with no hits falls to the "no results" branch, and any other non-updating
 			// status is treated as a failed call.
-			if(((StatusSource)mySearch).StatusCode == StatusCode.UpToDate && searchSource.Hits.Length > 0)
+			if(mySearch.StatusCode == StatusCode.UpToDate && searchSource.Hits.Length > 0)
 			{
 				//test for multi-expressions
 				if(myExpression.StartsWith("*")) {
@@ -532,17 +532,17 @@ namespace DalleZo.Avalanche.OptionBoard {
 		private void OnColumnMoved(int parentColumn, int fromIndex,  int toIndex) {
 			// set new properties
 			if (parentColumn == -1) {
-				DisplayField df = (DisplayField) myProperties.Fields[fromIndex];
+				DisplayField df = myProperties.Fields[fromIndex];
 				myProperties.Fields.RemoveAt(fromIndex);
 				myProperties.Fields.AddAt(toIndex, df);
 			}
 			else if (myProperties.Fields[parentColumn].Name == "Calls") {
-				DisplayField df = (DisplayField) myProperties.CallsFields[fromIndex];
+				DisplayField df = myProperties.CallsFields[fromIndex];
 				myProperties.CallsFields.RemoveAt(fromIndex);
 				myProperties.CallsFields.AddAt(toIndex, df);
 			}
 			else {
-				DisplayField df = (DisplayField) myProperties.PutsFields[fromIndex];
+				DisplayField df = myProperties.PutsFields[fromIndex];
 				myProperties.PutsFields.RemoveAt(fromIndex);
 				myProperties.PutsFields.AddAt(toIndex, df);
 			}
@@ -556,7 +556,7 @@ namespace DalleZo.Avalanche.OptionBoard {
 		}
 		
 		private void OnUnderlyerColumnMoved(int parentColumn, int fromIndex,  int toIndex) {
-			DisplayField df = (DisplayField) myProperties.UnderlyerFields[fromIndex];
+			DisplayField df = myProperties.UnderlyerFields[fromIndex];
 			myProperties.UnderlyerFields.RemoveAt(fromIndex);
 			myProperties.UnderlyerFields.AddAt(toIndex, df);
 		}

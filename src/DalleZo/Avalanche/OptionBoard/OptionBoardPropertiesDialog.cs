@@ -1142,7 +1142,7 @@ namespace DalleZo.Avalanche.OptionBoard
 			chkHideScrollbar.Checked = data.HideScrollbar;
 			// Setting Value outside the control's range throws, so RowsToDisplay must be at least
 			// 5 here.
-			udRowsToDisplay.Value = (decimal)data.RowsToDisplay;
+			udRowsToDisplay.Value = data.RowsToDisplay;
 			chkShowAllRows.Checked = data.ShowAllRows;
 			// Combo indexes map straight to enum values, so item order must follow EColorChange
 			// (and EHighLowChange below). An enum value beyond the item count throws.

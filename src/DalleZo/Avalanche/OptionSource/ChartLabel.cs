@@ -131,13 +131,13 @@ namespace DalleZo.Avalanche.OptionSource {
 					format.Alignment = StringAlignment.Center;
 					// With centre alignment the x position is the midpoint and the format centres
 					// the text on it. Integer division drops half a pixel on odd widths.
-					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, (float) (ClientSize.Width / 2), 0, format);
+					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, ClientSize.Width / 2, 0, format);
 				} else if (myTextAlign == HorizontalAlignment.Right) {
 					StringFormat format = new StringFormat();
 					format.Alignment = StringAlignment.Far;
 					// Far alignment ends the text at this x, which leaves a 3 pixel gap at the
 					// right edge.
-					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, (float) (ClientSize.Width - 3), 0, format);
+					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, ClientSize.Width - 3, 0, format);
 				} else {
 					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, 0, 0);
 				}

@@ -75,11 +75,11 @@ namespace DalleZo.Avalanche.OptionSource {
 				if (myTextAlign == HorizontalAlignment.Center) {
 					StringFormat format = new StringFormat();
 					format.Alignment = StringAlignment.Center;
-					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, (float) (measures.XTitleSize.Width / 2), 0, format);
+					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, measures.XTitleSize.Width / 2, 0, format);
 				} else if (myTextAlign == HorizontalAlignment.Right) {
 					StringFormat format = new StringFormat();
 					format.Alignment = StringAlignment.Far;
-					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, (float) (measures.XTitleSize.Width - 3), 0, format);
+					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, measures.XTitleSize.Width - 3, 0, format);
 				} else {
 					g.DrawString(Text, myChartContext.Settings.ActiveTitleFont, brush, 0, 0);
 				}

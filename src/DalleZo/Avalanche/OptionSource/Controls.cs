@@ -324,13 +324,13 @@ namespace DalleZo.Avalanche.OptionSource
         {
             // Enter (13) commits the text. Escape (27) throws away the edit and shows the stored
             // value again.
-            if ((int)e.KeyChar == 13)
+            if (e.KeyChar == 13)
             {
                 e.Handled = true;
                 ParsePrice();
                 OnKeyPress(e);
             }
-            else if ((int)e.KeyChar == 27)
+            else if (e.KeyChar == 27)
             {
                 e.Handled = true;
                 FormatValue(true);
@@ -506,7 +506,7 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 myNumericUpDown.DecimalPlaces = 0;
                 // In Integer mode, casting to int truncates any fraction of the increment.
-                myNumericUpDown.Increment = (decimal)(int)myIncrement;
+                myNumericUpDown.Increment = (int)myIncrement;
             }
         }
 
@@ -573,7 +573,7 @@ namespace DalleZo.Avalanche.OptionSource
                         else if (value is double)
                             PriceValue = new Price((double)value);
                         else if (value is int)
-                            PriceValue = new Price((double)(int)value);
+                            PriceValue = new Price((int)value);
                         else if (value is TVolatility)
                             PriceValue = new Price(((TVolatility)value).DoubleValue);
                     }
@@ -584,7 +584,7 @@ namespace DalleZo.Avalanche.OptionSource
                         else if (value is double)
                             NumericValue = (decimal)(double)value;
                         else if (value is int)
-                            NumericValue = (decimal)(int)value;
+                            NumericValue = (int)value;
                         else if (value is TVolatility)
                             NumericValue = (decimal)((TVolatility)value).DoubleValue;
                     }

@@ -2141,7 +2141,7 @@ namespace DalleZo.Avalanche.OptionSource
 
 				// Without a row-specific font, the grid's default resized font is used.
 				if(editInfo.editFont == null)
-					editInfo.editFont		= ((TextKit) myGrid.DefaultCellKit.Normal).ResizedFont;
+					editInfo.editFont		= myGrid.DefaultCellKit.Normal.ResizedFont;
 
 				// Empty rows get an editor that extends to the end of the line.
 				return createTextIPE(editInfo.initEditCtx, keyPressed, editInfo.editFont, rowObject.IsEmptyRow);

@@ -494,7 +494,7 @@ namespace DalleZo.Avalanche.OptionSource {
             }
 
             //--- теоретическая ---
-            if (tpMode.IsUserDefined  ) { return (Price)this.UserDefinedTheoreticalPrice; } else
+            if (tpMode.IsUserDefined  ) { return this.UserDefinedTheoreticalPrice; } else
             if (tpMode.IsRecordField  ) { return (Price)InnerInstrument
                                                   .ReadFieldValue(tpMode.GetRecordField());
             }

@@ -219,7 +219,7 @@ namespace DalleZo.Avalanche.OptionSource
     /// </summary>
     public override void Dispose() {
       if (myWorkdayChecker != null) {
-        ((IDisposable)myWorkdayChecker).Dispose();
+        myWorkdayChecker.Dispose();
         myWorkdayChecker = null;
       }
       if (myUnderlier != null) {
@@ -658,7 +658,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculator.DTE = this.MasterDTE;
       myBSCalculator.DPY = this.InnerDpy;
 
-      myBSCalculator.ThetaMultiplier = (double)RecordSource.OSOptions.ThetaMultiplier;
+      myBSCalculator.ThetaMultiplier = RecordSource.OSOptions.ThetaMultiplier;
 
       myBSCalculator.UnderlierPrice = myUnderlier.TheoreticalPrice.AsDouble;
       myBSCalculator.StrikePrice = this.UserStrike.AsDouble;
@@ -667,7 +667,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculator.DividendRate = RecordSource.OSOptions.DividendRate;
 
       myBSCalculator.IsPutOption = this.IsPutOption;
-      myBSCalculator.GammaMultiplierExp = (double)RecordSource.OSOptions.GammaMultiplierExp;
+      myBSCalculator.GammaMultiplierExp = RecordSource.OSOptions.GammaMultiplierExp;
 
       // In the two volatility modes the premium is derived from a volatility. In every other mode
       // the volatility is implied from the current theoretical price.
@@ -720,7 +720,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculatorExt.DTE = Value.IsDefined(valDate) ? this.CalcDteForDate(valDate) : this.MasterDTE;
       myBSCalculatorExt.DPY = this.InnerDpy;
 
-      myBSCalculatorExt.ThetaMultiplier = (double)RecordSource.OSOptions.ThetaMultiplier;
+      myBSCalculatorExt.ThetaMultiplier = RecordSource.OSOptions.ThetaMultiplier;
 
       myBSCalculatorExt.UnderlierPrice = myUnderlier.TheoreticalPrice.AsDouble;
       if (futPrice.IsDefined()) {
@@ -733,7 +733,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculatorExt.DividendRate = RecordSource.OSOptions.DividendRate;
 
       myBSCalculatorExt.IsPutOption = this.IsPutOption;
-      myBSCalculatorExt.GammaMultiplierExp = (double)RecordSource.OSOptions.GammaMultiplierExp;
+      myBSCalculatorExt.GammaMultiplierExp = RecordSource.OSOptions.GammaMultiplierExp;
 
       myBSCalculatorExt.Premium = this.TheoreticalPrice.AsDouble;
       myBSCalculatorExt.PrepareCalculation();
@@ -759,7 +759,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculatorExt.DTE = Value.IsDefined(valDate) ? this.CalcDteForDate(valDate) : this.MasterDTE;
       myBSCalculatorExt.DPY = this.InnerDpy;
 
-      myBSCalculatorExt.ThetaMultiplier = (double)RecordSource.OSOptions.ThetaMultiplier;
+      myBSCalculatorExt.ThetaMultiplier = RecordSource.OSOptions.ThetaMultiplier;
 
       myBSCalculatorExt.UnderlierPrice = myUnderlier.TheoreticalPrice.AsDouble;
       if (futPrice.IsDefined()) {
@@ -772,7 +772,7 @@ namespace DalleZo.Avalanche.OptionSource
       myBSCalculatorExt.DividendRate = RecordSource.OSOptions.DividendRate;
 
       myBSCalculatorExt.IsPutOption = this.IsPutOption;
-      myBSCalculatorExt.GammaMultiplierExp = (double)RecordSource.OSOptions.GammaMultiplierExp;
+      myBSCalculatorExt.GammaMultiplierExp = RecordSource.OSOptions.GammaMultiplierExp;
 
       // An absolute scenario volatility takes precedence over a relative change. For example, a
       // Volatility of 0.20 with volChg 0.05 and vol undefined gives 0.25.

@@ -992,7 +992,7 @@ namespace DalleZo.Avalanche.OptionSource {
       SOSRowEditInfo editInfo = getEditInfo(posInfo.rowExtId, posInfo.colExtId);
       if(!editInfo.isEditable) return null;
       if(editInfo.editFont == null)
-        editInfo.editFont = ((TextKit)myGrid.DefaultCellKit.Normal).ResizedFont;
+        editInfo.editFont = myGrid.DefaultCellKit.Normal.ResizedFont;
       return createTextIPE(editInfo.initEditCtx, keyPressed, editInfo.editFont);
     }
     private string GetSingleIPEResult(IInPlaceEditor ipe) {

@@ -525,13 +525,13 @@ namespace DalleZo.Avalanche.OptionSource
 				cp.NStrikes = (int)udLines.Value;
 				cp.ShowAllStrikes = btnShowAll.Checked;
 				cp.HideZeroQtyLines = btnHideZeroQty.Checked;
-				cp.OptionSelectionMode = OSOptionSelectionMode.FromName((string)comboOptSelMode.Text);
+				cp.OptionSelectionMode = OSOptionSelectionMode.FromName(comboOptSelMode.Text);
 
 				// The flag makes initColumnsCombo a no-op while the new column set is taken, so
 				// the combo is not cleared and refilled by a ColumnSetChanged event raised in the
 				// middle of applying params.
 				mySkipInitColumnsCombo = true;
-				cp.CurrentColumnSetName = (string)comboColumnSet.Text;
+				cp.CurrentColumnSetName = comboColumnSet.Text;
 				mySkipInitColumnsCombo = false;
 
 				cp.UserValuationDate = dtPickerValuationDate.Value;

@@ -256,7 +256,7 @@ namespace DalleZo.Avalanche.OptionSource
 
 				for (int i = 0; i < myData.Length; i++)
 				{
-					DataWindowData d = (DataWindowData) myData[i];
+					DataWindowData d = myData[i];
 
 					int y = (i + 1) * height;
 
@@ -317,7 +317,7 @@ namespace DalleZo.Avalanche.OptionSource
 
                 if (myChartContext.YAxis.AxisSettings.ValueScaleUnit == EUpDownType.Date)
                 {
-                    rightcol = Math.Max(rightcol, (int) maxDateW);
+                    rightcol = Math.Max(rightcol, maxDateW);
                 }
 
                 return new Size(Math.Max(maxX + 2 * margin, leftcol + colSpacing + rightcol + 2 * margin),  maxY + 2 * margin);

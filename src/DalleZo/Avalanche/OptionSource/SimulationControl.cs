@@ -520,9 +520,9 @@ namespace DalleZo.Avalanche.OptionSource {
 				spnXBegin.UpDownType = myLastXSelection.BeginEndUpDownType;
 				spnXStep.UpDownType = myLastXSelection.StepUpDownType;
 				spnXEnd.UpDownType = myLastXSelection.BeginEndUpDownType;
-				spnXBegin.Increment = (decimal)(double)myLastXSelection.BeginEndIncrement;
-				spnXStep.Increment = (decimal)(double)myLastXSelection.StepIncrement;
-				spnXEnd.Increment = (decimal)(double)myLastXSelection.BeginEndIncrement;
+				spnXBegin.Increment = (decimal)myLastXSelection.BeginEndIncrement;
+				spnXStep.Increment = (decimal)myLastXSelection.StepIncrement;
+				spnXEnd.Increment = (decimal)myLastXSelection.BeginEndIncrement;
 				spnXBegin.DecimalPlaces = myLastXSelection.DecimalPlaces;
 				// The smallest step is one unit of the last shown decimal place. For example, 4
 				// decimal places gives a minimum of 0.0001, and 0 decimal places gives 1.
@@ -612,9 +612,9 @@ namespace DalleZo.Avalanche.OptionSource {
 				spnContBegin.UpDownType = myLastContourSelection.BeginEndUpDownType;
 				spnContStep.UpDownType = myLastContourSelection.StepUpDownType;
 				spnContEnd.UpDownType = myLastContourSelection.BeginEndUpDownType;
-				spnContBegin.Increment = (decimal)(double)myLastContourSelection.BeginEndIncrement;
-				spnContStep.Increment = (decimal)(double)myLastContourSelection.StepIncrement;
-				spnContEnd.Increment = (decimal)(double)myLastContourSelection.BeginEndIncrement;
+				spnContBegin.Increment = (decimal)myLastContourSelection.BeginEndIncrement;
+				spnContStep.Increment = (decimal)myLastContourSelection.StepIncrement;
+				spnContEnd.Increment = (decimal)myLastContourSelection.BeginEndIncrement;
 				spnContBegin.DecimalPlaces = myLastContourSelection.DecimalPlaces;
 				spnContStep.NumericMin = (decimal)(myLastContourSelection.DecimalPlaces == 0 ? 1d : Math.Pow(0.1f, myLastContourSelection.DecimalPlaces));
 				spnContStep.DecimalPlaces = myLastContourSelection.DecimalPlaces;
@@ -906,23 +906,23 @@ namespace DalleZo.Avalanche.OptionSource {
 						}
 						else if (yAxis.AxisType == EYAxisType.PL) {
 							for (int j = 0; j < series.Points.Length; j++)
-								points[j].y = (double)series.Points[j].Y.Profit;
+								points[j].y = series.Points[j].Y.Profit;
 						}
 						else if (yAxis.AxisType == EYAxisType.Delta) {
 							for (int j = 0; j < series.Points.Length; j++)
-								points[j].y = (double)series.Points[j].Y.Delta.DoubleValue;
+								points[j].y = series.Points[j].Y.Delta.DoubleValue;
 						}
 						else if (yAxis.AxisType == EYAxisType.Gamma) {
 							for (int j = 0; j < series.Points.Length; j++)
-								points[j].y = (double)series.Points[j].Y.Gamma.DoubleValue;
+								points[j].y = series.Points[j].Y.Gamma.DoubleValue;
 						}
 						else if (yAxis.AxisType == EYAxisType.Theta) {
 							for (int j = 0; j < series.Points.Length; j++)
-								points[j].y = (double)series.Points[j].Y.Theta.DoubleValue;
+								points[j].y = series.Points[j].Y.Theta.DoubleValue;
 						}
 						else if (yAxis.AxisType == EYAxisType.Vega) {
 							for (int j = 0; j < series.Points.Length; j++)
-								points[j].y = (double)series.Points[j].Y.Vega.DoubleValue;
+								points[j].y = series.Points[j].Y.Vega.DoubleValue;
 						}
 						else if (yAxis.AxisType == EYAxisType.USD_Theo) {
 							for (int j = 0; j < series.Points.Length; j++)

@@ -80,25 +80,25 @@ namespace DalleZo.Avalanche.OptionSource
             // Flash kits swap fore and back brushes of the direction kit, drawing the direction
             // colour as the background. Must run after the direction kits are built.
             myInstrumentFlashZero.Default = myInstrumentDirZero.Default.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashZero.Default.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirZero.Default.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashZero.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirZero.Default.Normal).ForeBrush;
+            myInstrumentFlashZero.Default.Normal.ForeBrush = myInstrumentDirZero.Default.Normal.BackBrush;
+            myInstrumentFlashZero.Default.Normal.BackBrush = myInstrumentDirZero.Default.Normal.ForeBrush;
             myInstrumentFlashZero.Alternate = myInstrumentDirZero.Alternate.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashZero.Alternate.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirZero.Alternate.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashZero.Alternate.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirZero.Alternate.Normal).ForeBrush;
+            myInstrumentFlashZero.Alternate.Normal.ForeBrush = myInstrumentDirZero.Alternate.Normal.BackBrush;
+            myInstrumentFlashZero.Alternate.Normal.BackBrush = myInstrumentDirZero.Alternate.Normal.ForeBrush;
 
             myInstrumentFlashUp.Default = myInstrumentDirUp.Default.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashUp.Default.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirUp.Default.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashUp.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirUp.Default.Normal).ForeBrush;
+            myInstrumentFlashUp.Default.Normal.ForeBrush = myInstrumentDirUp.Default.Normal.BackBrush;
+            myInstrumentFlashUp.Default.Normal.BackBrush = myInstrumentDirUp.Default.Normal.ForeBrush;
             myInstrumentFlashUp.Alternate = myInstrumentDirUp.Alternate.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashUp.Alternate.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirUp.Alternate.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashUp.Alternate.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirUp.Alternate.Normal).ForeBrush;
+            myInstrumentFlashUp.Alternate.Normal.ForeBrush = myInstrumentDirUp.Alternate.Normal.BackBrush;
+            myInstrumentFlashUp.Alternate.Normal.BackBrush = myInstrumentDirUp.Alternate.Normal.ForeBrush;
 
             myInstrumentFlashDown.Default = myInstrumentDirDown.Default.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashDown.Default.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirDown.Default.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashDown.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirDown.Default.Normal).ForeBrush;
+            myInstrumentFlashDown.Default.Normal.ForeBrush = myInstrumentDirDown.Default.Normal.BackBrush;
+            myInstrumentFlashDown.Default.Normal.BackBrush = myInstrumentDirDown.Default.Normal.ForeBrush;
             myInstrumentFlashDown.Alternate = myInstrumentDirDown.Alternate.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashDown.Alternate.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirDown.Alternate.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashDown.Alternate.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirDown.Alternate.Normal).ForeBrush;
+            myInstrumentFlashDown.Alternate.Normal.ForeBrush = myInstrumentDirDown.Alternate.Normal.BackBrush;
+            myInstrumentFlashDown.Alternate.Normal.BackBrush = myInstrumentDirDown.Alternate.Normal.ForeBrush;
 
             myInstrumentDirHigh.Default = myDefault.Default.Clone();
             myInstrumentDirHigh.Default.ForeColor = myTheme.Direction.ChangeHigh;
@@ -111,18 +111,18 @@ namespace DalleZo.Avalanche.OptionSource
             myInstrumentDirLow.Alternate.ForeColor = myTheme.Direction.ChangeLow;
 
             myInstrumentFlashHigh.Default = myInstrumentDirHigh.Default.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashHigh.Default.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirHigh.Default.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashHigh.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirHigh.Default.Normal).ForeBrush;
+            myInstrumentFlashHigh.Default.Normal.ForeBrush = myInstrumentDirHigh.Default.Normal.BackBrush;
+            myInstrumentFlashHigh.Default.Normal.BackBrush = myInstrumentDirHigh.Default.Normal.ForeBrush;
             myInstrumentFlashHigh.Alternate = myInstrumentDirHigh.Alternate.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashHigh.Alternate.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirHigh.Alternate.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashHigh.Alternate.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirHigh.Alternate.Normal).ForeBrush;
+            myInstrumentFlashHigh.Alternate.Normal.ForeBrush = myInstrumentDirHigh.Alternate.Normal.BackBrush;
+            myInstrumentFlashHigh.Alternate.Normal.BackBrush = myInstrumentDirHigh.Alternate.Normal.ForeBrush;
 
             myInstrumentFlashLow.Default = myInstrumentDirLow.Default.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashLow.Default.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirLow.Default.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashLow.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirLow.Default.Normal).ForeBrush;
+            myInstrumentFlashLow.Default.Normal.ForeBrush = myInstrumentDirLow.Default.Normal.BackBrush;
+            myInstrumentFlashLow.Default.Normal.BackBrush = myInstrumentDirLow.Default.Normal.ForeBrush;
             myInstrumentFlashLow.Alternate = myInstrumentDirLow.Alternate.Clone();
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashLow.Alternate.Normal).ForeBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirLow.Alternate.Normal).BackBrush;
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentFlashLow.Alternate.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myInstrumentDirLow.Alternate.Normal).ForeBrush;
+            myInstrumentFlashLow.Alternate.Normal.ForeBrush = myInstrumentDirLow.Alternate.Normal.BackBrush;
+            myInstrumentFlashLow.Alternate.Normal.BackBrush = myInstrumentDirLow.Alternate.Normal.ForeBrush;
 
             // Expression kits are built here but Deinit never disposes them.
             myExpression.Default = myDefault.Default.Clone();
@@ -250,10 +250,10 @@ namespace DalleZo.Avalanche.OptionSource
         {
             if (editableCell && myTheme.UseEditableCellBgColor)
             {
-                ((DalleZo.Avalanche.DrawingResourceKit.TextKit)cellKitPait.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myEditableCellKitPair.Normal).BackBrush;
+                cellKitPait.Default.Normal.BackBrush = myEditableCellKitPair.Normal.BackBrush;
                 return cellKitPait.Default;
             }
-            ((DalleZo.Avalanche.DrawingResourceKit.TextKit)cellKitPait.Default.Normal).BackBrush = ((DalleZo.Avalanche.DrawingResourceKit.TextKit)myDefault.Default.Normal).BackBrush;
+            cellKitPait.Default.Normal.BackBrush = myDefault.Default.Normal.BackBrush;
             return GetSingleFrom(cellKitPait, rowIndex);
 
         }

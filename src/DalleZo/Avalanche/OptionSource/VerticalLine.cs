@@ -145,7 +145,7 @@ namespace DalleZo.Avalanche.OptionSource
             {
                 myCurrentPosition = newPos;
                 myCurrentValue = CalculateNewValue(myCurrentPosition, myValueEvaluation);
-                myCurrentPosition.X = (int)myChartContext.Measures.ValueToX((double)(myCurrentValue.x));
+                myCurrentPosition.X = (int)myChartContext.Measures.ValueToX(myCurrentValue.x);
                 myChartContext.InvalidateContext();
             }
         }
@@ -154,7 +154,7 @@ namespace DalleZo.Avalanche.OptionSource
         {
             if (myIsToolActive)
                 return false;
-            int xPos = (int)myChartContext.Measures.ValueToX((double)(myCurrentValue.x));
+            int xPos = (int)myChartContext.Measures.ValueToX(myCurrentValue.x);
             if (Value.IsUndefined(xPos) || Value.IsUndefined(pos.X))
                 return false;
             // A click counts as a hit within 3 px left or right of the line.

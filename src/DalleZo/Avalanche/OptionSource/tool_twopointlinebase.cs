@@ -333,7 +333,7 @@ namespace DalleZo.Avalanche.OptionSource
 			Matrix saveTransform = g.Transform;
 			try
 			{
-				Matrix m = (Matrix) saveTransform.Clone();
+				Matrix m = saveTransform.Clone();
 				m.RotateAt(angle, new PointF(x, y));
 				g.Transform = m;
 				// Above the line, the text is moved up by its own height plus a 2 px gap. Below

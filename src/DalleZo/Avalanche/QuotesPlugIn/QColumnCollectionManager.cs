@@ -282,7 +282,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 			//	set the name for good measure
 			Dictionary.Add(columnsName, columns);
-			(columns as QColumnCollection).Name = columnsName;
+			columns.Name = columnsName;
 
 			// save this column collection
 			SaveCollection(columns);
@@ -452,7 +452,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		protected void OnColumnsUpdated(UpdatedArgs args)
 		{
 			if (ColumnsUpdated != null)
-				ColumnsUpdated(this, (args as UpdatedArgs));
+				ColumnsUpdated(this, args);
 		}
 
 		/// <summary> the panes would be interested in knowing this
@@ -472,7 +472,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		protected void OnColumnsDeleted(DeletedArgs args)
 		{
 			if (ColumnsDeleted != null)
-				ColumnsDeleted(this, (args as DeletedArgs));
+				ColumnsDeleted(this, args);
 		}
 
 		/// <summary> the panes would be interested in knowing this..
@@ -493,7 +493,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		protected void OnColumnsApplyToAll(ApplyToAllArgs args)
 		{
 			if (ColumnsApply != null)
-				ColumnsApply(this, (args as ApplyToAllArgs));
+				ColumnsApply(this, args);
 		}
 
 		#endregion

@@ -873,8 +873,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
         public string[] GetSymbolsForSSL() {
             List<string> res = new List<string>();
 
-            for (int i = (mySSL != null ? 1 : 0) ; i < ((GridControl)myGrid).Rows.Count ; i++) {
-                IQRow row = (IQRow)((GridControl)myGrid).Rows[i].ExtId;
+            for (int i = (mySSL != null ? 1 : 0) ; i < myGrid.Rows.Count ; i++) {
+                IQRow row = (IQRow)myGrid.Rows[i].ExtId;
 
                 if (row == null) {
                     res.Add("");
@@ -911,8 +911,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
             get {
                 int c = 0;
 
-                for (int i = (mySSL != null ? 1 : 0) ; i < ((GridControl)myGrid).Rows.Count ; i++) {
-                    IQRow row = (IQRow)((GridControl)myGrid).Rows[i].ExtId;
+                for (int i = (mySSL != null ? 1 : 0) ; i < myGrid.Rows.Count ; i++) {
+                    IQRow row = (IQRow)myGrid.Rows[i].ExtId;
 
                     // Empty rows count, matching the entries GetSymbolsForSSL would produce before
                     // its trimming and size cap.

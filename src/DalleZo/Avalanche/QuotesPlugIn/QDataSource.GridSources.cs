@@ -205,8 +205,8 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 				// Open new only if editing symbol column
 				if(posInfo.colIndex==0) {
 					CellKit cell = ThemeKitCollection.GetDefault(posInfo.rowIndex).Normal;
-					((TextKit)cell).FontResizeRatio = this.FontResizeRatio;
-					Font useFont = ((TextKit)cell).ResizedFont;
+					cell.FontResizeRatio = this.FontResizeRatio;
+					Font useFont = cell.ResizedFont;
 					return createSymbolIPE("", keyPressed, useFont);
 				}
 				return null;
@@ -236,7 +236,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 			// Ensure that an IPE font is always available
 			if(editInfo.editFont==null) {
-				editInfo.editFont = ((TextKit)myGrid.DefaultCellKit.Normal).ResizedFont;
+				editInfo.editFont = myGrid.DefaultCellKit.Normal.ResizedFont;
 			}
 
 			// Create specialised or general text based IPE

@@ -463,7 +463,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 			serializeRowObject(formatter, stream, rowObj);
 		}
 		private void deserializeRowAt(IFormatter formatter, Stream stream, int rowIndex) {
-			IQRow rowObj = (IQRow)deserializeRowObject(formatter, stream);
+			IQRow rowObj = deserializeRowObject(formatter, stream);
 			insertRow(rowObj, rowIndex);
 		}
 

@@ -583,7 +583,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			}
 			else
 			{
-				double dSum = (double)sum;
+				double dSum = sum;
 				for (int i = 0; i < w.Length; i++)
 					w[i] = lengths[i] / dSum;
 			}

@@ -219,7 +219,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			CellKitPair resKit = myParent.ThemeKitCollection.GetTitle(0);
 			resKit.FontResizeRatio = myParent.FontResizeRatio;
 			// The editor font matches the title font at the parent's current scale.
-			editInfo.editFont = ((TextKit)resKit.Normal).ResizedFont;
+			editInfo.editFont = resKit.Normal.ResizedFont;
 
 			return editInfo;
 		}

@@ -180,7 +180,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			if (myChain != null)
 			{
 				myChain.StatusChanged -= OnChainStatusChanged;
-				((IDisposable)myChain).Dispose();
+				myChain.Dispose();
 				myChain = null;
 			}
 			if (myGUIProxy != null)
@@ -200,7 +200,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			if (myChain != null)
 			{
 				myChain.StatusChanged -= OnChainStatusChanged;
-				((IDisposable)myChain).Dispose(); myChain = null;
+				myChain.Dispose(); myChain = null;
 			}
 			init(myParent, aInput);
 		}
@@ -383,7 +383,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			ThemeKitCollection kitColl = myParent.ThemeKitCollection;
 			// The title kit is chosen by row index, so the look can differ from row to row. The
 			// shared kit pair gets this grid's font ratio before each use.
-			CellKitPair kitPair = kitColl.GetTitle((int)rdInfo.rowIndex);
+			CellKitPair kitPair = kitColl.GetTitle(rdInfo.rowIndex);
 			kitPair.FontResizeRatio = rdInfo.grid.FontResizeRatio;
 
 			return kitPair;
@@ -421,7 +421,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 			CellKitPair kitPair = myParent.ThemeKitCollection.GetTitle(0);
 			kitPair.FontResizeRatio = myParent.FontResizeRatio;
-			editInfo.editFont = ((TextKit)kitPair.Normal).ResizedFont;
+			editInfo.editFont = kitPair.Normal.ResizedFont;
 
 			return editInfo;
 		}

@@ -181,23 +181,23 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 			// background. The casts assume Normal is a TextKit; any other kit type makes the cast
 			// null and the assignment throws.
 			myInstrumentFlashZero.Default = myInstrumentDirZero.Default.Clone(); // reverted
-			(myInstrumentFlashZero.Default.Normal as TextKit).ForeBrush = (myInstrumentDirZero.Default.Normal as TextKit).BackBrush;
-			(myInstrumentFlashZero.Default.Normal as TextKit).BackBrush = (myInstrumentDirZero.Default.Normal as TextKit).ForeBrush;
+			myInstrumentFlashZero.Default.Normal.ForeBrush = myInstrumentDirZero.Default.Normal.BackBrush;
+			myInstrumentFlashZero.Default.Normal.BackBrush = myInstrumentDirZero.Default.Normal.ForeBrush;
 			myInstrumentFlashZero.Alternate = myInstrumentDirZero.Alternate.Clone(); // reverted
-			(myInstrumentFlashZero.Alternate.Normal as TextKit).ForeBrush = (myInstrumentDirZero.Alternate.Normal as TextKit).BackBrush;
-			(myInstrumentFlashZero.Alternate.Normal as TextKit).BackBrush = (myInstrumentDirZero.Alternate.Normal as TextKit).ForeBrush;
+			myInstrumentFlashZero.Alternate.Normal.ForeBrush = myInstrumentDirZero.Alternate.Normal.BackBrush;
+			myInstrumentFlashZero.Alternate.Normal.BackBrush = myInstrumentDirZero.Alternate.Normal.ForeBrush;
 			myInstrumentFlashUp.Default = myInstrumentDirUp.Default.Clone(); // reverted
-			(myInstrumentFlashUp.Default.Normal as TextKit).ForeBrush = (myInstrumentDirUp.Default.Normal as TextKit).BackBrush;
-			(myInstrumentFlashUp.Default.Normal as TextKit).BackBrush = (myInstrumentDirUp.Default.Normal as TextKit).ForeBrush;
+			myInstrumentFlashUp.Default.Normal.ForeBrush = myInstrumentDirUp.Default.Normal.BackBrush;
+			myInstrumentFlashUp.Default.Normal.BackBrush = myInstrumentDirUp.Default.Normal.ForeBrush;
 			myInstrumentFlashUp.Alternate = myInstrumentDirUp.Alternate.Clone(); // reverted
-			(myInstrumentFlashUp.Alternate.Normal as TextKit).ForeBrush = (myInstrumentDirUp.Alternate.Normal as TextKit).BackBrush;
-			(myInstrumentFlashUp.Alternate.Normal as TextKit).BackBrush = (myInstrumentDirUp.Alternate.Normal as TextKit).ForeBrush;
+			myInstrumentFlashUp.Alternate.Normal.ForeBrush = myInstrumentDirUp.Alternate.Normal.BackBrush;
+			myInstrumentFlashUp.Alternate.Normal.BackBrush = myInstrumentDirUp.Alternate.Normal.ForeBrush;
 			myInstrumentFlashDown.Default = myInstrumentDirDown.Default.Clone(); // reverted
-			(myInstrumentFlashDown.Default.Normal as TextKit).ForeBrush = (myInstrumentDirDown.Default.Normal as TextKit).BackBrush;
-			(myInstrumentFlashDown.Default.Normal as TextKit).BackBrush = (myInstrumentDirDown.Default.Normal as TextKit).ForeBrush;
+			myInstrumentFlashDown.Default.Normal.ForeBrush = myInstrumentDirDown.Default.Normal.BackBrush;
+			myInstrumentFlashDown.Default.Normal.BackBrush = myInstrumentDirDown.Default.Normal.ForeBrush;
 			myInstrumentFlashDown.Alternate = myInstrumentDirDown.Alternate.Clone(); // reverted
-			(myInstrumentFlashDown.Alternate.Normal as TextKit).ForeBrush = (myInstrumentDirDown.Alternate.Normal as TextKit).BackBrush;
-			(myInstrumentFlashDown.Alternate.Normal as TextKit).BackBrush = (myInstrumentDirDown.Alternate.Normal as TextKit).ForeBrush;
+			myInstrumentFlashDown.Alternate.Normal.ForeBrush = myInstrumentDirDown.Alternate.Normal.BackBrush;
+			myInstrumentFlashDown.Alternate.Normal.BackBrush = myInstrumentDirDown.Alternate.Normal.ForeBrush;
 			myInstrumentDirHigh.Default = myDefault.Default.Clone();
 			myInstrumentDirHigh.Default.ForeColor = myTheme.Direction.ChangeHigh;
 			myInstrumentDirHigh.Alternate = myDefault.Alternate.Clone();
@@ -209,17 +209,17 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 			// High and low flashes invert the high and low direction kits, which must already be
 			// built above; moving this block before them would clone unset kits.
 			myInstrumentFlashHigh.Default = myInstrumentDirHigh.Default.Clone();
-			(myInstrumentFlashHigh.Default.Normal as TextKit).ForeBrush = (myInstrumentDirHigh.Default.Normal as TextKit).BackBrush;
-			(myInstrumentFlashHigh.Default.Normal as TextKit).BackBrush = (myInstrumentDirHigh.Default.Normal as TextKit).ForeBrush;
+			myInstrumentFlashHigh.Default.Normal.ForeBrush = myInstrumentDirHigh.Default.Normal.BackBrush;
+			myInstrumentFlashHigh.Default.Normal.BackBrush = myInstrumentDirHigh.Default.Normal.ForeBrush;
 			myInstrumentFlashHigh.Alternate = myInstrumentDirHigh.Alternate.Clone();
-			(myInstrumentFlashHigh.Alternate.Normal as TextKit).ForeBrush = (myInstrumentDirHigh.Alternate.Normal as TextKit).BackBrush;
-			(myInstrumentFlashHigh.Alternate.Normal as TextKit).BackBrush = (myInstrumentDirHigh.Alternate.Normal as TextKit).ForeBrush;
+			myInstrumentFlashHigh.Alternate.Normal.ForeBrush = myInstrumentDirHigh.Alternate.Normal.BackBrush;
+			myInstrumentFlashHigh.Alternate.Normal.BackBrush = myInstrumentDirHigh.Alternate.Normal.ForeBrush;
 			myInstrumentFlashLow.Default = myInstrumentDirLow.Default.Clone();
-			(myInstrumentFlashLow.Default.Normal as TextKit).ForeBrush = (myInstrumentDirLow.Default.Normal as TextKit).BackBrush;
-			(myInstrumentFlashLow.Default.Normal as TextKit).BackBrush = (myInstrumentDirLow.Default.Normal as TextKit).ForeBrush;
+			myInstrumentFlashLow.Default.Normal.ForeBrush = myInstrumentDirLow.Default.Normal.BackBrush;
+			myInstrumentFlashLow.Default.Normal.BackBrush = myInstrumentDirLow.Default.Normal.ForeBrush;
 			myInstrumentFlashLow.Alternate = myInstrumentDirLow.Alternate.Clone();
-			(myInstrumentFlashLow.Alternate.Normal as TextKit).ForeBrush = (myInstrumentDirLow.Alternate.Normal as TextKit).BackBrush;
-			(myInstrumentFlashLow.Alternate.Normal as TextKit).BackBrush = (myInstrumentDirLow.Alternate.Normal as TextKit).ForeBrush;
+			myInstrumentFlashLow.Alternate.Normal.ForeBrush = myInstrumentDirLow.Alternate.Normal.BackBrush;
+			myInstrumentFlashLow.Alternate.Normal.BackBrush = myInstrumentDirLow.Alternate.Normal.ForeBrush;
 			myExpression.Default = myDefault.Default.Clone();
 			myExpression.Alternate = myDefault.Alternate.Clone();
 		}

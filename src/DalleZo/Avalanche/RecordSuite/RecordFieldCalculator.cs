@@ -39,7 +39,7 @@ namespace DalleZo.Avalanche.RecordSuite {
 			} else if (fld.FieldType == typeof(double)) {
 				return new Price((double)o) ;
 			} else if (fld.FieldType == typeof(int)) {
-				return new Price((double)(int)o) ;
+				return new Price((int)o) ;
 			} else {
 				return Value.UndefinedPrice ;				
 			}

@@ -376,7 +376,7 @@ namespace DalleZo.Avalanche.RssReader
             mshtml.IHTMLDocument3 doc3 = ieCtrl.Document as mshtml.IHTMLDocument3;
             if (doc3 != null)
             {
-                mshtml.IHTMLElement elem = doc3.getElementById(id) as mshtml.IHTMLElement;
+                mshtml.IHTMLElement elem = doc3.getElementById(id);
                 if (elem != null)
                 {
                     elem.innerText = text;
@@ -650,7 +650,7 @@ namespace DalleZo.Avalanche.RssReader
         protected virtual uint OnTranslateUrl(uint dwTranslate, string urlIn, ref string urlOut)
         {
             urlOut = urlIn;
-            return (uint)S_FALSE;
+            return S_FALSE;
         }
 
         // Upon return of this the message is sent to the windproc for processing, therefore, we need to handle
@@ -681,7 +681,7 @@ namespace DalleZo.Avalanche.RssReader
             if (c == VK_F5)
             {
                 WindowsAPI.PostMessage
-                    (this.Handle, (int)lpMsg.message, (int)(lpMsg.wParam), (int)lpMsg.lParam);
+                    (this.Handle, (int)lpMsg.message, (int)(lpMsg.wParam), lpMsg.lParam);
                 throw new COMException("", S_OK);
             }
             throw new COMException("", S_FALSE);

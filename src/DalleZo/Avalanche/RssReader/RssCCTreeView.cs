@@ -651,10 +651,10 @@ namespace DalleZo.Avalanche.RssReader
                 // 16x16 and the text box is 14 high.
                 Rectangle imgRect = new Rectangle(textRect.X, textRect.Y, textRect.Height, textRect.Height);
                 RectangleF drawRect = new RectangleF(
-                    (float)(imgRect.Right + 3),
-                    (float)(textRect.Y + 1),
-                    (float)(textRect.Width - imgRect.Width - 3),
-                    (float)(textRect.Height - 2));
+                    imgRect.Right + 3,
+                    textRect.Y + 1,
+                    textRect.Width - imgRect.Width - 3,
+                    textRect.Height - 2);
                 
                 g.FillRectangle(bgBrush, textRectExt);
                 RssPaint.DrawImage(g, img, imgRect);
@@ -708,10 +708,10 @@ namespace DalleZo.Avalanche.RssReader
 
                 Rectangle imgRect = new Rectangle(textRect.X, textRect.Y, textRect.Height, textRect.Height);
                 RectangleF drawRect = new RectangleF(
-                    (float)(imgRect.Right + 3),
-                    (float)(textRect.Y + 1),
-                    (float)(textRect.Width - imgRect.Width - 3),
-                    (float)(textRect.Height - 2));
+                    imgRect.Right + 3,
+                    textRect.Y + 1,
+                    textRect.Width - imgRect.Width - 3,
+                    textRect.Height - 2);
 
                 // Unlike category rows, the fill here is exactly the row height.
                 g.FillRectangle(bgBrush, textRect);

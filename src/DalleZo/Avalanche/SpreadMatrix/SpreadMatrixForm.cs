@@ -157,7 +157,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
             set {
                 if (MatrixDimLimit == value)
                     return;
-                myMatrixDimLimit.Value = (decimal)value;
+                myMatrixDimLimit.Value = value;
                 myDataSource.CountLimit = value + 1;
                 updateCaption();
             }

@@ -1053,7 +1053,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
             if (data.CellBgColorAltCnt > 0)
             {
                 numericUpDownAlternateEvery.Enabled = true;
-                numericUpDownAlternateEvery.Value = (Decimal)data.CellBgColorAltCnt;
+                numericUpDownAlternateEvery.Value = data.CellBgColorAltCnt;
                 cbAlernateEvery.Checked = true;
             }
             else

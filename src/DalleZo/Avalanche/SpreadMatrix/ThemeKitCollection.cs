@@ -185,25 +185,25 @@ namespace DalleZo.Avalanche.SpreadMatrix
 			myInstrumentDirDown.Alternate.ForeColor = myTheme.Direction.ChangeDown;
 
 			myInstrumentFlashZero.Default = myInstrumentDirZero.Default.Clone();
-			((DRK.TextKit)myInstrumentFlashZero.Default.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirZero.Default.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashZero.Default.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirZero.Default.Normal).ForeBrush;
+			myInstrumentFlashZero.Default.Normal.ForeBrush = myInstrumentDirZero.Default.Normal.BackBrush;
+			myInstrumentFlashZero.Default.Normal.BackBrush = myInstrumentDirZero.Default.Normal.ForeBrush;
 			myInstrumentFlashZero.Alternate = myInstrumentDirZero.Alternate.Clone();
-			((DRK.TextKit)myInstrumentFlashZero.Alternate.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirZero.Alternate.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashZero.Alternate.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirZero.Alternate.Normal).ForeBrush;
+			myInstrumentFlashZero.Alternate.Normal.ForeBrush = myInstrumentDirZero.Alternate.Normal.BackBrush;
+			myInstrumentFlashZero.Alternate.Normal.BackBrush = myInstrumentDirZero.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashUp.Default = myInstrumentDirUp.Default.Clone();
-			((DRK.TextKit)myInstrumentFlashUp.Default.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirUp.Default.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashUp.Default.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirUp.Default.Normal).ForeBrush;
+			myInstrumentFlashUp.Default.Normal.ForeBrush = myInstrumentDirUp.Default.Normal.BackBrush;
+			myInstrumentFlashUp.Default.Normal.BackBrush = myInstrumentDirUp.Default.Normal.ForeBrush;
 			myInstrumentFlashUp.Alternate = myInstrumentDirUp.Alternate.Clone();
-			((DRK.TextKit)myInstrumentFlashUp.Alternate.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirUp.Alternate.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashUp.Alternate.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirUp.Alternate.Normal).ForeBrush;
+			myInstrumentFlashUp.Alternate.Normal.ForeBrush = myInstrumentDirUp.Alternate.Normal.BackBrush;
+			myInstrumentFlashUp.Alternate.Normal.BackBrush = myInstrumentDirUp.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashDown.Default = myInstrumentDirDown.Default.Clone();
-			((DRK.TextKit)myInstrumentFlashDown.Default.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirDown.Default.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashDown.Default.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirDown.Default.Normal).ForeBrush;
+			myInstrumentFlashDown.Default.Normal.ForeBrush = myInstrumentDirDown.Default.Normal.BackBrush;
+			myInstrumentFlashDown.Default.Normal.BackBrush = myInstrumentDirDown.Default.Normal.ForeBrush;
 			myInstrumentFlashDown.Alternate = myInstrumentDirDown.Alternate.Clone();
-			((DRK.TextKit)myInstrumentFlashDown.Alternate.Normal).ForeBrush = ((DRK.TextKit)myInstrumentDirDown.Alternate.Normal).BackBrush;
-			((DRK.TextKit)myInstrumentFlashDown.Alternate.Normal).BackBrush = ((DRK.TextKit)myInstrumentDirDown.Alternate.Normal).ForeBrush;
+			myInstrumentFlashDown.Alternate.Normal.ForeBrush = myInstrumentDirDown.Alternate.Normal.BackBrush;
+			myInstrumentFlashDown.Alternate.Normal.BackBrush = myInstrumentDirDown.Alternate.Normal.ForeBrush;
 
 			myExpression.Default = myDefault.Default.Clone();
 			myExpression.Alternate = myDefault.Alternate.Clone();

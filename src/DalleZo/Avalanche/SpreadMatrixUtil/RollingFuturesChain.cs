@@ -203,7 +203,7 @@ namespace DalleZo.Avalanche.SpreadMatrixUtil
       if (myChain != null)
       {
         myChain.StatusChanged -= myChain_StatusChanged;
-        ((IDisposable)myChain).Dispose();
+        myChain.Dispose();
         myChain = null;
       }
     }

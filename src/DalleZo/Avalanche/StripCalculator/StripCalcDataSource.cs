@@ -459,14 +459,14 @@ namespace DalleZo.Avalanche.StripCalculator
 			// Only themes with a name are refreshed. A private theme has an empty name and is
 			// matched only by an update whose name is empty.
 			if (Theme.Name == args.ThemeName)
-				Theme = (ThemeRecord) myThemeCollection [args.ThemeName].Clone ();
+				Theme = myThemeCollection [args.ThemeName].Clone ();
 		}
 
 
 		private void	themeDeleted (object sender, ThemeRecordCollection.DeletedArgs args)
 		{
 			if (Theme.Name == args.ThemeName)
-				Theme = (ThemeRecord) myThemeCollection.DefaultTheme.Clone ();
+				Theme = myThemeCollection.DefaultTheme.Clone ();
 		}
 
 
@@ -483,7 +483,7 @@ namespace DalleZo.Avalanche.StripCalculator
 				applyHere = true;
 
 			if (applyHere) 
-				setThemeWithUndo ((ThemeRecord)args.Theme.Clone());
+				setThemeWithUndo (args.Theme.Clone());
 		}
 		#endregion
 
@@ -525,7 +525,7 @@ namespace DalleZo.Avalanche.StripCalculator
 				ThemeKitCollection	oldThemeKits	= myThemeKitCollection;
 
 				// Make new theme
-				myTheme				= (ThemeRecord) value.Clone ();
+				myTheme				= value.Clone ();
 				myThemeKitCollection = 
 					new ThemeKitCollection (myTheme, new ThemeKitCollection.CellKitAlternationRestartDelegate (GetAltColorRestartIndex));
 
@@ -681,9 +681,9 @@ namespace DalleZo.Avalanche.StripCalculator
 				theme.Load (formatter, stream);
 			}
 			else if (myThemeCollection.Contains (themeName))
-				theme	= (ThemeRecord) myThemeCollection [themeName].Clone ();
+				theme	= myThemeCollection [themeName].Clone ();
 			else
-				theme	= (ThemeRecord) myThemeCollection.DefaultTheme.Clone ();
+				theme	= myThemeCollection.DefaultTheme.Clone ();
 
 			Theme	= theme;
 		}

@@ -737,28 +737,28 @@ namespace DalleZo.Avalanche.StripCalculator {
 			// a flash shows the direction color as background. This cast assumes the Normal part
 			// of a cell kit is a TextKit; another kit type throws here.
 			myInstrumentFlashZero.Default									= myInstrumentDirZero.Default.Clone();
-			((TextKit)myInstrumentFlashZero.Default.Normal).ForeBrush		= ((TextKit)myInstrumentDirZero.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashZero.Default.Normal).BackBrush		= ((TextKit)myInstrumentDirZero.Default.Normal).ForeBrush;
+			myInstrumentFlashZero.Default.Normal.ForeBrush		= myInstrumentDirZero.Default.Normal.BackBrush;
+			myInstrumentFlashZero.Default.Normal.BackBrush		= myInstrumentDirZero.Default.Normal.ForeBrush;
 
 			myInstrumentFlashZero.Alternate									= myInstrumentDirZero.Alternate.Clone();
-			((TextKit)myInstrumentFlashZero.Alternate.Normal).ForeBrush		= ((TextKit)myInstrumentDirZero.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashZero.Alternate.Normal).BackBrush		= ((TextKit)myInstrumentDirZero.Alternate.Normal).ForeBrush;
+			myInstrumentFlashZero.Alternate.Normal.ForeBrush		= myInstrumentDirZero.Alternate.Normal.BackBrush;
+			myInstrumentFlashZero.Alternate.Normal.BackBrush		= myInstrumentDirZero.Alternate.Normal.ForeBrush;
 
 			myInstrumentFlashUp.Default										= myInstrumentDirUp.Default.Clone();
-			((TextKit)myInstrumentFlashUp.Default.Normal).ForeBrush			= ((TextKit)myInstrumentDirUp.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashUp.Default.Normal).BackBrush			= ((TextKit)myInstrumentDirUp.Default.Normal).ForeBrush;
+			myInstrumentFlashUp.Default.Normal.ForeBrush			= myInstrumentDirUp.Default.Normal.BackBrush;
+			myInstrumentFlashUp.Default.Normal.BackBrush			= myInstrumentDirUp.Default.Normal.ForeBrush;
 
 			myInstrumentFlashUp.Alternate									= myInstrumentDirUp.Alternate.Clone();
-			((TextKit)myInstrumentFlashUp.Alternate.Normal).ForeBrush		= ((TextKit)myInstrumentDirUp.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashUp.Alternate.Normal).BackBrush		= ((TextKit)myInstrumentDirUp.Alternate.Normal).ForeBrush;
+			myInstrumentFlashUp.Alternate.Normal.ForeBrush		= myInstrumentDirUp.Alternate.Normal.BackBrush;
+			myInstrumentFlashUp.Alternate.Normal.BackBrush		= myInstrumentDirUp.Alternate.Normal.ForeBrush;
 			
 			myInstrumentFlashDown.Default									= myInstrumentDirDown.Default.Clone();
-			((TextKit)myInstrumentFlashDown.Default.Normal).ForeBrush		= ((TextKit)myInstrumentDirDown.Default.Normal).BackBrush;
-			((TextKit)myInstrumentFlashDown.Default.Normal).BackBrush		= ((TextKit)myInstrumentDirDown.Default.Normal).ForeBrush;
+			myInstrumentFlashDown.Default.Normal.ForeBrush		= myInstrumentDirDown.Default.Normal.BackBrush;
+			myInstrumentFlashDown.Default.Normal.BackBrush		= myInstrumentDirDown.Default.Normal.ForeBrush;
 
 			myInstrumentFlashDown.Alternate									= myInstrumentDirDown.Alternate.Clone();
-			((TextKit)myInstrumentFlashDown.Alternate.Normal).ForeBrush		= ((TextKit)myInstrumentDirDown.Alternate.Normal).BackBrush;
-			((TextKit)myInstrumentFlashDown.Alternate.Normal).BackBrush		= ((TextKit)myInstrumentDirDown.Alternate.Normal).ForeBrush;
+			myInstrumentFlashDown.Alternate.Normal.ForeBrush		= myInstrumentDirDown.Alternate.Normal.BackBrush;
+			myInstrumentFlashDown.Alternate.Normal.BackBrush		= myInstrumentDirDown.Alternate.Normal.ForeBrush;
 
 			myExpression.Default			= myDefault.Default.Clone();
 			myExpression.Alternate			= myDefault.Alternate.Clone();			

@@ -2330,7 +2330,7 @@ namespace DalleZo.Avalanche.TimeAndSales
                                     }
                                     else if (fields[i].FieldType == typeof(DateTime))
                                     {
-                                        DateTime t = (DateTime)it.Time;
+                                        DateTime t = it.Time;
                                         if(fields[i].Name == "DATE")
                                         {
                                             DateTime laT = Time.FromUTC(t, tzo.GetOffsetFromUTC(t), TimeDisplay.DefaultTimeDisplayZone);
@@ -2419,7 +2419,7 @@ namespace DalleZo.Avalanche.TimeAndSales
                                     }
                                     else if (fields[i].FieldType == typeof(DateTime))
                                     {
-                                        DateTime t = (DateTime)it.Time;
+                                        DateTime t = it.Time;
                                         if (fields[i].Name == "DATE")
                                         {
                                             s = Time.FromUTC(t, tzo.GetOffsetFromUTC(t), TimeDisplay.DefaultTimeDisplayZone).ToString(spec);
@@ -2689,7 +2689,7 @@ namespace DalleZo.Avalanche.TimeAndSales
                                     }
                                     else if (fields[i].FieldType == typeof(DateTime))
                                     {
-                                        DateTime t = (DateTime)it.Time;
+                                        DateTime t = it.Time;
                                         if (fields[i].Name == "DATE")
                                         {
                                             DateTime laT = Time.FromUTC(t, tzo.GetOffsetFromUTC(t), TimeDisplay.DefaultTimeDisplayZone);
@@ -2793,7 +2793,7 @@ namespace DalleZo.Avalanche.TimeAndSales
                                     }
                                     else if (fields[i].FieldType == typeof(DateTime))
                                     {
-                                        DateTime t = (DateTime)it.Time;
+                                        DateTime t = it.Time;
                                         if (fields[i].Name == "DATE")
                                         {
                                             s = Time.FromUTC(t, tzo.GetOffsetFromUTC(t), TimeDisplay.DefaultTimeDisplayZone).ToString(spec);

@@ -266,9 +266,9 @@ namespace DalleZo.Avalanche.VWAPCalculator
 			// 
 			this.cbSymbolEntry.CharacterCasing = System.Windows.Forms.CharacterCasing.Upper;
 			this.cbSymbolEntry.Location = new System.Drawing.Point(68, 19);
-			this.cbSymbolEntry.LookupList = ((DalleZo.Utility.AutoCompleteSymbol[])(null));
+			this.cbSymbolEntry.LookupList = null;
 			this.cbSymbolEntry.LookupMode = -1;
-			this.cbSymbolEntry.MRUHistory = ((string[])(null));
+			this.cbSymbolEntry.MRUHistory = null;
 			this.cbSymbolEntry.Name = "cbSymbolEntry";
 			this.cbSymbolEntry.SelectionLength = 0;
 			this.cbSymbolEntry.SelectionStart = 0;
@@ -776,7 +776,7 @@ namespace DalleZo.Avalanche.VWAPCalculator
 		{
 			if (myCalc != null)
 			{
-				((RefCounted)myCalc).DecrementRefCount();
+				myCalc.DecrementRefCount();
 				myCalc = null;
 			}
 		}
