@@ -63,9 +63,9 @@ namespace DalleZo.Avalanche.OptionSource {
 		private string ColumnsDirectory {
 			get {
 				string appDataDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-				string fsWorksationDataDir =
+				string fsWorkstationDataDir =
                     Path.Combine(appDataDir, "DalleZo Workstation Data");
-				return Path.Combine(fsWorksationDataDir, "Columns");
+				return Path.Combine(fsWorkstationDataDir, "Columns");
 			}
 		}
 

@@ -655,7 +655,7 @@ namespace DalleZo.Avalanche.OptionSource
 					ckp = myParent.ThemeKitCollection.GetInstrumentDirZero(cdInfo.rowIndex, isEditable);
 			}
 			else if(isEditable)
-				ckp = myParent.ThemeKitCollection.GetEditableCellKitPait();
+				ckp = myParent.ThemeKitCollection.GetEditableCellKitPair();
 			else
 				ckp = myParent.ThemeKitCollection.GetDefault(cdInfo.rowIndex);
 				

@@ -236,7 +236,7 @@ namespace DalleZo.Avalanche.OptionSource
             return myHeader;
         }        
 
-        public DalleZo.Avalanche.DrawingResourceKit.CellKitPair GetEditableCellKitPait()
+        public DalleZo.Avalanche.DrawingResourceKit.CellKitPair GetEditableCellKitPair()
         {
             return myEditableCellKitPair;
         }
@@ -246,15 +246,15 @@ namespace DalleZo.Avalanche.OptionSource
         /// decides what that kit draws; editable cells always get the Default variant, never the
         /// alternate one.
         /// </summary>
-        private DalleZo.Avalanche.DrawingResourceKit.CellKitPair GetMixedWithEditableCellKitPair(SDoubleKitPair cellKitPait, int rowIndex, bool editableCell)
+        private DalleZo.Avalanche.DrawingResourceKit.CellKitPair GetMixedWithEditableCellKitPair(SDoubleKitPair cellKitPair, int rowIndex, bool editableCell)
         {
             if (editableCell && myTheme.UseEditableCellBgColor)
             {
-                cellKitPait.Default.Normal.BackBrush = myEditableCellKitPair.Normal.BackBrush;
-                return cellKitPait.Default;
+                cellKitPair.Default.Normal.BackBrush = myEditableCellKitPair.Normal.BackBrush;
+                return cellKitPair.Default;
             }
-            cellKitPait.Default.Normal.BackBrush = myDefault.Default.Normal.BackBrush;
-            return GetSingleFrom(cellKitPait, rowIndex);
+            cellKitPair.Default.Normal.BackBrush = myDefault.Default.Normal.BackBrush;
+            return GetSingleFrom(cellKitPair, rowIndex);
 
         }
 
