@@ -92,7 +92,7 @@ namespace DalleZo.Avalanche.OptionSource
             myQueuedInvalidateMessages ++;
             if (this.Handle != IntPtr.Zero)
             {
-                BeginInvoke(new VoidFunction(this.InvalidatContent2));
+                BeginInvoke(new VoidFunction(this.InvalidateContentOnUIThread));
             }
             
         }
@@ -102,7 +102,7 @@ namespace DalleZo.Avalanche.OptionSource
         /// more than myTimeInterval ms have passed since the last rebuild. In a steady burst, the
         /// content therefore still refreshes about every 500 ms.
         /// </summary>
-        private void InvalidatContent2()
+        private void InvalidateContentOnUIThread()
         {
             if (myQueuedInvalidateMessages > 0)
             {
