@@ -310,7 +310,7 @@ namespace DalleZo.Avalanche.OptionSource
 			Deserialize(formatter, stream);
 		}
 
-		void Deserialize_old(HierarchicalReadAdapter adapter)
+		void DeserializeLegacy(HierarchicalReadAdapter adapter)
 		{
 			// Older saves may hold these optional nodes before the tab count.
 			// DeserializeIfNodeName falls back to false when a node is absent.
@@ -370,7 +370,7 @@ namespace DalleZo.Avalanche.OptionSource
 			if (!multiSummary)
 			{
 				//legacy serialization
-				Deserialize_old(adapter);
+				DeserializeLegacy(adapter);
 			}
 			else
 			{

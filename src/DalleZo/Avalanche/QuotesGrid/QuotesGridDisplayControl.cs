@@ -1460,7 +1460,7 @@ namespace DalleZo.Avalanche.QuotesGrid
                 newLow = cds.IsNewLow && myNewHLOnChange == EHighLowChange.WholeCell;
                 flashingOrHL = useFlash || newHigh || newLow;
                 // GetHLDirection prefers Up when both a new high and a new low are set;
-                // GetHLDirection2 below prefers Down, so each of the high and low lines shows its
+                // GetHLDirectionDownFirst below prefers Down, so each of the high and low lines shows its
                 // own extreme.
                 flashHLDir = useFlash?lastDir:GetHLDirection(newHigh, newLow);
                 Brush bkgHighBrush = GetBackgroundBrush(selected, useMove, flashingOrHL, dir, flashHLDir);
@@ -1470,7 +1470,7 @@ namespace DalleZo.Avalanche.QuotesGrid
                 newHigh = cds.IsNewHigh && myNewHLOnChange == EHighLowChange.WholeCell;
                 newLow = cds.IsNewLow && (myNewHLOnChange == EHighLowChange.HighLow || myNewHLOnChange == EHighLowChange.WholeCell);
                 flashingOrHL = useFlash || newHigh || newLow;
-                flashHLDir = useFlash?lastDir:GetHLDirection2(newHigh, newLow);
+                flashHLDir = useFlash?lastDir:GetHLDirectionDownFirst(newHigh, newLow);
                 Brush bkgLowBrush = GetBackgroundBrush(selected, useMove, flashingOrHL, dir, flashHLDir);
                 Brush txtLowBrush = GetTextBrush(selected, useMove, flashingOrHL, dir, flashHLDir);
                 useMove = myColorOnChange == EColorChange.Last || myColorOnChange == EColorChange.WholeCell;
@@ -1595,7 +1595,7 @@ namespace DalleZo.Avalanche.QuotesGrid
             else return PriceDirection.Up;
         }
         
-        private static PriceDirection GetHLDirection2(bool newHigh, bool newLow )
+        private static PriceDirection GetHLDirectionDownFirst(bool newHigh, bool newLow )
         {
             if (!newLow)
             {
