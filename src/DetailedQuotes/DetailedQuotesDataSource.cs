@@ -240,8 +240,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					StatusChangedDelegate temp = (StatusChangedDelegate)System.Delegate.Combine(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myRecordChanged, temp, assumed);
+					StatusChangedDelegate combined = (StatusChangedDelegate)System.Delegate.Combine(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myRecordChanged, combined, assumed);
 				} while (handler != assumed);
 			}
 
@@ -252,8 +252,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					StatusChangedDelegate temp = (StatusChangedDelegate)System.Delegate.Remove(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myRecordChanged, temp, assumed);
+					StatusChangedDelegate remaining = (StatusChangedDelegate)System.Delegate.Remove(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myRecordChanged, remaining, assumed);
 				} while (handler != assumed);
 			}
 		}
@@ -278,8 +278,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					StatusChangedDelegate temp = (StatusChangedDelegate)System.Delegate.Combine(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myTimeSeriesChanged, temp, assumed);
+					StatusChangedDelegate combined = (StatusChangedDelegate)System.Delegate.Combine(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myTimeSeriesChanged, combined, assumed);
 				} while (handler != assumed);
 			}
 
@@ -290,8 +290,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					StatusChangedDelegate temp = (StatusChangedDelegate)System.Delegate.Remove(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myTimeSeriesChanged, temp, assumed);
+					StatusChangedDelegate remaining = (StatusChangedDelegate)System.Delegate.Remove(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myTimeSeriesChanged, remaining, assumed);
 				} while (handler != assumed);
 			}
 		}
@@ -371,8 +371,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					NameChangedDelegate temp = (NameChangedDelegate)System.Delegate.Combine(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myNameChangedEvent, temp, assumed);
+					NameChangedDelegate combined = (NameChangedDelegate)System.Delegate.Combine(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myNameChangedEvent, combined, assumed);
 				} while (handler != assumed);
 			}
 
@@ -383,8 +383,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					NameChangedDelegate temp = (NameChangedDelegate)System.Delegate.Remove(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myNameChangedEvent, temp, assumed);
+					NameChangedDelegate remaining = (NameChangedDelegate)System.Delegate.Remove(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myNameChangedEvent, remaining, assumed);
 				} while (handler != assumed);
 			}
 		}
@@ -409,8 +409,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					DataChanged temp = (DataChanged)System.Delegate.Combine(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myDataChangedEvent, temp, assumed);
+					DataChanged combined = (DataChanged)System.Delegate.Combine(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myDataChangedEvent, combined, assumed);
 				} while (handler != assumed);
 			}
 
@@ -421,8 +421,8 @@ namespace DetailedQuotes
 				do
 				{
 					assumed = handler;
-					DataChanged temp = (DataChanged)System.Delegate.Remove(assumed, value);
-					handler = System.Threading.Interlocked.CompareExchange(ref myDataChangedEvent, temp, assumed);
+					DataChanged remaining = (DataChanged)System.Delegate.Remove(assumed, value);
+					handler = System.Threading.Interlocked.CompareExchange(ref myDataChangedEvent, remaining, assumed);
 				} while (handler != assumed);
 			}
 		}

@@ -301,11 +301,11 @@ namespace DalleZo.Avalanche.OptionSource
                 if (priceStr == "")
                     priceStr = "0";
 
-                Price tmp = myFormatDef.ParsePrice(priceStr);
+                Price parsed = myFormatDef.ParsePrice(priceStr);
                 // An undefined result or an unchanged value restores the formatted text instead of
                 // assigning Value.
-                if (tmp != Price.UNDEFINED && myValue != tmp)
-                    Value = tmp;
+                if (parsed != Price.UNDEFINED && myValue != parsed)
+                    Value = parsed;
                 else
                     FormatValue(true);
             }

@@ -246,8 +246,8 @@ namespace DalleZo.Avalanche.QuotesGrid
                 // The expression is first rewritten by ExpressionConverter and then built in full.
                 // The record source is released at once, because only its successful creation
                 // matters.
-                string tmp = ExpressionConverter.UpdateExpression(expression, myKit);
-                RecordDataSource rds = RecordExpressionCreator.Create(tmp, myKit, myFunctionCollection, false);
+                string updatedExpression = ExpressionConverter.UpdateExpression(expression, myKit);
+                RecordDataSource rds = RecordExpressionCreator.Create(updatedExpression, myKit, myFunctionCollection, false);
                 rds.DecrementRefCount();
                 return true;
             }

@@ -80,9 +80,9 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 
 			// The stream holds a single NamedValue "Expression"; Serialize writes it in that form,
 			// so both sides must change together.
-			NamedValue tmp = (NamedValue)formatter.Deserialize(stream);
+			NamedValue expressionValue = (NamedValue)formatter.Deserialize(stream);
 
-			string sInputExpression = (string)tmp.Value;
+			string sInputExpression = (string)expressionValue.Value;
 			Init(sInputExpression, aParent.InstrumentSource.Kit);
 		}
 

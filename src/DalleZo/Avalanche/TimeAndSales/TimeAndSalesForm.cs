@@ -3162,9 +3162,9 @@ namespace DalleZo.Avalanche.TimeAndSales
                     }
                     else
                     {
-                        StringAlignment temp = StringAlignment.Near;
-                        string s = DisplayEnumsAndFlags(myPrintIterator, fields[i], ref temp);
-                        sf.Alignment = temp;
+                        StringAlignment alignment = StringAlignment.Near;
+                        string s = DisplayEnumsAndFlags(myPrintIterator, fields[i], ref alignment);
+                        sf.Alignment = alignment;
                         g.DrawString(s, myTimeSeriesDisplayControl.Font, Brushes.Black, rf, sf);
                     }
                 }
