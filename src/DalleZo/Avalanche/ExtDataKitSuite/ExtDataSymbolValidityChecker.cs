@@ -15,36 +15,36 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     {
       if (s.Length == 0)
         return true;
-      int index = s.Length - 1;
+      int lastIndex = s.Length - 1;
       if (!this.IsValidFirstChar(s[0]))
         return false;
-      for (int index1 = 1; index1 < index; ++index1)
+      for (int i = 1; i < lastIndex; ++i)
       {
-        if (!this.IsValidMidChar(s[index1]))
+        if (!this.IsValidMidChar(s[i]))
           return false;
       }
-      if (index > 0 && !this.IsValidMidChar(s[index]) && !this.IsValidLastChar(s[index]))
+      if (lastIndex > 0 && !this.IsValidMidChar(s[lastIndex]) && !this.IsValidLastChar(s[lastIndex]))
         return false;
       return true;
     }
 
     /// <summary>
     /// A single-character string must pass both the first-character and last-character checks,
-    /// because s[0] is also s[num].
+    /// because s[0] is also s[lastIndex].
     /// </summary>
     public bool IsValidSymbol(string s)
     {
       if (s.Length == 0)
         return false;
-      int num = s.Length - 1;
+      int lastIndex = s.Length - 1;
       if (!this.IsValidFirstChar(s[0]))
         return false;
-      for (int index = 1; index < num; ++index)
+      for (int i = 1; i < lastIndex; ++i)
       {
-        if (!this.IsValidMidChar(s[index]))
+        if (!this.IsValidMidChar(s[i]))
           return false;
       }
-      if (!this.IsValidLastChar(s[num]))
+      if (!this.IsValidLastChar(s[lastIndex]))
         return false;
       return true;
     }
