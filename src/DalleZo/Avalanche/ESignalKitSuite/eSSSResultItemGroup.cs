@@ -423,22 +423,22 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
 				// Each leg is rebuilt as "ROOT rest" so the segmenter can read month and year
 				// after the space.
-				ESSSymbolSegmenter str1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[1].Substring(item1.SymbolRoot.Length) + bs1);
-				ESSSymbolSegmenter str2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[1].Substring(item2.SymbolRoot.Length) + bs2);
-				if (str1.ExpYear*100 + str1.ExpMonth != str2.ExpYear*100 + str2.ExpMonth) return (str1.ExpYear*100 + str1.ExpMonth) - (str2.ExpYear*100 + str2.ExpMonth);
+				ESSSymbolSegmenter leg1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[1].Substring(item1.SymbolRoot.Length) + bs1);
+				ESSSymbolSegmenter leg2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[1].Substring(item2.SymbolRoot.Length) + bs2);
+				if (leg1.ExpYear*100 + leg1.ExpMonth != leg2.ExpYear*100 + leg2.ExpMonth) return (leg1.ExpYear*100 + leg1.ExpMonth) - (leg2.ExpYear*100 + leg2.ExpMonth);
 
 				if (segs1.Length > 2)
 				{
-					str1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[2].Substring(item1.SymbolRoot.Length) + bs1);
-					str2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[2].Substring(item2.SymbolRoot.Length) + bs2);
-					if (str1.ExpYear*100 + str1.ExpMonth != str2.ExpYear*100 + str2.ExpMonth) return (str1.ExpYear*100 + str1.ExpMonth) - (str2.ExpYear*100 + str2.ExpMonth);
+					leg1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[2].Substring(item1.SymbolRoot.Length) + bs1);
+					leg2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[2].Substring(item2.SymbolRoot.Length) + bs2);
+					if (leg1.ExpYear*100 + leg1.ExpMonth != leg2.ExpYear*100 + leg2.ExpMonth) return (leg1.ExpYear*100 + leg1.ExpMonth) - (leg2.ExpYear*100 + leg2.ExpMonth);
 				}
 
 				if (segs1.Length > 3)
 				{
-					str1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[3].Substring(item1.SymbolRoot.Length) + bs1);
-					str2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[3].Substring(item2.SymbolRoot.Length) + bs2);
-					if (str1.ExpYear*100 + str1.ExpMonth != str2.ExpYear*100 + str2.ExpMonth) return (str1.ExpYear*100 + str1.ExpMonth) - (str2.ExpYear*100 + str2.ExpMonth);
+					leg1 = new ESSSymbolSegmenter(item1.SymbolRoot + " " + segs1[3].Substring(item1.SymbolRoot.Length) + bs1);
+					leg2 = new ESSSymbolSegmenter(item2.SymbolRoot + " " + segs2[3].Substring(item2.SymbolRoot.Length) + bs2);
+					if (leg1.ExpYear*100 + leg1.ExpMonth != leg2.ExpYear*100 + leg2.ExpMonth) return (leg1.ExpYear*100 + leg1.ExpMonth) - (leg2.ExpYear*100 + leg2.ExpMonth);
 				}
 
 				return String.Compare(sym1, sym2);
