@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.SymbolSubstitutionSuite
 						// A two-argument call carries the snapshot flag boxed as its second
 						// argument. A one-argument call leaves it null, so the helpers choose the
 						// base overload without the flag.
-						object objIsSnapshot = (hasSnapshotBoolean == true) ? parameters[1] as object : (object)null;
+						object objIsSnapshot = (hasSnapshotBoolean == true) ? parameters[1] : null;
 
 						if (method.Name == "GetRecordFor")
 						{
