@@ -1,5 +1,5 @@
-#region IF713
-using IF713 = DalleZo.Utility;
+#region DalleZoUtility
+using DalleZoUtility = DalleZo.Utility;
 #endregion
 
 namespace DalleZo.Avalanche.ExtDataKitSuite

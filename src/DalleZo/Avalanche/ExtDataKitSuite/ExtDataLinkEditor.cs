@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using DalleZo.Avalanche.ExpressionFunctions;
-#region IF713
-using IF713 = DalleZo.Utility;
+#region DalleZoUtility
+using DalleZoUtility = DalleZo.Utility;
 #endregion
 
 

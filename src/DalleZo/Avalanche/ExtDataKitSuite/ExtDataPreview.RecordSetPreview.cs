@@ -4,8 +4,8 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
-#region IF713
-using IF713 = DalleZo.Utility;
+#region DalleZoUtility
+using DalleZoUtility = DalleZo.Utility;
 #endregion
 
 namespace DalleZo.Avalanche.ExtDataKitSuite

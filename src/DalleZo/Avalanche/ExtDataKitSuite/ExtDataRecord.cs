@@ -1,8 +1,8 @@
 using System;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
-#region IF713
-using IF713 = DalleZo.Utility;
+#region DalleZoUtility
+using DalleZoUtility = DalleZo.Utility;
 #endregion
 
 namespace DalleZo.Avalanche.ExtDataKitSuite
@@ -12,7 +12,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	class ExtDataRecordUtil
 	{
-		internal static string Format(IF713::Date val)
+		internal static string Format(DalleZoUtility::Date val)
 		{
 			return val.IsUndefined ? "" : val.ToString();
 		}
@@ -41,11 +41,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// Re-splits date and time after the shift so Time stays within the day; e.g. 23:30 plus 1
 		/// hour becomes the next date at 00:30, assuming Date.From keeps only the day.
 		/// </summary>
-		internal static void ApplyTimeOffset(ref IF713::Date d, ref TimeSpan t, TimeSpan tOffset)
+		internal static void ApplyTimeOffset(ref DalleZoUtility::Date d, ref TimeSpan t, TimeSpan tOffset)
 		{
 			DateTime actualDateTime = d.ToDateTime() + t + tOffset;
 
-			d = IF713::Date.From(actualDateTime);
+			d = DalleZoUtility::Date.From(actualDateTime);
 			t = actualDateTime - d.ToDateTime();
 		}
 	}
@@ -56,7 +56,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public class ExtDataRecord_Tick : IExtDataRecord
 	{
-		public IF713::Date Date;
+		public DalleZoUtility::Date Date;
 		public TimeSpan	Time;
 		public double Last;
 		public int Size;
@@ -85,7 +85,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
 			if(col == ExtDataColumn.Date)
 			{
-				Date = (IF713::Date) val;
+				Date = (DalleZoUtility::Date) val;
 			}
 			else if(col == ExtDataColumn.Time)
 			{
@@ -264,7 +264,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			return new TimeSpan(ticks);
 		}
 
-		public IF713::Date GetDate()
+		public DalleZoUtility::Date GetDate()
 		{
 			return Date;
 		}
@@ -308,7 +308,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			{
 				recDT = prevRecDT + new TimeSpan(TimeSpan.TicksPerMillisecond);
 
-				Date = IF713::Date.From(recDT);
+				Date = DalleZoUtility::Date.From(recDT);
 				Time = recDT - Date.ToDateTime();
 			}
 
