@@ -8,7 +8,7 @@ namespace DalleZo.Avalanche
 	/// Primarily, price is saved as a double value, but in order to support legacy code
 	/// (in particular - to support the Animated GUI Toolset), the price can also contain 
 	/// and additional integer value (rawInt)
-	/// The actual utilization of this integer value is Bid/Mid/Ask multiplyer, yet to be fully defined.
+	/// The actual utilization of this integer value is Bid/Mid/Ask multiplier, yet to be fully defined.
 	/// </summary>
 	[Serializable]
 	public struct Price : IComparable
@@ -37,11 +37,11 @@ namespace DalleZo.Avalanche
 			myRawInt = 0;
 		}
 
-		public Price(int rawInt, Double multiplyer)
+		public Price(int rawInt, Double multiplier)
 		{
 			// Example: Price(3183, 1.0 / 32) gives 3183 * 0.03125 = 99.46875 and keeps 3183 as
 			// RawInt.
-			myValue = (Double)rawInt * multiplyer;
+			myValue = (Double)rawInt * multiplier;
 			myRawIntDefined = true;
 			myRawInt = rawInt;
 		}
@@ -570,15 +570,15 @@ namespace DalleZo.Avalanche
 			return this.ToString(numDigits, 1);
 		}
 
-		public string ToString(int numDigits, Double multiplyer)
+		public string ToString(int numDigits, Double multiplier)
 		{
 			// A NaN multiplier yields "", the same as an undefined value.
-			if (IsUndefined() || Double.IsNaN(multiplyer))
+			if (IsUndefined() || Double.IsNaN(multiplier))
 				return "";
 
 			// Math.Round rounds halves to even before the "f" formatting, so 0.125 with 2 digits
 			// gives "0.12". A numDigits outside 0 to 15 makes Math.Round throw.
-			return System.Math.Round(myValue * multiplyer, numDigits).ToString("f" + numDigits.ToString());
+			return System.Math.Round(myValue * multiplier, numDigits).ToString("f" + numDigits.ToString());
 		}
 
 		public static TGreek Parse(string txt)

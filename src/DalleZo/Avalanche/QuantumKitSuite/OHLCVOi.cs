@@ -91,9 +91,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// marker becomes NaN instead of being scaled.
         /// </summary>
         static public double ConvertMDSPrice( int price,
-                                                     double multiplyer )
+                                                     double multiplier )
         {
-            return price == MDS_UNDEFINED ? double.NaN : price * multiplyer ;
+            return price == MDS_UNDEFINED ? double.NaN : price * multiplier ;
         }
 
         /// <summary>

@@ -428,7 +428,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				return Value.UndefinedDate;
 			}
 
-			protected virtual OHLCVOi ParseLastBarInformation(int protocolVersion, BinaryReader inStream, double multiplyer, CanonicalSession[] tradingSessions, TimeSpan newTimeZoneOffset)
+			protected virtual OHLCVOi ParseLastBarInformation(int protocolVersion, BinaryReader inStream, double multiplier, CanonicalSession[] tradingSessions, TimeSpan newTimeZoneOffset)
 			{
 				return OHLCVOi.CreateUndefined();
 			}
@@ -486,7 +486,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				if(denumeratorPrice <= 0)
 					denumeratorPrice = 1;
 
-				double multiplyer = double.NaN;
+				double multiplier = double.NaN;
 				PriceFormatType type = PriceFormatType.DECIMAL;
 				switch(formatType)
 				{
@@ -494,16 +494,16 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						type = PriceFormatType.DECIMAL;
 						// Decimal scaling, for example exp -2 with fractions 1 and 1 gives 0.01. A
 						// price fraction such as 1/32 gives 10^exp/32.
-						multiplyer = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
+						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
 						break;
 					case 1:
 						type = PriceFormatType.HEXATHESIMAL;
-						multiplyer = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
+						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
 						break;
 					case 2:
 						type = PriceFormatType.POWER;
 						// Power format ignores the fractions: exp -4 gives 0.0001.
-						multiplyer = System.Math.Pow(10, exp);
+						multiplier = System.Math.Pow(10, exp);
 						break;
 					default:
 	   						throw new ServerProblemException("QuantumSeries: Unknown price format type");
@@ -520,7 +520,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				for(int i = 0; i < cnt; i++)
 				{
 					DateTime dt = ParseDateTime(inStream);
-					object obj = ParseSeriesElement(protocolVersion, inStream, multiplyer, dt);
+					object obj = ParseSeriesElement(protocolVersion, inStream, multiplier, dt);
 					// A null element was rejected during parsing (out of session or on a holiday)
 					// and is left out.
 					if(obj != null)
@@ -530,7 +530,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				Date lastHistoricDbDate = ParseLastHistoricBar(protocolVersion, inStream);
 				bool hasMoreBarData = QuantumReader.ReadBool(inStream);
 
-				OHLCVOi lastBar = hasMoreBarData ? ParseLastBarInformation(protocolVersion, inStream, multiplyer, tradingSessions, timeZoneOffset)
+				OHLCVOi lastBar = hasMoreBarData ? ParseLastBarInformation(protocolVersion, inStream, multiplier, tradingSessions, timeZoneOffset)
 					: OHLCVOi.CreateUndefined();
 
 				if(lastBar.IsDefined())
@@ -550,7 +550,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						ParsePrevDailyBarInfo(protocolVersion, inStream);
 				}
 				
-				AddDataBarsAndSecondaryDataTask(tasks, ret, timeZoneOffset, shortName, longName, f, initialRequest, multiplyer, lastHistoricDbDate, lastBar);
+				AddDataBarsAndSecondaryDataTask(tasks, ret, timeZoneOffset, shortName, longName, f, initialRequest, multiplier, lastHistoricDbDate, lastBar);
 				return true;
 			}
 
@@ -558,7 +558,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 			}
 
-			protected virtual void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
+			protected virtual void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
 			{
 				DateTime[] outOfOrderPair = QuantumSeries.IsAscending(newBars, true);
 				if(outOfOrderPair != null)
@@ -572,7 +572,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					newLongName,
 					newFormatDef,
 					initialRequest,
-					multiplyer,
+					multiplier,
 					lastHistoricDbDate,
 					lastBar)
 					);
@@ -622,12 +622,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			/// Default bar: four scaled prices, then volume and open interest only when the layout
 			/// has them.
 			/// </summary>
-			protected virtual Object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplyer, DateTime dt)
+			protected virtual Object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplier, DateTime dt)
 			{
-				double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+				double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 				int volume = Int32.MinValue, openInt = Int32.MinValue;
 				if(needsVOi)
 				{
@@ -792,13 +792,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			protected bool myTimeSeriesChanged;
 			protected bool myTimelineChanged;
 			protected bool myIsInitialRequest;
-			protected double myNewMultiplyer = double.NaN;
+			protected double myNewMultiplier = double.NaN;
 			protected Date mylastHistoricDbDate;
 			protected OHLCVOi myLastBar = OHLCVOi.CreateUndefined();//OHLCVOi bar used to for real-time updates
 
 			protected QuantumSeries mySeries;
 
-			public	DataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
+			public	DataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
 			{
 				Param.Check(bars != null);
 				Param.Check(shortName != null);
@@ -810,7 +810,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				myNewShortName = shortName;
 				myNewLongName = longName;
 				myNewFormatDef = formatDef;
-				myNewMultiplyer = multiplyer;
+				myNewMultiplier = multiplier;
 				mylastHistoricDbDate = lastHistoricDbDate;
 				myLastBar = lastBar;
 				myIsInitialRequest = initialRequest;
@@ -897,7 +897,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 				// Later updates and corrections convert prices with this multiplier, so it must
 				// follow the latest header.
-				mySeries.myMultiplyer = myNewMultiplyer;
+				mySeries.myMultiplier = myNewMultiplier;
 				if(myIsInitialRequest)
 				{
 					mySeries.myCurrentDailyBar = myLastBar;
@@ -913,8 +913,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		/// </summary>
 		private class	TickDataBarsAndSecondaryDataTask: DataBarsAndSecondaryDataTask
 		{
-			public	TickDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
-				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplyer, lastHistoricDbDate, lastBar)
+			public	TickDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
+				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplier, lastHistoricDbDate, lastBar)
 			{
 			}
 
@@ -1005,8 +1005,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		/// </summary>
 		private class	BateDataBarsAndSecondaryDataTask: DataBarsAndSecondaryDataTask
 		{
-			public	BateDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
-				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplyer, lastHistoricDbDate, lastBar)
+			public	BateDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
+				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplier, lastHistoricDbDate, lastBar)
 			{
 			}
 
@@ -1082,8 +1082,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 		private class	IntradayDataBarsAndSecondaryDataTask: DataBarsAndSecondaryDataTask
 		{
-			public	IntradayDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
-				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplyer, lastHistoricDbDate, lastBar)
+			public	IntradayDataBarsAndSecondaryDataTask(QuantumSeries series, ArrayList bars, TimeSpan TZOffset, string shortName, string longName, FormatDefinition formatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
+				: base(series, bars, TZOffset, shortName, longName, formatDef, initialRequest, multiplier, lastHistoricDbDate, lastBar)
 			{
 			}
 
@@ -1312,7 +1312,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					// Corrected trades get 100-ns offsets within the second, as downloaded ticks
 					// do.
 					DateTime tickTime = time + new TimeSpan((long)i);
-					double price = OHLCVOi.ConvertMDSPrice(trades[i], mySeries.myMultiplyer);
+					double price = OHLCVOi.ConvertMDSPrice(trades[i], mySeries.myMultiplier);
 					int volume = Int32.MinValue;
 					myTicks.InsertTick(pos + i, Tick.Create(tickTime, price, volume));
 				}
@@ -1375,7 +1375,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				mySeries.NotifyObserversOfLastTimeChange();
 			}
 
-			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
+			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
 			{
 				DateTime[] outOfOrderPair = QuantumSeries.IsAscending(newBars, false);
 				if(outOfOrderPair != null)
@@ -1389,7 +1389,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					newLongName,
 					newFormatDef,
 					initialRequest,
-					multiplyer,
+					multiplier,
 					lastHistoricDbDate,
 					lastBar)
 					);
@@ -1424,9 +1424,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 			}
 
-			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplyer, DateTime dt)
+			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplier, DateTime dt)
 			{
-				double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+				double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 				// Tick size is present from protocol version 3 on.
 				int volume = protocolVersion >= 3 ? OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream)) : Int32.MinValue;
 				return Tick.Create(dt, price, volume);
@@ -1743,7 +1743,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				for (int i = 0; i < ticks.Length; i++)
 				{
 					DateTime tickTime = time + new TimeSpan((long)i);
-					double price = OHLCVOi.ConvertMDSPrice(ticks[i].Price, mySeries.myMultiplyer);
+					double price = OHLCVOi.ConvertMDSPrice(ticks[i].Price, mySeries.myMultiplier);
 					int flags = ticks[i].Flags;
 					int volume = Int32.MinValue;
 					myBates.InsertBate(pos + i, BATE.Create(tickTime, price, flags, volume));
@@ -1767,7 +1767,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				return myBates[pos];
 			}
 
-			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
+			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
 			{
 				DateTime[] outOfOrderPair = QuantumSeries.IsAscending(newBars, false);
 				if(outOfOrderPair != null)
@@ -1781,7 +1781,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					newLongName,
 					newFormatDef,
 					initialRequest,
-					multiplyer,
+					multiplier,
 					lastHistoricDbDate,
 					lastBar)
 					);
@@ -1815,9 +1815,9 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 			}
 
-			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplyer, DateTime dt)
+			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplier, DateTime dt)
 			{
-				double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+				double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 				int flags = OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream));
 				int volume = protocolVersion >= 3 ? OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream)) : Int32.MinValue;
 				return BATE.Create(dt, price, flags, volume);
@@ -2361,10 +2361,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					{
 						OHLCVOi newbar = 
 							OHLCVOi.Create(correction.GetTime(), 
-							OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplyer),
+							OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplier),
 							OHLCVOi.ConvertMDSInt(correction.Volume()),
 							OHLCVOi.ConvertMDSInt(correction.OpenInt())
 							);
@@ -2379,13 +2379,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					if (correction.GetCorrectionType() != 0)
 					{
 						//Change fields of the existing bar.
-						double open = OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplyer);
+						double open = OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplier);
 						if(Value.IsDefined(open))	bar.SetOpen(open);
-						double high = OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplyer);
+						double high = OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplier);
 						if(Value.IsDefined(high))	bar.SetHigh(high);
-						double low = OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplyer);
+						double low = OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplier);
 						if(Value.IsDefined(low))	bar.SetLow(low);
-						double close = OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplyer);
+						double close = OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplier);
 						if(Value.IsDefined(close))	bar.SetClose(close);
 						int volume = OHLCVOi.ConvertMDSInt(correction.Volume());
 						if (Value.IsDefined(volume))	bar.SetVolume(volume);
@@ -2412,10 +2412,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			public override void OnDailyUpdate(DateTime d, int open, int high, int low, int close, int volume, int openInterest)
 			{
 				OHLCVOi bar = OHLCVOi.Create(d, 
-							OHLCVOi.ConvertMDSPrice(open, mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(high, mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(low, mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(close, mySeries.myMultiplyer),
+							OHLCVOi.ConvertMDSPrice(open, mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(high, mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(low, mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(close, mySeries.myMultiplier),
 							OHLCVOi.ConvertMDSInt(volume),
 							OHLCVOi.ConvertMDSInt(openInterest)
 							);
@@ -2445,13 +2445,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			/// The last bar's raw time is mapped to its session day. If no session day can be
 			/// found, the bar is parsed only to keep the stream aligned and is then dropped.
 			/// </summary>
-			protected override OHLCVOi ParseLastBarInformation(int protocolVersion, BinaryReader inStream, double multiplyer, CanonicalSession[] tradingSessions, TimeSpan newTimeZoneOffset)
+			protected override OHLCVOi ParseLastBarInformation(int protocolVersion, BinaryReader inStream, double multiplier, CanonicalSession[] tradingSessions, TimeSpan newTimeZoneOffset)
 			{
 				DateTime dt = ParseDateTime(inStream);
 				Date correctdt = QuantumSeries.GetDateToWhichTickBelongs(dt, newTimeZoneOffset, tradingSessions, TimeSpan.FromDays(1));
 				if(correctdt != Value.UndefinedDate)
 					dt = Value.ToDateTime(correctdt);
-				OHLCVOi lbar = (OHLCVOi)ParseSeriesElement(protocolVersion, inStream, multiplyer, dt);
+				OHLCVOi lbar = (OHLCVOi)ParseSeriesElement(protocolVersion, inStream, multiplier, dt);
 				return (correctdt != Value.UndefinedDate) ? lbar : OHLCVOi.CreateUndefined();
 			}
 
@@ -3434,10 +3434,10 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					{
 						TCOHLCVOi newbar = 
 							TCOHLCVOi.Create(correction.GetTime(), 
-							OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplyer),
-							OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplyer),
+							OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplier),
+							OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplier),
 							OHLCVOi.ConvertMDSInt(correction.Volume()),
 							OHLCVOi.ConvertMDSInt(correction.OpenInt()),
 							OHLCVOi.ConvertMDSInt(correction.TickCount())
@@ -3453,13 +3453,13 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					if (correction.GetCorrectionType() != 0)
 					{
 						//Change fields of the existing bar.
-						double open = OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplyer);
+						double open = OHLCVOi.ConvertMDSPrice(correction.Open(), mySeries.myMultiplier);
 						if(Value.IsDefined(open))	bar.SetOpen(open);
-						double high = OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplyer);
+						double high = OHLCVOi.ConvertMDSPrice(correction.High(), mySeries.myMultiplier);
 						if(Value.IsDefined(high))	bar.SetHigh(high);
-						double low = OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplyer);
+						double low = OHLCVOi.ConvertMDSPrice(correction.Low(), mySeries.myMultiplier);
 						if(Value.IsDefined(low))	bar.SetLow(low);
-						double close = OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplyer);
+						double close = OHLCVOi.ConvertMDSPrice(correction.Close(), mySeries.myMultiplier);
 						if(Value.IsDefined(close))	bar.SetClose(close);
 						int volume = OHLCVOi.ConvertMDSInt(correction.Volume());
 						if (Value.IsDefined(volume))	bar.SetVolume(volume);
@@ -3631,7 +3631,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				myBars.AppendTCOHLCVOi(newBar);
 			}
 
-			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplyer, Date lastHistoricDbDate, OHLCVOi lastBar)
+			protected override void AddDataBarsAndSecondaryDataTask(QueryTasksCollection tasks, ArrayList newBars, TimeSpan newTimeZoneOffset,  string newShortName, string newLongName, FormatDefinition newFormatDef, bool initialRequest, double multiplier, Date lastHistoricDbDate, OHLCVOi lastBar)
 			{
 				DateTime[] outOfOrderPair = QuantumSeries.IsAscending(newBars, true);
 				if(outOfOrderPair != null)
@@ -3645,7 +3645,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					newLongName,
 					newFormatDef,
 					initialRequest,
-					multiplyer,
+					multiplier,
 					lastHistoricDbDate,
 					lastBar)
 					);
@@ -3765,12 +3765,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				}
 			}
 
-			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplyer, DateTime dt)
+			protected override object ParseSeriesElement(int protocolVersion, BinaryReader inStream, double multiplier, DateTime dt)
 			{
-				double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
-				double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+				double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
+				double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 				// Intraday bars send tick count before volume, the reverse of the default order.
 				int tickCount = OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream));
 				int volume = OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream));

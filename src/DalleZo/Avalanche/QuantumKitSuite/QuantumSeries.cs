@@ -457,7 +457,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			myQualifiedName = null;
 			isMyDataSourceExhausted = false;
 			myInitialQuerySatisfied = false;
-			myMultiplyer = double.NaN;
+			myMultiplier = double.NaN;
 			myCurrentDailyBar = OHLCVOi.CreateUndefined();
 			myPreviousDailyBar = OHLCVOi.CreateUndefined();
 
@@ -555,7 +555,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		private int myLastQueryBars = 200;
 
 		private DateTime myLastDayTime = DateTime.Now.ToUniversalTime();
-		private double myMultiplyer = double.NaN;
+		private double myMultiplier = double.NaN;
 		private OHLCVOi myCurrentDailyBar = OHLCVOi.CreateUndefined();
 		private OHLCVOi myPreviousDailyBar = OHLCVOi.CreateUndefined();
 	
@@ -572,7 +572,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				return;
 
 			// Updates that arrive before the first history response are dropped. Until then
-			// myMultiplyer is NaN, and the bars they would extend do not exist yet.
+			// myMultiplier is NaN, and the bars they would extend do not exist yet.
 			if (myInitialQuerySatisfied)
 			{
 				Hashtable map = new Hashtable(update.Map.Count);
@@ -589,7 +589,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						// gives 123.45.
 						int iPrice = (int)o;
 						if (Value.IsDefined(iPrice))
-							map.Add(f, new Price(iPrice, myMultiplyer));
+							map.Add(f, new Price(iPrice, myMultiplier));
 						else
 							map.Add(f, Value.UndefinedPrice);
 					}

@@ -393,21 +393,21 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			// Turns raw integer prices into real prices. Mode 0 with exponent -2, numerator 1 and
 			// denominator 32 gives 0.01 / 32 = 0.0003125.
-			double multiplyer = double.NaN;
+			double multiplier = double.NaN;
 			PriceFormatType formatType = PriceFormatType.FRACTIONAL;
 			switch (priceMode)
 			{
 				case 0:
 					formatType = PriceFormatType.FRACTIONAL;
-					multiplyer = Math.Pow(10, priceExp) / (priceNumerator * priceDenominator);
+					multiplier = Math.Pow(10, priceExp) / (priceNumerator * priceDenominator);
 					break;
 				case 1:
 					formatType = PriceFormatType.DECIMAL;
-					multiplyer = Math.Pow(10, priceExp) / (priceNumerator * priceDenominator);
+					multiplier = Math.Pow(10, priceExp) / (priceNumerator * priceDenominator);
 					break;
 				case 2:
 					formatType = PriceFormatType.UIC_COUNTS;
-					multiplyer = Math.Pow(10, priceExp);
+					multiplier = Math.Pow(10, priceExp);
 					break;
 				default:
 					SetError("QuantumSeries: Unknown price format type");
@@ -432,7 +432,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			{
 				// read record timestamp
 				DateTime dt = ParseDateTime(inStream);
-				Object rec = ParseSeriesElement(protocolVersion, inStream, multiplyer, dt, needsVOi);
+				Object rec = ParseSeriesElement(protocolVersion, inStream, multiplier, dt, needsVOi);
 				if (rec != null)
 					arrayList.Add(rec);
 			}
@@ -502,40 +502,40 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		}
 
 		private Object ParseSeriesElement(int protocolVersion,
-			BinaryReader inStream, double multiplyer, DateTime dt, bool needsVOi)
+			BinaryReader inStream, double multiplier, DateTime dt, bool needsVOi)
 		{
 			switch (myAggregation.AggregationType)
 			{
 				case AggregationType.Tick:
 					return ParseSeriesElement_Tick(protocolVersion,
-						inStream, multiplyer, dt);
+						inStream, multiplier, dt);
 				case AggregationType.INTRADAY_MINUTE:
 					return ParseSeriesElement_Intraday(protocolVersion,
-						inStream, multiplyer, dt);
+						inStream, multiplier, dt);
 				case AggregationType.Daily:
 				case AggregationType.Weekly:
 				case AggregationType.Monthly:
 					return ParseSeriesElement_DMW(protocolVersion,
-						inStream, multiplyer, dt, needsVOi);
+						inStream, multiplier, dt, needsVOi);
 				case AggregationType.NONE:
 					return ParseSeriesElement_BATE(protocolVersion,
-						inStream, multiplyer, dt);
+						inStream, multiplier, dt);
 				default:
 					return null;
 			}
 		}
 
 		private OHLCVOi ParseSeriesElement_DMW(int protocolVersion,
-			BinaryReader inStream, double multiplyer, DateTime dt, bool needsVOi)
+			BinaryReader inStream, double multiplier, DateTime dt, bool needsVOi)
 		{
 			// read open
-			double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read high
-			double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read low
-			double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read close
-			double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// int.MinValue marks volume and open interest as absent when the reply does not carry
 			// them.
 			int volume = int.MinValue;
@@ -551,20 +551,20 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		}
 
 		private Tick ParseSeriesElement_Tick(int protocolVersion,
-			BinaryReader inStream, double multiplyer, DateTime dt)
+			BinaryReader inStream, double multiplier, DateTime dt)
 		{
 			// read price
-			double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double price = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			int volume = protocolVersion >= 3 ? OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream)) : int.MinValue;
 			Tick rec = Tick.Create(dt, price, volume);
 			return rec;
 		}
 
 		private BATE ParseSeriesElement_BATE(int protocolVersion,
-			BinaryReader inStream, double multiplyer, DateTime dt)
+			BinaryReader inStream, double multiplier, DateTime dt)
 		{
 			// read bid price
-			double bidPrice = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double bidPrice = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read bid size
 			int bidSize = OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream));
 			// read ask size
@@ -574,16 +574,16 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		}
 
 		private TCOHLCVOi ParseSeriesElement_Intraday(int protocolVersion,
-			BinaryReader inStream, double multiplyer, DateTime dt)
+			BinaryReader inStream, double multiplier, DateTime dt)
 		{
 			// read open
-			double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double open = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read high
-			double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double high = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read low
-			double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double low = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read close
-			double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplyer);
+			double close = OHLCVOi.ConvertMDSPrice(QuantumReader.ReadInt32(inStream), multiplier);
 			// read tickCount
 			int tickCount = OHLCVOi.ConvertMDSInt(QuantumReader.ReadInt32(inStream));
 			// read volume

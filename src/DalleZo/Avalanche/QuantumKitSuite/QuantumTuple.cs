@@ -39,7 +39,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// Scale applied to raw integer prices. It stays NaN until a reply sets it, so any price
         /// built before then has no usable scale.
         /// </summary>
-        private double myMultiplyer;
+        private double myMultiplier;
         private readonly SymbolTracker myTracker;
         private bool myInitialUpdateArrived;
         private Hashtable myMap;
@@ -55,7 +55,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             myMap = new Hashtable();
             myMap.Add(StandardRecordFields.SYMBOL, myTracker.GetSymbolName());
             // SYMBOL is present from the start, so it reads back before the server has replied.
-            myMultiplyer = Double.NaN;
+            myMultiplier = Double.NaN;
         }
 
         private class TupleStatusSetter
@@ -87,7 +87,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             // Unhook first so that late updates for the old qualified name no longer reach this
             // record.
             myTracker.Kit.RemoveUpdateHandler(myQualifiedName, ApplyUpdate);
-            myMultiplyer = Double.NaN;
+            myMultiplier = Double.NaN;
             myMap = new Hashtable();
             myInitialUpdateArrived = false;
             myQualifiedName = null;
@@ -139,7 +139,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                                                         string shortName,
                                                         string longName,
                                                         FormatDefinition formatDef,
-                                                        double multiplyer,
+                                                        double multiplier,
                                                         QuantumUpdate firstSnapshot);
 
         private class TupleResponseHandler
@@ -203,7 +203,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                         denom = 1;
                     if (numer <= 0)
                         numer = 1;
-                    double multiplyer;
+                    double multiplier;
                     PriceFormatType priceFormatType;
                     switch (dataType)
                     {
@@ -211,17 +211,17 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                             priceFormatType = PriceFormatType.NORMAL;
                             // Worked example: mantissa -2, denom 4, numer 1 gives a multiplier of
                             // 0.01/4 = 0.0025 per raw unit.
-                            multiplyer = Math.Pow(10, mantissa)/(denom*numer);
+                            multiplier = Math.Pow(10, mantissa)/(denom*numer);
                             break;
                         case 1:
                             priceFormatType = PriceFormatType.NORMAL_WITH_FRACTIONS;
-                            multiplyer = Math.Pow(10, mantissa)/(denom*numer);
+                            multiplier = Math.Pow(10, mantissa)/(denom*numer);
                             break;
                         case 2:
                             priceFormatType = PriceFormatType.DECIMAL;
                             // Decimal prices ignore the fraction parts and scale only by the power
                             // of ten.
-                            multiplyer = Math.Pow(10, mantissa);
+                            multiplier = Math.Pow(10, mantissa);
                             break;
                         default:
                             throw new ServerProblemException("Protocol problem: tuple received data of type " + dataType
@@ -232,7 +232,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                     // becomes 2.
                     FormatDefinition formatDef = FormatDefinition.Create(priceFormatType, -mantissa, denom, numer, contractSize);
                     myTuple.PropagateResponse(qualifiedName, new TimeSpan(0, gmtOffset, 0), shortName, longName, formatDef,
-                                              multiplyer, firstSnapshot);
+                                              multiplier, firstSnapshot);
                 }
                 catch (ServerErrorMessage e)
                 {
@@ -488,7 +488,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                                           StandardRecordFields.PREVBID2, StandardRecordFields.PREVBID3);
                         RotateIfNecessary(f, StandardRecordFields.ASK, StandardRecordFields.PREVASK1,
                                           StandardRecordFields.PREVASK2, StandardRecordFields.PREVASK3);
-                        myMap[f] = new Price(i, myMultiplyer);
+                        myMap[f] = new Price(i, myMultiplier);
                     }
                     else
                     {
@@ -572,15 +572,15 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             }
         }
 
-        private void SetMultiplyer(double multiplyer)
+        private void SetMultiplier(double multiplier)
         {
             // Zero or negative values are rejected, and that also guards against division by zero
             // in the multiplier.
-            if (multiplyer <= 0)
+            if (multiplier <= 0)
             {
                 throw new ServerProblemException("Multiplyer must be > 0");
             }
-            myMultiplyer = multiplyer;
+            myMultiplier = multiplier;
         }
 
         private void SendRequest()
@@ -614,7 +614,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         /// snapshot.
         /// </summary>
         private void PropagateResponse(string qualifiedName, TimeSpan timeZoneOffset, string shortName, string longName,
-                                       FormatDefinition formatDef, double multiplyer, QuantumUpdate firstSnapshot)
+                                       FormatDefinition formatDef, double multiplier, QuantumUpdate firstSnapshot)
         {
             // A reply that arrives after the last release is ignored, so no handler is registered
             // on a disposed record.
@@ -624,7 +624,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
                 return;
             }
             myIsInitialized = true;
-            SetMultiplyer(multiplyer);
+            SetMultiplier(multiplier);
             myQualifiedName = qualifiedName;
             myTracker.QualifiedName = qualifiedName;
             myTracker.Kit.AddUpdateHandler(myQualifiedName, ApplyUpdate);
