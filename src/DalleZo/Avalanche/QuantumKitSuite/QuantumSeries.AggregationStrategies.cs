@@ -1933,12 +1933,12 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				myBarsFinder = new MyBarsFinder(this);
 			}
 		
-			private class MyQueryTask2 : QueryTask
+			private class DayMapSettingTask : QueryTask
 			{
 				private DailyWeeklyMonthlyAggregationStrategyBase outer;
 				private int newDayMap;
 
-				public MyQueryTask2(DailyWeeklyMonthlyAggregationStrategyBase outer, int newDayMap)
+				public DayMapSettingTask(DailyWeeklyMonthlyAggregationStrategyBase outer, int newDayMap)
 				{
 					this.outer =  outer;
 					this.newDayMap = newDayMap;
@@ -2005,7 +2005,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						if(i == cnt - 1)//Last session - we need to determine the DayMap from it.
 						{
 							int newDayMap = days;
-							tasks.AddTask(new	MyQueryTask2(this, newDayMap));
+							tasks.AddTask(new	DayMapSettingTask(this, newDayMap));
 						}
 					}
 					DalleZo.Avalanche.TimeSeriesSuite.CanonicalSession[] cs;

@@ -102,7 +102,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				return DAILY_WEEKLY_MONTHLY_FIELD_STORAGE;
 		}
 
-		internal void OnNewDataStreamTIme(DateTime t)
+		internal void OnNewDataStreamTime(DateTime t)
 		{
 			myStrategy.OnNewDataStreamTime(t);
 		}

@@ -144,7 +144,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             {
                 try
                 {
-                    series.OnNewDataStreamTIme(t);
+                    series.OnNewDataStreamTime(t);
                 }
                 catch (Exception e)
                 {
