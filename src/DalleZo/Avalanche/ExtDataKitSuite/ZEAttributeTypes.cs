@@ -246,9 +246,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         /// <summary>
         /// Returns the shared static instance, so comparing results by reference is reliable.
         /// </summary>
-        public static ZEObservationAggregation FromZEAggregationType(aggregationType originalAggreagtionType)
+        public static ZEObservationAggregation FromZEAggregationType(aggregationType originalAggregationType)
         {
-            switch (originalAggreagtionType)
+            switch (originalAggregationType)
             {
                 case aggregationType.Average:
                     return Average;
@@ -269,7 +269,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 default:
                     // Any aggregationType value without a case here throws, so a new service value
                     // needs a matching case, field and All entry.
-                    throw new ArgumentOutOfRangeException("originalAggreagtionType");
+                    throw new ArgumentOutOfRangeException("originalAggregationType");
             }
         }
 
