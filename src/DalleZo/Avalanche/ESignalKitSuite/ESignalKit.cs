@@ -325,14 +325,14 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       // call are not seen.
       if (this.myQuotesOnlyExchanges == null)
         this.myQuotesOnlyExchanges = this.BuildQuotesOnlyExchangesList().Split(',');
-      string lower = s.Decoded.Trim().ToUpperInvariant();
+      string upperSymbol = s.Decoded.Trim().ToUpperInvariant();
       // The text after the last '-' is the exchange suffix. A trailing '-' or no '-' at all means
       // the symbol is not quotes-only. For example, "XYZ-ABC" checks "ABC".
-      int num = lower.LastIndexOf('-');
-      if (num >= 0 && num != lower.Length - 1)
+      int dashIndex = upperSymbol.LastIndexOf('-');
+      if (dashIndex >= 0 && dashIndex != upperSymbol.Length - 1)
       {
-        string str = lower.Substring(num + 1);
-        return Array.IndexOf<string>(this.myQuotesOnlyExchanges, str) >= 0;
+        string suffix = upperSymbol.Substring(dashIndex + 1);
+        return Array.IndexOf<string>(this.myQuotesOnlyExchanges, suffix) >= 0;
       }
       return false;
     }
@@ -434,25 +434,25 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         if (this.myUseCloseOnlyForDailyBars == value)
           return;
         this.myUseCloseOnlyForDailyBars = value;
-        IEnumerator enumerator1 = this.myTimeSeries.Values.GetEnumerator();
-        if (enumerator1.MoveNext())
+        IEnumerator seriesEnumerator = this.myTimeSeries.Values.GetEnumerator();
+        if (seriesEnumerator.MoveNext())
         {
           do
           {
-            ESignalTimeSeries current = enumerator1.Current as ESignalTimeSeries;
+            ESignalTimeSeries current = seriesEnumerator.Current as ESignalTimeSeries;
             if (current.GetAggregation().AggregationType == AggregationType.Daily)
               current.SetUseCloseOnly(this.myUseCloseOnlyForDailyBars);
           }
-          while (enumerator1.MoveNext());
+          while (seriesEnumerator.MoveNext());
         }
-        IEnumerator enumerator2 = this.myHistoricRecords.Values.GetEnumerator();
-        if (!enumerator2.MoveNext())
+        IEnumerator historicEnumerator = this.myHistoricRecords.Values.GetEnumerator();
+        if (!historicEnumerator.MoveNext())
           return;
         do
         {
-          (enumerator2.Current as ESignalHistoricRecord).SetUseCloseOnly(this.myUseCloseOnlyForDailyBars);
+          (historicEnumerator.Current as ESignalHistoricRecord).SetUseCloseOnly(this.myUseCloseOnlyForDailyBars);
         }
-        while (enumerator2.MoveNext());
+        while (historicEnumerator.MoveNext());
       }
     }
 
@@ -927,25 +927,25 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         this.myNewsConnectedDelayTimer.Dispose();
         this.myNewsConnectedDelayTimer = (CommonTimer) null;
       }
-      int index1 = 0;
+      int collectionIndex = 0;
       if (0 < this.myNewsCollections.Count)
       {
         do
         {
-          (this.myNewsCollections[index1] as ESignalNewsCollection).ConnectedToTheServer();
-          checked { ++index1; }
+          (this.myNewsCollections[collectionIndex] as ESignalNewsCollection).ConnectedToTheServer();
+          checked { ++collectionIndex; }
         }
-        while (index1 < this.myNewsCollections.Count);
+        while (collectionIndex < this.myNewsCollections.Count);
       }
-      int index2 = 0;
+      int bodyIndex = 0;
       if (0 >= this.myNewsBodies.Count)
         return;
       do
       {
-        (this.myNewsBodies[index2] as ESignalNewsBody).ConnectedToTheServer();
-        checked { ++index2; }
+        (this.myNewsBodies[bodyIndex] as ESignalNewsBody).ConnectedToTheServer();
+        checked { ++bodyIndex; }
       }
-      while (index2 < this.myNewsBodies.Count);
+      while (bodyIndex < this.myNewsBodies.Count);
     }
 
     private void StartNewsConnectedDelayTimer()
@@ -1172,101 +1172,101 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       // The enumerator of a Hashtable throws InvalidOperationException when the table changes
       // during the walk, for example when a record is disposed and removes itself. In that case
       // the walk restarts from the beginning, so already visited entries may be handled again.
-      IEnumerator enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+      IEnumerator throttledEnumerator = this.myThrottledRecords.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator1.MoveNext())
+          if (!throttledEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
           // After a restart the result of MoveNext is ignored. If the table has become empty,
           // Current is read from an enumerator that has no element.
-          enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
-          enumerator1.MoveNext();
+          throttledEnumerator = this.myThrottledRecords.Values.GetEnumerator();
+          throttledEnumerator.MoveNext();
         }
-        ESignalRecord current1 = enumerator1.Current as ESignalRecord;
+        ESignalRecord throttledRecord = throttledEnumerator.Current as ESignalRecord;
         // On shutdown nothing is disconnected. Instead, any record whose reference count is still
         // above 1 is reported as a leak in the debug output.
         if (!shutDown)
         {
-          current1.Disconnect();
+          throttledRecord.Disconnect();
           if (disconnectEManager)
-            current1.SetEManager(null);
+            throttledRecord.SetEManager(null);
         }
-        else if (current1.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) current1.SymbolName).ToString()));
+        else if (throttledRecord.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) throttledRecord.SymbolName).ToString()));
       }
-      IEnumerator enumerator2 = this.myRecords.Values.GetEnumerator();
+      IEnumerator recordEnumerator = this.myRecords.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator2.MoveNext())
+          if (!recordEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator2 = this.myRecords.Values.GetEnumerator();
-          enumerator2.MoveNext();
+          recordEnumerator = this.myRecords.Values.GetEnumerator();
+          recordEnumerator.MoveNext();
         }
-        ESignalRecord current2 = enumerator2.Current as ESignalRecord;
+        ESignalRecord record = recordEnumerator.Current as ESignalRecord;
         if (!shutDown)
         {
-          current2.Disconnect();
+          record.Disconnect();
           if (disconnectEManager)
-            current2.SetEManager(null);
+            record.SetEManager(null);
         }
-        else if (current2.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) current2.SymbolName).ToString()));
+        else if (record.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) record.SymbolName).ToString()));
       }
-      IEnumerator enumerator3 = this.mySnapshots.Values.GetEnumerator();
+      IEnumerator snapshotEnumerator = this.mySnapshots.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator3.MoveNext())
+          if (!snapshotEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator3 = this.mySnapshots.Values.GetEnumerator();
-          enumerator3.MoveNext();
+          snapshotEnumerator = this.mySnapshots.Values.GetEnumerator();
+          snapshotEnumerator.MoveNext();
         }
-        ESignalRecord current3 = enumerator3.Current as ESignalRecord;
+        ESignalRecord snapshot = snapshotEnumerator.Current as ESignalRecord;
         if (!shutDown)
         {
-          current3.Disconnect();
+          snapshot.Disconnect();
           if (disconnectEManager)
-            current3.SetEManager(null);
+            snapshot.SetEManager(null);
         }
-        else if (current3.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord Snapshot leak: {0}", (object) ((object) current3.SymbolName).ToString()));
+        else if (snapshot.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalRecord Snapshot leak: {0}", (object) ((object) snapshot.SymbolName).ToString()));
       }
-      IEnumerator enumerator4 = this.myHistoricRecords.Values.GetEnumerator();
+      IEnumerator historicEnumerator = this.myHistoricRecords.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator4.MoveNext())
+          if (!historicEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator4 = this.myHistoricRecords.Values.GetEnumerator();
-          enumerator4.MoveNext();
+          historicEnumerator = this.myHistoricRecords.Values.GetEnumerator();
+          historicEnumerator.MoveNext();
         }
-        ESignalHistoricRecord current4 = enumerator4.Current as ESignalHistoricRecord;
+        ESignalHistoricRecord historicRecord = historicEnumerator.Current as ESignalHistoricRecord;
         if (!shutDown)
         {
-          current4.Disconnect();
+          historicRecord.Disconnect();
           if (disconnectEManager)
-            current4.SetEManager(null);
+            historicRecord.SetEManager(null);
         }
-        else if (current4.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalHistoricRecord leak: {0}", (object) ((object) current4.SymbolName).ToString()));
+        else if (historicRecord.RefCount > 1)
+          Debug.WriteLine(string.Format("ESignalHistoricRecord leak: {0}", (object) ((object) historicRecord.SymbolName).ToString()));
       }
     }
 
@@ -1276,54 +1276,54 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// </summary>
     private unsafe void ReconnectRecords()
     {
-      IEnumerator enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
+      IEnumerator throttledEnumerator = this.myThrottledRecords.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator1.MoveNext())
+          if (!throttledEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator1 = this.myThrottledRecords.Values.GetEnumerator();
-          enumerator1.MoveNext();
+          throttledEnumerator = this.myThrottledRecords.Values.GetEnumerator();
+          throttledEnumerator.MoveNext();
         }
-        ESignalRecord esignalRecord1 = enumerator1.Current as ESignalRecord;
-        esignalRecord1.SetEManager(this.myEManager);
-        esignalRecord1.ReadField(StandardRecordFields.LAST);
+        ESignalRecord throttledRecord = throttledEnumerator.Current as ESignalRecord;
+        throttledRecord.SetEManager(this.myEManager);
+        throttledRecord.ReadField(StandardRecordFields.LAST);
       }
-      IEnumerator enumerator2 = this.myRecords.Values.GetEnumerator();
+      IEnumerator recordEnumerator = this.myRecords.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator2.MoveNext())
+          if (!recordEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator2 = this.myRecords.Values.GetEnumerator();
-          enumerator2.MoveNext();
+          recordEnumerator = this.myRecords.Values.GetEnumerator();
+          recordEnumerator.MoveNext();
         }
-        ESignalRecord current = enumerator2.Current as ESignalRecord;
+        ESignalRecord current = recordEnumerator.Current as ESignalRecord;
         current.SetEManager(this.myEManager);
         current.ReadField(StandardRecordFields.LAST);
       }
-      IEnumerator enumerator3 = this.mySnapshots.Values.GetEnumerator();
+      IEnumerator snapshotEnumerator = this.mySnapshots.Values.GetEnumerator();
       while (true)
       {
         try
         {
-          if (!enumerator3.MoveNext())
+          if (!snapshotEnumerator.MoveNext())
             break;
         }
         catch (InvalidOperationException)
         {
-          enumerator3 = this.mySnapshots.Values.GetEnumerator();
-          enumerator3.MoveNext();
+          snapshotEnumerator = this.mySnapshots.Values.GetEnumerator();
+          snapshotEnumerator.MoveNext();
         }
-        ESignalRecord esignalRecord = enumerator3.Current as ESignalRecord;
+        ESignalRecord esignalRecord = snapshotEnumerator.Current as ESignalRecord;
         esignalRecord.SetEManager(this.myEManager);
         esignalRecord.Connect();
       }
@@ -1391,16 +1391,16 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     private void ReconnectTimeSeries()
     {
-      IEnumerator enumerator1 = this.myTimeSeries.Values.GetEnumerator();
-      if (enumerator1.MoveNext())
+      IEnumerator seriesEnumerator = this.myTimeSeries.Values.GetEnumerator();
+      if (seriesEnumerator.MoveNext())
       {
         do
         {
-          ESignalTimeSeries current = enumerator1.Current as ESignalTimeSeries;
+          ESignalTimeSeries current = seriesEnumerator.Current as ESignalTimeSeries;
           unsafe { current.SetEManager(this.myEManager); }
           current.Reconnect();
         }
-        while (enumerator1.MoveNext());
+        while (seriesEnumerator.MoveNext());
       }
       IEnumerator enumeratorOfTimeSeries = this.myRandomAccessTimeSeries.GetEnumerator();
       if (enumeratorOfTimeSeries.MoveNext())
@@ -1464,33 +1464,33 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// </summary>
     private void OnTimeTemplateChanged(string templateName)
     {
-      ArrayList arrayList1 = new ArrayList(this.myTimeSeries.Values);
-      ArrayList arrayList2 = new ArrayList();
-      int index1 = 0;
-      if (0 < arrayList1.Count)
+      ArrayList allSeries = new ArrayList(this.myTimeSeries.Values);
+      ArrayList keysToRemove = new ArrayList();
+      int seriesIndex = 0;
+      if (0 < allSeries.Count)
       {
         do
         {
-          ESignalTimeSeries esignalTimeSeries = arrayList1[index1] as ESignalTimeSeries;
+          ESignalTimeSeries esignalTimeSeries = allSeries[seriesIndex] as ESignalTimeSeries;
           if (string.Compare(esignalTimeSeries.TimeTemplate, templateName) == 0)
           {
             Aggregation aggregation = esignalTimeSeries.GetAggregation();
             SymbolName symbol = esignalTimeSeries.Symbol;
-            arrayList2.Add((object) new ESignalKit.SymbolAggregationTemplateFilterThrottle(symbol, aggregation, ((TimeSeries)  esignalTimeSeries).TimeTemplate, ((TimeSeries)  esignalTimeSeries).FilterData, esignalTimeSeries.ExtendSessions, ((TimeSeries)  esignalTimeSeries).IsThrottled));
+            keysToRemove.Add((object) new ESignalKit.SymbolAggregationTemplateFilterThrottle(symbol, aggregation, ((TimeSeries)  esignalTimeSeries).TimeTemplate, ((TimeSeries)  esignalTimeSeries).FilterData, esignalTimeSeries.ExtendSessions, ((TimeSeries)  esignalTimeSeries).IsThrottled));
           }
-          checked { ++index1; }
+          checked { ++seriesIndex; }
         }
-        while (index1 < arrayList1.Count);
+        while (seriesIndex < allSeries.Count);
       }
-      int index2 = 0;
-      if (0 >= arrayList2.Count)
+      int keyIndex = 0;
+      if (0 >= keysToRemove.Count)
         return;
       do
       {
-        this.myTimeSeries.Remove(arrayList2[index2]);
-        checked { ++index2; }
+        this.myTimeSeries.Remove(keysToRemove[keyIndex]);
+        checked { ++keyIndex; }
       }
-      while (index2 < arrayList2.Count);
+      while (keyIndex < keysToRemove.Count);
     }
 
     /// <summary>
@@ -1504,12 +1504,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(filePath + "cleartimes.tab");
       if (!fileInfo.Exists)
         return;
-      string str1 = (string) null;
+      string fileText = (string) null;
       StreamReader streamReader = (StreamReader) null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
-        str1 = streamReader.ReadToEnd();
+        fileText = streamReader.ReadToEnd();
       }
       catch (Exception)
       {
@@ -1519,65 +1519,65 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         if (streamReader != null)
           streamReader.Close();
       }
-      if (str1 == null)
+      if (fileText == null)
         return;
-      StringReader stringReader = new StringReader(str1);
-      string str2 = stringReader.ReadLine();
-      char[] chArray = new char[1]{ '\t' };
-      if (str2 == null || str2.Trim().Length <= 0)
+      StringReader stringReader = new StringReader(fileText);
+      string line = stringReader.ReadLine();
+      char[] tab = new char[1]{ '\t' };
+      if (line == null || line.Trim().Length <= 0)
       {
         stringReader.Close();
         return;
       }
-      str2 = stringReader.ReadLine();
-      if (str2 == null || str2.Split(chArray).Length != 11)
+      line = stringReader.ReadLine();
+      if (line == null || line.Split(tab).Length != 11)
       {
         stringReader.Close();
         return;
       }
       int columnCount = 11;
-      while (str2 != null && str2.Trim().Length > 0)
+      while (line != null && line.Trim().Length > 0)
       {
-        string[] strArray = str2.Split(chArray);
-        if (strArray.Length == columnCount)
+        string[] columns = line.Split(tab);
+        if (columns.Length == columnCount)
         {
-          string str3 = strArray[0].Trim();
-          string key1 = strArray[1].Trim();
-          if (key1.CompareTo("NULL") == 0)
-            key1 = (string) null;
-          int num;
+          string root = columns[0].Trim();
+          string exchange = columns[1].Trim();
+          if (exchange.CompareTo("NULL") == 0)
+            exchange = (string) null;
+          int typeId;
           try
           {
-            num = int.Parse(strArray[3]);
+            typeId = int.Parse(columns[3]);
           }
           catch (Exception)
           {
             // A row with a non-integer type id is skipped rather than aborting the load. Only the
             // first row for each key is kept.
-            str2 = stringReader.ReadLine();
+            line = stringReader.ReadLine();
             continue;
           }
-          string str4 = strArray[2];
-          string[] arrayofStrings = new string[7];
-          int index1 = 0;
+          string remaining = columns[2];
+          string[] weeklyTimes = new string[7];
+          int i = 0;
           do
           {
             // The last 7 columns, indexes 4 to 10, hold the clear-down times. A blank cell or
             // "NULL" becomes null.
-            arrayofStrings[index1] = strArray[columnCount - 7 + index1].Trim();
-            if (arrayofStrings[index1].Length == 0 || arrayofStrings[index1].CompareTo("NULL") == 0)
-              arrayofStrings[index1] = (string) null;
-            ++index1;
+            weeklyTimes[i] = columns[columnCount - 7 + i].Trim();
+            if (weeklyTimes[i].Length == 0 || weeklyTimes[i].CompareTo("NULL") == 0)
+              weeklyTimes[i] = (string) null;
+            ++i;
           }
-          while (index1 < 7);
+          while (i < 7);
           // The key is root + "-" + exchange (if any) + column 2 + ":" + type id, for example
           // "ES-CME:5". IsRecordClearedDown builds its key from the segmented symbol and the
           // record TYPE, and must produce this same shape.
-          string key2 = str3 + (key1 != null ? "-" + key1 : "") + (str4 != null ? str4 : "") + ":" + num.ToString();
-          if (!this.myClearDownMap.ContainsKey((object) key2))
-            this.myClearDownMap.Add((object) key2, (object) new ClearDownInfo(key1, arrayofStrings));
+          string key = root + (exchange != null ? "-" + exchange : "") + (remaining != null ? remaining : "") + ":" + typeId.ToString();
+          if (!this.myClearDownMap.ContainsKey((object) key))
+            this.myClearDownMap.Add((object) key, (object) new ClearDownInfo(exchange, weeklyTimes));
         }
-        str2 = stringReader.ReadLine();
+        line = stringReader.ReadLine();
       }
       stringReader.Close();
     }
@@ -1616,12 +1616,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(filePath + "voishift.tab");
       if (!fileInfo.Exists)
         return;
-      string str1 = (string) null;
+      string fileText = (string) null;
       StreamReader streamReader = (StreamReader) null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
-        str1 = streamReader.ReadToEnd();
+        fileText = streamReader.ReadToEnd();
       }
       catch (Exception)
       {
@@ -1631,52 +1631,52 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         if (streamReader != null)
           streamReader.Close();
       }
-      if (str1 == null)
+      if (fileText == null)
         return;
-      StringReader stringReader = new StringReader(str1);
-      string str2 = stringReader.ReadLine();
-      char[] chArray = new char[1]{ '\t' };
+      StringReader stringReader = new StringReader(fileText);
+      string line = stringReader.ReadLine();
+      char[] tab = new char[1]{ '\t' };
       // Unlike cleartimes.tab, voishift.tab has no header skip. The first line itself must have 7
       // columns, and it is then parsed as data.
-      if (str2 == null || str2.Trim().Length <= 0 || str2.Split(chArray).Length != 7)
+      if (line == null || line.Trim().Length <= 0 || line.Split(tab).Length != 7)
       {
         stringReader.Close();
         return;
       }
-      int num1 = 7;
-      while (str2 != null && str2.Trim().Length > 0)
+      int columnCount = 7;
+      while (line != null && line.Trim().Length > 0)
       {
-        string[] strArray = str2.Split(chArray);
-        if (strArray.Length == num1)
+        string[] columns = line.Split(tab);
+        if (columns.Length == columnCount)
         {
-          string str3 = strArray[4].Trim();
-          if (str3.CompareTo("NULL") == 0)
-            str3 = (string) null;
-          string str4 = strArray[2].Trim();
+          string exchange = columns[4].Trim();
+          if (exchange.CompareTo("NULL") == 0)
+            exchange = (string) null;
+          string root = columns[2].Trim();
           try
           {
-            int.Parse(strArray[1]);
+            int.Parse(columns[1]);
           }
           catch (Exception)
           {
-            str2 = stringReader.ReadLine();
+            line = stringReader.ReadLine();
             continue;
           }
-          string str5 = strArray[3];
-          string str6 = str5 == null ? "" : str5;
-          string str7 = str3 != null ? "-" + str3 : "";
+          string remainingColumn = columns[3];
+          string remaining = remainingColumn == null ? "" : remainingColumn;
+          string exchangePart = exchange != null ? "-" + exchange : "";
           // The key is column 2 + "-" + column 4 (exchange, unless "NULL") + column 3, matching
           // the Root+Remaining key used by GetVOIShiftFor. For example, root "ES", exchange "CME"
           // and an empty column 3 give "ES-CME".
-          string str8 = str4 + str7 + str6;
+          string key = root + exchangePart + remaining;
           // A blank cell, or one starting with Y or y, counts as true. Rows where neither flag is
           // set are not stored, so a lookup miss means no shift.
-          bool flag1 = strArray[5].Length != 0 && !strArray[5].StartsWith("Y") && !strArray[5].StartsWith("y") ? false : true;
-          bool flag2 = strArray[6].Length != 0 && !strArray[6].StartsWith("Y") && !strArray[6].StartsWith("y") ? false : true;
-          if (!this.myVOIShiftMap.ContainsKey((object) str8) && (flag1 || flag2))
-            this.myVOIShiftMap.Add((object) str8, (object) new VOIShiftInfo(flag1, flag2));
+          bool shiftVolume = columns[5].Length != 0 && !columns[5].StartsWith("Y") && !columns[5].StartsWith("y") ? false : true;
+          bool shiftOpenInterest = columns[6].Length != 0 && !columns[6].StartsWith("Y") && !columns[6].StartsWith("y") ? false : true;
+          if (!this.myVOIShiftMap.ContainsKey((object) key) && (shiftVolume || shiftOpenInterest))
+            this.myVOIShiftMap.Add((object) key, (object) new VOIShiftInfo(shiftVolume, shiftOpenInterest));
         }
-        str2 = stringReader.ReadLine();
+        line = stringReader.ReadLine();
       }
       stringReader.Close();
     }
@@ -1686,10 +1686,10 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       string decoded = sn.Decoded;
       // Digits just before "!" are cut out together with the "!" itself. So "AB12!XY" becomes
       // "ABXY" before the #F, #V and #OI suffixes are removed for the lookup.
-      int num1 = decoded.IndexOf("!");
-      if (num1 > 0)
+      int bangIndex = decoded.IndexOf("!");
+      if (bangIndex > 0)
       {
-        int index = num1;
+        int index = bangIndex;
         while (Char.IsDigit(decoded, checked (index - 1)))
         {
           checked { --index; }
@@ -1697,11 +1697,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           if (index <= 0)
             break;
         }
-        if (index < num1)
-          decoded = decoded.Remove(index, checked (num1 - index + 1));
+        if (index < bangIndex)
+          decoded = decoded.Remove(index, checked (bangIndex - index + 1));
       }
-      string str1 = "";
-      ESSSymbolSegmenter symbolNameSegmenter = new ESSSymbolSegmenter(decoded.Replace("#F", str1).Replace("#V", str1).Replace("#OI", str1));
+      string empty = "";
+      ESSSymbolSegmenter symbolNameSegmenter = new ESSSymbolSegmenter(decoded.Replace("#F", empty).Replace("#V", empty).Replace("#OI", empty));
       string key = symbolNameSegmenter.Root + symbolNameSegmenter.Remaining;
       VOIShiftInfo voiShiftInfo = this.myVOIShiftMap[(object) key] as VOIShiftInfo;
       if (voiShiftInfo == null)
@@ -1722,12 +1722,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
       if (!fileInfo.Exists)
         return "";
-      string str1 = (string) null;
+      string fileText = (string) null;
       StreamReader streamReader = (StreamReader) null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
-        str1 = streamReader.ReadToEnd();
+        fileText = streamReader.ReadToEnd();
       }
       catch (Exception)
       {
@@ -1737,17 +1737,17 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         if (streamReader != null)
           streamReader.Close();
       }
-      if (str1 == null)
+      if (fileText == null)
         return "";
-      StringReader stringReader = new StringReader(str1);
+      StringReader stringReader = new StringReader(fileText);
       string s = stringReader.ReadLine();
       StringBuilder stringBuilder = new StringBuilder();
-      bool flag = false;
+      bool inSection = false;
       if (s != null)
       {
         do
         {
-          if (!flag)
+          if (!inSection)
           {
             // Only the lines from the opening tag through the matching closing tag are collected.
             // Each one must sit on its own line after trimming. The result is then parsed as a
@@ -1755,7 +1755,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             if (string.Compare(s.Trim(), "<QuoteOnlySuffixes>") == 0)
             {
               stringBuilder.Append(s);
-              flag = true;
+              inSection = true;
             }
           }
           else
@@ -1783,24 +1783,24 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         return "";
       }
-      string str2 = "";
+      string suffixList = "";
       // Each child's inner text becomes one suffix, and the suffixes are joined with commas. An
       // empty result gives an empty array entry after Split in IsQuotesOnlySymbol.
-      XmlNodeList childNodes1 = xmlDocument.FirstChild.ChildNodes;
-      int index = 0;
-      if (0 < childNodes1.Count)
+      XmlNodeList suffixNodes = xmlDocument.FirstChild.ChildNodes;
+      int i = 0;
+      if (0 < suffixNodes.Count)
       {
         do
         {
-          if (string.Compare(str2, "") == 0)
-            str2 = childNodes1.Item(index).InnerText;
+          if (string.Compare(suffixList, "") == 0)
+            suffixList = suffixNodes.Item(i).InnerText;
           else
-            str2 = str2 + "," + childNodes1.Item(index).InnerText;
-          ++index;
+            suffixList = suffixList + "," + suffixNodes.Item(i).InnerText;
+          ++i;
         }
-        while (index < childNodes1.Count);
+        while (i < suffixNodes.Count);
       }
-      return str2;
+      return suffixList;
     }
 
     /// <returns>A comma separated list of the virtual:actual exchange pairs.</returns>
@@ -1809,12 +1809,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
       if (!fileInfo.Exists)
         return "";
-      string str1 = (string) null;
+      string fileText = (string) null;
       StreamReader streamReader = (StreamReader) null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
-        str1 = streamReader.ReadToEnd();
+        fileText = streamReader.ReadToEnd();
       }
       catch (Exception)
       {
@@ -1824,22 +1824,22 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         if (streamReader != null)
           streamReader.Close();
       }
-      if (str1 == null)
+      if (fileText == null)
         return "";
-      StringReader stringReader = new StringReader(str1);
+      StringReader stringReader = new StringReader(fileText);
       string s = stringReader.ReadLine();
       StringBuilder stringBuilder = new StringBuilder();
-      bool flag = false;
+      bool inSection = false;
       if (s != null)
       {
         do
         {
-          if (!flag)
+          if (!inSection)
           {
             if (string.Compare(s.Trim(), "<MontageVirtualExchanges>") == 0)
             {
               stringBuilder.Append(s);
-              flag = true;
+              inSection = true;
             }
           }
           else
@@ -1865,43 +1865,43 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         return "";
       }
-      string str2 = "";
-      XmlNodeList childNodes1 = xmlDocument.FirstChild.ChildNodes;
-      int index1 = 0;
-      if (0 < childNodes1.Count)
+      string pairList = "";
+      XmlNodeList pairNodes = xmlDocument.FirstChild.ChildNodes;
+      int pairIndex = 0;
+      if (0 < pairNodes.Count)
       {
         do
         {
-          XmlNodeList childNodes2 = childNodes1.Item(index1).ChildNodes;
-          string str3 = (string) null;
-          string str4 = (string) null;
-          int index2 = 0;
-          if (0 < childNodes2.Count)
+          XmlNodeList pairChildren = pairNodes.Item(pairIndex).ChildNodes;
+          string virtualExchange = (string) null;
+          string actualExchange = (string) null;
+          int childIndex = 0;
+          if (0 < pairChildren.Count)
           {
             do
             {
-              if (string.Compare(childNodes2.Item(index2).Name.ToLower(), "virtualexchange") == 0)
-                str3 = childNodes2.Item(index2).InnerText;
-              else if (string.Compare(childNodes2.Item(index2).Name.ToLower(), "actualexchange") == 0)
-                str4 = childNodes2.Item(index2).InnerText;
-              ++index2;
+              if (string.Compare(pairChildren.Item(childIndex).Name.ToLower(), "virtualexchange") == 0)
+                virtualExchange = pairChildren.Item(childIndex).InnerText;
+              else if (string.Compare(pairChildren.Item(childIndex).Name.ToLower(), "actualexchange") == 0)
+                actualExchange = pairChildren.Item(childIndex).InnerText;
+              ++childIndex;
             }
-            while (index2 < childNodes2.Count);
+            while (childIndex < pairChildren.Count);
           }
           // Pairs missing either child are dropped. The output takes the form
           // "virtual:actual,virtual:actual".
-          if (str3 != null && str4 != null)
+          if (virtualExchange != null && actualExchange != null)
           {
-            if (string.Compare(str2, "") == 0)
-              str2 = str3 + ":" + str4;
+            if (string.Compare(pairList, "") == 0)
+              pairList = virtualExchange + ":" + actualExchange;
             else
-              str2 = str2 + "," + str3 + ":" + str4;
+              pairList = pairList + "," + virtualExchange + ":" + actualExchange;
           }
-          ++index1;
+          ++pairIndex;
         }
-        while (index1 < childNodes1.Count);
+        while (pairIndex < pairNodes.Count);
       }
-      return str2;
+      return pairList;
     }
 
     private void initWeatherMaps()
@@ -1947,23 +1947,23 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     public void OnTimeSeriesDisposed(object ts, EventArgs e)
     {
-      ESignalTimeSeries esignalTimeSeries1 = ts as ESignalTimeSeries;
-      esignalTimeSeries1.Disposing -= new EventHandler(this.OnTimeSeriesDisposed);
-      ArrayList arrayList = new ArrayList();
+      ESignalTimeSeries disposedSeries = ts as ESignalTimeSeries;
+      disposedSeries.Disposing -= new EventHandler(this.OnTimeSeriesDisposed);
+      ArrayList keys = new ArrayList();
       // Only the first key mapped to this instance is removed. The loop breaks before removing, so
       // the table is not changed while it is being enumerated.
       foreach (DictionaryEntry dictionaryEntry in this.myTimeSeries)
       {
-        ESignalTimeSeries esignalTimeSeries2 = dictionaryEntry.Value as ESignalTimeSeries;
-        if (((object)esignalTimeSeries1) == esignalTimeSeries2)
+        ESignalTimeSeries storedSeries = dictionaryEntry.Value as ESignalTimeSeries;
+        if (((object)disposedSeries) == storedSeries)
         {
-          arrayList.Add(dictionaryEntry.Key);
+          keys.Add(dictionaryEntry.Key);
           break;
         }
       }
-      if (arrayList.Count <= 0)
+      if (keys.Count <= 0)
         return;
-      this.myTimeSeries.Remove(arrayList[0]);
+      this.myTimeSeries.Remove(keys[0]);
     }
 
     private Hashtable myThrottledRecords;
@@ -2032,28 +2032,28 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
       public override int GetHashCode()
       {
-        int num1 = this.mySymbol.GetHashCode();
+        int symbolHash = this.mySymbol.GetHashCode();
         int hashCode = this.myAggregation.GetHashCode();
-        int num2 = TimeTemplatesManager.Instance.GetTemplateHashCode(this.myTimeTemplate, this.myAggregation);
+        int templateHash = TimeTemplatesManager.Instance.GetTemplateHashCode(this.myTimeTemplate, this.myAggregation);
         TimeSeriesFilter myFilter = this.myFilter;
-        int num3;
+        int filterHash;
         if (myFilter == null)
         {
-          num3 = 0;
+          filterHash = 0;
         }
         else
         {
           // Filters only contribute their TradesOnly and QuotesOnly flags to the hash. Equals,
           // however, compares filters by reference.
-          int num4 = myFilter.TradesOnly ? 983760896 : 0;
-          int num5 = this.myFilter.QuotesOnly ? 1163132928 : 0;
-          num3 = num5 + num4;
+          int tradesOnlyHash = myFilter.TradesOnly ? 983760896 : 0;
+          int quotesOnlyHash = this.myFilter.QuotesOnly ? 1163132928 : 0;
+          filterHash = quotesOnlyHash + tradesOnlyHash;
         }
-        int num6 = this.myExtendSessions ? 6817 : 0;
-        int num7 = this.myThrottleUpdates ? 9554 : 0;
+        int extendSessionsHash = this.myExtendSessions ? 6817 : 0;
+        int throttleHash = this.myThrottleUpdates ? 9554 : 0;
         // This XORs the field hashes. Template hashing goes through TimeTemplatesManager so that
         // templates considered equal in Equals also hash alike.
-        return num1 ^ hashCode ^ num2 ^ num3 ^ num6 ^ num7;
+        return symbolHash ^ hashCode ^ templateHash ^ filterHash ^ extendSessionsHash ^ throttleHash;
       }
 
       private SymbolName mySymbol;
