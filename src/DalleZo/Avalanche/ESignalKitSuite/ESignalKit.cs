@@ -635,15 +635,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// <param name="count">The number of bars of the specified aggregation type that should be included in the snapshot starting with the most recent.</param>
     public virtual TimeSeriesSnapshot GetTail(SymbolName symbol, Aggregation aggregation, int count)
     {
-      ESignalKit esignalKit = this;
-      SymbolName symbol1 = symbol;
-      Aggregation aggregation1 = aggregation;
-      int count1 = count;
       // A default DateTime for both ends marks a tail request by count. GetRange passes -1 as the
       // count instead.
       DateTime from = new DateTime();
       DateTime to = from;
-      return (TimeSeriesSnapshot) new ESignalTimeSeriesSnapshot(esignalKit, symbol1, aggregation1, count1, from, to);
+      return (TimeSeriesSnapshot) new ESignalTimeSeriesSnapshot(this, symbol, aggregation, count, from, to);
     }
 
     /// <summary>
@@ -806,8 +802,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         clearDownInfo.TimeZoneOffset = (int) offsetFromUtc.TotalMinutes;
         timeZoneOffsetFor.DecrementRefCount();
       }
-      DateTime utcNow1 = DateTime.UtcNow;
-      return clearDownInfo.ShouldClearDown(utcNow1, lastTime);
+      return clearDownInfo.ShouldClearDown(DateTime.UtcNow, lastTime);
     }
 
     /// <summary>
