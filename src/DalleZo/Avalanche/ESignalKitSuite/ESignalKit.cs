@@ -79,13 +79,13 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myClearDownTimer.Stop();
         this.myClearDownTimer.Dispose();
-        this.myClearDownTimer = (CommonTimer) null;
+        this.myClearDownTimer = null;
       }
       if (this.myTimeZoneCheckTimer != null)
       {
         this.myTimeZoneCheckTimer.Stop();
         this.myTimeZoneCheckTimer.Dispose();
-        this.myTimeZoneCheckTimer = (CommonTimer) null;
+        this.myTimeZoneCheckTimer = null;
       }
     }
 
@@ -134,7 +134,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     public virtual KitParametersTester GetParametersTester()
     {
-      return (KitParametersTester) null;
+      return null;
     }
 
     /// <summary>Gets the <see cref="T:DalleZo.Avalanche.KitSupport.IConnectionStatus" /> object to which this Kit forwards requests to get its <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatus">ConnectionStatus</see>, <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusString">ConnectionStatusString</see>, and <see cref="P:DalleZo.Avalanche.KitSupport.ESignalKit.ConnectionStatusDescription">ConnectionStatusDescription</see> properties.</summary>
@@ -582,7 +582,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     {
       ESignalNewsStory esignalNewsStory = story as ESignalNewsStory;
       if (esignalNewsStory == null)
-        return (NewsBody) null;
+        return null;
       esignalNewsStory.SetKit(this);
       NewsBody body = esignalNewsStory.Body;
       this.myNewsBodies.Add((object) body);
@@ -757,7 +757,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     public virtual IVWAPCalc GetVWAPCalcFor(SymbolName s, DateTime from, DateTime to, double minPrice, double maxPrice, int minSize, int maxSize)
     {
       if (this.IsQuotesOnlySymbol(s))
-        return (IVWAPCalc) null;
+        return null;
       unsafe
       {
         // The symbol is upper-cased here but not trimmed, unlike GetTimeSeriesFor.
@@ -920,7 +920,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myNewsConnectedDelayTimer.Stop();
         this.myNewsConnectedDelayTimer.Dispose();
-        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+        this.myNewsConnectedDelayTimer = null;
       }
       int collectionIndex = 0;
       if (0 < this.myNewsCollections.Count)
@@ -949,7 +949,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myNewsConnectedDelayTimer.Stop();
         this.myNewsConnectedDelayTimer.Dispose();
-        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+        this.myNewsConnectedDelayTimer = null;
       }
       // This is a one-shot timer of 1000 ms. It is restarted from scratch on each reconnect edge,
       // so a burst of status changes produces a single callback a second after the last one.
@@ -965,7 +965,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         return;
       this.myNewsConnectedDelayTimer.Stop();
       this.myNewsConnectedDelayTimer.Dispose();
-      this.myNewsConnectedDelayTimer = (CommonTimer) null;
+      this.myNewsConnectedDelayTimer = null;
     }
 
     protected void OnQuotesConnectedDelayed(object source, EventArgs e)
@@ -974,7 +974,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myQuotesConnectedDelayTimer.Stop();
         this.myQuotesConnectedDelayTimer.Dispose();
-        this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+        this.myQuotesConnectedDelayTimer = null;
       }
       this.myIsQuotesConnectedDelayed = true;
       this.ReconnectTimeSeries();
@@ -986,7 +986,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myQuotesConnectedDelayTimer.Stop();
         this.myQuotesConnectedDelayTimer.Dispose();
-        this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+        this.myQuotesConnectedDelayTimer = null;
       }
       CommonTimer commonTimer = new CommonTimer(1000, new EventHandler(this.OnQuotesConnectedDelayed));
       this.myQuotesConnectedDelayTimer = commonTimer;
@@ -1000,7 +1000,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         return;
       this.myQuotesConnectedDelayTimer.Stop();
       this.myQuotesConnectedDelayTimer.Dispose();
-      this.myQuotesConnectedDelayTimer = (CommonTimer) null;
+      this.myQuotesConnectedDelayTimer = null;
     }
 
     protected void OnMarketDepthConnectedDelayed(object source, EventArgs e)
@@ -1009,7 +1009,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myMarketDepthConnectedDelayTimer.Stop();
         this.myMarketDepthConnectedDelayTimer.Dispose();
-        this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+        this.myMarketDepthConnectedDelayTimer = null;
       }
       this.myIsMDConnectedDelayed = true;
       this.ReconnectMarketDepth();
@@ -1021,7 +1021,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myMarketDepthConnectedDelayTimer.Stop();
         this.myMarketDepthConnectedDelayTimer.Dispose();
-        this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+        this.myMarketDepthConnectedDelayTimer = null;
       }
       CommonTimer commonTimer = new CommonTimer(1000, new EventHandler(this.OnMarketDepthConnectedDelayed));
       this.myMarketDepthConnectedDelayTimer = commonTimer;
@@ -1035,7 +1035,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         return;
       this.myMarketDepthConnectedDelayTimer.Stop();
       this.myMarketDepthConnectedDelayTimer.Dispose();
-      this.myMarketDepthConnectedDelayTimer = (CommonTimer) null;
+      this.myMarketDepthConnectedDelayTimer = null;
     }
 
     private bool myIsNewsConnected;
@@ -1141,7 +1141,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       }
       else if (this.myRecords.ContainsKey((object) snRequest))
         return this.myRecords[(object) snRequest] as ESignalRecord;
-      return (ESignalRecord) null;
+      return null;
     }
 
     private ESignalRecord FindActiveSnapshotFor(SymbolName s)
@@ -1150,7 +1150,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
       if (this.mySnapshots.ContainsKey((object) snRequest))
         return this.mySnapshots[(object) snRequest] as ESignalRecord;
-      return (ESignalRecord) null;
+      return null;
     }
 
     private void RemoveActiveSnapshotFor(SymbolName s)
@@ -1333,7 +1333,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         this.myNewsConnectedDelayTimer.Stop();
         this.myNewsConnectedDelayTimer.Dispose();
-        this.myNewsConnectedDelayTimer = (CommonTimer) null;
+        this.myNewsConnectedDelayTimer = null;
       }
       int index = 0;
       if (0 >= this.myNewsCollections.Count)
@@ -1499,8 +1499,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(filePath + "cleartimes.tab");
       if (!fileInfo.Exists)
         return;
-      string fileText = (string) null;
-      StreamReader streamReader = (StreamReader) null;
+      string fileText = null;
+      StreamReader streamReader = null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
@@ -1539,7 +1539,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           string root = columns[0].Trim();
           string exchange = columns[1].Trim();
           if (exchange.CompareTo("NULL") == 0)
-            exchange = (string) null;
+            exchange = null;
           int typeId;
           try
           {
@@ -1561,7 +1561,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             // "NULL" becomes null.
             weeklyTimes[i] = columns[columnCount - 7 + i].Trim();
             if (weeklyTimes[i].Length == 0 || weeklyTimes[i].CompareTo("NULL") == 0)
-              weeklyTimes[i] = (string) null;
+              weeklyTimes[i] = null;
             ++i;
           }
           while (i < 7);
@@ -1611,8 +1611,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(filePath + "voishift.tab");
       if (!fileInfo.Exists)
         return;
-      string fileText = (string) null;
-      StreamReader streamReader = (StreamReader) null;
+      string fileText = null;
+      StreamReader streamReader = null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
@@ -1646,7 +1646,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         {
           string exchange = columns[4].Trim();
           if (exchange.CompareTo("NULL") == 0)
-            exchange = (string) null;
+            exchange = null;
           string root = columns[2].Trim();
           try
           {
@@ -1717,8 +1717,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
       if (!fileInfo.Exists)
         return "";
-      string fileText = (string) null;
-      StreamReader streamReader = (StreamReader) null;
+      string fileText = null;
+      StreamReader streamReader = null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
@@ -1769,7 +1769,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       XmlDocument xmlDocument = new XmlDocument();
       // Setting a null resolver prevents any external entities or DTDs from being fetched while
       // parsing.
-      xmlDocument.XmlResolver = (XmlResolver) null;
+      xmlDocument.XmlResolver = null;
       try
       {
         xmlDocument.LoadXml(stringBuilder.ToString());
@@ -1804,8 +1804,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       FileInfo fileInfo = new FileInfo(WinrosIniReader.FilePath + "misc.tab");
       if (!fileInfo.Exists)
         return "";
-      string fileText = (string) null;
-      StreamReader streamReader = (StreamReader) null;
+      string fileText = null;
+      StreamReader streamReader = null;
       try
       {
         streamReader = new StreamReader(fileInfo.FullName);
@@ -1851,7 +1851,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       if (stringBuilder.Length == 0)
         return "";
       XmlDocument xmlDocument = new XmlDocument();
-      xmlDocument.XmlResolver = (XmlResolver) null;
+      xmlDocument.XmlResolver = null;
       try
       {
         xmlDocument.LoadXml(stringBuilder.ToString());
@@ -1868,8 +1868,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         do
         {
           XmlNodeList pairChildren = pairNodes.Item(pairIndex).ChildNodes;
-          string virtualExchange = (string) null;
-          string actualExchange = (string) null;
+          string virtualExchange = null;
+          string actualExchange = null;
           int childIndex = 0;
           if (0 < pairChildren.Count)
           {
@@ -1923,7 +1923,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         return;
       this.myWeatherMapFacet.MapListChangedEvent -= new WeatherMapFacetEventHandler(this.OnMapListChanged);
       this.myWeatherMapFacet.Dispose();
-      this.myWeatherMapFacet = (WeatherMapFacet) null;
+      this.myWeatherMapFacet = null;
     }
 
     private void OnMapListChanged(IWeatherMapFacet source)

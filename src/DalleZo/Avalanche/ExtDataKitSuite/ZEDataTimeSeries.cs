@@ -103,7 +103,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         return;
       ZEDataRecordManager.Instance.RemoveTimeSeries(this);
       this.Properties.TimeSeriesPropertiesChangedEvent -= new TimeSeriesPropertiesChanged(this.myProperties_TimeSeriesPropertiesChangedEvent);
-      this.Properties = (TimeSeriesProperties) null;
+      this.Properties = null;
     }
 
     public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d)
