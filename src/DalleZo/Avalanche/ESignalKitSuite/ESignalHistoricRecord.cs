@@ -176,8 +176,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			v[5] = StandardRecordFields.VOLUME;
 			v[6] = StandardRecordFields.OPEN_INT;
 			v[7] = StandardRecordFields.BAR_TIME;
-			RecordField[] v1 = v;
-			return v1;
+			return v;
 		}
 		
 		/// <summary>
@@ -187,8 +186,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		{
 			if (!myInitialized)
 			{
-				object obj = Value.GetUndefinedFor(field.FieldType);
-				return obj;
+				return Value.GetUndefinedFor(field.FieldType);
 			}
 			else if ((object)field != (object)StandardRecordFields.LAST)
 			{
@@ -214,28 +212,24 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 							{
 								if (hIGH >= mySettlementOrClose)
 								{
-									Price price = new Price(num);
-									return price;
+									return new Price(num);
 								}
 								else
 								{
 									num = mySettlementOrClose;
-									Price price1 = new Price(num);
-									return price1;
+									return new Price(num);
 								}
 							}
 							else
 							{
 								if (hIGH >= myClose)
 								{
-									Price price2 = new Price(num);
-									return price2;
+									return new Price(num);
 								}
 								else
 								{
 									num = myClose;
-									Price price3 = new Price(num);
-									return price3;
+									return new Price(num);
 								}
 							}
 						}
@@ -259,28 +253,24 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 								{
 									if (lOW <= mySettlementOrClose)
 									{
-										Price price4 = new Price(num1);
-										return price4;
+										return new Price(num1);
 									}
 									else
 									{
 										num1 = mySettlementOrClose;
-										Price price5 = new Price(num1);
-										return price5;
+										return new Price(num1);
 									}
 								}
 								else
 								{
 									if (lOW <= myClose)
 									{
-										Price price6 = new Price(num1);
-										return price6;
+										return new Price(num1);
 									}
 									else
 									{
 										num1 = myClose;
-										Price price7 = new Price(num1);
-										return price7;
+										return new Price(num1);
 									}
 								}
 							}
@@ -296,13 +286,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 									{
 										if ((object)field == (object)StandardRecordFields.BAR_TIME)
 										{
-											DateTime dateTime = myDateTime;
-											return dateTime;
+											return myDateTime;
 										}
 										else
 										{
-											object undefinedFor = Value.GetUndefinedFor(field.FieldType);
-											return undefinedFor;
+											return Value.GetUndefinedFor(field.FieldType);
 										}
 									}
 									else
@@ -315,8 +303,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 					}
 					else
 					{
-						Price price8 = new Price(myOpen);
-						return price8;
+						return new Price(myOpen);
 					}
 				}
 				else
@@ -330,8 +317,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 					{
 						close = myClose;
 					}
-					Price price9 = new Price(close);
-					return price9;
+					return new Price(close);
 				}
 			}
 			else
@@ -345,8 +331,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				{
 					close1 = myClose;
 				}
-				Price price10 = new Price(close1);
-				return price10;
+				return new Price(close1);
 			}
 		}
 		
