@@ -198,38 +198,38 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 						// close, e.g. open 10, high 9, close 11 gives 11.
 						if ((object)field == (object)StandardRecordFields.HIGH)
 						{
-							double hIGH;
+							double high;
 							if (myHigh < myOpen)
 							{
-								hIGH = myOpen;
+								high = myOpen;
 							}
 							else
 							{
-								hIGH = myHigh;
+								high = myHigh;
 							}
-							double num = hIGH;
+							double highValue = high;
 							if (!myUseCloseOnly)
 							{
-								if (hIGH >= mySettlementOrClose)
+								if (high >= mySettlementOrClose)
 								{
-									return new Price(num);
+									return new Price(highValue);
 								}
 								else
 								{
-									num = mySettlementOrClose;
-									return new Price(num);
+									highValue = mySettlementOrClose;
+									return new Price(highValue);
 								}
 							}
 							else
 							{
-								if (hIGH >= myClose)
+								if (high >= myClose)
 								{
-									return new Price(num);
+									return new Price(highValue);
 								}
 								else
 								{
-									num = myClose;
-									return new Price(num);
+									highValue = myClose;
+									return new Price(highValue);
 								}
 							}
 						}
@@ -239,38 +239,38 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 							// close, e.g. open 10, low 12, close 11 gives 10.
 							if ((object)field == (object)StandardRecordFields.LOW)
 							{
-								double lOW;
+								double low;
 								if (myLow > myOpen)
 								{
-									lOW = myOpen;
+									low = myOpen;
 								}
 								else
 								{
-									lOW = myLow;
+									low = myLow;
 								}
-								double num1 = lOW;
+								double lowValue = low;
 								if (!myUseCloseOnly)
 								{
-									if (lOW <= mySettlementOrClose)
+									if (low <= mySettlementOrClose)
 									{
-										return new Price(num1);
+										return new Price(lowValue);
 									}
 									else
 									{
-										num1 = mySettlementOrClose;
-										return new Price(num1);
+										lowValue = mySettlementOrClose;
+										return new Price(lowValue);
 									}
 								}
 								else
 								{
-									if (lOW <= myClose)
+									if (low <= myClose)
 									{
-										return new Price(num1);
+										return new Price(lowValue);
 									}
 									else
 									{
-										num1 = myClose;
-										return new Price(num1);
+										lowValue = myClose;
+										return new Price(lowValue);
 									}
 								}
 							}
