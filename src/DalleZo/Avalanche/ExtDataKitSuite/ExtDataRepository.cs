@@ -14,7 +14,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         AddRenamed = 2,
         Overwrite = 3,
         Discard = 4,
-        // The names the import dialog (016) uses for the same answers.
+        // The names the import dialog (DataExport) uses for the same answers.
         Skip = Discard,
         Rename = AddRenamed
     }
