@@ -61,8 +61,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				}
 			}
 
-			byte[] res = (byte[])(al.ToArray(typeof(byte)));
-			return res;
+			return (byte[])(al.ToArray(typeof(byte)));
 		}
  
 	}

@@ -45,14 +45,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		/// </summary>
 		public override int GetHashCode() 
 		{
-			int hashCode = myStoryLocator.GetHashCode();
-			return hashCode;
+			return myStoryLocator.GetHashCode();
 		}
 		
 		public override string ToString() 
 		{
-			string str = myStoryLocator;
-			return str;
+			return myStoryLocator;
 		}
 		
 		/// <summary>

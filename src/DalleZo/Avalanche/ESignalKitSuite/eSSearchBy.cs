@@ -43,14 +43,14 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		/// </summary>
 		public static string GetUrlFor(string description)
 		{
-			eSSearchBy obj = FindByDescription(description);
-			if (obj == null)
+			eSSearchBy searchBy = FindByDescription(description);
+			if (searchBy == null)
 			{
 				return null;
 			}
 			else
 			{
-				return obj.Url;
+				return searchBy.Url;
 			}
 		}
 

@@ -41,9 +41,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
             // Falls back to the text before the earliest space, dash, slash or dot, or the whole
             // symbol if none.
-            string tRoot = ExtractUpToDelimiter(symbol, ' ', '-', '/', '.');
-
-            return tRoot;
+            return ExtractUpToDelimiter(symbol, ' ', '-', '/', '.');
         }
         //------------------------------------------------------------------------------
         private static string ExtractUpToDelimiter(string symbol, params char[] delimiterList)

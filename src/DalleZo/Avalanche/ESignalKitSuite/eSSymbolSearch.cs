@@ -52,9 +52,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				sb.Append("&InstrumentType=" + ptt.Code);
 			}
 
-			String str = sb.ToString();
-
-			return str;
+			return sb.ToString();
 		}
 
 
@@ -78,9 +76,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				sb.Append("&InstrumentType=" + ptt.Code);
 			}
 
-			String str = sb.ToString();
-
-			return str;
+			return sb.ToString();
 		}
 
 
@@ -350,9 +346,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				if (!f1)
 					if (f2) return 1;
 
-				int n = ESSSymbolSegmenter.CompareSymbolNames(item1.Symbol, item2.Symbol);
-
-				return n;
+				return ESSSymbolSegmenter.CompareSymbolNames(item1.Symbol, item2.Symbol);
 			}
 		}
 
