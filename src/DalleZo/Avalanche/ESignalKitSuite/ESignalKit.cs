@@ -204,18 +204,18 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       // When enablements for the query have already arrived, the search is built with them and
       // nothing is queued. Otherwise the search gets an extra reference and waits in a per-query
       // list until OnEnablementsChanged supplies the data and releases that reference.
-      EnablementInfo[] enablementInfoArray = this.myEnablements[(object) query] as EnablementInfo[];
+      EnablementInfo[] enablementInfoArray = this.myEnablements[query] as EnablementInfo[];
       LiveEnablementInfoSearch infoSearchForQuery = (LiveEnablementInfoSearch) new ESignalLiveEnablementInfoSearch(enablementInfoArray);
       if (enablementInfoArray == null)
       {
-        ArrayList arrayList = this.myEnablementInfoSearches[(object) query] as ArrayList;
+        ArrayList arrayList = this.myEnablementInfoSearches[query] as ArrayList;
         if (arrayList == null)
         {
           arrayList = new ArrayList();
-          this.myEnablementInfoSearches[(object) query] = (object) arrayList;
+          this.myEnablementInfoSearches[query] = arrayList;
         }
         infoSearchForQuery.IncrementRefCount();
-        arrayList.Add((object) infoSearchForQuery);
+        arrayList.Add(infoSearchForQuery);
       }
       return infoSearchForQuery;
     }
@@ -281,12 +281,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       else if (esignalRecord.IsThrottled)
       {
         SymbolName key = esignalRecord.SymbolName;
-        this.myThrottledRecords.Remove((object) key);
+        this.myThrottledRecords.Remove(key);
       }
       else
       {
         SymbolName key = esignalRecord.SymbolName;
-        this.myRecords.Remove((object) key);
+        this.myRecords.Remove(key);
       }
     }
 
@@ -295,7 +295,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       ESignalMarketDepth esignalMarketDepth = obj as ESignalMarketDepth;
       esignalMarketDepth.Disposing -= new EventHandler(this.OnMarketDepthDisposed);
       SymbolName symbol = esignalMarketDepth.Symbol;
-      this.myMDInfos.Remove((object) symbol);
+      this.myMDInfos.Remove(symbol);
     }
 
     /// <summary>
@@ -354,9 +354,9 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     public void RemoveExchangeTimeZoneOffset(string exchangeName)
     {
-      if (!this.myExchangeTZOs.ContainsKey((object) exchangeName))
+      if (!this.myExchangeTZOs.ContainsKey(exchangeName))
         return;
-      this.myExchangeTZOs.Remove((object) exchangeName);
+      this.myExchangeTZOs.Remove(exchangeName);
     }
 
     /// <summary>
@@ -574,7 +574,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     public virtual NewsCollection GetNewsCollectionFor(NewsFilter filter)
     {
       ESignalNewsCollection esignalNewsCollection = new ESignalNewsCollection(this, filter);
-      this.myNewsCollections.Add((object) esignalNewsCollection);
+      this.myNewsCollections.Add(esignalNewsCollection);
       return (NewsCollection) esignalNewsCollection;
     }
 
@@ -585,7 +585,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         return null;
       esignalNewsStory.SetKit(this);
       NewsBody body = esignalNewsStory.Body;
-      this.myNewsBodies.Add((object) body);
+      this.myNewsBodies.Add(body);
       return body;
     }
 
@@ -672,7 +672,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// <param name="mapName">The name of the IWeatherMap being requested.</param>
     public virtual IWeatherMap GetWeatherMapFor(string mapName)
     {
-      Param.NotNull((object) mapName);
+      Param.NotNull(mapName);
       return this.myWeatherMapFacet.GetWeatherMapFor(mapName);
     }
 
@@ -705,7 +705,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// <param name="enabledOnly">A boolean value indicating whether to include only enabled weather maps in the results of the query.</param>
     public virtual string[] GetWeatherMapNamesFor(string categoryName, [MarshalAs(UnmanagedType.U1)] bool enabledOnly)
     {
-      Param.NotNull((object) categoryName);
+      Param.NotNull(categoryName);
       return this.myWeatherMapFacet.GetWeatherMapNamesFor(categoryName, enabledOnly);
     }
 
@@ -761,7 +761,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       unsafe
       {
         // The symbol is upper-cased here but not trimmed, unlike GetTimeSeriesFor.
-        SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+        SymbolName snRequest = new SymbolName(s.ToString().ToUpper(CultureInfo.InvariantCulture));
         return (IVWAPCalc) new ESignalVWAPCalc(this.myEManager, snRequest, from, to, minPrice, maxPrice, minSize, maxSize);
       }
     }
@@ -773,12 +773,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     internal void NewsCollectionRemoved(ESignalNewsCollection collection)
     {
-      this.myNewsCollections.Remove((object) collection);
+      this.myNewsCollections.Remove(collection);
     }
 
     internal void NewsBodyRemoved(ESignalNewsBody body)
     {
-      this.myNewsBodies.Remove((object) body);
+      this.myNewsBodies.Remove(body);
     }
 
     /// <exclude />
@@ -788,10 +788,10 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       SymbolName symbolName = record.SymbolName;
       ESSSymbolSegmenter nameSegmenter = new ESSSymbolSegmenter(symbolName.Decoded.Replace("#F", ""));
       int typeId = ((InstrumentType) record.ReadField(StandardRecordFields.TYPE)).TypeID;
-      string key = nameSegmenter.Root + nameSegmenter.Remaining + ":" + (object) typeId;
-      if (!this.myClearDownMap.Contains((object) key))
+      string key = nameSegmenter.Root + nameSegmenter.Remaining + ":" + typeId;
+      if (!this.myClearDownMap.Contains(key))
         return false;
-      ClearDownInfo clearDownInfo = (ClearDownInfo) this.myClearDownMap[(object) key];
+      ClearDownInfo clearDownInfo = (ClearDownInfo) this.myClearDownMap[key];
       // The exchange offset is computed lazily, the first time it is needed, from the UTC offset
       // at that moment. The time-zone object is released right after.
       if (clearDownInfo.TimeZoneOffsetValid == 0)
@@ -882,7 +882,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     {
       // The exit command is found by reflection on the host executable. It throws if that type or
       // static method is missing, and the cast assumes the method returns a bool.
-      return (bool) Assembly.LoadFile(Application.ExecutablePath).GetType("AvalancheUI.ApplicationMain").GetMethod("OnExitApplicationCommandIssued", BindingFlags.Static | BindingFlags.Public).Invoke((object) null, new object[0]);
+      return (bool) Assembly.LoadFile(Application.ExecutablePath).GetType("AvalancheUI.ApplicationMain").GetMethod("OnExitApplicationCommandIssued", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[0]);
     }
 
     private int WriteWinrosPrivateProfileString(string keyName, string val, int localini)
@@ -892,11 +892,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
         // Calling WritePrivateProfileStringA with all-null arguments flushes the cached INI file
         // before the real write. A localini value of 0 writes to "winros.ini" by bare name; any
         // other value writes to the copy beside this assembly.
-        Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, "winros.ini");
+        Module1.WritePrivateProfileStringA(null, null, null, "winros.ini");
         return Module1.WritePrivateProfileStringA("winros", keyName, val, "winros.ini");
       }
       string executingAssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\winros.ini";
-      Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, executingAssemblyPath);
+      Module1.WritePrivateProfileStringA(null, null, null, executingAssemblyPath);
       return Module1.WritePrivateProfileStringA("winros", keyName, val, executingAssemblyPath);
     }
 
@@ -906,11 +906,11 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       {
         // Same flush-then-write pattern as the winros variant, using section "WsApp" of
         // winsig.ini.
-        Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, "winsig.ini");
+        Module1.WritePrivateProfileStringA(null, null, null, "winsig.ini");
         return Module1.WritePrivateProfileStringA("WsApp", keyName, val, "winsig.ini");
       }
       string executingAssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\winsig.ini";
-      Module1.WritePrivateProfileStringA((string) null, (string) null, (string) null, executingAssemblyPath);
+      Module1.WritePrivateProfileStringA(null, null, null, executingAssemblyPath);
       return Module1.WritePrivateProfileStringA("WsApp", keyName, val, executingAssemblyPath);
     }
 
@@ -1049,8 +1049,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     protected void OnEnablementsChanged(string category, EnablementInfo[] enablements)
     {
-      this.myEnablements[(object) category] = (object) enablements;
-      ArrayList arrayList = this.myEnablementInfoSearches[(object) category] as ArrayList;
+      this.myEnablements[category] = enablements;
+      ArrayList arrayList = this.myEnablementInfoSearches[category] as ArrayList;
       if (arrayList != null && arrayList.Count > 0)
       {
         // Each waiting search gets the data and then drops the reference it took in
@@ -1115,8 +1115,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 
     private void OnRandomAccessTimeSeriesDisposed(EsigRandomAccessTimeSeries ts)
     {
-      DebugHelpers.Assert(this.myRandomAccessTimeSeries.Contains((object) ts));
-      this.myRandomAccessTimeSeries.Remove((object) ts);
+      DebugHelpers.Assert(this.myRandomAccessTimeSeries.Contains(ts));
+      this.myRandomAccessTimeSeries.Remove(ts);
     }
 
     private void Reconnect()
@@ -1133,33 +1133,33 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     private ESignalRecord FindExistingRecordFor(SymbolName s, [MarshalAs(UnmanagedType.U1)] bool isThrottled)
     {
       Param.Check(MessageQueuePoster.IsPostingThread);
-      SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
+      SymbolName snRequest = new SymbolName(s.ToString().ToUpper(CultureInfo.InvariantCulture));
       if (isThrottled)
       {
-        if (this.myThrottledRecords.ContainsKey((object) snRequest))
-          return this.myThrottledRecords[(object) snRequest] as ESignalRecord;
+        if (this.myThrottledRecords.ContainsKey(snRequest))
+          return this.myThrottledRecords[snRequest] as ESignalRecord;
       }
-      else if (this.myRecords.ContainsKey((object) snRequest))
-        return this.myRecords[(object) snRequest] as ESignalRecord;
+      else if (this.myRecords.ContainsKey(snRequest))
+        return this.myRecords[snRequest] as ESignalRecord;
       return null;
     }
 
     private ESignalRecord FindActiveSnapshotFor(SymbolName s)
     {
       Param.Check(MessageQueuePoster.IsPostingThread);
-      SymbolName snRequest = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
-      if (this.mySnapshots.ContainsKey((object) snRequest))
-        return this.mySnapshots[(object) snRequest] as ESignalRecord;
+      SymbolName snRequest = new SymbolName(s.ToString().ToUpper(CultureInfo.InvariantCulture));
+      if (this.mySnapshots.ContainsKey(snRequest))
+        return this.mySnapshots[snRequest] as ESignalRecord;
       return null;
     }
 
     private void RemoveActiveSnapshotFor(SymbolName s)
     {
       Param.Check(MessageQueuePoster.IsPostingThread);
-      SymbolName key = new SymbolName(((object) s).ToString().ToUpper(CultureInfo.InvariantCulture));
-      if (!this.mySnapshots.ContainsKey((object) key))
+      SymbolName key = new SymbolName(s.ToString().ToUpper(CultureInfo.InvariantCulture));
+      if (!this.mySnapshots.ContainsKey(key))
         return;
-      this.mySnapshots.Remove((object) key);
+      this.mySnapshots.Remove(key);
     }
 
     private unsafe void DisconnectRecords([MarshalAs(UnmanagedType.U1)] bool shutDown, [MarshalAs(UnmanagedType.U1)] bool disconnectEManager)
@@ -1192,7 +1192,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             throttledRecord.SetEManager(null);
         }
         else if (throttledRecord.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) throttledRecord.SymbolName).ToString()));
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", throttledRecord.SymbolName.ToString()));
       }
       IEnumerator recordEnumerator = this.myRecords.Values.GetEnumerator();
       while (true)
@@ -1215,7 +1215,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             record.SetEManager(null);
         }
         else if (record.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", (object) ((object) record.SymbolName).ToString()));
+          Debug.WriteLine(string.Format("ESignalRecord leak: {0}", record.SymbolName.ToString()));
       }
       IEnumerator snapshotEnumerator = this.mySnapshots.Values.GetEnumerator();
       while (true)
@@ -1238,7 +1238,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             snapshot.SetEManager(null);
         }
         else if (snapshot.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalRecord Snapshot leak: {0}", (object) ((object) snapshot.SymbolName).ToString()));
+          Debug.WriteLine(string.Format("ESignalRecord Snapshot leak: {0}", snapshot.SymbolName.ToString()));
       }
       IEnumerator historicEnumerator = this.myHistoricRecords.Values.GetEnumerator();
       while (true)
@@ -1261,7 +1261,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
             historicRecord.SetEManager(null);
         }
         else if (historicRecord.RefCount > 1)
-          Debug.WriteLine(string.Format("ESignalHistoricRecord leak: {0}", (object) ((object) historicRecord.SymbolName).ToString()));
+          Debug.WriteLine(string.Format("ESignalHistoricRecord leak: {0}", historicRecord.SymbolName.ToString()));
       }
     }
 
@@ -1471,7 +1471,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           {
             Aggregation aggregation = esignalTimeSeries.GetAggregation();
             SymbolName symbol = esignalTimeSeries.Symbol;
-            keysToRemove.Add((object) new ESignalKit.SymbolAggregationTemplateFilterThrottle(symbol, aggregation, ((TimeSeries)  esignalTimeSeries).TimeTemplate, ((TimeSeries)  esignalTimeSeries).FilterData, esignalTimeSeries.ExtendSessions, ((TimeSeries)  esignalTimeSeries).IsThrottled));
+            keysToRemove.Add(new ESignalKit.SymbolAggregationTemplateFilterThrottle(symbol, aggregation, ((TimeSeries)  esignalTimeSeries).TimeTemplate, ((TimeSeries)  esignalTimeSeries).FilterData, esignalTimeSeries.ExtendSessions, ((TimeSeries)  esignalTimeSeries).IsThrottled));
           }
           checked { ++seriesIndex; }
         }
@@ -1569,8 +1569,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           // "ES-CME:5". IsRecordClearedDown builds its key from the segmented symbol and the
           // record TYPE, and must produce this same shape.
           string key = root + (exchange != null ? "-" + exchange : "") + (remaining != null ? remaining : "") + ":" + typeId.ToString();
-          if (!this.myClearDownMap.ContainsKey((object) key))
-            this.myClearDownMap.Add((object) key, (object) new ClearDownInfo(exchange, weeklyTimes));
+          if (!this.myClearDownMap.ContainsKey(key))
+            this.myClearDownMap.Add(key, new ClearDownInfo(exchange, weeklyTimes));
         }
         line = stringReader.ReadLine();
       }
@@ -1668,8 +1668,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
           // set are not stored, so a lookup miss means no shift.
           bool shiftVolume = columns[5].Length != 0 && !columns[5].StartsWith("Y") && !columns[5].StartsWith("y") ? false : true;
           bool shiftOpenInterest = columns[6].Length != 0 && !columns[6].StartsWith("Y") && !columns[6].StartsWith("y") ? false : true;
-          if (!this.myVOIShiftMap.ContainsKey((object) key) && (shiftVolume || shiftOpenInterest))
-            this.myVOIShiftMap.Add((object) key, (object) new VOIShiftInfo(shiftVolume, shiftOpenInterest));
+          if (!this.myVOIShiftMap.ContainsKey(key) && (shiftVolume || shiftOpenInterest))
+            this.myVOIShiftMap.Add(key, new VOIShiftInfo(shiftVolume, shiftOpenInterest));
         }
         line = stringReader.ReadLine();
       }
@@ -1698,7 +1698,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       string empty = "";
       ESSSymbolSegmenter symbolNameSegmenter = new ESSSymbolSegmenter(decoded.Replace("#F", empty).Replace("#V", empty).Replace("#OI", empty));
       string key = symbolNameSegmenter.Root + symbolNameSegmenter.Remaining;
-      VOIShiftInfo voiShiftInfo = this.myVOIShiftMap[(object) key] as VOIShiftInfo;
+      VOIShiftInfo voiShiftInfo = this.myVOIShiftMap[key] as VOIShiftInfo;
       if (voiShiftInfo == null)
       {
         *shiftVolume = false;
