@@ -159,8 +159,8 @@ internal partial class Module1
 	{
 		// Allocates a handle with no target yet; an Assign call fills it in later. Until then the
 		// lookup returns null, and a raise through it fails.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -169,8 +169,8 @@ internal partial class Module1
 	{
 		// A normal handle keeps t reachable for as long as native code holds the listener, until
 		// the handle is freed.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -661,16 +661,16 @@ internal partial class Module1
 	{
 		// Same null-target pattern as the chain handles: the target is set later with
 		// AssignObjectHandle.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static ObjectHandle* AllocObjectHandle(ObjectHandle* a, object t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -707,8 +707,8 @@ internal partial class Module1
 	{
 		// Time-series handles are only allocated with a target and freed; no lookup or assign
 		// exists for them.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -725,16 +725,16 @@ internal partial class Module1
 	[DebuggerStepThrough, SecuritySafeCritical]
 	internal unsafe static MarketDepthHandle* AllocMarketDepthHandle(MarketDepthHandle* a)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static MarketDepthHandle* AllocMarketDepthHandle(MarketDepthHandle* a, ESignalMarketDepth t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -769,8 +769,8 @@ internal partial class Module1
 	internal unsafe static VwapCalcHandle* AllocVwapHandle(VwapCalcHandle* a, ESignalVWAPCalc t)
 	{
 		// VWAP handles likewise have only allocate and free.
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -787,16 +787,16 @@ internal partial class Module1
 	[DebuggerStepThrough, SecuritySafeCritical]
 	internal unsafe static ConnectionStatusHandle* AllocConnectionStatusHandle(ConnectionStatusHandle* a)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static ConnectionStatusHandle* AllocConnectionStatusHandle(ConnectionStatusHandle* a, ConnectionStatusConverter t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -831,16 +831,16 @@ internal partial class Module1
 	[DebuggerStepThrough, SecuritySafeCritical]
 	internal unsafe static KitHandle* AllocKitHandle(KitHandle* a)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static KitHandle* AllocKitHandle(KitHandle* a, DalleZo.Avalanche.ESignalKitSuite.ESignalKit t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -876,16 +876,16 @@ internal partial class Module1
 	[DebuggerStepThrough, SecuritySafeCritical]
 	internal unsafe static RecordHandle* AllocRecordHandle(RecordHandle* a)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static RecordHandle* AllocRecordHandle(RecordHandle* a, ESignalRecord t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
@@ -920,16 +920,16 @@ internal partial class Module1
 	[DebuggerStepThrough, SecuritySafeCritical]
 	internal unsafe static HistoricRecordHandle* AllocHistoricRecordHandle(HistoricRecordHandle* a)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	
 	// Helper Function
 	internal unsafe static HistoricRecordHandle* AllocHistoricRecordHandle(HistoricRecordHandle* a, ESignalHistoricRecord t)
 	{
-		IntPtr intPtr = (IntPtr)GCHandle.Alloc(t);
-		*(int*)(a) = intPtr.ToInt32();
+		IntPtr handle = (IntPtr)GCHandle.Alloc(t);
+		*(int*)(a) = handle.ToInt32();
 		return a;
 	}
 	

@@ -256,20 +256,20 @@ namespace c
         [SecuritySafeCritical]
         internal void AddHandler(System.EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
                 // Monitor.Enter with a flag makes sure the finally block releases only a lock that
                 // was actually taken.
-                System.Threading.Monitor.Enter(@lock, ref flag);
+                System.Threading.Monitor.Enter(@lock, ref lockTaken);
                 // The handler is prepared when it is added, so running it during unload does not
                 // depend on JIT compilation.
                 System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate(handler);
                 Push(handler);
             }
-            finally { if (flag) System.Threading.Monitor.Exit(@lock); }
+            finally { if (lockTaken) System.Threading.Monitor.Exit(@lock); }
 
         }
 
@@ -294,12 +294,12 @@ namespace c
         [SecurityCritical]
         private void SingletonDomainUnload(object source, System.EventArgs arguments)
         {
-            bool flag = false;
+            bool lockTaken = false;
             System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
-                System.Threading.Monitor.Enter(@lock, ref flag);
+                System.Threading.Monitor.Enter(@lock, ref lockTaken);
                 System.Collections.IEnumerator enumerator = GetEnumerator();
                 try
                 {
@@ -307,9 +307,9 @@ namespace c
                     // released.
                     while (enumerator.MoveNext()) { ((System.EventHandler)enumerator.Current).Invoke(source, arguments); }
                 }
-                finally { System.IDisposable obj = enumerator as System.IDisposable; if (obj != null) { obj.Dispose(); } }
+                finally { System.IDisposable disposable = enumerator as System.IDisposable; if (disposable != null) { disposable.Dispose(); } }
             }
-            finally { if (flag) System.Threading.Monitor.Exit(@lock); }
+            finally { if (lockTaken) System.Threading.Monitor.Exit(@lock); }
         }
     }
 

@@ -268,9 +268,9 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// The record is removed from whichever table matches its kind: snapshot, throttled or plain.
     /// The key must equal the one used when it was inserted.
     /// </summary>
-    public void OnRecordDisposed(object obj, EventArgs e)
+    public void OnRecordDisposed(object sender, EventArgs e)
     {
-      ESignalRecord esignalRecord = obj as ESignalRecord;
+      ESignalRecord esignalRecord = sender as ESignalRecord;
       esignalRecord.Disposing -= new EventHandler(this.OnRecordDisposed);
       if (esignalRecord.IsSnapshot)
       {
@@ -290,9 +290,9 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       }
     }
 
-    public void OnMarketDepthDisposed(object obj, EventArgs e)
+    public void OnMarketDepthDisposed(object sender, EventArgs e)
     {
-      ESignalMarketDepth esignalMarketDepth = obj as ESignalMarketDepth;
+      ESignalMarketDepth esignalMarketDepth = sender as ESignalMarketDepth;
       esignalMarketDepth.Disposing -= new EventHandler(this.OnMarketDepthDisposed);
       SymbolName symbol = esignalMarketDepth.Symbol;
       this.myMDInfos.Remove(symbol);
