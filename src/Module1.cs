@@ -377,8 +377,7 @@ internal unsafe class Module1
 	internal static AnsiString* AssignAnsiString(AnsiString* str, string value)
 	{
 		// A null value gives a zero pointer, which FreeHGlobal later accepts without error.
-		IntPtr intPtr = Marshal.StringToHGlobalAnsi(value);
-		*(int*)str = (int)intPtr.ToPointer();
+		*(int*)str = (int)Marshal.StringToHGlobalAnsi(value).ToPointer();
 		return str;
 	}
 
@@ -387,8 +386,7 @@ internal unsafe class Module1
 		// Rebuilds the pointer from the 32-bit slot written by AssignAnsiString; the string must
 		// have come from that method, and freeing it twice or after another assignment releases
 		// memory that is no longer owned.
-		IntPtr intPtr = new IntPtr(*(int*)str);
-		Marshal.FreeHGlobal(intPtr);
+		Marshal.FreeHGlobal(new IntPtr(*(int*)str));
 	}
 
 	internal static sbyte* GetAnsiStringPointer(AnsiString* str)

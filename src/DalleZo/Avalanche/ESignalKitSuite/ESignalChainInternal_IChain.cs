@@ -317,8 +317,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 		private static int getRandomAutoRefreshIntervalMs()
 		{
 			ourAutoRefreshOffset = (ourAutoRefreshOffset + 3) % 10;
-			int ret = (ourAutoRefreshOffset + 10) * 1000 * 60;
-			return ret;
+			return (ourAutoRefreshOffset + 10) * 1000 * 60;
 		}
 		
 		/// <summary>

@@ -373,11 +373,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       // This call must run on the message-queue posting thread. The symbol is upper-cased and
       // trimmed before the proxy is created.
       Param.Check(MessageQueuePoster.IsPostingThread);
-      SymbolName sn;
-      sn = new SymbolName(symbol.Decoded.ToUpper(CultureInfo.InvariantCulture).Trim());
-      symbol = sn;
-      TimeSeries instanceProxy = (TimeSeries) new TimeSeriesPropertiesAwareTimeSeriesProxy(symbol, new AggregationSpecificDataSource(this.GetTimeSeriesFor), timeSeriesProperties);
-      return instanceProxy;
+      symbol = new SymbolName(symbol.Decoded.ToUpper(CultureInfo.InvariantCulture).Trim());
+      return new TimeSeriesPropertiesAwareTimeSeriesProxy(symbol, new AggregationSpecificDataSource(this.GetTimeSeriesFor), timeSeriesProperties);
     }
 
     /// <summary>Gets a list of the fields that are available on a <see cref="T:DalleZo.Avalanche.TimeSeriesSuite.TimeSeries" /> object retrieved by invoking the <see cref="M:DalleZo.Avalanche.KitSupport.ESignalKit.GetTimeSeriesFor(DalleZo.Avalanche.SymbolName,DalleZo.Avalanche.TimeSeriesSuite.TimeSeriesProperties)">GetTimeSeriesFor</see> method of this <see cref="T:DalleZo.Avalanche.KitSupport.ESignalKit" /> object with TimeSeriesProperties whose Aggregation property is equal to the value passed in for this parameter specification..</summary>

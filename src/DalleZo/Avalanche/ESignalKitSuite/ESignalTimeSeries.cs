@@ -179,9 +179,7 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 		}
 
 		unsafe public TimeSeriesIterator MakeCopy() {
-			ESignalTimeSeries.BarSetIterator c = new ESignalTimeSeries.BarSetIterator( this.myBarSet, this.myPos, this.myTimeSeries, this.myOffsetBarMinutes );
-
-			return c;
+			return new ESignalTimeSeries.BarSetIterator( this.myBarSet, this.myPos, this.myTimeSeries, this.myOffsetBarMinutes );
 		}
 	}
 	#endregion
@@ -202,9 +200,7 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 		}
 
 		unsafe public TimeSeriesIterator MakeCopy() {
-			ESignalTimeSeries.BateIterator b = new ESignalTimeSeries.BateIterator( this.myTimeSeries, this.myTicSet, this.myPos, this.myIsAlternateTime );
-
-			return b;
+			return new ESignalTimeSeries.BateIterator( this.myTimeSeries, this.myTicSet, this.myPos, this.myIsAlternateTime );
 		}
 	}
 	#endregion
@@ -242,9 +238,7 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 		unsafe public TimeSeriesIterator MakeCopy()
 		{
 			Param.Check( this.myIteratorVersion.Version == this.myVersion );
-			ESignalTimeSeries.TickIterator c = new ESignalTimeSeries.TickIterator( this.myTimeSeries, this.myTicSet, this.myIncludeQuotes, this.myPos, this.myIteratorVersion );
-
-			return c;
+			return new ESignalTimeSeries.TickIterator( this.myTimeSeries, this.myTicSet, this.myIncludeQuotes, this.myPos, this.myIteratorVersion );
 		}
 	}
 	#endregion
@@ -369,8 +363,7 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 
 		public TimeIterator MakeCopy() {
 			Param.Check( this.myIteratorVersion.Version == this.myVersion );
-			ESignalTimeSeries.TickTimeIterator tti = new ESignalTimeSeries.TickTimeIterator( this.myTimeSeries, mySeriesLeft, mySeriesRight, this.myTime, this.myIteratorVersion );
-			return tti;
+			return new ESignalTimeSeries.TickTimeIterator( this.myTimeSeries, mySeriesLeft, mySeriesRight, this.myTime, this.myIteratorVersion );
 		}
 	}// TickTimeIterator
 	#endregion
