@@ -24,8 +24,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     DateTime FromTimeT(int t)
     {
       TimeSpan s = TimeSpan.FromSeconds(t);
-      DateTime d1 = new DateTime(1970, 1, 1);
-      return d1 + s;
+      DateTime epoch = new DateTime(1970, 1, 1);
+      return epoch + s;
     }
   }
 
@@ -44,8 +44,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     DateTime FromTimeT(int t)
     {
       TimeSpan s = TimeSpan.FromSeconds(t);
-      DateTime d1 = new DateTime(1970, 1, 1);
-      return d1 + s;
+      DateTime epoch = new DateTime(1970, 1, 1);
+      return epoch + s;
     }
   }
 

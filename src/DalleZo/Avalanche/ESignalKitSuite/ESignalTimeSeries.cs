@@ -817,20 +817,19 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 					return now24;
 				}
 
-				int n1 = (int) now24.DayOfWeek;
-				int n = n1;
+				int n = (int) now24.DayOfWeek;
 
 				n *= 24;
 				int n2 = now24.Hour + n;
 
 				n2 *= 60;
-				// AA is now24's minute of the week counted from Sunday 00:00. Example: Tuesday
+				// now24's minute of the week, counted from Sunday 00:00. Example: Tuesday
 				// 14:00 gives 2*1440 + 840 = 3720.
-				int AA = now24.Minute + n2;
+				int minuteOfWeek = now24.Minute + n2;
 
 				// Distance forward to the first session of the next week. It is dropped to 0 when
 				// it is more than a day away.
-				int d = canonicalSessions[0].StartingMinuteOfWeek + (7 * 24 * 60 - AA);
+				int d = canonicalSessions[0].StartingMinuteOfWeek + (7 * 24 * 60 - minuteOfWeek);
 
 				if( d > 24 * 60 ) d = 0;
 
@@ -839,18 +838,18 @@ internal partial class ESignalTimeSeries : RefCountedStatusSource, TimeSeries
 				int i;
 				// Scanning from the last session downward keeps the earliest session start that
 				// falls within one day after now24.
-				for( i = canonicalSessions.Length - 1; i >= 0 && canonicalSessions[i].StartingMinuteOfWeek >= AA; --i ) {
-					d = canonicalSessions[i].StartingMinuteOfWeek - AA;
+				for( i = canonicalSessions.Length - 1; i >= 0 && canonicalSessions[i].StartingMinuteOfWeek >= minuteOfWeek; --i ) {
+					d = canonicalSessions[i].StartingMinuteOfWeek - minuteOfWeek;
 					if( d <= 24 * 60 ) {
 						candidate = d;
 					}
 				}
 
 				// CAVEAT: wrap around, also, wrap it around only starting with candidate index 0
-				d = canonicalSessions[0].StartingMinuteOfWeek - AA;
+				d = canonicalSessions[0].StartingMinuteOfWeek - minuteOfWeek;
 
 				if( d >= 0 ) {
-					d = canonicalSessions[canonicalSessions.Length - 1].StartingMinuteOfWeek + (-7 * 24 * 60 - AA);
+					d = canonicalSessions[canonicalSessions.Length - 1].StartingMinuteOfWeek + (-7 * 24 * 60 - minuteOfWeek);
 
 					if( d < 24 * 60 && 0 <= d ) {
 						candidate = d;

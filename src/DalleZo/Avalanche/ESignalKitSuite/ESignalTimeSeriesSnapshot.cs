@@ -107,8 +107,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     DateTime FromTimeT (int t)
     {
       TimeSpan s = TimeSpan.FromSeconds(t);
-      DateTime d1 = new DateTime(1970, 1, 1);
-      return d1 + s;
+      DateTime epoch = new DateTime(1970, 1, 1);
+      return epoch + s;
     }
     
     /// <summary>
@@ -117,8 +117,8 @@ namespace DalleZo.Avalanche.ESignalKitSuite
     /// </summary>
     int ToTimeT (DateTime t)
     {
-      DateTime d1 = new DateTime(1970, 1, 1);
-      TimeSpan s = t - d1;
+      DateTime epoch = new DateTime(1970, 1, 1);
+      TimeSpan s = t - epoch;
       return (int)s.TotalSeconds;
     }       
 
