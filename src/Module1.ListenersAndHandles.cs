@@ -76,27 +76,27 @@ internal partial class Module1
 	{
 		// Both lengths are counted by hand. For example, s of 6 characters and a 2-character
 		// suffix compare from offset 4.
-		sbyte* ptr1, ptr3;
-		ptr3 = s;
+		sbyte* suffixEnd, sEnd;
+		sEnd = s;
 		if (*s != 0)
 		{
 			do
 			{
-				ptr3 += 1;
+				sEnd += 1;
 			}
-			while (*ptr3 != 0);
+			while (*sEnd != 0);
 		}
-		uint aLen = (uint)((int)((long)((ulong)ptr3) - (long)((ulong)s)));
-		ptr1 = endsWith;
+		uint aLen = (uint)((int)((long)((ulong)sEnd) - (long)((ulong)s)));
+		suffixEnd = endsWith;
 		if (*endsWith != 0)
 		{
 			do
 			{
-				ptr1 += 1;
+				suffixEnd += 1;
 			}
-			while (*ptr1 != 0);
+			while (*suffixEnd != 0);
 		}
-		uint strLen = (uint)((int)((long)((ulong)ptr1) - (long)((ulong)((void*)endsWith))));
+		uint strLen = (uint)((int)((long)((ulong)suffixEnd) - (long)((ulong)((void*)endsWith))));
 		// A suffix longer than s cannot match. Returning early also keeps aLen - strLen from
 		// wrapping below zero as an unsigned value.
 		if (strLen > aLen)

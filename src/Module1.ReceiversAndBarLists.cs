@@ -74,17 +74,17 @@ internal partial class Module1 {
     {
       // Scans for the terminating zero to find the length without counting the terminator. An
       // empty string gives a length of 0.
-      sbyte* ptr = _Ptr;
+      sbyte* end = _Ptr;
       if ((((int)(*_Ptr)) != 0))
       {
         do
         {
-          ptr = (ptr + 1);
+          end = (end + 1);
         }
-        while (((*ptr) != 0));
+        while (((*end) != 0));
       }
-      int num = (int)(ptr - _Ptr);
-      return AssignCString2(a, _Ptr, (uint)num);
+      int length = (int)(end - _Ptr);
+      return AssignCString2(a, _Ptr, (uint)length);
     }
     /// <summary>
     /// Vector layout is three words: first element, end of the used range, and end of capacity. All

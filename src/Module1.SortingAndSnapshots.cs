@@ -928,17 +928,17 @@ internal static partial class Module1
     internal  unsafe static void SetStringSize(std.kx* a, uint _Newsize)
     {
         *(int*)((long)a + 16L) = (int)_Newsize;
-        char* ptr;
+        char* buffer;
         if (8u <= (uint)(*(int*)((long)a + 20L)))
         {
-            ptr = (char*)(*(int*)((long)a + 0L));
+            buffer = (char*)(*(int*)((long)a + 0L));
         }
         else
         {
-            ptr = (char*)a;
+            buffer = (char*)a;
         }
 
-        *(short*)((int)(_Newsize * 2u) + (long)ptr) = 0;
+        *(short*)((int)(_Newsize * 2u) + (long)buffer) = 0;
     }
 
     internal  unsafe static void DeallocateBuffer(std.lu* a, char* _Ptr, uint __unnamed001)
