@@ -338,13 +338,13 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 				eSSSResultItem item1 = x as eSSSResultItem;
 				eSSSResultItem item2 = y as eSSSResultItem;
 
-				bool f1 = item1.InstrumentType == eSInstrumentType.Future.Code || item1.InstrumentType == eSInstrumentType.FutureOption.Code;
-				bool f2 = item2.InstrumentType == eSInstrumentType.Future.Code || item2.InstrumentType == eSInstrumentType.FutureOption.Code;
+				bool isFuture1 = item1.InstrumentType == eSInstrumentType.Future.Code || item1.InstrumentType == eSInstrumentType.FutureOption.Code;
+				bool isFuture2 = item2.InstrumentType == eSInstrumentType.Future.Code || item2.InstrumentType == eSInstrumentType.FutureOption.Code;
 
-				if (!f1 && !f2) return 0;
-				if (f1 && !f2) return -1;
-				if (!f1)
-					if (f2) return 1;
+				if (!isFuture1 && !isFuture2) return 0;
+				if (isFuture1 && !isFuture2) return -1;
+				if (!isFuture1)
+					if (isFuture2) return 1;
 
 				return ESSSymbolSegmenter.CompareSymbolNames(item1.Symbol, item2.Symbol);
 			}
