@@ -82,11 +82,11 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             base.Draw(g, innerRect, txt);
         }
 
-        public override void Draw(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix)
+        public override void Draw(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix)
         {
             myBorder.Draw(g, drawRect);
             Rectangle innerRect = myBorder.GetInnerRect(drawRect);
-            base.Draw(g, innerRect, txt, sufix, maxSufix);
+            base.Draw(g, innerRect, txt, suffix, maxSuffix);
         }
 
         public override void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt)
@@ -96,11 +96,11 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             base.DrawDisabled(g, innerRect, txt);
         }
 
-        public override void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix)
+        public override void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix)
         {
             myBorder.Draw(g, drawRect);
             Rectangle innerRect = myBorder.GetInnerRect(drawRect);
-            base.DrawDisabled(g, innerRect, txt, sufix, maxSufix);
+            base.DrawDisabled(g, innerRect, txt, suffix, maxSuffix);
         }
 
         public void DrawWithoutBg(UniGraphics g, Rectangle drawRect, string txt)
@@ -110,11 +110,11 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             DrawText(g, innerRect, txt);
         }
 
-        public void DrawWithoutBg(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix)
+        public void DrawWithoutBg(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix)
         {
             myBorder.Draw(g, drawRect);
             Rectangle innerRect = myBorder.GetInnerRect(drawRect);
-            DrawText(g, innerRect, txt, sufix, maxSufix);
+            DrawText(g, innerRect, txt, suffix, maxSuffix);
         }
 
         public void DrawWithTransparentBg(UniGraphics g, Rectangle drawRect, string txt)
@@ -126,13 +126,13 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             DrawText(g, innerRect, txt);
         }
 
-        public void DrawWithTransparentBg(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix)
+        public void DrawWithTransparentBg(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix)
         {
             myBorder.Draw(g, drawRect);
             Rectangle innerRect = myBorder.GetInnerRect(drawRect);
 
             DrawTransparentBackground(g, innerRect);
-            DrawText(g, innerRect, txt, sufix, maxSufix);
+            DrawText(g, innerRect, txt, suffix, maxSuffix);
         }
 
         public void DrawSimpleBorder(UniGraphics g, Rectangle drawRect, UniPen pen)
@@ -152,9 +152,9 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             return new Size(rr.Width, rr.Height);
         }
 
-        public override Size Measure(UniGraphics g, string txt, string maxSufix)
+        public override Size Measure(UniGraphics g, string txt, string maxSuffix)
         {
-            Size innerSize = base.Measure(g, txt, maxSufix);
+            Size innerSize = base.Measure(g, txt, maxSuffix);
             Rectangle r = new Rectangle(new Point(0, 0), innerSize);
             Rectangle rr = myBorder.GetOuterRect(r);
             return new Size(rr.Width, rr.Height);
@@ -188,12 +188,12 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             return base.CalcFitWidthFontResizeRatio(g, txt, innerWidth);
         }
 
-        public override float CalcFitWidthFontResizeRatio(UniGraphics g, string txt, string maxSufix, int width)
+        public override float CalcFitWidthFontResizeRatio(UniGraphics g, string txt, string maxSuffix, int width)
         {
             Size borderSize = BorderTotalSize;
             int innerWidth = width - borderSize.Width;
 
-            return base.CalcFitWidthFontResizeRatio(g, txt, maxSufix, innerWidth);
+            return base.CalcFitWidthFontResizeRatio(g, txt, maxSuffix, innerWidth);
         }
 
         public override float CalcFitHeightFontResizeRatio(UniGraphics g, int height)
@@ -212,12 +212,12 @@ namespace DalleZo.Avalanche.DrawingResourceKit
             return base.CalcFitFontResizeRatio(g, txt, innerSize);
         }
 
-        public override float CalcFitFontResizeRatio(UniGraphics g, string txt, string maxSufix, Size size)
+        public override float CalcFitFontResizeRatio(UniGraphics g, string txt, string maxSuffix, Size size)
         {
             Size borderSize = BorderTotalSize;
             Size innerSize = new Size(size.Width - borderSize.Width, size.Height - borderSize.Height);
 
-            return base.CalcFitFontResizeRatio(g, txt, maxSufix, innerSize);
+            return base.CalcFitFontResizeRatio(g, txt, maxSuffix, innerSize);
         }
         //------------------------------------------------------------------------------
         public void OverrideBy(CellKit otherKit)

@@ -102,10 +102,10 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 			// 0.9 normal and 0.8 selected gives 0.8.
 			return System.Math.Min(normalRatio, selectedRatio);
 		}
-		public float CalcFitWidthFontResizeRatio(UniGraphics g,string txt, string maxSufix,int width)
+		public float CalcFitWidthFontResizeRatio(UniGraphics g,string txt, string maxSuffix,int width)
 		{
-			float normalRatio = Normal.CalcFitWidthFontResizeRatio(g, txt, maxSufix, width);
-			float selectedRatio = Selected.CalcFitWidthFontResizeRatio(g, txt, maxSufix, width);
+			float normalRatio = Normal.CalcFitWidthFontResizeRatio(g, txt, maxSuffix, width);
+			float selectedRatio = Selected.CalcFitWidthFontResizeRatio(g, txt, maxSuffix, width);
 			return System.Math.Min(normalRatio, selectedRatio);
 		}
 		public float CalcFitHeightFontResizeRatio(UniGraphics g, int height)
@@ -120,10 +120,10 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 			float selectedRatio = Selected.CalcFitFontResizeRatio(g, txt, size);
 			return System.Math.Min(normalRatio, selectedRatio);
 		}
-		public float CalcFitFontResizeRatio(UniGraphics g, string txt,string maxSufix,Size size)
+		public float CalcFitFontResizeRatio(UniGraphics g, string txt,string maxSuffix,Size size)
 		{
-			float normalRatio = Normal.CalcFitFontResizeRatio(g, txt, maxSufix, size);
-			float selectedRatio = Selected.CalcFitFontResizeRatio(g, txt, maxSufix, size);
+			float normalRatio = Normal.CalcFitFontResizeRatio(g, txt, maxSuffix, size);
+			float selectedRatio = Selected.CalcFitFontResizeRatio(g, txt, maxSuffix, size);
 			return System.Math.Min(normalRatio, selectedRatio);
 		}
 		public FontStyle FontStyle
@@ -213,10 +213,10 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 			return new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
 		}
 
-		public Size Measure(UniGraphics g,string txt,string maxSufix)
+		public Size Measure(UniGraphics g,string txt,string maxSuffix)
 		{
-			Size size1 = myNormal.Measure(g,txt,maxSufix);
-			Size size2 = mySelected.Measure(g,txt,maxSufix);
+			Size size1 = myNormal.Measure(g,txt,maxSuffix);
+			Size size2 = mySelected.Measure(g,txt,maxSuffix);
 			return new Size(Math.Max(size1.Width,size2.Width),Math.Max(size1.Height,size2.Height));
 		}
 
@@ -228,12 +228,12 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 				myNormal.Draw(g,drawRect,txt);
 		}
 
-		public void Draw(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix,bool isSelected)
+		public void Draw(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix,bool isSelected)
 		{
 			if (isSelected)
-				mySelected.Draw(g,drawRect,txt,sufix,maxSufix);
+				mySelected.Draw(g,drawRect,txt,suffix,maxSuffix);
 			else
-				myNormal.Draw(g,drawRect,txt,sufix,maxSufix);
+				myNormal.Draw(g,drawRect,txt,suffix,maxSuffix);
 		}
 			
 		/// <summary>
@@ -244,9 +244,9 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 			myNormal.DrawDisabled(g,drawRect,txt);
 		}
 
-		public void DrawDisabled(UniGraphics g,Rectangle drawRect ,string txt, string sufix, string maxSufix)
+		public void DrawDisabled(UniGraphics g,Rectangle drawRect ,string txt, string suffix, string maxSuffix)
 		{
-			myNormal.DrawDisabled(g,drawRect,txt,sufix,maxSufix);
+			myNormal.DrawDisabled(g,drawRect,txt,suffix,maxSuffix);
 		}
 
 		public void DrawText(UniGraphics g, Rectangle drawRect, string txt,bool isSelected)
@@ -257,12 +257,12 @@ namespace DalleZo.Avalanche.DrawingResourceKit
 				myNormal.DrawText(g,drawRect,txt);
 		}
 
-		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix,bool isSelected)
+		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix,bool isSelected)
 		{
 			if (isSelected)
-				mySelected.DrawText(g,drawRect,txt,sufix,maxSufix);
+				mySelected.DrawText(g,drawRect,txt,suffix,maxSuffix);
 			else
-				myNormal.DrawText(g,drawRect,txt,sufix,maxSufix);
+				myNormal.DrawText(g,drawRect,txt,suffix,maxSuffix);
 		}
 
 		/// <summary>

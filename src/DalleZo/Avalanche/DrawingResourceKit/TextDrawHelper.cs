@@ -14,9 +14,9 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		internal static Size MeasureString(UniGraphics g, String txt, UniFont f) {
 			return g.MeasureString(txt, f);
 		}
-		internal static Size MeasureString(UniGraphics g, String txt, String maxSufix, UniFont f) { 
+		internal static Size MeasureString(UniGraphics g, String txt, String maxSuffix, UniFont f) { 
 			Size ret = MeasureString(g, txt, f);
-			ret.Width = ret.Width + MeasureSufix(g, maxSufix, f).Width; 
+			ret.Width = ret.Width + MeasureSuffix(g, maxSuffix, f).Width; 
 			ret.Width = ret.Width + 1;  //Avoid unnecessary trim!
 			return ret;
 		}
@@ -24,13 +24,13 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		internal static void DrawString(UniGraphics g, String txt, UniFont f, UniBrush b, Rectangle r) { 
 			g.DrawString(txt, f, b, r, false);
 		}
-		internal static void DrawString(UniGraphics g, String txt, String sufix, String maxSufix, UniFont f, UniBrush b, Rectangle r) { 
+		internal static void DrawString(UniGraphics g, String txt, String suffix, String maxSuffix, UniFont f, UniBrush b, Rectangle r) { 
 			//First draw the sufix
-			Rectangle sufixRect  = CalcSufixTextRect(g, maxSufix, f, r);
-			Rectangle contentRect = CalcContentTextRect(g, txt, f, r, sufixRect);
+			Rectangle suffixRect  = CalcSuffixTextRect(g, maxSuffix, f, r);
+			Rectangle contentRect = CalcContentTextRect(g, txt, f, r, suffixRect);
 			//Then draw the string, so the end of string contains it, if nessassary.
-			if (sufixRect.Width > 0)
-				DrawString(g, sufix, f, b, sufixRect);
+			if (suffixRect.Width > 0)
+				DrawString(g, suffix, f, b, suffixRect);
 			if (contentRect.Width > 0)
 				DrawString(g, txt, f, b, contentRect);
 		}
@@ -38,26 +38,26 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		internal static void DrawTrimmedString(UniGraphics g, String txt, UniFont f, UniBrush b, Rectangle r) { 
 			g.DrawString(txt, f, b, r, true);
 		}
-		internal static void DrawTrimmedString(UniGraphics g, String txt, String sufix, String maxSufix, UniFont f, UniBrush b, Rectangle r) { 
+		internal static void DrawTrimmedString(UniGraphics g, String txt, String suffix, String maxSuffix, UniFont f, UniBrush b, Rectangle r) { 
 			string wholeString = txt;
-			if (sufix != null && sufix.Length > 0) wholeString += " " + sufix;
+			if (suffix != null && suffix.Length > 0) wholeString += " " + suffix;
 			DrawTrimmedString(g, wholeString, f, b, r);
 		}
 
 
-		private static Size MeasureSufix(UniGraphics g, String maxSufix, UniFont f) {
-			if (maxSufix == null || maxSufix.Length == 0) return new Size(0, 0);
-			return MeasureString(g, maxSufix, f);
+		private static Size MeasureSuffix(UniGraphics g, String maxSuffix, UniFont f) {
+			if (maxSuffix == null || maxSuffix.Length == 0) return new Size(0, 0);
+			return MeasureString(g, maxSuffix, f);
 		}
-		private static Rectangle CalcSufixTextRect(UniGraphics g, String maxSufix, UniFont f, Rectangle cellRect) {
-			Size sufixSize = MeasureSufix(g, maxSufix, f);
-			Rectangle sufixRect = Aligner.AlignRect(cellRect, sufixSize, EHorAlign.Right, EVerAlign.Middle);
-			return sufixRect;
+		private static Rectangle CalcSuffixTextRect(UniGraphics g, String maxSuffix, UniFont f, Rectangle cellRect) {
+			Size suffixSize = MeasureSuffix(g, maxSuffix, f);
+			Rectangle suffixRect = Aligner.AlignRect(cellRect, suffixSize, EHorAlign.Right, EVerAlign.Middle);
+			return suffixRect;
 		}															
-		private static Rectangle CalcContentTextRect(UniGraphics g, String txt, UniFont f, Rectangle cellRect, Rectangle sufixRect) {
+		private static Rectangle CalcContentTextRect(UniGraphics g, String txt, UniFont f, Rectangle cellRect, Rectangle suffixRect) {
 			Rectangle contentRect = cellRect;
-			if (sufixRect.Width > contentRect.Width) contentRect.Width = 0;
-			else contentRect.Width -= sufixRect.Width;
+			if (suffixRect.Width > contentRect.Width) contentRect.Width = 0;
+			else contentRect.Width -= suffixRect.Width;
 
 			Size txtSize = MeasureString(g, txt, f);
 			Rectangle txtRect = Aligner.AlignRect(contentRect, txtSize, EHorAlign.Right, EVerAlign.Middle); 

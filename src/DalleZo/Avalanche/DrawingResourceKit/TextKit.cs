@@ -63,9 +63,9 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			bool clipWidth;
 			return GetTextDrawingRect(g, outerRect, txt, out clipWidth);
 		}
-		public Rectangle GetTextDrawingRect(UniGraphics g, Rectangle outerRect, string txt, string maxSufix) {
+		public Rectangle GetTextDrawingRect(UniGraphics g, Rectangle outerRect, string txt, string maxSuffix) {
 			bool clipWidth;
-			return GetTextDrawingRect(g, outerRect, txt, maxSufix, out clipWidth);
+			return GetTextDrawingRect(g, outerRect, txt, maxSuffix, out clipWidth);
 		}
 		/// <summary>
 		/// Measures with the resized font and aligns the rounded-up size inside the inner rect.
@@ -79,9 +79,9 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			clipWidth = innerRect.Width < fSize.Width;
 			return Aligner.AlignRect(innerRect, size, myHorAlign, myVerAlign);
 		}
-		public Rectangle GetTextDrawingRect(UniGraphics g, Rectangle outerRect, string txt, string maxSufix, out bool clipWidth) {
+		public Rectangle GetTextDrawingRect(UniGraphics g, Rectangle outerRect, string txt, string maxSuffix, out bool clipWidth) {
 			Rectangle innerRect = GetInnerRect(outerRect);
-			SizeF fSize = TextDrawHelper.MeasureString(g, txt, maxSufix, resizedFont);
+			SizeF fSize = TextDrawHelper.MeasureString(g, txt, maxSuffix, resizedFont);
 			Size size = sizeCeiling(fSize);
 			clipWidth = innerRect.Width < fSize.Width;
 			return Aligner.AlignRect(innerRect, size, myHorAlign, myVerAlign);
@@ -93,18 +93,18 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			DrawBackground(g, drawRect);
 			DrawText(g, drawRect, txt);
 		}
-		public virtual void Draw(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix) {
+		public virtual void Draw(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix) {
 			DrawBackground(g, drawRect);
-			DrawText(g, drawRect, txt, sufix, maxSufix);
+			DrawText(g, drawRect, txt, suffix, maxSuffix);
 		}
 
 		public virtual void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt) {
 			DrawBackground(g, drawRect);
 			DrawTextDisabled(g, drawRect, txt);
 		}
-		public virtual void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix) {
+		public virtual void DrawDisabled(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix) {
 			DrawBackground(g, drawRect);
-			DrawTextDisabled(g, drawRect, txt, sufix, maxSufix);
+			DrawTextDisabled(g, drawRect, txt, suffix, maxSuffix);
 		}
 
 		public void DrawBackground(UniGraphics g, Rectangle drawRect) {
@@ -135,31 +135,31 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 				}
 			}
 		}
-		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix, bool disabled) {
+		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix, bool disabled) {
 			Param.NotNull(g);
 			Param.NotNull(txt);
 			if (txt.Length > 0) {
 				bool clipWidth;
-				Rectangle txtRect = GetTextDrawingRect(g, drawRect, txt, maxSufix, out clipWidth);
+				Rectangle txtRect = GetTextDrawingRect(g, drawRect, txt, maxSuffix, out clipWidth);
 				UniBrush brush = g.IsForcedBW ? ourBlackBrush : (disabled ? ourDisabledForeBrush : myForeBrush);
 				if (clipWidth) {
-					TextDrawHelper.DrawTrimmedString(g, txt, sufix, maxSufix, resizedFont, brush, txtRect);
+					TextDrawHelper.DrawTrimmedString(g, txt, suffix, maxSuffix, resizedFont, brush, txtRect);
 				} else {
-					TextDrawHelper.DrawString(g, txt, sufix, maxSufix, resizedFont, brush, txtRect);
+					TextDrawHelper.DrawString(g, txt, suffix, maxSuffix, resizedFont, brush, txtRect);
 				}
 			}
 		}
 		public void DrawText(UniGraphics g, Rectangle drawRect, string txt) {
 			DrawText(g, drawRect, txt, false);
 		}
-		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix) {
-			DrawText(g, drawRect, txt, sufix, maxSufix, false);
+		public void DrawText(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix) {
+			DrawText(g, drawRect, txt, suffix, maxSuffix, false);
 		}
 		public void DrawTextDisabled(UniGraphics g, Rectangle drawRect, string txt) {
 			DrawText(g, drawRect, txt, true);
 		}
-		public void DrawTextDisabled(UniGraphics g, Rectangle drawRect, string txt, string sufix, string maxSufix) {
-			DrawText(g, drawRect, txt, sufix, maxSufix, true);
+		public void DrawTextDisabled(UniGraphics g, Rectangle drawRect, string txt, string suffix, string maxSuffix) {
+			DrawText(g, drawRect, txt, suffix, maxSuffix, true);
 		}
 
 		/// <summary>
@@ -174,8 +174,8 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			textSize += mySpacing;
 			return textSize;
 		}
-		public virtual Size Measure(UniGraphics g, string txt, string maxSufix) {
-			Size textSize = TextDrawHelper.MeasureString(g, txt, maxSufix, resizedFont);
+		public virtual Size Measure(UniGraphics g, string txt, string maxSuffix) {
+			Size textSize = TextDrawHelper.MeasureString(g, txt, maxSuffix, resizedFont);
 			int lineHeight = g.FontHeight(resizedFont);
 			if (textSize.Height < lineHeight) { textSize.Height = lineHeight; }
 			textSize += mySpacing;
@@ -197,11 +197,11 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			float ratio = (float)leftWidth / (float)originalWidth;
 			return System.Math.Max(ratio, minRatio);
 		}
-		public virtual float CalcFitWidthFontResizeRatio(UniGraphics g, string txt, string maxSufix, int width) {	
+		public virtual float CalcFitWidthFontResizeRatio(UniGraphics g, string txt, string maxSuffix, int width) {	
 			float minRatio = 0.1f / FontSize;  // 0.1 pixel
 			int leftWidth = width - 2 * mySpacing.Width;
 			if (leftWidth <= 0) { return minRatio; }
-			int originalWidth = TextDrawHelper.MeasureString(g, txt, maxSufix, myFont).Width;
+			int originalWidth = TextDrawHelper.MeasureString(g, txt, maxSuffix, myFont).Width;
 			float ratio = (float)leftWidth / (float)originalWidth;
 			return System.Math.Max(ratio, minRatio);
 		}
@@ -217,8 +217,8 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			// The smaller ratio wins, so the text fits both dimensions.
 			return System.Math.Min(CalcFitWidthFontResizeRatio(g, txt, size.Width), CalcFitHeightFontResizeRatio(g, size.Height));
 		}
-		public virtual float CalcFitFontResizeRatio(UniGraphics g, string txt, string maxSufix, Size size) {
-			return System.Math.Min(CalcFitWidthFontResizeRatio(g, txt, maxSufix, size.Width), CalcFitHeightFontResizeRatio(g, size.Height));
+		public virtual float CalcFitFontResizeRatio(UniGraphics g, string txt, string maxSuffix, Size size) {
+			return System.Math.Min(CalcFitWidthFontResizeRatio(g, txt, maxSuffix, size.Width), CalcFitHeightFontResizeRatio(g, size.Height));
 		}
 		public void ResizeFontToWidth(UniGraphics g, string txt, int width, bool enlargeFont) {
 			float ratio = CalcFitWidthFontResizeRatio(g, txt, width);
@@ -227,8 +227,8 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			if (!enlargeFont && ratio > 1) { ratio = 1; }
 			FontResizeRatio = ratio;
 		}
-		public void ResizeFontToWidth(UniGraphics g, string txt, string maxSufix, int width, bool enlargeFont) {
-			float ratio = CalcFitWidthFontResizeRatio(g, txt, maxSufix, width);
+		public void ResizeFontToWidth(UniGraphics g, string txt, string maxSuffix, int width, bool enlargeFont) {
+			float ratio = CalcFitWidthFontResizeRatio(g, txt, maxSuffix, width);
 			if (!enlargeFont && ratio > 1) { ratio = 1; }
 			FontResizeRatio = ratio;
 		}

@@ -727,11 +727,11 @@ namespace DalleZo.Avalanche.FlashQuotes {
 		}
 
 
-		private void GetData(object extColId, out string data, out bool hasSufix, out string maxSufix, out string curSufix) {
+		private void GetData(object extColId, out string data, out bool hasSuffix, out string maxSuffix, out string curSuffix) {
 			if (extColId == null) {
 				data = "";
-				hasSufix = false;
-				maxSufix = curSufix = null;
+				hasSuffix = false;
+				maxSuffix = curSuffix = null;
 				return;
 			}
 
@@ -755,22 +755,22 @@ namespace DalleZo.Avalanche.FlashQuotes {
 			}
 			// The suffix is looked up for every column, even the "Totals:" label. The totals row
 			// always draws an empty current suffix but reserves the maximum suffix width.
-			maxSufix = InstrumentUtility.GetMaxSufixFor(colData.Fld);
-			hasSufix = (maxSufix != null);
-			curSufix = hasSufix ? "" : null;
+			maxSuffix = InstrumentUtility.GetMaxSuffixFor(colData.Fld);
+			hasSuffix = (maxSuffix != null);
+			curSuffix = hasSuffix ? "" : null;
 		}
 
 		public Size MeasureCell(SCellDrawInfo cdInfo) {
 			CellKitPair	ck = GetCellKit(cdInfo);
 
 			string	data;
-			bool	hasSufix;
-			string	maxSufix;
-			string	curSufix;	// will be "" if hasSufix is true
-			GetData(cdInfo.extColId, out data, out hasSufix, out maxSufix, out curSufix);		
+			bool	hasSuffix;
+			string	maxSuffix;
+			string	curSuffix;	// will be "" if hasSuffix is true
+			GetData(cdInfo.extColId, out data, out hasSuffix, out maxSuffix, out curSuffix);		
 			
-			if (hasSufix) {
-				return ck.Measure(cdInfo.g, data, maxSufix);
+			if (hasSuffix) {
+				return ck.Measure(cdInfo.g, data, maxSuffix);
 			}
 			else {
 				return ck.Measure(cdInfo.g, data);
@@ -781,15 +781,15 @@ namespace DalleZo.Avalanche.FlashQuotes {
 			CellKitPair	ck = GetCellKit(cdInfo);
 
 			string	data;
-			bool	hasSufix;
-			string	maxSufix;
-			string	curSufix;	// will be "" if hasSufix is true
-			GetData(cdInfo.extColId, out data, out hasSufix, out maxSufix, out curSufix);		
+			bool	hasSuffix;
+			string	maxSuffix;
+			string	curSuffix;	// will be "" if hasSuffix is true
+			GetData(cdInfo.extColId, out data, out hasSuffix, out maxSuffix, out curSuffix);		
 			
-			if (hasSufix) {
+			if (hasSuffix) {
 				// Measures the external text, but the suffix still follows from this row's own
 				// column.
-				return ck.Measure(cdInfo.g, extData, maxSufix);
+				return ck.Measure(cdInfo.g, extData, maxSuffix);
 			}
 			else {
 				return ck.Measure(cdInfo.g, extData);
@@ -800,13 +800,13 @@ namespace DalleZo.Avalanche.FlashQuotes {
 			CellKitPair	ck = myParent.ThemeKitCollection.GetTotal(cdInfo.rowIndex);
 
 			string	data;
-			bool	hasSufix;
-			string	maxSufix;
-			string	curSufix;	// will be "" if hasSufix is true
-			GetData(cdInfo.extColId, out data, out hasSufix, out maxSufix, out curSufix);		
+			bool	hasSuffix;
+			string	maxSuffix;
+			string	curSuffix;	// will be "" if hasSuffix is true
+			GetData(cdInfo.extColId, out data, out hasSuffix, out maxSuffix, out curSuffix);		
 			
-			if (hasSufix) {
-				return ck.CalcFitWidthFontResizeRatio(cdInfo.g, data, maxSufix, width);
+			if (hasSuffix) {
+				return ck.CalcFitWidthFontResizeRatio(cdInfo.g, data, maxSuffix, width);
 			}
 			else {
 				return ck.CalcFitWidthFontResizeRatio(cdInfo.g, data, width);
@@ -823,13 +823,13 @@ namespace DalleZo.Avalanche.FlashQuotes {
 			CellKitPair	ck = GetCellKit(cdInfo);
 
 			string	data;
-			bool	hasSufix;
-			string	maxSufix;
-			string	curSufix;	// will be "" if hasSufix is true
-			GetData(cdInfo.extColId, out data, out hasSufix, out maxSufix, out curSufix);		
+			bool	hasSuffix;
+			string	maxSuffix;
+			string	curSuffix;	// will be "" if hasSuffix is true
+			GetData(cdInfo.extColId, out data, out hasSuffix, out maxSuffix, out curSuffix);		
 			
-			if (hasSufix) {
-				ck.Draw(cdInfo.g, cdInfo.drawRect, data, curSufix, maxSufix, cdInfo.isSelected);
+			if (hasSuffix) {
+				ck.Draw(cdInfo.g, cdInfo.drawRect, data, curSuffix, maxSuffix, cdInfo.isSelected);
 			}
 			else {
 				ck.Draw(cdInfo.g, cdInfo.drawRect, data, cdInfo.isSelected);
@@ -846,11 +846,11 @@ namespace DalleZo.Avalanche.FlashQuotes {
 
 		public string GetCellContentAsString(Object extColId) {
 			string	data;
-			bool	hasSufix;
-			string	maxSufix;
-			string	curSufix;	// will be "" if hasSufix is true
+			bool	hasSuffix;
+			string	maxSuffix;
+			string	curSuffix;	// will be "" if hasSuffix is true
 
-			GetData(extColId, out data, out hasSufix, out maxSufix, out curSufix);
+			GetData(extColId, out data, out hasSuffix, out maxSuffix, out curSuffix);
 			return data;
 		}
 

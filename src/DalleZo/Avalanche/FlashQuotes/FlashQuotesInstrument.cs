@@ -582,23 +582,23 @@ namespace DalleZo.Avalanche.FlashQuotes
 				return null;
 		}
 
-		private bool getSufixInfo(object extColId, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(object extColId, out string maxSuffix, out string curSuffix)
 		{
 			if(extColId != null)
 			{
 				SFColumn qCol = (SFColumn)extColId;
-				return getSufixInfo(qCol.Fld, out maxSufix, out curSufix);
+				return getSuffixInfo(qCol.Fld, out maxSuffix, out curSuffix);
 			}
 			else
 			{
-				maxSufix = curSufix = null;
+				maxSuffix = curSuffix = null;
 				return false;
 			}
 		}
 
-		private bool getSufixInfo(RecordField fld, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(RecordField fld, out string maxSuffix, out string curSuffix)
 		{
-			return InstrumentUtility.GetSufixInfo(fld, myInstrument.GetInnerRecord(), out maxSufix, out curSufix);
+			return InstrumentUtility.GetSuffixInfo(fld, myInstrument.GetInnerRecord(), out maxSuffix, out curSuffix);
 		}
 		
 		private string getPrevData(object colExtId, int prevIndex)
@@ -677,13 +677,13 @@ namespace DalleZo.Avalanche.FlashQuotes
 			useKit.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 			
 			string data = (extData == null) ? getData(cdInfo.extColId) : extData;
-			string maxSufix, curSufix;
+			string maxSuffix, curSuffix;
 			// With a suffix, the cell is measured using the widest suffix, so its width does not
 			// jump as the current suffix changes.
-			bool issufixed = getSufixInfo(cdInfo.extColId, out maxSufix, out curSufix);
+			bool isSuffixed = getSuffixInfo(cdInfo.extColId, out maxSuffix, out curSuffix);
 			Size inflatedCellSize =
-					issufixed ?
-						useKit.Measure(cdInfo.g, data, maxSufix)
+					isSuffixed ?
+						useKit.Measure(cdInfo.g, data, maxSuffix)
 						:
 						useKit.Measure(cdInfo.g, data);
 
@@ -694,9 +694,9 @@ namespace DalleZo.Avalanche.FlashQuotes
 		{
 			CellKitPair useKit = myParent.ThemeKitCollection.GetDefault(cdInfo.rowIndex);
 			string data = getData(cdInfo.extColId);
-			string maxSufix, curSufix;
-			if(getSufixInfo(cdInfo.extColId, out maxSufix, out curSufix))
-				return useKit.CalcFitWidthFontResizeRatio(cdInfo.g, data, maxSufix, width);
+			string maxSuffix, curSuffix;
+			if(getSuffixInfo(cdInfo.extColId, out maxSuffix, out curSuffix))
+				return useKit.CalcFitWidthFontResizeRatio(cdInfo.g, data, maxSuffix, width);
 			else
 				return useKit.CalcFitWidthFontResizeRatio(cdInfo.g, data, width);
 		}
@@ -808,9 +808,9 @@ namespace DalleZo.Avalanche.FlashQuotes
 					thisKit.ForeColor = myParent.Theme.LessCurrentBidAskColor;
 				}
 
-					string maxSufix, curSufix;
-					if(getSufixInfo(qCol.Fld, out maxSufix, out curSufix))
-						thisKit.Draw(cdInfo.g, cdInfo.drawRect, data, curSufix, maxSufix, cdInfo.isSelected);
+					string maxSuffix, curSuffix;
+					if(getSuffixInfo(qCol.Fld, out maxSuffix, out curSuffix))
+						thisKit.Draw(cdInfo.g, cdInfo.drawRect, data, curSuffix, maxSuffix, cdInfo.isSelected);
 					else
 						thisKit.Draw(cdInfo.g, cdInfo.drawRect, data, cdInfo.isSelected);
 				if(needs_less_current_quote_marking)

@@ -621,7 +621,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 			return (result == null) ? int.MinValue : ((int)result);
 		}
 
-		private string getDelaySufix(bool isFrozen)
+		private string getDelaySuffix(bool isFrozen)
 		{
 			int delay = getDelay(isFrozen);
 
@@ -634,7 +634,7 @@ namespace DalleZo.Avalanche.InstrumentSuite
 
 		private string getShortErgonomicNameWithDelay(bool isFrozen)
 		{
-		   return getShortErgonomicName(isFrozen) + getDelaySufix(isFrozen);
+		   return getShortErgonomicName(isFrozen) + getDelaySuffix(isFrozen);
 		}
 
 		public string ShortErgonomicNameWithDelay

@@ -2,38 +2,38 @@ namespace DalleZo.Avalanche.InstrumentSuite {
     public class InstrumentUtility {
         /// <summary>
         /// Returns false and nulls both suffixes for fields other than LAST, VOLUME and OPEN_INT.
-        /// maxSufix is the widest suffix the field can show; curSufix is the one for this record,
+        /// maxSuffix is the widest suffix the field can show; curSuffix is the one for this record,
         /// null when rec is null.
         /// </summary>
-        public static bool GetSufixInfo(DalleZo.Avalanche.RecordSuite.RecordField fld, DalleZo.Avalanche.RecordSuite.Record rec, out string maxSufix, out string curSufix) {
+        public static bool GetSuffixInfo(DalleZo.Avalanche.RecordSuite.RecordField fld, DalleZo.Avalanche.RecordSuite.Record rec, out string maxSuffix, out string curSuffix) {
             if (fld == DalleZo.Avalanche.RecordSuite.StandardRecordFields.LAST) {
-                InstrumentUtility.GetLASTSufixInfo(rec, out maxSufix, out curSufix);
+                InstrumentUtility.GetLASTSuffixInfo(rec, out maxSuffix, out curSuffix);
                 return true;
             }
             if (fld == DalleZo.Avalanche.RecordSuite.StandardRecordFields.VOLUME) {
-                InstrumentUtility.GetVOLUMESufixInfo(rec, out maxSufix, out curSufix);
+                InstrumentUtility.GetVOLUMESuffixInfo(rec, out maxSuffix, out curSuffix);
                 return true;
             }
             if (fld == DalleZo.Avalanche.RecordSuite.StandardRecordFields.OPEN_INT) {
-                InstrumentUtility.GetOPEN_INTSufixInfo(rec, out maxSufix, out curSufix);
+                InstrumentUtility.GetOPEN_INTSuffixInfo(rec, out maxSuffix, out curSuffix);
                 return true;
             }
-            maxSufix = curSufix = null;
+            maxSuffix = curSuffix = null;
             return false;
         }
         /// <summary>
         /// Passes a null record so only the widest suffix is filled, e.g. "sf" for LAST, for sizing
         /// a column before data arrives.
         /// </summary>
-        public static string GetMaxSufixFor(DalleZo.Avalanche.RecordSuite.RecordField fld) {
-            string maxSufix, curSufix;
-            InstrumentUtility.GetSufixInfo(fld, null, out maxSufix, out curSufix);
-            return maxSufix;
+        public static string GetMaxSuffixFor(DalleZo.Avalanche.RecordSuite.RecordField fld) {
+            string maxSuffix, curSuffix;
+            InstrumentUtility.GetSuffixInfo(fld, null, out maxSuffix, out curSuffix);
+            return maxSuffix;
         }
-        private static void GetLASTSufixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSufix, out string curSufix) {
-            maxSufix = "sf";
+        private static void GetLASTSuffixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSuffix, out string curSuffix) {
+            maxSuffix = "sf";
             if (rec == null) {
-                curSufix = null;
+                curSuffix = null;
                 return;
             }
             // The status fields are unboxed straight to bool, so the record must hold a bool in
@@ -44,40 +44,40 @@ namespace DalleZo.Avalanche.InstrumentSuite {
             // single-flag cases below.
             if (isSettle) {
                 if (isFastMarket) {
-                    curSufix = "sf";
+                    curSuffix = "sf";
                     return;
                 }
             }
             if (isSettle) {
-                curSufix = "s";
+                curSuffix = "s";
                 return;
             }
             if (isFastMarket) {
-                curSufix = "f";
+                curSuffix = "f";
                 return;
             }
             // Neither flag set gives an empty suffix, not null, so null still means no record.
-            curSufix = "";
+            curSuffix = "";
             return;
         }
-        private static void GetVOLUMESufixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSufix, out string curSufix) {
+        private static void GetVOLUMESuffixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSuffix, out string curSuffix) {
             // The leading space separates the marker from the number, e.g. "1200 E".
-            maxSufix = " E";
+            maxSuffix = " E";
             if (rec == null) {
-                curSufix = null;
+                curSuffix = null;
                 return;
             }
             bool isEstimAvail = (bool)rec.ReadField(DalleZo.Avalanche.RecordSuite.StandardRecordFields.IS_ESTIMATED_VOLUME);
-            curSufix = isEstimAvail ? " E" : "";
+            curSuffix = isEstimAvail ? " E" : "";
         }
-        private static void GetOPEN_INTSufixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSufix, out string curSufix) {
-            maxSufix = " E";
+        private static void GetOPEN_INTSuffixInfo(DalleZo.Avalanche.RecordSuite.Record rec, out string maxSuffix, out string curSuffix) {
+            maxSuffix = " E";
             if (rec == null) {
-                curSufix = null;
+                curSuffix = null;
                 return;
             }
             bool isEstimAvail = (bool)rec.ReadField(DalleZo.Avalanche.RecordSuite.StandardRecordFields.IS_ESTIMATED_OPEN_INTEREST);
-            curSufix = isEstimAvail ? " E" : "";
+            curSuffix = isEstimAvail ? " E" : "";
         }
     }
 }

@@ -2570,14 +2570,14 @@ namespace DalleZo.Avalanche.OptionSource
 		/// Writes a tab-separated grid over the bounding box of the selection. Unselected or
 		/// link-less cells become empty slots, so the pasted layout lines up with the grid.
 		/// </summary>
-		public void CopySelectionToClipboardAsLink(string prefix, string sufix, bool includeColumnHeaders)
+		public void CopySelectionToClipboardAsLink(string prefix, string suffix, bool includeColumnHeaders)
 			{
 				try
 				{
 					//	ensure value,anything
 
 					prefix							= (prefix != null) ? prefix : "";
-					sufix							= (sufix != null) ? sufix : "";
+					suffix							= (suffix != null) ? suffix : "";
 
 					//	getting all the information
 
@@ -2644,7 +2644,7 @@ namespace DalleZo.Avalanche.OptionSource
 								string cellLink2	= DDEItemEncoder.Encode(cellLink);
 
 								if(cellLink != null && cellLink.Length > 0)
-									clpTextBuilder.Append(prefix + cellLink2 + sufix);
+									clpTextBuilder.Append(prefix + cellLink2 + suffix);
 							}
 						}
 					}

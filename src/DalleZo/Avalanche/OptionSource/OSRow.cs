@@ -476,36 +476,36 @@ namespace DalleZo.Avalanche.OptionSource
 			return this.myRecord.GetRTDLink(col.fld);
 		}
 
-		private int myTestGetLastSufixCounter = 0;
-		private string testGetLastSufix()
+		private int myTestGetLastSuffixCounter = 0;
+		private string testGetLastSuffix()
 		{
-			++this.myTestGetLastSufixCounter;
-			this.myTestGetLastSufixCounter %= 4;
-			if(this.myTestGetLastSufixCounter == 0)
+			++this.myTestGetLastSuffixCounter;
+			this.myTestGetLastSuffixCounter %= 4;
+			if(this.myTestGetLastSuffixCounter == 0)
 				return "s";
-			if(this.myTestGetLastSufixCounter == 1)
+			if(this.myTestGetLastSuffixCounter == 1)
 				return "f";
-			if(this.myTestGetLastSufixCounter == 2)
+			if(this.myTestGetLastSuffixCounter == 2)
 				return "sf";
 			return "";
 		}
 
-		private bool getSufixInfo(object extColId, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(object extColId, out string maxSuffix, out string curSuffix)
 		{
 			if(extColId != null)
 			{
 				SOSColumn qCol = (SOSColumn)extColId;
-				return this.getSufixInfo(qCol.fld, out maxSufix, out curSufix);
+				return this.getSuffixInfo(qCol.fld, out maxSuffix, out curSuffix);
 			}
-			maxSufix = curSufix = null;
+			maxSuffix = curSuffix = null;
 			return false;
 		}
 
-		private bool getSufixInfo(RecordField fld, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(RecordField fld, out string maxSuffix, out string curSuffix)
 		{
 			// Without an inner instrument a null record is passed to the suffix lookup.
 			Record iRec = this.myRecord.InnerInstrument != null ? this.myRecord.InnerInstrument.GetInnerRecord() : null;
-			return InstrumentUtility.GetSufixInfo(fld, iRec, out maxSufix, out curSufix); 
+			return InstrumentUtility.GetSuffixInfo(fld, iRec, out maxSuffix, out curSuffix); 
 		}
 
 		private void drawStatusHint(SCellDrawInfo cdInfo)
@@ -561,13 +561,13 @@ namespace DalleZo.Avalanche.OptionSource
 			CellKitPair ckp = this.GetCellKitPair(cdInfo.rowIndex);
 			ckp.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 			string data = this.getData(cdInfo.extColId);
-			string maxSufix, curSufix;
+			string maxSuffix, curSuffix;
 			// The out arguments are passed here in the reverse order of the signature, so the
-			// first suffix returned is bound to curSufix; DrawCell passes them in signature order.
-			bool hasSufix = this.getSufixInfo(cdInfo.extColId, out curSufix, out maxSufix);
+			// first suffix returned is bound to curSuffix; DrawCell passes them in signature order.
+			bool hasSuffix = this.getSuffixInfo(cdInfo.extColId, out curSuffix, out maxSuffix);
 			Size sz;
-			if (hasSufix)
-				sz = ckp.Measure(cdInfo.g, data, curSufix);
+			if (hasSuffix)
+				sz = ckp.Measure(cdInfo.g, data, curSuffix);
 			else
 				sz = ckp.Measure(cdInfo.g, data);
 			return sz;
@@ -678,9 +678,9 @@ namespace DalleZo.Avalanche.OptionSource
 				ckp.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 				ckp.HorizontalAlignment = cdInfo.grid.Columns[cdInfo.colIndex].HAlign;
 				string data = this.getData(cdInfo.extColId);
-				string curSufix, maxSufix;
-				if (this.getSufixInfo(qCol.fld, out maxSufix, out curSufix))
-					ckp.Draw(cdInfo.g, cdInfo.drawRect, data, curSufix, maxSufix, cdInfo.isSelected);
+				string curSuffix, maxSuffix;
+				if (this.getSuffixInfo(qCol.fld, out maxSuffix, out curSuffix))
+					ckp.Draw(cdInfo.g, cdInfo.drawRect, data, curSuffix, maxSuffix, cdInfo.isSelected);
 				else
 					ckp.Draw(cdInfo.g, cdInfo.drawRect, data, cdInfo.isSelected);
 			}
@@ -722,10 +722,10 @@ namespace DalleZo.Avalanche.OptionSource
 		{
 			CellKitPair ckp = this.myParent.ThemeKitCollection.GetDefault(cdInfo.rowIndex);
 			string data = this.getData(cdInfo.extColId);
-			string maxSufix, curSufix;
-			bool hasSufix = this.getSufixInfo(cdInfo.extColId, out curSufix, out maxSufix);
-			if (hasSufix)
-				return ckp.CalcFitWidthFontResizeRatio(cdInfo.g, data, curSufix, width);
+			string maxSuffix, curSuffix;
+			bool hasSuffix = this.getSuffixInfo(cdInfo.extColId, out curSuffix, out maxSuffix);
+			if (hasSuffix)
+				return ckp.CalcFitWidthFontResizeRatio(cdInfo.g, data, curSuffix, width);
 			else
 				return ckp.CalcFitWidthFontResizeRatio(cdInfo.g, data, width);
 		}

@@ -600,9 +600,9 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			return qrow.GetCellContentAsRtdLink(extColId, isSnapshot);
 		}
 
-		public void CopySelectionToClipboardAsLink(string prefix, string sufix, bool includeColumnHeaders)
+		public void CopySelectionToClipboardAsLink(string prefix, string suffix, bool includeColumnHeaders)
 		{
-			CopySelectionToClipboardAsLinkInternal(prefix, sufix, includeColumnHeaders, false, false);
+			CopySelectionToClipboardAsLinkInternal(prefix, suffix, includeColumnHeaders, false, false);
 		}
 
 		public void CopySelectionToClipboardAsRtdLink(bool includeColumnHeaders, bool isSnapshot)
@@ -668,14 +668,14 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			}
 		}
 
-		private void CopySelectionToClipboardAsLinkInternal(string prefix, string sufix, bool includeColumnHeaders,
+		private void CopySelectionToClipboardAsLinkInternal(string prefix, string suffix, bool includeColumnHeaders,
 			bool isRtdLink, bool isRtdSnapshot)
 		{
 			try
 			{
 				// Null prefix or suffix count as empty so the RTD path can pass null.
 				string usePrefix = (prefix!=null) ? prefix : "";
-				string useSufix = (sufix!=null) ? sufix : "";
+				string useSuffix = (suffix!=null) ? suffix : "";
 				int[] selectedColumns = myGrid.GetSelectedColumns(false).SortedArray;
 				int[] selectedRows = myGrid.GetSelectedRows(false).SortedArray;
 				StringBuilder result = new StringBuilder();
@@ -720,7 +720,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 								// Empty link text gives an empty cell instead of a prefix and
 								// suffix with nothing between them.
 								if(cell!=null && cell.Length>0) {
-									result.Append(usePrefix + encodedCell + useSufix);
+									result.Append(usePrefix + encodedCell + useSuffix);
 								}
 							}
 						}

@@ -45,7 +45,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		private int myPrevPriceCount;																// additional numd of prev prices
 		private DalleZo.Avalanche.InstrumentSuite.Instrument mySnapshotInstrument;				// snapshot instrument
 
-		private int myTestGetLastSufixCounter;														// for testing
+		private int myTestGetLastSuffixCounter;														// for testing
 		#endregion
 
 
@@ -649,33 +649,33 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 		}
 
 		// temporary for sufix tester
-		private string testGetLastSufix()
+		private string testGetLastSuffix()
 		{
-			myTestGetLastSufixCounter++;
-			myTestGetLastSufixCounter %= 4;
-			if (myTestGetLastSufixCounter == 0)
+			myTestGetLastSuffixCounter++;
+			myTestGetLastSuffixCounter %= 4;
+			if (myTestGetLastSuffixCounter == 0)
 				return "s";
-			if (myTestGetLastSufixCounter == 1)
+			if (myTestGetLastSuffixCounter == 1)
 				return "f";
-			if (myTestGetLastSufixCounter == 2)
+			if (myTestGetLastSuffixCounter == 2)
 				return "sf";
 			return "";
 		}
 
 		// returns separate sufix to print in the normal font
-		private bool getSufixInfo(object extColId, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(object extColId, out string maxSuffix, out string curSuffix)
 		{
 			if (extColId != null)
 			{
 				SQColumn qCol = (SQColumn) extColId;
-				return getSufixInfo(qCol.fld, out maxSufix, out curSufix);
+				return getSuffixInfo(qCol.fld, out maxSuffix, out curSuffix);
 			}
-			maxSufix = curSufix = null;
+			maxSuffix = curSuffix = null;
 			return false;
 		}
-		private bool getSufixInfo(RecordField fld, out string maxSufix, out string curSufix)
+		private bool getSuffixInfo(RecordField fld, out string maxSuffix, out string curSuffix)
 		{
-			return InstrumentUtility.GetSufixInfo(fld, myInstrument.GetInnerRecord(), out maxSufix, out curSufix);
+			return InstrumentUtility.GetSuffixInfo(fld, myInstrument.GetInnerRecord(), out maxSuffix, out curSuffix);
 		}
 		#endregion
 
@@ -742,7 +742,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			pair.FontResizeRatio = cdInfo.grid.FontResizeRatio;
 			string sdata = getData(cdInfo.extColId);
 			string suffix, suffixColor;
-			bool hasSuffix = this.getSufixInfo(cdInfo.extColId, out suffix, out suffixColor);
+			bool hasSuffix = this.getSuffixInfo(cdInfo.extColId, out suffix, out suffixColor);
 
 			Size sz;
 			if (hasSuffix)
@@ -760,7 +760,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			DalleZo.Avalanche.DrawingResourceKit.CellKitPair pair = myParent.ThemeKitCollection.GetDefault(cdInfo.rowIndex);
 			string sdata = getData(cdInfo.extColId);
 			string suffix, suffixColor;
-			bool hasSuffix = this.getSufixInfo(cdInfo.extColId, out suffix, out suffixColor);
+			bool hasSuffix = this.getSuffixInfo(cdInfo.extColId, out suffix, out suffixColor);
 			if (hasSuffix)
 				return pair.CalcFitWidthFontResizeRatio(cdInfo.g, sdata, suffix, width);
 			else
@@ -945,7 +945,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn
 			}
 
 			string suffix, suffixColor;
-			if (this.getSufixInfo(qCol.fld, out suffix, out suffixColor))
+			if (this.getSuffixInfo(qCol.fld, out suffix, out suffixColor))
 			{
 				// check is it is a current or previous - if "then drop current suffixes"
 				if (isPrevLine)

@@ -804,13 +804,13 @@ namespace DalleZo.Avalanche.StripCalculator
 			{ DataExchangeExceptionDialog.Execute (myGrid.FindForm()); }
 		}
 
-		public void CopySelectionToClipboardAsLink (string prefix, string sufix, bool includeColumnHeaders)
+		public void CopySelectionToClipboardAsLink (string prefix, string suffix, bool includeColumnHeaders)
 		{
 			try
 			{
 				// Handle null prefixes and sufixes
 				string	__prefix	= (prefix != null) ? prefix : "";
-				string	__sufix		= (sufix != null) ? sufix : "";
+				string	__suffix		= (suffix != null) ? suffix : "";
 
 				// Get column and row headers (visible selected)
 				int[]	colIndexes	= myGrid.GetSelectedColumns (false).SortedArray;
@@ -876,7 +876,7 @@ namespace DalleZo.Avalanche.StripCalculator
 							// Empty links write only their separator. The prefix and suffix wrap
 							// each encoded link, for example =FSDDE|Quote!'item'.
 							if (link != null && link.Length > 0)
-								rowSB.Append (__prefix + encodedLink + __sufix);
+								rowSB.Append (__prefix + encodedLink + __suffix);
 						}
 					}
 				}
