@@ -998,7 +998,7 @@ namespace AvalancheUI {
         public static bool SaveRecoveryConfigurationToFile(string fileName)
         {
             Param.NotNull(fileName);
-            bool saveSucceded = false;
+            bool saveSucceeded = false;
             try
             {
                 HierarchicalXmlFormatter formatter = CreateHierarchicalFileFormatter();
@@ -1015,13 +1015,13 @@ namespace AvalancheUI {
                     formatter.EndWrite();
                     outStream.Close();
                 }
-                saveSucceded = true;
+                saveSucceeded = true;
             }
             catch
             {
                 return false;
             }
-            return saveSucceded;
+            return saveSucceeded;
         }
 
         public static void UpdateTitles()

@@ -153,7 +153,7 @@ public delegate void WorkspaceRemoved(Workspace workspace, int index);
     /// </summary>
     public Window[] FindAllWindowsFromTemplate(string templateMoniker, out Workspace[] wakenUpWorkspaces)
     {
-      ArrayList workspeces = new ArrayList();
+      ArrayList workspaces = new ArrayList();
       ArrayList windows = new ArrayList();
 
       foreach(Workspace w in Workspaces)
@@ -161,11 +161,11 @@ public delegate void WorkspaceRemoved(Workspace workspace, int index);
         bool didntSuspend;
         Window[] localWindows = w.FindAllWindowsFromTemplate(templateMoniker, out didntSuspend);
         
-        if(didntSuspend)  workspeces.Add(w);
+        if(didntSuspend)  workspaces.Add(w);
         windows.AddRange(localWindows);  
       }
 
-      wakenUpWorkspaces = (Workspace[]) workspeces.ToArray(typeof(Workspace));
+      wakenUpWorkspaces = (Workspace[]) workspaces.ToArray(typeof(Workspace));
       return (Window[]) windows.ToArray(typeof(Window));
     }
 

@@ -46,12 +46,12 @@ namespace DataExport
                 var ttNode = ttEntryNode.Parent as TimeTemplateTreeNode;
                 // Templates are tri-state but entries are plain bools. For example, 2 of 3 entries
                 // checked makes the template Indeterminate.
-                var checkedChildern = ttNode.Nodes.Count(n => (n as TimeTemplateEntryTreeNode).ShouldExport);
-                if (checkedChildern == 0)
+                var checkedChildren = ttNode.Nodes.Count(n => (n as TimeTemplateEntryTreeNode).ShouldExport);
+                if (checkedChildren == 0)
                 {
                     ttNode.ShouldExport = CheckState.Unchecked;
                 }
-                else if (checkedChildern == ttNode.Nodes.Count)
+                else if (checkedChildren == ttNode.Nodes.Count)
                 {
                     ttNode.ShouldExport = CheckState.Checked;
                 }

@@ -647,9 +647,9 @@ namespace DetailedQuotes
                     // does not race across columns.
                     if (( DateTime.Now - lastSelectionScrollTime ).TotalMilliseconds > 500)
                     {
-                        int origCurentColumn = myOrigin.X;
+                        int origCurrentColumn = myOrigin.X;
                         AdjustOriginForVisibleColumn(myCurrentCell.X);
-                        if (origCurentColumn != myOrigin.X)
+                        if (origCurrentColumn != myOrigin.X)
                             CalculateScrollers();
                         lastSelectionScrollTime = DateTime.Now;
                     }

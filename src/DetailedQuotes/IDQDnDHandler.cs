@@ -18,7 +18,7 @@ namespace DetailedQuotes
 		/// <summary>
 		/// Takes both the source index and the target index of the dragged item.
 		/// </summary>
-		void OnSystemDragDrop(DragEventArgs args, int indertFromIndex, int insertAtIndex);
+		void OnSystemDragDrop(DragEventArgs args, int insertFromIndex, int insertAtIndex);
 
 		#endregion DnD handlers
 

@@ -494,9 +494,9 @@ namespace LorleZo {
 				if (decreaseBy <= 0) break;
 				
 				Toolbar tb = this[i];
-				int posibleDecrease = tb.Length - tb.MinimalLength;
-				if (posibleDecrease > 0) {
-					int decBy = Math.Min(posibleDecrease, decreaseBy);
+				int possibleDecrease = tb.Length - tb.MinimalLength;
+				if (possibleDecrease > 0) {
+					int decBy = Math.Min(possibleDecrease, decreaseBy);
 					tb.Length -= decBy;
 					
 					MovePositionsInRange(i + 1, nearItemsCount - 1, - decBy);
@@ -504,7 +504,7 @@ namespace LorleZo {
 				}
 				else {
 					tb.Length = tb.MinimalLength;
-					decreaseBy -= posibleDecrease;
+					decreaseBy -= possibleDecrease;
 				}
 			}
 			return (decreaseBy <= 0);

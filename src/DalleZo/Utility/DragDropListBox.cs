@@ -555,12 +555,12 @@ namespace DalleZo.Utility
 			/// Every item must be in Items.
 			/// </summary>
 			int[] SortedIndicesOf(object[] items) {
-				ArrayList indicies=new ArrayList();
+				ArrayList indices=new ArrayList();
 				for(int i=0; i<items.Length; i++) {
-					indicies.Add(Items.IndexOf(items[i]));
+					indices.Add(Items.IndexOf(items[i]));
 				}
-				indicies.Sort();
-				return (int[]) indicies.ToArray(typeof(int));
+				indices.Sort();
+				return (int[]) indices.ToArray(typeof(int));
 			}
 
 			object[] ItemsAt(int[] indices) {

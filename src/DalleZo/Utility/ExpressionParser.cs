@@ -60,7 +60,7 @@ namespace DalleZo.Utility
         /// </summary>
         public ExpressionItemCollection Parse(string strToParse)
         {
-            ExpressionItemCollection itemCollecion = new ExpressionItemCollection();
+            ExpressionItemCollection itemCollection = new ExpressionItemCollection();
             StringToParse = strToParse;
 
             ExpressionItem item;
@@ -70,15 +70,15 @@ namespace DalleZo.Utility
                 // + or - are resolved against the tokens already read, which is why this happens
                 // before Add.
                 if (item.Type == ExpressionItem.ItemType.Operator)
-                    item = ResolveOperator(item, itemCollecion);
+                    item = ResolveOperator(item, itemCollection);
 
-                itemCollecion.Add(item);
+                itemCollection.Add(item);
             } while (item.Type != ExpressionItem.ItemType.NotRecognized
                 && item.Type != ExpressionItem.ItemType.EndOfExpression);
 
-            SetItemCollectionStatus(itemCollecion);
+            SetItemCollectionStatus(itemCollection);
 
-            return itemCollecion;
+            return itemCollection;
         }
 
         private void SetItemCollectionStatus(ExpressionItemCollection itemCollection)

@@ -44,7 +44,7 @@ namespace DalleZo.Avalanche.Alerts
 				// Both casts assume the kit implements RecordFacet and TimeSeriesFacet; otherwise
 				// the null dereference lands in the general catch as an expression error with
 				// column 0.
-				bool oldThottleRecordUpdates = recordFacet.ThrottleRecordUpdates;
+				bool oldThrottleRecordUpdates = recordFacet.ThrottleRecordUpdates;
 				recordFacet.ThrottleRecordUpdates = false;
 
 				TimeSeriesFacet timeSeriesFacet = kit as TimeSeriesFacet;
@@ -57,7 +57,7 @@ namespace DalleZo.Avalanche.Alerts
 				}
 				finally
 				{
-					recordFacet.ThrottleRecordUpdates = oldThottleRecordUpdates;
+					recordFacet.ThrottleRecordUpdates = oldThrottleRecordUpdates;
 					timeSeriesFacet.ThrottleTimeSeriesUpdates = oldThrottleTimeSeriesUpdates;
 				}
 			}

@@ -319,22 +319,22 @@ namespace DalleZo.Avalanche.Alerts
 			format.Trimming=StringTrimming.Word;
 			format.FormatFlags=StringFormatFlags.LineLimit;
 
-			int numerOfCharsInRect;
+			int numberOfCharsInRect;
 			int numberOfLinesInRect;
 
-			// LineLimit means only whole lines are counted, so numerOfCharsInRect is exactly what
+			// LineLimit means only whole lines are counted, so numberOfCharsInRect is exactly what
 			// was drawn.
 			e.Graphics.MeasureString(myCurrentEntry.Body,
 				myFont, new SizeF(printRect.Width, printRect.Height), format,
-				out numerOfCharsInRect, out numberOfLinesInRect);
+				out numberOfCharsInRect, out numberOfLinesInRect);
 
 			e.Graphics.DrawString(myCurrentEntry.Body,
 				myFont, Brushes.Black, printRect, format);
 
-			if(numerOfCharsInRect < myCurrentEntry.Body.Length)
+			if(numberOfCharsInRect < myCurrentEntry.Body.Length)
 			{
 				// The text that did not fit is kept as the body for the next page.
-				myCurrentEntry.Body=myCurrentEntry.Body.Substring(numerOfCharsInRect);
+				myCurrentEntry.Body=myCurrentEntry.Body.Substring(numberOfCharsInRect);
 				myCurrentEntry.HasMorePages=true;
 			}
 			else
@@ -342,17 +342,17 @@ namespace DalleZo.Avalanche.Alerts
 				myCurrentEntry.HasMorePages=false;
 			}
 
-			StringFormat rightAllignmentFormat=new StringFormat();
-			rightAllignmentFormat.Alignment=StringAlignment.Far;
+			StringFormat rightAlignmentFormat=new StringFormat();
+			rightAlignmentFormat.Alignment=StringAlignment.Far;
 			Rectangle headersRect=new Rectangle(e.MarginBounds.Left, e.MarginBounds.Top, e.MarginBounds.Width, textHeadersHeight);
 
 			e.Graphics.DrawString(myCurrentEntry.Headnote, myHeaderFooterFont, Brushes.Black, headersRect);
-			e.Graphics.DrawString("Page "+myCurrentEntry.PageNo, myHeaderFooterFont, Brushes.Black, headersRect, rightAllignmentFormat);
+			e.Graphics.DrawString("Page "+myCurrentEntry.PageNo, myHeaderFooterFont, Brushes.Black, headersRect, rightAlignmentFormat);
 
 			Rectangle footersRect=new Rectangle(e.MarginBounds.Left, e.MarginBounds.Bottom-textHeadersHeight, e.MarginBounds.Width, textHeadersHeight);
 
 			e.Graphics.DrawString(CompanyInfo.FullProductName+" - A Product of Contoso Ltd", myHeaderFooterFont, Brushes.Black, footersRect);
-			e.Graphics.DrawString(DateTime.Now.ToString("D")+" "+DateTime.Now.ToString("hh:mm tt"), myHeaderFooterFont, Brushes.Black, footersRect, rightAllignmentFormat);
+			e.Graphics.DrawString(DateTime.Now.ToString("D")+" "+DateTime.Now.ToString("hh:mm tt"), myHeaderFooterFont, Brushes.Black, footersRect, rightAlignmentFormat);
 			e.Graphics.DrawLine(Pens.Black, e.MarginBounds.Left, e.MarginBounds.Bottom-textHeadersHeight-2, e.MarginBounds.Right, e.MarginBounds.Bottom-textHeadersHeight-2);
 
 			myCurrentEntry.PageNo++;

@@ -210,11 +210,11 @@ namespace DalleZo.Avalanche.CCS
                 catch (Exception) {}
 
             CCSRecord rec = mySymbols[keyNode.Value];
-            XmlNode stausNotOk = update.Attributes.GetNamedItem("status");
+            XmlNode statusNotOk = update.Attributes.GetNamedItem("status");
             // Any status other than "ok" marks the record as in error, but the timestamps and
             // field values below are still applied.
-            if (stausNotOk != null && stausNotOk.Value != "ok")
-                rec.SetStatus(StatusCode.Error, new SimpleStatusDescription(stausNotOk.Value));
+            if (statusNotOk != null && statusNotOk.Value != "ok")
+                rec.SetStatus(StatusCode.Error, new SimpleStatusDescription(statusNotOk.Value));
 
             rec.LastupdateTime = updTime;
             rec.NextUpdateTime = DateTime.UtcNow + TimeSpan.FromSeconds(expiry);

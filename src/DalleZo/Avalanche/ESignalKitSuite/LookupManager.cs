@@ -9,9 +9,9 @@ using DalleZo.Avalanche.Utility;
 
 namespace DalleZo.Avalanche.ESignalKitSuite {
 /// <summary>
-/// Raised when a lookup finishes; isInital marks the first reply.
+/// Raised when a lookup finishes; isInitial marks the first reply.
 /// </summary>
-public delegate void LookupCompleteDelegate(SLReply reply, bool isInital);
+public delegate void LookupCompleteDelegate(SLReply reply, bool isInitial);
 internal delegate void LookupCompleteDelegateInternal();
 
 } // End of namespace DalleZo.Avalanche.ESignalKitSuite

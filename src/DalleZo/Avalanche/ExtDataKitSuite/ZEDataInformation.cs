@@ -17,9 +17,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// The key joins the three names with ';', so a name that already contains ';' makes the
 		/// key ambiguous.
 		/// </summary>
-		public static string CreateKey(ZEDataSource dataSource, ZEDataReport dataReport, ZEDataObservation dataObservarion)
+		public static string CreateKey(ZEDataSource dataSource, ZEDataReport dataReport, ZEDataObservation dataObservation)
 		{
-			return string.Format("{0};{1};{2}", dataSource.Name, dataReport.Name, dataObservarion.Name);
+			return string.Format("{0};{1};{2}", dataSource.Name, dataReport.Name, dataObservation.Name);
 		}
 
 		/// <summary>

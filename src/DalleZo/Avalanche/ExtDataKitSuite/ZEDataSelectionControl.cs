@@ -353,14 +353,14 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		{
 			if (dataInformationList.FirstOrDefault() == null) return null;
 			ZEDataInformation first = dataInformationList.First();
-			ZEDataInformation interesection = new ZEDataInformation(first);
+			ZEDataInformation intersection = new ZEDataInformation(first);
 
 			DateTime maxMax = dataInformationList.Max(o => o.MaxDate);
 			DateTime minMin = dataInformationList.Min(o => o.MinDate);
-			interesection.MinDate = minMin;
-			interesection.MaxDate = maxMax;
+			intersection.MinDate = minMin;
+			intersection.MaxDate = maxMax;
 
-			return interesection;
+			return intersection;
 
 
 		}

@@ -9,9 +9,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	{
 		string myStatusDesrciption;
 
-		public ZEStatusDescription(string statusDesrciption)
+		public ZEStatusDescription(string statusDescription)
 		{
-			myStatusDesrciption = statusDesrciption;
+			myStatusDesrciption = statusDescription;
 		}
 
 		public override string ToString()

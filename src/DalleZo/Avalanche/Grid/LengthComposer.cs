@@ -183,11 +183,11 @@ namespace DalleZo.Avalanche.Grid
 			}
 			bandComposers.Add( bandComposer ) ;
 	
-			LengthComposer[] grouppedLengths = new LengthComposer[bandComposers.Count] ;
+			LengthComposer[] groupedLengths = new LengthComposer[bandComposers.Count] ;
 
-			bandComposers.CopyTo( grouppedLengths ) ;
+			bandComposers.CopyTo( groupedLengths ) ;
 
-			return grouppedLengths ;
+			return groupedLengths ;
 		}
 	}
 }

@@ -743,7 +743,7 @@ namespace DalleZo.Avalanche.OptionSource
 
             // The row height comes from the measured height of one character in the chart font,
             // plus 2 pixels.
-            int       yHeigth    = xSizes.Height + 2;
+            int       yHeight    = xSizes.Height + 2;
 
             // When the headers sit at the bottom, the list is walked from last to first while the
             // position moves upward. This keeps header 0 topmost in both top and bottom layouts.
@@ -764,7 +764,7 @@ namespace DalleZo.Avalanche.OptionSource
                 if( headersLocation == EChartHeadersLayout.TopLeft     ||
                     headersLocation == EChartHeadersLayout.TopRight )
                 {
-                    currentYPos += yHeigth;
+                    currentYPos += yHeight;
 
                     if( headersLocation == EChartHeadersLayout.TopRight )
                     {
@@ -776,8 +776,8 @@ namespace DalleZo.Avalanche.OptionSource
                 {
                     // In bottom layouts, each row is placed one row height above the running
                     // position, and then the running position moves up by that height.
-                    point.Y  = currentYPos - yHeigth + 1;
-                    currentYPos -= yHeigth;
+                    point.Y  = currentYPos - yHeight + 1;
+                    currentYPos -= yHeight;
 
                     if( headersLocation == EChartHeadersLayout.BottomRight )
                     {
@@ -788,7 +788,7 @@ namespace DalleZo.Avalanche.OptionSource
                 // The entry is stored at j, not i, so layoutData stays index-aligned with the
                 // header list. ArrangeSeriesHeaders relies on this when it pairs data[i] with
                 // header i.
-                layoutData[ j ] = new HeaderLayoutData( new Rectangle( point.X, point.Y, seriesHeaderWidth, yHeigth ), maxHeaderWidth + 2 + 2, maxLoValWidth + 2 + 2 );
+                layoutData[ j ] = new HeaderLayoutData( new Rectangle( point.X, point.Y, seriesHeaderWidth, yHeight ), maxHeaderWidth + 2 + 2, maxLoValWidth + 2 + 2 );
             }
             return layoutData;
         }

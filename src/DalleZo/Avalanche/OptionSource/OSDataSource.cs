@@ -4085,8 +4085,8 @@ namespace DalleZo.Avalanche.OptionSource
 				if(!appendColumnMenuItems(miColumnsMenu, posInfo))
 					miColumnsMenu.Visible	= false;
 
-				MenuItem miAbbreviatedlMenu	= new MenuItem("Abbreviated Column Names", new EventHandler(cmenuToggleAbbreviatedColumnHeaders));
-				miAbbreviatedlMenu.Checked	= AbbreviatedColumnHeaders;
+				MenuItem miAbbreviatedMenu	= new MenuItem("Abbreviated Column Names", new EventHandler(cmenuToggleAbbreviatedColumnHeaders));
+				miAbbreviatedMenu.Checked	= AbbreviatedColumnHeaders;
 
 				//	Copy stuff
 
@@ -4140,7 +4140,7 @@ namespace DalleZo.Avalanche.OptionSource
 													miExport,
 													new MenuItem("-"),
 													miColumnsMenu,
-													miAbbreviatedlMenu,
+													miAbbreviatedMenu,
 													miSortMenu,
 													new MenuItem("-"),
 													miDsMenu,

@@ -198,10 +198,10 @@ namespace DalleZo.Avalanche.OptionSource
 			SOSPropertyDialogData data = this.getData();
 			if(data.CheckColors())
 				return true;
-			string querry = data.WarningText;
-			querry += "\nDo you want to keep the changes to the theme?";
+			string query = data.WarningText;
+			query += "\nDo you want to keep the changes to the theme?";
 			// Returns the user's answer: true keeps the changes despite the color warning.
-			return DalleZo.Utility.InputBox.Confirm(querry, "");
+			return DalleZo.Utility.InputBox.Confirm(query, "");
 		}
 
 		private void chkValueDisplayFormat_CheckedChanged(object sender, System.EventArgs e)

@@ -399,9 +399,9 @@ namespace DalleZo.Avalanche.OptionSource
             btnRecalculateRange.Enabled = ActiveOSControl.CanReinitRanges();
         }
 
-        private void OnTestControlVisibilityChanged( bool testControlVisibile )
+        private void OnTestControlVisibilityChanged( bool testControlVisible )
         {
-            chkShowTest.Checked = testControlVisibile;
+            chkShowTest.Checked = testControlVisible;
             btnRecalculateRange.Enabled = ActiveOSControl.CanReinitRanges();
         }
 

@@ -356,9 +356,9 @@ namespace DalleZo.Avalanche.OptionSource
 			chkShowTest.Enabled = testControlAvailable;
 		}
 
-		void OnTestControlVisibilityChanged(bool testControlVisibile)
+		void OnTestControlVisibilityChanged(bool testControlVisible)
 		{
-			chkShowTest.Checked = testControlVisibile;
+			chkShowTest.Checked = testControlVisible;
 		}
 
 		void OnAutoFitColumnsChanged(OSControl osControl, bool newValue)

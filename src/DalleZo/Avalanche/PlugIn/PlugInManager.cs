@@ -519,7 +519,7 @@ namespace DalleZo.Avalanche.PlugIn
             {
                 innerFmt.BeginRead();
                 int count = (int)innerFmt.Deserialize();
-                bool isAlreadyNotificated = false;
+                bool isAlreadyNotified = false;
                 for (int i = 0; i < count; ++i)
                 {
                     HierarchicalXmlFormatter innerFmt2 = (HierarchicalXmlFormatter)innerFmt.Deserialize();
@@ -538,8 +538,8 @@ namespace DalleZo.Avalanche.PlugIn
                             myMissingMonikers.Add(moniker);
                             myMissingTemplates.Add(innerFmt2);
                         }
-                        else if (!isAlreadyNotificated)
-                            isAlreadyNotificated = true;
+                        else if (!isAlreadyNotified)
+                            isAlreadyNotified = true;
                     }
                     innerFmt2.EndRead();
                 }

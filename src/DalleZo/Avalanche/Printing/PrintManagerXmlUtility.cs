@@ -116,13 +116,13 @@ namespace DalleZo.Avalanche.Printing
                 var paperSize = ReadPaperSize(rd,"paperSize");
                 var margins = ReadMargins(rd, "margins");
                 // A missing paper size or margins node gives null for that property.
-                var pageSeetings = new PageSettings() {
+                var pageSettings = new PageSettings() {
                     PaperSize = paperSize,
                     Color = color,
                     Landscape = landscape,
                     Margins = margins
                 };
-                return pageSeetings;
+                return pageSettings;
             }
         }
 

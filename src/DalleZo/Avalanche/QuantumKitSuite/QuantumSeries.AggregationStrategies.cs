@@ -470,7 +470,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				TimeSpan timeZoneOffset = new TimeSpan(0, QuantumReader.ReadInt32(inStream), 0);
 				QuantumReader.ReadString(inStream); //expiration date
 				int numeratorPrice = QuantumReader.ReadInt32(inStream);
-				int denumeratorPrice = QuantumReader.ReadInt32(inStream);
+				int denominatorPrice = QuantumReader.ReadInt32(inStream);
 				int exp = QuantumReader.ReadInt32(inStream);
 				QuantumReader.ReadInt32(inStream); //originalExp
 				int formatType = QuantumReader.ReadInt32(inStream);
@@ -483,8 +483,8 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				// zero or flips the sign.
 				if(numeratorPrice <= 0)
 					numeratorPrice = 1;
-				if(denumeratorPrice <= 0)
-					denumeratorPrice = 1;
+				if(denominatorPrice <= 0)
+					denominatorPrice = 1;
 
 				double multiplier = double.NaN;
 				PriceFormatType type = PriceFormatType.DECIMAL;
@@ -494,11 +494,11 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 						type = PriceFormatType.DECIMAL;
 						// Decimal scaling, for example exp -2 with fractions 1 and 1 gives 0.01. A
 						// price fraction such as 1/32 gives 10^exp/32.
-						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
+						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denominatorPrice);
 						break;
 					case 1:
 						type = PriceFormatType.HEXATHESIMAL;
-						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denumeratorPrice);
+						multiplier = System.Math.Pow(10, exp)/(numeratorPrice * denominatorPrice);
 						break;
 					case 2:
 						type = PriceFormatType.POWER;
@@ -510,7 +510,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				}
 				QuantumReader.ReadInt32(inStream);
 
-				FormatDefinition f = FormatDefinition.Create(type, -exp, numeratorPrice, denumeratorPrice, tickDec);
+				FormatDefinition f = FormatDefinition.Create(type, -exp, numeratorPrice, denominatorPrice, tickDec);
 				// Must run before the bars are read: intraday parsing uses the sessions and
 				// holidays it stores while filtering bars.
 				CanonicalSession[] tradingSessions = ParseHeader(protocolVersion, inStream, tasks, timeZoneOffset);

@@ -255,8 +255,8 @@ namespace DalleZo.Avalanche.SpreadMatrix
 							break;
 						// A leading asterisk marks the default line; for example "*Last,Chg" loads
 						// "Last,Chg" and makes it the default.
-						bool isDeffault = line.StartsWith("*");
-						if (isDeffault)
+						bool isDefault = line.StartsWith("*");
+						if (isDefault)
 							line = line.Substring(1);
 						SMCellDef cs = new SMCellDef(line);
 						// Blank or unparsable lines are skipped rather than failing the load.
@@ -264,7 +264,7 @@ namespace DalleZo.Avalanche.SpreadMatrix
 							continue;
 
  						Add(cs);
-						if (isDeffault)
+						if (isDefault)
 							SetDefault(cs);
 					}
 					sr.Close();
