@@ -2000,7 +2000,7 @@ namespace AvalancheUI {
 
         private static void OnExceptionRaised(Exception ex, out bool isIgnored)
         {
-            ExceptionDlg dialog = new ExceptionDlg(ex, new EventHandler(SaveRecoringFileDialog));
+            ExceptionDlg dialog = new ExceptionDlg(ex, new EventHandler(SaveRecordingFileDialog));
             // Ignore continues running. Any other dialog result exits the application.
             if (dialog.ShowDialog(Form.ActiveForm) == DialogResult.Ignore)
             {
@@ -2016,7 +2016,7 @@ namespace AvalancheUI {
             }
         }
 
-        public static void SaveRecoringFileDialog(object sender, EventArgs e)
+        public static void SaveRecordingFileDialog(object sender, EventArgs e)
         {
             using (SaveFileDialog dialog = new SaveFileDialog())
             {

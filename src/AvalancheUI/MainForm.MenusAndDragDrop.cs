@@ -409,7 +409,7 @@ namespace AvalancheUI
 
 		private void myDebugSaveAsMenuItem_Click(object sender, System.EventArgs e)
 		{
-			ApplicationMain.SaveRecoringFileDialog(sender, e);
+			ApplicationMain.SaveRecordingFileDialog(sender, e);
 		}
 
 		private void myDebugPlaybackMenuItem_Click(object sender, System.EventArgs e)

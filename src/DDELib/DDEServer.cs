@@ -31,7 +31,7 @@ namespace DDELib
 		#region Private Global Variable Declarations
 		private System.ComponentModel.Container components = null;
 		private DDEML.FNCALLBACK DDECallbackPtr;
-		private bool myIsDDEIntialized = false; 
+		private bool myIsDDEInitialized = false; 
 		private int myDDEHandle = 0;
 		private IntPtr myAppPtr = IntPtr.Zero;
 		private string myAppName;
@@ -275,7 +275,7 @@ namespace DDELib
 			bool rc = false;
 			// This only acts after a successful Start, so calling Stop or Dispose twice does
 			// nothing the second time.
-			if (myIsDDEIntialized)
+			if (myIsDDEInitialized)
 			{
 				// force a disconnect from all active conversations.
 				int cnt = 0;
@@ -301,7 +301,7 @@ namespace DDELib
 				Topics.Clear();
 				DDEML.DdeUninitialize(myDDEHandle);
 				myDDEHandle = 0;
-				myIsDDEIntialized = false;
+				myIsDDEInitialized = false;
 			}
 			return rc;
 		}
@@ -456,12 +456,12 @@ namespace DDELib
 		/// </summary>
 		public void Start()
 		{
-			myIsDDEIntialized = DDEInit();
+			myIsDDEInitialized = DDEInit();
 		}
 
 		public bool IsStarted
 		{
-			get {return myIsDDEIntialized ;}
+			get {return myIsDDEInitialized ;}
 		}
 
 		public void Stop()

@@ -32,7 +32,7 @@ namespace DetailedQuotes
     /// Toolbar name as stored in the toolbar definition; changing its spelling would give a
     /// different toolbar name.
     /// </summary>
-    private const string DETAILS_QOUTE_TOOLBAR = "Detailed Qoutes";
+    private const string DETAILS_QUOTE_TOOLBAR = "Detailed Qoutes";
 
 		public const string SET_SYMBOL_TEXTBOX = "DetailedQuotesSetSymbolTextBox";
 		public const string SET_SYMBOL_BUTTON = "DetailedQuotesSetSymbolButton";
@@ -143,7 +143,7 @@ namespace DetailedQuotes
       ToolbarInfo[] aToolbars = new ToolbarInfo[1];
 
       // The toolbar lists the shared symbol entry items, a separator and the lock-content button.
-      aToolbars[0] = new ToolbarInfo(DETAILS_QOUTE_TOOLBAR, true, new string[] { "SymbolEntryComboBox", "PickSymbolButton", "Separator", EDIT_MODE_BUTTON });
+      aToolbars[0] = new ToolbarInfo(DETAILS_QUOTE_TOOLBAR, true, new string[] { "SymbolEntryComboBox", "PickSymbolButton", "Separator", EDIT_MODE_BUTTON });
 
       return aToolbars;
     }

@@ -256,7 +256,7 @@ namespace DalleZo.Avalanche
 			}
 		}
 
-		public static string KeyFactoryDeafultProfile
+		public static string KeyFactoryDefaultProfile
 		{
 			get
 			{

@@ -142,7 +142,7 @@ namespace DalleZo.FixedPages
 		private void
 				SetValue()
 		{
-			string val = getAlingedValueString();
+			string val = getAlignedValueString();
 			Value = val;
 		}
 
@@ -297,7 +297,7 @@ namespace DalleZo.FixedPages
 		}
 
 		private string
-				getAlingedValueString()
+				getAlignedValueString()
 		{
 			string val = getValueString();
 			if (myLength == -1)

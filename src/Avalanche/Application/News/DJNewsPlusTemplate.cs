@@ -65,7 +65,7 @@ namespace Avalanche.Application.News
 		/// No-op action passed to the factory, which takes an action along with the moniker.
 		/// </summary>
 		[Serializable]
-		private class DymmyFormAction : AvalancheFormFactory.FormAction
+		private class DummyFormAction : AvalancheFormFactory.FormAction
 		{
 			public void Do(AvalancheForm form)
 			{
@@ -162,7 +162,7 @@ namespace Avalanche.Application.News
 		public void CreateNewFormFromType(EDJNewsType newsType)
 		{
 			myNewFormType = newsType;
-			AvalancheFormFactory.Instance.Create( Moniker, new DymmyFormAction(), "Create New DJ News Form" );
+			AvalancheFormFactory.Instance.Create( Moniker, new DummyFormAction(), "Create New DJ News Form" );
 			myNewFormType = EDJNewsType.EDJNTNone;
 		}
 

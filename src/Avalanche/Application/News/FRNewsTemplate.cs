@@ -94,14 +94,14 @@ namespace Avalanche.Application.News
 
 			// The action does nothing; the new form is set up entirely from myNewFormType in
 			// NewForm.
-			AvalancheFormFactory.Instance.Create(Moniker, new DymmyFormAction(), "Create New C&E News Form");
+			AvalancheFormFactory.Instance.Create(Moniker, new DummyFormAction(), "Create New C&E News Form");
 
 			myNewFormType = EFRNewsType.EFRNTNone;
 			
 		}
 
 		[Serializable]
-		private class DymmyFormAction : AvalancheFormFactory.FormAction 
+		private class DummyFormAction : AvalancheFormFactory.FormAction 
 		{ 
 			public void Do(AvalancheForm form) { } 
 		}

@@ -521,7 +521,7 @@ namespace Avalanche.Application.News
             private MenuItem menuItemViewScrollbar;
             private MenuItem menuViewTimeSequencing;
             private MenuItem menuItemTimeAscending;
-            private MenuItem menuItemTimeDecending;
+            private MenuItem menuItemTimeDescending;
             private MenuItem menuItemViewProperties;
             private MenuItem menuWindow;
             private MenuItem menuTools;
@@ -625,7 +625,7 @@ namespace Avalanche.Application.News
                     {
                         myIsAscending = value;
                         menuItemTimeAscending.Checked = value;
-                        menuItemTimeDecending.Checked = !value;
+                        menuItemTimeDescending.Checked = !value;
                         reverseRows();
                         setSortHint();
                     }
@@ -1232,7 +1232,7 @@ namespace Avalanche.Application.News
     			menuItemViewScrollbar = new MenuItem();
     			menuViewTimeSequencing = new MenuItem();
     			menuItemTimeAscending = new MenuItem();
-    			menuItemTimeDecending = new MenuItem();
+    			menuItemTimeDescending = new MenuItem();
     			menuItem28 = new MenuItem();
     			menuItem29 = new MenuItem();
     			menuItem30 = new MenuItem();
@@ -1280,16 +1280,16 @@ namespace Avalanche.Application.News
     			this.menuItemViewScrollbar.Click += OnViewScrollbar;
     			this.menuViewTimeSequencing.MenuItems.AddRange(new MenuItem[] {
     				menuItemTimeAscending,
-    				menuItemTimeDecending});
+    				menuItemTimeDescending});
     			this.menuViewTimeSequencing.Text = "S&ort";
     			this.menuItemTimeAscending.RadioCheck = true;
     			this.menuItemTimeAscending.Text = "Ascending By Time";
     			this.menuItemTimeAscending.Click += OnSortAscending;
 
-    			this.menuItemTimeDecending.Checked = true;
-    			this.menuItemTimeDecending.RadioCheck = true;
-    			this.menuItemTimeDecending.Text = "Descending By Time";
-    			this.menuItemTimeDecending.Click += OnSortDecending;
+    			this.menuItemTimeDescending.Checked = true;
+    			this.menuItemTimeDescending.RadioCheck = true;
+    			this.menuItemTimeDescending.Text = "Descending By Time";
+    			this.menuItemTimeDescending.Click += OnSortDescending;
     			this.menuItem29.Text = "-";
     			this.menuItemViewProperties.Text = "&Display Settings...";
     			this.menuItemViewProperties.Click += OnViewProperties;
@@ -1446,7 +1446,7 @@ namespace Avalanche.Application.News
     			AvalancheFormFactory.Instance.Change(myForm, new OnSortChanged(true), "Sort Ascending");
     		}
 
-    		private void OnSortDecending(object sender, EventArgs e)
+    		private void OnSortDescending(object sender, EventArgs e)
     		{
     		    if (!myIsAscending)
     		    {
@@ -1728,7 +1728,7 @@ namespace Avalanche.Application.News
     					    // undoable Change path, not by setting IsAscending directly.
     					    if (IsAscending)
     					    {
-        						this.OnSortDecending(null, null);
+        						this.OnSortDescending(null, null);
     					    }
     					    else
     					    {

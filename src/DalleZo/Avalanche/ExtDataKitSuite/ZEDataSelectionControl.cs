@@ -292,7 +292,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				// conversions; the conversion requests raise the count again.
 				if (requestsCount == 0)
 				{
-					var info = IntersectInfomation(myMappings.Values.Select(o => o.Observation.DataInformation));
+					var info = IntersectInformation(myMappings.Values.Select(o => o.Observation.DataInformation));
 					if (myEditSymbol != null && myEditSymbol.ObservationMapping.Count > 0)
 					{
 						var editObservation = myEditSymbol.ObservationMapping.First();
@@ -349,7 +349,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// and the latest MaxDate. For ranges 1/1–6/30 and 3/1–12/31 the result is 1/1–12/31.
 		/// Returns null when the first entry is null.
 		/// </summary>
-		private ZEDataInformation IntersectInfomation(IEnumerable<ZEDataInformation> dataInformationList)
+		private ZEDataInformation IntersectInformation(IEnumerable<ZEDataInformation> dataInformationList)
 		{
 			if (dataInformationList.FirstOrDefault() == null) return null;
 			ZEDataInformation first = dataInformationList.First();

@@ -7,16 +7,16 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public class ZEStatusDescription : StatusDescription
 	{
-		string myStatusDesrciption;
+		string myStatusDescription;
 
 		public ZEStatusDescription(string statusDescription)
 		{
-			myStatusDesrciption = statusDescription;
+			myStatusDescription = statusDescription;
 		}
 
 		public override string ToString()
 		{
-			return myStatusDesrciption;
+			return myStatusDescription;
 		}
 	}
 }

@@ -4654,7 +4654,7 @@ namespace DalleZo.Avalanche.OptionSource
 		/// Pushes the current search options into the existing record set without rebuilding it.
 		/// Does nothing without a record set.
 		/// </summary>
-		private		void	AmmendRecordSet()
+		private		void	AmendRecordSet()
 			{
 				if(myRecordSet == null)
 					return;
@@ -4829,7 +4829,7 @@ namespace DalleZo.Avalanche.OptionSource
 				}
 
 				// A new query rebuilds the set, which already includes the other options, so
-				// AmmendRecordSet is skipped.
+				// AmendRecordSet is skipped.
 				if(applyToRecordSet && changesQuery)
 				{
 					InitializeRecordSet();
@@ -4837,7 +4837,7 @@ namespace DalleZo.Avalanche.OptionSource
 				}
 
 				if(applyToRecordSet && changesRecordSet && mySrchQuery.Trim() != "")
-					AmmendRecordSet();
+					AmendRecordSet();
 			}
 
 		public OSControlParams GetControlParams()
@@ -4901,7 +4901,7 @@ namespace DalleZo.Avalanche.OptionSource
 							return;
 
 						myNStrikes = value;
-						AmmendRecordSet();
+						AmendRecordSet();
 					}
 			}
 
@@ -4917,7 +4917,7 @@ namespace DalleZo.Avalanche.OptionSource
 							return;
 
 						myShowAllStrikes = value;
-						AmmendRecordSet();
+						AmendRecordSet();
 					}
 			}
 
@@ -4933,7 +4933,7 @@ namespace DalleZo.Avalanche.OptionSource
 							return;
 
 						myHideZeroQtyLines = value;
-						AmmendRecordSet();
+						AmendRecordSet();
 					}
 			}
 
@@ -4949,7 +4949,7 @@ namespace DalleZo.Avalanche.OptionSource
 							return;
 
 						myOptSelMode = value;
-						AmmendRecordSet();
+						AmendRecordSet();
 					}
 			}
 

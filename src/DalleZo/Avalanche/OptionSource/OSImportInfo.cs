@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.OptionSource {
     /// True when either the columns or the rows are null or empty, so a file with a header but no
     /// usable rows counts as empty.
     /// </summary>
-    public bool IsEmtpy {
+    public bool IsEmpty {
       get {
         if (Columns == null || Columns.Length == 0) return true;
         if (Rows == null || Rows.Length == 0) return true;
@@ -38,7 +38,7 @@ namespace DalleZo.Avalanche.OptionSource {
     } // Clear()
 
     public bool ContainsSymbol(string sym) {
-      if (IsEmtpy) return false;
+      if (IsEmpty) return false;
       foreach (SRowInfo row in Rows) {
         // Ordinal, case-sensitive comparison. Imported symbols are upper-cased and stripped of a
         // trailing "[BASE]", so the caller must pass a symbol in that form.
@@ -48,7 +48,7 @@ namespace DalleZo.Avalanche.OptionSource {
     } // ContainsSymbol()
 
     public SRowInfo GetRowInfoFor(string sym) {
-      if (!IsEmtpy) {
+      if (!IsEmpty) {
         foreach (SRowInfo row in Rows) {
           if (row.Symbol==sym) return row;
         }

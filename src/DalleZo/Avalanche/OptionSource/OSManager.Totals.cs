@@ -143,7 +143,7 @@ namespace DalleZo.Avalanche.OptionSource
 
         public void ImportUdfValues(OSImportInfo importInfo)
         {
-            if (importInfo == null || importInfo.IsEmtpy)
+            if (importInfo == null || importInfo.IsEmpty)
             {
                 // Import sheet might be empty (if there is nothing to import basically).
                 return;

@@ -1316,7 +1316,7 @@ namespace DalleZo.Avalanche.OptionSource {
     /// A 32x16 header cell is split into two 16x16 halves: the expand box on the left and the
     /// select box on the right.
     /// </summary>
-    private static System.Drawing.Size getRowHeaderCellPreferedSize() { return new System.Drawing.Size(32, 16); }
+    private static System.Drawing.Size getRowHeaderCellPreferredSize() { return new System.Drawing.Size(32, 16); }
     private static void splitRowHdrCellRect(System.Drawing.Rectangle rowHdrCellRect, out System.Drawing.Rectangle expandBoxRect, out System.Drawing.Rectangle selectBoxRect) {
       expandBoxRect = new System.Drawing.Rectangle(rowHdrCellRect.X, rowHdrCellRect.Y, rowHdrCellRect.Width/2, rowHdrCellRect.Height);
       selectBoxRect = new System.Drawing.Rectangle(expandBoxRect.Right, expandBoxRect.Y, expandBoxRect.Width, expandBoxRect.Height);
@@ -1330,7 +1330,7 @@ namespace DalleZo.Avalanche.OptionSource {
     // RowHeader drawing - proxied to specific rows. // - - - - - - - 
 
     //   IGridRowHeaderCellSource Member - - - - - - -
-    System.Drawing.Size IGridRowHeaderCellSource.RowHeaderCellSize { get { return getRowHeaderCellPreferedSize(); } }
+    System.Drawing.Size IGridRowHeaderCellSource.RowHeaderCellSize { get { return getRowHeaderCellPreferredSize(); } }
     void IGridRowHeaderCellSource.DrawRowHeaderCell(UniGraphics g, System.Drawing.Rectangle drawRect, int rowIndex) {
       if(myGrid.IsRowValid(rowIndex, false)) {
         IOSSummaryRow obj = getRowObject(rowIndex);

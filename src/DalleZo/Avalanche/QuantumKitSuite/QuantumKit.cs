@@ -1566,7 +1566,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		}
 
 		
-		internal void DispatchTimeZoneOffetChangeUpdate(TimeZoneOffsetChangedUpdate update)
+		internal void DispatchTimeZoneOffsetChangeUpdate(TimeZoneOffsetChangedUpdate update)
 		{
 			Param.Check(MessageQueuePoster.IsPostingThread);
 

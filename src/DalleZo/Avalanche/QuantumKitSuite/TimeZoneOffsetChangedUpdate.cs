@@ -30,7 +30,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
         public void Run()
         {
-            myKit.DispatchTimeZoneOffetChangeUpdate(this);
+            myKit.DispatchTimeZoneOffsetChangeUpdate(this);
         }
 
         public string QualifiedName

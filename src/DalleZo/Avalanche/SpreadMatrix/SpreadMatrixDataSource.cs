@@ -925,7 +925,7 @@ public class SpreadMatrixDataSource : IDisposable,
             menuItems.Add(new MenuItem("-"));
         }
 
-        menuItems.Add(getIsCaluclatedMenuItem());
+        menuItems.Add(getIsCalculatedMenuItem());
 
         menuItems.Add(getEmailImageMenuItem());
         
@@ -1127,7 +1127,7 @@ public class SpreadMatrixDataSource : IDisposable,
         return new MenuItem[] { selectAll, copyText, copyDdeLink, copyRtdLink };
     }
 
-    private MenuItem getIsCaluclatedMenuItem() {
+    private MenuItem getIsCalculatedMenuItem() {
         MenuItem cmdIsCalculated = new MenuItem("Display Calculated Spreads");
         cmdIsCalculated.Checked = IsCalculated;
         cmdIsCalculated.Click += new EventHandler(miIsCalculated_Click);
