@@ -66,7 +66,7 @@ namespace AvalancheResources
         public Pen Pen {
             get {
                 if(myPen== null) {
-                    myPen=new Pen(myKey.Color,(float)myKey.Width);
+                    myPen=new Pen(myKey.Color,myKey.Width);
                 }
                 return myPen;
             }

@@ -405,7 +405,7 @@ namespace AvalancheUI {
 
                 if (RecordAnalyticsManager.Instance.BaseKit != null)
                 {
-                    ((IDisposable)RecordAnalyticsManager.Instance.BaseKit).Dispose();
+                    RecordAnalyticsManager.Instance.BaseKit.Dispose();
                 }
             }
         }

@@ -337,7 +337,7 @@ namespace AvalancheUI {
         private MainForm() {
             InitializeComponent();
 
-            ((MenuItem) myCheckForUpdates).Visible = UpdatesChecker.AreUpdatesAllowed;
+            myCheckForUpdates.Visible = UpdatesChecker.AreUpdatesAllowed;
 
             myWorkspaceTabs.PageDragEnabled = true;
             myWorkspaceTabs.PageDragEnd += new TwoPagesEvent(OnPageDragged);

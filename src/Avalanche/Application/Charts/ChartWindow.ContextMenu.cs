@@ -44,7 +44,7 @@ namespace Avalanche.Application.Charts
             else if (layerObject is Symbol)
             {
                 viewMenu = new MenuItem("View",
-                    PopUpMenuManager.Instance.GetMenuItemsForSingle((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                    PopUpMenuManager.Instance.GetMenuItemsForSingle(ChartsTemplate.Instance, layerObject.GetLongName(),
                     Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
             }
             else if (layerObject is Study)
@@ -57,13 +57,13 @@ namespace Avalanche.Application.Charts
                 if (hasDefaultField)
                 {
                     viewMenu = new MenuItem("View",
-                        PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                        PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                         Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
-                        PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                        PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                         Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
@@ -84,20 +84,20 @@ namespace Avalanche.Application.Charts
                     if (hasDefaultField)
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
-                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource(ChartsTemplate.Instance, layerObject.GetLongName(),
                         Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
@@ -115,20 +115,20 @@ namespace Avalanche.Application.Charts
                     if (hasDefaultField)
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
-                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource(ChartsTemplate.Instance, layerObject.GetLongName(),
                         Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }
@@ -146,20 +146,20 @@ namespace Avalanche.Application.Charts
                     if (hasDefaultField)
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                     else
                     {
                         viewMenu = new MenuItem("View",
-                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                            PopUpMenuManager.Instance.GetMenuItemsForSingleChartSourceWithoutDefaultField(ChartsTemplate.Instance, layerObject.GetLongName(),
                             Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                     }
                 }
                 else
                 {
                     viewMenu = new MenuItem("View",
-                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource((object)ChartsTemplate.Instance, layerObject.GetLongName(),
+                        PopUpMenuManager.Instance.GetMenuItemsForSingleRecordSource(ChartsTemplate.Instance, layerObject.GetLongName(),
                         Aggregation.AggregationType == AggregationType.Intraday ? Aggregation : Aggregation.Intraday10min));
                 }
             }

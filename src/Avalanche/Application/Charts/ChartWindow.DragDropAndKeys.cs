@@ -195,8 +195,8 @@ namespace Avalanche.Application.Charts {
             if (myDNDFeedback != null) {
                 // The effect is Move only when bit 4 of the key state is set, bit 8 is clear, and
                 // the source allows Move. Every other combination gives Copy.
-                if (((((int)(args.KeyState)) & ((int)(4))) != 0)) {
-                    if (((((int)(args.KeyState)) & ((int)(8))) == 0)) {
+                if (((args.KeyState & 4) != 0)) {
+                    if (((args.KeyState & 8) == 0)) {
                         if (((args.AllowedEffect & System.Windows.Forms.DragDropEffects.Move) == System.Windows.Forms.DragDropEffects.Move)) {
                             args.Effect = System.Windows.Forms.DragDropEffects.Move;
                         } else {
@@ -236,7 +236,7 @@ namespace Avalanche.Application.Charts {
             // The drop always targets the first layer on the scale. This code assumes the scale
             // holds at least one layer.
             DalleZo.Avalanche.Charts.Layer layer = ((DalleZo.Avalanche.Charts.Layer)(valueScale.Layers[0]));
-            DalleZo.Avalanche.Charts.LayerObject existingLayerObject = DalleZo.Avalanche.Charts.LayerObjectFinder.GetMainLayerObject(((object)(layer)), false);
+            DalleZo.Avalanche.Charts.LayerObject existingLayerObject = DalleZo.Avalanche.Charts.LayerObjectFinder.GetMainLayerObject(layer, false);
             if (args.Data.GetDataPresent(DalleZo.Avalanche.DataExchange.DEFormats.DELayerObjectFormat)) {
                 DalleZo.Avalanche.DataExchange.DELayerObjectInfo info = ((DalleZo.Avalanche.DataExchange.DELayerObjectInfo)(args.Data.GetData(DalleZo.Avalanche.DataExchange.DEFormats.DELayerObjectFormat)));
                 DalleZo.Avalanche.Utility.SerializedSaveable package = info.Package;
@@ -355,8 +355,8 @@ namespace Avalanche.Application.Charts {
         }
         private void OnTimeScaleSystemDragOver(DalleZo.Avalanche.Charts.TimeScale timeScale, System.Windows.Forms.DragEventArgs args) {
             if (myDNDFeedback != null) {
-                if (((((int)(args.KeyState)) & ((int)(4))) != 0)) {
-                    if (((((int)(args.KeyState)) & ((int)(8))) == 0)) {
+                if (((args.KeyState & 4) != 0)) {
+                    if (((args.KeyState & 8) == 0)) {
                         if (((args.AllowedEffect & System.Windows.Forms.DragDropEffects.Move) == System.Windows.Forms.DragDropEffects.Move)) {
                             args.Effect = System.Windows.Forms.DragDropEffects.Move;
                         } else {

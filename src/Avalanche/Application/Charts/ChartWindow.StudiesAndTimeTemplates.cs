@@ -525,7 +525,7 @@ namespace Avalanche.Application.Charts
                     // targeted.
                     ContextMenuOpenedEventArgs menuArgs =
                         new ContextMenuOpenedEventArgs(cell.VisualObject.Owner.GetVisualObjects().Length != 1 ?
-                            (object) cell.VisualObject.Owner : cell.VisualObject);
+                            cell.VisualObject.Owner : cell.VisualObject);
                     myLayerGroupContextMenuOpened(menuArgs);
                     menuArgs.ContextMenu.Show(
                         cell.VisualObject.Owner.Layer.LayerGroup.Host as System.Windows.Forms.Control, new Point(args.X, args.Y));

@@ -486,9 +486,9 @@ namespace Avalanche.Application.Charts
                 // held while the studies bind to them. The created studies are then left holding
                 // their own references.
                 ChartDataSource input1 = myInput1;
-                ((RefCounted)input1).IncrementRefCount();
+                input1.IncrementRefCount();
                 ChartDataSource input2 = myInput2;
-                ((RefCounted)input2).IncrementRefCount();
+                input2.IncrementRefCount();
 
                 ListDictionary dictionary = new ListDictionary();
                 dictionary[myInputPropertyName1] = input1;
@@ -497,8 +497,8 @@ namespace Avalanche.Application.Charts
                 Chart chart = myChart.myChartControl.Chart;
 
                 LayerObject[] newLayerObjects = myCreator.CreateStudies(dictionary, myKit, chart.TimeSeriesProperties);
-                ((RefCounted)input1).DecrementRefCount();
-                ((RefCounted)input2).DecrementRefCount();
+                input1.DecrementRefCount();
+                input2.DecrementRefCount();
 
                 Pane targetPane = null;
                 // Try to find a pane without data sources. If none found, create a new one.

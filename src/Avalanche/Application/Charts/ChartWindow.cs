@@ -685,7 +685,7 @@ namespace Avalanche.Application.Charts {
 			HierarchicalReadAdapter ra = new HierarchicalReadAdapter(formatter,stream);
 			// The loaded bindings are kept; ResetSettings supplies the defaults only when nothing
 			// was loaded.
-			ourKeyBindingList =(KeyboardActionRecord[])(object)ra.Deserialize();
+			ourKeyBindingList =(KeyboardActionRecord[])ra.Deserialize();
 
 			if (ourKeyBindingList==null) {
 				ResetSettings();

@@ -189,7 +189,7 @@ namespace Avalanche.Application.Charts
                 Type annotationObjectType = PlugInManager.Instance.GetAnnotationObjectTypeFromCommonName(annotationToolCommonName);
                 // Tools whose names were never switched off read as true, so tools added since the
                 // last save show as on.
-                cc.AnnotationObjectTypeToggles[annotationObjectType] = (bool)this.AnnotationCommonNameToggles[annotationToolCommonName];
+                cc.AnnotationObjectTypeToggles[annotationObjectType] = this.AnnotationCommonNameToggles[annotationToolCommonName];
             }
 
             for (int i = 0; i < this.AutoAssignAlternateColors.Length; i++)

@@ -203,7 +203,7 @@ namespace Avalanche.Application.Charts
 		{
 			HierarchicalReadAdapter adapter = new HierarchicalReadAdapter(formatter2, stream);
 			HierarchicalXmlFormatter xmlFormatter = adapter.Formatter;
-			((Formatter)xmlFormatter).Context = formatter2.Context;
+			xmlFormatter.Context = formatter2.Context;
 
 			string chartType;
 			int numBlocks;
@@ -341,7 +341,7 @@ namespace Avalanche.Application.Charts
 					s.ChainSelector(nonSerializedSelector);
 					formatter.SurrogateSelector = s;
 
-					IDictionary dict = new Hashtable((IDictionary)((Formatter)xmlFormatter).Context.Context);
+					IDictionary dict = new Hashtable((IDictionary)xmlFormatter.Context.Context);
 					SimpleTimeSeriesProperties tsProperties = new SimpleTimeSeriesProperties(aggregation);
 					dict.Add("TimeSeriesProperties", tsProperties);
 					dict["StudyTemplates"] = StudyTemplates;
@@ -1864,7 +1864,7 @@ namespace Avalanche.Application.Charts
 				}
 			}
 
-			double screenAspectRatio = (double)screenWidth / (double)screenHeight;
+			double screenAspectRatio = screenWidth / (double)screenHeight;
 
 			double itemsAspectRatio = 1000.0; // having a dummy value for a worst case...
 			int columns = 1; // biggest value resulting in one column

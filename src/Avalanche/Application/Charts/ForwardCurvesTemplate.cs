@@ -256,7 +256,7 @@ namespace Avalanche.Application.Charts {
 					Aggregation aggregation = new Aggregation(xmlReader);
 
 					MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(graphPart));
-					IFormatter binaryFormatter = !CleanXmlFormatter.IsSoap(graphPart) ? (IFormatter) new CleanXmlFormatter() : (IFormatter) new SoapFormatter();
+					IFormatter binaryFormatter = !CleanXmlFormatter.IsSoap(graphPart) ? new CleanXmlFormatter() : new SoapFormatter();
 
 					if (binaryFormatter is SoapFormatter) { 
 						binaryFormatter.Binder = new OldFormatSoapAndAssemblyChangerBinder();

@@ -616,7 +616,7 @@ namespace Avalanche.Application.Charts
                 // the control needs time-series properties built from that aggregation.
                 SerializedSaveable hierarchicalSaveablePart = SaveableSerializer.Serialize(new Saveable[]
                                                                                                  {
-                                                                                                     (Saveable)chartControl.Chart.
+                                                                                                     chartControl.Chart.
                                                                                                          TimeSeriesProperties
                                                                                                          .
                                                                                                          Aggregation,

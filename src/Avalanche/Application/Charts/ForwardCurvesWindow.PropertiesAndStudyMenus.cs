@@ -585,7 +585,7 @@ namespace Avalanche.Application.Charts
 			   // only "None".
 			   if (ok && itsprops == 1 && cdsp != null)
 			   {
-			      Layer lay = ((LayerObject)cdsp).Layer;
+			      Layer lay = cdsp.Layer;
 			      // The identity obtained here has its reference count decremented once the
 			      // factory has been built.
 			      ChartDataSource cds = cdsp.GetImbuedIdentity();
@@ -623,7 +623,7 @@ namespace Avalanche.Application.Charts
 				{
 					// Clear tracking flag of tool
 					TurnOffTrackingInAllOtherPeers();
-					myChartControl.Chart.ChartTool = ((ChartToolTemplate)PlugInManager.Instance.StretchedChartCompatibleChartToolTemplates[i]).NewTool(myChartControl.Chart);
+					myChartControl.Chart.ChartTool = PlugInManager.Instance.StretchedChartCompatibleChartToolTemplates[i].NewTool(myChartControl.Chart);
 				}
 			}
 		}

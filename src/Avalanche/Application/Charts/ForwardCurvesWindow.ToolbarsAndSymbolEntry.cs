@@ -38,10 +38,10 @@ namespace Avalanche.Application.Charts {
 			if (objectWithAPropertiesDialog is Study)
 				propertiesDialogArgument = new Study.StudyPropertiesDialogArgument(
 				new StudyTemplateCollectionContainsGuid(ChartsTemplate.StudyTemplates.ContainsGuid),
-				(ChartContext)myChartControl.Chart, new Study.ValidateExpressionAndShowHint(ValidateExpression));
+				myChartControl.Chart, new Study.ValidateExpressionAndShowHint(ValidateExpression));
 
 			ObjectWithAPropertiesDialogResult result = objectWithAPropertiesDialog.ShowPropertiesDialog(
-				(IWin32Window)studyOrSymbol.Layer.LayerGroup.Host, propertiesDialogArgument);
+				studyOrSymbol.Layer.LayerGroup.Host, propertiesDialogArgument);
 
 			if (result is Study.StudyPropertiesDialogResult) {
 				Study study = (Study)studyOrSymbol;

@@ -504,7 +504,7 @@ namespace Avalanche.Application.Charts
                 // The new pane gets one value scale and one layer per study object, so each study
                 // is scaled on its own.
                 Pane pane = c.CreateAndAppendNewPane(0.7);
-                LayerGroupControl layerGroup = new LayerGroupControl(c.TimeScale, c.SelectionManager, c.ChartColors, (ChartContext) c);
+                LayerGroupControl layerGroup = new LayerGroupControl(c.TimeScale, c.SelectionManager, c.ChartColors, c);
                 pane.LayerGroup = layerGroup;
                 
                 foreach (LayerObject layerObject in layerObjects)
@@ -512,7 +512,7 @@ namespace Avalanche.Application.Charts
                     ValueScaleControl valueScale = new ValueScaleControl(layerGroup, c.ChartColors);
                     pane.AddScale(valueScale);
                     
-                    Layer layer = new Layer(valueScale, (ChartContext) c);
+                    Layer layer = new Layer(valueScale, c);
                     // Each layer is added to the group before its object so the object is placed
                     // on a layer that already belongs to the chart.
                     layerGroup.LayerGroup.AddLayer(layer, false);
@@ -632,7 +632,7 @@ namespace Avalanche.Application.Charts
                             ValueScaleControl valueScale = new ValueScaleControl(layerGroup, chart.ChartColors);
                             parentPane.AddScale(valueScale);
                             
-                            Layer layer = new Layer(valueScale, (ChartContext) chart);
+                            Layer layer = new Layer(valueScale, chart);
                             layerGroup.AddLayer(layer, false);
                             layer.AddLayerObject(layerObject);
                             layersAdded.Add(layer);

@@ -141,7 +141,7 @@ namespace Avalanche.Application.News
 		/// </summary>
 		private string[] getStringArray(NewsAttribute attr)
 		{
-			object[] objs = (object[]) myUnderlyingFilter[attr];
+			object[] objs = myUnderlyingFilter[attr];
 			if (objs == null) return null;
 			string[] strVals = new string[objs.Length];
 			for (int i = 0; i < objs.Length; i++)
@@ -164,7 +164,7 @@ namespace Avalanche.Application.News
 		}
 		private string getSearchString(NewsAttribute attr)
 		{
-			object[] objs = (object[]) myUnderlyingFilter[attr];
+			object[] objs = myUnderlyingFilter[attr];
 			if (objs == null) return null;
 			UniversalSearchString usStr = (UniversalSearchString) objs[0];
 			return usStr.FilterText;
@@ -187,7 +187,7 @@ namespace Avalanche.Application.News
 		/// </summary>
 		private DateTime getDateTime(NewsAttribute attr)
 		{
-			object[] objs = (object[]) myUnderlyingFilter[attr];
+			object[] objs = myUnderlyingFilter[attr];
 			if (objs == null) return DateTime.Now;
 			NewsDateTime newsDT = (NewsDateTime) objs[0];
 			return newsDT.DateTime;
@@ -203,7 +203,7 @@ namespace Avalanche.Application.News
 		/// </summary>
 		private ulong getUlong(NewsAttribute attr)
 		{
-			object[] objs = (object[]) myUnderlyingFilter[attr];
+			object[] objs = myUnderlyingFilter[attr];
 			if (objs == null) return 0;
 			return (ulong) objs[0];
 		}

@@ -341,7 +341,7 @@ namespace Avalanche.Application.News
 		{
 			// Only digits and backspace (character 8) reach the text box. Every other key, Enter
 			// included, is swallowed.
-			if(!Char.IsDigit(e.KeyChar) && (int) e.KeyChar != 8)
+			if(!Char.IsDigit(e.KeyChar) && e.KeyChar != 8)
 			{
 				e.Handled = true;
             }

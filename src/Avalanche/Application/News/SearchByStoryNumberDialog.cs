@@ -340,7 +340,7 @@ namespace Avalanche.Application.News {
     private NewsFilter GenerateFilter() {
       bool useMultiple = myMultipleCheckBox.Checked;
       ourUseMultiple = useMultiple;
-      NewsFilter filter = (NewsFilter)myNewsFacet.CreateDefaultFilter();
+      NewsFilter filter = myNewsFacet.CreateDefaultFilter();
       if (!useMultiple) {
         string service = myServicesComboBox.Text;
         ourLastService = service;

@@ -203,11 +203,11 @@ namespace Avalanche.Application.News
 			myPageIndex = pageIndex;
 			// Both property sets are cloned on capture so later edits to the caller's object or to
 			// the live page cannot change what Do and Undo apply.
-			myNewProps = (NewsPropertiesExt)newprops.Clone();
-			myOldProps = (NewsPropertiesExt)form.Pages[pageIndex].Properties.Clone();
+			myNewProps = newprops.Clone();
+			myOldProps = form.Pages[pageIndex].Properties.Clone();
 			// Defaults are captured at construction even when useAsDefault is false, so Undo can
 			// put them back if they were changed.
-			myOldDefaultProps = (NewsPropertiesExt)form.DefaultProperties.Clone();
+			myOldDefaultProps = form.DefaultProperties.Clone();
 			myChangeDefaults = useAsDefault;
 		}
 	
@@ -220,16 +220,16 @@ namespace Avalanche.Application.News
 
 		public UndoAction PerformUserAction()
 		{
-			PageData pd = (PageData)myForm.Pages[ myPageIndex ];
+			PageData pd = myForm.Pages[ myPageIndex ];
 			// A fresh clone goes to the page each time, so redo after undo never shares one
 			// instance with the stored copy.
-			pd.Properties = (NewsPropertiesExt)myNewProps.Clone();
+			pd.Properties = myNewProps.Clone();
 			pd.ApplyProperties();
 			// The toolbar is refreshed after the properties are applied, so it shows the page's
 			// new state.
 			myForm.UpdateToolbar();
 			if ( myChangeDefaults ) {
-				myForm.DefaultProperties = (NewsPropertiesExt)myNewProps.Clone();
+				myForm.DefaultProperties = myNewProps.Clone();
 			}
 			return this;
 		}	
@@ -237,12 +237,12 @@ namespace Avalanche.Application.News
 
 		public UserAction PerformUndoAction()
 		{
-			PageData pd = (PageData)myForm.Pages[ myPageIndex ];
-			pd.Properties = (NewsPropertiesExt)myOldProps.Clone();
+			PageData pd = myForm.Pages[ myPageIndex ];
+			pd.Properties = myOldProps.Clone();
 			pd.ApplyProperties();
 			myForm.UpdateToolbar();
 			if ( myChangeDefaults ) {
-				myForm.DefaultProperties = (NewsPropertiesExt)myOldDefaultProps.Clone();
+				myForm.DefaultProperties = myOldDefaultProps.Clone();
 			}
 			return this;
 		}
@@ -352,7 +352,7 @@ namespace Avalanche.Application.News
 		{
 			// The page is serialized before deletion so Undo can rebuild an equal object; keeping
 			// only a reference would restore a page already torn down by DeletePageAt.
-			myPackagedPage = (PackagedObjects)UndoBuffer.Get.Serialize( myForm.Pages[ myPageIndex ] );
+			myPackagedPage = UndoBuffer.Get.Serialize( myForm.Pages[ myPageIndex ] );
 			myForm.DeletePageAt( myPageIndex );
 			return this;
 		}	
