@@ -77,7 +77,7 @@ namespace DalleZo.Avalanche.Charts
 			// the added object never comes out selected.
 			layerObject.OnDeselected();
 
-			((HostedComponent)myLayer.LayerGroup).Host.Focus();
+			myLayer.LayerGroup.Host.Focus();
 			myLayer.LayerGroup.SelectionManager.SelectedObject = myLayer.LayerGroup;
 			SaveableSerializer.FinishDeserializationOf(package);
 			// The undo keeps this action so redo replays it. Redo deserializes a new object from

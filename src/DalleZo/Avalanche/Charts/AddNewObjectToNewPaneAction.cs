@@ -62,7 +62,7 @@ namespace DalleZo.Avalanche.Charts
 				((UserEnterableObject)layerObject).IsUserEntered = true;
 
 			layer.AddLayerObject(layerObject);
-			((HostedComponent)layer.LayerGroup).Host.Focus();
+			layer.LayerGroup.Host.Focus();
 			layer.LayerGroup.SelectionManager.SelectedObject = layer.LayerGroup;
 			SaveableSerializer.FinishDeserializationOf(package);
 			// Undo removes the last pane. That is correct only while the pane added here is still

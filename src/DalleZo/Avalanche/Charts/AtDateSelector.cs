@@ -78,12 +78,12 @@ namespace DalleZo.Avalanche.Charts
 			// keep those initials. The numeric holds zero or less, so its negation is the stored
 			// Offset; a value of -3 gives Offset 3.
 			AtDate dateToAdd = isRelative ? 
-				(AtDate) new RelativeAtDate(UnitComboBox.SelectedItem.ToString().ToCharArray()[0], -(int)OffsetNumeric.Value) :
-				(AtDate) new AbsoluteAtDate(DatePicker.Value.Date);
+				new RelativeAtDate(UnitComboBox.SelectedItem.ToString().ToCharArray()[0], -(int)OffsetNumeric.Value) :
+				new AbsoluteAtDate(DatePicker.Value.Date);
 
 			AtDate todayToAdd = isRelative ?
-				(AtDate) new RelativeAtDate('D', 0) :
-				(AtDate) new AbsoluteAtDate(DateTime.Now.Date);
+				new RelativeAtDate('D', 0) :
+				new AbsoluteAtDate(DateTime.Now.Date);
 
 			// AddButton_Click does no duplicate check of its own and relies on this button state.
 			AddButton.Enabled      = !HasAtDateAlready(dateToAdd);
@@ -117,14 +117,14 @@ namespace DalleZo.Avalanche.Charts
 				// An Offset of zero means today for any unit, so it may step back in any unit.
 				// Otherwise only the entry's own unit steps, because
 				// ProcessDWMForwardOrBackButtonPress keeps the count and applies the pressed unit.
-				DayButton.Enabled   = rad.Offset == 0 || rad.Unit == 'D' && (decimal)(-rad.Offset) > OffsetNumeric.Minimum;
-				WeekButton.Enabled  = rad.Offset == 0 || rad.Unit == 'W' && (decimal)(-rad.Offset) > OffsetNumeric.Minimum;
-				MonthButton.Enabled = rad.Offset == 0 || rad.Unit == 'M' && (decimal)(-rad.Offset) > OffsetNumeric.Minimum;
+				DayButton.Enabled   = rad.Offset == 0 || rad.Unit == 'D' && (-rad.Offset) > OffsetNumeric.Minimum;
+				WeekButton.Enabled  = rad.Offset == 0 || rad.Unit == 'W' && (-rad.Offset) > OffsetNumeric.Minimum;
+				MonthButton.Enabled = rad.Offset == 0 || rad.Unit == 'M' && (-rad.Offset) > OffsetNumeric.Minimum;
 
 				// Maximum is zero, so forward is enabled only while Offset is above zero.
-				DayForwardButton.Enabled   = rad.Unit == 'D' && (decimal)(-rad.Offset) < OffsetNumeric.Maximum;
-				WeekForwardButton.Enabled  = rad.Unit == 'W' && (decimal)(-rad.Offset) < OffsetNumeric.Maximum;
-				MonthForwardButton.Enabled = rad.Unit == 'M' && (decimal)(-rad.Offset) < OffsetNumeric.Maximum;
+				DayForwardButton.Enabled   = rad.Unit == 'D' && (-rad.Offset) < OffsetNumeric.Maximum;
+				WeekForwardButton.Enabled  = rad.Unit == 'W' && (-rad.Offset) < OffsetNumeric.Maximum;
+				MonthForwardButton.Enabled = rad.Unit == 'M' && (-rad.Offset) < OffsetNumeric.Maximum;
 			}
 			else
 			{
@@ -522,8 +522,8 @@ namespace DalleZo.Avalanche.Charts
 			bool isRelative = RelativeCheckBox.Checked;
 			char unit = UnitComboBox.SelectedItem.ToString().ToCharArray()[0];
 			AtDate atdToAdd = isRelative ?
-				(AtDate) new RelativeAtDate(unit, -(int)OffsetNumeric.Value) :
-				(AtDate) new AbsoluteAtDate(DatePicker.Value.Date);
+				new RelativeAtDate(unit, -(int)OffsetNumeric.Value) :
+				new AbsoluteAtDate(DatePicker.Value.Date);
 
 			int idx = DatesList.Items.Add(new ExpDateHolder(atdToAdd));
 			DatesList.SelectedIndex = idx;
@@ -541,8 +541,8 @@ namespace DalleZo.Avalanche.Charts
 			bool isRelative = RelativeCheckBox.Checked;
 
 			AtDate todayToAdd = isRelative ?
-				(AtDate) new RelativeAtDate('D', 0) :
-				(AtDate) new AbsoluteAtDate(DateTime.Now.Date);
+				new RelativeAtDate('D', 0) :
+				new AbsoluteAtDate(DateTime.Now.Date);
 
 			int idx = DatesList.Items.Add(new ExpDateHolder(todayToAdd));
 			DatesList.SelectedIndex = idx;

@@ -1174,7 +1174,7 @@ namespace DalleZo.Avalanche.Charts
 		{
 			// With n panes including the new one, the old panes keep (n-1)/n of their height, e.g.
 			// adding a third pane scales 5000/5000 to 3333/3333 and the new pane gets 3334.
-			OnPaneAdded(p, ((double)myPanes.Count - 1) / (double)myPanes.Count);
+			OnPaneAdded(p, ((double)myPanes.Count - 1) / myPanes.Count);
 		}
 
 		private void OnPaneAdded(Pane p, double fraction)

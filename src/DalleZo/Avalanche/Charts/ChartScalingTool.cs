@@ -117,7 +117,7 @@ namespace DalleZo.Avalanche.Charts
 			// negative distance, so it is ignored.
 			if( initialDistanceToEndOfTimeScale < 1 ) return;
 
-			int newBarWidth = (int)Math.Round(initialBarWidth * ((double)currentDistanceToEndOfTimeScale/(double)initialDistanceToEndOfTimeScale));
+			int newBarWidth = (int)Math.Round(initialBarWidth * (currentDistanceToEndOfTimeScale/(double)initialDistanceToEndOfTimeScale));
 
 			// Widths below one pixel are not applied. Dragging past the right edge gives a
 			// negative ratio, and the width simply keeps its last valid value.

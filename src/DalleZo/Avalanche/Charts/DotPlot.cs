@@ -244,7 +244,7 @@ namespace DalleZo.Avalanche.Charts
 
 			// We want the point to be 1/3 as wide as the column
 			// or unitRect dimension in the x direction (here, the Width dimension)
-			int width = Math.Max(2, ((int)usefulBarWidth) / 3);
+			int width = Math.Max(2, usefulBarWidth / 3);
 			// We also want the point to be a square, so we use the same for the height.
 			return new Size(width, width);
 

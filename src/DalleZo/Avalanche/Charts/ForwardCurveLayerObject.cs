@@ -393,7 +393,7 @@ namespace DalleZo.Avalanche.Charts {
 		/// overwrite the preferred colors.
 		/// </summary>
 		private void SetPlot(Plot plot) {
-			VisualObject oldPlot = (VisualObject)myPlot;
+			VisualObject oldPlot = myPlot;
 			Colored coloredPlot = oldPlot as Colored;
 			if (coloredPlot != null)
 				coloredPlot.ColoredChanged -= OnPlotColorChanged;

@@ -216,11 +216,11 @@ namespace DalleZo.Avalanche.Charts {
 				if(!value.Root.Equals("")) {
 					AllContractsCheckBox.Checked = value.NumContracts == 0;
 					// Zero means all; the box still shows 12 so that unchecking has a value.
-					NumContractsBox.Value = (decimal)(value.NumContracts != 0 ? value.NumContracts : 12);
+					NumContractsBox.Value = value.NumContracts != 0 ? value.NumContracts : 12;
 				}
 				else {
 					AllContractsCheckBox.Checked = true;
-					NumContractsBox.Value = (decimal)12;
+					NumContractsBox.Value = 12;
 				}
 
 				foreach(string symbol in value.Symbols)
@@ -251,14 +251,14 @@ namespace DalleZo.Avalanche.Charts {
                     EoxAllContractsCheckBox.Checked = value.NumContracts == 0;
                     // A zero count means "all". The box still needs a value, so it gets the term's
                     // maximum: 84 for term "M", 7 otherwise.
-                    EoxNumContractsBox.Value = (decimal)(value.NumContracts != 0 ? value.NumContracts : (termCode == "M" ? 84 : 7));
+                    EoxNumContractsBox.Value = value.NumContracts != 0 ? value.NumContracts : (termCode == "M" ? 84 : 7);
                 }else{
                     TypeCombo.SelectedIndex = 0;
                     TermCombo.SelectedIndex = 0;
                     HoursCombo.SelectedIndex = 0;
 
                     EoxAllContractsCheckBox.Checked = true;
-                    EoxNumContractsBox.Value = (decimal)84;
+                    EoxNumContractsBox.Value = 84;
                 }
                 // Priority when restoring: symbols select Static, then an EOX root selects EOX,
                 // otherwise Dynamic.
@@ -276,14 +276,14 @@ namespace DalleZo.Avalanche.Charts {
 			AllMonthsRadioButton.Checked = true;
 
 			AllContractsCheckBox.Checked = true;
-			NumContractsBox.Value = (decimal) 12;
+			NumContractsBox.Value = 12;
 
 			SymbolsList.Items.Clear();
 			SymbolOrRangeText.Text = "";
 
             TypeCombo.SelectedIndex = 0;
             EoxAllContractsCheckBox.Checked = true;
-            EoxNumContractsBox.Value = (decimal)84;
+            EoxNumContractsBox.Value = 84;
             TermCombo.SelectedIndex = 0;
             HoursCombo.SelectedIndex = 0;
 

@@ -186,14 +186,14 @@ namespace DalleZo.Avalanche.Charts
 
 			TimeSeriesField openField = TimeSeriesField.None;
 			if (Array.IndexOf(fields, StandardFields.Open) != -1)
-				openField = (TimeSeriesField)StandardFields.Open;
+				openField = StandardFields.Open;
 
 			TimeSeriesField closeField = TimeSeriesField.None;
 			// MidPoint takes the place of Close when there is no Close field.
 			if (Array.IndexOf(fields, StandardFields.Close) != -1)
-				closeField = (TimeSeriesField)StandardFields.Close;
+				closeField = StandardFields.Close;
 			else if (Array.IndexOf(fields, StandardFields.MidPoint) != -1)
-				closeField = (TimeSeriesField)StandardFields.MidPoint;
+				closeField = StandardFields.MidPoint;
 
 			// Only the clipped region is walked. The +1 takes in a bar that begins at the right
 			// edge of the clip.
@@ -271,13 +271,13 @@ namespace DalleZo.Avalanche.Charts
 
 			TimeSeriesField openField = TimeSeriesField.None;
 			if (Array.IndexOf(fields, StandardFields.Open) != -1)
-				openField = (TimeSeriesField)StandardFields.Open;
+				openField = StandardFields.Open;
 
 			TimeSeriesField closeField = TimeSeriesField.None;
 			if (Array.IndexOf(fields, StandardFields.Close) != -1)
-				closeField = (TimeSeriesField)StandardFields.Close;
+				closeField = StandardFields.Close;
 			else if (Array.IndexOf(fields, StandardFields.MidPoint) != -1)
-				closeField = (TimeSeriesField)StandardFields.MidPoint;
+				closeField = StandardFields.MidPoint;
 
 			DateTime from = context.XTODateTime(0);
 			DateTime to = context.XTODateTime(context.ClientSize.Width);
@@ -490,13 +490,13 @@ namespace DalleZo.Avalanche.Charts
 
 			TimeSeriesField openField = TimeSeriesField.None;
 			if (Array.IndexOf(fields, StandardFields.Open) != -1)
-				openField = (TimeSeriesField) StandardFields.Open;
+				openField = StandardFields.Open;
 
 			TimeSeriesField closeField = TimeSeriesField.None;
 			if (Array.IndexOf(fields, StandardFields.Close) != -1)
-				closeField = (TimeSeriesField) StandardFields.Close;
+				closeField = StandardFields.Close;
 			else if (Array.IndexOf(fields, StandardFields.MidPoint) != -1)
-				closeField = (TimeSeriesField) StandardFields.MidPoint;
+				closeField = StandardFields.MidPoint;
 
 			DateTime from = context.XTODateTime(0);
 			DateTime to = context.XTODateTime(context.ClientSize.Width);
@@ -556,11 +556,11 @@ namespace DalleZo.Avalanche.Charts
 		{
 			TimeSeriesField[] fields = myTimeSeries.Fields;
 			
-			TimeSeriesField readField = (TimeSeriesField) TimeSeriesField.None;
+			TimeSeriesField readField = TimeSeriesField.None;
 			if ( Array.IndexOf(fields, StandardFields.Close) != -1 )
-				readField = (TimeSeriesField) StandardFields.Close;
+				readField = StandardFields.Close;
 			else if ( Array.IndexOf(fields, StandardFields.MidPoint) != -1 )
-				readField = (TimeSeriesField) StandardFields.MidPoint;
+				readField = StandardFields.MidPoint;
 
 			if ( readField != TimeSeriesField.None )
 			{
@@ -607,9 +607,9 @@ namespace DalleZo.Avalanche.Charts
 
 			TimeSeriesField closeField = TimeSeriesField.None;
 			if (Array.IndexOf(myTimeSeries.Fields, StandardFields.Close) != -1)
-				closeField = (TimeSeriesField) StandardFields.Close;
+				closeField = StandardFields.Close;
 			else if (Array.IndexOf(myTimeSeries.Fields, StandardFields.MidPoint) != -1)
-				closeField = (TimeSeriesField) StandardFields.MidPoint;
+				closeField = StandardFields.MidPoint;
 
 			bool hasOpen = Array.IndexOf(myTimeSeries.Fields, StandardFields.Open) != -1;
 

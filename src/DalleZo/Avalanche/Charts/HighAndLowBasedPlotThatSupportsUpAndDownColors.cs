@@ -245,7 +245,7 @@ namespace DalleZo.Avalanche.Charts
 		 */
 		private void setProperties(CandlestickProperties props)
 		{
-			myPlotStyleTraditional = (PlotStyleTraditional)props.PlotStyleTraditional;
+			myPlotStyleTraditional = props.PlotStyleTraditional;
 			myUpColor = props.UpColor;
 			myDnColor = props.DnColor;
 			// Color and AlternateColor go through their property setters, while the other fields

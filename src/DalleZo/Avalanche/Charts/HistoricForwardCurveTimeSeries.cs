@@ -234,7 +234,7 @@ public class HistoricForwardCurveTimeSeries: RefCountedImpl, TimeSeries, Forward
     {
         // Sessions come from the contract with the earliest expiry. This needs at least one
         // contract.
-        return ((Timeline)myTimeSeriesArray[0]).GetSessions();
+        return myTimeSeriesArray[0].GetSessions();
     }
     public object GetIdentity()
     {

@@ -38,7 +38,7 @@ namespace DalleZo.Avalanche.Charts
             {
                 myRecordArray[i] = (Record) recordList[i];
                 myValuePresentArray[i] = false;
-                ((StatusSource) myRecordArray[i]).StatusChangedEvent += OnRecordStatusChangedEvent;
+                myRecordArray[i].StatusChangedEvent += OnRecordStatusChangedEvent;
                 myRecordArray[i].FieldsChangedEvent += OnFieldsChangedEvent;
                 mySymbolNames[i] = (String) symbolNames[i];
             }
@@ -93,9 +93,9 @@ namespace DalleZo.Avalanche.Charts
         {
             for (int i = 0; i < myRecordArray.Length; i++)
             {
-                ((StatusSource) myRecordArray[i]).StatusChangedEvent -= OnRecordStatusChangedEvent;
+                myRecordArray[i].StatusChangedEvent -= OnRecordStatusChangedEvent;
                 myRecordArray[i].FieldsChangedEvent -= OnFieldsChangedEvent;
-                ((RefCounted) myRecordArray[i]).DecrementRefCount(); 
+                myRecordArray[i].DecrementRefCount(); 
             }
         }
 

@@ -9,7 +9,7 @@ namespace DalleZo.Avalanche.Charts {
         private readonly LayerGroup myLayerGroup;
 
         public LayerGroupControl(TimeScale timeScale, SelectionManager selectionManager, ChartColors chartColors, ChartContext chart) {
-            myLayerGroup = new LayerGroup((ComponentHost) this, timeScale, selectionManager, chartColors, chart);
+            myLayerGroup = new LayerGroup(this, timeScale, selectionManager, chartColors, chart);
         }
 
         public static implicit operator LayerGroup(LayerGroupControl control) {

@@ -157,7 +157,7 @@ namespace DalleZo.Avalanche.Charts
 			// the layer objects.
 			layer.RepositionLayerObject(newObj, oldObjectIndex);
 
-			((HostedComponent)layer.LayerGroup).Host.Focus();
+			layer.LayerGroup.Host.Focus();
 			layer.LayerGroup.SelectionManager.SelectedObject = layer.LayerGroup;
 
 			// The replaced object is serialized only after it has left the layer and before it is

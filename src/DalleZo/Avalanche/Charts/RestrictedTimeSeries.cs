@@ -337,20 +337,20 @@ namespace DalleZo.Avalanche.Charts
 		/// season and month limits, so bars outside the season are filtered there, not here.
 		/// </summary>
 		public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d) {
-			TimeIterator timeIterator = ((Timeline) myInput).GetSmallerOrEqualTimeIterator(d);
+			TimeIterator timeIterator = myInput.GetSmallerOrEqualTimeIterator(d);
 			return new RestrictedIterator(myInput.GetSmallerOrEqualIterator(timeIterator.Time), myRestrictionSeason, myMonthFrom, myMonthTo);
 		}
 
 		public TimeIterator GetSmallerOrEqualTimeIterator(DateTime d) {
-			return ((Timeline)myInput).GetSmallerOrEqualTimeIterator(d);
+			return myInput.GetSmallerOrEqualTimeIterator(d);
 		}
 
 		public Aggregation GetAggregation() {
-			return ((Timeline) myInput).GetAggregation();
+			return myInput.GetAggregation();
 		}
 
 		public CanonicalSession[] GetSessions() {
-			return ((Timeline) myInput).GetSessions();
+			return myInput.GetSessions();
 		}
 
 		/// <summary>

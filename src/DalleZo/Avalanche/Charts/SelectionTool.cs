@@ -329,7 +329,7 @@ namespace DalleZo.Avalanche.Charts
 					{
 						ControlPoints clone= ((ControlPoints)t_object).Copy().ControlPoints;
 						mySelectionManager.SelectedObject = clone;
-						cp = clone as ControlPoints;
+						cp = clone;
 						myIsDraggingCopy = true;
 					}
 					else

@@ -1092,7 +1092,7 @@ namespace DalleZo.Avalanche.Charts
         {
             for (int i = 0; i < myInputs.Length; ++ i)
             {
-                collection.Add("Inner-" + i.ToString(), (DomObject) myInputs[i]);
+                collection.Add("Inner-" + i.ToString(), myInputs[i]);
             }
         }
     }

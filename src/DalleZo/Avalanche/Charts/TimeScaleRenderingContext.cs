@@ -133,7 +133,7 @@ namespace DalleZo.Avalanche.Charts {
                 // This reverses width*(1+i). For example, x=20 with width 8.0 gives 2.5-1, which
                 // truncates to index 1. The cast truncates toward zero, so values just below 0
                 // become index 0.
-                int realIndex = (int)((double)x / myBarWidthActual - 1);
+                int realIndex = (int)(x / myBarWidthActual - 1);
                 if (myDateTimes.Length == 0) {
                     // best we can do......could perhaps do better but this works and means that we dont have to worry about 
                     // what happens if there are no times

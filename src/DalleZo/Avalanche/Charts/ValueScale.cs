@@ -1065,8 +1065,8 @@ namespace DalleZo.Avalanche.Charts
             // Goodbye to our hopes to guarantee font.Height distance.
             
             // Compute the range.
-            double lowerBound = min - (double)bottomMargin * delta / height;
-            double upperBound = max +  (double)topMargin * delta / height;
+            double lowerBound = min - bottomMargin * delta / height;
+            double upperBound = max +  topMargin * delta / height;
             
             // Find a rounded lower bound.
             double newMin     = lowerBound - Math.IEEERemainder( lowerBound, step );

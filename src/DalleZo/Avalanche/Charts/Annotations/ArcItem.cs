@@ -209,10 +209,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			// Builds a throwaway Graphics from the host to get a rendering context; requires the
 			// item to be connected to a layer.
-			using (Graphics g = ((HostedComponent)myLayer.LayerGroup).Host.CreateGraphics())
+			using (Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 			{
 				LayerRenderingContext context = myLayer.GetLayerRenderingContext
-					(g, ((HostedComponent)myLayer.LayerGroup).Host.RenderingContext);
+					(g, myLayer.LayerGroup.Host.RenderingContext);
 				ArcVisualObjectData arcData = myDataSource.GetArcData(this, context);
 
 				int xt = context.DateTimeToXMid(t);
@@ -227,7 +227,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				double vddt = arcData.Value1;
 				double vddv = arcData.Value2;
 
-				double x = (double)context.DateTimeToXMid(t);
+				double x = context.DateTimeToXMid(t);
 				// Value1 and Value2 are added to X1 and Y1 as pixel offsets, so here they act as
 				// the horizontal and vertical radii.
 				double x0 = (double)arcData.X1 + vddt;
@@ -245,7 +245,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 				double yt = y0 + moveUpDn * (vddv / vddt * Math.Sqrt(vddt * vddt - RR * RR));
 				// The y is rounded to a whole pixel before conversion, so the value carries
 				// pixel-level precision.
-				val = inrange && !double.IsNaN(yt) ? context.YToValue((float)(int)Math.Round(yt)) : double.NaN;
+				val = inrange && !double.IsNaN(yt) ? context.YToValue((int)Math.Round(yt)) : double.NaN;
 				clr = myColor;
 
 				return inrange && !double.IsNaN(yt);

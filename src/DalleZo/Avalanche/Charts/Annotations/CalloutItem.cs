@@ -72,7 +72,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
       DateTime lastVisibleDate = context.XTODateTime(context.ClientSize.Width+16+DrawingTweaks.HighlightSize);
 
       //then get the location of the annotation
-      DateTime location = ((CalloutObject) myOwner).GetPoint(0).GetDateTime();
+      DateTime location = myOwner.GetPoint(0).GetDateTime();
       return (firstVisibleDate <= location && location <= lastVisibleDate);
     }
 
@@ -91,7 +91,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
       using (GraphicsPath gp = new GraphicsPath())
       {
-        ControlPoints points = (ControlPoints) this.myOwner;
+        ControlPoints points = this.myOwner;
         ControlPoint pt = points.GetPoint(0);
 
         //x and y cooordinate on the client size
@@ -160,7 +160,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
         return ;
 
       //get the point to paint
-      ControlPoints points = (ControlPoints) this.myOwner;
+      ControlPoints points = this.myOwner;
       ControlPoint pt = points.GetPoint(0);
 
       // The callout is shifted by half the usable bar width, so it lines up with the bar's centre.
@@ -240,7 +240,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
     public LayerObject Owner { get { return myOwner; } }
 
-    public ControlPoints ControlPoints { get { return myOwner as ControlPoints; } }
+    public ControlPoints ControlPoints { get { return myOwner; } }
 
     #region IDisposable implementation
     public void Dispose()

@@ -177,11 +177,11 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					case VisualObjectPaintMode.Normal:
 						// Paint mode records selection so the highlight pass can use it.
 						mySelected = false;
-						pen.Width = (float)myWidth;
+						pen.Width = myWidth;
 						break;
 					case VisualObjectPaintMode.Selected:
 						mySelected = true;
-						pen.Width = (float) (focused ? myWidth + 1 : myWidth);
+						pen.Width = focused ? myWidth + 1 : myWidth;
 						break;
 				}
 
@@ -210,7 +210,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 							{
 								for (int vert = firstV; vert <= lastV; vert += len)
 									if (vert != xx)
-										g.DrawLine(highlighter, (float) vert, y, (float) vert, y + height);
+										g.DrawLine(highlighter, vert, y, vert, y + height);
 							}
 						}
 					}
@@ -218,7 +218,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 				for (int vert = firstV; vert <= lastV; vert += len)
 					if (vert != xx)
-						g.DrawLine(pen, (float) vert, y, (float) vert, y + height);
+						g.DrawLine(pen, vert, y, vert, y + height);
 			}
 		}
 

@@ -408,7 +408,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                         myLayer.LayerGroup.Host.RenderingContext);
 
                     myControlPoints[pt].SetTo(context.XTODateTime(context.DateTimeToX(myDragControlPoints[pt].GetDateTime()) + x),
-                         context.YToValue((float)((int)context.ValueToY(myDragControlPoints[pt].GetValue()) + y)));
+                         context.YToValue((int)context.ValueToY(myDragControlPoints[pt].GetValue()) + y));
 
                     myLayer.LayerGroup.Invalidate();
                 }
@@ -428,7 +428,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                     for (int i = 0; i < 2; i++)
                     {
                         myControlPoints[i].SetTo(context.XTODateTime(context.DateTimeToX(myDragControlPoints[i].GetDateTime()) + x),
-                             context.YToValue((float)((int)context.ValueToY(myDragControlPoints[i].GetValue()) + y)));
+                             context.YToValue((int)context.ValueToY(myDragControlPoints[i].GetValue()) + y));
                     }
                     myLayer.LayerGroup.Invalidate();
                 }
@@ -680,7 +680,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 // The same d and color are passed to every arc by reference, so an arc that
                 // reports no value leaves the previous arc's values in place.
                 string sValue = aCurrChannel.GetValueInside(t, ref d, ref color) ? formatDef.Format(d) : "n/a";
-                myDataPointInfo[j++] = new DataPointInfo(GetShortName(), sValue, (Color)color);
+                myDataPointInfo[j++] = new DataPointInfo(GetShortName(), sValue, color);
             }
             return myDataPointInfo;
         }

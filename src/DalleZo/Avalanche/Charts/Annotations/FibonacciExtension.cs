@@ -223,12 +223,12 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			myLayer = null;
 
-			ControlPoints cp = (ControlPoints)other;
+			ControlPoints cp = other;
 
 			CreateLines();
-			myControlPoints[0] = new AnchorPoint((ControlPoint)(cp.GetPoint(0) as AnchorPoint));
-			myControlPoints[1] = new AnchorPoint((ControlPoint)(cp.GetPoint(1) as AnchorPoint));
-			myControlPoints[2] = new AnchorPoint((ControlPoint)(cp.GetPoint(2) as AnchorPoint));
+			myControlPoints[0] = new AnchorPoint(cp.GetPoint(0) as AnchorPoint);
+			myControlPoints[1] = new AnchorPoint(cp.GetPoint(1) as AnchorPoint);
+			myControlPoints[2] = new AnchorPoint(cp.GetPoint(2) as AnchorPoint);
 
 			LineItem l = null;
 
@@ -339,9 +339,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 			// A temporary Graphics from the host is needed only to get a rendering context for the
 			// time and value to pixel conversion. It is disposed at the end of the block.
-			using(Graphics g = ((HostedComponent)myLayer.LayerGroup).Host.CreateGraphics())
+			using(Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 			{
-				LayerRenderingContext context = myLayer.GetLayerRenderingContext(g, ((HostedComponent)myLayer.LayerGroup).Host.RenderingContext);
+				LayerRenderingContext context = myLayer.GetLayerRenderingContext(g, myLayer.LayerGroup.Host.RenderingContext);
 				int xp, yp;
 				for(int i=0; i < 3; i++)
 				{
@@ -370,9 +370,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			// A zero offset returns early and skips the redraw.
 			if(x == 0 && y == 0) return;
-			using(Graphics g = ((HostedComponent)myLayer.LayerGroup).Host.CreateGraphics())
+			using(Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 			{
-				LayerRenderingContext renderingContext = myLayer.GetLayerRenderingContext(g, ((HostedComponent)myLayer.LayerGroup).Host.RenderingContext);
+				LayerRenderingContext renderingContext = myLayer.GetLayerRenderingContext(g, myLayer.LayerGroup.Host.RenderingContext);
 				for(int i=0; i < 3; i++)
 				{
 					myControlPoints[i].SetTo(
@@ -392,9 +392,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		public void MovePoint(int x, int y, int pt)
 		{
 			if(x == 0 && y == 0) return;
-			using(Graphics g = ((HostedComponent)myLayer.LayerGroup).Host.CreateGraphics())
+			using(Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 			{
-				LayerRenderingContext renderingContext = myLayer.GetLayerRenderingContext(g, ((HostedComponent)myLayer.LayerGroup).Host.RenderingContext);
+				LayerRenderingContext renderingContext = myLayer.GetLayerRenderingContext(g, myLayer.LayerGroup.Host.RenderingContext);
 				myControlPoints[pt].SetTo(
 					renderingContext.XTODateTime(renderingContext.DateTimeToX(myDragControlPoints[pt].GetDateTime()) + x),
 					renderingContext.YToValue(
@@ -411,7 +411,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		public void SetStartDrag(int x, int y)
 		{
 			for(int i=0; i < 3; i++)
-				myDragControlPoints[i] = new AnchorPoint((ControlPoint)myControlPoints[i]);
+				myDragControlPoints[i] = new AnchorPoint(myControlPoints[i]);
 
 			myMoving = true;
 		}
@@ -443,7 +443,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			Param.Check(pt > -1);
 			myControlPoints[pt].SetTo(dt, Value);
-			((HostedComponent)myLayer.LayerGroup).Invalidate();
+			myLayer.LayerGroup.Invalidate();
 		}
 
 		private void SetStartPosition(DateTime dt, double Value)

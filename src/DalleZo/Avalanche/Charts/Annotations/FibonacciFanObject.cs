@@ -60,7 +60,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			myLayer = null;
 			CreateLines();
-			ControlPoints op = other as ControlPoints;
+			ControlPoints op = other;
 			myControlPoints[0].SetTo(op.GetPoint(0).GetDateTime(),op.GetPoint(0).GetValue());
 			myControlPoints[1].SetTo(op.GetPoint(1).GetDateTime(),op.GetPoint(1).GetValue());
 
@@ -176,11 +176,11 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			VisualObject[] vll = new VisualObject[len];
 			for(int i = 0;i<myFanLines.Length;i++)
 			{
-				vll[i] = (VisualObject)( myFanLines[i]);
+				vll[i] = myFanLines[i];
 			}
 			if(myControlLineVisible)
 			{
-				vll[myFanLines.Length] = (VisualObject)myControlLine;
+				vll[myFanLines.Length] = myControlLine;
 			}
 			return vll;
 		}
@@ -587,10 +587,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		{
 			HierarchicalWriteAdapter writer = new HierarchicalWriteAdapter(formatter, stream);
 			//Saving the default settings for fibonacci fan
-			writer.Serialize((bool) ourShowControlLine,"ControlLineVisible");
-			writer.Serialize((Color) ourColor,"Color");
-			writer.Serialize((float[]) ourPercentRates,"PercentRates");
-			writer.Serialize((int) ourWidth,"Width");
+			writer.Serialize(ourShowControlLine,"ControlLineVisible");
+			writer.Serialize(ourColor,"Color");
+			writer.Serialize(ourPercentRates,"PercentRates");
+			writer.Serialize(ourWidth,"Width");
 			writer.Flush();
 		}
 		

@@ -704,7 +704,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 LayerRenderingContext layerRenderingContext = myLayer.GetLayerRenderingContext(g, myLayer.LayerGroup.Host.RenderingContext);
 
                 myControlPoints[0].SetTo(layerRenderingContext.XTODateTime(startposition.X),
-                 layerRenderingContext.YToValue((int)startposition.Y));
+                 layerRenderingContext.YToValue(startposition.Y));
             }
         }
 

@@ -77,7 +77,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             myDownward = other.myDownward;
             myLayer = null;
             CreateLines();
-            ControlPoints otherControlPoint = (ControlPoints)other;
+            ControlPoints otherControlPoint = other;
             // CreateLines has just built a new anchor, so only its time and value are copied from
             // the source anchor.
             myControlPoints[0].
@@ -122,7 +122,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 myFanLines[i] = new LineItem(this,
                     color, new myVisualObjectDataSource(0,
                         i+1, !(i==4), myDownward));
-                ((LineItem)myFanLines[i]).ExtendForever(LineExtension.ThroughPoint2);
+                myFanLines[i].ExtendForever(LineExtension.ThroughPoint2);
             }
         }
 
@@ -170,10 +170,10 @@ namespace DalleZo.Avalanche.Charts.Annotations
                                 XmlUtils.ReadColorElement( reader, "Color" ),
                                 new myVisualObjectDataSource(0, i+1,
                                         !(i==4), myDownward));
-                            ((LineItem)myFanLines[i]).Width = XmlUtils.ReadIntElement( reader, "Width" );
+                            myFanLines[i].Width = XmlUtils.ReadIntElement( reader, "Width" );
                             myVisibleFanLines[i] = XmlUtils.ReadBoolElement( reader, "Visible" );
-                            ((LineItem)myFanLines[i]).OffsetAngle = XmlUtils.ReadDoubleElement( reader, "OffsetAngle" );
-                            ((LineItem)myFanLines[i]).Extension = LineExtension.ThroughPoint2;
+                            myFanLines[i].OffsetAngle = XmlUtils.ReadDoubleElement( reader, "OffsetAngle" );
+                            myFanLines[i].Extension = LineExtension.ThroughPoint2;
                         }
                     }
                 }
@@ -201,13 +201,13 @@ namespace DalleZo.Avalanche.Charts.Annotations
                             XmlUtils.WriteFloatElement( writer, "Angle",
                                 myGannAngles[i] );
                             XmlUtils.WriteColorElement( writer, "Color",
-                                ((LineItem)myFanLines[i]).Color );
+                                myFanLines[i].Color );
                             XmlUtils.WriteIntElement( writer, "Width",
-                                ((LineItem)myFanLines[i]).Width );
+                                myFanLines[i].Width );
                             XmlUtils.WriteBoolElement( writer, "Visible",
                                 myVisibleFanLines[i] );
                             XmlUtils.WriteDoubleElement( writer, "OffsetAngle",
-                                ((LineItem)myFanLines[i]).OffsetAngle );
+                                myFanLines[i].OffsetAngle );
                         }
                     }
                 }
@@ -479,7 +479,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
         public LineItem GetFanLine(int index)
         {
-            return (LineItem)myFanLines[index];
+            return myFanLines[index];
         }
 
         public float[] Angles
@@ -565,7 +565,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
 
             // Only an initial value for the out parameter; each visible line overwrites it.
-            Color color = ((LineItem)myFanLines[0]).Color;
+            Color color = myFanLines[0].Color;
             string alternativeValue;
 
             FormatDefinition formatter = myLayer.ValueScale.GetFormatDef();

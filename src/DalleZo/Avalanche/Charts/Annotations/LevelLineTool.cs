@@ -48,7 +48,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             {
                 layerGroup.OnDataChanged();
                 myNewObject = myObjectFactory();
-                layerGroup.TopLayer.AddLayerObject(myNewObject as LayerObject);
+                layerGroup.TopLayer.AddLayerObject(myNewObject);
 
                 Point curPos = Cursor.Position;
                 SnapData sd = SnapData.Zero;
@@ -56,7 +56,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 // value instead of the mouse pixel.
                 if (InactiveChartTool.Snap)
                 {
-                    (myNewObject as LayerObject).Layer.GetSnapPoint(args.X, args.Y, ref sd);
+                    myNewObject.Layer.GetSnapPoint(args.X, args.Y, ref sd);
                     if (sd != SnapData.Zero)
                     {
                         // The cursor is put back if the snap query moved it, so the on-screen
@@ -82,8 +82,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
                     myNewObject.SetPosition(new Point(args.X, args.Y));
                 }
                 
-                ((HostedComponent)layerGroup).Invalidate();
-                ((HostedComponent)myNewObject.Layer.ValueScale).Invalidate();
+                layerGroup.Invalidate();
+                myNewObject.Layer.ValueScale.Invalidate();
                 layerGroup.UpdateWithDependants();
             }
         }
@@ -126,8 +126,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
                     myNewObject.SetPosition(new Point(x, y));
                 }
 
-                ((HostedComponent)layerGroup).Invalidate();
-                ((HostedComponent)myNewObject.Layer.ValueScale).Invalidate();
+                layerGroup.Invalidate();
+                myNewObject.Layer.ValueScale.Invalidate();
                 layerGroup.UpdateWithDependants();
             }
         }
@@ -161,8 +161,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 Layer o = myNewObject.Layer;
                 layerGroup.TopLayer.RemoveLayerObject(myNewObject);
                 myNewObject = null;
-                ((HostedComponent)layerGroup).Invalidate();
-                ((HostedComponent)o.ValueScale).Invalidate();
+                layerGroup.Invalidate();
+                o.ValueScale.Invalidate();
                 myIsDrawingInProgress = false;
             }
         }

@@ -198,7 +198,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					// current point, so repeated Move calls with growing offsets do not add up.
 					// The date is kept and only the value changes: the start level is mapped to
 					// pixels, truncated to a whole pixel, offset by y, and mapped back to a value.
-					myControlPoint.SetTo(myDragControlPoint.GetDateTime(), context.YToValue((float)((int)context.ValueToY(myDragControlPoint.GetValue()) + y)));
+					myControlPoint.SetTo(myDragControlPoint.GetDateTime(), context.YToValue((int)context.ValueToY(myDragControlPoint.GetValue()) + y));
 					myLayer.LayerGroup.Invalidate();
 					// The value scale is repainted at once because the ornament on it shows the
 					// current level.
@@ -229,7 +229,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			using (Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 			{				
 				LayerRenderingContext context = myLayer.GetLayerRenderingContext(g, myLayer.LayerGroup.Host.RenderingContext);
-				myControlPoint.SetTo(context.XTODateTime(p.X), context.YToValue((float)p.Y));
+				myControlPoint.SetTo(context.XTODateTime(p.X), context.YToValue(p.Y));
 				myLayer.LayerGroup.Invalidate();
 			}
 		}

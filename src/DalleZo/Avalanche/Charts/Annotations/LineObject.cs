@@ -132,7 +132,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			if (this != other)
 			{
 				myMoving = false;
-				ControlPoints controlPoints = other as ControlPoints;
+				ControlPoints controlPoints = other;
 				myControlPoints[0] = new AnchorPoint(controlPoints.GetPoint(0));
 				myControlPoints[1] = new AnchorPoint(controlPoints.GetPoint(1));
 				LineItem otherLine = other.GetLine();

@@ -52,7 +52,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					{
 						aLayerObjectWithTwoControlPoints.SetStartPosition(
 							aSnapPoint.DTime, aSnapPoint.Value);
-						((LayerObjectWithTwoControlPoints2)aLayerObjectWithTwoControlPoints).SetEndPosition(
+						aLayerObjectWithTwoControlPoints.SetEndPosition(
 							aSnapPoint.DTime, aSnapPoint.Value );
 						return;
 					}
@@ -237,7 +237,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			FibonacciRetrObject aObject = new FibonacciRetrObject();
 			// The object starts out marked as still being drawn.
 			aObject.StillDrawing = true;
-			return (LayerObjectWithTwoControlPoints)aObject;
+			return aObject;
 		}
 
 		public override void OnDragEnd(LayerGroup layerGroup, MouseEventArgs args)

@@ -111,7 +111,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 this.CreateLines();
                 // The source is read through its ControlPoints interface, so only its two points
                 // are taken, not its drag state or layer.
-                ControlPoints c = other as ControlPoints;
+                ControlPoints c = other;
 
                 myControlPoints[0].SetTo(c.GetPoint(0).GetDateTime(), c.GetPoint(0).GetValue());
                 myControlPoints[1].SetTo(c.GetPoint(1).GetDateTime(), c.GetPoint(1).GetValue());
@@ -506,7 +506,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             {
                 if (line.Selected)
                 {
-                    retVal = line as WithControlPoints;
+                    retVal = line;
                     break;
                 }
             }

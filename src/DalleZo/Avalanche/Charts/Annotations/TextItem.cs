@@ -210,7 +210,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
             {
                 // Assumes the layer group is a ChartingComponent; any other group type throws
                 // here.
-                Font font = myFont.Font(((ChartingComponent)myLayer.LayerGroup).Font);
+                Font font = myFont.Font(myLayer.LayerGroup.Font);
                 StringFormat format = new StringFormat(StringFormatFlags.NoFontFallback);
                 float x = rectf.Left + 4f;
                 float y = rectf.Top + 5f;

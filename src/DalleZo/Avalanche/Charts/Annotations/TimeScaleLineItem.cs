@@ -167,7 +167,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			// counts, even away from the line.
 			if (mySelected)
 			{
-				ControlPoints t = myOwner as ControlPoints;
+				ControlPoints t = myOwner;
 
 				if (t != null)
 					if (t.IsAnyHit(x, y) > -1.0) return true;
@@ -244,7 +244,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 					ay2 = y2;
 					GetDots(ref ax1, ref ax2, ref ay1, ref ay2, context.ClientSize);
 					// A selected line is drawn 1 px wider.
-					pen.Width = (float)(mySelected? myWidth + 1: myWidth);
+					pen.Width = mySelected? myWidth + 1: myWidth;
 					pen.DashStyle = myDashStyle;
 
 					if (myDrawExtensionOnly)

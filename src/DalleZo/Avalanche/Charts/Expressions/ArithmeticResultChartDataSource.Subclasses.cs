@@ -61,7 +61,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			if (myOperand.GetField() == StandardFields.DefaultDoubleField) { // ---- subscribe to OHLC
 				// Assumes the operand's data source also implements FieldCollection; any other
 				// source makes this cast throw.
-				TimeSeriesField[] fields = ((FieldCollection)myOperand.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand.ChartDataSource.Fields;
 				// ---- does input contain OHLC data?
 				if (Array.IndexOf(fields, StandardFields.Open) >= 0 && Array.IndexOf(fields, StandardFields.High) >= 0
 					&& Array.IndexOf(fields, StandardFields.Low) >= 0 && Array.IndexOf(fields, StandardFields.Close) >= 0) {
@@ -84,7 +84,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			// Repeats the constructor's OHLC check, minus its default-field guard; the handler is
 			// only attached when the operand field was the default double field.
 			myOperandFields = new TimeSeriesField[] { myOperand.GetField() };
-			TimeSeriesField[] fields = ((FieldCollection)myOperand.ChartDataSource).Fields;
+			TimeSeriesField[] fields = myOperand.ChartDataSource.Fields;
 			if (Array.IndexOf(fields, StandardFields.Open) >= 0 && Array.IndexOf(fields, StandardFields.High) >= 0
 				&& Array.IndexOf(fields, StandardFields.Low) >= 0 && Array.IndexOf(fields, StandardFields.Close) >= 0) {
 				myOperandFields = new TimeSeriesField[] { StandardFields.Open, 
@@ -479,7 +479,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		{
 			myOperandFields = new TimeSeriesField[] { myOperand.GetField() };
 			if (myOperand.GetField() == StandardFields.DefaultDoubleField) { // ---- subscribe to OHLC
-				TimeSeriesField[] fields = ((FieldCollection)myOperand.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand.ChartDataSource.Fields;
 				// ---- does input contain OHLC data?
 				if (Array.IndexOf(fields, StandardFields.Open) >= 0 && Array.IndexOf(fields, StandardFields.High) >= 0
 					&& Array.IndexOf(fields, StandardFields.Low) >= 0 && Array.IndexOf(fields, StandardFields.Close) >= 0) {
@@ -497,7 +497,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		private void OnFieldsChanged(TimeSeries source)
 		{
 			myOperandFields = new TimeSeriesField[] { myOperand.GetField() };
-			TimeSeriesField[] fields = ((FieldCollection)myOperand.ChartDataSource).Fields;
+			TimeSeriesField[] fields = myOperand.ChartDataSource.Fields;
 			if (Array.IndexOf(fields, StandardFields.Open) >= 0 && Array.IndexOf(fields, StandardFields.High) >= 0
 				&& Array.IndexOf(fields, StandardFields.Low) >= 0 && Array.IndexOf(fields, StandardFields.Close) >= 0) {
 				myOperandFields = new TimeSeriesField[] { StandardFields.Open, 

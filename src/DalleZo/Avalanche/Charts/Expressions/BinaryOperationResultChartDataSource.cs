@@ -41,7 +41,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			// A default-field operand that carries Open, High, Low and Close is widened to all
 			// four, so the combined series can be drawn as bars rather than a single line.
 			if (myOperand1.GetField () == StandardFields.DefaultDoubleField) {
-				TimeSeriesField[] fields = ((FieldCollection) myOperand1.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand1.ChartDataSource.Fields;
 				if (Array.IndexOf (fields, StandardFields.Open) >= 0 && Array.IndexOf (fields, StandardFields.High) >= 0 &&
 					Array.IndexOf (fields, StandardFields.Low) >= 0 && Array.IndexOf (fields, StandardFields.Close) >= 0) {
 					myOp1Fields = new[] { StandardFields.Open, StandardFields.High, StandardFields.Low, StandardFields.Close };
@@ -55,7 +55,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			}
 
 			if (myOperand2.GetField () == StandardFields.DefaultDoubleField) {
-				TimeSeriesField[] fields = ((FieldCollection) myOperand2.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand2.ChartDataSource.Fields;
 				if (Array.IndexOf (fields, StandardFields.Open) >= 0 && Array.IndexOf (fields, StandardFields.High) >= 0 &&
 					Array.IndexOf (fields, StandardFields.Low) >= 0 && Array.IndexOf (fields, StandardFields.Close) >= 0) {
 					myOp2Fields = new[] { StandardFields.Open, StandardFields.High, StandardFields.Low, StandardFields.Close };
@@ -75,7 +75,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			myOp1Fields = new[] { myOperand1.GetField () };
 			myOp2Fields = new[] { myOperand2.GetField () };
 			if (myOperand1.GetField () == StandardFields.DefaultDoubleField) {
-				TimeSeriesField[] fields = ((FieldCollection) myOperand1.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand1.ChartDataSource.Fields;
 				if (Array.IndexOf (fields, StandardFields.Open) >= 0 && Array.IndexOf (fields, StandardFields.High) >= 0 &&
 					Array.IndexOf (fields, StandardFields.Low) >= 0 && Array.IndexOf (fields, StandardFields.Close) >= 0) {
 					myOp1Fields = new[] { StandardFields.Open, StandardFields.High, StandardFields.Low, StandardFields.Close };
@@ -83,7 +83,7 @@ namespace DalleZo.Avalanche.Charts.Expressions {
 			}
 
 			if (myOperand2.GetField () == StandardFields.DefaultDoubleField) {
-				TimeSeriesField[] fields = ((FieldCollection) myOperand2.ChartDataSource).Fields;
+				TimeSeriesField[] fields = myOperand2.ChartDataSource.Fields;
 				if (Array.IndexOf (fields, StandardFields.Open) >= 0 && Array.IndexOf (fields, StandardFields.High) >= 0 &&
 					Array.IndexOf (fields, StandardFields.Low) >= 0 && Array.IndexOf (fields, StandardFields.Close) >= 0) {
 					myOp2Fields = new[] { StandardFields.Open, StandardFields.High, StandardFields.Low, StandardFields.Close };

@@ -317,7 +317,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 							// corresponding leaves of the recalculated expression.
 
 							List<CompositeChartDataSource> nextElementListA = new List<CompositeChartDataSource>(new CompositeChartDataSource[] { (CompositeChartDataSource)cds });
-							List<CompositeChartDataSource> nextElementListB = new List<CompositeChartDataSource>(new CompositeChartDataSource[] { (CompositeChartDataSource)originalCompExpSource });
+							List<CompositeChartDataSource> nextElementListB = new List<CompositeChartDataSource>(new CompositeChartDataSource[] { originalCompExpSource });
 
 							while (nextElementListA.Count > 0)
 							{
@@ -406,7 +406,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			else if (result is int)
 			{
 				int v = (int)result;
-				ChartDataSource cds = new ConstDoubleChartDataSource(kit, (double)v, timeSeriesProperties);
+				ChartDataSource cds = new ConstDoubleChartDataSource(kit, v, timeSeriesProperties);
 				ChartDataSource ds  = new ExpressionChartDataSource(cds, s, timeSeriesProperties);
 				cds.DecrementRefCount();
 				return ds;

@@ -104,7 +104,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				Study study;
 				// A study is matched by its long name, so renaming the template changes which
 				// study class gets built.
-				if (((StudyTemplate)scds.Template).LongName=="Historic Volatility")
+				if (scds.Template.LongName=="Historic Volatility")
 					study = new HistoricVolatility(renderingContext, scds, kit, timeSeriesProperties);
 				else
 					study = new Study(renderingContext, scds, kit, timeSeriesProperties);
@@ -196,7 +196,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 			else if (result is int)
 			{
 				int v = (int)result;
-				ChartDataSource cds = new ConstDoubleChartDataSource(kit, (double)v, timeSeriesProperties);
+				ChartDataSource cds = new ConstDoubleChartDataSource(kit, v, timeSeriesProperties);
 				LayerObject ret = new ChartDataSourceLayerObject(renderingContext, cds, StandardFields.DefaultDoubleField, suggestedColorWithAlternate, s, additionalCreationSettings); 
 				cds.DecrementRefCount();
 				return ret;
