@@ -41,7 +41,7 @@ namespace DalleZo.Avalanche
 		{
 			// Example: Price(3183, 1.0 / 32) gives 3183 * 0.03125 = 99.46875 and keeps 3183 as
 			// RawInt.
-			myValue = (Double)rawInt * multiplier;
+			myValue = rawInt * multiplier;
 			myRawIntDefined = true;
 			myRawInt = rawInt;
 		}

@@ -439,7 +439,7 @@ namespace DalleZo.Avalanche
 			{
 				// Sample font uses the face itself at the combo font's size; if creation fails the
 				// combo font is used and the name is prefixed with "*** ".
-				font = new Font( fontName, usedFont.Size, FontStyle.Regular, GraphicsUnit.Point, (byte) 0 );
+				font = new Font( fontName, usedFont.Size, FontStyle.Regular, GraphicsUnit.Point, 0 );
 			}
 			catch
 			{

@@ -930,7 +930,7 @@ public class AlertsGrid : UserControl
 					if (myNewEntry is AlertTimeEntry) 
 					{
 						myNewEntry = AlertsManager.Instance.CreateAlertEntry(myAlerts);
-						ent = (AlertEntry)myNewEntry;
+						ent = myNewEntry;
 					}
 					CopyEntryToEditRow(ent, myEditRow);
 					myEditRow.State = EditState.New;

@@ -275,7 +275,7 @@ namespace DalleZo.Avalanche.Alerts
 			IntPtr	oldfont = WindowsAPI.SelectObject(hdc, hfont);
 			// GDI takes a COLORREF with red in the low byte, so the bytes are packed as
 			// 0x00BBGGRR.
-			WindowsAPI.SetTextColor(hdc, (int)color.R + ((int)color.G << 8) + ((int)color.B << 16));
+			WindowsAPI.SetTextColor(hdc, color.R + (color.G << 8) + (color.B << 16));
 			WindowsAPI.SetBkMode(hdc, WindowsAPI.HDCBkMode.TRANSPARENT);
 			WindowsAPI.DrawText(hdc, text, -1, ref r, WindowsAPI.DrawTextFlags.DT_NOPREFIX | WindowsAPI.DrawTextFlags.DT_WORDBREAK);
 			WindowsAPI.SelectObject(hdc, oldfont);

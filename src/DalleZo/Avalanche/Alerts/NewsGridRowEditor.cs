@@ -39,7 +39,7 @@ namespace DalleZo.Avalanche.Alerts {
         /// Keywords and story ID disable each other, so focus goes to whichever one can still be
         /// typed in.
         /// </summary>
-        public override Control DefaultSelectableControl { get { return txtKeywords.Enabled ? ( Control ) txtKeywords : txtStoryID; } }
+        public override Control DefaultSelectableControl { get { return txtKeywords.Enabled ? txtKeywords : txtStoryID; } }
         private void OnServiceNamesChanged() {
             // Clear before AddRange, or every name-change event would append duplicate service
             // names.

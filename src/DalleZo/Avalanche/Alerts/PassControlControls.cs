@@ -92,7 +92,7 @@ namespace DalleZo.Avalanche.Alerts {
 			if (msg.Msg == 0x102)
 				if ((int) msg.WParam >= 97 && (int) msg.WParam <= 122)
 					// Make all text caps
-					msg.WParam = (IntPtr) (((int) msg.WParam) + (int) 'A' - (int) 'a');
+					msg.WParam = (IntPtr) (((int) msg.WParam) + 'A' - 'a');
 			return base.PreProcessMessage (ref msg);
 		}
 
@@ -162,7 +162,7 @@ namespace DalleZo.Avalanche.Alerts {
 			if (msg.Msg == 0x102)
 				if ((int) msg.WParam >= 97 && (int) msg.WParam <= 122)
 					// Make all text caps
-					msg.WParam = (IntPtr) (((int) msg.WParam) + (int) 'A' - (int) 'a');
+					msg.WParam = (IntPtr) (((int) msg.WParam) + 'A' - 'a');
 			return base.PreProcessMessage (ref msg);
 		}
 

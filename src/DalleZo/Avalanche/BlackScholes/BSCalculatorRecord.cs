@@ -149,7 +149,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			}
 			else
 			{
-				calcRecord.Time = (double)this.DTE / (double)this.DPY;
+				calcRecord.Time = this.DTE / (double)this.DPY;
 			}
 
 			if (this.UnderlierType == EUnderlierInstrumentType.Futures || this.UnderlierType == EUnderlierInstrumentType.YieldBasedFutures)

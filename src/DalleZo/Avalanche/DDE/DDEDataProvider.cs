@@ -88,7 +88,7 @@ namespace DalleZo.Avalanche.DDE
 			if(myLinkData!=null)
 			{
 				myLinkData.ValueChangedEvent +=new DalleZo.Avalanche.Utility.ValueChangedEventHandler(LinkValueChanged);
-				((StatusSource)myLinkData).StatusChangedEvent +=new StatusChanged(ValueStatusChanged);
+				myLinkData.StatusChangedEvent +=new StatusChanged(ValueStatusChanged);
 			}
 		
 			LinkValueChanged(null);
@@ -104,7 +104,7 @@ namespace DalleZo.Avalanche.DDE
 		{
 			if(myLinkData!=null)
 			{
-				((StatusSource)myLinkData).StatusChangedEvent-=new StatusChanged(ValueStatusChanged);
+				myLinkData.StatusChangedEvent-=new StatusChanged(ValueStatusChanged);
 				myLinkData.ValueChangedEvent-=new DalleZo.Avalanche.Utility.ValueChangedEventHandler(LinkValueChanged);
 			}
 			if(myValInfo!=null)
@@ -380,7 +380,7 @@ namespace DalleZo.Avalanche.DDE
 			else
 			{
 				t=typeof(string);
-				if ((myLinkData!=null)&&(((StatusSource)myLinkData).StatusCode == StatusCode.DOWNLOADING))
+				if ((myLinkData!=null)&&(myLinkData.StatusCode == StatusCode.DOWNLOADING))
 					strBuffer="Downloading...";
 				strBufferArraySize=(strBuffer.Length + 1)/2;
 				if(((strBuffer.Length+1) % 2)>0)
@@ -512,7 +512,7 @@ namespace DalleZo.Avalanche.DDE
 					strVal=this.Value.ToString();
 			}
 			else 
-				if ((myLinkData!=null)&&(((StatusSource)myLinkData).StatusCode == StatusCode.DOWNLOADING))
+				if ((myLinkData!=null)&&(myLinkData.StatusCode == StatusCode.DOWNLOADING))
 					return "Waiting...";
 				else 
 					return "";

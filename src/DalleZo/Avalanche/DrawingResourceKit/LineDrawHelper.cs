@@ -14,12 +14,12 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		}
 
 		internal static void drawHLineAbove(UniGraphics g, UniPen p, int y, int x1, int x2) { 
-		  int width = (int)p.Width;
+		  int width = p.Width;
 		  int newY = y - ((width + 1) / 2);
 		  drawHLine(g, p, newY, x1, x2);
 		}
 		internal static void drawHLineBelow(UniGraphics g, UniPen p, int y, int x1, int x2) { 
-		  int width = (int)p.Width;
+		  int width = p.Width;
 		  int newY = y +  (width / 2);
 		  drawHLine(g, p, newY, x1, x2);
 		}
@@ -29,18 +29,18 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		}
 
 		internal static void drawVLineLeft(UniGraphics g, UniPen p, int x, int y1, int y2) { 
-		  int width = (int)p.Width;
+		  int width = p.Width;
 		  int newX = x - ((width + 1) / 2);
 
 		  drawVLine(g, p, newX, y1, y2);
 		}
 		internal static void drawVLineRight(UniGraphics g, UniPen p, int x, int y1, int y2) { 
-		  int width = (int)p.Width;
+		  int width = p.Width;
 		  int newX = x + (width / 2);
 		  drawVLine(g, p, newX, y1, y2);
 		}
 		internal static void drawTopShadow(UniGraphics g, UniPen p, Rectangle r) { 
-			if ((int)p.Width >= r.Height) {
+			if (p.Width >= r.Height) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -48,7 +48,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			else drawHLineBelow(g, p, r.Top, r.Left, r.Right - 1);
 		}
 		internal static void drawLeftShadow(UniGraphics g, UniPen p, Rectangle r) { 
-			if ((int)p.Width >= r.Width) {
+			if (p.Width >= r.Width) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -56,7 +56,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			else drawVLineRight(g, p, r.Left, r.Top, r.Bottom - 1);
 		}
 		internal static void drawBottomShadow(UniGraphics g, UniPen p, Rectangle r) { 
-			if ((int)p.Width >= r.Height) {
+			if (p.Width >= r.Height) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -64,7 +64,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			else drawHLineAbove(g, p, r.Bottom, r.Left, r.Right - 1);
 		}
 		internal static void drawRightShadow(UniGraphics g, UniPen p, Rectangle r) { 
-			if ((int)p.Width >= r.Width) {
+			if (p.Width >= r.Width) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -72,7 +72,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			else drawVLineLeft(g, p, r.Right, r.Top, r.Bottom - 1);
 		}
 		internal static void drawTopLeftShadow(UniGraphics g, UniPen p, Rectangle r) { 
-			if ((int)p.Width >= r.Width || (int)p.Width >= r.Height) {
+			if (p.Width >= r.Width || p.Width >= r.Height) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -83,7 +83,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			}
 		}
 		internal static void drawBottomRightShadow(UniGraphics g, UniPen p, Rectangle r) {
-			if ((int)p.Width >= r.Width || (int)p.Width >= r.Height) {
+			if (p.Width >= r.Width || p.Width >= r.Height) {
 				UniBrush brush = new UniBrush(p.GdiPlusColor);
 				g.FillRectangle(brush, r);
 				brush.Dispose();
@@ -99,10 +99,10 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		}
 		internal static bool drawShadowExt(UniGraphics g, UniPen darkP, UniPen lightP, ref Rectangle r) { 
 			drawShadow(g, darkP, lightP, r);
-			r.X      += (int)lightP.Width;
-			r.Y      += (int)lightP.Width;
-			r.Width  -= (int)(lightP.Width + darkP.Width);
-			r.Height -= (int)(lightP.Width + darkP.Width);
+			r.X      += lightP.Width;
+			r.Y      += lightP.Width;
+			r.Width  -= lightP.Width + darkP.Width;
+			r.Height -= lightP.Width + darkP.Width;
 			return (r.Width > 0 && r.Height > 0);
 		}
 		
@@ -120,7 +120,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			for (int i = 0; i < count; ++i) {
 			  curr = r.Top + i;
 			  int point = (isTopOuter) ? i : i + 1;
-			  float percent = (float)point / (float)count;
+			  float percent = point / (float)count;
 
 			  UniColor color = LineDrawHelper.medianColor(topColor, bottomColor, percent);
 			  UniPen pen = new UniPen(color, 1);
@@ -134,7 +134,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			for (int i = 0; i < count; ++i) {
 			  curr = r.Left + i;
 			  int point = (isLeftOuter) ? i : i + 1;
-			  float percent = (float)point / (float)count;
+			  float percent = point / (float)count;
 			  
 			  UniColor color = LineDrawHelper.medianColor(leftColor, rightColor, percent);
 			  UniPen pen = new UniPen(color, 1); 

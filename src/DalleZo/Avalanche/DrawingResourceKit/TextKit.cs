@@ -26,7 +26,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 		/// brush null.
 		/// </summary>
 		public TextKit(Font font, Color foreColor, Color backColor, EHorAlign horAlign, EVerAlign verAlign, Size spacing)
-			: this(font, (Brush)null, (Brush)null, horAlign, verAlign, spacing) {
+			: this(font, null, null, horAlign, verAlign, spacing) {
 			ForeColor = foreColor;
 			BackColor = backColor;
 		}
@@ -194,7 +194,7 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			// A non-positive space returns the floor rather than dividing into a negative ratio.
 			if (leftWidth <= 0) { return minRatio; }
 			int originalWidth = TextDrawHelper.MeasureString(g, txt, myFont).Width;
-			float ratio = (float)leftWidth / (float)originalWidth;
+			float ratio = leftWidth / (float)originalWidth;
 			return System.Math.Max(ratio, minRatio);
 		}
 		public virtual float CalcFitWidthFontResizeRatio(UniGraphics g, string txt, string maxSuffix, int width) {	
@@ -202,15 +202,15 @@ namespace DalleZo.Avalanche.DrawingResourceKit {
 			int leftWidth = width - 2 * mySpacing.Width;
 			if (leftWidth <= 0) { return minRatio; }
 			int originalWidth = TextDrawHelper.MeasureString(g, txt, maxSuffix, myFont).Width;
-			float ratio = (float)leftWidth / (float)originalWidth;
+			float ratio = leftWidth / (float)originalWidth;
 			return System.Math.Max(ratio, minRatio);
 		}
 		public virtual float CalcFitHeightFontResizeRatio(UniGraphics g, int height) {
 			float minRatio = 0.1f / FontSize;  // 0.1 pixel
 			int leftHeight = height - 2 * mySpacing.Height;
 			if (leftHeight <= 0) { return minRatio; }
-			float nominator = (float)leftHeight;
-			float denominator = (float)g.FontHeight(myFont);
+			float nominator = leftHeight;
+			float denominator = g.FontHeight(myFont);
 			return System.Math.Max(nominator / denominator, minRatio);
 		}
 		public virtual float CalcFitFontResizeRatio(UniGraphics g, string txt, Size size) {

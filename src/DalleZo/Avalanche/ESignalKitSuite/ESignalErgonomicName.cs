@@ -71,7 +71,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
                 this.myRecord.FieldsChangedEvent -= new FieldsChangedDelegate(this.OnRecordFieldsChanged);
                 this.myRecord.InnerRecordInitialized -= new EventHandler(this.OnInnerRecordInitialized);
                 this.myRecord.InnerRecordDeinitializing -= new EventHandler(this.OnInnerRecordDeinitializing);
-                ((RefCountedStatusSource)this.myRecord).DecrementRefCount();
+                this.myRecord.DecrementRefCount();
                 this.myRecord = null;
             }
         }

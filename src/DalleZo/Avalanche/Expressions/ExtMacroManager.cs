@@ -410,8 +410,8 @@ namespace DalleZo.Avalanche.Expressions
 			}
 
 			// sort name matches by proportion
-			var orderedHas = has.OrderBy(s => (double)s.Name.Length / (double)term.Length);
-			var orderedPrefixMatches = prefixMatches.OrderBy(s => (double)s.Name.Length / (double)term.Length);
+			var orderedHas = has.OrderBy(s => s.Name.Length / (double)term.Length);
+			var orderedPrefixMatches = prefixMatches.OrderBy(s => s.Name.Length / (double)term.Length);
 			var result = orderedHas.Concat(orderedPrefixMatches).Concat(infixMatches);
 			return result.ToList();
 		}

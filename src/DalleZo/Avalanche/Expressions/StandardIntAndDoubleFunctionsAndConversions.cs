@@ -36,7 +36,7 @@ namespace DalleZo.Avalanche.Expressions
             [OverrideFunctionName("/")]
             public static double Divide(int i1, int i2)
             {
-                return ((double) i1)/((double) i2);
+                return i1/((double) i2);
             }
 
             // doubles

@@ -98,7 +98,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                     origValue = this.em;
 
                     ExtDataCacheItemEvent newValue = (ExtDataCacheItemEvent)Delegate.Combine(origValue, value);
-                    ExtDataCacheItemEvent readValue = (ExtDataCacheItemEvent)Interlocked.CompareExchange(ref this.em, newValue, origValue);
+                    ExtDataCacheItemEvent readValue = Interlocked.CompareExchange(ref this.em, newValue, origValue);
 
                     if (readValue == origValue)
                         break; // if exchange successeded.
@@ -114,7 +114,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                     origValue = this.em;
 
                     ExtDataCacheItemEvent newValue = (ExtDataCacheItemEvent) Delegate.Remove(origValue, value);
-                    ExtDataCacheItemEvent readValue = (ExtDataCacheItemEvent) Interlocked.CompareExchange(ref this.em, newValue, origValue);
+                    ExtDataCacheItemEvent readValue = Interlocked.CompareExchange(ref this.em, newValue, origValue);
 
                     if (readValue == origValue)
                         break; // if exchange successeded.
@@ -472,7 +472,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                         origValue = this.en;
 
                         ExtDataCacheItemEvent newValue = (ExtDataCacheItemEvent)Delegate.Combine(origValue, value);
-                        ExtDataCacheItemEvent readValue = (ExtDataCacheItemEvent)Interlocked.CompareExchange(ref this.en, newValue, origValue);
+                        ExtDataCacheItemEvent readValue = Interlocked.CompareExchange(ref this.en, newValue, origValue);
 
                         if (readValue == origValue)
                             break; // if exchange successeded.
@@ -487,7 +487,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                         origValue = this.en;
 
                         ExtDataCacheItemEvent newValue = (ExtDataCacheItemEvent)Delegate.Remove(origValue, value);
-                        ExtDataCacheItemEvent readValue = (ExtDataCacheItemEvent)Interlocked.CompareExchange(ref this.en, newValue, origValue);
+                        ExtDataCacheItemEvent readValue = Interlocked.CompareExchange(ref this.en, newValue, origValue);
 
                         if (readValue == origValue)
                             break; // if exchange successeded.

@@ -47,7 +47,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
 		private string encodeChar(char ch)
 		{
-			int ich = (int)ch;
+			int ich = ch;
 			return ich.ToString(CultureInfo.InvariantCulture).PadLeft(3, '0');
 		}
 

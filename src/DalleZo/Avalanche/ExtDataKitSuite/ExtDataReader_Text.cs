@@ -177,13 +177,13 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     private string myName;
     private char mySeparator;
     private ExtDataRow[] myRows;
-    private ushort myMaxRowIndex = (ushort)0;
-    private ushort myMaxColIndex = (ushort)0;
+    private ushort myMaxRowIndex = 0;
+    private ushort myMaxColIndex = 0;
     /// <summary>
     /// Before Load, Min exceeds Max (0xffff against 0), which reads as no rows.
     /// </summary>
-    private ushort myMinRowIndex = (ushort)0xffff;
-    private ushort myMinColIndex = (ushort)0xffff;
+    private ushort myMinRowIndex = 0xffff;
+    private ushort myMinColIndex = 0xffff;
 
     #endregion
   }

@@ -54,8 +54,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
             // Both values are ushort, so casting back is exact. On an empty row MinColIndex stays
             // 65535.
-            myMinColIndex = (ushort)Math.Min(myMinColIndex, cell.ColIndex);
-            myMaxColIndex = (ushort)Math.Max(myMaxColIndex, cell.ColIndex);
+            myMinColIndex = Math.Min(myMinColIndex, cell.ColIndex);
+            myMaxColIndex = Math.Max(myMaxColIndex, cell.ColIndex);
         }
 
         public int MinColIndex { get { return myMinColIndex; } }

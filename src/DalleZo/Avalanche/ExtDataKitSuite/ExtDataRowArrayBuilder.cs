@@ -65,11 +65,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             // A second cell for the same row and column throws here, after the row already exists.
             row.Add(cell);
 
-            myMinRowIndex = (ushort)Math.Min(cell.RowIndex, myMinRowIndex);
-            myMaxRowIndex = (ushort)Math.Max(cell.RowIndex, myMaxRowIndex);
+            myMinRowIndex = Math.Min(cell.RowIndex, myMinRowIndex);
+            myMaxRowIndex = Math.Max(cell.RowIndex, myMaxRowIndex);
 
-            myMinColIndex = (ushort)Math.Min(cell.ColIndex, myMinColIndex);
-            myMaxColIndex = (ushort)Math.Max(cell.ColIndex, myMaxColIndex);
+            myMinColIndex = Math.Min(cell.ColIndex, myMinColIndex);
+            myMaxColIndex = Math.Max(cell.ColIndex, myMaxColIndex);
         }
 
         public void AddLine(ushort rowIndex, string[] strVals)

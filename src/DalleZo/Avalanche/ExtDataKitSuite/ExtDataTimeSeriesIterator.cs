@@ -51,13 +51,13 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
 			else if (field.FieldType==typeof(int)) {
 				int result=ReadIntField(field);
 				if (!Value.IsUndefined(result)) {
-					return (double)result;
+					return result;
 				}
 			}
 			else if (field.FieldType==typeof(long)) {
 				long result=ReadLongField(field);
 				if (!Value.IsUndefined(result)) {
-					return (double)result;
+					return result;
 				}
 			}
 			return double.NaN;
@@ -98,7 +98,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite {
 			else if (field.FieldType==typeof(int)) {
 				int result=ReadIntField(field);
 				if (!Value.IsUndefined(result)) {
-					return (long)result;
+					return result;
 				}
 				return long.MinValue;
 			}

@@ -104,7 +104,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		{
 			int size = SectorSize;
 			byte[] bytes = new byte[size];
-			myFile.Seek((long)(sector + 1) * size, SeekOrigin.Begin);
+			myFile.Seek((sector + 1) * size, SeekOrigin.Begin);
 			int read = 0;
 			while (read < size)
 			{

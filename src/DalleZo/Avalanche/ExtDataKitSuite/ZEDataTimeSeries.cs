@@ -60,7 +60,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       if (this.seriesRequested || this.IsExhausted)
         return;
       this.seriesRequested = true;
-      this.SetStatus((StatusCode) 2, (StatusDescription) new ZEStatusDescription("Downloading"));
+      this.SetStatus((StatusCode) 2, new ZEStatusDescription("Downloading"));
       // FirstExistingTime is default(DateTime) when no bars are held, which asks for data from the
       // start.
       ZEDataRecordManager.Instance.RequestTimeSeries(this, this.FirstExistingTime);
@@ -108,7 +108,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
     public TimeSeriesIterator GetSmallerOrEqualIterator(DateTime d)
     {
-      return (TimeSeriesIterator) new ZEDataTimeSeriesIterator(this.Properties.Aggregation, this, d);
+      return new ZEDataTimeSeriesIterator(this.Properties.Aggregation, this, d);
     }
 
     /// <summary>
@@ -125,7 +125,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = barsInRangeChanged;
-          barsInRangeChanged = Interlocked.CompareExchange<BarsInRangeChanged>(ref this.myBarsInRangeChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as BarsInRangeChanged, comparand);
+          barsInRangeChanged = Interlocked.CompareExchange<BarsInRangeChanged>(ref this.myBarsInRangeChanged, Delegate.Combine(comparand, value) as BarsInRangeChanged, comparand);
         }
         while (barsInRangeChanged != comparand);
       }
@@ -136,7 +136,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = barsInRangeChanged;
-          barsInRangeChanged = Interlocked.CompareExchange<BarsInRangeChanged>(ref this.myBarsInRangeChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as BarsInRangeChanged, comparand);
+          barsInRangeChanged = Interlocked.CompareExchange<BarsInRangeChanged>(ref this.myBarsInRangeChanged, Delegate.Remove(comparand, value) as BarsInRangeChanged, comparand);
         }
         while (barsInRangeChanged != comparand);
       }
@@ -162,7 +162,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = fieldsChanged;
-          fieldsChanged = Interlocked.CompareExchange<FieldsChanged>(ref this.myFieldsChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as FieldsChanged, comparand);
+          fieldsChanged = Interlocked.CompareExchange<FieldsChanged>(ref this.myFieldsChanged, Delegate.Combine(comparand, value) as FieldsChanged, comparand);
         }
         while (fieldsChanged != comparand);
       }
@@ -173,7 +173,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = fieldsChanged;
-          fieldsChanged = Interlocked.CompareExchange<FieldsChanged>(ref this.myFieldsChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as FieldsChanged, comparand);
+          fieldsChanged = Interlocked.CompareExchange<FieldsChanged>(ref this.myFieldsChanged, Delegate.Remove(comparand, value) as FieldsChanged, comparand);
         }
         while (fieldsChanged != comparand);
       }
@@ -183,7 +183,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     {
       if (this.myFieldsChanged == null)
         return;
-      this.myFieldsChanged((TimeSeries) this);
+      this.myFieldsChanged(this);
     }
 
     public event TimelineIdentityChanged TimelineIdentityChanged
@@ -195,7 +195,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = timelineIdentityChanged;
-          timelineIdentityChanged = Interlocked.CompareExchange<TimelineIdentityChanged>(ref this.myTimelineIdentityChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as TimelineIdentityChanged, comparand);
+          timelineIdentityChanged = Interlocked.CompareExchange<TimelineIdentityChanged>(ref this.myTimelineIdentityChanged, Delegate.Combine(comparand, value) as TimelineIdentityChanged, comparand);
         }
         while (timelineIdentityChanged != comparand);
       }
@@ -206,7 +206,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = timelineIdentityChanged;
-          timelineIdentityChanged = Interlocked.CompareExchange<TimelineIdentityChanged>(ref this.myTimelineIdentityChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as TimelineIdentityChanged, comparand);
+          timelineIdentityChanged = Interlocked.CompareExchange<TimelineIdentityChanged>(ref this.myTimelineIdentityChanged, Delegate.Remove(comparand, value) as TimelineIdentityChanged, comparand);
         }
         while (timelineIdentityChanged != comparand);
       }
@@ -228,7 +228,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = timelineChanged;
-          timelineChanged = Interlocked.CompareExchange<TimelineChanged>(ref this.myTimelineChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as TimelineChanged, comparand);
+          timelineChanged = Interlocked.CompareExchange<TimelineChanged>(ref this.myTimelineChanged, Delegate.Combine(comparand, value) as TimelineChanged, comparand);
         }
         while (timelineChanged != comparand);
       }
@@ -239,7 +239,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = timelineChanged;
-          timelineChanged = Interlocked.CompareExchange<TimelineChanged>(ref this.myTimelineChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as TimelineChanged, comparand);
+          timelineChanged = Interlocked.CompareExchange<TimelineChanged>(ref this.myTimelineChanged, Delegate.Remove(comparand, value) as TimelineChanged, comparand);
         }
         while (timelineChanged != comparand);
       }
@@ -261,7 +261,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = lastTimeChanged;
-          lastTimeChanged = Interlocked.CompareExchange<LastTimeChanged>(ref this.myLastTimeChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as LastTimeChanged, comparand);
+          lastTimeChanged = Interlocked.CompareExchange<LastTimeChanged>(ref this.myLastTimeChanged, Delegate.Combine(comparand, value) as LastTimeChanged, comparand);
         }
         while (lastTimeChanged != comparand);
       }
@@ -272,7 +272,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = lastTimeChanged;
-          lastTimeChanged = Interlocked.CompareExchange<LastTimeChanged>(ref this.myLastTimeChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as LastTimeChanged, comparand);
+          lastTimeChanged = Interlocked.CompareExchange<LastTimeChanged>(ref this.myLastTimeChanged, Delegate.Remove(comparand, value) as LastTimeChanged, comparand);
         }
         while (lastTimeChanged != comparand);
       }
@@ -294,7 +294,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = firstTimeChanged;
-          firstTimeChanged = Interlocked.CompareExchange<FirstTimeChanged>(ref this.myFirstTimeChanged, Delegate.Combine((Delegate) comparand, (Delegate) value) as FirstTimeChanged, comparand);
+          firstTimeChanged = Interlocked.CompareExchange<FirstTimeChanged>(ref this.myFirstTimeChanged, Delegate.Combine(comparand, value) as FirstTimeChanged, comparand);
         }
         while (firstTimeChanged != comparand);
       }
@@ -305,7 +305,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         do
         {
           comparand = firstTimeChanged;
-          firstTimeChanged = Interlocked.CompareExchange<FirstTimeChanged>(ref this.myFirstTimeChanged, Delegate.Remove((Delegate) comparand, (Delegate) value) as FirstTimeChanged, comparand);
+          firstTimeChanged = Interlocked.CompareExchange<FirstTimeChanged>(ref this.myFirstTimeChanged, Delegate.Remove(comparand, value) as FirstTimeChanged, comparand);
         }
         while (firstTimeChanged != comparand);
       }
@@ -350,7 +350,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 
     public object GetIdentity()
     {
-      return (object) this;
+      return this;
     }
 
     /// <summary>
@@ -392,7 +392,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       get
       {
         // Count enumerates the whole collection to test for emptiness.
-        if (Enumerable.Count<ZEDataTimeSeriesBar>((IEnumerable<ZEDataTimeSeriesBar>) this.TimeSeriesRecordCollection) == 0)
+        if (Enumerable.Count<ZEDataTimeSeriesBar>(this.TimeSeriesRecordCollection) == 0)
           return new DateTime();
         return this.TimeSeriesRecordCollection.First.GetDateTime();
       }
@@ -436,7 +436,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     {
       get
       {
-        return Enumerable.FirstOrDefault<TimeSeriesField>(Enumerable.Where<TimeSeriesField>((IEnumerable<TimeSeriesField>) this.Fields, (Func<TimeSeriesField, bool>) (f =>
+        return Enumerable.FirstOrDefault<TimeSeriesField>(Enumerable.Where<TimeSeriesField>(this.Fields, (f =>
         {
           if (!(f.FieldType == typeof (double)))
             return f.FieldType == typeof (Price);
@@ -452,7 +452,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     /// </summary>
     public void ChangeMapping(List<ZEObservationMapping> newMapping, List<ZEObservationMapping> oldMapping)
     {
-      Dictionary<string, ZEObservationMapping> dictionary = Enumerable.ToDictionary<ZEObservationMapping, string>((IEnumerable<ZEObservationMapping>) oldMapping, (Func<ZEObservationMapping, string>) (m => m.Observation.Name));
+      Dictionary<string, ZEObservationMapping> dictionary = Enumerable.ToDictionary<ZEObservationMapping, string>(oldMapping, m => m.Observation.Name);
       // The StartChange/EndChange pair brackets every ChangeField call. An exception inside the
       // loop leaves EndChange uncalled.
       this.TimeSeriesRecordCollection.StartChange();
@@ -495,16 +495,16 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       // An empty batch changes nothing, so no events are raised.
       if (fields.Count <= 0)
         return;
-      this.OnFirstTimeChanged((Timeline) this);
+      this.OnFirstTimeChanged(this);
       // FirstTime and LastTime are read after the lock is released and after the batch is merged,
       // so the reported range covers both old and new bars.
       DateTime from = this.FirstTime;
       DateTime to = this.LastTime;
-      this.OnTimelineChanged((Timeline) this, from, to);
+      this.OnTimelineChanged(this, from, to);
       // Fields may be null until assigned, in which case this loop throws after the timeline
       // events have already fired.
       foreach (TimeSeriesField field in this.Fields)
-        this.OnBarsInRangeChanged((TimeSeries) this, from, to, field);
+        this.OnBarsInRangeChanged(this, from, to, field);
     }
 
     /// <summary>

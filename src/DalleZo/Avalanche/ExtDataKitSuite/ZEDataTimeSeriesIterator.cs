@@ -192,7 +192,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 int value = this.ReadIntField(field);
                 if (!Value.IsUndefined(value))
                 {
-                    return (long)value;
+                    return value;
                 }
                 else
                 {
@@ -214,7 +214,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 int value = this.ReadIntField(field);
                 if (!Value.IsUndefined(value))
                 {
-                    return (double)value;
+                    return value;
                 }
                 else
                 {
@@ -227,7 +227,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 long value = this.ReadLongField(field);
                 if (!Value.IsUndefined(value))
                 {
-                    return (double)value;
+                    return value;
                 }
                 else
                 {

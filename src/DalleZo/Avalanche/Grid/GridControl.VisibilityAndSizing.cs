@@ -1037,12 +1037,12 @@ namespace DalleZo.Avalanche.Grid
       }
       // Columns are scaled in proportion. For example, 300 pixels to fill over columns of 50 and
       // 150 gives a ratio of 1.5, so the widths become 75 and 225.
-      double resizeRatio = (double)remainingWidth / (double)originalWidth;
+      double resizeRatio = remainingWidth / (double)originalWidth;
 
       int summaryWidth = 0;
       for (i = fromColIndex; i < myColumns.Count; i++)
       {
-        int width = (int)Math.Round((double)myColumns[i].Width * resizeRatio);
+        int width = (int)Math.Round(myColumns[i].Width * resizeRatio);
         myColumns[i].Width = width;
         summaryWidth += width;
       }

@@ -230,7 +230,7 @@ using System.Text;
             foreach (char c in s) {
                 // Subtracting '0' makes any non-digit fall outside 0..6, so one range test rejects
                 // letters, spaces and '7'-'9' alike.
-                int i = (int)(c - '0');
+                int i = c - '0';
                 if (i < 0 || i > 6) { return false; }
                 Add((DayOfWeek)i);
             }

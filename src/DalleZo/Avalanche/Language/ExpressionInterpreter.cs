@@ -924,7 +924,7 @@ namespace DalleZo.Avalanche.Language
 		public object invoke(object o)
 		{
 			Param.check(o is System.Int32);
-			return (double)((System.Int32)((object)o));
+			return (double)((System.Int32)o);
 		}
 		#endregion
 	}

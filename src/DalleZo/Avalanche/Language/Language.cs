@@ -193,8 +193,8 @@ namespace DalleZo.Avalanche.Language
             writer.WriteLine(myExpression);
             // Spaces put the caret under that column of the echoed expression.
             for (int i = 0; i < position; i++)
-                writer.Write((char)' ');
-            writer.WriteLine((char)'^');
+                writer.Write(' ');
+            writer.WriteLine('^');
         }
     }
 

@@ -236,7 +236,7 @@ namespace DalleZo.Avalanche.OptionSource
                     calculationPoint.CallStrike = call_strike;
 
                 if (!calculationPoint.HistoricalImpliedVolatility.HasValue)
-                    calculationPoint.HistoricalImpliedVolatility = double.IsNaN(theVal) ? (double?)null : theVal;
+                    calculationPoint.HistoricalImpliedVolatility = double.IsNaN(theVal) ? null : theVal;
 
                 // A point counts as valid when it has a value or its strikes have run out, so
                 // exhausted dates are not retried as incomplete.
@@ -372,7 +372,7 @@ namespace DalleZo.Avalanche.OptionSource
             // to expiry as of d; for example DTE 30 with d 10 days ago gives 40 days, 40/365 of a
             // year.
             var putDatedDTE = putDTE + daysDifference;
-            double putT = ((double)putDatedDTE) / (double)denominator;
+            double putT = putDatedDTE / (double)denominator;
             putStrike = myReader.ReadRecordDbl(put, StandardRecordFields.STRIKE);
             putClose = myReader.ReadDbl(put, StandardFields.Close, date, false);
 
@@ -430,7 +430,7 @@ namespace DalleZo.Avalanche.OptionSource
 
             var callDTE = myReader.ReadRecordInt(call, StandardRecordFields.DTE);
             var callDatedDTE = callDTE + daysDifference;
-            double callT = ((double)callDatedDTE) / (double)(denominator);
+            double callT = callDatedDTE / (double)(denominator);
             callStrike = myReader.ReadRecordDbl(call, StandardRecordFields.STRIKE);
             callClose = myReader.ReadDbl(call, StandardFields.Close, date, false);
 

@@ -675,7 +675,7 @@ namespace DalleZo.Avalanche.OptionSource
                 BasePrice = lastCloseFromTS, PutOption= put,  PutClose = putClose,
                 PutStrike = putStrike, CallOption = call, CallClose = callClose, CallStrike = callStrike,
                 HistoricalVolatility = hvValue,
-                HistoricalImpliedVolatility = Double.IsNaN(hivValue) ? null : (double?)hivValue,
+                HistoricalImpliedVolatility = Double.IsNaN(hivValue) ? null : hivValue,
                 Valid = exhausted || !Double.IsNaN(hivValue)
             };
             myCalculationPoints[lastSeriesDate] = data;

@@ -201,7 +201,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).DefinedToolbarSlotNames();
+				return this.EasyToolbarGroup.DefinedToolbarSlotNames();
 			}
 			else
 			{
@@ -213,7 +213,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).DefinedToolbars();
+				return this.EasyToolbarGroup.DefinedToolbars();
 			}
 			else
 			{
@@ -225,7 +225,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).GetToolbarNameForSlot(slotName);
+				return this.EasyToolbarGroup.GetToolbarNameForSlot(slotName);
 			}
 			if (slotName == COMMON_TOOLBAR_SLOT_NAME)
 			{
@@ -249,7 +249,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).DefinedToolbarItemGroups();
+				return this.EasyToolbarGroup.DefinedToolbarItemGroups();
 			}
 			else
 			{
@@ -273,7 +273,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).CreateToolbarItem(name);
+				return this.EasyToolbarGroup.CreateToolbarItem(name);
 			}
 			else
 			{
@@ -285,7 +285,7 @@ namespace DalleZo.Avalanche.PlugIn
 		{
 			if (this.EasyToolbarGroup != null)
 			{
-				return ((IToolbarDefiner)this.EasyToolbarGroup).CreateToolbarItemController(name);
+				return this.EasyToolbarGroup.CreateToolbarItemController(name);
 			}
 			else
 			{

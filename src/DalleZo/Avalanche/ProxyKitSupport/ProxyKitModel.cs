@@ -406,14 +406,14 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 			// against the object they were given.
 			if (this.memFormatDefHook != null)
 			{
-				this.memFormatDefHook((LiveFormatDef)this);
+				this.memFormatDefHook(this);
 			}
 		}
 		private void BaseObject_StatusChangedEvent( StatusSource source )
 		{
 			if (this.memSourceStatusHook != null)
 			{
-				this.memSourceStatusHook((StatusSource)this);
+				this.memSourceStatusHook(this);
 			}
 		}
 	}
@@ -603,14 +603,14 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 		{
 			if (this.memErgoNameHook != null)
 			{
-				this.memErgoNameHook((ErgonomicName)this);
+				this.memErgoNameHook(this);
 			}
 		}
 		private void BaseObject_StatusChangedEvent( StatusSource source )
 		{
 			if (this.memSourceStatusHook != null)
 			{
-				this.memSourceStatusHook((StatusSource)this);
+				this.memSourceStatusHook(this);
 			}
 		}
 	}
@@ -789,14 +789,14 @@ namespace DalleZo.Avalanche.ProxyKitSupport
 		{
 			if (this.memTZOffsHook != null)
 			{
-				this.memTZOffsHook((TimeZoneOffset)this);
+				this.memTZOffsHook(this);
 			}
 		}
 		private void BaseObject_StatusChangedEvent( StatusSource source )
 		{
 			if (this.memSourceStatusHook != null)
 			{
-				this.memSourceStatusHook((StatusSource)this);
+				this.memSourceStatusHook(this);
 			}
 		}
 	}

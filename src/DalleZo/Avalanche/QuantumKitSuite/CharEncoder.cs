@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					case '&':
 					case '=':
 					case '\\':
-						int ic = (int) c;
+						int ic = c;
 						sb.Append('\\' + ic.ToString("x4"));
 						break;
 					default:

@@ -11,7 +11,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 		{
 			DataSender sender = new DataSender();
 			sender.Writer.Write(sequenceNumber);
-			sender.Writer.Write((int)0);//flag
+			sender.Writer.Write(0);//flag
 			byte[] buffer = System.Text.Encoding.UTF8.GetBytes(command);
 			sender.Writer.Write(buffer.Length);
 			sender.Writer.Write(buffer);

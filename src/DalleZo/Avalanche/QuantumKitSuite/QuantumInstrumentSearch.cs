@@ -205,7 +205,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         for (int i = 0; i < result.Length; ++i)
         {
           ((object[])result[i]).CopyTo(info, 0);
-          if (((string)info[2]) == "")
+          if (info[2] == "")
             underLying[info[1]] = info[0];
         }
 
@@ -213,7 +213,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
         {
           ((object[])result[i]).CopyTo(info, 0);
 
-          string symbol = (string)info[0];
+          string symbol = info[0];
           InstrumentType instrumentType = InstrumentType.UNKNOWN_TYPE;
           string[] values = info[1].Split(new char[]{' '});
           if (values.Length >= 2)

@@ -489,7 +489,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 			// Only ServiceParameters are accepted. The cast to SimpleKitParameters relies on
 			// ServiceParameters deriving from it.
 			Param.Check(kitParameters is ServiceParameters);
-			SimpleKitPropertiesEditor editor = new SimpleKitPropertiesEditor((SimpleKitParameters)(kitParameters as ServiceParameters));
+			SimpleKitPropertiesEditor editor = new SimpleKitPropertiesEditor(kitParameters as ServiceParameters);
 			return new KitParametersEditor(kitParameters, editor, editor, new BoolFunction(editor.IsContentValid), new VoidFunction(editor.ApplyChanges));
 		}
 
@@ -1611,7 +1611,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					QuantumNewsCollection collection = (QuantumNewsCollection)o;
 					try
 					{
-						collection.ApplyUpdate((MDSNewsCollectionUpdate)update);
+						collection.ApplyUpdate(update);
 					}
 					catch(Exception e)
 					{
@@ -1633,7 +1633,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					try
 					{
-						story.ApplyUpdate((MDSNewsBodyUpdate)update);
+						story.ApplyUpdate(update);
 					}
 					catch(Exception e)
 					{

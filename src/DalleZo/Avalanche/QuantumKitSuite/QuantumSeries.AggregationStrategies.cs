@@ -1170,7 +1170,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			public override SeriesElement LastElement()
 			{
-				return (SeriesElement)myTicks[myTicks.Length - 1];
+				return myTicks[myTicks.Length - 1];
 			}
 
 			public override DateTime GetDateTimeFor(int pos)
@@ -1311,7 +1311,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				{
 					// Corrected trades get 100-ns offsets within the second, as downloaded ticks
 					// do.
-					DateTime tickTime = time + new TimeSpan((long)i);
+					DateTime tickTime = time + new TimeSpan(i);
 					double price = OHLCVOi.ConvertMDSPrice(trades[i], mySeries.myMultiplier);
 					int volume = Int32.MinValue;
 					myTicks.InsertTick(pos + i, Tick.Create(tickTime, price, volume));
@@ -1532,7 +1532,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			public override SeriesElement LastElement()
 			{
-				return (SeriesElement)myBates[myBates.Length - 1];
+				return myBates[myBates.Length - 1];
 			}
 
 			public override DateTime GetDateTimeFor(int pos)
@@ -1742,7 +1742,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 				QuantumCorrection.Tick[] ticks = correction.Ticks();
 				for (int i = 0; i < ticks.Length; i++)
 				{
-					DateTime tickTime = time + new TimeSpan((long)i);
+					DateTime tickTime = time + new TimeSpan(i);
 					double price = OHLCVOi.ConvertMDSPrice(ticks[i].Price, mySeries.myMultiplier);
 					int flags = ticks[i].Flags;
 					int volume = Int32.MinValue;
@@ -2089,7 +2089,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			public override SeriesElement LastElement()
 			{
-				return (SeriesElement)myBars[myBars.Length - 1];
+				return myBars[myBars.Length - 1];
 			}
 
 			public override DateTime GetDateTimeFor(int pos)
@@ -3203,7 +3203,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 
 			public override SeriesElement LastElement()
 			{
-				return (SeriesElement)myBars[myBars.Length - 1];
+				return myBars[myBars.Length - 1];
 			}
 
 			public override DateTime GetDateTimeFor(int pos)

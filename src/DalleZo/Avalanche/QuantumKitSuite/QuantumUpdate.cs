@@ -148,7 +148,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
 					// The wire holds an int for every number; a long field (the volume) keeps it
 					// as a long, or the record drops it as a value of the wrong type.
 					else if (fieldForAspect.FieldType == typeof(long))
-						myMap.Add(fieldForAspect, n == INT_UNDEFINED ? Value.UndefinedLong : (long)n);
+						myMap.Add(fieldForAspect, n == INT_UNDEFINED ? Value.UndefinedLong : n);
 					else
 						myMap.Add(fieldForAspect, n);
 				}

@@ -1335,7 +1335,7 @@ namespace DalleZo.Avalanche.QuantumKitSuite
             {
                 // The 4-byte header is a big-endian length. For example, bytes 00 00 01 00 give
                 // 256.
-                int length = ((int)bytes[0]) << 24 | ((int)bytes[1]) << 16 | ((int)bytes[2]) << 8 | ((int)bytes[3]);
+                int length = bytes[0] << 24 | bytes[1] << 16 | bytes[2] << 8 | bytes[3];
 
                 // Lengths from 1 byte to 10485760 bytes (10 M) are accepted. Zero, a negative
                 // value from a set top bit, or a larger value ends the connection.

@@ -666,7 +666,7 @@ namespace DalleZo.Avalanche.QuotesPlugIn {
 				colHdrs[i] = new GridColumnHeader();
 				// Only record-field columns carry their SQColumn as ExtId; other columns get null,
 				// which serialization writes as an empty name.
-				colHdrs[i].ExtId = cols[i].IsRecordField() ? (object)cols[i] : null;
+				colHdrs[i].ExtId = cols[i].IsRecordField() ? cols[i] : null;
 				colHdrs[i].Text = cols[i].GetCaption(AbbreviatedColumnHeaders);
 				colHdrs[i].HAlign = cols[i].fld != null ? InstrumentSource.GetHorizontalAlignment(cols[i].fld) : EHorAlign.Center;
 				colHdrs[i].Width = 100;

@@ -97,7 +97,7 @@ internal class SeasonAverageRecord : RefCountedStatusSource, Record
         for (int i=0; i< myRecords.Length; i++)
         {
             myRecords[i].FieldsChangedEvent -= new FieldsChangedDelegate (OnRecordFieldsChangedEvent);
-            ((DalleZo.Utility .RefCounted) myRecords[i]).DecrementRefCount ();
+            myRecords[i].DecrementRefCount ();
         }
         myRecords = new Record [0];
     }

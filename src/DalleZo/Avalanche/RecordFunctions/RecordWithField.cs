@@ -18,13 +18,13 @@ namespace DalleZo.Avalanche.RecordFunctions
         {
             // Only the record is null-checked; a null field is accepted here and is used as the
             // key passed to the inner record's ReadField.
-            DalleZo.Utility.Param.NotNull((object)record);
-            ((DalleZo.Utility.RefCounted)record).IncrementRefCount();
+            DalleZo.Utility.Param.NotNull(record);
+            record.IncrementRefCount();
             myRecord = record;
             myRecordField = field;
             // Event binding comes after both fields are set, because the listeners read myRecord
             // and myRecordField as soon as events arrive.
-            DalleZo.Utility.EventBinder.Bind((object)this, typeof(RecordWithField));
+            DalleZo.Utility.EventBinder.Bind(this, typeof(RecordWithField));
         }
         /// <summary>
         /// Consumers see only LAST and LAST_TIME, whatever field of the inner record is being
@@ -62,7 +62,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                     // int.MinValue is the sentinel for "no value" in integer fields; for example,
                     // 125 becomes Price 125.0, but int.MinValue becomes UndefinedPrice.
                     if (intValue == int.MinValue) { return Value.UndefinedPrice; }
-                    return new Price((double)intValue);
+                    return new Price(intValue);
                 }
                 return Value.GetUndefinedFor(field.FieldType);
             }
@@ -82,7 +82,7 @@ namespace DalleZo.Avalanche.RecordFunctions
                 {
                     if (((object)changedField).Equals((object)myRecordField))
                     {
-                        FieldsChangedEvent((DalleZo.Avalanche.RecordSuite.Record)this, new DalleZo.Avalanche.RecordSuite.RecordField[] { DalleZo.Avalanche.RecordSuite.StandardRecordFields.LAST });
+                        FieldsChangedEvent(this, new DalleZo.Avalanche.RecordSuite.RecordField[] { DalleZo.Avalanche.RecordSuite.StandardRecordFields.LAST });
                         break;
                     }
                 }
@@ -100,7 +100,7 @@ namespace DalleZo.Avalanche.RecordFunctions
         {
             if (!(StatusChangedEvent == null))
             {
-                StatusChangedEvent((StatusSource)this);
+                StatusChangedEvent(this);
             }
         }
         protected override void dispose()
@@ -109,19 +109,19 @@ namespace DalleZo.Avalanche.RecordFunctions
             // run only once.
             if (!(myRecord == null))
             {
-                DalleZo.Utility.EventBinder.Unbind((object)this, typeof(RecordWithField));
-                ((DalleZo.Utility.RefCounted)myRecord).DecrementRefCount();
+                DalleZo.Utility.EventBinder.Unbind(this, typeof(RecordWithField));
+                myRecord.DecrementRefCount();
                 myRecord = null;
             }
         }
-        protected virtual void SubscribeToEventsOnDeserialization() { DalleZo.Utility.EventBinder.Bind((object)this, typeof(RecordWithField)); }
+        protected virtual void SubscribeToEventsOnDeserialization() { DalleZo.Utility.EventBinder.Bind(this, typeof(RecordWithField)); }
         /// <summary>
         /// Deserialization restores myRecord without a reference being taken, so the increment here
         /// matches the decrement in dispose().
         /// </summary>
         protected virtual void OnDeserialization()
         {
-            ((DalleZo.Utility.RefCounted)myRecord).IncrementRefCount();
+            myRecord.IncrementRefCount();
             // Events are bound after the reference is retaken, in the same order the constructor
             // uses.
             SubscribeToEventsOnDeserialization();

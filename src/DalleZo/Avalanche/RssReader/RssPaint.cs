@@ -18,8 +18,8 @@ namespace DalleZo.Avalanche.RssReader
       {
          // Letterboxes the whole source into dstSize, keeping its aspect ratio; a zero height in
          // either size gives an infinite or NaN ratio.
-         double aspectSrc = (double)toResize.Width / (double)toResize.Height;
-         double aspectDst = (double)dstSize.Width / (double)dstSize.Height;
+         double aspectSrc = toResize.Width / (double)toResize.Height;
+         double aspectDst = dstSize.Width / (double)dstSize.Height;
 
          Rectangle r;
 

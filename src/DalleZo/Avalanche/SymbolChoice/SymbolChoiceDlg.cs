@@ -286,7 +286,7 @@ namespace DalleZo.Avalanche.SymbolChoice
 				BeginInvoke(new StatusChanged(OnListStatusChanged), new object[] { source });
 				return;
 			}
-			if (source != (StatusSource)mySymbolList && source != (StatusSource)myForexList)
+			if (source != mySymbolList && source != myForexList)
 			{
 				return;
 			}

@@ -321,7 +321,7 @@ namespace DalleZo.Avalanche.SymbolSubstitutionSuite
 					Instance = null;
 				}
 				// A value that is not a Kit is stored as a null base kit.
-				Instance = new SSProxyKitHolder(value as Kit);
+				Instance = new SSProxyKitHolder(value);
 			}
 		}
 		public static Kit Kit

@@ -843,7 +843,7 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 							finally
 							{
 								if (p != null)
-									((IDisposable)p).Dispose();
+									p.Dispose();
 							}
 						}
 					}
@@ -881,7 +881,7 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 							finally
 							{
 								if (p != null)
-									((IDisposable)p).Dispose();
+									p.Dispose();
 							}
 						}
 					}

@@ -93,7 +93,7 @@ namespace DalleZo.Avalanche.TimeSeriesGUIUtils
 			myRecords = records;
 			myHasFrom = hasFrom;
 			myFrom = from;
-			myStatus = status != null ? status : (StatusSource)series;
+			myStatus = status != null ? status : series;
 			myFilter = filter;
 			InitializeComponent();
 		}

@@ -28,7 +28,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
 			myTimeSeriesProperties = timeSeriesProperties;
 			// The kit must also implement TimeSeriesFacet, or this cast throws.
 			TimeSeriesFacet facet = (TimeSeriesFacet)kit;
-			TimeSeries ts = (TimeSeries)facet.GetTimeSeriesFor(mySymbolName, myTimeSeriesProperties);
+			TimeSeries ts = facet.GetTimeSeriesFor(mySymbolName, myTimeSeriesProperties);
 			SetInnerTimeSeries(ts);
 			// The proxy takes its own reference in SetInnerTimeSeries, so the reference returned
 			// by GetTimeSeriesFor is released here to keep the count balanced.
@@ -58,7 +58,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
 			kit = kitInterface.UnderlyingKit;
 
 			TimeSeriesFacet facet = (TimeSeriesFacet)kit;
-			TimeSeries ts = (TimeSeries)facet.GetTimeSeriesFor(mySymbolName, myTimeSeriesProperties);
+			TimeSeries ts = facet.GetTimeSeriesFor(mySymbolName, myTimeSeriesProperties);
 			SetInnerTimeSeries(ts);
 			// Same balancing of the reference count as in the local constructor.
 			ts.DecrementRefCount();

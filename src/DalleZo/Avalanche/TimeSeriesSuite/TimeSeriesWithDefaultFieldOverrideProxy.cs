@@ -111,9 +111,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite {
           int k = myInnerIterator.ReadIntField(myIntField);
           long l = myInnerIterator.ReadLongField(myLongField);
           if(k != int.MinValue) {
-            return (double) k;
+            return k;
           } else if(l != long.MinValue) {
-            return (double) l;
+            return l;
           } else {
             return double.NaN;
           }

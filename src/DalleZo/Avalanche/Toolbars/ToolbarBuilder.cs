@@ -96,7 +96,7 @@ namespace DalleZo.Avalanche.Toolbars
             ToolbarAutoCompleteTextBox s = new ToolbarAutoCompleteTextBox();
             s.StringHistory = SymbolHistory;
           
-            ((AutoCompleteTextBox)s).LookupMode = SymbolsAutoComplete.Instance.CurrentSearchMode;
+            s.LookupMode = SymbolsAutoComplete.Instance.CurrentSearchMode;
             // The maximum width is what 60 characters of text need in this box's font.
             s.MaxWidth = s.OptimalSizeForContent("123456789012345678901234567890123456789012345678901234567890").Width;
             return s;

@@ -499,7 +499,7 @@ namespace DalleZo.Avalanche.Toolbars
             if (toolbar != null)
             {
                 myToolbars.Remove(name);
-                ((Component)toolbar).Dispose();
+                toolbar.Dispose();
             }
         }
 

@@ -179,7 +179,7 @@ namespace DalleZo.Avalanche.Utility
             myValueField = valueField;
 
             myRecord.FieldsChangedEvent += new FieldsChangedDelegate(OnBaseFieldsChanged);
-            ((StatusSource)myRecord).StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
+            myRecord.StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
 
             myValueInfo.ValueInfoChangedEvent += new ValueInfoChangedHandler(OnValueInfoChanged);
         }
@@ -194,7 +194,7 @@ namespace DalleZo.Avalanche.Utility
             myValueInfo.ValueInfoChangedEvent -= new ValueInfoChangedHandler(OnValueInfoChanged);
 
             myRecord.FieldsChangedEvent -= new FieldsChangedDelegate(OnBaseFieldsChanged);
-            ((StatusSource)myRecord).StatusChangedEvent -= new StatusChanged(OnBaseStatusChanged);
+            myRecord.StatusChangedEvent -= new StatusChanged(OnBaseStatusChanged);
             // This link releases one reference each on the record, the data source and the value
             // info. A second Dispose would release them again.
             myRecord.DecrementRefCount();

@@ -52,7 +52,7 @@ namespace DalleZo.Avalanche.Utility
             // Field and status events from the record are passed on to listeners of this link
             // through the base class notifications.
             myRecord.FieldsChangedEvent += new FieldsChangedDelegate(OnBaseFieldsChanged);
-            ((StatusSource)myRecord).StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
+            myRecord.StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
 
             if (myValueInfo != null)
                 myValueInfo.ValueInfoChangedEvent += new ValueInfoChangedHandler(OnValueInfoChanged);
@@ -82,7 +82,7 @@ namespace DalleZo.Avalanche.Utility
             if (!IsValid) return;
 
             myRecord.FieldsChangedEvent += new FieldsChangedDelegate(OnBaseFieldsChanged);
-            ((StatusSource)myRecord).StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
+            myRecord.StatusChangedEvent += new StatusChanged(OnBaseStatusChanged);
 
             myValueInfo.ValueInfoChangedEvent += new ValueInfoChangedHandler(OnValueInfoChanged);
         }
@@ -118,7 +118,7 @@ namespace DalleZo.Avalanche.Utility
             if (myRecord != null)
             {
                 myRecord.FieldsChangedEvent -= new FieldsChangedDelegate(OnBaseFieldsChanged);
-                ((StatusSource)myRecord).StatusChangedEvent -= new StatusChanged(OnBaseStatusChanged);
+                myRecord.StatusChangedEvent -= new StatusChanged(OnBaseStatusChanged);
 
                 // Kit-built and external records are released by decrementing their own reference
                 // count. Cache-supplied records go back through the cache so its bookkeeping stays

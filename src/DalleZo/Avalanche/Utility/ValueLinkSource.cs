@@ -568,7 +568,7 @@ namespace DalleZo.Avalanche.Utility {
 
             TimeSeriesField? tsf = null;
             // Matching is case-insensitive. If several fields match, the last one wins.
-            foreach(TimeSeriesField field in ((FieldCollection)adSrc).Fields) {
+            foreach(TimeSeriesField field in adSrc.Fields) {
                 if (field.Name.ToUpper() == sourceRecordFld.ToUpper()) {
                     fldToUse = new RecordField(field.Name, field.Name, field.FieldType);
                     tsf = field;

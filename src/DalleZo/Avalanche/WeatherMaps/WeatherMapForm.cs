@@ -999,7 +999,7 @@ namespace DalleZo.Avalanche.WeatherMaps
                 return;
             }
 
-            double percent = ( double )current / ( double )total;
+            double percent = current / ( double )total;
 
             Rectangle bgRect, textRect;
             // The bar is sized to the width of the word "Downloading" so it lines up with the

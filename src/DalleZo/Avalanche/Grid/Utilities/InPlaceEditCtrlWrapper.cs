@@ -135,7 +135,7 @@ public class InPlaceEditCtrlWrapper : IInPlaceEditor, ISingleInstance
         (GetResult().Length > 0 ? GetResult()[0] : ""),
         ea.Column,
         fullMessage,
-        (Image) null);
+        null);
         n.Show(myControl.Left,
                myControl.Height,
                myControl.Width,

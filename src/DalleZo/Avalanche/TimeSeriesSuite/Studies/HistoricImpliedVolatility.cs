@@ -624,7 +624,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 
                 ts.CalculatedFieldsChanged += new ArrayDataSource.ArrayStudyTimeSeries.CalculatedFieldsChangedDelegate(ts_CalculatedFieldsChanged);
 
-                ((RefCountedImpl)ts).DecrementRefCount();
+                ts.DecrementRefCount();
             }
 
             #region HIVTimeSeries

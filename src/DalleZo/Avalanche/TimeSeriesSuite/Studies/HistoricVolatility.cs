@@ -68,7 +68,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
 				myTimeSeriesProperties.TimeSeriesPropertiesChangedEvent -= OnTimeSeriesPropertiesChanged;
 				myTimeSeries.TimelineChanged -= OnTimelineChanged;
 				myTimeSeries.TimelineIdentityChanged -= OnTimelineIdentityChanged;
-				((RefCounted)myTimeSeries).DecrementRefCount();
+				myTimeSeries.DecrementRefCount();
 				myTimeSeries = null;
 				ourCorrectors.Remove(this);
 			}

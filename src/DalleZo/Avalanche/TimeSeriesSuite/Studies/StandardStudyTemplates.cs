@@ -25,7 +25,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
                     StudyTemplateCollection res = (StudyTemplateCollection)reader.Deserialize(stream);
                     // Tidy up plot names
                     foreach (StudyTemplate5 st in res)
-                        foreach (PlotDefinition pd in ((StudyTemplate)st).Plots)
+                        foreach (PlotDefinition pd in st.Plots)
                             pd.Name = pd.Name.ToUpper();
                     // Plot names are always upper case on return.
                     return res;

@@ -59,7 +59,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 		}
 
 		protected virtual TimeSeries CreateTimeSeries (TimeSeries input) {
-			return new StudyTimeSeries (input, (StudyTimeSeriesDataSource) this);
+			return new StudyTimeSeries (input, this);
 		}
 
 		/// <summary>
@@ -123,7 +123,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 					if (obj != null) {
 						myProperties [prop.Name] = (double) obj;
 					} else if (prop.DefaultValue != null) {
-						myProperties [prop.Name] = (double) prop.DefaultValue.Value;
+						myProperties [prop.Name] = prop.DefaultValue.Value;
 					} else {
 						throw new ArgumentException (
 							"No value can be bound to parameter " + prop.Name);
@@ -242,7 +242,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 				StudyLanguage.Parameter parm = new StudyLanguage.Parameter (
 					new StudyLanguage.Identifier (typeName, new MySourceLocation ()),
 					new StudyLanguage.Identifier (name, new MySourceLocation ()), 
-					(StudyLanguage.Expression) null);
+					null);
 				args.Add (parm);
 				// Vector parameters are left out of the Displacement function, so the shift can
 				// depend only on scalar and enum parameters. GetDisplacement must pass values in
@@ -619,13 +619,13 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 				myTemplate = (StudyTemplate5) myTempStudyTemplate;
 			else if (myTempStudyTemplate is StudyTemplate4) {
 				myTemplate = new StudyTemplate5 ();
-        ((StudyTemplate4) myTemplate).SetTo ((StudyTemplate4) myTempStudyTemplate);
+        myTemplate.SetTo ((StudyTemplate4) myTempStudyTemplate);
 			} else if (myTempStudyTemplate is StudyTemplate2) {
         myTemplate = new StudyTemplate5 ();
-        ((StudyTemplate2) myTemplate).SetTo ((StudyTemplate2) myTempStudyTemplate);
+        myTemplate.SetTo ((StudyTemplate2) myTempStudyTemplate);
 			} else {
         myTemplate = new StudyTemplate5 ();
-        ((StudyTemplate2) myTemplate).SetTo (myTempStudyTemplate);
+        myTemplate.SetTo (myTempStudyTemplate);
 			}
 			myProperties = UnpackDictionaryContent (myNotYetUnpackedProperties);
 			myDataSources = UnpackDictionaryContent (ConvertReferencesToObjects (
@@ -675,7 +675,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 			foreach (Pair pair in pairs) {
 				if (pair.Second is ChartDataSource && pathManager.IsObjectReachable ((ChartDataSource) pair.Second)) {
 					result.Add (new Pair (pair.First, 
-						pathManager.GetObjectPath ((DomObject) (ChartDataSource) pair.Second).ToString ()));
+						pathManager.GetObjectPath ((ChartDataSource) pair.Second).ToString ()));
 				} else {
 					result.Add (pair);
 				}
@@ -692,7 +692,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies {
 			foreach (Pair pair in pairs) {
 				if (pair.First is ChartDataSource && pathManager.IsObjectReachable ((ChartDataSource) pair.First)) {
 					result.Add (new Pair (
-						pathManager.GetObjectPath ((DomObject) (ChartDataSource) pair.First).ToString (), pair.Second));
+						pathManager.GetObjectPath ((ChartDataSource) pair.First).ToString (), pair.Second));
 				} else {
 					result.Add (pair);
 				}

@@ -198,7 +198,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 			//Compile any enums that were defined in the program
 			for (int j=0; j<ast.Enums.Count; j++)
 			{
-				StudyLanguage.EnumDeclaration e = (StudyLanguage.EnumDeclaration)ast.Enums[j];
+				StudyLanguage.EnumDeclaration e = ast.Enums[j];
 				// Enums are created before any function is defined because
 				// StringToObjectType.Resolve must find them when parameter and return types are
 				// resolved. For example, an enum Side in class Foo becomes the type
@@ -219,7 +219,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 			//Walk through the functions defining their methods
 			for (int i = 0; i < ast.Functions.Count; i++)
 			{
-				StudyLanguage.Function f = (StudyLanguage.Function)ast.Functions[i];
+				StudyLanguage.Function f = ast.Functions[i];
 				System.Type[] paramTypes = GetParameterTypes(f, enumFinder);
 				bool isVectorFunction = IsVectorFunction(f);
 
@@ -247,8 +247,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 				{
 					if (ast.Functions[i].FunctionName.Name == ast.Functions[j].FunctionName.Name)
 					{
-						StudyLanguage.Function y = (StudyLanguage.Function)ast.Functions[i];
-						StudyLanguage.Function z = (StudyLanguage.Function)ast.Functions[j];
+						StudyLanguage.Function y = ast.Functions[i];
+						StudyLanguage.Function z = ast.Functions[j];
 						if (y.Parameters.Count == z.Parameters.Count)
 						{
 							bool potentiallyEqualSignatures = true;
@@ -310,7 +310,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 				//Walk through the variables
 				for (int i=0; i<ast.Variables.Count; i++)
 				{
-					StudyLanguage.VariableDeclaration v = (StudyLanguage.VariableDeclaration)ast.Variables[i];
+					StudyLanguage.VariableDeclaration v = ast.Variables[i];
 					for (int j = 0; j < i; j++)
 					{
 						if (ast.Variables[i].VariableName.Name == ast.Variables[j].VariableName.Name)
@@ -655,7 +655,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 			System.Type[] paramTypes = new System.Type[f.Parameters.Count];
 			for (int i = 0; i < f.Parameters.Count; i++)
 			{
-				StudyLanguage.Parameter p = (StudyLanguage.Parameter)f.Parameters[i];
+				StudyLanguage.Parameter p = f.Parameters[i];
 				System.Type paramType = StringToObjectType.Resolve(p.ParamType.Name, enumFinder);
 				if (!IsVectorFunction(f) && paramType == typeof(Studies.VectorFunction))
 				{
@@ -885,7 +885,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 						for (int i = 0; i < fieldBuilders.Length; i++)
 						{
 							testParamsMethodBuilderGenerator.Emit(OpCodes.Ldarg_0);
-							testParamsMethodBuilderGenerator.Emit(OpCodes.Ldfld, (FieldBuilder)fieldBuilders[i]);
+							testParamsMethodBuilderGenerator.Emit(OpCodes.Ldfld, fieldBuilders[i]);
 							switch (i + 1)
 							{
 								case 1:
@@ -932,9 +932,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 						foreach (FieldBuilder field in fieldBuilders)
 						{
 							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldarg_0);
-							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, (FieldBuilder)field);
+							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, field);
 							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldloc_0);
-							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, (FieldBuilder)field);
+							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, field);
 							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ceq);
 							structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Brfalse, returnValueIsTrue);
 						}
@@ -947,9 +947,9 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageCompilerSuite
 							{
 								FieldBuilder field = (FieldBuilder)v.Value;
 								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldarg_0);
-								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, (FieldBuilder)field);
+								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, field);
 								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldloc_0);
-								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, (FieldBuilder)field);
+								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ldfld, field);
 								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Ceq);
 								structuralEqualsMethodBuilderGenerator.Emit(OpCodes.Brfalse, returnValueIsTrue);
 							}

@@ -65,7 +65,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite
 			{
 				return -1;
 			}
-			return (int)_s[_pos];
+			return _s[_pos];
 		}
 
 		public override int Read()
@@ -78,7 +78,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite
 			{
 				return -1;
 			}
-			return (int)_s[_pos++];
+			return _s[_pos++];
 		}
 
 		/// <summary>

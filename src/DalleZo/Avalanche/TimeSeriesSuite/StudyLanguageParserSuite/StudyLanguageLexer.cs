@@ -33,7 +33,7 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.StudyLanguageParserSuite {
 			// character.
 			myTokenSourceLocation = mySourceLocationExtractor(mySourceCode);
 
-			if(mySourceCode.Peek() == (int)-1) {
+			if(mySourceCode.Peek() == -1) {
 				myTokenType = TokenType.EOF;
 				return false;
 			}

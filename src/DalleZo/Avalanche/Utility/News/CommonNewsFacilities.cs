@@ -163,7 +163,7 @@ namespace DalleZo.Avalanche.Utility.News {
 				if( Char.IsLetterOrDigit( s, i ) || c == ' ' || c == '(' || c == ')' ) {
 					res.Append( c );
 				} else {
-					int a = (int)c;
+					int a = c;
 					res.Append( '\\' + a.ToString( "x4" ) );
 				}
 			}
