@@ -1190,7 +1190,7 @@ namespace LorleZo
                 // lengthToSplit. For example, 10 over weights 1, 1, 1 gives 3 (from 3.33), then 4
                 // (3.5 rounds to the even number 4), then 3.
                 double ratio = (restWeight != 0) ?
-                    (double)segmentWeight / (double)restWeight : 0D;
+                    segmentWeight / (double)restWeight : 0D;
 
                 // Find current segment length to fit the ratio between the
                 // current height and weight.

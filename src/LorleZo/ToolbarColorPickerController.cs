@@ -48,7 +48,7 @@ namespace LorleZo
             {
                 // A proxy of any other type is ignored, so ColorPickerProxy's cast always holds
                 // while a proxy is attached.
-                base.AttachProxy((IToolbarItemProxy)cpproxy);
+                base.AttachProxy(cpproxy);
             }
         }
 

@@ -47,7 +47,7 @@ namespace LorleZo
                 // Empty collection gives null rather than throwing, so callers must check for
                 // null.
                 if (this.Count == 0)
-                    return (ToolbarLine)null;
+                    return null;
                 return this[0];
             }
         }
@@ -57,7 +57,7 @@ namespace LorleZo
             get
             {
                 if (this.Count == 0)
-                    return (ToolbarLine)null;
+                    return null;
                 return this[Count - 1];
             }
         }

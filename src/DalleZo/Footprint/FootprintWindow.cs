@@ -493,7 +493,7 @@ namespace DalleZo.Footprint {
       FormatDefinition fd = myFormatDef.FormatDef;
       // Price step per tick is the minimum move over ticks per point; for example a minimum move
       // of 1 with 4 ticks per point gives 0.25.
-      myFootprint.PriceIncrement = (float)fd.MinimumMove / (float)fd.TicksPerPoint;
+      myFootprint.PriceIncrement = fd.MinimumMove / (float)fd.TicksPerPoint;
       // The footprint type follows the chosen aggregation, so it matches the combo.
       SetFootprintType(myAggregation);
     }

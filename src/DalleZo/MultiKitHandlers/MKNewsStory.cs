@@ -24,7 +24,7 @@ internal class MKNewsStory : RefCountedStatusSource, NewsStory
 	SimpleTextHttpDownloader myHTTPDownloader = null;
 
 	public MKNewsStory(ServiceAndNumber serviceAndNumber, DateTime lastModifiedTime)
-	: base((StatusCode)StatusCode.CHECKING_STATUS, new SimpleStatusDescription((StatusCode)StatusCode.CHECKING_STATUS))
+	: base(StatusCode.CHECKING_STATUS, new SimpleStatusDescription(StatusCode.CHECKING_STATUS))
 	{
 		myServiceAndNumberID = new ServiceAndNumberID(serviceAndNumber.Service, serviceAndNumber.Number);
 		myUrl = WSNNewsCollection.buildStoryUrl(myServiceAndNumberID);
@@ -174,11 +174,11 @@ internal class MKNewsStory : RefCountedStatusSource, NewsStory
 			myLastModifiedTime = myHTTPDownloader.LastModifiedTime;
 			if (myNewsStoryUpdatedDelegate != null)
 				myNewsStoryUpdatedDelegate(this, new EventArgs());
-			SetStatus((StatusCode)StatusCode.ACTIVE_STATUS, new SimpleStatusDescription((StatusCode)StatusCode.ACTIVE_STATUS));
+			SetStatus(StatusCode.ACTIVE_STATUS, new SimpleStatusDescription(StatusCode.ACTIVE_STATUS));
 		}
 		else
 		{
-			SetStatus((StatusCode)StatusCode.INACTIVE_WARNING_STATUS, new SimpleStatusDescription((StatusCode)StatusCode.INACTIVE_WARNING_STATUS));
+			SetStatus(StatusCode.INACTIVE_WARNING_STATUS, new SimpleStatusDescription(StatusCode.INACTIVE_WARNING_STATUS));
 		}
 		myHTTPDownloader.Dispose();
 		myHTTPDownloader = null;

@@ -37,7 +37,7 @@ namespace DalleZo.MultiKitHandlers
 	public WSNNewsCollection(
 		NewsFilter filter,
 		ServiceAndNumber serviceAndNumber
-	) : base((StatusCode)StatusCode.CHECKING_STATUS, new SimpleStatusDescription((StatusCode)StatusCode.CHECKING_STATUS))
+	) : base(StatusCode.CHECKING_STATUS, new SimpleStatusDescription(StatusCode.CHECKING_STATUS))
 	{
 		myFilter = filter;
 		myServiceAndNumber = serviceAndNumber;
@@ -141,7 +141,7 @@ namespace DalleZo.MultiKitHandlers
 			if (myLMTime == DateTime.MinValue)
 				SetStatus(StatusCode.INACTIVE_WARNING_STATUS, new SimpleStatusDescription("No stories found"));
 			else
-				SetStatus((StatusCode)StatusCode.ACTIVE_STATUS, new SimpleStatusDescription((StatusCode)StatusCode.ACTIVE_STATUS));
+				SetStatus(StatusCode.ACTIVE_STATUS, new SimpleStatusDescription(StatusCode.ACTIVE_STATUS));
 		}
 		// Every checker is single-use; the next tick creates a fresh one.
 		myLMTChecker.Dispose();

@@ -84,7 +84,7 @@ namespace DalleZo.Utility {
 				if (myHeapBlock == null) {
 					return 0;
 				}
-				return (int)readLength(myHeapBlock.Ptr);
+				return readLength(myHeapBlock.Ptr);
 			}
 		}
 			

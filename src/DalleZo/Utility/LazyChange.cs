@@ -18,7 +18,7 @@ namespace DalleZo.Utility
 				{
 					oldDelegate = oc;
 					thisDelegate = (LazyChangeEvent) Delegate.Combine(oldDelegate, value);
-					newDelegate = (LazyChangeEvent) System.Threading.Interlocked.CompareExchange(
+					newDelegate = System.Threading.Interlocked.CompareExchange(
 						ref oc, thisDelegate, oldDelegate);
 				} while (newDelegate != oldDelegate);
 			}
@@ -30,7 +30,7 @@ namespace DalleZo.Utility
 				{
 					oldDelegate = oc;
 					thisDelegate = (LazyChangeEvent) Delegate.Remove(oldDelegate, value);
-					newDelegate = (LazyChangeEvent) System.Threading.Interlocked.CompareExchange(
+					newDelegate = System.Threading.Interlocked.CompareExchange(
 						ref oc, thisDelegate, oldDelegate);
 				} while (newDelegate != oldDelegate);
 

@@ -58,7 +58,7 @@ namespace DalleZo.Utility
 					base.Items[i].Checked = true;
 					}
 				}
-			base.ListViewItemSorter = (IComparer)content;
+			base.ListViewItemSorter = content;
 		}
 
 		/// <summary>

@@ -49,7 +49,7 @@ namespace DalleZo.Utility.Controls
 			          {
 				       // The brush holds a GDI+ resource, so it is disposed even if the fill
 				       // throws.
-				       if (brush != null) ((IDisposable)brush).Dispose();		
+				       if (brush != null) brush.Dispose();		
 			          }
    	        }
       #region Public members

@@ -231,7 +231,7 @@ namespace DalleZo.Utility.Undo
 			get
 			{
 				// Reading at EOF throws, because the position then equals the list count.
-				return myRecordedActionsBuffer[myCurrentPosition] as RecordedAction;
+				return myRecordedActionsBuffer[myCurrentPosition];
 			}
 		}
 
