@@ -59,8 +59,7 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 		}
 
 		/// <summary>
-		/// Writes only what SaveInfoToXmlDocument emits; overlays are not written, so a load and
-		/// save drops them.
+		/// Writes only what SaveInfoToXmlDocument emits, in the form the parser reads.
 		/// </summary>
 		public static void SaveToFile(WeatherMapInfoCollection wmCollection, string fName)
 		{
@@ -615,6 +614,42 @@ namespace DalleZo.Avalanche.WeatherMapSuite
 						XmlNode keyNode = xmlDoc.CreateNode(XmlNodeType.Element, "Key", "");
 						keyNode.InnerText = map.Key;
 						mapNode.AppendChild(keyNode);
+					}
+
+					//overlays element, in the form ParseOverlayNode reads
+					if (map.HasOverlays)
+					{
+						XmlNode overlaysNode = xmlDoc.CreateNode(XmlNodeType.Element, "Overlays", "");
+						for (int i = 0; i < map.Overlays.Count; i++)
+						{
+							WeatherMapOverlayInfoRecord overlay = map.Overlays[i];
+							XmlNode overlayNode = xmlDoc.CreateNode(XmlNodeType.Element, "Overlay", "");
+
+							XmlAttribute overlayName = xmlDoc.CreateAttribute("Name");
+							overlayName.Value = overlay.Name;
+							overlayNode.Attributes.Append(overlayName);
+							XmlAttribute mandatory = xmlDoc.CreateAttribute("Mandatory");
+							mandatory.Value = overlay.IsMandatory.ToString();
+							overlayNode.Attributes.Append(mandatory);
+
+							// safeParseInt reads with the invariant culture, so the numbers are written
+							// with it too.
+							XmlNode overlayUrl = xmlDoc.CreateNode(XmlNodeType.Element, "Url", "");
+							overlayUrl.InnerText = overlay.Url;
+							overlayNode.AppendChild(overlayUrl);
+							XmlNode layerNode = xmlDoc.CreateNode(XmlNodeType.Element, "Layer", "");
+							layerNode.InnerText = overlay.Layer.ToString(System.Globalization.CultureInfo.InvariantCulture);
+							overlayNode.AppendChild(layerNode);
+							XmlNode intervalNode = xmlDoc.CreateNode(XmlNodeType.Element, "RefreshIntervalInMinutes", "");
+							intervalNode.InnerText = (overlay.RefreshIntervalMs / (60 * 1000)).ToString(System.Globalization.CultureInfo.InvariantCulture);
+							overlayNode.AppendChild(intervalNode);
+							XmlNode skipNode = xmlDoc.CreateNode(XmlNodeType.Element, "SkipTopPixels", "");
+							skipNode.InnerText = overlay.SkipTopPixels.ToString(System.Globalization.CultureInfo.InvariantCulture);
+							overlayNode.AppendChild(skipNode);
+
+							overlaysNode.AppendChild(overlayNode);
+						}
+						mapNode.AppendChild(overlaysNode);
 					}
 
 					catNode.AppendChild(mapNode);
