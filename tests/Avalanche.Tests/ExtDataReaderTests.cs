@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ExtDataKitSuite;
+using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -154,6 +155,19 @@ namespace Avalanche.Tests
 			Assert.Equal('\t', ExtDataReaderFactory.GetDataLinksForFile(write("x.txt", "a,b\n"))[0].Separator);
 			Assert.Empty(ExtDataReaderFactory.GetDataLinksForFile(write("single.dat", "abc\n")));
 			Assert.Empty(ExtDataReaderFactory.GetDataLinksForFile(Path.Combine(myFolder, "none.csv")));
+		}
+
+		[Fact]
+		public void EconomicSeriesStepWeeksByDaysAndHalfYearsByMonths()
+		{
+			DateTime start = new DateTime(2020, 1, 6);
+			TimeIterator weeks = ZEDataTimeIteratorFactory.Create(Aggregation.Weekly, start, null);
+			weeks.Increment();
+			Assert.Equal(new DateTime(2020, 1, 13), weeks.Time);
+
+			TimeIterator halfYears = ZEDataTimeIteratorFactory.Create(Aggregation.Semiannually, start, null);
+			halfYears.Increment();
+			Assert.Equal(new DateTime(2020, 7, 6), halfYears.Time);
 		}
 	}
 }

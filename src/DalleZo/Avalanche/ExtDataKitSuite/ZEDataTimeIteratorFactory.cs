@@ -19,11 +19,12 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 				case AggregationType.TickBar:
 				case AggregationType.Intraday:
 				case AggregationType.Daily:
+				case AggregationType.Weekly:
 					return new ExtDataTimeIteratorFactory.IntervalTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.IntervalForAggregation(agg), startTime);
 
-				case AggregationType.Weekly:
 				case AggregationType.Monthly:
 				case AggregationType.Quarterly:
+				case AggregationType.Semiannually:
 				case AggregationType.Annually:
 					// Keeps the start date's day as the anchor day for each monthly step.
 					return new ExtDataTimeIteratorFactory.DayOfMonthTimeIterator(ExtDataTimeIteratorFactory.TimeTraverserUtility.NumberOfMonthsForAggregation(agg), startTime.Day, startTime);
