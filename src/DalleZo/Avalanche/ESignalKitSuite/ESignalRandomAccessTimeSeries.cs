@@ -228,7 +228,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
     }
     /// <summary>
     /// Intraday returns the bar length in minutes, and the other aggregations return negative
-    /// codes. Weekly and monthly both return -3.
+    /// codes, the same ones AggregationToEManagerInterval gives.
     /// </summary>
     private int GetIntervalFromAggregation() {
       switch(myAggregation.AggregationType) {
@@ -239,7 +239,7 @@ namespace DalleZo.Avalanche.ESignalKitSuite {
           return -1; ;//IC_DAY;
 
         case AggregationType.WEEKLY:
-          return -3; ;//IC_WEEK;
+          return -2; ;//IC_WEEK;
 
         case AggregationType.MONTHLY:
           return -3; ;//IC_MONTH;
