@@ -25,12 +25,12 @@ namespace DalleZo.Avalanche.ESignalKitSuite
 			// case-insensitively, since it upper-cases the reply keyword before comparing.
 			myKeyword		= keyword.Trim().ToUpperInvariant();
 			mySearchType	= srchType;
+			myIsCompleted = false;
 
             // Subscribe before AddQuery so a reply raised during AddQuery still reaches this
             // handler.
             SymbolsAutoComplete.Instance.AutoCompleteSearchDone += new SymbolsAutoComplete.AutoCompleteSearchDoneDelegate(OnAutoCompleteSearchDone);
             SymbolsAutoComplete.Instance.AddQuery(myKeyword, mySearchType);
-			myIsCompleted = false;
 		}
 		//------------------------------------------------------------------------------
         private void OnAutoCompleteSearchDone(string keyword, int searchType, AutoCompleteSymbol[] symbols)
