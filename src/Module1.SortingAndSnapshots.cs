@@ -850,14 +850,15 @@ internal static partial class Module1
     }
 
     /// <summary>
-    /// Copies the facet pointer and then calls ReleaseLocaleFacet on that same pointer.
+    /// Copies the facet pointer and then adds a reference to that facet, which both locales now
+    /// share.
     /// </summary>
     [SpecialName]
     internal  unsafe static std.locale* AssignLocale(std.locale* a, std.locale* _Right)
     {
         var t = *(int*)_Right;
         *(int*)a = t;
-        ReleaseLocaleFacet(t);
+        AddRefLocaleFacet(t);
         return a;
     }
 

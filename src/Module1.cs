@@ -334,7 +334,7 @@ internal unsafe class Module1
 	[DllImport("", CallingConvention = CallingConvention.ThisCall, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void ReleaseLocaleFacet(std.locale.facet* facet);
+	internal static extern void AddRefLocaleFacet(std.locale.facet* facet);
 
 	[DllImport("", CallingConvention = CallingConvention.Cdecl, SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
