@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -46,6 +47,19 @@ namespace Avalanche.Tests
 			once.Date = new DateTime(2010, 6, 5);
 			once.AdjustWeekdaysDate();
 			Assert.Equal(new DateTime(2010, 6, 5), once.Date);
+		}
+
+		[Fact]
+		public void SortingAscendingListsTheAlertsFromLowToHigh()
+		{
+			ArrayList alerts = new ArrayList();
+			foreach (string keywords in new[] { "OIL", "ZINC", "BANK" })
+				alerts.Add(new AlertNewsEntry { Keywords = keywords });
+			AlertsComparer.Instance.NewsAlertSortingTag = AlertsFieldTags.FldKeywords;
+			AlertsComparer.Instance.Ascending = true;
+			alerts.Sort(AlertsComparer.Instance);
+			Assert.Equal("BANK", ((AlertNewsEntry)alerts[0]).Keywords);
+			Assert.Equal("ZINC", ((AlertNewsEntry)alerts[2]).Keywords);
 		}
 
 		/// <summary>

@@ -76,23 +76,23 @@ namespace DalleZo.Avalanche.Alerts
 				if (((AlertEntry)o2).IsPlaceholder)
 					return -1;
 
-			// Ascending gives a multiplier of -1, so the sub-comparer result is reversed when
-			// Ascending is true. Only o1's type is checked, so both items are expected to be the
+			// Ascending gives a multiplier of 1, so the sub-comparer result is reversed when
+			// Ascending is false. Only o1's type is checked, so both items are expected to be the
 			// same kind; a mismatch gives a null argument to the sub-comparer.
 			if (o1 is AlertPriceEntry)
-				return (Ascending ? -1 : 1) * ComparePriceEntries(o1 as AlertPriceEntry, o2 as AlertPriceEntry);
+				return (Ascending ? 1 : -1) * ComparePriceEntries(o1 as AlertPriceEntry, o2 as AlertPriceEntry);
 			else
 				if (o1 is AlertConditionEntry)
-					return (Ascending ? -1 : 1) * CompareConditionEntries(o1 as AlertConditionEntry, o2 as AlertConditionEntry);
+					return (Ascending ? 1 : -1) * CompareConditionEntries(o1 as AlertConditionEntry, o2 as AlertConditionEntry);
 				else
 					if (o1 is AlertNewsEntry)
-						return (Ascending ? -1 : 1) * CompareNewsEntries(o1 as AlertNewsEntry, o2 as AlertNewsEntry);
+						return (Ascending ? 1 : -1) * CompareNewsEntries(o1 as AlertNewsEntry, o2 as AlertNewsEntry);
 					else
 						if (o1 is AlertTimeEntry)
-							return (Ascending ? -1 : 1) * CompareTimeEntries(o1 as AlertTimeEntry, o2 as AlertTimeEntry);
+							return (Ascending ? 1 : -1) * CompareTimeEntries(o1 as AlertTimeEntry, o2 as AlertTimeEntry);
 						else
 							if (o1 is AlertLogEntry)
-								return (Ascending ? -1 : 1) * CompareLogEntries(o1 as AlertLogEntry, o2 as AlertLogEntry);
+								return (Ascending ? 1 : -1) * CompareLogEntries(o1 as AlertLogEntry, o2 as AlertLogEntry);
 
 			return 0;
 		}
@@ -140,8 +140,7 @@ namespace DalleZo.Avalanche.Alerts
 				switch (curFldTag)
 				{
 					case AlertsFieldTags.FldEnabled:
-						// Enabled entries count as smaller, so they come first before the
-						// Ascending reversal is applied.
+						// Enabled entries count as smaller, so they come first in ascending order.
 						if (!e1.Enabled && e2.Enabled)
 							return 1;
 						if (e1.Enabled && !e2.Enabled)
