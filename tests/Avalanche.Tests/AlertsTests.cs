@@ -62,6 +62,20 @@ namespace Avalanche.Tests
 			Assert.Equal("ZINC", ((AlertNewsEntry)alerts[2]).Keywords);
 		}
 
+		[Fact]
+		public void TheOptionsDialogKeepsWindowNotificationOffWithASoundPlayedOnce()
+		{
+			NotificationParams pars = NotificationParams.CreateDefault();
+			pars.NotifyWindow = false;
+			pars.NotifySound = true;
+			pars.SoundOnce = true;
+			using (AlertsOptionsDialog dlg = new AlertsOptionsDialog())
+			{
+				dlg.SetData(pars);
+				Assert.False(dlg.GetData().NotifyWindow);
+			}
+		}
+
 		/// <summary>
 		/// A mail server on this machine that takes one mail and keeps what it was sent.
 		/// </summary>

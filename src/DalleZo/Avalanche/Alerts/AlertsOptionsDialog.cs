@@ -119,10 +119,12 @@ public class AlertsOptionsDialog : Form
 	public void SetData(NotificationParams pars)
 	{
 		chkWindowNotification.Checked = pars.NotifyWindow;
+		// Sound Once is set before Sound, or turning Sound on would find Sound Once still off and
+		// force window notification on over its saved value.
+		chkSoundOnce.Checked = pars.SoundOnce;
 		chkSoundNotification.Checked = pars.NotifySound;
 		chkEmailNotification.Checked = pars.NotifyEmail;
 		txtSoundFilename.Text = pars.SoundFile;
-		chkSoundOnce.Checked = pars.SoundOnce;
 		// A looping sound with sound notification on locks the window checkbox, matching the rule
 		// in chkSoundOnce_CheckedChanged.
 		if (!pars.SoundOnce && pars.NotifySound)
