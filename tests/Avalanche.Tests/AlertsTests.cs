@@ -63,6 +63,19 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AStoryIDTooLargeForTheAlertIsRefusedInsteadOfStored()
+		{
+			using (NewsGridRowEditor editor = new NewsGridRowEditor())
+			{
+				editor.cbService.Items.Add("MKT");
+				editor.cbService.Text = "MKT";
+				editor.txtStoryID.Text = "5000000000";
+				Assert.False(editor.FieldValidate(false));
+				Assert.Contains("Story ID must be a number", editor.ErrorDescription);
+			}
+		}
+
+		[Fact]
 		public void TheOptionsDialogKeepsWindowNotificationOffWithASoundPlayedOnce()
 		{
 			NotificationParams pars = NotificationParams.CreateDefault();

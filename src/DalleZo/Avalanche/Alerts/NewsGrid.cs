@@ -191,8 +191,8 @@ namespace DalleZo.Avalanche.Alerts {
 			// Keywords are trimmed before storing, so surrounding spaces never reach the entry.
 			ane.Keywords = ruez.txtKeywords.Text.Trim();
 			ane.Service = ruez.cbService.Text;
-			// A blank box maps back to 0. Any non-blank text goes to UInt32.Parse, which throws on
-			// non-numeric, negative or overflowing input, for example "5000000000".
+			// A blank box maps back to 0. Non-blank text has passed FieldValidate, so UInt32.Parse
+			// takes it.
 			if ( ruez.txtStoryID.Text.Trim() != "" ) {
 				ane.StoryID = UInt32.Parse( ruez.txtStoryID.Text );
 			} else {

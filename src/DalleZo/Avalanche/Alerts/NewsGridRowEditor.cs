@@ -47,9 +47,10 @@ namespace DalleZo.Avalanche.Alerts {
             cbService.Items.AddRange( AlertsManager.Instance.NewsServiceNames );
         }
         /// <summary>
-        /// The row fails when both fields are blank, or when only a story ID is given while the
-        /// service is the all-services entry. On failure the error control and text are recorded
-        /// and focus moves to the field to correct.
+        /// The row fails when both fields are blank, when only a story ID is given while the
+        /// service is the all-services entry, or when the story ID is not a number that fits a
+        /// UInt32, such as pasted letters or "5000000000". On failure the error control and text
+        /// are recorded and focus moves to the field to correct.
         /// </summary>
         public override bool FieldValidate( bool showErrorNotification ) {
             if( txtKeywords.Text.Trim() == "" && ( txtStoryID.Text.Trim() == "" || cbService.Text == AlertsManager.NEWS_ALLSERVICES ) ) {
@@ -71,6 +72,16 @@ namespace DalleZo.Avalanche.Alerts {
                     ActiveControl = cbService;
                     cbService.FocusComboBox();
                 }
+                return false;
+            }
+            uint storyID;
+            if( txtStoryID.Text.Trim() != "" && !UInt32.TryParse( txtStoryID.Text, out storyID ) ) {
+                if( showErrorNotification ) {
+                    InputValidator.ShowHint( txtStoryID.Text, 0, "Story ID must be a number from 0 to " + UInt32.MaxValue, true, txtStoryID );
+                }
+                myErrorDesc = "the Story ID must be a number from 0 to " + UInt32.MaxValue;
+                myErrorControl = txtStoryID;
+                ActiveControl = txtStoryID;
                 return false;
             }
             // Keywords are checked by the alerts manager; any exception it throws becomes the
