@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using DalleZo.Avalanche.Alerts;
+using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -47,6 +50,27 @@ namespace Avalanche.Tests
 			once.Date = new DateTime(2010, 6, 5);
 			once.AdjustWeekdaysDate();
 			Assert.Equal(new DateTime(2010, 6, 5), once.Date);
+		}
+
+		[Fact]
+		public void MidnightIsReportedWhileNoTimeAlertIsPending()
+		{
+			MessageQueuePoster.Init();
+			using (TimerHandler timer = new TimerHandler())
+			{
+				bool changed = false;
+				timer.DateChanged = delegate { changed = true; };
+				// As after midnight: the timer last saw yesterday's date.
+				typeof(TimerHandler).GetField("myCurrentDate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(timer, DateTime.Today.AddDays(-1));
+				// The timer looks at the clock in second zero of each minute.
+				Stopwatch watch = Stopwatch.StartNew();
+				while (!changed && watch.Elapsed < TimeSpan.FromSeconds(65))
+				{
+					System.Windows.Forms.Application.DoEvents();
+					Thread.Sleep(10);
+				}
+				Assert.True(changed);
+			}
 		}
 
 		[Fact]

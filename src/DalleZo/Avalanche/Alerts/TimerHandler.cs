@@ -83,6 +83,15 @@ namespace DalleZo.Avalanche.Alerts
 			if (TimeNow.Second != 0)
 				return;
 
+			// The date check comes before the empty-list return, so the date change is reported
+			// whether or not an event is pending.
+			if (myCurrentDate != DateTime.Now.Date)
+			{
+				myCurrentDate = DateTime.Now.Date;
+				if (DateChanged != null)
+					MessageQueuePoster.Post(DateChanged);
+			}
+
 			if (myEvents.Count == 0)
 				return;
 
@@ -96,15 +105,6 @@ namespace DalleZo.Avalanche.Alerts
 				myEvents.RemoveAt(0);
 			}
 
-			// The date check sits after the empty-list return, so the date change is only reported
-			// while at least one event is pending.
-			if (myCurrentDate != DateTime.Now.Date)
-			{
-				myCurrentDate = DateTime.Now.Date;
-				if (DateChanged != null)
-					MessageQueuePoster.Post(DateChanged);
-			}
-			
 			// Firing happens after collection so that handlers which add or remove events do not
 			// alter the list while it is being walked.
 			if (FireTimerEvent != null)
