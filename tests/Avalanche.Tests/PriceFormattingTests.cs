@@ -53,5 +53,13 @@ namespace Avalanche.Tests
 			Assert.Equal("101'16.2", truncated.Format(101 + 16.25 / 32, ValueDisplayFormat.Pretty));
 			Assert.Equal("101'16.7", truncated.Format(101 + 16.75 / 32, ValueDisplayFormat.Pretty));
 		}
+
+		[Fact]
+		public void ATickIsWorthItsShareOfAPoint()
+		{
+			// One dollar a point: a hundredth of a dollar a tick in cents, 1/128 in quarters of 32nds.
+			Assert.Equal(0.01, FormatDefinition.Create(2, 1, 1).DollarsPerTick, 6);
+			Assert.Equal(1.0 / 128, FormatDefinition.Create(0, 32, 4).DollarsPerTick, 6);
+		}
 	}
 }

@@ -361,9 +361,9 @@ namespace DalleZo.Avalanche
 		}
 		public double DollarsPerTick {
 			get {
-				// This multiplies by ticks per point rather than dividing, so with the default of
-				// one dollar per point it equals TicksPerPoint.
-				return myDollarsPerPoint * myTicksPerPoint;
+				// A tick is a share of a point: with one dollar per point and 32 ticks per point a
+				// tick is worth 1/32 of a dollar.
+				return myDollarsPerPoint / myTicksPerPoint;
 			}
 		}
 		public double DollarsPerPoint {
