@@ -179,6 +179,34 @@ namespace Avalanche.Tests
 			}
 		}
 
+		[Fact]
+		public void ALevelLineDraggedAwayAndBackEndsAtItsStartLevel()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				control.Size = new Size(800, 400);
+				Layer layer = control.Chart.AppendNewPane();
+				new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
+					false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
+				using (Graphics g = control.CreateGraphics())
+					control.Chart.DoLayoutWithChildren(g, control.RenderingContext);
+				LineLevelObject level = new LineLevelObject();
+				layer.AddLayerObject(level);
+				level.SetPosition(new DateTime(2020, 1, 6), 150);
+				double start = level.GetPoint(0).GetValue();
+
+				// The selection tool's offsets from the drag start: 20 pixels up, then back to the
+				// start height a little to the side, and the move recorded at the mouse's release.
+				level.SetStartDrag(0, 0);
+				level.Move(3, -20);
+				double away = level.GetPoint(0).GetValue();
+				level.Move(3, 0);
+				new MoveObjectAction(level, layer, "Move object", -1, 3, 0, true).PerformUserAction();
+				level.SetEndDrag();
+				Assert.True(Math.Abs(level.GetPoint(0).GetValue() - start) < Math.Abs(away - start) / 10);
+			}
+		}
+
 		/// <summary>
 		/// Hands the plug-in manager the chart tool template types of the program, last first, as
 		/// the reflection cache would list them.

@@ -21,7 +21,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// Implementation of LayerObject that draws horizontal line on specified level thru the entire Layer.
 	/// </summary>
 	[Serializable]
-	public class LineLevelObject : LayerObjectWithOneControlPoint2, LineVisualObjectDataSource, DataPointInfoProvider, ObjectWithAPropertiesDialog
+	public class LineLevelObject : LayerObjectWithOneControlPoint2, ControlPoints2, LineVisualObjectDataSource, DataPointInfoProvider, ObjectWithAPropertiesDialog
 	{
 		#region Static members
 
@@ -187,9 +187,9 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 		public void Move(int x, int y)
 		{
-			// A zero vertical offset leaves the level unchanged, so no conversion or repaint is
-			// done.
-			if (y != 0)
+			// Only a zero offset both ways is skipped: a drag that comes back to the start height
+			// with some sideways offset puts the level back at its start.
+			if (x != 0 || y != 0)
 			{
 				using (Graphics g = myLayer.LayerGroup.Host.CreateGraphics())
 				{	
