@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -185,6 +186,38 @@ namespace Avalanche.Tests
 				chart.SelectionManager.SelectedObject = ((Pane)chart.Panes[1]).LayerGroup;
 				Dialogs.Click(window, "OnDeleteButtonClicked");
 				Assert.Equal(1, chart.Panes.Count);
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AScrolledLineRunsOnToTheEdgeOverADayWithoutABar()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				// Wide bars, scrolled back so that the right edge shows Thanksgiving, when IBM did
+				// not trade: the line goes on from the day before towards the day after.
+				Chart chart = window.Chart.Chart;
+				chart.TimeScale.AverageBarWidth = 40;
+				chart.TimeScale.ReferenceTime = new DateTime(2026, 11, 25);
+				ChartDataSourceLayerObject symbol = LayerObjects(window).OfType<ChartDataSourceLayerObject>().Single();
+				LinePlot line = (LinePlot)symbol.GetVisualObject();
+				Layer layer = line.Layer;
+				using (Graphics g = layer.LayerGroup.Host.CreateGraphics())
+				{
+					LayerRenderingContext context = layer.GetLayerRenderingContext(g, layer.LayerGroup.Host.RenderingContext);
+					int edge = context.RenderingContext.GetClientSize(layer.LayerGroup).Width - 1;
+					Assert.Equal(new DateTime(2026, 11, 26), context.XTODateTime(edge + 1));
+					DateTime before = new DateTime(2026, 11, 25), after = new DateTime(2026, 11, 27);
+					float x0 = context.DateTimeToXMid(before), x1 = context.DateTimeToXMid(after);
+					float y0 = context.ValueToY(200.54), y1 = context.ValueToY(201.32);
+					Assert.True(line.IsHitAt(edge, (int)Math.Round(y0 + (edge - x0) * (y1 - y0) / (x1 - x0)), g, context));
+				}
 			}
 			finally
 			{

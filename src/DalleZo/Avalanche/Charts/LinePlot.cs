@@ -308,19 +308,20 @@ namespace DalleZo.Avalanche.Charts
       {
         TimeSeriesValuesCacheItem item = values[i];
 
-        // The cache may hold points before "from" and one past "to"; only points inside [from, to]
-        // are turned into pixels.
-        if (item.Time >= from)
+        // The cache may hold points before "from" and past "to"; the points inside [from, to] and
+        // the last one before and first one past them are turned into pixels, so the line runs on
+        // to both edges.
+        if (item.Time >= from || (i + 1 < valuesCount && values[i + 1].Time >= from))
         {
-          if (item.Time > to)
-            break;
-
           float x = context.DateTimeToXMid(item.Time);
           float y = context.ValueToY(item.Value);
 
           // Points the context cannot map (NaN) are dropped rather than breaking the polyline.
           if (!float.IsNaN(x) && !float.IsNaN(y))
             points[count++] = new PointF(x, y);
+
+          if (item.Time > to)
+            break;
         }
       }
 
