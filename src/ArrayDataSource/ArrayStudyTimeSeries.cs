@@ -338,10 +338,14 @@ namespace ArrayDataSource
          // Length is at least 1 so a zero count still has a slot for the in-place write below.
          T[] data = new T[Math.Max(count, 1)];
          TimeSeriesIterator iterClone = iter.MakeCopy();
-         // i never advances the iterator, so every slot gets the value at the starting bar; i <=
-         // count writes one past the array when count > 0.
-         for (int i = 0; !iterClone.IsAtHead() && i <= count; i++)
+         // New bars are read from the bar after the iterator on, as Prepend took their times; with
+         // no new bars the one slot gets the value at the iterator's bar.
+         for (int i = 0; !iterClone.IsAtHead() && i < data.Length; i++)
          {
+            if (count > 0)
+            {
+               iterClone.Increment();
+            }
             object temp = iterClone.ReadField(tsField);
             if (temp != null)
             {

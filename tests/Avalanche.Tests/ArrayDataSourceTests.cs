@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ArrayDataSource;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
@@ -55,6 +56,36 @@ namespace Avalanche.Tests
 			}
 			Assert.True(it.IsAtHead());
 			Assert.Equal(days.Count, series.DataLength);
+			study.DecrementRefCount();
+			input.DecrementRefCount();
+		}
+
+		[Fact]
+		public void BarsTakenInAfterTheFirstLoadGetTheirOwnValues()
+		{
+			SimpleTimeSeriesProperties daily = new SimpleTimeSeriesProperties(Aggregation.Daily);
+			SymbolChartDataSource ibm = new SymbolChartDataSource(new SymbolName("IBM"), daily, myKit.Kit);
+			TimeSeries input = ibm.GetTimeSeries();
+			StandInFsKit.PumpUntil(() => input.StatusCode == StatusCode.Ok && !input.GetSmallerOrEqualIterator(input.LastTime).IsAtHead());
+			Hashtable parameters = new Hashtable();
+			parameters["Input"] = ibm;
+			StudyTemplate5 template = global::Avalanche.Application.Charts.ChartsTemplate.StudyTemplates.Cast<StudyTemplate5>().First();
+			ArrayStudyChartDataSource study = new ArrayStudyChartDataSource(template, parameters, myKit.Kit, daily);
+			ArrayStudyTimeSeries series = (ArrayStudyTimeSeries)study.GetInnerTimeSeries();
+
+			// The input's last two days taken in as new bars after the one before them. No
+			// stand-in server sends new bars, so they go to the private Prepend that takes them.
+			MarketData.Symbol symbol = myKit.Data.Find("IBM");
+			List<MarketData.Bar> days = symbol.Days;
+			TimeSeriesIterator before = input.GetSmallerOrEqualIterator(days[days.Count - 3].Time);
+			typeof(ArrayStudyTimeSeries).GetMethod("Prepend", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { before });
+			DoubleEndedBuffer<DateTime> times = series.GetSeries<DateTime>("Time");
+			DoubleEndedBuffer<double> closes = series.GetSeries<double>(StandardFields.Close.Name);
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.Equal(days[days.Count - 2 + i].Time, times[i]);
+				Assert.Equal(days[days.Count - 2 + i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
+			}
 			study.DecrementRefCount();
 			input.DecrementRefCount();
 		}
