@@ -10,7 +10,9 @@ using System.Windows.Forms;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.Header;
 using DalleZo.Avalanche.HistoricData;
+using DalleZo.Avalanche.HistoricRecord;
 using DalleZo.Avalanche.KitSupport;
+using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility.Serialization;
 using StandInServers;
 using Xunit;
@@ -231,6 +233,34 @@ namespace Avalanche.Tests
 				if (reloaded != null)
 					reloaded.Dispose();
 			}
+		}
+
+		/// <summary>
+		/// A kit that has no time series for any symbol.
+		/// </summary>
+		private class NoSeriesKit : Kit, TimeSeriesFacet
+		{
+			public string KitPrefix { get { return "T"; } }
+			public void Dispose() { }
+			public TimeSeries GetTimeSeriesFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties) { return null; }
+			public TimeSeriesField[] GetFieldsFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties) { return new TimeSeriesField[0]; }
+			public TimeSeriesField GetDefaultFieldFor(SymbolName symbol, TimeSeriesProperties timeSeriesProperties) { return TimeSeriesField.None; }
+			public bool ThrottleTimeSeriesUpdates { get { return false; } set { } }
+			public int TimeSeriesUpdatesPerSecond { get { return 0; } set { } }
+			public SessionTimes GetSessionTimes(SymbolName symbol, int nSession) { return new SessionTimes(9, 0, 17, 0); }
+			public bool GaplessIntraday { get { return false; } set { } }
+			public bool UseCloseOnlyForDailyBars { get { return false; } set { } }
+			public bool FixSettleRange { get { return false; } set { } }
+		}
+
+		[Fact]
+		public void AHistoricLinkToABarIndexThatTheKitHasNoSeriesForEndsInError()
+		{
+			// The bar before the last daily bar of a symbol, as a spreadsheet link asks for it.
+			HistoricRTDRecord record = new HistoricRTDRecord(new NoSeriesKit(), new SymbolName("IBM"), EFillOption.None, null,
+				Value.UndefinedDateTime, Aggregation.Daily, null, 1, "IBM");
+			Assert.Equal(StatusCode.Error, record.StatusCode);
+			Assert.False(record.IsUsingTimeSeries());
 		}
 	}
 }

@@ -359,6 +359,11 @@ namespace DalleZo.Avalanche.HistoricRecord
 					myTimeSeries.LastTimeChanged += new LastTimeChanged(OnLastTimeChanged);
 					myTimeSeries.BarsInRangeChanged += new BarsInRangeChanged(OnBarsInRangeChanged);
 				}
+				else
+				{
+					SetStatus(StatusCode.Error, new SimpleStatusDescription("No data"));
+					return;
+				}
 
 				// Asking for an iterator starts loading the series. If the series is already Ok,
 				// no status event will arrive, so one is posted to the message queue instead.
