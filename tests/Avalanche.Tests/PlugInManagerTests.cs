@@ -7,6 +7,7 @@ using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Utility.ReflectionCache;
+using DalleZo.Utility.Serialization;
 using Xunit;
 
 namespace Avalanche.Tests
@@ -24,7 +25,7 @@ namespace Avalanche.Tests
 		}
 
 		[Order(2, 5)] public class QuotesTemplate : TestFormTemplate { }
-		[Order(1, 40)] public class NewsTemplate : TestFormTemplate { }
+		[Order(1, 40)] public class NewsTemplate : TestFormTemplate { [PersistentTemplateField] public string Layout = "default"; }
 		public class UnorderedTemplate : TestFormTemplate { }
 		[Order(2)] public class ChartsTemplate : TestFormTemplate { }
 
@@ -94,6 +95,69 @@ namespace Avalanche.Tests
 				// Chart tools are ordered by level alone.
 				Assert.Equal(new[] { "ArrowTool", "TextTool", "LineTool" }, Array.ConvertAll(manager.ChartToolTemplates, t => t.Name));
 				Assert.Same(manager.ChartToolTemplates[2], manager.FindChartToolTemplate("LineTool"));
+			}
+			finally
+			{
+				scan.Active = false;
+				ReflectionCache.Instance.Recreate();
+				if (saved != null)
+					File.WriteAllText(manifest, saved);
+				else
+					File.Delete(manifest);
+			}
+		}
+
+		/// <summary>
+		/// The templates' data as a workspace file holds it.
+		/// </summary>
+		private static string Save(PlugInManager manager)
+		{
+			HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+			writer.BeginWrite();
+			manager.SaveTemplatesData(writer, writer.WriteStream);
+			writer.EndWrite();
+			return writer.ContentAsXml;
+		}
+
+		private static void Load(PlugInManager manager, string workspace)
+		{
+			HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+			reader.BeginRead(workspace);
+			HierarchicalXmlFormatter data = manager.LoadTemplatesData(reader, reader.ReadStream);
+			reader.EndRead();
+			manager.SetTemplatesData(data);
+		}
+
+		[Fact]
+		public void ATemplateEnabledAfterAWorkspaceLoadTakesItsDataAndKeepsItsLaterChanges()
+		{
+			string manifest = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "ReflectionManifest.xml");
+			string saved = File.Exists(manifest) ? File.ReadAllText(manifest) : null;
+			Scan scan = new Scan();
+			string news = typeof(NewsTemplate).FullName;
+			try
+			{
+				ReflectionCache.Instance.Register(scan);
+				ReflectionCache.Instance.Recreate();
+				PlugInManager first = new PlugInManager();
+				first.InitLists();
+				((NewsTemplate)first.FindFormTemplate(news)).Layout = "saved";
+				string workspace = Save(first);
+
+				// The workspace is opened while the template is disabled, then the template is
+				// enabled: it gets the workspace's data.
+				PlugInManager manager = new PlugInManager();
+				manager.DisableFormTemplate(news);
+				manager.InitLists();
+				Load(manager, workspace);
+				manager.EnableFormTemplate(news);
+				NewsTemplate template = (NewsTemplate)manager.FindFormTemplate(news);
+				Assert.Equal("saved", template.Layout);
+
+				// A change made after that is what the workspace saves and opens again.
+				template.Layout = "changed";
+				Load(manager, Save(manager));
+				Assert.Equal("changed", template.Layout);
 			}
 			finally
 			{

@@ -216,6 +216,20 @@ namespace DalleZo.Avalanche.PlugIn
                 formTemplates[ formTemplates.Length - 1 ] = template;
                 myFormTemplates = formTemplates;
 
+                // Data kept for the template while it was disabled is read into it now and no
+                // longer kept apart, so that a save writes the template's block only once.
+                int missing = myMissingMonikers.IndexOf( moniker );
+                if( missing >= 0 )
+                {
+                    HierarchicalXmlFormatter data = (HierarchicalXmlFormatter)myMissingTemplates[ missing ];
+                    data.BeginRead();
+                    data.Deserialize();
+                    template.DeserializeTemplateData( data, data.ReadStream );
+                    data.EndRead();
+                    myMissingMonikers.RemoveAt( missing );
+                    myMissingTemplates.RemoveAt( missing );
+                }
+
                 PopUpMenuManager.Instance.AddTemplate( template );
 
                 if( template is MenuGenerator )
