@@ -126,6 +126,31 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AStudySeriesMadeWithItsDefaultFieldListsTheStudysFieldsAndComputesThem()
+		{
+			SimpleTimeSeriesProperties daily = new SimpleTimeSeriesProperties(Aggregation.Daily);
+			SymbolChartDataSource ibm = new SymbolChartDataSource(new SymbolName("IBM"), daily, myKit.Kit);
+			TimeSeries input = ibm.GetTimeSeries();
+			StandInFsKit.PumpUntil(() => input.StatusCode == StatusCode.Ok && !input.GetSmallerOrEqualIterator(input.LastTime).IsAtHead());
+			Hashtable parameters = new Hashtable();
+			parameters["Input"] = ibm;
+			StudyTemplate5 template = ChartsTemplate.StudyTemplates.Cast<StudyTemplate5>().First(t => t.LongName == "Moving Average");
+			StudyChartDataSource average = new StudyChartDataSource(template, parameters, myKit.Kit, daily);
+			TimeSeriesField plot = average.GetTimeSeriesFields()[0];
+
+			StudyTimeSeries series = new StudyTimeSeries(input, average, plot);
+			Assert.Equal(new TimeSeriesField[] { plot }, series.Fields);
+			Assert.Equal(plot, series.DefaultField);
+			// The average of IBM's last nine closes.
+			double[] closes = { 201.15, 200.54, 201.00, 201.50, 201.86, 202.52, 206.20, 206.32, 209.29 };
+			Assert.Equal(closes.Average(), series.GetSmallerOrEqualIterator(input.LastTime).ReadDoubleField(plot), 2);
+			series.DecrementRefCount();
+			average.DecrementRefCount();
+			input.DecrementRefCount();
+			ibm.DecrementRefCount();
+		}
+
+		[Fact]
 		public void ASavedChartReopensWithItsSymbolAggregationAndStudy()
 		{
 			DateTime last;

@@ -98,8 +98,8 @@ namespace DalleZo.Avalanche.TimeSeriesSuite.Studies
             : this(input, dataSource)
         {
             Param.Check(defaultField != TimeSeriesField.None);
-            // myFields is still unset at this point unless the base constructor filled it.
-            Param.PartOf(myFields, defaultField);
+            // Reading Fields resolves the study's fields from the data source.
+            Param.PartOf(Fields, defaultField);
 
             myDefaultField = defaultField;
             myAreTimeSeriesFieldsInitialized = true;
