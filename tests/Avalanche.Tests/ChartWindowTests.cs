@@ -195,6 +195,34 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void ASavedChartNamingATypeNoChartHoldsIsRefused()
+		{
+			DateTime last;
+			ChartWindow window = OpenChart("IBM", "Daily", out last);
+			try
+			{
+				ChartsTemplate template = new ChartsTemplate();
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				template.SerializeForm(writer, writer.WriteStream, window);
+				writer.EndWrite();
+				// Its chart data names one type more, a framework class that no chart saves.
+				string named = writer.ContentAsXml.Replace("type=\"System.Byte\" />", "type=\"System.Byte\" /><Type name=\"StringBuilder\" type=\"System.Text.StringBuilder\" />");
+				Assert.NotEqual(writer.ContentAsXml, named);
+				HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+				Hashtable context = new Hashtable();
+				context[typeof(Kit)] = myKit.Kit;
+				reader.Context = new StreamingContext(StreamingContextStates.All, context);
+				reader.BeginRead(named);
+				Assert.ThrowsAny<Exception>(() => template.DeserializeForm(reader, reader.ReadStream));
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		[Fact]
 		public void TheTimeAxisSelectsAndAnAddedPaneDeletes()
 		{
 			DateTime last;

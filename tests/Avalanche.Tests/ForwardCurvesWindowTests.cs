@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche;
@@ -11,6 +12,7 @@ using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
+using DalleZo.Utility.Serialization;
 using DalleZo.Utility.Undo;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -132,6 +134,59 @@ namespace Avalanche.Tests
 				Assert.Equal(new DateTime[] { new DateTime(2027, 2, 22), new DateTime(2027, 5, 19) }, times.Select(t => t.Date));
 				series.DecrementRefCount();
 				source.DecrementRefCount();
+			}
+			finally
+			{
+				window.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// The window read back as a workspace reads it, from the text that saved it.
+		/// </summary>
+		private ForwardCurvesWindow Reopen(string saved)
+		{
+			HierarchicalXmlFormatter reader = new HierarchicalXmlFormatter();
+			Hashtable context = new Hashtable();
+			context[typeof(Kit)] = myFs.Kit;
+			reader.Context = new StreamingContext(StreamingContextStates.All, context);
+			reader.BeginRead(saved);
+			ForwardCurvesWindow reopened = (ForwardCurvesWindow)ForwardCurvesTemplate.Instance.DeserializeForm(reader, reader.ReadStream);
+			reader.EndRead();
+			return reopened;
+		}
+
+		[Fact]
+		public void ASavedForwardCurveReopensButATypeNoChartHoldsIsRefused()
+		{
+			PlugInManager.Instance.InitLists();
+			UndoBuffer.Get.RegisterObjectKeyMapping("Kit", myFs.Kit);
+			ForwardCurvesWindow window = (ForwardCurvesWindow)ForwardCurvesTemplate.Instance.NewForm(myFs.Kit);
+			UndoBuffer.Get.AddTopObject(window);
+			try
+			{
+				Dialogs.Answering(() => Dialogs.Click(window, "OnAddForwardCurve"), dialog =>
+				{
+					if (dialog is ForwardCurveWizard)
+					{
+						((ForwardCurveWizard)dialog).GenerationSettings = new ForwardCurvesGenerationSettings("CL", 3, "FGHJKMNQUVXZ", new AtDate[] { new AbsoluteAtDate(DateTime.MaxValue) });
+						dialog.DialogResult = DialogResult.OK;
+					}
+				});
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				ForwardCurvesTemplate.Instance.SerializeForm(writer, writer.WriteStream, window);
+				writer.EndWrite();
+				string saved = writer.ContentAsXml;
+				using (ForwardCurvesWindow reopened = Reopen(saved))
+					Assert.Single(reopened.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
+						.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).SelectMany(l => l.LayerObjects.OfType<ForwardCurveLayerObject>()));
+
+				// The same file whose curve data names one type more, a framework class that no chart
+				// saves: the window is not read.
+				string named = saved.Replace("type=\"System.Byte\" />", "type=\"System.Byte\" /><Type name=\"StringBuilder\" type=\"System.Text.StringBuilder\" />");
+				Assert.NotEqual(saved, named);
+				Assert.ThrowsAny<Exception>(() => Reopen(named));
 			}
 			finally
 			{

@@ -387,9 +387,32 @@ namespace Avalanche.Application.Charts
 				}
 
 				Assembly assembly = Assembly.Load(assemblyName);
-				return assembly.GetType(typeName, true, true);
+				return SavedChartType(assembly.GetType(typeName, true, true));
 			}
 		}
+
+		/// <summary>
+		/// A saved chart holds this program's own types and, of the framework's, only plain values
+		/// (primitives, enums, strings, dates, colours, lists); any other type that its data names
+		/// is refused, so that opening the file cannot create it.
+		/// </summary>
+		internal static Type SavedChartType(Type type)
+		{
+			Type element = type;
+			while (element.HasElementType)
+			{
+				element = element.GetElementType();
+			}
+			if (element.Assembly != typeof(ChartsTemplate).Assembly && !element.IsPrimitive && !element.IsEnum
+				&& Array.IndexOf(ourSavedFrameworkTypes, element) < 0)
+			{
+				throw new SerializationException("Type " + type.FullName + " is not allowed in a saved chart");
+			}
+			return type;
+		}
+
+		private static readonly Type[] ourSavedFrameworkTypes = { typeof(object), typeof(string), typeof(DateTime), typeof(TimeSpan),
+			typeof(Guid), typeof(Color), typeof(ArrayList) };
 
 		private class OldFormatSoapAndAssemblyChangerBinder : SerializationBinder
 		{
@@ -405,7 +428,7 @@ namespace Avalanche.Application.Charts
 				}
 
 				Assembly assembly = Assembly.Load(assemblyName);
-				return assembly.GetType(typeName, true, true);
+				return SavedChartType(assembly.GetType(typeName, true, true));
 			}
 		}
 

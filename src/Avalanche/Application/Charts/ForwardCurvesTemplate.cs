@@ -651,7 +651,7 @@ namespace Avalanche.Application.Charts {
 
 				Assembly assembly = Assembly.Load(assemblyName);
 
-				return assembly.GetType(typeName, true, true);
+				return ChartsTemplate.SavedChartType(assembly.GetType(typeName, true, true));
 			}
 		}
 
@@ -693,7 +693,7 @@ namespace Avalanche.Application.Charts {
 
 				Assembly assembly = Assembly.Load(assemblyName);
 
-				return assembly.GetType(typeName, true, true);
+				return ChartsTemplate.SavedChartType(assembly.GetType(typeName, true, true));
 			}
 		}
 
