@@ -49,5 +49,14 @@ namespace Avalanche.Tests
 			Assert.Equal(true, Evaluate("=2 = 3 OR 2 <= 2"));
 			Assert.Contains("AND", Error("=1 AND 2").Message);
 		}
+
+		[Fact]
+		public void TheInterpretersNewCreatesOnlyTheProgramsOwnTypes()
+		{
+			DalleZo.Avalanche.Language.ExpressionInterpreter interpreter = new DalleZo.Avalanche.Language.ExpressionInterpreter();
+			Assert.Equal("IBM", interpreter.parseExpression(new DalleZo.Avalanche.Language.StringLexer("new DalleZo.Avalanche.SymbolName('IBM')")).ToString());
+			Assert.Throws<DalleZo.Avalanche.Language.InterpreterException>(() =>
+				interpreter.parseExpression(new DalleZo.Avalanche.Language.StringLexer("new System.Text.StringBuilder('IBM')")));
+		}
 	}
 }

@@ -307,8 +307,9 @@ namespace DalleZo.Avalanche.Language
 		/// <summary>
 		/// This method parses operator 'new'. It is the fist operator evaluated
 		/// after the method calls and array accesses (the advantage is then
-		/// that e.g. the user can define a double array after the new operator
-		/// and then apply backward index on the array.		 
+		/// that e.g. the user can create an object after the new operator
+		/// and then call its methods). Only this program's own types may be
+		/// created, and none marked NoInterpreterInstantiation.
 		/// </summary>
 		protected object parseOperatorNew(Lexer lexer)
 		{
@@ -338,7 +339,8 @@ namespace DalleZo.Avalanche.Language
 				}
 				Type type = Type.GetType(typeName, true);
 
-				if (typeof(NoInterpreterInstantiation).IsAssignableFrom(type))
+				if (type.Assembly != typeof(ExpressionInterpreter).Assembly
+					|| typeof(NoInterpreterInstantiation).IsAssignableFrom(type))
 				{
 					throw new InterpreterException("Class/type " + typeName + " is not allowed to be instantiated from the expression interpreter", lexer);
 				}
