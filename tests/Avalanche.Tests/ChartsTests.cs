@@ -207,6 +207,32 @@ namespace Avalanche.Tests
 			}
 		}
 
+		[Fact]
+		public void ATrendLineDraggedByTheSelectionToolIsRecordedAtTheMouseRelease()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				control.Size = new Size(800, 400);
+				Layer layer = control.Chart.AppendNewPane();
+				new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
+					false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
+				using (Graphics g = control.CreateGraphics())
+					control.Chart.DoLayoutWithChildren(g, control.RenderingContext);
+				LineObject line = new LineObject();
+				layer.AddLayerObject(line);
+				line.SetStartPosition(new DateTime(2020, 1, 6), 150);
+				line.SetEndPosition(new DateTime(2020, 1, 10), 160);
+				double start = line.GetPoint(0).GetValue();
+
+				// The drag moves the line 20 pixels up; the release records the move for undo.
+				line.SetStartDrag(0, 0);
+				line.Move(0, -20);
+				new MoveObjectAction(line, layer, "Move object", -1, 0, -20, true).PerformUserAction();
+				line.SetEndDrag();
+				Assert.True(line.GetPoint(0).GetValue() > start);
+			}
+		}
+
 		/// <summary>
 		/// Hands the plug-in manager the chart tool template types of the program, last first, as
 		/// the reflection cache would list them.

@@ -27,7 +27,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
   /// up or down triangle on top of it.
   /// </summary>
 	[Serializable]
-	public class CalloutObject : LayerObjectWithOneControlPoint
+	public class CalloutObject : LayerObjectWithOneControlPoint, ControlPoints2
 	{
     private Layer myLayer;
     private AnchorPoint myControlPoint;

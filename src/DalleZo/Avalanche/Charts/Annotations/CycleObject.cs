@@ -19,7 +19,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// pixels; the second point only sets the spacing.
 	/// </summary>
 	[Serializable]
-	public class CycleObject : LayerObjectWithTwoControlPoints3, Saveable, Annotation, ObjectWithAPropertiesDialog,
+	public class CycleObject : LayerObjectWithTwoControlPoints3, ControlPoints2, Saveable, Annotation, ObjectWithAPropertiesDialog,
 		DomObjectContainer, DataPointInfoProvider, CycleVisualObjectDataSource, LineVisualObjectDataSource
 	{
 		Layer myLayer;

@@ -10,7 +10,7 @@ using DalleZo.Utility.Undo;
 namespace DalleZo.Avalanche.Charts.Annotations
 {
 	[Serializable]
-	public class EllipseObject : LayerObjectWithTwoControlPoints, RectVisualObjectDataSource
+	public class EllipseObject : LayerObjectWithTwoControlPoints, ControlPoints2, RectVisualObjectDataSource
 	{
 		private Layer myLayer;
 		private bool myStillDrawing;

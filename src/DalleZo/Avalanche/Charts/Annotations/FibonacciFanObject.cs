@@ -20,7 +20,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// height is set by a percentage of the vertical span between them.
 	/// </summary>
 	[Serializable]
-	public class FibonacciFanObject : LayerObjectWithTwoControlPoints3,LayerObjectWithTwoControlPoints2,LayerObjectWithTwoControlPoints,Saveable,ObjectWithAPropertiesDialog,DomObjectContainer,DataPointInfoProvider
+	public class FibonacciFanObject : LayerObjectWithTwoControlPoints3,LayerObjectWithTwoControlPoints2,LayerObjectWithTwoControlPoints,ControlPoints2,Saveable,ObjectWithAPropertiesDialog,DomObjectContainer,DataPointInfoProvider
 	{
 		private Layer myLayer;
 		private bool myStillDrawing;

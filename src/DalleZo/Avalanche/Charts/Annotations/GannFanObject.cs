@@ -24,7 +24,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 	/// default values obtained from Settings.
 	/// </summary>
 	[Serializable]
-	public class GannFanObject 	: LayerObjectWithTwoControlPoints3, GannFannCommon, DataPointInfoProvider
+	public class GannFanObject 	: LayerObjectWithTwoControlPoints3, ControlPoints2, GannFannCommon, DataPointInfoProvider
 	{
 		private Layer						myLayer;
 		private AnchorPoint[]				myControlPoints = new AnchorPoint[2];

@@ -17,7 +17,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 namespace DalleZo.Avalanche.Charts.Annotations
 {
 	[Serializable]
-	public class LineObject : LayerObjectWithTwoControlPoints3, Annotation, ObjectWithAPropertiesDialog, DataPointInfoProvider, ManipulableObject, LineVisualObjectDataSource
+	public class LineObject : LayerObjectWithTwoControlPoints3, ControlPoints2, Annotation, ObjectWithAPropertiesDialog, DataPointInfoProvider, ManipulableObject, LineVisualObjectDataSource
 	{
 		protected AnchorPoint[] myControlPoints = new AnchorPoint[2];
 

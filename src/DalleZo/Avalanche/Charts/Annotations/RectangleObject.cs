@@ -13,7 +13,7 @@ using DalleZo.Avalanche.TimeSeriesSuite;
 namespace DalleZo.Avalanche.Charts.Annotations
 {
 	[Serializable]
-	public class RectangleObject : LayerObjectWithTwoControlPoints, Annotation, ManipulableObject, RectVisualObjectDataSource
+	public class RectangleObject : LayerObjectWithTwoControlPoints, ControlPoints2, Annotation, ManipulableObject, RectVisualObjectDataSource
 	{
 		private RectangleItem myRectangle;
 		private Layer myLayer;

@@ -20,7 +20,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
     /// </summary>
     [Serializable]
     public class SpeedResistanceObject :
-        LayerObjectWithTwoControlPoints3
+        LayerObjectWithTwoControlPoints3, ControlPoints2
     {
         /// <summary>
         /// Supplies the end coordinates of one fan line; every line starts at control point 0 and

@@ -21,7 +21,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
     /// axis through a textual ornament registered while connected.
     /// </summary>
     [Serializable]
-    public class TimeScaleVerticalLineObject : TimeScaleObjectWithOneControlPoint2, ManipulableObject, Saveable, TimeScaleLineVisualObjectDataSource, ObjectWithAPropertiesDialog
+    public class TimeScaleVerticalLineObject : TimeScaleObjectWithOneControlPoint2, ControlPoints2, ManipulableObject, Saveable, TimeScaleLineVisualObjectDataSource, ObjectWithAPropertiesDialog
     {
 
         /// <summary>
