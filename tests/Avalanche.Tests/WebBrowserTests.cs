@@ -58,6 +58,9 @@ namespace Avalanche.Tests
 			{
 				// The user types the home page into the home page dialog and confirms, again while
 				// the dialog is up, as under Mono a click while it is still being shown can be missed.
+				// (Under Mono a modal loop now and then ends before the first answer; the dialog is
+				// opened again then.)
+				bool answered = false;
 				Timer user = new Timer();
 				user.Interval = 50;
 				user.Tick += delegate
@@ -66,11 +69,13 @@ namespace Avalanche.Tests
 					{
 						form.HomePageDlg.Controls.OfType<TextBox>().Single().Text = "http://127.0.0.1:1/start";
 						form.HomePageDlg.AcceptButton.PerformClick();
+						answered = true;
 					}
 				};
 				System.Windows.Forms.Application.DoEvents();
 				user.Start();
-				form.DoSetHomePage();
+				for (int i = 0; i < 3 && !answered; i++)
+					form.DoSetHomePage();
 				user.Dispose();
 				Assert.Equal("http://127.0.0.1:1/start", WebBrowserTemplate.HomeURL);
 
