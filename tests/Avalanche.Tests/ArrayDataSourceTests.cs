@@ -56,27 +56,10 @@ namespace Avalanche.Tests
 			}
 			Assert.True(it.IsAtHead());
 			Assert.Equal(days.Count, series.DataLength);
-			study.DecrementRefCount();
-			input.DecrementRefCount();
-		}
 
-		[Fact]
-		public void BarsTakenInAfterTheFirstLoadGetTheirOwnValues()
-		{
-			SimpleTimeSeriesProperties daily = new SimpleTimeSeriesProperties(Aggregation.Daily);
-			SymbolChartDataSource ibm = new SymbolChartDataSource(new SymbolName("IBM"), daily, myKit.Kit);
-			TimeSeries input = ibm.GetTimeSeries();
-			StandInFsKit.PumpUntil(() => input.StatusCode == StatusCode.Ok && !input.GetSmallerOrEqualIterator(input.LastTime).IsAtHead());
-			Hashtable parameters = new Hashtable();
-			parameters["Input"] = ibm;
-			StudyTemplate5 template = global::Avalanche.Application.Charts.ChartsTemplate.StudyTemplates.Cast<StudyTemplate5>().First();
-			ArrayStudyChartDataSource study = new ArrayStudyChartDataSource(template, parameters, myKit.Kit, daily);
-			ArrayStudyTimeSeries series = (ArrayStudyTimeSeries)study.GetInnerTimeSeries();
-
-			// The input's last two days taken in as new bars after the one before them. No
-			// stand-in server sends new bars, so they go to the private Prepend that takes them.
-			MarketData.Symbol symbol = myKit.Data.Find("IBM");
-			List<MarketData.Bar> days = symbol.Days;
+			// The input's last two days taken in as new bars after the one before them get their
+			// own values. No stand-in server sends new bars, so they go to the private Prepend that
+			// takes them.
 			TimeSeriesIterator before = input.GetSmallerOrEqualIterator(days[days.Count - 3].Time);
 			typeof(ArrayStudyTimeSeries).GetMethod("Prepend", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { before });
 			DoubleEndedBuffer<DateTime> times = series.GetSeries<DateTime>("Time");

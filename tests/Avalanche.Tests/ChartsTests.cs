@@ -179,17 +179,26 @@ namespace Avalanche.Tests
 			}
 		}
 
+		/// <summary>
+		/// A pane of an 800 by 400 chart, its value scale fixed at 100 to 200, laid out.
+		/// </summary>
+		private static Layer LaidOutPane(ChartControl control)
+		{
+			control.Size = new Size(800, 400);
+			Layer layer = control.Chart.AppendNewPane();
+			new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
+				false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
+			using (Graphics g = control.CreateGraphics())
+				control.Chart.DoLayoutWithChildren(g, control.RenderingContext);
+			return layer;
+		}
+
 		[Fact]
 		public void ALevelLineDraggedAwayAndBackEndsAtItsStartLevel()
 		{
 			using (ChartControl control = new ChartControl())
 			{
-				control.Size = new Size(800, 400);
-				Layer layer = control.Chart.AppendNewPane();
-				new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
-					false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
-				using (Graphics g = control.CreateGraphics())
-					control.Chart.DoLayoutWithChildren(g, control.RenderingContext);
+				Layer layer = LaidOutPane(control);
 				LineLevelObject level = new LineLevelObject();
 				layer.AddLayerObject(level);
 				level.SetPosition(new DateTime(2020, 1, 6), 150);
@@ -212,12 +221,7 @@ namespace Avalanche.Tests
 		{
 			using (ChartControl control = new ChartControl())
 			{
-				control.Size = new Size(800, 400);
-				Layer layer = control.Chart.AppendNewPane();
-				new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
-					false, new DalleZo.Utility.DoubleRange(100, 200), true, false).PerformUserAction();
-				using (Graphics g = control.CreateGraphics())
-					control.Chart.DoLayoutWithChildren(g, control.RenderingContext);
+				Layer layer = LaidOutPane(control);
 				LineObject line = new LineObject();
 				layer.AddLayerObject(line);
 				line.SetStartPosition(new DateTime(2020, 1, 6), 150);

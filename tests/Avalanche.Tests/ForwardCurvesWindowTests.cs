@@ -88,6 +88,20 @@ namespace Avalanche.Tests
 					Assert.InRange((times[i] - myFs.Data.Find(contracts[i]).Expiration).TotalDays, -2, 2);
 				series.DecrementRefCount();
 				source.DecrementRefCount();
+
+				// Saved and opened again, the window holds its curve; the same file whose curve data
+				// names one type more, a framework class that no chart saves, is not read.
+				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
+				writer.BeginWrite();
+				ForwardCurvesTemplate.Instance.SerializeForm(writer, writer.WriteStream, window);
+				writer.EndWrite();
+				string saved = writer.ContentAsXml;
+				using (ForwardCurvesWindow reopened = Reopen(saved))
+					Assert.Single(reopened.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
+						.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).SelectMany(l => l.LayerObjects.OfType<ForwardCurveLayerObject>()));
+				string named = saved.Replace("type=\"System.Byte\" />", "type=\"System.Byte\" /><Type name=\"StringBuilder\" type=\"System.Text.StringBuilder\" />");
+				Assert.NotEqual(saved, named);
+				Assert.ThrowsAny<Exception>(() => Reopen(named));
 			}
 			finally
 			{
@@ -154,44 +168,6 @@ namespace Avalanche.Tests
 			ForwardCurvesWindow reopened = (ForwardCurvesWindow)ForwardCurvesTemplate.Instance.DeserializeForm(reader, reader.ReadStream);
 			reader.EndRead();
 			return reopened;
-		}
-
-		[Fact]
-		public void ASavedForwardCurveReopensButATypeNoChartHoldsIsRefused()
-		{
-			PlugInManager.Instance.InitLists();
-			UndoBuffer.Get.RegisterObjectKeyMapping("Kit", myFs.Kit);
-			ForwardCurvesWindow window = (ForwardCurvesWindow)ForwardCurvesTemplate.Instance.NewForm(myFs.Kit);
-			UndoBuffer.Get.AddTopObject(window);
-			try
-			{
-				Dialogs.Answering(() => Dialogs.Click(window, "OnAddForwardCurve"), dialog =>
-				{
-					if (dialog is ForwardCurveWizard)
-					{
-						((ForwardCurveWizard)dialog).GenerationSettings = new ForwardCurvesGenerationSettings("CL", 3, "FGHJKMNQUVXZ", new AtDate[] { new AbsoluteAtDate(DateTime.MaxValue) });
-						dialog.DialogResult = DialogResult.OK;
-					}
-				});
-				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();
-				writer.BeginWrite();
-				ForwardCurvesTemplate.Instance.SerializeForm(writer, writer.WriteStream, window);
-				writer.EndWrite();
-				string saved = writer.ContentAsXml;
-				using (ForwardCurvesWindow reopened = Reopen(saved))
-					Assert.Single(reopened.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
-						.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).SelectMany(l => l.LayerObjects.OfType<ForwardCurveLayerObject>()));
-
-				// The same file whose curve data names one type more, a framework class that no chart
-				// saves: the window is not read.
-				string named = saved.Replace("type=\"System.Byte\" />", "type=\"System.Byte\" /><Type name=\"StringBuilder\" type=\"System.Text.StringBuilder\" />");
-				Assert.NotEqual(saved, named);
-				Assert.ThrowsAny<Exception>(() => Reopen(named));
-			}
-			finally
-			{
-				window.Dispose();
-			}
 		}
 	}
 }

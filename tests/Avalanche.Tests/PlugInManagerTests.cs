@@ -95,6 +95,25 @@ namespace Avalanche.Tests
 				// Chart tools are ordered by level alone.
 				Assert.Equal(new[] { "ArrowTool", "TextTool", "LineTool" }, Array.ConvertAll(manager.ChartToolTemplates, t => t.Name));
 				Assert.Same(manager.ChartToolTemplates[2], manager.FindChartToolTemplate("LineTool"));
+
+				// A workspace opened while a template is disabled, then the template enabled: it gets
+				// the workspace's data, and a change made after that is what the workspace saves and
+				// opens again.
+				string news = typeof(NewsTemplate).FullName;
+				PlugInManager first = new PlugInManager();
+				first.InitLists();
+				((NewsTemplate)first.FindFormTemplate(news)).Layout = "saved";
+				string workspace = Save(first);
+				PlugInManager reopened = new PlugInManager();
+				reopened.DisableFormTemplate(news);
+				reopened.InitLists();
+				Load(reopened, workspace);
+				reopened.EnableFormTemplate(news);
+				NewsTemplate template = (NewsTemplate)reopened.FindFormTemplate(news);
+				Assert.Equal("saved", template.Layout);
+				template.Layout = "changed";
+				Load(reopened, Save(reopened));
+				Assert.Equal("changed", template.Layout);
 			}
 			finally
 			{
@@ -126,48 +145,6 @@ namespace Avalanche.Tests
 			HierarchicalXmlFormatter data = manager.LoadTemplatesData(reader, reader.ReadStream);
 			reader.EndRead();
 			manager.SetTemplatesData(data);
-		}
-
-		[Fact]
-		public void ATemplateEnabledAfterAWorkspaceLoadTakesItsDataAndKeepsItsLaterChanges()
-		{
-			string manifest = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "ReflectionManifest.xml");
-			string saved = File.Exists(manifest) ? File.ReadAllText(manifest) : null;
-			Scan scan = new Scan();
-			string news = typeof(NewsTemplate).FullName;
-			try
-			{
-				ReflectionCache.Instance.Register(scan);
-				ReflectionCache.Instance.Recreate();
-				PlugInManager first = new PlugInManager();
-				first.InitLists();
-				((NewsTemplate)first.FindFormTemplate(news)).Layout = "saved";
-				string workspace = Save(first);
-
-				// The workspace is opened while the template is disabled, then the template is
-				// enabled: it gets the workspace's data.
-				PlugInManager manager = new PlugInManager();
-				manager.DisableFormTemplate(news);
-				manager.InitLists();
-				Load(manager, workspace);
-				manager.EnableFormTemplate(news);
-				NewsTemplate template = (NewsTemplate)manager.FindFormTemplate(news);
-				Assert.Equal("saved", template.Layout);
-
-				// A change made after that is what the workspace saves and opens again.
-				template.Layout = "changed";
-				Load(manager, Save(manager));
-				Assert.Equal("changed", template.Layout);
-			}
-			finally
-			{
-				scan.Active = false;
-				ReflectionCache.Instance.Recreate();
-				if (saved != null)
-					File.WriteAllText(manifest, saved);
-				else
-					File.Delete(manifest);
-			}
 		}
 	}
 }
