@@ -166,6 +166,9 @@ namespace Avalanche.Tests
 			// 7.10 paid for the 60 call on the future at 63.45, 154 days before expiration.
 			Assert.Equal(0.3293, dialog.Output.ImpVol.SafeValue, 4);
 			Assert.Equal(0.6383, dialog.Output.Delta.SafeValue, 4);
+			// The previous settlement was a trading day back, one trading day more to expiry.
+			BlackScholesInput input = Field<BlackScholesCalculator>(dialog, "myCalculator").Input;
+			Assert.Equal(input.Option.DTE_TD.Value + 1, input.Option.OldSet_DTE_TD.Value);
 			dialog.Dispose();
 		}
 

@@ -388,7 +388,7 @@ namespace DalleZo.Avalanche.BlackScholes
 		/// DTE as it stood just before the previous settlement. It steps back from the day before
 		/// today past non-working days, for up to 100 steps. Example: with dte 10 and a weekend
 		/// just behind, d lands on the Friday and the result is 12. Without an expiry date or a
-		/// checker it falls back to dte-1; an undefined dte is returned as is.
+		/// checker it falls back to dte+1; an undefined dte is returned as is.
 		/// </summary>
 		private int calcOldSetDte( Record record )
 		{
@@ -397,9 +397,9 @@ namespace DalleZo.Avalanche.BlackScholes
 				return dte;
 			Date exp = (Date)record.ReadField( StandardRecordFields.EXPIRATION );
 			if(exp.IsUndefined)
-				return dte-1;
+				return dte+1;
 			if(myWorkdayChecker==null)
-				return dte-1;
+				return dte+1;
 			//What was the dte at an instant before the old settlement was set
 			Date d = exp - (dte+1);
 			int n = 0; // Infinite loop is a problem otherwise
@@ -408,12 +408,13 @@ namespace DalleZo.Avalanche.BlackScholes
 				d -=1;
 				++n;
 				if(n>100)
-					return dte-1;
+					return dte+1;
 			}
 			return exp-d;
 		}
 		/// <summary>
-		/// In trading days the previous settlement is always one day earlier.
+		/// In trading days the previous settlement is always one day earlier, so one day more to
+		/// expiry.
 		/// </summary>
 		private int calcOldSetDteTd( Record record )
 		{
@@ -421,7 +422,7 @@ namespace DalleZo.Avalanche.BlackScholes
 			if(Value.IsUndefined(dte))
 				return dte;
 
-			return dte-1;
+			return dte+1;
 		}
 		private void SetBaseInstrumentData(Record record)
 		{
