@@ -21,11 +21,8 @@ namespace DalleZo.Avalanche.QuotesGrid
             set
             {
                 Param.NotNull(value);
-                // Copies of this struct share the same Font reference. Setting a font on one copy
-                // disposes the font still held by every other copy, so give each holder its own
-                // via Clone before assigning.
-                if (myTextFont != null)
-                    myTextFont.Dispose();
+                // Copies of this struct share the same Font reference, so the font replaced here
+                // is left to the collector rather than disposed under the other copies.
                 // The struct keeps its own Font built from the given one's name, size and style,
                 // so disposing the caller's font doesn't affect this one. Only those three values
                 // carry over; any other font setting is not kept.
