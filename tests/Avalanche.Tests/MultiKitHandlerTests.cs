@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Utility;
+using DalleZo.Utility;
 using DalleZo.Utility.ReflectionCache;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Avalanche.Tests
 {
 	public class MultiKitHandlerTests
 	{
-		// A data kit as the multi-kit sees it: a prefix, a futures search and a connection state.
-		private class TestKit : Kit, FuturesSearchFacet, SymbolSearchFacet, IConnectionStatus
+		// A data kit as the multi-kit sees it: a prefix, a futures search, symbol infos it has none of
+		// yet and a connection state.
+		private class TestKit : Kit, FuturesSearchFacet, SymbolSearchFacet, SymbolInfoFacet, IConnectionStatus
 		{
 			private readonly string myPrefix;
 			private EConnectionStatus myStatus = EConnectionStatus.Connected;
@@ -52,6 +55,14 @@ namespace Avalanche.Tests
 			{
 				return null;
 			}
+
+			public bool IsQuotesOnlySymbol(SymbolName s) { return false; }
+			public LiveFormatDef GetFormatDefFor(SymbolName s) { return null; }
+			public LiveFormatDef GetFormatDefFor(SymbolName s, bool isSnapshot) { return null; }
+			public ErgonomicName GetErgonomicNameFor(SymbolName s) { return null; }
+			public ErgonomicName GetErgonomicNameFor(SymbolName s, bool isSnapshot) { return null; }
+			public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s) { return null; }
+			public TimeZoneOffset GetTimeZoneOffsetFor(SymbolName s, bool isSnapshot) { return null; }
 
 			public EConnectionStatus ConnectionStatus
 			{
@@ -142,6 +153,12 @@ namespace Avalanche.Tests
 			Assert.Equal(EConnectionStatus.NotConnected, status.ConnectionStatus);
 			es.ConnectionStatus = EConnectionStatus.Error;
 			Assert.Equal(EConnectionStatus.Error, status.ConnectionStatus);
+
+			// The format of a symbol that no kit has claimed yet is live unless asked for as a snapshot.
+			MessageQueuePoster.Init();
+			LiveFormatDef format = ((SymbolInfoFacet)multiKit).GetFormatDefFor(new SymbolName("XYZ"));
+			Assert.False(format.IsSnapshot);
+			format.DecrementRefCount();
 		}
 
 		[Fact]

@@ -188,9 +188,9 @@ namespace DalleZo.MultiKitHandlers
 				if (myInnerObject != null)
 					return myInnerObject.IsSnapshot;
 
-				// Before an inner object exists, reading this needs a flag passed at construction
-				// or set below. Unboxing a null flag throws.
-				return (bool)myObjIsSnapshot;
+				// Before an inner object exists, the flag passed at construction or set below
+				// answers; a call made without one is not a snapshot.
+				return myObjIsSnapshot != null && (bool)myObjIsSnapshot;
 			}
 
 			set
@@ -377,7 +377,7 @@ namespace DalleZo.MultiKitHandlers
 				if (myInnerObject != null)
 					return myInnerObject.IsSnapshot;
 
-				return (bool)myObjIsSnapshot;
+				return myObjIsSnapshot != null && (bool)myObjIsSnapshot;
 			}
 
 			set
@@ -570,7 +570,7 @@ namespace DalleZo.MultiKitHandlers
 				if (myInnerObject != null)
 					return myInnerObject.IsSnapshot;
 
-				return (bool)myObjIsSnapshot;
+				return myObjIsSnapshot != null && (bool)myObjIsSnapshot;
 			}
 
 			set
