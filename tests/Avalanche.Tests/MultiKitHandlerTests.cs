@@ -90,11 +90,29 @@ namespace Avalanche.Tests
 
 		private class FinishedSearch : RefCountedStatusSource, LiveSymbolSearch
 		{
-			public SymbolCategory[] Hits { get { return new SymbolCategory[0]; } }
+			public SymbolCategory[] Hits { get { return new SymbolCategory[] { new FoundSymbol() }; } }
 			public bool ForForex { get { return false; } }
 			public bool ByExchange { get { return false; } }
 			public bool ByDescription { get { return false; } }
 			public void CancelSearch() { }
+			protected override void dispose() { }
+		}
+
+		// The one symbol a search finds: its category, and the list of that category's symbols.
+		private class FoundSymbol : RefCountedStatusSource, SymbolCategory, LiveSymbolList, SearchedSymbol
+		{
+			public string Kit { get { return ""; } }
+			public string Exchange { get { return "NYSE"; } }
+			public SymbolType SymbolType { get { return null; } }
+			public string Symbol { get { return "IBM"; } }
+			public string Forward { get { return ""; } }
+			public string Desc { get { return ""; } }
+			public string Source { get { return ""; } }
+			public bool Match { get { return true; } }
+			public bool ExactMatch { get { return true; } }
+			public SearchedSymbol[] Hits { get { return new SearchedSymbol[] { this }; } }
+			public LiveSymbolList GetSymbols(bool unexpiredOnly) { return this; }
+			public LiveForexList GetForexes() { return null; }
 			protected override void dispose() { }
 		}
 
@@ -169,6 +187,9 @@ namespace Avalanche.Tests
 
 			LiveSymbolSearch search = ((SymbolSearchFacet)multiKit).GetSymbolSearchFor('S', "IBM", false);
 			Assert.Equal(StatusCode.Ok, search.StatusCode);
+			// Each kit's symbol is tagged with that kit's prefix, so a chosen one goes back to its kit.
+			Assert.Equal("FS@IBM", search.Hits[0].GetSymbols(true).Hits[0].Symbol);
+			Assert.Equal("ES@IBM", search.Hits[1].GetSymbols(true).Hits[0].Symbol);
 		}
 	}
 }

@@ -407,7 +407,7 @@ namespace DalleZo.MultiKitHandlers {
     }
 
     /// <summary>
-    /// Every member passes through unchanged, so symbols keep their raw, untagged names.
+    /// Every member passes through unchanged but the symbol, which is tagged with its source's prefix.
     /// </summary>
     internal class ProxySearchedSymbol : SearchedSymbol
     {
@@ -448,7 +448,8 @@ namespace DalleZo.MultiKitHandlers {
         {
             get 
             {
-                return myUnderlyingSymbol.Symbol;
+                // In the form "prefix@symbol", as forex symbols are, so the choice goes back to its source.
+                return myKitPrefix + '@' + myUnderlyingSymbol.Symbol;
             }
         }
 
