@@ -4,6 +4,7 @@ using DalleZo.Avalanche;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.Utility;
 using DalleZo.Utility;
+using DalleZo.Utility.Undo;
 using DalleZo.Utility.ReflectionCache;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -177,6 +178,10 @@ namespace Avalanche.Tests
 			LiveFormatDef format = ((SymbolInfoFacet)multiKit).GetFormatDefFor(new SymbolName("XYZ"));
 			Assert.False(format.IsSnapshot);
 			format.DecrementRefCount();
+
+			// A proxy type is emitted once for its interfaces, also where one inherits another.
+			Type[] container = new Type[] { typeof(DomObjectContainer) };
+			Assert.Same(DynamicProxy.Create(null, container).GetType(), DynamicProxy.Create(null, container).GetType());
 		}
 
 		[Fact]

@@ -182,13 +182,16 @@ namespace DalleZo.Utility
 		}
 
 		/// <summary>
-		/// Matches when the interface sets are equal regardless of order. The count comes from all
-		/// the interfaces the type implements, including inherited ones, so such a set may never
-		/// match the array it was built from.
+		/// Matches when the interface sets are equal regardless of order. The interfaces that the
+		/// given ones inherit are not counted unless they are given too.
 		/// </summary>
 		public bool IsMatch(Type[] interfaces, Type t)
 		{
 			ArrayList types = new ArrayList(t.GetInterfaces());
+			foreach(Type item in interfaces)
+				foreach(Type inherited in item.GetInterfaces())
+					if (Array.IndexOf(interfaces, inherited) < 0)
+						types.Remove(inherited);
 			if (types.Count != interfaces.Length)
 				return false;
 			foreach(Type item in interfaces)
