@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.IO;
+using DalleZo.Utility;
 using DalleZo.Utility.Serialization;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Avalanche.Tests
 {
@@ -105,6 +108,16 @@ namespace Avalanche.Tests
 			Assert.Same(back, order.Book);
 			Assert.Null(back.Notes);
 			Assert.Equal(10, back.Settings["Depth"]);
+		}
+
+		[Fact]
+		public void TheStreamParserStopsAtAZeroByteAndStaysThere()
+		{
+			// As Deserialize(Stream) reads its node: a parser over the stream, which ends at a zero byte.
+			Parser parser = new Parser(new StreamParserBuffer(new MemoryStream(new byte[] { (byte)'a', (byte)'b', 0, (byte)'c' })));
+			Assert.Equal("ab", parser.GetNameToken());
+			Assert.True(parser.IsEOS());
+			Assert.Equal(2, parser.GetPos());
 		}
 	}
 }

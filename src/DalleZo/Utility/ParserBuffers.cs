@@ -241,8 +241,7 @@ namespace DalleZo.Utility
             chkEOS();
 			// Reads, then seeks back one byte, so the position is unchanged.
 			char ch = GetChar();
-			if (ch != EosChar)
-				myStream.Seek(-1, SeekOrigin.Current);
+			myStream.Seek(-1, SeekOrigin.Current);
             return ch;
         }
 
