@@ -2,10 +2,12 @@ using System;
 using System.IO;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ExtDataKitSuite;
+using DalleZo.Avalanche.RecordSuite;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Utility;
 using Xunit;
 using Assert = Xunit.Assert;
+using Record = DalleZo.Avalanche.RecordSuite.Record;
 
 namespace Avalanche.Tests
 {
@@ -107,8 +109,8 @@ namespace Avalanche.Tests
 		{
 			string path = write("daily.csv",
 				"// exported prices\n" +
-				"Date,Open,High,Low,Close,Volume\n" +
-				"01/03/2020,10.5,11,10,10.75,1200\n" +
+				"Date,Open,High,Low,Close,Volume,OpenInt\n" +
+				"01/03/2020,10.5,11,10,10.75,1200,345\n" +
 				"\n" +
 				"01/02/2020,,,,10.5,\n");
 			ExtDataSymbol symbol = new ExtDataSymbol();
@@ -127,6 +129,22 @@ namespace Avalanche.Tests
 			Assert.True(Value.IsUndefined(records[0].GetLongValue(ExtDataColumn.Volume)));
 			Assert.Equal(10.75, records[1].GetDoubleValue(ExtDataColumn.Close), 6);
 			Assert.Equal(1200, records[1].GetLongValue(ExtDataColumn.Volume));
+
+			// The kit's record of that day, as a forward curve at a past date asks for it.
+			MessageQueuePoster.Init();
+			ExtDataSymbolRepository.Instance.Add(symbol);
+			Record day = new ExtDataKit().GetHistoricRecordFor(new SymbolName("DAILY"), new DateTime(2020, 1, 3), Aggregation.Daily, false);
+			try
+			{
+				StandInFsKit.PumpUntil(() => !double.IsNaN((double)day.ReadField(StandardRecordFields.LAST)));
+				Assert.Equal(1200L, day.ReadField(StandardRecordFields.VOLUME));
+				Assert.Equal(345, day.ReadField(StandardRecordFields.OPEN_INT));
+			}
+			finally
+			{
+				day.DecrementRefCount();
+				ExtDataSymbolRepository.Instance.Delete("DAILY");
+			}
 		}
 
 		[Fact]

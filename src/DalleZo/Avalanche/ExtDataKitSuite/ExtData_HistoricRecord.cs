@@ -72,8 +72,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 			} else if (field == StandardRecordFields.VOLUME) {
 				return iter.ReadField (StandardFields.Volume);
 			} else if (field == StandardRecordFields.OPEN_INT) {
-				// OPEN_INT reads the bar's Volume field.
-				return iter.ReadField (StandardFields.Volume);
+				return iter.ReadField (StandardFields.OpenInterest);
 			}
 
 			return null;
