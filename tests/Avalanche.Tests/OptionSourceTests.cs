@@ -174,9 +174,19 @@ namespace Avalanche.Tests
 				OSPoint atMarket = lines[0].Points.OrderBy(p => Math.Abs(p.X.AsPrice.AsDouble - Last("CLM27"))).First();
 				Assert.Equal(0, atMarket.Y.Profit, 1);
 				Assert.All(lines.Last().Points, p => Assert.Equal(Math.Max(p.X.AsPrice.AsDouble - 65, 0) - Last("CLM27C65"), p.Y.Profit, 6));
+
+				// The drawing tools toolbar, activated with the window, checks the tool the chart takes.
+				AvalancheFormBase.ActiveAvalancheForm = form;
+				OSToolbar_DrawingTools toolbar = new OSToolbar_DrawingTools();
+				toolbar.OnEasyActivated();
+				control.ChangeChartTool(OSChartTools.Line);
+				Assert.Equal(new[] { false, true, false, false, false, false }, OSChartTools.All.Select((t, i) => ((EasyToolbarCheckButton)toolbar.EasyGetToolbarItemAt(i)).Checked));
+				toolbar.OnEasyDeactivating();
+
 			}
 			finally
 			{
+				AvalancheFormBase.ActiveAvalancheForm = null;
 				form.Dispose();
 			}
 		}

@@ -82,6 +82,24 @@ namespace DalleZo.Avalanche.OptionSource
 			updateChartToolButtons();
 		}
 		
+		// The option control that OnActiveChartToolChanged is subscribed to while the toolbar is active.
+		private OSControl myControl;
+		
+		public override void EasyActivate()
+		{
+			myControl = ActiveOS.Control;
+			if (myControl != null)
+				myControl.OnActiveChartToolChangedEvent += OnActiveChartToolChanged;
+			updateChartToolButtons();
+		}
+		
+		public override void EasyDeactivate()
+		{
+			if (myControl != null)
+				myControl.OnActiveChartToolChangedEvent -= OnActiveChartToolChanged;
+			myControl = null;
+		}
+		
 		internal class OSDrawingToolButton : EasyToolbarCheckButton
 		{
 			public readonly ChartToolInfo Info;
