@@ -183,6 +183,18 @@ namespace Avalanche.Tests
 				Assert.Equal(new[] { false, true, false, false, false, false }, OSChartTools.All.Select((t, i) => ((EasyToolbarCheckButton)toolbar.EasyGetToolbarItemAt(i)).Checked));
 				toolbar.OnEasyDeactivating();
 
+				// Cross tracking from the chart's menu, resting at one pixel: when the profit axis is
+				// fitted to a larger position, the crosshair reads the value at its pixel again.
+				form.Size = new System.Drawing.Size(900, 700);
+				form.Show();
+				Chart chart = Dialogs.Descendants(control.TestControl).OfType<Chart>().First();
+				chart.GetContextMenuForObject(chart).MenuItems.Cast<MenuItem>().First(m => m.Text == "Tracking").MenuItems.Cast<MenuItem>().First(m => m.Text == "Cross Tracking").PerformClick();
+				DataInfoTool tool = (DataInfoTool)chart.ActiveTool;
+				StandInFsKit.PumpUntil(() => chart.YAxis.AxisSettings.MaxValue < 50 && chart.Measures.ValueScalesValid);
+				tool.OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, 100, 60, 0));
+				Assert.True(call.UpdateFormattedFieldValue(OSFields.Qty, "5"));
+				StandInFsKit.PumpUntil(() => chart.YAxis.AxisSettings.MaxValue > 50 && chart.Measures.ValueScalesValid);
+				Assert.Equal(chart.Measures.YToValue(chart.YAxis.ClientSize.Height - tool.CurrentPosition.Y), tool.Data.y, 6);
 			}
 			finally
 			{

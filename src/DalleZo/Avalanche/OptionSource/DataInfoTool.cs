@@ -291,19 +291,27 @@ namespace DalleZo.Avalanche.OptionSource
         }
 
         /// <summary>
-        /// Recomputes the value at the current pixel, which also snaps the position again. The call
-        /// does nothing if the normalized point is unchanged.
+        /// Recomputes the value at the current pixel, which also snaps the position again, even
+        /// when the normalized point is unchanged. Scales that the new data invalidated are
+        /// measured first, as the next paint would, so the value is read on them.
         /// </summary>
         private void OnDataChanged()
         {
-            SetNewPosition(myCurrentPosition);
+            if (!myChartContext.Measures.ValueScalesValid && myChartContext.GetChartControl().IsHandleCreated)
+            {
+                using (Graphics g = myChartContext.GetChartControl().CreateGraphics())
+                {
+                    myChartContext.Measures.CalculateValueScales(g);
+                }
+            }
+            SetNewPosition(myCurrentPosition, true);
         }
 
-        private void SetNewPosition(Point newPos)
+        private void SetNewPosition(Point newPos, bool dataChanged = false)
         {
             newPos = NormalizePoint(newPos);
 
-            if (myCurrentPosition != newPos)
+            if (dataChanged || myCurrentPosition != newPos)
             {
                 // Only a change in X alters which data the panel shows, so a purely vertical move
                 // repaints the chart without notifying listeners.
