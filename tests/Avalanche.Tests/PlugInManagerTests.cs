@@ -114,6 +114,10 @@ namespace Avalanche.Tests
 				template.Layout = "changed";
 				Load(reopened, Save(reopened));
 				Assert.Equal("changed", template.Layout);
+				// Disabled again, the template's data is still what the workspace saves.
+				reopened.DisableFormTemplate(news);
+				Load(first, Save(reopened));
+				Assert.Equal("changed", ((NewsTemplate)first.FindFormTemplate(news)).Layout);
 			}
 			finally
 			{

@@ -170,6 +170,16 @@ namespace DalleZo.Avalanche.PlugIn
                 }
                 myFormTemplates = formTemplates;
 
+                // The template's data is kept with the blocks of absent templates, so that a save
+                // still writes it while the template is disabled.
+                HierarchicalXmlFormatter data = new HierarchicalXmlFormatter();
+                data.BeginWrite( "Template" );
+                data.Serialize( template.Moniker, "Moniker" );
+                template.SerializeTemplateData( data, data.WriteStream );
+                data.EndWrite();
+                myMissingMonikers.Add( template.Moniker );
+                myMissingTemplates.Add( data );
+
                 PopUpMenuManager.Instance.RemoveTemplate( template );
 
                 if( template is MenuGenerator )
