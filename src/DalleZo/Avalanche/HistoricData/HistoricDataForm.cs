@@ -1400,7 +1400,7 @@ namespace DalleZo.Avalanche.HistoricData
 						long q;
 						DateTime dt;
 
-						// Unlike copy, "all" goes through the count branch here, with a cap of
+						// As in copy, "all" goes through the count branch here, with a cap of
 						// 1,000,000 rows.
 						if (form.RangeOption == SHistoricDataProps.RangeOption.LastRecords || 
 							form.RangeOption == SHistoricDataProps.RangeOption.RecordsTo || 
