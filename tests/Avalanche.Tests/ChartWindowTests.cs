@@ -10,11 +10,13 @@ using System.Threading;
 using System.Windows.Forms;
 using Avalanche.Application.Charts;
 using DalleZo.Avalanche;
+using DalleZo.Avalanche.BooleanExpressions;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Expressions;
 using DalleZo.Avalanche.ExtDataKitSuite;
 using DalleZo.Avalanche.KitSupport;
 using DalleZo.Avalanche.PlugIn;
+using DalleZo.Avalanche.RecordFunctions;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.TimeSeriesSuite.Studies;
 using DalleZo.Avalanche.Toolbars;
@@ -123,6 +125,33 @@ namespace Avalanche.Tests
 			bars.DecrementRefCount();
 			minutes.DecrementRefCount();
 			ibm.DecrementRefCount();
+		}
+
+		[Fact]
+		public void AnIntersectConditionCountsTheDailyCloseReachingItsLevel()
+		{
+			// IBM's daily close rose from 206.32 to 209.29. A condition on the daily bars, as an
+			// alert takes it, sees the crossing of a level the last close reaches, given as the
+			// last bar's record or as a number, but not of one the close before it stood at.
+			SimpleTimeSeriesProperties daily = new SimpleTimeSeriesProperties(Aggregation.Daily);
+			SymbolChartDataSource ibm = new SymbolChartDataSource(new SymbolName("IBM"), daily, myKit.Kit);
+			TimeSeries closes = ibm.GetTimeSeries();
+			StandInFsKit.PumpUntil(() => closes.StatusCode == StatusCode.Ok && !closes.GetSmallerOrEqualIterator(closes.LastTime).IsAtHead());
+			TimeSeriesIterator it = closes.GetSmallerOrEqualIterator(closes.LastTime);
+			string last = it.ReadDoubleField(StandardFields.Close).ToString("R", CultureInfo.InvariantCulture);
+			it.Decrement();
+			string previous = it.ReadDoubleField(StandardFields.Close).ToString("R", CultureInfo.InvariantCulture);
+			Assert.Equal(new[] { "209.29", "206.32" }, new[] { last, previous });
+			closes.DecrementRefCount();
+			ibm.DecrementRefCount();
+
+			foreach (string level in new[] { "IBM(0)", last, previous })
+			{
+				BooleanDataSource condition = RecordExpressionCreator.CreateBooleanDataSource("=DAILY(INTERSECT(IBM, " + level + "))", myKit.Kit, true);
+				StandInFsKit.PumpUntil(() => condition.IsValid());
+				Assert.Equal(level != previous, condition.ReadCurrentValue());
+				condition.DecrementRefCount();
+			}
 		}
 
 		[Fact]

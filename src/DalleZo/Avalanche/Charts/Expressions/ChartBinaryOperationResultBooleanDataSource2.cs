@@ -374,12 +374,14 @@ namespace DalleZo.Avalanche.Charts.Expressions
 				int count = CheckParamsValidity(parms);
 
 				// Time-aware compute functions need both bars, so all four slots must be defined.
-				// Plain functions can work from the latest pair alone.
+				// Plain functions can work from the latest pair alone. The constant stands beside
+				// each bar at that bar's time.
 				if (myComputeFunction is BooleanComputeFunctionDoubleAndTimeParams)
 				{
 					if (count == 4)
 					{
-						myLastValue = myComputeFunction.Compute(parms);
+						DateTime[] times = { myLastTimes[0], myLastTimes[0], myLastTimes[1], myLastTimes[1] };
+						myLastValue = ((BooleanComputeFunctionDoubleAndTimeParams)myComputeFunction).Compute(parms, times);
 						myIsValueValid = true;
 						if (myBooleanValueUpdated != null)
 						{

@@ -370,11 +370,13 @@ namespace DalleZo.Avalanche.Charts.Expressions
                 // c is the number of leading defined values, so with one bar the result is 2.
                 int c = CheckParamsValidity(parms);
                 // Functions that also take times need all four values, so both bars must exist.
+                // The record's value stands beside each bar at that bar's time.
                 if (myComputeFunction is BooleanComputeFunctionDoubleAndTimeParams)
                 {
                     if (c == 4)
                     {
-                        myLastValue = myComputeFunction.Compute(parms);
+                        DateTime[] times = { myLastTimes[0], myLastTimes[0], myLastTimes[1], myLastTimes[1] };
+                        myLastValue = ((BooleanComputeFunctionDoubleAndTimeParams)myComputeFunction).Compute(parms, times);
                         myIsValueValid = true;
 
                         if (BooleanValueUpdated != null)
