@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
@@ -213,6 +214,14 @@ namespace Avalanche.Tests
 				new MoveObjectAction(level, layer, "Move object", -1, 3, 0, true).PerformUserAction();
 				level.SetEndDrag();
 				Assert.True(Math.Abs(level.GetPoint(0).GetValue() - start) < Math.Abs(away - start) / 10);
+
+				// Made a dashed line named Stop in its properties dialog, then copied by a Ctrl-drag:
+				// the copy is dashed and named Stop too.
+				new LineLevelObject.ChangePropertiesAction(level, 150, Color.Red, "Stop", DashStyle.Dash, 2).PerformUserAction();
+				LineItem copy = (LineItem)level.Copy();
+				Assert.Equal(DashStyle.Dash, copy.DashStyle);
+				using (Graphics g = control.CreateGraphics())
+					Assert.Equal("Stop", ((LineLevelObject)copy.Owner).GetData(copy, layer.GetLayerRenderingContext(g, control.RenderingContext)).LineText);
 			}
 		}
 

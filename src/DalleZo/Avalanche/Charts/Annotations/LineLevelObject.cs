@@ -72,11 +72,13 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			if (other != this)
 			{
 				// The copy gets its own anchor point, so moving the copy does not move the
-				// original. Dash style and text are not copied.
+				// original.
 				myControlPoint = new AnchorPoint(other.GetPoint(0));
 				myHorizontalLine = new LineItem(this, other.Line.Color, this);
 				myHorizontalLine.Extension = other.Line.Extension;
 				myHorizontalLine.Width = other.Line.Width;
+				myHorizontalLine.DashStyle = other.Line.DashStyle;
+				myText = other.myText;
 				myOrnament = new TextualValueScaleOrnament(new TextualOrnamentDataProvider(GetOrnamentData));
 			}
 		}
