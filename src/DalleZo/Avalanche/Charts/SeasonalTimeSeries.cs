@@ -160,13 +160,12 @@ namespace DalleZo.Avalanche.Charts
         [ListensTo("myInput", "TimelineChanged")]
         public void OnTimelineChanged(Timeline source, DateTime from, DateTime to)
         {
+            // The offsets are recomputed before the bounds because both bounds depend on them.
+            CalcDisplacement();
+            CalcLastTime ();
+            CalcFirstTime();
             if (TimelineChanged != null)
             {
-                // The offsets are recomputed before the bounds because both bounds depend on them,
-                // and only when someone listens, since the recompute is skipped otherwise.
-                CalcDisplacement();
-                CalcLastTime ();
-                CalcFirstTime();
                 // The whole range is reported as changed, because a new displacement can move
                 // every bar.
                 TimelineChanged(this, DateTime.MinValue, DateTime.MaxValue);
