@@ -59,6 +59,16 @@ namespace Avalanche.Tests
 			UndoBuffer.Get.AddTopObject(window);
 			try
 			{
+				// The wizard cleared once more after its EOX term was set to Calendar (at most 7
+				// contracts) is back at the monthly term's 84.
+				using (ForwardCurveWizard wizard = new ForwardCurveWizard())
+				{
+					wizard.ClearSettings();
+					((ComboBox)Dialogs.Descendants(wizard).Single(c => c.Name == "TermCombo")).SelectedIndex = 1;
+					wizard.ClearSettings();
+					Assert.Equal(84, ((NumericUpDown)Dialogs.Descendants(wizard).Single(c => c.Name == "EoxNumContractsBox")).Value);
+				}
+
 				// Add Forward Curve: the next three contracts of CL, at the current prices.
 				Dialogs.Answering(() => Dialogs.Click(window, "OnAddForwardCurve"), dialog =>
 				{

@@ -283,6 +283,7 @@ namespace DalleZo.Avalanche.Charts {
 
             TypeCombo.SelectedIndex = 0;
             EoxAllContractsCheckBox.Checked = true;
+            EoxNumContractsBox.Maximum = 84;
             EoxNumContractsBox.Value = 84;
             TermCombo.SelectedIndex = 0;
             HoursCombo.SelectedIndex = 0;
