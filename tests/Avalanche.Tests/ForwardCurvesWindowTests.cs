@@ -99,6 +99,24 @@ namespace Avalanche.Tests
 				series.DecrementRefCount();
 				source.DecrementRefCount();
 
+				// Change Scaling... on the curve's scale, manual bounds typed, then Cancel: the scale
+				// still scales itself.
+				ValueScale scale = window.GetChartTabData().TabChartControls[0].Chart.Panes.Cast<Pane>()
+					.SelectMany(p => p.LayerGroup.Layers.Cast<Layer>()).Single(l => l.LayerObjects.Contains(curve)).ValueScale;
+				Assert.True(scale.Autoscale);
+				MenuItem changeScaling = (MenuItem)typeof(ForwardCurvesWindow).GetMethod("CreateEditScaleMenuItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(window, new object[] { scale });
+				Dialogs.Answering(() => changeScaling.PerformClick(), dialog =>
+				{
+					if (dialog is ValueScaleSettingsDlg)
+					{
+						((RadioButton)Dialogs.Descendants(dialog).Single(c => c.Name == "myManualScale")).Checked = true;
+						Dialogs.Descendants(dialog).Single(c => c.Name == "myScaleMin").Text = "1";
+						Dialogs.Descendants(dialog).Single(c => c.Name == "myScaleMax").Text = "2";
+						dialog.DialogResult = DialogResult.Cancel;
+					}
+				});
+				Assert.True(scale.Autoscale);
+
 				// Saved and opened again, the window holds its curve; the same file whose curve data
 				// names one type more, a framework class that no chart saves, is not read.
 				HierarchicalXmlFormatter writer = new HierarchicalXmlFormatter();

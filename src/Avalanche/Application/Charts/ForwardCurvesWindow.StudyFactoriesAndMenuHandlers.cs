@@ -594,7 +594,8 @@ namespace Avalanche.Application.Charts
                 using (ValueScaleSettingsDlg dlg = new ValueScaleSettingsDlg())
                 {
                     dlg.Init(scale.Autoscale, currentDisplayedRange, scale.IsLocked, scale.FormatDef);
-                    dlg.ShowDialog(myOwner);
+                    if (dlg.ShowDialog(myOwner) != DialogResult.OK)
+                        return;
 
                     // If autoscale is on before and after the dialog, nothing is recorded, even if
                     // other fields were changed in the dialog.
@@ -608,8 +609,7 @@ namespace Avalanche.Application.Charts
                         scale.IsLocked == dlg.GetLocked())
                         return;
 
-                    // The dialog result is applied whichever way the dialog was closed; the checks
-                    // above only skip unchanged settings.
+                    // Only OK gets here; the checks above skip unchanged settings.
                     UndoBuffer.Get.Execute(
                         new ChangeValueScaleScaling(scale, scale.Autoscale, currentDisplayedRange, scale.IsLocked, scale.IsLogarithmic,
                                                     dlg.GetAutoScale(),
