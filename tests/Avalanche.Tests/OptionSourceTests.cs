@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -262,6 +263,21 @@ namespace Avalanche.Tests
 			{
 				form.Dispose();
 			}
+		}
+
+		[Fact]
+		public void ACopiedThemeKeepsItsSimulationFontsWhenTheOriginalIsDisposed()
+		{
+			ThemeRecord theme = new ThemeRecord();
+			ThemeRecord copy = theme.Clone();
+			theme.Dispose();
+			using (Bitmap bitmap = new Bitmap(1, 1))
+			using (Graphics graphics = Graphics.FromImage(bitmap))
+			{
+				graphics.MeasureString("65", copy.SimulationGrid.TextFont);
+				graphics.MeasureString("65", copy.SimulationChart.TextFont);
+			}
+			copy.Dispose();
 		}
 
 		[Fact]

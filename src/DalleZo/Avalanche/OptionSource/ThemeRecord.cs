@@ -419,8 +419,8 @@ namespace DalleZo.Avalanche.OptionSource
 		}
 
 		/// <summary>
-		/// Font and border records are cloned through their setters. The simulation grid and chart
-		/// objects are not cloned, so both themes share them. The setters for these two also
+		/// Font and border records are cloned through their setters, and the simulation grid and
+		/// chart are cloned here, so each theme owns its own fonts. The setters for these two also
 		/// dereference the current field, which is still null here.
 		/// </summary>
 		public ThemeRecord(ThemeRecord other)
@@ -434,8 +434,8 @@ namespace DalleZo.Avalanche.OptionSource
 			AltCount = other.AltCount;
 			Fonts = other.Fonts;
 			Borders = other.Borders;
-			SimulationGrid = other.SimulationGrid;
-			SimulationChart = other.SimulationChart;
+			SimulationGrid = other.SimulationGrid.Clone();
+			SimulationChart = other.SimulationChart.Clone();
 			OSOptions = new OSOptions(other.OSOptions);
 			EditableCellBgColor = other.EditableCellBgColor;
 			UseEditableCellBgColor = other.UseEditableCellBgColor;
