@@ -203,8 +203,8 @@ namespace DalmeVex
 				this.BarHistory.Clear();
 
 				this.tradePriceOpen = 0;
-				// A ceiling and floor of 0 mean that HighPrice only updates for positive prices
-				// and LowPrice only for negative ones.
+				// A ceiling of 0 only rises for positive prices. A floor of 0 counts as unset, so
+				// the next trade sets it.
 				this.priceCeiling = 0;
 				this.priceFloor = 0;
 				this.tradePriceLast = 0;
@@ -779,7 +779,7 @@ namespace DalmeVex
 				{
 					this.priceCeiling = this.LastPrice;
 				}
-				if(this.LowPrice > this.LastPrice)
+				if(this.LowPrice > this.LastPrice || this.LowPrice == 0)
 				{
 					this.priceFloor = this.LastPrice;
 				}

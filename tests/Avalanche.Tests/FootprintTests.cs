@@ -51,5 +51,19 @@ namespace Avalanche.Tests
 			// The delta bars are by minute from the first trade: all five trades fall in one.
 			Assert.Single(footprint.GetHistory(1));
 		}
+
+		[Fact]
+		public void LowAndHighPriceAreTheTradedRangeAlsoAfterClear()
+		{
+			Footprint footprint = new Footprint(0.25f, Footprint.enumFootprintType.Tick, 2);
+			footprint.AddTrade(trade(1, 100.25f, 5, 100.00f, 100.25f));
+			footprint.AddTrade(trade(2, 100.00f, 3, 100.00f, 100.25f));
+			footprint.AddTrade(trade(3, 100.50f, 2, 100.25f, 100.50f));
+			Assert.Equal(100.00f, footprint.LowPrice);
+			Assert.Equal(100.50f, footprint.HighPrice);
+			footprint.Clear();
+			footprint.AddTrade(trade(4, 99.75f, 1, 99.75f, 100.00f));
+			Assert.Equal(99.75f, footprint.LowPrice);
+		}
 	}
 }
