@@ -181,6 +181,18 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AShownLevel1GridWithNoSourcePrintsNoCells()
+		{
+			using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+			{
+				MDDisplayControl display = new MDDisplayControl();
+				form.Controls.Add(display);
+				form.Show();
+				Assert.Empty(display.L1QuoteGrid.GetPrintSnapshot());
+			}
+		}
+
+		[Fact]
 		public void AThrottleTimerStillTicksAfterAnotherTimersHandlerThrew()
 		{
 			// Only this thread's ticks count: the shared ticker may also run on a thread that pumps.

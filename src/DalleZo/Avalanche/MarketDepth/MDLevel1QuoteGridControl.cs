@@ -599,11 +599,11 @@ namespace DalleZo.Avalanche.MarketDepth {
 
 		#region Printing
 		/// <summary>
-		/// A hidden control gives an empty snapshot; otherwise one cell per leaf column, coloured
-		/// by net change only, with no flashing or high/low marks.
+		/// A hidden control or one with no data source gives an empty snapshot; otherwise one cell
+		/// per leaf column, coloured by net change only, with no flashing or high/low marks.
 		/// </summary>
 		public PrintCell[] GetPrintSnapshot() {
-			if (!Visible) {
+			if (!Visible || myDataSource == null) {
 				return new PrintCell[0];
 			}
 
@@ -611,7 +611,6 @@ namespace DalleZo.Avalanche.MarketDepth {
 			PrintCell[] cells = new PrintCell[items.Length];
 
 			for (int j = 0;j < items.Length;j++) {
-				// Needs a bound data source; unlike OnPaint there is no null check here.
 				string text = myDataSource.GetFieldString((RecordField) items[j].Tag);
 
 				EPrintColor symbolColor = GetPrintColor((myColorOnChange == EColorChange.Symbol || myColorOnChange == EColorChange.WholeRow),myDataSource.NetChange);
