@@ -114,9 +114,10 @@ namespace Avalanche.Tests
 		}
 
 		/// <summary>
-		/// A mail server on this machine that takes one mail and keeps what it was sent.
+		/// A mail server on this machine that takes one mail, answers its end with the verdict and
+		/// keeps what it was sent.
 		/// </summary>
-		private static string ReceiveOneMail(TcpListener listener)
+		private static string ReceiveOneMail(TcpListener listener, string verdict = "250 OK")
 		{
 			using (TcpClient client = listener.AcceptTcpClient())
 			using (StreamReader reader = new StreamReader(client.GetStream()))
@@ -134,7 +135,9 @@ namespace Avalanche.Tests
 						continue;
 					else if (line == "DATA")
 						data = true;
-					writer.WriteLine(data ? "354 go on" : "250 OK");
+					// As across a network, each answer comes a moment after its command.
+					Thread.Sleep(10);
+					writer.WriteLine(data ? "354 go on" : line == "." ? verdict : "250 OK");
 				}
 				writer.WriteLine("221 bye");
 				return session;
@@ -180,6 +183,20 @@ namespace Avalanche.Tests
 					listener.Stop();
 				}
 			}
+		}
+
+		[Fact]
+		public void ATestMailTheServerRejectsIsReportedWithTheServersAnswer()
+		{
+			MessageQueuePoster.Init();
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			new Thread(() => ReceiveOneMail(listener, "554 rejected")).Start();
+			string status = null;
+			AlertsManager.Instance.SendTestEMail("127.0.0.1", (ushort)((IPEndPoint)listener.LocalEndpoint).Port, "alerts@127.0.0.1", "trader@127.0.0.1", (ok, message) => status = ok + " " + message);
+			StandInFsKit.PumpUntil(() => status != null);
+			listener.Stop();
+			Assert.Equal("False Server Message: 554 rejected\r\n", status);
 		}
 	}
 }

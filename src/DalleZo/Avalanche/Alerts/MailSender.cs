@@ -274,6 +274,10 @@ namespace DalleZo.Avalanche.Alerts
 			}
 
 			myStream = myTCPClient.GetStream();
+			// The server speaks first: its greeting is read here, so that each later reply is read
+			// after the command it answers.
+			string greeting;
+			ReadFromStream(out greeting);
 			return true;
 		}
 
@@ -542,6 +546,10 @@ namespace DalleZo.Avalanche.Alerts
 			}
 
 			myStream = myTCPClient.GetStream();
+			// The server speaks first: its greeting is read here, so that each later reply is read
+			// after the command it answers.
+			string greeting;
+			ReadFromStream(out greeting);
 			return true;
 		}
 
