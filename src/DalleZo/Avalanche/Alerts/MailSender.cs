@@ -287,18 +287,20 @@ namespace DalleZo.Avalanche.Alerts
 			if(!myInSending)
 				return;
 
+			// Dispose on the UI thread may run this while the sender thread does, so each field is
+			// read once where it is closed.
 			if(myStream!=null)
 			{
 				WriteToStream("QUIT"); 
 				string response;
 				ReadFromStream(out response);
-				myStream.Close();
+				myStream?.Close();
 				myStream=null;
 			}
 			
 			if(myTCPClient!=null)
 			{
-				myTCPClient.Close();
+				myTCPClient?.Close();
 				myTCPClient=null;
 			}
 
@@ -558,18 +560,20 @@ namespace DalleZo.Avalanche.Alerts
 			if(!myInSending)
 				return;
 
+			// A cancel or Dispose on the UI thread may run this while the worker thread does, so each
+			// field is read once where it is closed.
 			if(myStream!=null)
 			{
 				WriteToStream("QUIT"); 
 				string response;
 				ReadFromStream(out response);
-				myStream.Close();
+				myStream?.Close();
 				myStream=null;
 			}
 			
 			if(myTCPClient!=null)
 			{
-				myTCPClient.Close();
+				myTCPClient?.Close();
 				myTCPClient=null;
 			}
 
