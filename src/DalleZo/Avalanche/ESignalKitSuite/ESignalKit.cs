@@ -89,13 +89,19 @@ namespace DalleZo.Avalanche.ESignalKitSuite
       }
     }
 
-    /// <summary>Gets the current values of all configurable properties of this Kit.</summary>
+    /// <summary>Gets or sets the current values of all configurable properties of this Kit.</summary>
     /// <value>A <see cref="T:DalleZo.Avalanche.KitSupport.KitParameters" /> instance representing the current values of all configurable properties of this Kit.</value>
     public virtual KitParameters KitParameters
     {
       get
       {
         return (KitParameters) this.myKitParameters;
+      }
+      set
+      {
+        this.Disconnect(false);
+        this.myKitParameters = value as ESignalKitParameters;
+        this.Reconnect();
       }
     }
 
