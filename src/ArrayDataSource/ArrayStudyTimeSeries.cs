@@ -389,6 +389,14 @@ namespace ArrayDataSource
                   {
                      AppendData<double>(key, iter, times.Count);
                   }
+                  if (fieldDefinitions[key].FieldType.Equals(typeof (int)))
+                  {
+                     AppendData<int>(key, iter, times.Count);
+                  }
+                  if (fieldDefinitions[key].FieldType.Equals(typeof (long)))
+                  {
+                     AppendData<long>(key, iter, times.Count);
+                  }
                }
                else
                {

@@ -46,11 +46,13 @@ namespace Avalanche.Tests
 			List<MarketData.Bar> days = symbol.Days;
 			TimeSeriesField plot = new TimeSeriesField("PLOT", typeof(double));
 			TimeSeriesIterator it = series.GetSmallerOrEqualIterator(series.LastTime);
+			DoubleEndedBuffer<int> volumes = series.GetSeries<int>(StandardFields.Volume.Name);
 			for (int i = days.Count - 1; i >= 0; i--, it.Decrement())
 			{
 				Assert.False(it.IsAtHead());
 				Assert.Equal(days[i].Time, it.Time);
 				Assert.Equal(days[i].Close / Math.Pow(10, symbol.Decimals), it.ReadDoubleField(StandardFields.Close), 6);
+				Assert.Equal(days[i].Volume, volumes[i]);
 				if (i >= days.Count - 3)
 					Assert.Equal(0.23 - (days.Count - 1 - i) / 100.0, it.ReadDoubleField(plot), 6);
 			}
