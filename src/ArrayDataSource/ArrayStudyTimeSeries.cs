@@ -290,11 +290,17 @@ namespace ArrayDataSource
                // needing recalculation, not copied.
                if (fieldDefinitions.ContainsKey(key))
                {
-                  // Only double columns get data here; int and long columns receive no new values
-                  // and fall out of step with "Time".
                   if (fieldDefinitions[key].FieldType.Equals(typeof (double)))
                   {
                      PrependData<double>(key, iter, times.Count);
+                  }
+                  if (fieldDefinitions[key].FieldType.Equals(typeof (int)))
+                  {
+                     PrependData<int>(key, iter, times.Count);
+                  }
+                  if (fieldDefinitions[key].FieldType.Equals(typeof (long)))
+                  {
+                     PrependData<long>(key, iter, times.Count);
                   }
                }
                else

@@ -70,6 +70,7 @@ namespace Avalanche.Tests
 			{
 				Assert.Equal(days[days.Count - 2 + i].Time, times[i]);
 				Assert.Equal(days[days.Count - 2 + i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
+				Assert.Equal(days[days.Count - 2 + i].Volume, volumes[i]);
 			}
 			study.DecrementRefCount();
 			input.DecrementRefCount();
