@@ -227,7 +227,7 @@ namespace ArrayDataSource
             // Runs the iterator back to the head so iter.Time is the input's earliest bar.
             while (iter.Decrement())
             {}
-            UpdateRange(source, CalculatedFirstTime, iter.Time, changedField);
+            UpdateRange(source, iter.Time, GetSeries<DateTime>("Time")[0], changedField);
          }
       }
 
@@ -381,7 +381,7 @@ namespace ArrayDataSource
             times.Insert(0, iterClone.Time);
             iterClone.Decrement();
          }
-         GetSeries<DateTime>("Time").Append(times.ToArray());
+         GetSeries<DateTime>("Time").Prepend(times.ToArray());
 
          List<string> changedFields = new List<string>();
 
@@ -438,7 +438,7 @@ namespace ArrayDataSource
             counter++;
             iterClone.Decrement();
          }
-         GetSeries<T>(key).Append(data);
+         GetSeries<T>(key).Prepend(data);
       }
 
       private void ExtractTimeArray(TimeSeries input)

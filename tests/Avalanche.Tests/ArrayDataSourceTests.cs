@@ -59,13 +59,31 @@ namespace Avalanche.Tests
 			Assert.True(it.IsAtHead());
 			Assert.Equal(days.Count, series.DataLength);
 
+			// Held without the first four days, the series puts them in front when the input tells
+			// of them, as a series does that the input gave older bars to after it was made.
+			DoubleEndedBuffer<DateTime> times = series.GetSeries<DateTime>("Time");
+			DoubleEndedBuffer<double> closes = series.GetSeries<double>(StandardFields.Close.Name);
+			void Drop<T>(DoubleEndedBuffer<T> b) { if (b != null) b.Assign(new DoubleEndedBuffer<T>(b.GetValues(4, days.Count - 4))); }
+			Drop(times);
+			foreach (TimeSeriesField field in input.Fields)
+			{
+				Drop(series.GetSeries<double>(field.Name));
+				Drop(series.GetSeries<int>(field.Name));
+			}
+			typeof(ArrayStudyTimeSeries).GetField("dataLength", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(series, days.Count - 4);
+			typeof(ArrayStudyTimeSeries).GetMethod("input_BarsInRangeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { input, days[0].Time, days[3].Time, StandardFields.All });
+			Assert.Equal(days.Select(d => d.Time), times.GetAllValues());
+			for (int i = 0; i < 4; i++)
+			{
+				Assert.Equal(days[i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
+				Assert.Equal(days[i].Volume, volumes[i]);
+			}
+
 			// The input's last two days taken in as new bars after the one before them get their
 			// own values. No stand-in server sends new bars, so they go to the private Prepend that
 			// takes them.
 			TimeSeriesIterator before = input.GetSmallerOrEqualIterator(days[days.Count - 3].Time);
 			typeof(ArrayStudyTimeSeries).GetMethod("Prepend", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { before });
-			DoubleEndedBuffer<DateTime> times = series.GetSeries<DateTime>("Time");
-			DoubleEndedBuffer<double> closes = series.GetSeries<double>(StandardFields.Close.Name);
 			for (int i = 0; i < 2; i++)
 			{
 				Assert.Equal(days[days.Count - 2 + i].Time, times[i]);
