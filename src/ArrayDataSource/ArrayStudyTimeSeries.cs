@@ -448,11 +448,10 @@ namespace ArrayDataSource
          try
          {
             TimeSeriesIterator iter = input.GetSmallerOrEqualIterator(input.LastTime);
-            // Decrement is called before the first read, so the bar the iterator starts on is not
-            // added here.
-            while (iter.Decrement())
+            while (!iter.IsAtHead())
             {
                times.Insert(0, iter.Time);
+               iter.Decrement();
             }
          }
          catch
