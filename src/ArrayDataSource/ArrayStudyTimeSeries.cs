@@ -252,8 +252,8 @@ namespace ArrayDataSource
          if (from >= LastTime)
          {
             TimeSeriesIterator iter = source.GetSmallerOrEqualIterator(to);
-            // Skips past bars already held so only times later than LastTime are taken.
-            while (iter.Time <= LastTime && iter.Increment())
+            // Walks back to the newest bar held so only times later than it are taken.
+            while (iter.Time > GetSeries<DateTime>("Time")[dataLength - 1] && iter.Decrement())
             { }
             Prepend(iter);
          }
@@ -276,9 +276,8 @@ namespace ArrayDataSource
          {
             times.Add(iterClone.Time);
          }
-         // Prepend, and Increment when collecting new times, imply the buffers hold the newest bar
-         // at the front.
-         GetSeries<DateTime>("Time").Prepend(times.ToArray());
+         // The buffers run oldest first, so the newer times go at the end.
+         GetSeries<DateTime>("Time").Append(times.ToArray());
 
          List<string> changedFields = new List<string>();
 
@@ -361,12 +360,12 @@ namespace ArrayDataSource
 
          if (count == 0)
          {
-            // Zero new bars: overwrite slot 0 instead of inserting.
-            GetSeries<T>(key).SetAt(0, data[0]);
+            // Zero new bars: overwrite the newest slot instead of inserting.
+            GetSeries<T>(key).SetAt(GetSeries<T>(key).Size - 1, data[0]);
          }
          else
          {
-            GetSeries<T>(key).Prepend(data);
+            GetSeries<T>(key).Append(data);
          }
       }
 

@@ -63,33 +63,41 @@ namespace Avalanche.Tests
 			// of them, as a series does that the input gave older bars to after it was made.
 			DoubleEndedBuffer<DateTime> times = series.GetSeries<DateTime>("Time");
 			DoubleEndedBuffer<double> closes = series.GetSeries<double>(StandardFields.Close.Name);
-			void Drop<T>(DoubleEndedBuffer<T> b) { if (b != null) b.Assign(new DoubleEndedBuffer<T>(b.GetValues(4, days.Count - 4))); }
-			Drop(times);
-			foreach (TimeSeriesField field in input.Fields)
+			void Drop<T>(DoubleEndedBuffer<T> b, int start, int n) { if (b != null) b.Assign(new DoubleEndedBuffer<T>(b.GetValues(start, n))); }
+			void Keep(int start, int n)
 			{
-				Drop(series.GetSeries<double>(field.Name));
-				Drop(series.GetSeries<int>(field.Name));
+				Drop(times, start, n);
+				foreach (TimeSeriesField field in input.Fields)
+				{
+					Drop(series.GetSeries<double>(field.Name), start, n);
+					Drop(series.GetSeries<int>(field.Name), start, n);
+				}
+				typeof(ArrayStudyTimeSeries).GetField("dataLength", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(series, n);
 			}
-			typeof(ArrayStudyTimeSeries).GetField("dataLength", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(series, days.Count - 4);
-			typeof(ArrayStudyTimeSeries).GetMethod("input_BarsInRangeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { input, days[0].Time, days[3].Time, StandardFields.All });
-			Assert.Equal(days.Select(d => d.Time), times.GetAllValues());
-			for (int i = 0; i < 4; i++)
+			void Tell(int from, int to) => typeof(ArrayStudyTimeSeries).GetMethod("input_BarsInRangeChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { input, days[from].Time, days[to].Time, StandardFields.All });
+			void Check(params int[] bars)
 			{
-				Assert.Equal(days[i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
-				Assert.Equal(days[i].Volume, volumes[i]);
+				Assert.Equal(days.Select(d => d.Time), times.GetAllValues());
+				foreach (int i in bars)
+				{
+					Assert.Equal(days[i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
+					Assert.Equal(days[i].Volume, volumes[i]);
+				}
 			}
+			Keep(4, days.Count - 4);
+			Tell(0, 3);
+			Check(0, 1, 2, 3, 4);
 
-			// The input's last two days taken in as new bars after the one before them get their
-			// own values. No stand-in server sends new bars, so they go to the private Prepend that
-			// takes them.
-			TimeSeriesIterator before = input.GetSmallerOrEqualIterator(days[days.Count - 3].Time);
-			typeof(ArrayStudyTimeSeries).GetMethod("Prepend", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(series, new object[] { before });
-			for (int i = 0; i < 2; i++)
-			{
-				Assert.Equal(days[days.Count - 2 + i].Time, times[i]);
-				Assert.Equal(days[days.Count - 2 + i].Close / Math.Pow(10, symbol.Decimals), closes[i], 6);
-				Assert.Equal(days[days.Count - 2 + i].Volume, volumes[i]);
-			}
+			// A revised newest bar, then two new bars, that the input tells of (as a live tick does)
+			// go to the newest end, and the oldest bar keeps its values.
+			int last = days.Count - 1;
+			closes.SetAt(last, 0);
+			volumes.SetAt(last, 0);
+			Tell(last, last);
+			Check(0, last);
+			Keep(0, days.Count - 2);
+			Tell(last - 1, last);
+			Check(0, last - 2, last - 1, last);
 			study.DecrementRefCount();
 			input.DecrementRefCount();
 		}
