@@ -246,6 +246,50 @@ namespace Avalanche.Tests
 			}
 		}
 
+		[Fact]
+		public void GannFanLinesRiseTheMoreTheSteeperTheirAngle()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				Layer layer = LaidOutPane(control);
+				DateTime start, later;
+				using (Graphics g = control.CreateGraphics())
+				{
+					TimeScaleRenderingContext context = control.Chart.TimeScale.GetTimeScaleRenderingContext(g, control.RenderingContext);
+					later = context.XTODateTime(context.DateTimeToX(context.ReferenceTime) - 20 * context.BarWidth);
+					start = context.XTODateTime(context.DateTimeToX(later) - 10 * context.BarWidth);
+				}
+				Color color;
+				string text;
+				Func<GannFannCommon, int, double> rise = (fan, line) => fan.GetFanLine(line).GetValueInside(later, out color, out text) - 150;
+				// A fan drawn from 150 to 160 over ten bars: that is its 1x1 line at 45 degrees.
+				// The 1x2 line at 63.75 degrees rises about twice as much, the 2x1 line half.
+				GannFanObject drawn = new GannFanObject();
+				layer.AddLayerObject(drawn);
+				drawn.MovePoint(start, 150, 0);
+				drawn.MovePoint(later, 160, 1);
+				Assert.Equal(2.03, rise(drawn, 3) / rise(drawn, 4), 2);
+				Assert.Equal(0.49, rise(drawn, 5) / rise(drawn, 4), 2);
+
+				// An up fan from 150, a cent a bar being its 1x1 line: its 1x8 line at 82.5 degrees
+				// rises 7.6 cents a bar, though a cent is less than a pixel here. Shown from 150 to
+				// 151, the 1x8 line rises most, the 8x1 line least. Its 1x1 line then set to 60
+				// degrees in its properties rises tan 60 times as much as before.
+				FixedGannFanObject up = new FixedGannFanObject(false);
+				layer.AddLayerObject(up);
+				up.SetPosition(start, 150);
+				Assert.InRange(rise(up, 0), 0.7, 0.8);
+				new ChangeValueScaleScaling(layer.ValueScale, true, new DalleZo.Utility.DoubleRange(), false, false,
+					false, new DalleZo.Utility.DoubleRange(150, 151), true, false).PerformUserAction();
+				Assert.True(rise(up, 0) > rise(up, 3) && rise(up, 3) > rise(up, 5) && rise(up, 5) > rise(up, 8) && rise(up, 8) > 0);
+				double oneByOne = rise(up, 4);
+				float[] angles = (float[])up.Angles.Clone();
+				angles[4] = 60;
+				new FixedGannFanPropertiesAction(up, up.VisibleLines, new Color[9], new int[9], angles).PerformUserAction();
+				Assert.Equal(1.73, rise(up, 4) / oneByOne, 2);
+			}
+		}
+
 		/// <summary>
 		/// Hands the plug-in manager the chart tool template types of the program, last first, as
 		/// the reflection cache would list them.

@@ -705,19 +705,17 @@ namespace DalleZo.Avalanche.Charts.Annotations
                 {
                     FixedGannFanObject fgfo = (ownerPoint as FixedGannFanObject);
 
-                    // Value at the end bar is the base slope scaled by bar distance, divided by
+                    // Value at the end bar is the base slope scaled by bar distance, times
                     // tan(angle). For example, at 45 degrees tan is 1, so over ten bars the line
                     // rises ten price moves; at 63.75 degrees tan is about 2.03, so it rises about
-                    // 4.9.
+                    // 20.3.
                     double val3 = val1 +
-                        ( val2 - val1 )*( xe1 - x1 )/
-                        ( ( val2pix - x1 )*
-                         Math.Tan( fgfo.Angles[myPoint2-1]*Math.PI/180 ) );
-                    // The same scaling in pixels gives the screen end point that matches val3.
-                    float y3 = y1 +
-                        ( y2 - y1 )*( xe1 - x1 )/
-                        ( ( val2pix - x1 )*
-                         (float)Math.Tan( fgfo.Angles[myPoint2-1]*Math.PI/180 ) );
+                        ( val2 - val1 )*( xe1 - x1 )*
+                         Math.Tan( fgfo.Angles[myPoint2-1]*Math.PI/180 )/
+                        ( val2pix - x1 );
+                    // The screen end point is that of val3, so a rise of less than a pixel a bar
+                    // is not lost to the rounding of y2.
+                    float y3 = context.ValueToY( val3 );
                     data.SetData( x1, y1, xe1, y3, true, false  );
                     data.SetExtendedData(
                             new LineVisualObjectExtendedData(

@@ -971,13 +971,13 @@ namespace DalleZo.Avalanche.Charts.Annotations
 
 				// A calculated line keeps x at point 2 and moves y so the slope fits its angle. At
 				// 45 degrees tan is 1, so y3 = y2. At 63.75 degrees tan is about 2.03, so the y
-				// change is roughly halved.
+				// change is roughly doubled.
 				if (myCalculated)
 				{
 					// The owner must be a GannFanObject for calculated lines, otherwise this is
 					// null and the next line throws.
 					GannFanObject me = controlPoints as GannFanObject;
-					y3 = y1 + (y2 - y1) / (float)System.Math.Tan(me.Angles[myPoint2 - 1] * Math.PI / 180.0);
+					y3 = y1 + (y2 - y1) * (float)System.Math.Tan(me.Angles[myPoint2 - 1] * Math.PI / 180.0);
 				}
 
 				// The last flag is true only for the line through point 2. Calculated lines pass

@@ -133,8 +133,8 @@ namespace DalleZo.Avalanche.Charts.Annotations
 		}
 
 		/// <summary>
-		/// Angle in degrees by which the rise of the line is divided (through its tangent); 0
-		/// leaves the line as the data gives it, 45 does too.
+		/// Angle in degrees by whose tangent the rise of the line is multiplied; 0 leaves the line
+		/// as the data gives it, 45 does too.
 		/// </summary>
 		public double OffsetAngle
 		{
@@ -435,7 +435,7 @@ namespace DalleZo.Avalanche.Charts.Annotations
 			float y2 = data.Y2F;
 			if (myOffsetAngle != 0)
 			{
-				y2 = data.Y1F + (float)((data.Y2F - data.Y1F) / Math.Tan(myOffsetAngle * Math.PI / 180));
+				y2 = data.Y1F + (float)((data.Y2F - data.Y1F) * Math.Tan(myOffsetAngle * Math.PI / 180));
 			}
 			p2 = new PointF(data.X2F, y2);
 		}
