@@ -290,6 +290,22 @@ namespace Avalanche.Tests
 			}
 		}
 
+		[Fact]
+		public void AnUndonePaneDeletionLeavesAnInactiveChartInactive()
+		{
+			using (ChartControl control = new ChartControl())
+			{
+				DalleZo.Avalanche.Charts.Chart chart = control.Chart;
+				chart.AppendNewPane();
+				chart.AppendNewPane();
+				chart.IsActive = false;
+				UndoAction undo = new DeletePaneAction(chart, (Pane)chart.Panes[0]).PerformUserAction();
+				undo.PerformUndoAction();
+				Assert.Equal(2, chart.Panes.Count);
+				Assert.False(((Pane)chart.Panes[0]).LayerGroup.IsActive);
+			}
+		}
+
 		/// <summary>
 		/// Hands the plug-in manager the chart tool template types of the program, last first, as
 		/// the reflection cache would list them.

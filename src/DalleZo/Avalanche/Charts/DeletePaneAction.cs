@@ -78,7 +78,7 @@ namespace DalleZo.Avalanche.Charts
 				bool chartWasActive = myChart.IsActive;
 
 				Pane pane = new Pane(myChart.Kit, myChart, ScreenRenderingContext.Instance, package.Reader, package.SharedObjects, myChart.SelectionManager);
-				pane.LayerGroup.IsActive = true;
+				pane.LayerGroup.IsActive = chartWasActive;
 				foreach(ValueScale scale in pane.ValueScales)
 					scale.ChartColors = myChart.ChartColors;
 				myChart.InsertPane(myPaneNumber, pane);
