@@ -252,6 +252,20 @@ namespace Avalanche.Tests
 		}
 
 		[Fact]
+		public void AnAggregationModifierFindsTheFunctionsItMadeBefore()
+		{
+			// An expression such as WEEKLY(IBM) asks for the weekly functions at each parse, and
+			// gets the ones made the first time.
+			DalleZo.Avalanche.Expressions.FunctionCollection daily = ChartDataSourceCreator.GetLayerObjectExpressionFunctions(myKit.Kit, new SimpleTimeSeriesProperties(Aggregation.Daily));
+			DalleZo.Avalanche.Expressions.FunctionCollection weekly = ChartDataSourceCreator.GetAggregationModifierExpressionFunctions(daily, Aggregation.Weekly);
+			Assert.Same(weekly, ChartDataSourceCreator.GetAggregationModifierExpressionFunctions(daily, Aggregation.Weekly));
+			// So does one in a record expression, as an alert or a quote board column has it.
+			DalleZo.Avalanche.Expressions.FunctionCollection record = RecordExpressionCreator.GetRecordExpressionFunctions(myKit.Kit);
+			Assert.Same(RecordExpressionCreator.GetAggregationModifierExpressionFunctions(record, Aggregation.Weekly),
+				RecordExpressionCreator.GetAggregationModifierExpressionFunctions(record, Aggregation.Weekly));
+		}
+
+		[Fact]
 		public void TheTimeAxisSelectsAndAnAddedPaneDeletes()
 		{
 			DateTime last;

@@ -23,6 +23,12 @@ namespace DalleZo.Avalanche.RecordFunctions
         /// </summary>
         static Hashtable myCachedFunctionCollections = new Hashtable();
 
+        /// <summary>
+        /// The properties handed out for each aggregation that a modifier asks for, so that the
+        /// chart functions made for them are found in their cache again.
+        /// </summary>
+        static Hashtable myAggregationModifierProperties = new Hashtable();
+
         public static FunctionCollection GetRecordExpressionFunctions(Kit kit)
         {
             //
@@ -66,7 +72,9 @@ namespace DalleZo.Avalanche.RecordFunctions
                 if (funcColEntry.Value == collection)
                 {
                     Kit kit = funcColEntry.Key as Kit;
-                    TimeSeriesProperties tsProp = new SimpleTimeSeriesProperties(ag);
+                    TimeSeriesProperties tsProp = myAggregationModifierProperties[ag] as TimeSeriesProperties;
+                    if (tsProp == null)
+                        myAggregationModifierProperties[ag] = tsProp = new SimpleTimeSeriesProperties(ag);
                     return ChartDataSourceCreator.GetLayerObjectExpressionFunctions(kit, tsProp);
                 }
             }

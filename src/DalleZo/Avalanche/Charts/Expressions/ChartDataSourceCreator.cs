@@ -31,6 +31,10 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
 		static Hashtable myCachedFunctionCollections = new Hashtable();
 
+		// The properties handed out for each aggregation that a modifier asks for, so that the
+		// collection made for them is found in the cache again.
+		static Hashtable myAggregationModifierProperties = new Hashtable();
+
 		/// <summary>
 		/// Cache key for myCachedFunctionCollections. Equality compares the kit and the properties
 		/// object by reference, so two equal but distinct TimeSeriesProperties instances give two
@@ -147,7 +151,7 @@ namespace DalleZo.Avalanche.Charts.Expressions
 		// Gets a FunctionCollection where a new aggregation object has been used to get a new
 		// FunctionCollection from the cache, much like the method above, except it has to look through
 		// the cache to find the TimeSeriesProperties and the kit used to create the original
-		// FunctionCollection. The cache will continue to grow no matter of this.
+		// FunctionCollection. Each kit and aggregation adds one entry to the cache.
 		//
 
 		public static FunctionCollection GetAggregationModifierExpressionFunctions(FunctionCollection collection, Aggregation ag)
@@ -162,9 +166,11 @@ namespace DalleZo.Avalanche.Charts.Expressions
 					// The same aggregation reuses the collection.
 					if (ag==p.TimeSeriesProperties.Aggregation)
 						return collection;
-					TimeSeriesProperties props = new ExpressionTimeSeriesPropertiesProxy(new SimpleTimeSeriesProperties( ag ));
-					// Goes through the cache; as the proxy is a new object each time, every call
-					// here adds another cache entry.
+					// The properties of this aggregation are made once and then reused, unless an
+					// expression has since turned them to 1-minute bars.
+					ExpressionTimeSeriesPropertiesProxy props = myAggregationModifierProperties[ag] as ExpressionTimeSeriesPropertiesProxy;
+					if (props == null || props.SpecialIntradayHandling)
+						myAggregationModifierProperties[ag] = props = new ExpressionTimeSeriesPropertiesProxy(new SimpleTimeSeriesProperties( ag ));
 					return GetLayerObjectExpressionFunctions(p.Kit, props);
 				}
 			}
