@@ -6,8 +6,11 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows.Forms;
 using Avalanche.Application.Charts;
+using DalleZo.Avalanche;
 using DalleZo.Avalanche.Charts;
 using DalleZo.Avalanche.Charts.Annotations;
+using DalleZo.Avalanche.Charts.Expressions;
+using DalleZo.Avalanche.Expressions;
 using DalleZo.Avalanche.PlugIn;
 using DalleZo.Avalanche.TimeSeriesSuite;
 using DalleZo.Avalanche.Utility;
@@ -304,6 +307,38 @@ namespace Avalanche.Tests
 				Assert.Equal(2, chart.Panes.Count);
 				Assert.False(((Pane)chart.Panes[0]).LayerGroup.IsActive);
 			}
+		}
+
+		/// <summary>
+		/// A data kit whose futures chains cannot be had: Fail tells them so.
+		/// </summary>
+		private class FailingChainKit : FuturesTestKit, IFuturesChainFacet, IFuturesChain
+		{
+			public event EventHandler StatusChanged;
+			public IFuturesChain GetFuturesChainFor(string root) { return this; }
+			public void Fail() { IsError = true; StatusChanged(this, EventArgs.Empty); }
+			public string Root { get { return "CL"; } }
+			public int Count { get { return 0; } }
+			public IFuturesChainItem this[int index] { get { throw new ArgumentOutOfRangeException(); } }
+			public bool IsReady { get { return false; } }
+			public bool IsError { get; private set; }
+			public string ErrorMessage { get { return "No chain"; } }
+		}
+
+		[Fact]
+		public void ASeasonAverageWhoseContractsCannotBeFoundSaysSo()
+		{
+			// SUMMER(CL, 24) charted while the chain of CL contracts is still asked for, then
+			// cannot be had: the chart's series shows the error instead of waiting on.
+			FailingChainKit kit = new FailingChainKit();
+			kit.Add("CL 1!");
+			SeasonAverageChartDataSource summer = new SeasonAverageChartDataSource(kit, new SimpleTimeSeriesProperties(Aggregation.Daily), "CL", 24, ESeason.ESSummer, false);
+			TimeSeries series = summer.GetTimeSeries();
+			Assert.Equal(StatusCode.Downloading, series.StatusCode);
+			kit.Fail();
+			Assert.Equal(StatusCode.Error, series.StatusCode);
+			series.DecrementRefCount();
+			summer.DecrementRefCount();
 		}
 
 		/// <summary>

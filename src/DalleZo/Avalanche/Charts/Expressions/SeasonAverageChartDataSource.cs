@@ -300,16 +300,19 @@ namespace DalleZo.Avalanche.Charts.Expressions
 
 		private void OnResolverStatusChanged(StatusSource source)
 		{
-			// Pending is passed on as the status. Any other status, including partial failure,
-			// rebuilds with whatever symbols were resolved.
+			// Pending is passed on as the status. Any other status, including partial failure, is
+			// passed on after the rebuild, which a normal status makes with the resolved symbols.
 			if (myResolver.StatusCode == StatusCode.Pending)
 			{
 				SetStatus(StatusCode.Pending, myResolver.StatusDescription);
 			}
 			else
+			{
 				// For now - no difference between aggregate exception and 
 				// some failures of symbol resulutions: plot as much as you can
 				InitializeDataSource();
+				SetStatus(myResolver.StatusCode, myResolver.StatusDescription);
+			}
 		}
 
 		private void OnResolverSymbolsChanged()
