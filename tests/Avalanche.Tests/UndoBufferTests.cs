@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using DalleZo.Utility.Undo;
 using Xunit;
 
@@ -171,6 +172,32 @@ namespace Avalanche.Tests
 			buffer.Redo();
 			Assert.Equal(4, board.First.Value);
 			Assert.Equal(2, board.Second.Value);
+		}
+
+		[Fact]
+		public void ActionsRecordedInsideACompositeAreSavedAndReadBackAsOne()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "UndoBufferTests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				ActionRecorder recorder = new ActionRecorder(new FileInfo(Path.Combine(folder, "recording.xml")));
+				recorder.RecordBeginCompositeAction("Change");
+				recorder.RecordExecute(new NoChangeAction());
+				recorder.RecordEndCompositeAction(null);
+				string saved = Path.Combine(folder, "saved.xml");
+				recorder.SaveTo(saved);
+
+				ActionPlayer player = new ActionPlayer();
+				player.ReadFrom(new FileInfo(saved));
+				Assert.Equal(1, player.Length);
+				Assert.Equal("Do Change", player[0].Name);
+				Assert.Contains("NoChangeAction", player[0].ContentAsXml);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
 		}
 	}
 }

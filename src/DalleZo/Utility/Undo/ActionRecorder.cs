@@ -155,8 +155,8 @@ namespace DalleZo.Utility.Undo
 		{
 			FileInfo fileToSaveTo = new FileInfo( fileName );
 
-			// Rewrites the file from the top-level list only; actions recorded inside a composite
-			// sit in the composite list and are left out, as are the composite tags.
+			// Rewrites the file from the top-level list, where each finished composite stands as one
+			// entry holding the actions recorded inside it.
 			myRecordedActionsBuffer.OutputAllRecordedActionsTo( fileToSaveTo );
 		}
 	}
@@ -390,7 +390,8 @@ namespace DalleZo.Utility.Undo
 		internal void RecordAndIncrementallyOutput(RecordedAction recordedAction)
 		{
 			// While any composite level is open, actions go to the composite list instead of the
-			// main one, but each is still appended to the file straight away.
+			// main one, but each is still appended to the file straight away. The outermost end
+			// moves them into the main list as one composite.
 			if ( myCompositeActionLevel > 0 )
 			{
 				myCompositeActionsList.Add(recordedAction);
@@ -454,6 +455,9 @@ namespace DalleZo.Utility.Undo
 					myCompositeActionName = compositeActionName;
 					compositeActionNameGiven = true;
 				}
+				myRecordedActionsList.Add(new RecordedCompositeAction(myCompositeActionName,
+					(RecordedAction[]) myCompositeActionsList.ToArray(typeof(RecordedAction))));
+				myCompositeActionsList.Clear();
 
 				if ( myIncrementalRecordingFile != null )
 				{
@@ -644,7 +648,10 @@ namespace DalleZo.Utility.Undo
 			}
 			public override void EmitContentToXml(XmlWriter xmlWriter)
 			{
-				xmlWriter.WriteString(myPackagedObjectContent);
+				// The parts go out as Action elements and the bare name as text after them, as in
+				// the incremental file, so ReadFromXml reads the composite back.
+				xmlWriter.WriteRaw(myPackagedObjectContent);
+				xmlWriter.WriteString(myName.Substring(3));
 			}
 
 			// execution of a composite action adds the user action objects of the composites to a CompositeAction
@@ -671,10 +678,10 @@ namespace DalleZo.Utility.Undo
 				StringBuilder theContentBuilder = new StringBuilder();
 				for ( int i = 0; i < myActions.Length; i++ )
 				{
-					// Each name is joined in as raw text; each sub-action's content is added as it
-					// stands between Action tags.
-					theContentBuilder.Append("<Action name = \"" + myNames[i] + "\">");
-					theContentBuilder.Append(myActions[i]);
+					// Each name and each sub-action's content is escaped, so it reads back as the
+					// attribute and the text of its Action element.
+					theContentBuilder.Append("<Action name = \"" + SecurityElement.Escape(myNames[i]) + "\">");
+					theContentBuilder.Append(SecurityElement.Escape(myActions[i]));
 					theContentBuilder.Append("</Action>");
 				}
 				myPackagedObjectContent = theContentBuilder.ToString();
