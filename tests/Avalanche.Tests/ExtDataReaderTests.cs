@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using DalleZo.Avalanche;
 using DalleZo.Avalanche.ExtDataKitSuite;
 using DalleZo.Avalanche.RecordSuite;
@@ -44,6 +45,13 @@ namespace Avalanche.Tests
 			Assert.Equal(0, reader.MinRowIndex);
 			Assert.Equal(2, reader.MaxRowIndex);
 			Assert.Equal(2, reader.MaxColIndex);
+
+			// A file of more lines than 65536 keeps a row of its own for each line.
+			string longFile = write("long.dat", "a;b\n" + new StringBuilder().Insert(0, "1;2\n", 70000));
+			ExtDataReader_Text longReader = new ExtDataReader_Text(longFile, ';', true);
+			Assert.Equal(70001, longReader.Rows.Length);
+			Assert.Equal(70000, longReader.Rows[70000].RowIndex);
+			Assert.Equal(70000, longReader.MaxRowIndex);
 
 			Assert.Equal(',', ExtDataReader_Text.DiscoverSeparator(write("mixed.dat", "\na;b,c\n")));
 

@@ -70,8 +70,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		public string FilePath { get { return myFilePath; } }
 		public string Name { get { return myName; } }
 
-		public ushort MinRowIndex { get { return myMinRowIndex; } }
-		public ushort MaxRowIndex { get { return myMaxRowIndex; } }
+		public int MinRowIndex { get { return myMinRowIndex; } }
+		public int MaxRowIndex { get { return myMaxRowIndex; } }
 		public ushort MinColIndex { get { return myMinColIndex; } }
 		public ushort MaxColIndex { get { return myMaxColIndex; } }
 
@@ -104,7 +104,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		private void setRows(ExtDataRow[] rows)
 		{
 			myRows = rows;
-			myMinRowIndex = ushort.MaxValue;
+			myMinRowIndex = int.MaxValue;
 			myMaxRowIndex = 0;
 			myMinColIndex = ushort.MaxValue;
 			myMaxColIndex = 0;
@@ -127,8 +127,8 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		private string myFilePath;
 		private string myName;
 		private ExtDataRow[] myRows;
-		private ushort myMinRowIndex = ushort.MaxValue;
-		private ushort myMaxRowIndex;
+		private int myMinRowIndex = int.MaxValue;
+		private int myMaxRowIndex;
 		private ushort myMinColIndex = ushort.MaxValue;
 		private ushort myMaxColIndex;
 	}

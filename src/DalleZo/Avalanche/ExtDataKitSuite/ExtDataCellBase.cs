@@ -5,18 +5,18 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public abstract class ExtDataCellBase : IExtDataCell
 	{
-		protected ExtDataCellBase(ushort rowIndex, ushort colIndex)
+		protected ExtDataCellBase(int rowIndex, ushort colIndex)
 		{
 			myRowIndex = rowIndex;
 			myColIndex = colIndex;
 		}
 
-		public ushort RowIndex { get { return myRowIndex; } }
+		public int RowIndex { get { return myRowIndex; } }
 		public ushort ColIndex { get { return myColIndex; } }
 
 		public abstract object ObjValue { get; }
 
-		private ushort myRowIndex;
+		private int myRowIndex;
 		private ushort myColIndex;
 	}
 }

@@ -4,7 +4,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 {
 	public class ExtDataCell_Date : ExtDataCellBase
 	{
-        public ExtDataCell_Date(ushort rowIndex, ushort colIndex, Date date)
+        public ExtDataCell_Date(int rowIndex, ushort colIndex, Date date)
             : base(rowIndex, colIndex)
 		{
 			myDate = date;

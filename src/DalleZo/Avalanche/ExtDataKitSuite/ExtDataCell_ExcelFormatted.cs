@@ -10,7 +10,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public class ExtDataCell_ExcelFormatted : ExtDataCellBase
 	{
-		public ExtDataCell_ExcelFormatted(ushort rowIndex, ushort colIndex, double value, int formatId, string format, DateTime baseDate)
+		public ExtDataCell_ExcelFormatted(int rowIndex, ushort colIndex, double value, int formatId, string format, DateTime baseDate)
 			: base(rowIndex, colIndex)
 		{
 			myValue = value;

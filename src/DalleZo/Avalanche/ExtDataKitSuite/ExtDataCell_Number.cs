@@ -8,19 +8,19 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public class ExtDataCell_Number : ExtDataCellBase
 	{
-        public ExtDataCell_Number(ushort rowIndex, ushort colIndex, uint number)
+        public ExtDataCell_Number(int rowIndex, ushort colIndex, uint number)
             : base(rowIndex, colIndex)
 		{
 			myNumber = number;
 		}
 
-        public ExtDataCell_Number(ushort rowIndex, ushort colIndex, int number)
+        public ExtDataCell_Number(int rowIndex, ushort colIndex, int number)
             : base(rowIndex, colIndex)
         {
             myNumber = number;
         }
 
-        public ExtDataCell_Number(ushort rowIndex, ushort colIndex, double number)
+        public ExtDataCell_Number(int rowIndex, ushort colIndex, double number)
             : base(rowIndex, colIndex)
         {
             myNumber = number;

@@ -5,7 +5,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 	/// </summary>
 	public class ExtDataCell_Text : ExtDataCellBase
 	{
-        public ExtDataCell_Text(ushort rowIndex, ushort colIndex, string text)
+        public ExtDataCell_Text(int rowIndex, ushort colIndex, string text)
             : base(rowIndex, colIndex)
 		{
 			myText = text;

@@ -4,7 +4,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 {
 	public class ExtDataCell_Time : ExtDataCellBase
 	{
-        public ExtDataCell_Time(ushort rowIndex, ushort colIndex, TimeSpan time)
+        public ExtDataCell_Time(int rowIndex, ushort colIndex, TimeSpan time)
             : base(rowIndex, colIndex)
 		{
 			myTime = time;

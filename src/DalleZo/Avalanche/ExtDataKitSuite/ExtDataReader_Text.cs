@@ -38,7 +38,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         reader = new StreamReader(s);
         ExtDataRowArrayBuilder builder = new ExtDataRowArrayBuilder();
         // Counts blank lines too, so row indexes match line positions in the file.
-        ushort lineIndex = 0;
+        int lineIndex = 0;
         string line = reader.ReadLine();
         while (line != null)
         {
@@ -89,7 +89,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       }
     }
 
-    public ushort MinRowIndex
+    public int MinRowIndex
     {
       get
       {
@@ -97,7 +97,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
       }
     }
 
-    public ushort MaxRowIndex
+    public int MaxRowIndex
     {
       get
       {
@@ -177,12 +177,13 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
     private string myName;
     private char mySeparator;
     private ExtDataRow[] myRows;
-    private ushort myMaxRowIndex = 0;
+    private int myMaxRowIndex = 0;
     private ushort myMaxColIndex = 0;
     /// <summary>
-    /// Before Load, Min exceeds Max (0xffff against 0), which reads as no rows.
+    /// Before Load, each Min exceeds its Max (int.MaxValue or 0xffff against 0), which reads as
+    /// no rows.
     /// </summary>
-    private ushort myMinRowIndex = 0xffff;
+    private int myMinRowIndex = int.MaxValue;
     private ushort myMinColIndex = 0xffff;
 
     #endregion

@@ -9,9 +9,9 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
 		/// <summary>
 		/// Add does not check that incoming cells share this row index.
 		/// </summary>
-		public readonly ushort RowIndex;
+		public readonly int RowIndex;
 
-        public ExtDataRow(ushort rowIndex)
+        public ExtDataRow(int rowIndex)
 		{
             RowIndex = rowIndex;
 		}
@@ -24,8 +24,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
                 ExtDataRow v1 = x as ExtDataRow;
                 ExtDataRow v2 = y as ExtDataRow;
 
-                // The difference of two ushort values fits in an int. Example: 0 - 65535 = -65535,
-                // so it cannot overflow.
+                // Row indexes are never negative, so their difference cannot overflow.
                 return v1.RowIndex - v2.RowIndex;
             }
         }

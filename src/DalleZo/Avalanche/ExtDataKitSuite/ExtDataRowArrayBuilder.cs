@@ -13,48 +13,48 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         {
             myRowsByIndex.Clear();
 
-            // Restores the empty-state bounds: minima at UInt16.MaxValue, maxima at 0.
-            myMinRowIndex = UInt16.MaxValue;
+            // Restores the empty-state bounds: minima at their type's MaxValue, maxima at 0.
+            myMinRowIndex = Int32.MaxValue;
             myMaxRowIndex = 0;
 
             myMinColIndex = UInt16.MaxValue;
             myMaxColIndex = 0;
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, String strVal)
+        public void Add(int rowIndex, ushort colIndex, String strVal)
         {
             Add(new ExtDataCell_Text(rowIndex, colIndex, strVal));
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, uint uintVal)
+        public void Add(int rowIndex, ushort colIndex, uint uintVal)
         {
             Add(new ExtDataCell_Number(rowIndex, colIndex, uintVal));
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, int intVal)
+        public void Add(int rowIndex, ushort colIndex, int intVal)
         {
             Add(new ExtDataCell_Number(rowIndex, colIndex, intVal));
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, double dblVal)
+        public void Add(int rowIndex, ushort colIndex, double dblVal)
         {
             Add(new ExtDataCell_Number(rowIndex, colIndex, dblVal));
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, Date dateVal)
+        public void Add(int rowIndex, ushort colIndex, Date dateVal)
         {
             Add(new ExtDataCell_Date(rowIndex, colIndex, dateVal));
         }
 
-        public void Add(ushort rowIndex, ushort colIndex, TimeSpan timeVal)
+        public void Add(int rowIndex, ushort colIndex, TimeSpan timeVal)
         {
             Add(new ExtDataCell_Time(rowIndex, colIndex, timeVal));
         }
 
         public void Add(IExtDataCell cell)
         {
-            // Lookup and insert both use a boxed ushort key. A Hashtable treats a boxed int as a
-            // different key, so an int key would miss existing rows.
+            // Lookup and insert both use a boxed int key. A Hashtable treats a boxed ushort as a
+            // different key, so a ushort key would miss existing rows.
             ExtDataRow row = myRowsByIndex[cell.RowIndex] as ExtDataRow;
             if (row == null)
             {
@@ -72,7 +72,7 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
             myMaxColIndex = Math.Max(cell.ColIndex, myMaxColIndex);
         }
 
-        public void AddLine(ushort rowIndex, string[] strVals)
+        public void AddLine(int rowIndex, string[] strVals)
         {
             for (ushort i = 0; i < strVals.Length; ++i)
                 Add(rowIndex, i, strVals[i]);
@@ -81,23 +81,23 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         public void AddNextLine(string[] strVals)
         {
             // The next row follows the highest row seen, not the row count: rows 0 and 5 make the
-            // next one 6. An empty builder starts at 0, and 65535 + 1 wraps to 0.
-            ushort rowIndex = (ushort)(myRowsByIndex.Count > 0 ? (myMaxRowIndex + 1) : 0);
+            // next one 6. An empty builder starts at 0.
+            int rowIndex = myRowsByIndex.Count > 0 ? (myMaxRowIndex + 1) : 0;
             AddLine(rowIndex, strVals);
         }
 
         /// <summary>
-        /// With no cells added, the minima read 65535 and the maxima 0.
+        /// With no cells added, the minima read their type's MaxValue and the maxima 0.
         /// </summary>
-        public ushort MinRowIndex { get { return myMinRowIndex; } }
-        public ushort MaxRowIndex { get { return myMaxRowIndex; } }
+        public int MinRowIndex { get { return myMinRowIndex; } }
+        public int MaxRowIndex { get { return myMaxRowIndex; } }
         public ushort MinColIndex { get { return myMinColIndex; } }
         public ushort MaxColIndex { get { return myMaxColIndex; } }
 
         Hashtable myRowsByIndex = new Hashtable();
-        ushort myMinRowIndex = UInt16.MaxValue;
+        int myMinRowIndex = Int32.MaxValue;
         ushort myMinColIndex = UInt16.MaxValue;
-        ushort myMaxRowIndex;
+        int myMaxRowIndex;
         ushort myMaxColIndex;
 
         /// <summary>

@@ -1,11 +1,11 @@
 namespace DalleZo.Avalanche.ExtDataKitSuite
 {
     /// <summary>
-    /// A cell's row and column are each limited to 0..65535.
+    /// A cell's column is limited to 0..65535; its row is not, as a text file may be longer.
     /// </summary>
     public interface IExtDataCell
     {
-        ushort RowIndex { get; }
+        int RowIndex { get; }
         ushort ColIndex { get; }
 
         object ObjValue { get; }

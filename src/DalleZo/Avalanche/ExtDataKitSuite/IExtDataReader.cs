@@ -14,11 +14,11 @@ namespace DalleZo.Avalanche.ExtDataKitSuite
         string Name { get; }
 
         /// <summary>
-        /// The bounds are ushort, so rows and columns are limited to 0..65535, matching cell
+        /// The column bounds are ushort, so columns are limited to 0..65535, matching cell
         /// indices.
         /// </summary>
-        ushort MinRowIndex { get; }
-        ushort MaxRowIndex { get; }
+        int MinRowIndex { get; }
+        int MaxRowIndex { get; }
         ushort MinColIndex { get; }
         ushort MaxColIndex { get; }
 
