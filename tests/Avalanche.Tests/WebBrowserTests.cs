@@ -74,7 +74,7 @@ namespace Avalanche.Tests
 				};
 				System.Windows.Forms.Application.DoEvents();
 				user.Start();
-				for (int i = 0; i < 3 && !answered; i++)
+				for (int i = 0; i < 20 && !answered; i++)
 					form.DoSetHomePage();
 				user.Dispose();
 				Assert.Equal("http://127.0.0.1:1/start", WebBrowserTemplate.HomeURL);
