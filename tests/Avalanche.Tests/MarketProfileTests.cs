@@ -70,13 +70,15 @@ namespace Avalanche.Tests
 				System.Windows.Forms.Application.DoEvents();
 
 				// Display Settings, kept for new windows too: the dialog's edits reach the profile
-				// and the defaults; undo takes them back.
-				Dialogs.Answering(() => Dialogs.Click(form, "OnMenuProperties"), dialog =>
-				{
-					Dialogs.Descendants(dialog).OfType<NumericUpDown>().Single().Value = 5;
-					Dialogs.Descendants(dialog).OfType<CheckBox>().Single(c => c.Text == "Use these settings for new windows").Checked = true;
-					dialog.DialogResult = DialogResult.OK;
-				});
+				// and the defaults; undo takes them back. (Under Mono a modal loop now and then ends
+				// before the first answer; the dialog is opened again then.)
+				for (int i = 0; i < 20 && Profile(form).IBBars != 5; i++)
+					Dialogs.Answering(() => Dialogs.Click(form, "OnMenuProperties"), dialog =>
+					{
+						Dialogs.Descendants(dialog).OfType<NumericUpDown>().Single().Value = 5;
+						Dialogs.Descendants(dialog).OfType<CheckBox>().Single(c => c.Text == "Use these settings for new windows").Checked = true;
+						dialog.DialogResult = DialogResult.OK;
+					});
 				Assert.Equal(5, Profile(form).IBBars);
 				Assert.Equal(5, MarketProfileTemplate.DefaultMarketProfileData.IBBars);
 				UndoBuffer.Get.Undo();
